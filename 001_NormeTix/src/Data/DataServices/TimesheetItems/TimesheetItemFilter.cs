@@ -1,0 +1,89 @@
+using System;
+using System.Collections.Generic;
+using NormeTix.Extensions;
+
+namespace NormeTix.Data.DataServices.TimesheetItems
+{
+    /// <summary>
+    /// Builds the join and where fragments for timesheet item queries. The Timesheets and
+    /// TimesheetTypes tables are joined only when some condition needs them.
+    /// </summary>
+    public class TimesheetItemFilter : ITimesheetItemFilter
+    {
+        public int? TimesheetCreatedUserID { get; set; }
+        public DateTime? TimesheetCreatedDateFrom { get; set; }
+        public DateTime? TimesheetCreatedDateTo { get; set; }
+
+        public List<int> ContractIds { get; set; }
+        public string SourceTableName { get; set; }
+        public int? SourceTableID { get; set; }
+        public List<int> AssetTypeIds { get; set; }
+        public List<int> TimesheetTypeIds { get; set; }
+
+        public DatabaseValue.TimesheetTypeType? TimesheetTypeType { get; set; }
+        public bool PlannedResource { get; set; }
+
+        /// <summary>
+        /// True when any condition that refers to Timesheets is set. GetMostRecent uses it to
+        /// choose its sort column.
+        /// </summary>
+        public bool JoiningToTimesheet =>
+            TimesheetCreatedDateFrom.HasValue ||
+            TimesheetCreatedDateTo.HasValue ||
+            TimesheetCreatedUserID.HasValue ||
+            SourceTableName != null ||
+            SourceTableID.HasValue;
+
+        public string Joins()
+        {
+            var result = "";
+
+            // The inner join also drops items whose timesheet is not active.
+            if (JoiningToTimesheet)
+                result += $" inner join {TableNames.Timesheets} on {TableNames.TimesheetItems}.{ColumnNames.TimesheetID} = {TableNames.Timesheets}.{ColumnNames.SQLiteID} and {TableNames.Timesheets}.{ColumnNames.Status}={(int)DatabaseValue.StatusType.Active}";
+
+            if (TimesheetTypeType.HasValue || !AssetTypeIds.IsNullOrEmpty())
+                result += $" inner join {TableNames.TimesheetTypes} on {TableNames.TimesheetItems}.{ColumnNames.TimesheetTypeID}={TableNames.TimesheetTypes}.{ColumnNames.SQLiteID} ";
+
+            return result;
+        }
+
+        public string Where()
+        {
+            var result = "";
+
+            if (TimesheetCreatedDateFrom.HasValue)
+                result += $" and {TableNames.Timesheets}.{ColumnNames.CreatedDate} >= {TimesheetCreatedDateFrom.Value.ToLong()}";
+            if (TimesheetCreatedDateTo.HasValue)
+                result += $" and {TableNames.Timesheets}.{ColumnNames.CreatedDate} <= {TimesheetCreatedDateTo.Value.ToLong()}";
+            if (TimesheetCreatedUserID.HasValue)
+                result += $" and {TableNames.Timesheets}.{ColumnNames.CreatedUserID}={TimesheetCreatedUserID.Value}";
+            // Only applied when both a name and an ID are given. A name or ID on its own still
+            // forces the Timesheets join but filters nothing.
+            if (SourceTableName != null && SourceTableID.HasValue)
+                result += $" and {TableNames.Timesheets}.{ColumnNames.SourceTableName}='{SourceTableName.Replace("'", "''")}' and {TableNames.Timesheets}.{ColumnNames.SourceTableID}={SourceTableID.Value}";
+
+            if (TimesheetTypeType.HasValue)
+                result += $" and {TableNames.TimesheetTypes}.{ColumnNames.Type}={(int)TimesheetTypeType.Value}";
+            if (!TimesheetTypeIds.IsNullOrEmpty())
+                result += $" and {TableNames.TimesheetItems}.{ColumnNames.TimesheetTypeID} in ({string.Join(",", TimesheetTypeIds)})";
+            if (!AssetTypeIds.IsNullOrEmpty())
+                result += $" and {TableNames.TimesheetTypes}.{ColumnNames.AssetTypeID} in ({string.Join(",", AssetTypeIds)})";
+
+            // This condition is always added and refers to Timesheets, so the query needs that
+            // table even when JoiningToTimesheet is false. When PlannedResource is false, only
+            // unplanned items match (null or 0).
+            result += $" and {(PlannedResource ? $"{TableNames.Timesheets}.{ColumnNames.Planned} <> 0" : $"({TableNames.Timesheets}.{ColumnNames.Planned} is null or {TableNames.Timesheets}.{ColumnNames.Planned} = 0)")}";
+
+            if (!ContractIds.IsNullOrEmpty())
+            {
+                var contractInQuery = $"{ColumnNames.ContractID} in ({string.Join(",", ContractIds)})";
+                // The bare table names here need the CapitalWorks, Inspections and Jobs tables in
+                // the query. Joins() never adds them, so only GetTimesheetItemSums supplies them.
+                result += $"and ({TableNames.CapitalWorks}.{contractInQuery} or {TableNames.Inspections}.{contractInQuery} or {TableNames.Jobs}.{contractInQuery})";
+            }
+
+            return result;
+        }
+    }
+}

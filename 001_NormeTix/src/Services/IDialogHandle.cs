@@ -1,0 +1,10 @@
+namespace NormeTix.Services
+{
+  /// <summary>
+  /// Closes a dialog that is being shown.
+  /// </summary>
+  public interface IDialogHandle
+  {
+    void Close();
+  }
+}

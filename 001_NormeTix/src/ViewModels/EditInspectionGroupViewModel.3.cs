@@ -1,0 +1,1018 @@
+using NormeTix.Data.DataServices.FundingAgencies;
+using NormeTix.Data.DataServices.InspectionRouteRoads;
+using NormeTix.Data.DataServices.InspectionRouteRoadTypes;
+using NormeTix.Data.DataServices.Inspections;
+using NormeTix.Data.Repository;
+using NormeTix.Extensions;
+using AssetVision.Helpers;
+using NormeTix.Models;
+using NormeTix.Models.Composite;
+using AssetVision.PlatformSpecificCode.Extension;
+using NormeTix.ViewLogic.Enumerations;
+using NormeTix.ViewModels.Tables.HighwaysServices;
+using MvvmCross;
+using MvvmCross.IoC;
+using MvvmCross.Navigation;
+using MvvmCross.ViewModels;
+using NetTopologySuite.Geometries;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+
+namespace NormeTix.ViewModels
+{
+    public partial class EditInspectionGroupViewModel : MvxViewModel<EditInspectionGroupViewArguments, EditInspectionGroupViewResult>
+    {
+        #region Private methods
+
+        #region Loading
+
+        private async Task PrepareNewFormInspection(EditInspectionGroupViewArguments parameter, DatabaseValue.InspectionTypeCategory category)
+        {
+            // An argument with no contract keeps the group's existing contract. The loop below
+            // still copies the argument's value, null included, onto every inspection.
+            InspectionGroup.ContractID = parameter.ContractID ?? InspectionGroup?.ContractID;
+
+            foreach (var inspectionViewModel in _inspections)
+            {
+                inspectionViewModel.ContractID = parameter.ContractID;
+            }
+            // This must be set before LoadInspectionTypeDetails runs. That method rebuilds
+            // _allowedContractIds only while the type picker is hidden.
+            InspectionTypeVisible = false;
+            // 0 is used when the group has no type. If nothing is selected yet and no type has
+            // that id, the lookup returns early and leaves the asset type and allowed contracts
+            // untouched.
+            await LoadInspectionTypeDetails(InspectionGroup?.InspectionTypeID ?? 0, null, true);
+            if (InspectionGroup.ContractID != null)
+            {
+                await LoadRegion(InspectionGroup.ContractID.Value);
+                await LoadContract(InspectionGroup.ContractID.Value);
+            }
+            else
+            {
+                await PopulateRegion(true);
+            }
+            EditInspectionViewModel form;
+            // A single existing inspection is reused as the form. With none, or with several, a
+            // fresh one is created and appended.
+            if (Inspections.Count == 1)
+                form = Inspections[0];
+            else
+            {
+                form = await CreateNewInspectionViewModel();
+                Inspections.Add(form);
+                UpdateButtons();
+            }
+            SetInspectionViewModelAsForm(form, category);
+            // Contract reference values are applied only after the form flags and category are
+            // set.
+            await form.ApplyContractReferenceValues();
+        }
+
+        private void SetInspectionViewModelAsForm(EditInspectionViewModel inspectionViewModel, DatabaseValue.InspectionTypeCategory category)
+        {
+            inspectionViewModel.InspectionTypeCategory = category;
+            inspectionViewModel.AssignedUserId = App.UserID;
+            inspectionViewModel.ModifiedVisible = false;
+            inspectionViewModel.StartEndTimeVisible = false;
+            // The form stays hidden until the group has a contract.
+            inspectionViewModel.Visible = InspectionGroup.ContractID != null;
+        }
+
+        private async Task PrepareNewAssetInspection(bool autoSelect = true)
+        {
+            await PopulateInspectionType(true, autoSelect);
+            await PopulateRegion(autoSelect);
+        }
+
+        private async Task ReloadJobAssetTypes()
+        {
+            JobAssetTypes.Clear();
+            JobAssetTypes.AddRange(await LoadAssetTypesForJobs());
+
+            foreach (var inspection in Inspections)
+            {
+                inspection.JobAssetTypes.ReplaceWith(JobAssetTypes);
+            }
+        }
+
+        private async Task<List<AssetTypeGroupedByName>> LoadAssetTypesForJobs()
+        {
+            // Adding jobs is switched off while the list reloads, so no job can be added from a
+            // stale list. It is turned back on only if it was on before and at least one group was
+            // found.
+            var tempEnabled = AllowAddJobs;
+            AllowAddJobs = false;
+            var assetTypesForCreatingJobs = await _assetTypeService.AssetTypesForCreatingJobs(SelectedContract?._id, "Inspection", "Device - Add Job");
+
+            // Asset types are grouped by name, and the group's prefix and colours come from its
+            // first member. Example: A "Sign", B "Sign", C "Drain" gives two groups; the Sign
+            // group holds A and B and shows A's prefix and colours.
+            var jobAssetTypesGroupedByName = assetTypesForCreatingJobs.GroupBy(assetType => assetType.Name);
+            var assetTypesForJobs = new List<AssetTypeGroupedByName>() { };
+            foreach (var item in jobAssetTypesGroupedByName)
+            {
+                var assetTypesForGroup = new AssetTypeGroupedByName();
+                var assetTypes = item.ToList();
+                assetTypesForGroup.AssetTypeName = assetTypes[0].Name;
+                assetTypesForGroup.AssetTypePrefix = assetTypes[0].Prefix;
+                assetTypesForGroup.AssetBackgroundColour = assetTypes[0].BackgroundColour;
+                assetTypesForGroup.AssetForegroundColour = assetTypes[0].ForegroundColour;
+                assetTypesForGroup.AssetTypes = assetTypes;
+                assetTypesForJobs.Add(assetTypesForGroup);
+            }
+            AllowAddJobs = assetTypesForJobs.Count > 0 & tempEnabled;
+            return assetTypesForJobs;
+        }
+
+
+        private async Task LoadRegion(int contractID)
+        {
+            var contract = await _contractService.WithID(contractID);
+            // If the contract is missing, SelectedRegion is left as it was.
+            if (contract == null)
+            {
+                return;
+            }
+            var region = await _regionService.WithID(contract.RegionID);
+
+            SelectedRegion = region;
+        }
+
+        private async Task LoadContract(int contractID)
+        {
+            // The contract must be set before the reload, because LoadAssetTypesForJobs filters by
+            // SelectedContract.
+            SelectedContract = await _contractService.WithID(contractID);
+            await ReloadJobAssetTypes();
+        }
+
+        private async Task LoadInspectionTypeDetails(int inspectionTypeID, List<Inspection>? childInspections, bool useAsTitle = false)
+        {
+            // An existing selection is kept even if inspectionTypeID names another type. The
+            // lookup runs only when nothing is selected.
+            if (SelectedInspectionType == null)
+            {
+                var task = await _inspectionTypeService.Repository.WhereAsync(it => it._id == inspectionTypeID);
+                var inspectionType = task.FirstOrDefault();
+                if (inspectionType == null)
+                {
+                    //Offline inspection, control msut be made visible
+                    return;
+                }
+                SelectedInspectionType = inspectionType;
+            }
+
+            if (useAsTitle)
+            {
+                //Use inspection type as form title
+                _title = SelectedInspectionType.Name;
+                await RaisePropertyChanged(() => InspectionHeaderText);
+            }
+
+            // The asset type is loaded once, and only if the inspection type names one. Its id is
+            // added to the allowed list without duplicates, and the list is created on first use.
+            if (AssetType == null && SelectedInspectionType.AssetTypeID != null)
+            {
+                AssetType = await _assetTypeService.Repository.FindAsync(at => at._id == SelectedInspectionType.AssetTypeID);
+
+                await SetCanViewAssetType();
+
+                if (_canViewAssetType)
+                {
+                    var assetTypeId = AssetType._id;
+                    if (_allowedAssetTypeIds == null)
+                        _allowedAssetTypeIds = new List<int> { assetTypeId };
+                    if (!_allowedAssetTypeIds.Contains(assetTypeId))
+                        _allowedAssetTypeIds.Add(assetTypeId);
+                }
+            }
+
+            //Need to filter on contract as well as inspection type as some inspection types are used on multiple contracts
+            //Exclude it if it isn't active or if the contract doesn't have the inspection type allowed
+            if (!InspectionTypeVisible)
+            {
+                var contractInspectionTypeRepo = Mvx.IoCProvider.Resolve<IReadableRepositoryAsync<ContractInspectionType>>();
+                var selectedInspectionTypeId = SelectedInspectionType?._id ?? 0;
+
+                var InspectionTypeContracts = await contractInspectionTypeRepo.WhereAsync(cit => cit.Status == (int)NormalStatuses.Active && cit.InspectionTypeID == selectedInspectionTypeId);
+                // With no active contract link, the list holds a single 0, so it is never empty.
+                if (InspectionTypeContracts.IsNullOrEmpty())
+                    _allowedContractIds = new List<int> { 0 };
+                else
+                    _allowedContractIds = InspectionTypeContracts.ConvertAll(cit => cit.ContractID);
+            }
+
+            if (childInspections != null)
+            {
+                var childInspectionTypes = new List<InspectionType>() { };
+
+                foreach (var childInspection in childInspections)
+                {
+                    //If the loaded inspection type is a child of itself (i.e. Right Ins as parent, Right Ins as child) leave ignore it - as it is a direction inspection
+                    //Otherwise, direction inspection will get added as a child which creates more problems
+                    if (childInspection.InspectionTypeID == SelectedInspectionType._id)
+                        continue;
+
+                    //This filter works because the child inspections listed here have the same asset type (as the parent) and contract (as it was created under)
+                    var filter = new Data.DataServices.InspectionTypes.InspectionTypeFilter()
+                    {
+                        ContractIDs = childInspection.ContractID != null ? new List<int>() { (int)childInspection.ContractID } : null,
+                        AllowNoContracts = true,
+                        AssetTypeIDs = new List<int>() { AssetType._id }
+                    };
+                    var inspectionTypesForContract = await _inspectionTypeService.GetInspectionTypes(filter);
+                    var foundInspectionType = inspectionTypesForContract.FirstOrDefault(it => it._id == childInspection.InspectionTypeID);
+                    // Each child type is listed once, however many child inspections share it.
+                    var isContained = foundInspectionType != null && childInspectionTypes.Any(it => it._id == foundInspectionType._id);
+                    if (foundInspectionType != null && !isContained)
+                        childInspectionTypes.Add(foundInspectionType);
+                }
+                // Two separate lists of new objects are built, so checking an item in one does not
+                // change the other.
+                SelectedChildInspectionTypes = childInspectionTypes.ConvertAll<ICheckableViewModel>(it => new CheckableViewModel()
+                {
+                    Checked = true,
+                    ID = it._id,
+                    Name = it.Name,
+                    Status = it.Status
+                });
+
+                ChildInspectionTypes = childInspectionTypes.ConvertAll<ICheckableViewModel>(it => new CheckableViewModel()
+                {
+                    Checked = true,
+                    ID = it._id,
+                    Name = it.Name,
+                    Status = it.Status
+                });
+            }
+        }
+
+        private async Task<EditInspectionViewModel> LoadInspection(string? inspectionUniqueId, int? inspectionID, bool useInspectionTypeAsTitle)
+        {
+            // The unique id takes precedence. Without it, inspectionID is required.
+            var inspection = inspectionUniqueId != null
+                ? await _inspectionService.Repository.FindAsync(i => i.UniqueID == inspectionUniqueId)
+                : await _inspectionService.Repository.FindAsync(inspectionID!.GetValueOrDefault());
+
+            return await LoadInspection(inspection, useInspectionTypeAsTitle);
+        }
+
+        private async Task<EditInspectionViewModel> LoadInspection(Inspection inspection, bool useInspectionTypeAsTitle)
+        {
+            // Children are fetched first, because the type details need them to build the child
+            // type lists.
+            var childInspections = await _inspectionService.ChildAndOtherDirectionInspections(inspection._id);
+
+            await LoadAssetAndAssetTypeFromInspection(inspection);
+
+            await SetCanViewAssetType();
+
+            await LoadInspectionTypeDetails(inspection.InspectionTypeID, childInspections, useInspectionTypeAsTitle);
+
+            // Existing inspections are cleared before the new one is added, so this view model
+            // then holds exactly one.
+            ClearInspections();
+
+            if (Arguments.InspectionTypeCategory == DatabaseValue.InspectionTypeCategory.ParentedModule)
+            {
+                ContractAndInspectionTypeHidden = true;
+            }
+
+            var newInspection = await CreateInspectionViewModel(inspection, childInspections, Arguments.AssetUniqueID, Arguments.AssetID);
+            // Values already set on this view model override the ones stored on the inspection.
+            newInspection.JobID = JobID ?? inspection.JobID;
+            newInspection.JobUniqueId = JobUniqueId ?? inspection.JobUniqueID;
+            newInspection.CapitalWorkID = CapitalWorkID ?? inspection.CapitalWorkID;
+            await newInspection.SetSurveillanceParentInspection(SurveillanceParentInspectionID ?? inspection.SurveillanceParentInspectionID);
+            newInspection.SurveillanceParentInspectionUniqueID = SurveillanceParentInspectionUniqueID ?? inspection.SurveillanceParentInspectionUniqueID;
+            newInspection.InspectionType = SelectedInspectionType;
+            newInspection.InspectionDisabled = true;
+            newInspection.HideHeader = true;
+
+            if (newInspection.CanEditLocation)
+            {
+                //Load Asset and highlight on map
+                await newInspection.LoadContractAssetOntoMap(inspection.AssetID!.GetValueOrDefault(), true);
+            }
+
+            InspectionName = inspection.Name;
+
+            newInspection.JobAddedToInspection += Inspection_JobAddedToInspection;
+            newInspection.ShowOnMap += Inspection_ShowOnMap;
+            newInspection.Validated += Inspection_Validated;
+            newInspection.QuickInspectionChanged += Inspection_QuickInspectionChanged;
+            // After a status change the buttons are refreshed and the unsaved-change flag is
+            // cleared.
+            newInspection.StatusChanged += (s, arg) =>
+            {
+                StatusChanged?.Invoke(s, arg);
+                UpdateButtons();
+                _changed = false;
+            };
+            newInspection.UpdateMapButtonVisibility += NewInspection_UpdateMapButtonVisibility;
+
+            Inspections.Add(newInspection);
+            UpdateButtons();
+            InspectionsLoaded?.Invoke(this, new EventArgs());
+            return newInspection;
+        }
+
+        /// <summary>
+        /// These properties are derived from the inspections, so they are raised whenever the list
+        /// or a status changes.
+        /// </summary>
+        private void UpdateButtons()
+        {
+            RaisePropertyChanged(() => this.StopButtonText);
+            RaisePropertyChanged(() => this.StopButtonVisible);
+            RaisePropertyChanged(() => this.StartButtonText);
+            RaisePropertyChanged(() => this.StartButtonVisible);
+            RaisePropertyChanged(() => this.CompleteButtonVisible);
+            RaisePropertyChanged(() => this.StatusButtonsVisible);
+            RaisePropertyChanged(() => this.StatusAndMapButtonsVisible);
+        }
+
+        private void Inspection_QuickInspectionChanged(object sender, QuickInspectionCheckedEventArgs e)
+        {
+            QuickInspectionChanged?.Invoke(this, e);
+        }
+
+        /// <summary>
+        /// Only top-level inspections are compared: those with no other-direction, parent or
+        /// quick-inspection parent. It returns true if any of them has a different type. It also
+        /// returns true if a later parent's child types do not include every child type of the
+        /// first parent. The first parent's list is the only baseline, because it is set once.
+        /// Example: first parent children {5,6}, second {5} gives true; second {5,6,7} gives false,
+        /// since extra child types pass.
+        /// </summary>
+        private bool InspectionGroupHasDiverseInspectionTypes(List<Inspection> inspections)
+        {
+            var parentInspections = inspections.Where(i => i.OtherDirectionInspectionID == null && i.ParentInspectionID == null && i.QuickInspectionParentID == null);
+            int? previousInspectionTypeID = null;
+            List<int>? previousChildInspectionTypes = null;
+            foreach (var inspection in parentInspections)
+            {
+                if (previousInspectionTypeID != null && previousInspectionTypeID != inspection.InspectionTypeID)
+                    return true;
+                previousInspectionTypeID = inspection.InspectionTypeID;
+
+                var childInspectionTypes = inspections.Where(i => i.ParentInspectionID == inspection._id)
+                                                          .Select(i => i.InspectionTypeID)
+                                                          .ToList();
+                if (previousChildInspectionTypes == null)
+                    previousChildInspectionTypes = new List<int>(childInspectionTypes);
+                if (!previousChildInspectionTypes.All(childInspectionTypes.Contains))
+                    return true;
+            }
+            return false;
+        }
+        #endregion
+
+        #region Loading Multiple Inspection Group
+
+        private async Task LoadMultipleInspectionGroup(int inspectionGroupId, string? inspectionGroupUniqueId)
+        {
+            // The load is posted to the UI thread as an async lambda, so this method returns
+            // before the group has loaded. Callers learn that loading is done only through
+            // InspectionHeadersLoaded and InspectionGroupLoadFinishedSuccessfully, and those are
+            // not raised if any step bails out.
+            this.RunOnUIThread(async () =>
+            {
+                // Group id 0 is treated as absent, so the lookup goes by unique id.
+                var inspectionsForGroup = await GetExistingInspectionsForGroup(inspectionGroupId == 0 ? null : inspectionGroupId, inspectionGroupUniqueId);
+
+                if (inspectionsForGroup.IsNullOrEmpty() && !inspectionsForGroup!.Any(i => (i.InspectionTypeID == 451 || i.InspectionTypeID == 102) && i.QuickInspectionParentID == null))
+                {
+                    //These are just the 'new' quick inspections - they should be behind the drop down - and will appear later
+                    inspectionsForGroup = inspectionsForGroup!.Where(i => i.InspectionTypeID != 103 && i.InspectionTypeID != 104).ToList();
+                }
+
+                if (inspectionsForGroup.IsNullOrEmpty())
+                    return;
+
+                // Assets and the shared asset type are loaded only when every parent uses the same
+                // types. Otherwise the sorts get an empty dictionary.
+                var differingInspectionTypes = InspectionGroupHasDiverseInspectionTypes(inspectionsForGroup);
+
+                Dictionary<Inspection, Asset> assets = new Dictionary<Inspection, Asset>();
+
+                if (!differingInspectionTypes)
+                {
+                    assets = await LoadAssetsAndSetAssetTypeForGroup(inspectionsForGroup);
+                }
+
+                InspectionRouteRoad? firstRoute = null;
+                // A failure in either sort is logged and the load stops before any header is
+                // built.
+                try
+                {
+                    inspectionsForGroup = await SortChildInspectionsInTemporaryList(inspectionsForGroup, assets);
+
+                    firstRoute = await SetFirstInspectionRouteRoad(inspectionsForGroup);
+
+                } catch
+                {
+                    LogError("SortChildInspectionsInTemporaryList");
+                    await Task.CompletedTask;
+                    return;
+                }
+
+                try
+                {
+                    inspectionsForGroup = await SortInspectionGroup(inspectionsForGroup, assets);
+                }
+                catch
+                {
+                    LogError("SortInspectionGroupFunction");
+                    await Task.CompletedTask;
+                    return;
+                }
+
+                // The group is re-read from the repository. If it is missing, the load stops
+                // without raising the loaded events.
+                _selectedInspectionGroup = await _inspectionGroupService.Repository.FindAsync(InspectionGroup._id);
+
+                if (_selectedInspectionGroup == null)
+                {
+                    await Task.CompletedTask;
+                    return;
+                }
+
+                bool createSurveillanceAllowed = false;
+                bool viewSurveillanceAllowed = false;
+
+                try
+                {
+                    var surveillanceInspectionDetails = await GetSurveillanceInspectionDetails();
+
+                    createSurveillanceAllowed = surveillanceInspectionDetails.CreateAllowed;
+                    viewSurveillanceAllowed = surveillanceInspectionDetails.ViewAllowed;
+
+                    List<InspectionRouteRoadInspectionType> allInspectionRouteRoadInspectionTypesForRoute;
+
+                    EditInspectionHeaderViewModel header0;
+
+                    // This branch builds a placeholder header around an unsaved inspection with
+                    // _id 0, typed as id 99. It is marked new for the route.
+                    if (inspectionsForGroup.Count == 0)
+                    {
+                        if (!inspectionsForGroup.Any(i => (i.InspectionTypeID == 451 || i.InspectionTypeID == 102) && i.QuickInspectionParentID == null))
+                        {
+                            //Adding Quick Inspection - show this order also
+                            allInspectionRouteRoadInspectionTypesForRoute = await _inspectionTypeService.GetInspectionRouteRoadInspectionTypes(0);
+                            allInspectionRouteRoadInspectionTypesForRoute = allInspectionRouteRoadInspectionTypesForRoute.Where(m => m.InspectionTypeID == 102 || m.InspectionTypeID == 451).ToList();
+                        }
+                        else
+                        {
+                            await Task.CompletedTask;
+                            return;
+                        }
+
+                        var inspectionType = new InspectionType()
+                        {
+                            Name = "Surveillance Inspection",
+                            _id = 99
+                        };
+
+                        var surveillanceInspection = new Inspection()
+                        {
+                            _id = 0,
+                            IsNewForRoute = true
+                        };
+
+                        surveillanceInspectionDetails = await GetSurveillanceInspectionDetails();
+
+                        header0 = new EditInspectionHeaderViewModel(((await _inspectionTypeService.GetNamesNamesForParentInspection(inspectionsForGroup.FirstOrDefault()))),
+                                                                       surveillanceInspection,
+                                                                       null,
+                                                                       AssetUniqueID,
+                                                                       AssetID,
+                                                                       inspectionType,
+                                                                       new List<InspectionType>(),
+                                                                       allInspectionRouteRoadInspectionTypesForRoute,
+                                                                       surveillanceInspectionDetails.InspectionTypes,
+                                                                       false,
+                                                                       createSurveillanceAllowed,
+                                                                       viewSurveillanceAllowed,
+                                                                       _setAssignedUserIdFromSelectedUser ? SelectedUser.UserId : App.UserID)
+                        {
+                            FundingAgencySelectionVisible = InspectionGroup.ContractID != null && App.v2 ? !(await _contractService.WithID((int)InspectionGroup.ContractID))?.IndependentFundingSelection ?? false : false,
+                            IsNewForRoute = true
+                        };
+                        header0.Validated += Inspection_Validated;
+                        header0.QuickInspectionChanged += Inspection_QuickInspectionChanged;
+                        header0.CompleteAllButtonPressed += (object sender, EventArgs e) => CompleteAllButtonPressed?.Invoke(sender, e);
+                    }
+                    else
+                    {
+                        var firstInspection = inspectionsForGroup.FirstOrDefault();
+                        var inspectionName = "";
+
+                        inspectionName = firstInspection.InspectionTypeID == 99 ? $"Surveillance ({firstInspection.Flag1})"
+                                                                                : $"{(firstRoute == null ? firstInspection.Name : $"{firstRoute.RouteName} ({firstInspection.Name})")}";
+
+                        allInspectionRouteRoadInspectionTypesForRoute = await _inspectionTypeService.GetInspectionRouteRoadInspectionTypes(firstRoute == null ? 0 : (int)firstRoute.RouteEReference);
+
+                        // Each route type whose type and chainages match inspections in the group
+                        // takes its ToChainageM from the last matching inspection.
+                        foreach (var inspection in allInspectionRouteRoadInspectionTypesForRoute)
+                        {
+                            var inspectionWithSameInspectionTypeAndChainages = inspectionsForGroup.Where(i => i.InspectionTypeID == inspection.InspectionTypeID &&
+                                                                                                             i.FromChainageM == inspection.FromChainageM &&
+                                                                                                             i.ToChainageM == inspection.ToChainageM).ToList();
+
+                            if (inspectionWithSameInspectionTypeAndChainages.Count > 0)
+                            {
+                                inspection.ToChainageM = inspectionWithSameInspectionTypeAndChainages[inspectionWithSameInspectionTypeAndChainages.Count - 1].ToChainageM;
+                            }
+                        }
+
+                        // A group with exactly this name takes its type from the first inspection
+                        // instead of from the group.
+                        var inspectionTypeForFirstInspection = _selectedInspectionGroup.Name == "Asset Management Inspection without Gallery" ? inspectionsForGroup[0].InspectionType : _selectedInspectionGroup.InspectionType;
+
+                        header0 = new EditInspectionHeaderViewModel(inspectionName,
+                                                                    inspectionsForGroup.FirstOrDefault(),
+                                                                    firstRoute,
+                                                                    AssetUniqueID,
+                                                                    AssetID,
+                                                                    inspectionTypeForFirstInspection,
+                                                                    inspectionsForGroup.Where(i => i._id != inspectionsForGroup[0]._id).ToList(),
+                                                                    allInspectionRouteRoadInspectionTypesForRoute,
+                                                                    surveillanceInspectionDetails.InspectionTypes,
+                                                                    false,
+                                                                    createSurveillanceAllowed,
+                                                                    viewSurveillanceAllowed,
+                                                                    _setAssignedUserIdFromSelectedUser ? SelectedUser.UserId : App.UserID)
+                        {
+                            FundingAgencySelectionVisible = InspectionGroup.ContractID != null && App.v2 && _permissionsService.IsAllowed("Device - Edit", "InspectionGroup") ? !(await _contractService.WithID((int)InspectionGroup.ContractID))?.IndependentFundingSelection ?? false : false
+                        };
+                    }
+
+                    // With inspections loaded, a type change goes to the first one; otherwise the
+                    // parent's file and permission counts are reset to 0.
+                    header0.InspectionTypeChanged += (sender, changedEvent) =>
+                    {
+                        EditInspectionGroupViewModel self = (EditInspectionGroupViewModel)((EditInspectionHeaderViewModel)sender).parent;
+                        if (Inspections.Count > 0)
+                        {
+                            Inspections[0].InspectionTypeID = changedEvent.InspectionId;
+                        }
+                        else
+                        {
+                            self.InspectionRelatedFilesCount = 0;
+                            self.InspectionRelatedPermissionsCount = 0;
+                        }
+                    };
+
+                    header0.Changed += EditInspectionHeaderViewModel_Changed;
+                    header0.StatusChanged += EditInspectionHeaderViewModel_StatusChanged;
+                    header0.NonPrimaryInspectionsChanged += EditInspectionHeaderViewModel_NonPrimaryInspectionsChanged;
+
+                    // The group's type is forced onto the header only for a saved inspection. A
+                    // new header also selects it and hides child creation.
+                    if (header0._inspection._id != 0 && _selectedInspectionGroup.InspectionType != null)
+                    {
+                        header0._inspection.InspectionType = _selectedInspectionGroup.InspectionType;
+                        if (header0.NewInspection)
+                        {
+                            header0.SelectedInspectionType = _selectedInspectionGroup.InspectionType;
+                            header0.CreateChildVisible = false;
+                        }
+                    }
+
+                    _inspectionHeaders.Add(header0);
+
+                    if (header0._inspection._id != 0 && _selectedInspectionGroup.InspectionType != null)
+                    {
+                        header0.AvailableInspectionTypes.ReplaceWith(InspectionTypes);
+                    }
+
+                    if (inspectionsForGroup.Count == 0)
+                    {
+                        if (!inspectionsForGroup.Any(i => (i.InspectionTypeID == 451 || i.InspectionTypeID == 102) && i.QuickInspectionParentID == null))
+                        {
+                            allInspectionRouteRoadInspectionTypesForRoute = await _inspectionTypeService.GetInspectionRouteRoadInspectionTypes(0);
+                            allInspectionRouteRoadInspectionTypesForRoute = allInspectionRouteRoadInspectionTypesForRoute.Where(m => m.RouteName != "Quick Inspections").ToList();
+                        }
+                    }
+
+                    // This loop adds a header for every inspection, including the first one, which
+                    // header0 already covers.
+                    foreach (var inspection in inspectionsForGroup)
+                    {
+                        var inspectionName = "";
+                        if (inspection.InspectionType == null)
+                        {
+                            // An untyped inspection takes the first inspection's name, then falls
+                            // back to its type's name, which may be null.
+                            inspectionName = inspectionsForGroup.Count > 0 ? inspectionsForGroup[0].Name : "";
+                            if (string.IsNullOrWhiteSpace(inspectionName))
+                            {
+                                var inspectionType = await _inspectionTypeService.GetInspectionTypeWIthID(inspection.InspectionTypeID);
+                                inspectionName = inspectionType?.Name;
+                            }
+                        }
+                        else
+                        {
+                            inspectionName = inspection.InspectionType.Name;
+                        }
+
+                        // A parent counts only if it is in this group; a ParentInspectionID
+                        // pointing outside the group gives null. When the parent itself has a
+                        // parent in the group, the header attaches to that grandparent's header.
+                        // So the header tree holds at most two levels.
+                        var parentInspection = inspectionsForGroup.ConvertAll(i => i._id).Contains(inspection.ParentInspectionID == null ? 0 : (int)inspection.ParentInspectionID) ?
+                                               inspectionsForGroup.FirstOrDefault(i => i._id == inspection.ParentInspectionID) :
+                                               null;
+
+                        EditInspectionHeaderViewModel? parentHeader = null;
+                        if (parentInspection != null)
+                        {
+                            if (parentInspection.ParentInspectionID != null)
+                            {
+                                var intermediateParentInspection = inspectionsForGroup.ConvertAll(i => i._id).Contains(parentInspection.ParentInspectionID == null ? 0 : (int)parentInspection.ParentInspectionID) ?
+                                                                   inspectionsForGroup.FirstOrDefault(i => i._id == parentInspection.ParentInspectionID) :
+                                                                   null;
+
+                                if (intermediateParentInspection != null)
+                                {
+                                    // Headers are found only if already added to
+                                    // _inspectionHeaders. Parents must therefore come before their
+                                    // children in the sorted list, or the child falls back to a
+                                    // later lookup or to no parent header.
+                                    parentHeader = _inspectionHeaders.FirstOrDefault(h => h._inspection._id == intermediateParentInspection._id);
+                                }
+                            }
+
+                            if (parentHeader == null)
+                            {
+                                parentHeader = _inspectionHeaders.FirstOrDefault(h => h._inspection._id == parentInspection._id);
+                            }
+                        }
+
+                        var header = new EditInspectionHeaderViewModel(inspectionName,
+                                                                       inspection,
+                                                                       firstRoute,
+                                                                       AssetUniqueID,
+                                                                       AssetID,
+                                                                       parentInspection == null ? _selectedInspectionGroup.InspectionType : inspection.InspectionType,
+                                                                       inspectionsForGroup.Where(i => i._id != inspectionsForGroup[0]._id).ToList(),
+                                                                       allInspectionRouteRoadInspectionTypesForRoute,
+                                                                       surveillanceInspectionDetails.InspectionTypes,
+                                                                       parentInspection != null,
+                                                                       createSurveillanceAllowed,
+                                                                       viewSurveillanceAllowed,
+                                                                       _setAssignedUserIdFromSelectedUser ? SelectedUser.UserId : App.UserID)
+                        {
+                            ParentHeader = parentHeader
+                        };
+                        // Top-level headers never offer child creation.
+                        if (parentInspection == null)
+                        {
+                            header.CreateChildVisible = false;
+                        }
+                        if (parentHeader != null)
+                        {
+                            parentHeader.addChild(header);
+                        }
+                        header.Changed += EditInspectionHeaderViewModel_Changed;
+                        header.StatusChanged += EditInspectionHeaderViewModel_StatusChanged;
+                        header.NonPrimaryInspectionsChanged += EditInspectionHeaderViewModel_NonPrimaryInspectionsChanged;
+
+                        // Only the loop headers receive the assigned-user permission; header0 does
+                        // not.
+                        header.SetCanChangeAssignedUser(_canChangeAssignedUser);
+
+                        _inspectionHeaders.Add(header);
+                    }
+
+                    NewInspection = false;
+                    await UpdateSelectedUser();
+
+                    InspectionHeadersLoaded?.Invoke(this, new EventArgs());
+                    InspectionGroupLoadFinishedSuccessfully?.Invoke(this, new EventArgs());
+                    // The route counts as complete when every child header of the first header
+                    // shows Complete, and no non-primary inspection in the route has a status
+                    // other than Completed. With no first header, the second part is null, not 0,
+                    // so the route is not complete.
+                    RouteIsComplete = _inspectionHeaders.FirstOrDefault()?.ChildHeaders?.ToList()?.Where(h => h.InspectionStatusForView != ViewLogic.Enumerations.InspectionStatus.Complete)?.FirstOrDefault() == null &&
+                                                        _inspectionHeaders.FirstOrDefault()?.NonPrimaryInspectionsInRoute.Where(i => i.Status == (int)NormalStatuses.InProgress || i.Status != (int)NormalStatuses.Completed).ToList().Count == 0;
+                    ShowCompleteAllChanged?.Invoke(this, new EventArgs());
+                }
+                catch (Exception)
+                {
+                    LogError("LoadMultipleInspectionGroup");
+                    await Task.CompletedTask;
+                }
+
+                // This runs even when the try block failed. Surveillance is shown whenever
+                // creating it is allowed.
+                HasSurveillanceInspections = (inspectionsForGroup.Count != 0 && InspectionRouteRoadsListContainsSurveillanceChildInspections(inspectionsForGroup)) || createSurveillanceAllowed;
+            });
+        }
+
+        private async Task<Dictionary<Inspection, Asset>> LoadAssetsAndSetAssetTypeForGroup(List<Inspection> inspections)
+        {
+            Dictionary<Inspection, Asset> assets = new Dictionary<Inspection, Asset>();
+            foreach (var inspection in inspections)
+            {
+                var asset = await _assetService.Repository.FindAsync(inspection.AssetID);
+                if (asset != null)
+                {
+                    try
+                    {
+                        // The dictionary is keyed by Inspection reference, so a repeated entry
+                        // throws here; the throw is logged and skipped.
+                        assets.Add(inspection, asset);
+                    } catch 
+                    {
+                        LogError($"Problem Adding Inspection To List({inspection._id})");
+                    }
+                }
+            }
+            // The asset type comes from the first inspection that has an asset, and only if none
+            // is set yet.
+            if (_assetType == null)
+            {
+                var firstNotNullInspection = inspections.FirstOrDefault(i => i.AssetID != null);
+                if (firstNotNullInspection != null)
+                {
+                    if (!assets.Keys.Contains(firstNotNullInspection))
+                    {
+                        var asset = await _assetService.Repository.FindAsync(firstNotNullInspection.AssetID);
+                        if (asset != null)
+                        {
+                            assets.Add(firstNotNullInspection, asset);
+                        }
+                    }
+                    if (assets.Keys.Contains(firstNotNullInspection))
+                    {
+                        if (assets[firstNotNullInspection] != null)
+                        {
+                            AssetType = await _assetTypeService.Repository.FindAsync(assets[firstNotNullInspection].AssetTypeID);
+                            await SetCanViewAssetType();
+                        }
+                    }
+                }
+            }
+            return assets;
+
+        }
+
+        private async Task<EditInspectionGroupViewModel.SurveillanceInspectionTypes> GetSurveillanceInspectionDetails()
+        {
+            var contractID = SelectedContract?._id;
+
+            // With no contract, 0 is passed as the contract id.
+            var surveillanceInspectionTypes = await _inspectionTypeService.GetSurveillanceInspectionTypesWithContract(new List<int> { contractID!.GetValueOrDefault() });
+
+            bool createSurveillanceAllowed = false;
+            bool viewSurveillanceAllowed = false;
+
+            if (!surveillanceInspectionTypes.IsNullOrEmpty())
+            {
+                var surveillanceGroupedByInspectionTypeID = surveillanceInspectionTypes.GroupBy(it => it._id);
+                foreach (var surveillanceGroupIDAndInspectionTypes in surveillanceGroupedByInspectionTypeID)
+                {
+                    var firstInspectionType = surveillanceGroupIDAndInspectionTypes.FirstOrDefault();
+
+                    // Permissions are OR-ed across types, and the loop stops once both create and
+                    // view are granted.
+                    createSurveillanceAllowed = createSurveillanceAllowed | await _permissionsService.IsCompanyAndUserAllowed(
+                                                                                          firstInspectionType?.CompanyID ?? App.CompanyID,
+                                                                                          contractID, null,
+                                                                                          "Device - Create", true,
+                                                                                          false, 
+                                                                                          "InspectionType",
+                                                                                          firstInspectionType._id
+                                                                                        );
+                    viewSurveillanceAllowed = viewSurveillanceAllowed | await _permissionsService.IsCompanyAndUserAllowed(
+                                                                                          firstInspectionType?.CompanyID ?? App.CompanyID,
+                                                                                          contractID, null,
+                                                                                          "Device - View", true, 
+                                                                                          false, 
+                                                                                          "InspectionType",
+                                                                                          firstInspectionType._id
+                                                                                        );
+                    if (createSurveillanceAllowed && viewSurveillanceAllowed)
+                        break;
+                }
+            }
+            return new EditInspectionGroupViewModel.SurveillanceInspectionTypes()
+            {
+                InspectionTypes = surveillanceInspectionTypes,
+                CreateAllowed = createSurveillanceAllowed,
+                ViewAllowed = viewSurveillanceAllowed
+            };
+        }
+
+        private async Task LoadAssetAndAssetTypeFromInspection(Inspection inspection)
+        {
+            if (_assetType == null)
+            {
+                var asset = await _assetService.Repository.FindAsync(inspection.AssetID);
+                if (asset != null)
+                {
+                    var assetType = await _assetTypeService.Repository.FindAsync(asset.AssetTypeID);
+                    AssetType = assetType;
+                    await SetCanViewAssetType();
+                }
+            }
+        }
+
+        private async Task<EditInspectionHeaderViewModel> CreateInspectionHeaderViewModel(
+            Inspection inspection,
+            InspectionRouteRoad routeRoad,
+            int? assetTypeId,
+            string? assetUniqueID,
+            int? assetID,
+            InspectionType primaryInspectionType,
+            List<InspectionType> childInspectionTypes,
+            List<InspectionRouteRoadInspectionType> allInspectionRouteRoadInspectionTypesForRoute,
+            List<InspectionTypeAndContract> surveillanceInspectionTypes,
+            bool setIndependentInspectionTypes,
+            bool createSurveillanceAllowed,
+            bool viewSurveillanceAllowed,
+            int? setAssignedUserId)
+        {
+            EditInspectionHeaderViewModel editInspectionHeaderViewModel;
+            // A header is named after its grandparent when there is one, otherwise its parent,
+            // otherwise the primary type for a parent that is not found. Only top-level
+            // inspections receive the route road.
+            if (inspection.ParentInspectionID != null)
+            {
+                var parentInspection = await _inspectionService.Repository.FindAsync(inspection.ParentInspectionID);
+                if (parentInspection != null && parentInspection.ParentInspectionID != null)
+                {
+                    var intermediateParentInspection = await _inspectionService.Repository.FindAsync(parentInspection.ParentInspectionID);
+                    if (intermediateParentInspection != null)
+                    {
+                        editInspectionHeaderViewModel = new EditInspectionHeaderViewModel((await _inspectionTypeService.GetNamesNamesForParentInspection(intermediateParentInspection)),
+                                                                                          inspection,
+                                                                                          null, assetUniqueID, assetID, primaryInspectionType, childInspectionTypes,
+                                                                                          allInspectionRouteRoadInspectionTypesForRoute,
+                                                                                          surveillanceInspectionTypes,
+                                                                                          setIndependentInspectionTypes,
+                                                                                          createSurveillanceAllowed,
+                                                                                          viewSurveillanceAllowed,
+                                                                                          _setAssignedUserIdFromSelectedUser ? SelectedUser.UserId : App.UserID)
+                        {
+                            ParentHeader = _inspectionHeaders.FirstOrDefault(h => h._inspection._id == intermediateParentInspection._id)
+                        };
+                    }
+                    else
+                    {
+                        editInspectionHeaderViewModel = new EditInspectionHeaderViewModel((await _inspectionTypeService.GetNamesNamesForParentInspection(parentInspection)),
+                                                                                          inspection,
+                                                                                          null, assetUniqueID, assetID, primaryInspectionType, childInspectionTypes,
+                                                                                          allInspectionRouteRoadInspectionTypesForRoute,
+                                                                                          surveillanceInspectionTypes,
+                                                                                          setIndependentInspectionTypes,
+                                                                                          createSurveillanceAllowed,
+                                                                                          viewSurveillanceAllowed,
+                                                                                          _setAssignedUserIdFromSelectedUser ? SelectedUser.UserId : App.UserID)
+                        {
+                            ParentHeader = _inspectionHeaders.FirstOrDefault(h => h._inspection._id == parentInspection._id)
+                        };
+                    }
+                }
+                else
+                {
+                    if (parentInspection != null)
+                    {
+                        editInspectionHeaderViewModel = new EditInspectionHeaderViewModel((await _inspectionTypeService.GetNamesNamesForParentInspection(parentInspection)),
+                                                                                          inspection,
+                                                                                          null, assetUniqueID, assetID, primaryInspectionType, childInspectionTypes,
+                                                                                          allInspectionRouteRoadInspectionTypesForRoute,
+                                                                                          surveillanceInspectionTypes,
+                                                                                          setIndependentInspectionTypes,
+                                                                                          createSurveillanceAllowed,
+                                                                                          viewSurveillanceAllowed,
+                                                                                          _setAssignedUserIdFromSelectedUser ? SelectedUser.UserId : App.UserID)
+                        {
+                            ParentHeader = _inspectionHeaders.FirstOrDefault(h => h._inspection._id == parentInspection._id)
+                        };
+                    }
+                    else
+                    {
+                        editInspectionHeaderViewModel = new EditInspectionHeaderViewModel(primaryInspectionType.Name,
+                                                                                          inspection,
+                                                                                          null, assetUniqueID, assetID, primaryInspectionType, childInspectionTypes,
+                                                                                          allInspectionRouteRoadInspectionTypesForRoute,
+                                                                                          surveillanceInspectionTypes,
+                                                                                          setIndependentInspectionTypes,
+                                                                                          createSurveillanceAllowed,
+                                                                                          viewSurveillanceAllowed,
+                                                                                          _setAssignedUserIdFromSelectedUser ? SelectedUser.UserId : App.UserID);
+                    }
+                }
+            }
+            else
+            {
+                editInspectionHeaderViewModel = new EditInspectionHeaderViewModel((await _inspectionTypeService.GetNamesNamesForParentInspection(inspection)),
+                                                                                  inspection,
+                                                                                  routeRoad, assetUniqueID, assetID, primaryInspectionType, childInspectionTypes,
+                                                                                  allInspectionRouteRoadInspectionTypesForRoute,
+                                                                                  surveillanceInspectionTypes,
+                                                                                  setIndependentInspectionTypes,
+                                                                                  createSurveillanceAllowed,
+                                                                                  viewSurveillanceAllowed,
+                                                                                  _setAssignedUserIdFromSelectedUser ? SelectedUser.UserId : App.UserID);
+
+            }
+            return editInspectionHeaderViewModel;
+        }
+
+        #endregion
+
+
+        private void EditInspectionHeaderViewModel_StatusChanged(object sender, StatusChangedEventArgs e)
+        {
+            if (sender is EditInspectionHeaderViewModel) // Sent from correct header viewmodel
+            {
+                StatusChanged?.Invoke(this, e);
+            }
+        }
+
+        /// <summary>
+        /// Being async void, exceptions here do not reach the raiser. Other headers reload their
+        /// status, and an event is raised only for headers whose status moved, or for the sender
+        /// when its status changed.
+        /// </summary>
+        private async void EditInspectionHeaderViewModel_Changed(object sender, EditInspectionHeaderViewModel.InspectionChangedEventArgs e)
+        {
+            foreach (var header in InspectionHeaders)
+            {
+                var updateButtons = false;
+                header.UpdateContextMenuVisible();
+                if (e.Header != header)
+                {
+                    var originalStatus = header.InspectionStatusForView;
+                    await header.LoadCurrentInspectionStatus();
+                    updateButtons = originalStatus != header.InspectionStatusForView;
+                }
+
+                NewInspection = false;
+                header.SetNewInspection(false);
+
+                if (updateButtons == false && (header != e.Header || e.PreviousStatus == e.CurrentStatus))
+                    continue;
+                InspectionHeaderChanged?.Invoke(this, new InspectionHeaderChangedEventArgs(header) { InspectionStatus = header.InspectionStatus });
+            }
+
+            ShowCompleteAllChanged?.Invoke(this, new EventArgs());
+
+            // The timesheet prompt appears only when this change completed an inspection and the
+            // whole route is already complete. Completing an inspection on a route that is still
+            // partly open does not prompt. All headers' inspections are passed on, not just the
+            // one that changed.
+            if (e.CurrentStatus == DatabaseValue.InspectionStatus.Completed && RouteIsComplete)
+            {
+                if (await PromptToCreateTimesheetsForAllInspections())
+                {
+                    // Timesheets cover every header's inspection.
+                    await NavigateToCompleteAllTimesheet(InspectionHeaders.ToList().ConvertAll(header => header.InspectionWithRouteRoad.Inspection), null, TimesheetTypes);
+                }
+            }
+
+            if (e.JobsUpdated)
+            {
+                JobAddedToInspection?.Invoke(this, new InspectionMapViewModel.JobAddedToInspectionEventArgs()
+                {
+                    InspectionId = e.Header.InspectionWithRouteRoad.Inspection._id,
+                    InspectionUniqueId = e.Header.InspectionWithRouteRoad.Inspection.UniqueID
+                });
+            }
+            if (e.JumpToMap)
+            {
+                JumpToInspectionOnMap(e.Header.InspectionWithRouteRoad.Inspection);
+            }
+        }
+
+        private async void EditInspectionHeaderViewModel_NonPrimaryInspectionsChanged(object sender, EventArgs e)
+        {
+            if (InspectionGroup == null)
+                return;
+            // Non-primary inspections are re-read from storage, and every header's list is
+            // replaced in full rather than merged.
+            var existingInspections = await GetExistingInspectionsForGroup(InspectionGroup._id, InspectionGroup.UniqueID);
+
+            var nonPrimaryInspectionsInGroup = existingInspections.Where(i => i.OtherDirectionInspectionID != null ||
+                                                                              i.ParentInspectionID != null ||
+                                                                              i.QuickInspectionParentID != null);
+
+            // Iterating a copy keeps the loop clear of changes to InspectionHeaders.
+            InspectionHeaders.ToList().ForEach((header) => {
+                header.NonPrimaryInspectionsInRoute.Clear();
+                header.NonPrimaryInspectionsInRoute.AddRange(nonPrimaryInspectionsInGroup);
+            });
+        }
+
+        #endregion
+
+    }
+}

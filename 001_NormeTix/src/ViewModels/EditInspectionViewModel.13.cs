@@ -1,0 +1,382 @@
+using MvvmCross.Base;
+using MvvmCross.Commands;
+using MvvmCross.ViewModels;
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using NormeTix.Cache;
+using NormeTix.Data.DataServices.AssetLocations;
+using NormeTix.Data.DataServices.Assets;
+using NormeTix.Data.DataServices.Assets.ContractAssets;
+using NormeTix.Data.DataServices.Categories;
+using NormeTix.Data.DataServices.Inspections;
+using NormeTix.Data.DataServices.Inspections.Photos;
+using NormeTix.Data.DataServices.Inspections.SavedSearches;
+using NormeTix.Data.DataServices.Jobs;
+using NormeTix.Data.DataServices.Locations;
+using NormeTix.Data.DataServices.Roads;
+using NormeTix.Data.DataServices.SurveillanceCriteria;
+using NormeTix.Data.DataServices.SurveillanceCriteria.ContractAssets;
+using NormeTix.Data.DataServices.SurveillanceCriteria.Roads;
+using NormeTix.Data.DataServices.Tasks;
+using NormeTix.Enums;
+using NormeTix.LocalModels;
+using NormeTix.Models;
+using NormeTix.Models.Api.Jobs;
+using NormeTix.Models.Api.Tasks;
+using NormeTix.Models.Composite;
+using NormeTix.Models.Formula;
+using NormeTix.Models.Map;
+using NormeTix.Models.Servers;
+using NormeTix.Qa.Validation;
+using NormeTix.Services;
+using NormeTix.Services.Authentication;
+using NormeTix.Services.Crashes;
+using NormeTix.Services.DateTimeService;
+using NormeTix.Services.InternalFiles;
+using NormeTix.Services.JobService;
+using NormeTix.Services.Logging;
+using NormeTix.Services.Maps;
+using NormeTix.Services.Menus;
+using NormeTix.Services.Menus.Presentations;
+using NormeTix.Services.Pins;
+using NormeTix.Services.Reachability;
+using NormeTix.Services.Resources;
+using NormeTix.Services.Sync;
+using NormeTix.Services.Tasks;
+using NormeTix.Services.UserDialogs;
+using NormeTix.Validation.Messages;
+using MvvmCross;
+using NetTopologySuite.IO;
+using SkiaSharp;
+using SQLite;
+using Xamarin.Essentials;
+using Geometry = NetTopologySuite.Geometries.Geometry;
+using ColourTransition = NormeTix.LocalModels.AssetViewColourTransition;
+using NormeTix.Services.Commands;
+
+namespace NormeTix.ViewModels
+{
+    public partial class EditInspectionViewModel : MvxViewModel<EditInspectionViewModelArguments>, 
+        IInspectionTasksHandler, 
+        ITasksHandler,
+        IEditQuickInspectionViewModelParent
+    {
+        private async Task AssetSelected(AssetWithContractRoad asset)
+        {
+            _crashReportingService.RecordAction("EditInspectionViewModel - AssetSelected", "EditInspectionViewModel");
+            
+            // Reference comparison: reselecting the same asset object neither marks the form
+            // changed nor reapplies contract reference values, but an equal asset loaded as a new
+            // instance does both.
+            var repopulateTaskGroups = SelectedAsset != asset;
+
+            // Changed only ever turns on here; selecting the same asset again leaves an earlier
+            // change flag as it was.
+            Changed = Changed || repopulateTaskGroups;
+            
+            var previousAsset = SelectedAsset;
+            SelectedAsset = asset;
+            
+            // Only on the first selection for a linear asset type are the end location and
+            // entire-road defaults set, so a later reselection keeps what the user chose.
+            if (previousAsset == null && AssetType.SpatialType == (int)DatabaseValue.AssetTypeSpatialType.LinearAsset)
+            {
+                ShowEndLocation = InspectionTypeCategory == DatabaseValue.InspectionTypeCategory.Asset;
+                EntireRoad = InspectionTypeCategory == DatabaseValue.InspectionTypeCategory.Asset;
+
+            }
+
+            // When a linear asset has chainage in just one direction, force travel to that
+            // direction; with both or neither present the current Direction is kept.
+            if ((SelectedAsset?.ChainageFromForward == null || SelectedAsset?.ChainageFromReverse == null) 
+                && AssetType?.SpatialType == (int)DatabaseValue.AssetTypeSpatialType.LinearAsset)
+            {
+                if (SelectedAsset?.ChainageFromForward != null)
+                {
+                    Direction = DatabaseValue.Carriageway.Forward;
+                }
+                else if (SelectedAsset?.ChainageFromReverse != null)
+                {
+                    Direction = DatabaseValue.Carriageway.Reverse;
+                }
+            }
+
+            // A failure copying task values is logged and shown but does not stop the selection,
+            // so the inspection still gets the asset's IDs and map data below.
+            try
+            {
+                await PopulateTaskValuesFromAsset();
+            }
+            catch (Exception exception)
+            {
+                await _logService.AddServerAndLocalLog(LogLevel.Critical, nameof(TaskViewModel),
+                    $"Failed copying task values from {SelectedAsset} into inspection", exception,
+                    _fullSyncService.LastUsedHost);
+                await _userDialogService.AlertAsync($"Some values could not be copied from {SelectedAsset}",
+                    "Error copying asset values");
+            }
+            
+            // These are copied even when SelectedAsset is null, which clears the asset and road
+            // links from the inspection.
+            Inspection.AssetID = SelectedAsset?.AssetID;
+            Inspection.AssetUniqueID = SelectedAsset?.AssetUniqueID;
+            Inspection.ContractRoadID = SelectedAsset?.ContractRoadID;
+            Inspection.ContractRoadUniqueID = SelectedAsset?.ContractRoadUniqueID;
+            Inspection.RoadID = SelectedAsset?.RoadID;
+            Inspection.RoadUniqueID = SelectedAsset?.RoadUniqueID;
+
+            if (SelectedAsset != null)
+            {
+                if (AssetType?.SpatialType == (int)DatabaseValue.AssetTypeSpatialType.LinearAsset)
+                {
+                    // Child inspections of a linear asset share the parent's asset and road, so
+                    // they are kept in step with it.
+                    foreach (var childInspection in ChildInspections)
+                    {
+                        childInspection.AssetID = Inspection.AssetID;
+                        childInspection.AssetUniqueID = Inspection.AssetUniqueID;
+                        childInspection.ContractRoadID = Inspection.ContractRoadID;
+                        childInspection.ContractRoadUniqueID = Inspection.ContractRoadUniqueID;
+                        childInspection.RoadID = Inspection.RoadID;
+                        childInspection.RoadUniqueID = Inspection.RoadUniqueID;
+                    }
+                        
+                    // Chainage ranges are loaded before the start and end points are populated
+                    // from them, and the carriageways after.
+                    await PopulateChainageRanges();
+
+                    await PopulateStartPoint(true);
+                            
+                    await PopulateEndPoint(true);
+
+                    await PopulateRoadCarriageways(Inspection.RoadID);
+
+                    await LoadContractAssetOntoMap(asset.AssetID, true);
+
+                    // Suppress the chainage-to-location update while chainage and points are set
+                    // in code below; it must be cleared again before the final geometry load, or
+                    // later user edits to chainage would no longer move the location.
+                    _cancelUpdateLocationFromChainage = true;
+                    if (EntireRoad)
+                    {
+                        // For an entire-road inspection no chainage range is held, so both bounds
+                        // are cleared.
+                        ChainageFrom = null;
+                        ChainageTo = null;
+                    }
+                    else
+                    {
+                        await DetermineClosestChainageFromOnSelectedAsset();
+                        SelectedEndPoint = SelectedStartPoint;
+                        // Start the end marker 100 past the start offset on the same point, so a
+                        // linear inspection begins as a short span; with no start offset the end
+                        // offset stays null too.
+                        EndDistancePast = StartDistancePast == null ? null : StartDistancePast + 100;
+                        await RaisePropertyChanged(() => BothDirectionsVisible);
+                        
+                        await LoadInspectionGeometryOntoMap(false);
+                        // ChainageFrom is assumed to hold a value after the closest-chainage
+                        // lookup; if it is still null this throws.
+                        await SetSelectedPointsAndDistancePast(ChainageFrom.Value, ChainageTo);
+                    }
+                    _cancelUpdateLocationFromChainage = false;
+
+                    await LoadInspectionGeometryOntoMap(true);
+                }
+                else
+                {
+                    // Non-linear assets are plotted from their stored locations, each read from
+                    // WKB, instead of a chainage route.
+                    var match = _assetLocationService.GetAssetLocations(
+                        new AssetLocationFilter { AssetID = asset.AssetID }, true);
+                    
+                    var wkbReader = new WKBReader();
+                    var assets = new List<AssetMapItemViewModel>();
+                    foreach (var matching in (await match))
+                    {
+                        var location = new AssetMapItemViewModel
+                        {
+                            TappableOnMap = false
+                        }; 
+                        var geometry = wkbReader.Read(matching.LocationWkb);
+                        location.LocationGeometry = geometry;
+
+                        location.AssetTypeBackgroundColour = AssetType?.BackgroundColour == null ? (System.Drawing.Color?) null : ColorConverters.FromHex(AssetType.BackgroundColour);
+                        location.AssetTypeForegroundColour = AssetType?.ForegroundColour == null ? (System.Drawing.Color?) null : ColorConverters.FromHex(AssetType.ForegroundColour);
+                        location.AssetTypePrefix = AssetType?.Prefix;
+                        location.AssetTypeSpatialType = (DatabaseValue.AssetTypeSpatialType?)AssetType?.SpatialType;
+                        location.AssetTypeId = AssetType?._id ?? 0;
+                        location.Draggable = false;
+
+                        assets.Add(location);
+                    }
+
+                    // forceRefresh replaces any items already under this key, and zoomToBounds
+                    // fits the map to the asset's locations.
+                    await MapViewModel.SetItemsForKey("ContractAssetLocations", assets, forceRefresh: true, zoomToBounds: true);
+                }
+
+                await GenerateQuickInspections();
+
+                if (repopulateTaskGroups)
+                {
+                    // Contract reference values are reapplied only when a different asset was
+                    // chosen, so values entered for the same asset are not overwritten.
+                    await ApplyContractReferenceValues(surveillanceCriteriaID: 0);
+                }
+            }
+        }
+
+        private Task LoadTasks(bool forceRefresh, TaskGroupViewModel expandTaskGroup = null)
+        {
+            // The inspection's type ID is passed as the job ID; it must already be set, as the
+            // cast throws on null.
+            return LoadTasks(forceRefresh, (int) Inspection.InspectionTypeID, expandTaskGroup);
+        }
+
+        private async Task LoadTasks(bool forceRefresh, int jobID, TaskGroupViewModel expandTaskGroup = null)
+        {
+            _crashReportingService.RecordAction($"EditInspectionViewModel - LoadTasks {jobID}", "EditInspectionViewModel");
+            
+            // Cancel any earlier load still in progress so its task group fetch is abandoned and
+            // only this call's token is live.
+            _cancellationTokenSource.Cancel();
+            _cancellationTokenSource = new CancellationTokenSource();
+            var cancellationToken = _cancellationTokenSource.Token;
+
+            if (forceRefresh)
+            {
+                // Handlers are detached before the groups are cleared so the discarded groups stop
+                // raising value changes into this view model.
+                TaskGroups?.ForEach(tg => tg.ValueChanged -= TaskGroupViewModel_ValueChanged);
+                TaskGroups?.Clear();
+                ChildInspections.Clear();
+            }
+
+            if (AssetType == null && JobType != null)
+            {
+                // The asset type is resolved from the job type first when it has not been set yet.
+                await SelectJobType(JobType);
+            }
+            
+            var selectedJobTypeTaskGroups = await _jobService.GetJobTaskGroups(jobID, cancellationToken);
+
+            // A disabled inspection still loads its task groups, but marks each one read-only.
+            if (InspectionDisabled)
+            {
+                foreach (var taskGroup in selectedJobTypeTaskGroups)
+                {
+                    taskGroup.EntryPermission = EntryPermission.NoEditing;
+                }
+            }
+
+            _cachedTaskGroups = selectedJobTypeTaskGroups;
+            
+            // Taken after any clearing above, so on a forced refresh this list is empty.
+            var childAssetIds = ChildInspections.Select(ci => ci.AssetID.GetValueOrDefault()).ToList();
+
+            void ProcessTaskGroup(TaskGroupViewModel taskGroup)
+            {
+                taskGroup.ValueChanged += TaskGroupViewModel_ValueChanged;
+                taskGroup.ExpandedToggled += TaskGroupViewModel_TaskGroupViewModel_ExpandedToggled;
+                taskGroup.OverlayTappedToResume += TaskGroupViewModel_OverlayTappedToResume;
+
+                taskGroup.TasksDisabled = InspectionPaused;
+            }
+
+            void ProcessQuickInspection(EditQuickInspectionViewModel qi)
+            {
+                qi.SelectionEnabled = !InspectionDisabled;
+
+                qi.SelectedChanged += QuickInspection_SelectedChanged;
+                qi.SelectAssetTypeForJob = SelectAssetTypeForJob;
+                
+                // Task groups of a quick inspection load later, so they are wired up when its
+                // TasksLoaded event fires.
+                qi.TasksLoaded += (sender, e) =>
+                {
+                    qi.TaskGroups?.ToList().ForEach(ProcessTaskGroup);
+                };
+            }
+
+            foreach (var taskGroup in selectedJobTypeTaskGroups)
+            {
+                TaskGroups.Add(taskGroup);
+                ProcessTaskGroup(taskGroup);
+            }
+            
+            // Keeps child inspections whose asset ID, with null read as 0, is not in
+            // childAssetIds; as that list comes from the same children, the result is empty
+            // whenever ChildInspections is unchanged in between.
+            var applicableQuickInspections = ChildInspections.Where(quickInspection => !childAssetIds.Contains(quickInspection.AssetID.GetValueOrDefault())).ToList();
+            
+            AssetType = await _categoryService.GetAssetType(Inspection.AssetTypeID);
+
+            var quickInspectionsForUpdate = GetQuickInspectionsForUpdate(jobID);
+            
+            var surveillanceCriteria = await _surveillanceCriteriaService.GetSurveillanceCriteria(GetSurveillanceCriteriaFilter(jobID, null));
+            var surveillanceCriterionMaterialIDs = surveillanceCriteria.Where(sc => sc.AppliesToType == DatabaseValue.AppliesToType.Material).Select(sc => sc.AppliesToID).ToList();
+            // With no material criteria, ID 0 is looked up instead so at least one material entry
+            // is loaded.
+            if (!surveillanceCriterionMaterialIDs.Any())
+            {
+                surveillanceCriterionMaterialIDs.Add(0);
+            }
+
+            var materials = new List<Category>();
+            foreach (var materialID in surveillanceCriterionMaterialIDs)
+            {
+                materials.Add(await _categoryService.GetMaterial(materialID));
+            }
+            
+            // Linear assets use the child inspections filtered above; other assets use the quick
+            // inspections fetched for this job.
+            var quickInspections = AssetType?.SpatialType == (int)DatabaseValue.AssetTypeSpatialType.LinearAsset 
+                ? applicableQuickInspections
+                    .Select(quickInspection => new EditQuickInspectionViewModel(this, _locationTrackingService, quickInspection, CanEditPhotos)).ToList()
+                : quickInspectionsForUpdate.Select(quickInspection => new EditQuickInspectionViewModel(this,  _locationTrackingService, quickInspection, CanEditPhotos)).ToList();
+            
+            quickInspections.ForEach(ProcessQuickInspection);
+            
+            InspectionMaterials.AddRange(materials);
+            InspectionAssets.AddRange(quickInspections);
+            await RaisePropertyChanged(() => ShowDistancePastLocation);
+
+            var allTasks = InspectionAssets.SelectMany(iq => iq.TaskGroups)
+                .SelectMany(tg => tg.TaskRows).SelectMany(tr => tr.Tasks)
+                .Concat(TaskGroups.SelectMany(tg => tg.TaskRows).SelectMany(tr => tr.Tasks)).ToList();
+                
+            // The site observation formula filter runs only on a forced refresh, over parent and
+            // quick inspection tasks together.
+            if (forceRefresh)
+            {
+                await _finalOutcomeFormulaService.ApplyFormulaFilter(FormulaFilterKey.SiteObservations, allTasks);
+            }
+                
+            await RaisePropertyChanged(() => WarningsNotViewed);
+
+            // A requested group is expanded and its text refreshed; otherwise the group carrying a
+            // badge is shown.
+            if (expandTaskGroup != null)
+            {
+                expandTaskGroup.Expanded = true;
+                if (expandTaskGroup.ExpandedTextChanged != null)
+                {
+                    await expandTaskGroup.ExpandedTextChanged(null, null);
+                }
+            }
+            else
+            {
+                DisplayTaskGroupWithBadge();
+            }
+            
+
+            // Recorded only after the whole load succeeds, since an exception above skips it.
+            _dateTimeService.LastTaskLoad = _dateTimeService.GetDateTime();
+        }
+    }
+}

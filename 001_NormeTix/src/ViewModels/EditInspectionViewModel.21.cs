@@ -1,0 +1,204 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Linq.Expressions;
+using System.Runtime.CompilerServices;
+using System.Threading.Tasks;
+using Acr.UserDialogs;
+using NormeTix.Data.DataServices.Extended;
+using NormeTix.Data.DataServices.Images;
+using NormeTix.Data.DataServices.Location;
+using DatabaseValue;
+using NormeTix.Data.DataServices.Permissions;
+using NormeTix.Data.DataServices.Time;
+using NormeTix.Data.Logic;
+using NormeTix.Data.Repository;
+using NormeTix.Data.Repository.TableMaps;
+using NormeTix.Extensions;
+using AssetVision.FormattingForms.Controls;
+using AssetVision.Helpers;
+using NormeTix.LocalModels;
+using NormeTix.LocalModels.Tracking;
+using AssetVision.Logic;
+using AssetVision.Logic.Maps;
+using NormeTix.Models;
+using NormeTix.Models.AdditionalForms;
+using NormeTix.Models.Application;
+using NormeTix.Models.Composite;
+using NormeTix.Models.Data_Transfer_Objects.Common;
+using NormeTix.Services;
+using NormeTix.Services.Location;
+using NormeTix.ViewLogic.Enumerations;
+using NormeTix.ViewLogic.ViewCreation;
+using NormeTix.ViewModels.Interfaces;
+using MvvmCross;
+using MvvmCross.Navigation;
+using MvvmCross.ViewModels;
+using NetTopologySuite.Geometries;
+using Plugin.DownloadManager;
+
+namespace NormeTix.ViewModels
+{
+    /// <summary>
+    /// Provides a ViewModel over an existing inspection
+    /// </summary>
+    public partial class EditInspectionViewModel : MvxViewModel<EditInspectionViewModelArguments>, IInspectionTasksHandler, ITasksHandler, IEditQuickInspectionViewModelParent
+    {
+        #region General Properties
+
+        #region Presentation-related
+
+        private async Task LoadInspectionGeometryOntoMap(bool resetBounds)
+        {
+            // With no road ID on the selected asset, nothing is cleared or reloaded and the map
+            // keeps its earlier contents.
+            if (SelectedAsset?.RoadID != null)
+            {
+                // Cleared before loading so that the count check below reflects only what this
+                // call loaded.
+                _inspectionLocations.Clear();
+
+                try
+                {
+                    await LoadInspectionGeometry(SelectedAsset.RoadID, Inspection, SelectedAsset);
+
+                    // If no location was loaded, the map is centred on the device instead of being
+                    // left empty.
+                    if (_inspectionLocations.Count == 0) //Fall back on using the current location
+                        MapViewModel.DefaultMapToCurrentLocation();
+                }
+                catch (Exception e)
+                {
+                    await _userDialogService.AlertAsync("We were unable to reload the inspection and job details onto the map. Please send in a diagnostic report with as much information as possible if this problem persists");
+                    var syncService = Mvx.IoCProvider.Resolve<IFullSyncService>();
+                    // The asset ID and location count are read null-safely so that building the
+                    // log message cannot throw inside the catch block.
+                    await _logService.AddServerAndLocalLog(LogLevel.Critical, "EditInspectionViewModel", $"Failed to load inspection and asset onto map.  Asset {SelectedAsset?.AssetID}; Inspection locations: {_inspectionLocations?.Count}", e, syncService.LastUsedHost, true, null);
+                }
+            }
+        }
+
+        #endregion
+
+        #region Map and Location
+
+        #region Tracking
+
+        /// <summary>
+        /// Draws the tracking trail for a single inspection, and only when tracking is on and the
+        /// inspection has both a road and an inspection group. The result is pushed through the
+        /// map's tracking layer key.
+        /// </summary>
+        private async Task RedrawInspectionsForTracking(Inspection inspection, List<InspectionLocation> allInspectionLocations, List<Point> allPointsInRoute)
+        {
+            //Only fetch tracking data if it could possibly exist
+            if (TrackingEnabled && inspection?.RoadID != null && inspection?.InspectionGroupID != null)
+            {
+                var inspectionTrackingViewModelList = new List<InspectionMapItemViewModel>
+                {
+                    new InspectionMapItemViewModel
+                    {
+                        Inspection = inspection,
+                        InspectionID = inspection._id,
+                        InspectionUniqueID = inspection.UniqueID,
+                        OtherDirectionInspectionID = inspection.OtherDirectionInspectionID,
+                        OtherDirectionInspectionUniqueID = inspection.OtherDirectionInspectionUniqueID,
+                        AssetTypePrefix = AssetType.Prefix,
+                        AssetTypeSpatialType = (AssetTypeSpatialType?) AssetType.SpatialType,
+                        MapId = inspection._id,
+                        AssetTypeId = AssetType._id,
+                        InspectionStatus = GetUIStatus(CurrentInspectionStatus),
+                        AssetName = SelectedAsset.ToString(),
+                        ZIndex = 100
+                    }
+                };
+
+                // Inspections without a unique ID are filtered out so that a null never appears in
+                // the repository query's Contains.
+                var inspectionUniqueIDs = inspectionTrackingViewModelList.Where(i => i.InspectionUniqueID != null).Select(i => i.InspectionUniqueID).ToList();
+                var inspectionTrackingLogs = await _inspectionTrackingRepository.WhereAsync(it => inspectionUniqueIDs.Contains(it.InspectionUniqueID));
+
+                if (!inspectionTrackingLogs.IsNullOrEmpty())
+                {
+                    // The trail is matched only against points on the inspection's own road chain,
+                    // which keeps other chains' locations out of it.
+                    var inspectionLocations = allInspectionLocations.Where(il => il.RoadChainID == inspection.RoadChainID).ToList(); //Only location points for this chain are relevant
+                    var allPoints = allPointsInRoute.Where(p => p.ChainID == inspection.RoadChainID).ToList(); //Only location points for this chain are relevant
+
+                    // Execute tasks in parallel
+                    await Task.WhenAll(inspectionTrackingLogs.Select(itl => itl.PopulateForMap(inspectionLocations, allPoints, false)));
+                }
+
+                foreach (var inspectionMapItemViewModel in inspectionTrackingViewModelList)
+                {
+                    // This runs even when no tracking logs were found, so the map item is always
+                    // reloaded.
+                    MapViewModel.ReloadItem(InspectionTrackingMapKey, inspectionMapItemViewModel);
+                }
+            }
+        }
+
+        #endregion
+
+        #endregion
+
+        #endregion
+
+        #region Methods
+
+        /// <summary>
+        /// Builds the workflow panel for the given inspection type. A null type ID returns early
+        /// and leaves the panel and the close-on-save flag as they were.
+        /// </summary>
+        private async Task LoadWorkflowForInspectionType(int? inspectionTypeID)
+        {
+            if (!inspectionTypeID.HasValue)
+                return;
+
+            string aclItem = null;
+            string permissionTable = null;
+            int? permissionTableId = null;
+
+            // Inspection types in categories 1, 2 and 3 are checked against a per-row permission
+            // on the InspectionType table. Every other category falls back to the ACL item.
+            if (InspectionType?.Category == 2 || InspectionType?.Category == 3 || InspectionType?.Category == 1)
+            {
+                permissionTable = "InspectionType";
+                permissionTableId = InspectionType._id;
+            }
+            else
+            {
+                aclItem = AclItem;
+            }
+
+            // A null company ID on the type is sent as 0. The inspection's own contract takes
+            // precedence over the selected contract.
+            var canEditWorkflow = await _permissionsService.IsCompanyAndUserAllowed(InspectionType?.CompanyID ?? 0, Inspection.ContractID ?? SelectedContract?._id, aclItem, "Device - Edit Workflow", true, false, permissionTable, permissionTableId);
+
+            // The workflow can be edited in two cases: the user may edit a running or completed
+            // inspection, or the user holds the workflow-edit permission.
+            WorkflowViewModel.Prepare(new WorkflowViewModelArguments
+            {
+                CanEdit = ((InspectionRunning || InspectionCompleted) && CanEditInspection) || canEditWorkflow,
+                ContractId = Inspection.ContractID ?? 0,
+                ContractSetting = $"{WorkflowViewModel.WorkflowContractSetting.WorkflowIDForInspectionType}_{inspectionTypeID}",
+                DefaultItemSetting = $"{WorkflowViewModel.WorkflowDefaultItemSetting.ForInspectionType}_{inspectionTypeID}",
+                SourceTable = "Inspection",
+                SourceTableId = Inspection._id,
+                SourceTableUniqueId = Inspection.UniqueID
+            });
+            // ContractUsesWorkflows and IsEditable are read after this call, so the call must
+            // finish before either is used.
+            await WorkflowViewModel.Initialize();
+
+            // The panel is shown only when the contract uses workflows and the user has the
+            // explicit edit permission. Having inspection edit rights alone does not show it.
+            WorkflowVisible = WorkflowViewModel.ContractUsesWorkflows && canEditWorkflow;
+            // This uses OR-assignment, so once the flag is set it stays set. A later call cannot
+            // clear it.
+            _closeOnSave |= WorkflowVisible && WorkflowViewModel.IsEditable();
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,1038 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using MvvmCross.ViewModels;
+using MvvmCross.Commands;
+using System.Threading.Tasks;
+using NormeTix.Data.Repository;
+using NormeTix.Models;
+using System.Drawing;
+using SkiaSharp;
+using MvvmCross;
+using NormeTix.Services;
+using NormeTix.Data.DataServices.Assets;
+using NormeTix.Extensions;
+using NormeTix.Data.DataServices.AssetTypes;
+using PropertyChanged;
+using NormeTix.Data.DataServices.Containers;
+using System.Threading;
+using NormeTix.Extras;
+using NormeTix.Services.GPS;
+using System.Windows.Input;
+using NormeTix.Data.Repository.NonTracked;
+using NormeTix.Services.WebAPI;
+using AssetVision.Entities.Entities_Extensions.Containers;
+using Acr.UserDialogs;
+using NormeTix.Data.DataServices.Containers.ContainerProgress;
+using Xamarin.Essentials;
+using NormeTix.Services.Exceptions;
+using NormeTix.Models.Composite;
+using AssetVision.Helpers;
+using AssetVision.Entities.Entities_Extensions.Assets;
+using Plugin.Media.Abstractions;
+using AssetVision.CrossCutting.Device;
+using AssetVision.Presentation.Setup;
+using AssetVision.CrossCutting.Version;
+
+namespace NormeTix.ViewModels
+{
+    public partial class EditJobViewModel : MvxViewModel<EditJobViewArguments, EditJobViewResult>, ITasksHandler
+    {
+        public bool RegionLoading
+        {
+            get
+            {
+                return _regionLoading;
+            }
+            set
+            {
+                this.SetProperty(ref _regionLoading, value);
+                // RegionEnabled is computed from this value, so it must be raised again here.
+                RaisePropertyChanged(() => RegionEnabled);
+            }
+        }
+
+        public bool RegionLocked
+        {
+            get
+            {
+                return _regionLocked;
+            }
+            set
+            {
+                this.SetProperty(ref _regionLocked, value);
+                RaisePropertyChanged(() => RegionEnabled);
+            }
+        }
+
+        public bool RegionEnabled
+        {
+            get
+            {
+                // Region selection is disabled while loading, when locked, when there is no job,
+                // or when editing from a container inspection.
+                return RegionLoading == false && RegionLocked == false && Job != null && _parameter.ContainerInspectionID.HasValue == false;
+            }
+        }
+
+        /// <summary>
+        /// This List should only be used for Display Purposes
+        /// This value should be locked to the RegionLoading Property: RegionLoading == true
+        /// </summary>
+        public List<Region> Regions
+        {
+            get
+            {
+                return _regions;
+            }
+            set
+            {
+                this.SetProperty(ref _regions, value);
+                RaisePropertyChanged(() => RegionNames);
+            }
+        }
+
+        public string[] RegionNames
+        {
+            get
+            {
+                // Returns null rather than an empty array when no regions are loaded.
+                if (_regions == null) return null;
+
+                return _regions.Select(region => region.Name).ToArray();
+            }
+        }
+
+        public Region SelectedRegion
+        {
+            get { return _selectedRegion; }
+            set
+            {
+                this.SetProperty(ref _selectedRegion, value);
+                RaisePropertyChanged(() => SelectedRegionName);
+            }
+        }
+        public string SelectedRegionName
+        {
+            get
+            {
+                return _selectedRegion?.Name ?? "";
+            }
+        }
+
+        public Func<Task> PopulateRegionFunction => async () => await PopulateRegion();
+        public ICommand RegionSelectedCommand => new MvxAsyncCommand<Region>(async (region) => await RegionSelected(region));
+
+        public bool ContractLoading
+        {
+            get
+            {
+                return _contractLoading;
+            }
+            set
+            {
+                this.SetProperty(ref _contractLoading, value);
+                RaisePropertyChanged(() => ContractEnabled);
+            }
+        }
+        public bool ContractLocked
+        {
+            get
+            {
+                return _contractLocked;
+            }
+            set
+            {
+                this.SetProperty(ref _contractLocked, value);
+                RaisePropertyChanged(() => ContractEnabled);
+            }
+        }
+
+        public bool ContractEnabled
+        {
+            get
+            {
+                // The same rules apply here as for RegionEnabled.
+                return ContractLoading == false && ContractLocked == false && Job != null && _parameter.ContainerInspectionID.HasValue == false;
+            }
+        }
+
+        /// <summary>
+        /// This List should only be used for Display Purposes
+        /// This value should be locked to the ContractLoading Property: ContractLoading == true
+        /// </summary>
+        public List<Contract> Contracts
+        {
+            get
+            {
+                return _contracts;
+            }
+            set
+            {
+                this.SetProperty(ref _contracts, value);
+                RaisePropertyChanged(() => ContractNames);
+            }
+        }
+
+        public string[] ContractNames
+        {
+            get
+            {
+                if (_contracts == null) return null;
+
+                return _contracts.Select(contract => contract.Name).ToArray();
+            }
+        }
+
+        public Contract SelectedContract
+        {
+            get { return _selectedContract; }
+            set
+            {
+                this.SetProperty(ref _selectedContract, value);
+                RaisePropertyChanged(() => SelectedContractName);
+                RaisePropertyChanged(() => ParentAssetTypeEnabled);
+                RaisePropertyChanged(() => ParentAssetEnabled);
+                RaisePropertyChanged(() => AssetEnabled);
+                RaisePropertyChanged(() => ScanBarcodeEnabled);
+                RaisePropertyChanged(() => ActivityCategoryDisabled);
+                RaisePropertyChanged(() => CouncilEnabled);
+                // With no contract, ContractID is set to 0. Clearing the contract also clears the
+                // asset and activity category, which depend on it.
+                Job.ContractID = SelectedContract?._id ?? 0;
+
+              
+                if (value == null)
+                {
+                    SelectedAsset = null;
+                    SelectedActivityCategory = null;
+                }
+            }
+        }
+
+        public string SelectedContractName
+        {
+            get
+            {
+                return _selectedContract?.Name ?? "";
+            }
+        }
+
+        /// <summary>
+        /// Settings are loaded from the web for the current job. Nullable flags become false when
+        /// missing. If nothing comes back, the previous values are kept.
+        /// </summary>
+        private async Task LoadContractSettings()
+        {
+            if (Job != null)
+            {
+                var contractsettings = await LoadJobContractSettings.LoadSettingsFromWeb(Job._id, _userDialogService, true);
+                if (contractsettings != null )
+                {
+                    BackdateAllowed = contractsettings.BackdateAllowed == true;
+                    FutureDateAllowed = contractsettings.FutureDateAllowed == true;
+                    SelectPlannedDates = contractsettings.SelectPlannedDates == true;
+                    HideInspectionDateAndTimeWhenAutomatic = contractsettings.HideInspectionDateAndTimeWhenAutomatic == true;
+                    InspectionDateAndTimeAutomatic = contractsettings.InspectionDateAndTimeAutomatic == true;
+                    InspectionDurationVisibleAndAutomatic = contractsettings.InspectionDurationVisibleAndAutomatic == true;
+                    InspectionDurationAutomatic = contractsettings.InspectionDurationAutomatic == true;
+                    InspectionTeamSizeVisibleAndAutomatic = contractsettings.InspectionTeamSizeVisibleAndAutomatic == true;
+                    InspectionTeamSizeAutomatic = contractsettings.InspectionTeamSizeAutomatic == true;
+                    InspectionTeamSizeDefault = contractsettings.InspectionTeamSizeDefault;
+                    InspectionTeamSizeMin = contractsettings.InspectionTeamSizeMin;
+                    InspectionTeamSizeMax = contractsettings.InspectionTeamSizeMax;
+                    ShowDefaultAssetDetails = contractsettings.ShowDefaultAssetDetails == true;
+                    AutomaticallyAddLinkedAsset = contractsettings.AutomaticallyAddLinkedAsset == true;
+                }
+            }
+        }
+
+        public Func<Task> PopulateContractFunction => async () => await PopulateContract(false, true);
+        public ICommand ContractSelectedCommand => new MvxAsyncCommand<Contract>(async (contract) => await ContractSelected(contract));
+        /// <summary>
+        /// Applies a new contract. It resets the hierarchy, asset types, region, settings,
+        /// holidays, council, assets and activity category that depend on it, then validates.
+        /// ContractChanged is raised only when the contract actually differs, or an earlier change
+        /// is still pending.
+        /// </summary>
+        public async Task ContractSelected(Contract contract, bool triggerContractChanged = true)
+        {
+            _crashReportingService.RecordAction($"{"EditJobViewModel"} - {"ContractSelected"} - {contract}");
+            // Changed stays true once set. Picking the same contract again never clears it.
+            Changed = Changed || SelectedContract != contract;
+
+            SelectedContract = contract;
+            
+            if (contract != null)
+            {
+                AssetHierarchyViewModel.Prepare(new AssetHierarchyViewModelArguments { ContractIDs = new List<int> { contract._id } });
+                await this.AssetHierarchyViewModel.Initialize();
+
+                // When the contract has exactly one hierarchy, its next level is opened so the
+                // user does not have to pick the only option.
+                if (AssetHierarchyViewModel.AssetHierarchies.Count == 1)
+                {
+                    var hierarchyID = AssetHierarchyViewModel.AssetHierarchies[0]._id;
+                    await AssetHierarchyViewModel.AddNextLevel(hierarchyID);
+                }
+
+                if (UseAllAssetTypes)
+                {
+                    AssetTypes = await GetAssetTypes(contract._id);
+                }
+            }
+
+            AssetHierarchyViewModel.Disabled = SelectedContract == null;
+            await RaisePropertyChanged(() => ShowHierarchy);
+
+            // The region is filled in from the contract only when none is chosen yet. An explicit
+            // region choice is never overwritten.
+            if (SelectedRegion == null)
+            {
+                SelectedRegion = Regions?.FirstOrDefault(region => region._id == SelectedContract?.RegionID);
+            }
+
+            await DetermineShowInterventionsWithoutPriorities(contract._id);
+
+            using (_userDialogService.LoadingWithCatch("Updating..."))
+            {
+                await LoadContractSettings();
+
+                if (contract != null)
+                {
+                    // Holidays are found through the contract link table in two queries: first the
+                    // holiday IDs for this contract, then the holidays themselves.
+                    var publicHolidayContracts = await _publicHolidayContractRepository.WhereAsync(phc => phc.ContractID == contract._id);
+                    var publicHolidayIDs = publicHolidayContracts.ConvertAll(phc => phc.PublicHolidayID);
+                    var publicHolidays = await _publicHolidayRepository.WhereAsync(phc => publicHolidayIDs.Contains(phc._id));
+                    PublicHolidays = publicHolidays;
+                }
+
+                await PopulateCouncil(true);
+
+                await UpdateContractDependencies();
+
+                // Parent assets and assets belong to the previous contract, so they are cleared
+                // before the activity category is repopulated.
+                ParentAssets.Clear();
+                SelectedParentAsset = null;
+
+                Assets.Clear();
+                SelectedAsset = null;
+
+                var mustHaveResponsePrev = _provisionalMustHaveResponse;
+                var mustHaveResponseProg = _programmedMustHaveResponse;
+                if (mustHaveResponsePrev != _provisionalMustHaveResponse || mustHaveResponseProg != _programmedMustHaveResponse)
+                {
+                    SelectedActivityCategory = null;
+                }
+
+                _alertJustShownForJobAsset?.Clear();
+                await PopulateActivityCategory(true);
+
+                var activityCategoryAssetTypeIDs = SelectedAssetTypeGroup?.AssetTypes?.ConvertAll(at => at._id);
+                // The default asset is loaded only when its type belongs to the selected asset
+                // type group of the new activity category.
+                if (_defaultAsset != null && activityCategoryAssetTypeIDs != null && activityCategoryAssetTypeIDs.Contains(_defaultAsset.AssetTypeID))
+                {
+                    await LoadAssetCardFromValues(null, _defaultAsset.UniqueID, _defaultAsset._id);
+                    await UseCurrentLocationForAssetDetailsAndClassification(true);
+                }
+
+                Validate(); 
+
+                if (triggerContractChanged && Changed)
+                {
+                    ContractChanged?.Invoke(this, new EventArgs());
+                }
+            }
+        }
+
+        /// <summary>
+        /// LoadingFlags is set around the query so FlagCountString shows the counting text in the
+        /// meantime. Job must not be null.
+        /// </summary>
+        private async Task LoadFlags()
+        {
+            LoadingFlags = true;
+            Flags = await _flagRepository.WhereAsync(flag => flag.JobID == Job._id && flag.Status == EntityStatus.Active);
+            LoadingFlags = false;
+        }
+
+        public bool LoadingFlags
+        {
+            get
+            {
+                return _loadingFlags;
+            }
+            set
+            {
+                this.SetProperty(ref _loadingFlags, value);
+                RaisePropertyChanged(() => FlagCountString);
+            }
+        }
+
+        public string FlagCountString
+        {
+            get
+            {
+                if (_loadingFlags) return "Counting flagged users";
+
+                // Only active flags are counted, because flags edited in the list may have changed
+                // status since loading.
+                var count = Flags?.Where(flag => flag.Status == EntityStatus.Active).Count() ?? 0;
+                var user = StringUtility.WordsForNumber(count, "user", "s");
+                // For example, 0 gives "This job is flagged to no users" and 1 gives "...to 1
+                // user".
+                return $"This job is flagged to {(count == 0 ? "no" : count.ToString())} {user.Noun}";
+            }
+        }
+
+        public string TapToViewOrManage
+        {
+            get
+            {
+                if (!CanEditJob) return "Tap to View";
+                return "Tap to Manage";
+            }
+        }
+
+        public bool ShowingFlags
+        {
+            get { return _showingFlags; }
+            set { this.SetProperty(ref _showingFlags, value); }
+        }
+
+        public List<Flag> Flags
+        {
+            get
+            {
+                return _flags;
+            }
+            set
+            {
+                this.SetProperty(ref _flags, value);
+                RaisePropertyChanged(() => FlagCountString);
+            }
+        }
+
+        /// <summary>
+        /// Every flag is stamped with the current job ID before saving, so flags created before the
+        /// job had an ID are attached to it. Returns false only if saving throws, and logs the
+        /// error as critical.
+        /// </summary>
+        private async Task<bool> SaveFlags()
+        {
+            try
+            {
+                // Flags that were never loaded or edited leave nothing to save, which counts as
+                // success.
+                if (Flags == null) return true;
+
+                foreach (var flag in Flags)
+                {
+                    flag.JobID = Job._id;
+                    await _flagRepository.InsertOrUpdateAsync(flag, true);
+                }
+                return true;
+            }
+            catch (Exception exception)
+            {
+                await _logService.AddLog(LogLevel.Critical, "EditJobViewModel", "Unable to save flags", exception);
+                return false;
+            }
+        }
+
+        public ICommand ShowFlagListCommand => new MvxAsyncCommand(ShowFlagListCommandAction);
+        private async Task ShowFlagListCommandAction()
+        {
+            _crashReportingService.RecordAction($"{"EditJobViewModel"} - {"ShowFlagListCommandAction"}");
+            var args = new JobFlagViewModelArguments
+            {
+                JobId = Job._id,
+                ContractId = SelectedContract?._id,
+                Flags = Flags,
+                Enabled = CanEditJob,
+                SaveOnClose = Job._id != default,
+                DefaultRememberedUsers = true
+            };
+            var changedFlags = await this.NavigateTo<JobFlagViewModel, JobFlagViewModelArguments, JobFlagViewModelResult>(args);
+            // Flags are replaced only when the flag screen reports a change.
+            if (changedFlags?.Changed == true)
+            {
+                Flags = changedFlags?.Flags;
+            }
+        }
+
+        /// <summary>
+        /// Builds the linked asset card. Editing rows, warnings and validation colours appear only
+        /// while the job is not complete. A completed job shows read only rows.
+        /// </summary>
+        private async Task LoadLinkedAssetsCard()
+        {
+            var linkedAssetCard = new ExpandableItemViewModel
+            {
+                Title = "Linked Asset Details",
+                InfoText = $" - {LinkedAssets.Count} link{(LinkedAssets.Count == 1 ? "" : "s")}",
+                TappedCommand = ShowJobAssetsCommand,
+                Expanded = false,
+                InfoVisible = false,
+                ForegroundColor = Color.White,
+                BackgroundColor = ApplicationColours.CoolGray
+            };
+
+            var linkedAssetRows = new List<ExpandableItemViewModel>();
+            if (Job.ingComplete == false)
+            {
+                linkedAssetRows.Add(new SimpleOptionViewModel
+                {
+                    Title = "Manage Linked Assets",
+                    DetailsText = "Manage the linked assets used during this inspeciton",
+                    SelectedCommand = ShowJobAssetsCommand
+                });
+
+                var automaticLinkedAssetWarning = "";
+                var linkedAssetCountWarning = "";
+                if (AutomaticallyAddLinkedAsset)
+                {
+                    automaticLinkedAssetWarning = "Automatically Added linked assets will be updated if the base asset is changed.\n" +
+                                                  "These links cannot be removed.\n";
+                }
+
+                var noChangesWarning = "";
+                if (LinkedAssets.Count == 0)
+                {
+                    noChangesWarning = "\nAdding linked assets is optional";
+                }
+
+                if (LinkedAssets.Any(la => la.Asset.Stage == Asset.AssetStage.Disposed))
+                {
+                    automaticLinkedAssetWarning += "Cannot create linked assets for assets that are disposed All disposed assets have been removed.\n";
+                }
+                var changesAddedWarning = $"{automaticLinkedAssetWarning}{linkedAssetCountWarning}{noChangesWarning}";
+                // A single row means only the manage option exists. The information row is then
+                // added even without warnings and placed above everything else.
+                if (changesAddedWarning != "" || linkedAssetRows.Count == 1)
+                {
+                    linkedAssetRows.Insert(0, new SimpleOptionViewModel
+                    {
+                        ForegroundColor = Color.White,
+                        Title = "Information and Restrictions",
+                        DetailsText = changesAddedWarning,
+                        BackgroundColor = Color.DarkOrange
+                    });
+                }
+            }
+
+            if (Job.ingComplete == false && AutomaticallyAddLinkedAsset)
+            {
+                // Index 1 puts the regenerate option just after the information row, which is
+                // always first when the job is not complete.
+                linkedAssetRows.Insert(1, new SimpleOptionViewModel
+                {
+                    Title = "Regenerate Linked Assets",
+                    DetailsText = "Removes the assets that are automatically added, then adds them again based on the current base asset",
+                    SelectedCommand = new MvxAsyncCommand(async() =>
+                    {
+                        _crashReportingService.RecordAction($"{"EditJobViewModel"} - {"Regenerate Linked Assets"}");
+                        var createLinks = await _userDialogService.ConfirmAsync("This process cannot be undone, are you sure?", "Are You Sure?", okText: "Yes", cancelText: "No");
+                        if (createLinks)
+                        {
+                            // Regeneration starts from the current base asset with alerts off.
+                            // SelectedAsset must be set for this to work.
+                            await CreateAutomaticJobAssets(SelectedAsset.AssetID, false, 250);
+                        }
+                    })
+                });
+            }
+
+            foreach (var linkedAsset in LinkedAssets)
+            {
+                var expandedText = new ExpandableTextViewModel(linkedAsset.Asset.GetLocationDescription(_assetTypeService));
+
+                var showChainageInformation = await _assetService.GetAssetTypeLocationCategory(linkedAsset.Asset)
+                                            is AssetType.LocationCategory.Relative or AssetType.LocationCategory.Precise;
+
+                if (showChainageInformation)
+                {
+                    expandedText.Text += linkedAsset.Asset.HasChainages ? linkedAsset.Asset.GetChainageDescription() : "\nNo chainages have been set";
+                }
+
+                var automaticWarning = "";
+                if (Job.ingComplete == false && linkedAsset.JobAsset.AutomaticallyCreated)
+                {
+                    automaticWarning = $"\n{WarningString} - Automatically created";
+                }
+                expandedText.Text += $"{automaticWarning}";
+
+                Color headerColor = ApplicationColours.Dark;
+                Color footerColor = ApplicationColours.Dark;
+                Color backgroundColor = ApplicationColours.Light;
+
+                var validationColors = linkedAsset.Validation.GetColors();
+                Color? validationBackgroundColor = validationColors.BackgroundColor;
+
+                if (validationColors.ForegroundColor != null && Job.ingComplete == false)
+                {
+                    headerColor = (Color)validationColors.ForegroundColor;
+                }
+
+                if (validationColors.BackgroundColor != null && Job.ingComplete == false)
+                {
+                    footerColor = (Color)validationColors.BackgroundColor;
+                }
+
+                // The full distance view is generated only on the main thread. Elsewhere, only
+                // text is appended.
+                if (Implements.IsOnMainThread)
+                {
+                    await expandedText.GenerateDistanceDescription(_crashReportingService, _userDialogService, GPSService, mapPointIconsService, _assetService, linkedAsset.Asset);
+                }
+                else
+                {
+                    var distanceString = await expandedText.GenerateDistanceDescriptionString(_crashReportingService, _userDialogService, GPSService, mapPointIconsService, _assetService, linkedAsset.Asset);
+                    expandedText.Text += $"\n{distanceString}";
+                }
+
+                if (Job.ingComplete == false)
+                {
+                    var expandableHeaders = new List<ExpandableTextViewModel>();
+                    var headerNotes = linkedAsset.Validation.GetHeaderNotes(linkedAsset.Asset.Description);
+                    if (headerNotes != null)
+                    {
+                        expandableHeaders.Add(new ExpandableTextViewModel(headerNotes));
+                    }
+
+                    var expandableFooters = new List<ExpandableTextViewModel>();
+                    var footerNotes = linkedAsset.Validation.GetFooterNotes();
+
+                    if (footerNotes != null)
+                    {
+                        // Each footer line becomes its own note row.
+                        var footerTexts = footerNotes.Split('\n').Select(ft => new ExpandableTextViewModel(ft)).ToList();
+                        expandableFooters.AddRange(footerTexts);
+                    }
+
+                    var linkedAssetItem = new ExpandableItemViewModel
+                    {
+                        Title = $"{linkedAsset.Asset.Description}",
+                        InfoText = $" - ID:{linkedAsset.Asset._id}",
+                        CanDelete = AutomaticallyAddLinkedAsset == false,
+                        DeleteCommand = new MvxAsyncCommand(() => RemoveLinkedAsset(linkedAsset)),
+                        ExpandedText = expandedText,
+                        HeaderNotes = expandableHeaders,
+                        FooterNotes = expandableFooters,
+                        BorderColour = linkedAsset.Validation.CurrentState == ValidationState.Valid ? Color.DarkOrange : Color.Red,
+                        ForegroundColor = headerColor,
+                        BackgroundColor = backgroundColor,
+                        FooterColor = footerColor,
+                        ValidationColor = validationBackgroundColor
+                    };
+
+                    linkedAssetRows.Add(linkedAssetItem);
+                }
+                else
+                {
+                    var linkedAssetItem = new ExpandableItemViewModel
+                    {
+                        Title = $"{linkedAsset.Asset.Description}",
+                        InfoText = $" - ID:{linkedAsset.Asset._id}",
+                        ExpandedText = expandedText,
+                        ForegroundColor = headerColor,
+                        BackgroundColor = backgroundColor
+                    };
+
+                    linkedAssetRows.Add(linkedAssetItem);
+                }
+            }
+
+            linkedAssetCard.Rows = linkedAssetRows;
+
+            if (SelectedAsset != null)
+            {
+                AssetDetailsCard.InfoText = $" - {GetAssetCardText()}";
+                AssetDetailsCard.InfoVisible = true;
+            }
+            else
+            {
+                AssetDetailsCard.InfoVisible = false;
+            }
+
+            var footerValidationAssets = LinkedAssets.Select(la => la.Validation).ToList();
+            var footerValidationBase = new ValidationFooter("Base Asset", SelectedAsset, Job, ValidationAssetType.BaseAsset);
+            var footerValidationContinued = new ValidationFooter("Linked Asset", SelectedAsset, Job, ValidationAssetType.LinkedAsset, null, _assetService);
+            // The base asset validation is placed first and then merged with every link's
+            // validation into one footer.
+            var footerValidations = footerValidationAssets.Prepend(footerValidationBase);
+
+            var footerValidation = ValidationViewModel.MergeValidations(footerValidations);
+            footerValidationContinued.UpdateValidationFromList(footerValidation);
+
+            linkedAssetCard.FooterConfirmationVisible = true;
+            linkedAssetCard.FooterConfirmationEnabled = Job.ingComplete == false;
+            // A completed job turns the footer read only, and the text and colour change to match.
+            linkedAssetCard.FooterConfirmationText = footerValidationContinued.GetFooterConfirmation(linkedAssetCard.FooterConfirmationEnabled != true);
+            linkedAssetCard.FooterConfirmationColor = footerValidationContinued.GetValidationBackgorundColor(linkedAssetCard.FooterConfirmationEnabled != true);
+        }
+
+        /// <summary>
+        /// Allowed linked asset types come from the active intervention asset type rows for the
+        /// selected intervention. With no intervention the list is null rather than empty.
+        /// </summary>
+        private async Task PopulateAllowedLinkedAssetTypeIds()
+        {
+            var interventionId = SelectedIntervention?._id;
+            if (interventionId == null)
+            {
+                _allowedLinkedAssetTypes = null;
+                return;
+            }
+            var interventionAssetTypes = await _interventionAssetTypeRepository.WhereAsync(iat => iat.InterventionID == interventionId && iat.Status == EntityStatus.Active);
+            var assetTypeIds = interventionAssetTypes.Select(iat => iat.AssetTypeID);
+            _allowedLinkedAssetTypes = (await _assetTypeService.Repository.WhereAsync(at => assetTypeIds.Contains(at._id))).ToList();
+        }
+        /// <summary>
+        /// Builds the default filter for choosing linked assets. It excludes assets already linked
+        /// and the base asset itself. It sorts by distance from the job when the job has both
+        /// coordinates, and otherwise from the device.
+        /// </summary>
+        private IAssetFilter GetJobAssetFilter()
+        {
+            var notAssetIds = LinkedAssets.ConvertAll(la => la.Asset._id);
+            // SelectedAsset must be set before this is called. The base asset is excluded so it
+            // cannot be linked to itself.
+            notAssetIds.Add(SelectedAsset.AssetID);
+
+            NetTopologySuite.Geometries.Geometry closeTo = null;
+            if (JobGpsLat != null && JobGpsLong != null)
+            {
+                var latitude = JobGpsLat ?? default;
+                var longitude = JobGpsLong ?? default;
+                // NetTopologySuite points take X then Y, so longitude comes before latitude.
+                closeTo = new NetTopologySuite.Geometries.Point(longitude, latitude);
+            }
+
+            
+            var filter = new AssetFilter()
+            {
+                AssetTypeIds = _allowedLinkedAssetTypes.ConvertAll(at => at._id),
+                ContractIds = new List<int> { SelectedContract._id },
+                NotAssetIds = notAssetIds,
+                DistanceFromName = closeTo == null ? "Distance from Me - " : "Distance from Job - ",
+                LocationToFilterAndSortBy = closeTo,
+                PlannedStage = true,
+                ActiveStage = true,
+                DisposedStage = true,
+                InactiveStage = true
+            };
+
+            return filter;
+        }
+
+        public ICommand ShowJobAssetsCommand => new MvxAsyncCommand(ShowJobAssetsCommandAction);
+        private async Task ShowJobAssetsCommandAction()
+        {
+            _crashReportingService.RecordAction($"{"EditJobViewModel"} - {"ShowJobAssetsCommandAction"}");
+            using (_userDialogService.LoadingWithCatch("Selecting", maskType: MaskType.Black))
+            {
+                ShowingJobAssetsList = true;
+                var filter = GetJobAssetFilter();
+
+                var allowLinkedAssetRemoval = AutomaticallyAddLinkedAsset == false;
+
+                // Each existing link is turned into a selector row. The row's stage comes from the
+                // job asset's status, not from the asset's own stage. Any status not listed stays
+                // Planned.
+                var linkedAssetJobs = (await Task.WhenAll(LinkedAssets.ConvertAll(async la =>
+                {
+                    var status = la.JobAsset.Status;
+
+                    var stage = Asset.AssetStage.Planned;
+
+                    switch (status)
+                    {
+                        case EntityStatus.Active:
+                            stage = Asset.AssetStage.Active;
+                            break;
+                        case EntityStatus.Disposed:
+                            stage = Asset.AssetStage.Disposed;
+                            break;
+                        case EntityStatus.Inactive:
+                            stage = Asset.AssetStage.Inactive;
+                            break;
+                    }
+                    return new AssetVisionJobCore(await _assetService.FindAssetCore(la.JobAsset.AssetID), stage)
+                    {
+                        Asset = la.Asset,
+                    };
+                }))).ToList();
+
+                // Distances stay empty when the job has no coordinates and GPS is off or not
+                // allowed.
+                var distances = new AssetFilterDistances(null, null);
+                if (JobGpsLat != null && JobGpsLong != null)
+                {
+                    distances = await GetClosestAssetsDistancesFromPoint(JobGpsLat.GetValueOrDefault(), JobGpsLong.GetValueOrDefault(), linkedAssetJobs);
+                }
+                else if (await GPSService.IsEnabledAndAllowed(_userDialogService) == true)
+                {
+                    distances = await GetClosestAssetDistancesFromMe(linkedAssetJobs);
+                }
+
+                // With automatic linking, the selector shows only the current links and lets the
+                // user pick from them. Without it, the selector searches freely and the existing
+                // links are offered for removal.
+                if (AutomaticallyAddLinkedAsset)
+                {
+                    AssetSelectorViewModel.Prepare(new AssetSelectorViewModelArguments
+                    {
+                        ShowOnlyAssetsIDs = LinkedAssets.Select(la => la.Asset._id).ToList(),
+                        AssetTypeIDs = _allowedLinkedAssetTypes.ConvertAll(at => at._id),
+                        ShowCurrentLocationOption = await GPSService.IsEnabledAndAllowed(_userDialogService) == true,
+                        ShowSpecifyLocationOption = JobGpsLat != null && JobGpsLong != null,
+                        DefaultFilter = filter,
+                        Distances = distances,
+                        AllowFiltering = false
+                    });
+                }
+                else
+                {
+                    AssetSelectorViewModel.Prepare(new AssetSelectorViewModelArguments
+                    {
+                        AssetTypeIDs = _allowedLinkedAssetTypes.ConvertAll(at => at._id),
+                        ShowCurrentLocationOption = await GPSService.IsEnabledAndAllowed(_userDialogService) == true,
+                        ShowSpecifyLocationOption = JobGpsLat != null && JobGpsLong != null,
+                        DefaultFilter = filter,
+                        Distances = distances,
+                        AllowFiltering = false
+                    });
+                }
+
+                await AssetSelectorViewModel.Initialize();
+
+                if (AutomaticallyAddLinkedAsset)
+                {
+                    AssetSelectorViewModel.SelectableAssetJobs = linkedAssetJobs;
+                }
+                else
+                {
+                    AssetSelectorViewModel.SetRemovableAssetJobs(allowLinkedAssetRemoval ? linkedAssetJobs : null);
+                }
+
+                var selectedAssetId = await this.NavigateTo<AssetSelectorViewModel, AssetSelectorViewModelArguments, AssetSelectorViewModelResult>(AssetSelectorViewModel.LastArguments);
+
+                // The method returns without changes when the user backs out, or when the result
+                // has no asset, no clear and no manual entry.
+                if (selectedAssetId?.Selected != true || (selectedAssetId.AssetId == null && selectedAssetId.ClearedAsset == false && selectedAssetId.ManuallySelectedAsset == false))
+                {
+                    ShowingJobAssetsList = false;
+                    return;
+                }
+
+                if (selectedAssetId.ManuallySelectedAsset)
+                {
+                    var result = await this.NavigateTo<AssetIdentifierViewModel, EditAssetIdentifierViewModelArguments, EditAssetIdentifierViewModelResult>(new EditAssetIdentifierViewModelArguments { ContractId = SelectedContract._id });
+
+                    // An OriginalId of 0 means no asset was identified, so the manual flow is
+                    // treated as cancelled.
+                    if (result.Changed && result.OriginalId != 0)
+                    {
+                        var asset = await _assetService.FindAssetCore(result.OriginalId);
+
+                        linkedAssetJobs.Add(new AssetVisionJobCore(asset, Asset.AssetStage.Planned) { Asset = asset });
+
+                        selectedAssetId = new AssetSelectorViewModelResult(null)
+                        {
+                            AssetId = result.OriginalId,
+                        };
+                    }
+                    else
+                    {
+                        ShowingJobAssetsList = false;
+
+                        return;
+                    }
+                }
+
+                // This return skips CountSimilarJobs and leaves ShowingJobAssetsList true, unlike
+                // the other exits.
+                if (selectedAssetId.ClearedAsset)
+                {
+                    return;
+                }
+
+                var selectedAsset = await _assetService.FindAssetCore(selectedAssetId.AssetId.GetValueOrDefault());
+
+                // With automatic linking, the chosen asset becomes the base for regenerating all
+                // automatic links. Without it, only the chosen asset is linked.
+                if (AutomaticallyAddLinkedAsset)
+                {
+                    await CreateAutomaticJobAssets(selectedAsset, CancellationToken.None);
+                }
+                else
+                {
+                    await CreateJobAsset(selectedAsset, isAutomatic: false);
+                }
+            }
+
+            await CountSimilarJobs();
+            ShowingJobAssetsList = false;
+        }
+
+        public bool ShowingJobAssetsList
+        {
+            get { return _showingJobAssetsList; }
+            set { this.SetProperty(ref _showingJobAssetsList, value); }
+        }
+
+        private async Task CreateAutomaticJobAssets(int assetId, bool showAlerts, int delayToShowAlerts = 0)
+        {
+            // Cancelling the previous source stops any automatic link generation that is still
+            // running, so only the newest request can finish and write links. Each run keeps its
+            // own source in a local variable, so a later run replacing the field does not hide
+            // this run's own cancellation.
+            _automaticJobAssetCancellationToken?.Cancel();
+            var cancellationToken = new CancellationTokenSource();
+            _automaticJobAssetCancellationToken = cancellationToken;
+
+            // The source was created just above, so this check cannot be true yet. Later checks
+            // after each await are the ones that detect a newer run.
+            if (cancellationToken.IsCancellationRequested) return;
+
+            GeneratingAssetLinks = true;
+            var asset = await _assetService.FindAssetCore(assetId);
+
+            // A newer call may have started while the asset was loading. Returning here leaves
+            // GeneratingAssetLinks true, because the newer run sets and clears it itself.
+            if (cancellationToken.IsCancellationRequested) return;
+
+            await CreateAutomaticJobAssets(asset, cancellationToken.Token);
+
+            await CountSimilarJobs();
+
+            GeneratingAssetLinks = false;
+
+            // Alerts are shown only when at least one linked asset has not been alerted since the
+            // last reset. This stops the same combined notes appearing again after every
+            // regeneration.
+            if (LinkedAssets.Any(la => _alertJustShownForJobAsset.Contains(la.Asset._id) == false) && showAlerts)
+            {
+                var alert = GetCombinedAlertNotes() ?? "";
+
+                // With a delay of 250 ms, the alert waits a quarter second. A newer run started in
+                // that time cancels it through the check below.
+                if (delayToShowAlerts > 0) await Task.Delay(delayToShowAlerts);
+
+                if (cancellationToken.IsCancellationRequested) return;
+
+                if (string.IsNullOrWhiteSpace(alert) == false)
+                {
+                    await _userDialogService.AlertAsync(alert);
+                }
+
+                // The list is rebuilt from the current links rather than appended to. Links that
+                // were removed can then raise an alert again if they are added back later.
+                _alertJustShownForJobAsset.Clear();
+                _alertJustShownForJobAsset.AddRange(LinkedAssets.ConvertAll(la => la.Asset._id));
+            }
+        }
+
+        /// <summary>
+        /// The base asset is linked first, and then its parent and children are added. All
+        /// automatic links are cleaned before the base asset is looked up, so links from a previous
+        /// base asset never survive a change of base.
+        /// </summary>
+        private async Task CreateAutomaticJobAssets(AssetCore asset, CancellationToken cancellationToken)
+        {
+            GeneratingAssetLinks = true;
+
+            if (cancellationToken.IsCancellationRequested) return;
+
+            CleanAutomaticJobAssets();
+
+            if (cancellationToken.IsCancellationRequested) return;
+
+            // Only an Active job asset counts as already linked. An inactive or disposed link for
+            // the same asset leads to a new job asset being created.
+            var linkedAsset = LinkedAssets.FirstOrDefault(linked => linked.Asset._id == asset._id && linked.JobAsset.Status == EntityStatus.Active);
+
+            if (cancellationToken.IsCancellationRequested) return;
+
+            if (linkedAsset == null)
+            {
+                linkedAsset = await CreateJobAsset(asset, BothDirections, true, cancellationToken: cancellationToken);
+            }
+            else
+            {
+                // If the asset is already linked, it is kept and only its chainages are
+                // recalculated for the job and BothDirections.
+                await linkedAsset.SetChainages(Job, assetService: _assetService.Repository, bothDirections: BothDirections);
+            }
+
+            if (cancellationToken.IsCancellationRequested) return;
+
+            // CreateJobAsset can return null, for example when it is cancelled. In that case no
+            // parent or child links are attempted.
+            if (linkedAsset != null)
+            {
+                await CreateParentAndChildJobAssets(linkedAsset, cancellationToken);
+            }
+
+            GeneratingAssetLinks = false;
+        }
+
+        /// <summary>
+        /// Parents are added before children, and each step can be stopped by the token between
+        /// them.
+        /// </summary>
+        private async Task CreateParentAndChildJobAssets(LinkedAssetViewModel linkedAsset, CancellationToken cancellationToken)
+        {
+            GeneratingAssetLinks = true;
+
+            if (cancellationToken.IsCancellationRequested) return;
+
+            await AddParentJobAssets(linkedAsset, cancellationToken);
+
+            if (cancellationToken.IsCancellationRequested) return;
+
+            await AddChildJobAssets(linkedAsset, cancellationToken);
+
+            GeneratingAssetLinks = false;
+        }
+
+        /// <summary>
+        /// A parent is added only when all of these hold: the asset has a parent, that parent is
+        /// not already linked, the parent exists, its stage is neither Planned nor Unregistered,
+        /// and an active asset type parent rule with AutoAddParentToJob links the two asset types.
+        /// </summary>
+        private async Task AddParentJobAssets(LinkedAssetViewModel linkedAsset, CancellationToken cancellationToken)
+        {
+            if (linkedAsset.Asset.ParentAssetID != null && LinkedAssets.Any(a => a.Asset._id == linkedAsset.Asset.ParentAssetID) == false)
+            {
+                var parentAsset = await _assetService.FindAssetCore(linkedAsset.Asset.ParentAssetID ?? default);
+
+                if (cancellationToken.IsCancellationRequested) return;
+
+                // Planned and Unregistered parents are excluded, so only parents that are
+                // registered and past planning are linked automatically.
+                var addParentToJobAssets = parentAsset != null && new Asset.AssetStage[] { Asset.AssetStage.Planned, Asset.AssetStage.Unregistered }.Contains(parentAsset.Stage) == false;
+
+                if (addParentToJobAssets)
+                {
+                    // The rule is looked up by parent type and child type together. The same
+                    // parent type can auto add for one child type and not for another.
+                    addParentToJobAssets = await _assetTypeParentRepository.AsQueryable().Any(link => link.ParentAssetTypeID == parentAsset.AssetTypeID && link.ChildAssetTypeID == linkedAsset.Asset.AssetTypeID && link.AutoAddParentToJob == true && link.Status == EntityStatus.Active);
+                }
+
+                if (addParentToJobAssets)
+                {
+                    if (cancellationToken.IsCancellationRequested) return;
+
+                    // The child's JobAsset is passed on, so the parent link is tied to the link
+                    // that caused it.
+                    await SelectLinkedAsset(parentAsset, true, null, null, linkedAsset.JobAsset, cancellationToken);
+                }
+            }
+        }
+    }
+}

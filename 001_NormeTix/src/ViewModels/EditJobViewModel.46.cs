@@ -1,0 +1,258 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Diagnostics.CodeAnalysis;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using System.Threading.Tasks;
+using Xamarin.Essentials;
+using Acr.UserDialogs;
+using AssetVision.CoordinateConversionAPI.EPSGio;
+using AssetVision.CoordinateConversionAPI.Exceptions.Base;
+using AssetVision.CoordinateConversionAPI.Exceptions.EPSGio;
+using AssetVision.CoordinateConversionAPI.Helpers;
+using AssetVision.CoordinateConversionAPI.Wrapper;
+using AssetVision.CoordinateConversionAPI.Wrapper.Interface;
+using AssetVision.RoadmapperAPI.Roadmapper;
+using AssetVision.Configuration;
+using AssetVision.Controls.JobInfo.Interface;
+using NormeTix.Data.EntityModel;
+using NormeTix.Data.Repository;
+using AssetVision.Enums;
+using NormeTix.Extensions;
+using NormeTix.Extras;
+using NormeTix.Models;
+using NormeTix.Models.Base;
+using NormeTix.Models.Composite;
+using NormeTix.Models.Nested;
+using AssetVision.Resources;
+using NormeTix.Services;
+using NormeTix.Services.Job;
+using NormeTix.Services.SettingParameter;
+using AssetVision.UI.DataItem;
+using AssetVision.UI.Helper;
+using AssetVision.UI.JobInfo;
+using AssetVision.UI.ViewLookups;
+using AutoMapper;
+using Ignite.AssetVision.API.Helper;
+using MvvmCross.ViewModels;
+using MvvmCross.Plugin.Messenger;
+using Newtonsoft.Json;
+using NetTopologySuite.Geometries;
+using NetTopologySuite.IO.Converters;
+using Pluralize.NET;
+using NormeTix.Services.Messages;
+using NormeTix.Services.Photo;
+using NormeTix.Services.SpatialDatum;
+using NormeTix.Services.SpatialDatum.RoadMapper;
+using NormeTix.Services.SpatialDatum.RoadMapper.Models;
+using NormeTix.Services.FileStorage;
+using AssetVision.Helpers;
+using Plugin.Media;
+using System.IO;
+using System.Security.Cryptography;
+using Xamarin.Forms;
+using static NormeTix.Services.FileStorage.IFileStorageService;
+using static NormeTix.UI.JobInfo.Interface.IPhotoControl;
+using static DatabaseValue;
+using CodeHelpers.Diagnostics;
+using CodeHelpers.MessageHandler;
+using static NormeTix.Models.Composite.DynamicFormList;
+using FileInfo = System.IO.FileInfo;
+#if __ANDROID__
+using Environment = System.Environment;
+#endif
+using System.Dynamic;
+using NormeTix.Data;
+using AssetVision.UI.SelectClassification;
+using Point = NetTopologySuite.Geometries.Point;
+using Plugin.Geolocator;
+using AssetVision.UI.SiteChange;
+using ContractUI;
+using IBaseUnitMulti = AssetVision.Units.Interface.IBaseUnitMulti;
+
+namespace NormeTix.ViewModels
+{
+    public partial class EditJobViewModel : MvxViewModel<EditJobViewArguments, EditJobViewResult>, ITasksHandler
+    {
+        #region External actions
+
+        private async Task PrepareNewJob(int? jobIdLinkedJob, string jobUniqueIdLinkedJob,
+            string copyFromJobUniqueId, int? fromInspectionId, string fromInspectionUniqueId, int? fromInspectionActionId, string fromInspectionActionUniqueId, 
+            string assetUniqueId, int? assetID, bool? copyInspectionCarriageway, List<int> inspectionContractRoadIds)
+        {
+            using (_userDialogService.LoadingWithCatch("Preparing job..."))
+            {
+                await _logService.AddLog(LogLevel.Debug, nameof(EditJobViewModel), $"{nameof(PrepareNewJob)} linked: {jobIdLinkedJob}/{jobUniqueIdLinkedJob}; copy from: {copyFromJobUniqueId}; from inspection (action) {fromInspectionId}/{fromInspectionUniqueId}//{fromInspectionActionId}/{fromInspectionActionUniqueId}; asset {assetUniqueId}/{assetID}; copy carriageway {copyInspectionCarriageway}; contract road ids {string.Join(",",inspectionContractRoadIds ?? new List<int>())}", LogKeyList);
+                
+                var user = (await _systemUserRepository.WhereAsync(u => u._id == App.UserID))?.FirstOrDefault();
+
+                Job = new Job()
+                {
+                    CreatedDate = TimeUtility.UnixTimeLocal,
+                    CreatedUserID = App.UserID,
+                    CreatedFirstName = user?.Firstname ?? "",
+                    CreatedLastName = user?.Lastname ?? "",
+                    AssignedDate = TimeUtility.UnixTimeLocal,
+                    ActualModified = TimeUtility.UnixTime,
+                    UniqueID = Guid.NewGuid().ToString(),
+                };
+
+                NewJob = true;
+
+                SetupAssetCard();
+
+                PrepareAssetCardForNewJob();
+
+                if (jobIdLinkedJob != null && !_parameter.CreatingLinkedJob && !_parameter.SetLinkedIDWithoutCopy)
+                {
+                    await LoadValuesFromJobIdOrUniqueIdForLinkedJob(jobIdLinkedJob, jobUniqueIdLinkedJob);
+                }
+                else if (copyFromJobUniqueId != null)
+                {
+                    await LoadValuesByCopyingJobWithUniqueId(copyFromJobUniqueId, _parameter.CreatingLinkedJob);
+                }
+                else if (fromInspectionUniqueId != null || fromInspectionId != null)
+                {
+                    await LoadValuesFromInspection(fromInspectionUniqueId, fromInspectionId, copyInspectionCarriageway ?? false, inspectionContractRoadIds);
+                }
+                else if (fromInspectionActionUniqueId != null || fromInspectionActionId != null)
+                {
+                    await LoadValuesFromInspectionAction(fromInspectionActionUniqueId, fromInspectionActionId, copyInspectionCarriageway ?? false, inspectionContractRoadIds);
+                }
+
+                // if no contract has been loaded yet, check the parameters to see if a contract is set
+                // if so, use it and look up the contract card
+                if (SelectedContract == null && _parameter.ContractID != null)
+                {
+                    await LoadContractCardFromContractId((int)_parameter.ContractID);
+                }
+
+                if (!_parameter.AssetTypes.IsNullOrEmpty() && !UseAllAssetTypes)
+                {
+                    AssetTypes = _parameter.AssetTypes;
+                }
+                else
+                {
+                    var contractId = ContractLocked ? SelectedContract?._id : null;
+
+                    AssetTypes = await GetAssetTypes(contractId);
+                }
+
+                if (!_useAllAssetTypes)
+                {
+                    SelectedAssetTypeGroup = AssetTypes.Where(at => at.AssetTypeName == _parameter.AssetTypeName).FirstOrDefault();
+                }
+
+                AssetTypeName = SelectedAssetTypeGroup?.AssetTypeName ?? MapAssetMarkerKey;
+
+                await RaisePropertyChanged(() => ShowAssetTypeOptions);
+
+                _allowAutomaticUseCurrentLocation = assetUniqueId == null;
+
+                // as a fallback if we can't determine the region from the contract or work area just populate it from the current location
+                if (SelectedRegion == null)
+                {
+                    await PopulateRegion(false);
+                }
+
+                _allowAutomaticUseCurrentLocation = true;
+
+                // if it's a new job using an existing asset, look it up and use it as the base for the asset card and job
+                var asset = await _assetService.Repository.FindAsync(a => assetUniqueId != null && a.UniqueID == assetUniqueId);
+
+                if (asset == null)
+                {
+                    // if unique ID doesn't match, try raw ID
+                    asset = await _assetService.Repository.FindAsync(a => assetID != null && a._id == assetID);
+                }
+
+                if (asset?._id != null)
+                {
+                    // contract id set to the contract of the parent surveillance (if there is one)
+                    if (!_parameter.CreatedSurveillanceUniqueIDs.IsNullOrEmpty())
+                    {
+                        var surveillanceUniqueID = _parameter.CreatedSurveillanceUniqueIDs[0];
+                        var inspection = await _inspectionRepository.FindAsync(i => i.UniqueID == surveillanceUniqueID);
+
+                        if (inspection?.ContractID != null)
+                        {
+                            await LoadContractCardFromContractId((int)inspection.ContractID);
+
+                            RegionLocked = true;
+                            ContractLocked = true;
+                        }
+                    }
+
+                    // look for asset contract
+                    var contractAssets = SelectedContract != null
+                        ? await _contractAssetRepository.WhereAsync(ca =>
+                            ca.AssetID == asset._id &&
+                            ca.ContractID == SelectedContract._id &&
+                            ca.Status == 0)
+                        : await _contractAssetRepository.WhereAsync(ca =>
+                            ca.AssetID == asset._id && ca.Status == 0);
+
+                    if (contractAssets.Count == 1)
+                    {
+                        await LoadContractCardFromContractId(contractAssets[0].ContractID);
+
+                        await LoadAssetCardFromValues(
+                            null, 
+                            asset.UniqueID,
+                            (int)asset._id);
+                        
+                        if (_jobLocationNotNearLinearAsset && _locationTrackingService.CurrentLocation == null)
+                        {
+                            _jobLocationNotNearLinearAsset = false;
+                        }
+
+                        PrepareAssetCardForNewJob();
+
+                        await UseCurrentLocationForAssetDetailsAndClassification(true);
+
+                        if (AssetType.SpatialType == 0)
+                        {
+                            await AddJobMarkerToMap(JobGpsLat, JobGpsLong, false);
+                        }
+                    }
+                    else
+                    {
+                        _defaultAsset = asset;
+                    }
+                }
+                // otherwise use the contract of the parent surveillance (if there is one)
+                else if (!_parameter.CreatedSurveillanceUniqueIDs.IsNullOrEmpty())
+                {
+                    var inspection =
+                        await _inspectionRepository.FindAsync(i =>
+                            i.UniqueID == _parameter.CreatedSurveillanceUniqueIDs[0]);
+                    if (inspection?.ContractID != null)
+                    {
+                        await LoadContractCardFromContractId((int)inspection.ContractID);
+
+                        RegionLocked = true;
+                        ContractLocked = true;
+                    }
+                }
+
+                // if we don't have next action or due date from loading contract, this will definitely load default (and settings).
+                // if we do have next action or due date (from loading contract), there will still be settings to load
+                if (SelectedContract == null)
+                {
+                    await LoadContractSettings();
+                }
+            }
+
+            Validate();
+
+            await LoadParentPhotosPhotoCardFromJob();
+
+            UpdatePhotoCounts();
+
+            await _logService.AddLog(LogLevel.Debug, nameof(EditJobViewModel), "PrepareNewJob finished", LogKeyList);
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,190 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Linq.Expressions;
+using System.Threading.Tasks;
+using Acr.UserDialogs;
+using NormeTix.Common;
+using NormeTix.Data.DataServices;
+using NormeTix.Data.DataServices.Geometry;
+using NormeTix.Data.DataServices.Job;
+using NormeTix.Data.DataServices.JobOffline;
+using NormeTix.Data.DataServices.Lookups;
+using NormeTix.Data.DataServices.Permissions;
+using NormeTix.Data.DataServices.Project;
+using NormeTix.Data.Repository;
+using NormeTix.Dialog;
+using NormeTix.Extensions;
+using NormeTix.Models;
+using NormeTix.Models.Composite;
+using NormeTix.Services;
+using NormeTix.ViewModels.Args;
+using MvvmCross.Base;
+using MvvmCross.Commands;
+using MvvmCross.Localization;
+using MvvmCross.Presenters;
+using MvvmCross.ViewModels;
+using Newtonsoft.Json;
+using Plugin.DownloadManager;
+using Plugin.DownloadManager.Abstractions;
+using Plugin.Media;
+using static DatabaseValue;
+using Point = NetTopologySuite.Geometries.Point;
+
+namespace NormeTix.ViewModels
+{    
+    public partial class EditJobViewModel : MvxViewModel<EditJobViewArguments, EditJobViewResult>, ITasksHandler
+    {
+        private async Task CheckBarcodeForSelectedContract(Func<AssetWithContractRoad, Task> actionWhenFound)
+        {
+            var barcode = await _barcodeScannerService.ScanBarcode();
+            // An empty scan or a contract with no id does nothing, and no dialog is shown.
+            if (!string.IsNullOrWhiteSpace(barcode) && SelectedContract?._id != null)
+            {
+                var matchingAssetsOnContract = await _assetWithContractRoadService.WithBarcode(barcode, SelectedContract._id);
+                if (!matchingAssetsOnContract.IsNullOrEmpty())
+                {
+                    if (matchingAssetsOnContract.Count == 1)
+                    {
+                        await actionWhenFound(matchingAssetsOnContract[0]);
+                    }
+                    else
+                    {
+                        var options = new List<ActionSheetOption>();
+                        foreach (var foundAsset in matchingAssetsOnContract)
+                        {
+                            // Each option captures its own foundAsset, so picking an option runs
+                            // the action for that asset only.
+                            options.Add(new ActionSheetOption(foundAsset.ToString()) { Action = async () => await actionWhenFound(foundAsset) });
+                        }
+
+                        // The action sheet is shown without waiting for a choice, so this method
+                        // returns before the user picks. If the user dismisses the sheet, the
+                        // action is never run.
+                        _userDialogService.ActionSheet(new ActionSheetConfig
+                                                       {
+                                                           Title = "Found multiple assets for that barcode.  Pick one:",
+                                                           Options = options
+                                                       });
+                    }
+                }
+            }
+        }
+        private async Task DetermineSelectedAssetParent()
+        {
+            if ((AssetType?.SpatialType == (int)AssetTypeSpatialType.Road) && SelectedAsset?.AssetParentAssetID != null)
+            {
+                var parentAssetId = SelectedAsset.AssetParentAssetID;
+
+                AssetType parentAssetType = null;
+
+                // Walks up the parent chain until it reaches a parent whose type is not Road, or
+                // until the chain ends. If every ancestor is a road, the last type found is kept,
+                // so the inherited spatial type can still be Road.
+                while (parentAssetId != null && ((parentAssetType == null) || (parentAssetType.SpatialType == (int)AssetTypeSpatialType.Road)))
+                {
+                    var parentAsset = await _assetService.Repository.FindAsync(asset => asset._id == parentAssetId);
+                    parentAssetId = parentAsset?.ParentAssetID;
+
+                    // If no asset has parentAssetId, parentAsset is null here and dereferencing
+                    // AssetTypeID throws.
+                    parentAssetType = await _assetTypeService.Repository.FindAsync(assetType => assetType._id == parentAsset.AssetTypeID);
+                }
+
+                // Stays null when no parent type was found. It is only assigned when the selected
+                // asset's type is Road and has a parent, so otherwise any earlier value is left
+                // unchanged.
+                _inheritedSpatialType = (AssetTypeSpatialType?)parentAssetType?.SpatialType;
+            }
+        }
+        private async Task DeterminePermissionsToEditPhoto()
+        {
+            _canEditPhotos = await _permissionsService.IsUserAllowedByUsersCompany(JobLocationKey, "Device - Edit Photos");
+            // The second check runs only when the user's company already allows photo editing and
+            // the asset belongs to another company. A null AssetCompanyID counts as another
+            // company and is passed as 0.
+            if (_canEditPhotos && (SelectedAsset?.AssetCompanyID != App.CompanyID))
+            {
+                _canEditPhotos = await _permissionsService.IsUsersCompanyAllowedByCompany((SelectedAsset?.AssetCompanyID).GetValueOrDefault(), SelectedContract?._id, JobLocationKey, "Device - Edit Photos");
+            }
+        }
+        private async Task DetermineResponseAsync()
+        {
+            // Because RoadClass must be non-null, the RoadwayA fallback on the next line never
+            // applies.
+            if ((SelectedAsset != null) && DeterminedClassification?.RoadClass != null && SelectedIntervention != null && DeterminedClassification != null)
+            {
+                var roadClass = DeterminedClassification?.RoadClass ?? (int)RoadClass.RoadwayA;
+
+                DeterminedResponse = await GetResponse(roadClass, SelectedIntervention._id, (int?)SelectedPriority);
+                if (DeterminedResponse != null)
+                {
+                    // The hazard response is only taken if its status is Selected. Otherwise it
+                    // becomes null even when the response names one.
+                    DeterminedHazardResponse = DeterminedResponse.HazardResponseID == null
+                                                   ? null
+                                                   : (await _hazardResponseRepository.WhereAsync(hazardResponse => hazardResponse.Status == (int)HazardResponse.Statuses.Selected && hazardResponse._id == DeterminedResponse.HazardResponseID))?.FirstOrDefault();
+                    // A due date inherited from a parent job is never overwritten or cleared by
+                    // the response.
+                    if (!_dueDateSetFromParentJob)
+                    {
+                        var (valueGiven, value) = GetDueDate(DeterminedResponse, JobType?.ActivityType, _originalIntervention?._id, SelectedIntervention?._id, Job.AssignedDate,
+                                                                                   _originalApprovedNumber, ApprovalNumber, Job.ApprovedDate);
+                        // When GetDueDate gives no value, the existing due date is kept rather
+                        // than cleared.
+                        if (valueGiven)
+                        {
+                            Job.DueDate = value;
+                        }
+                    }
+                }
+                else
+                {
+                    DeterminedHazardResponse = null;
+                    if (!_dueDateSetFromParentJob)
+                    {
+                        Job.DueDate = null;
+                    }
+                }
+
+                await RaisePropertyChanged(() => DueDateDescription);
+            }
+            else
+            {
+                // The due date is left as it is when the inputs are incomplete.
+                DeterminedResponse = null;
+                DeterminedHazardResponse = null;
+            }
+        }
+        private async Task<List<ITableUploadable>> GetAddedDataToUploadAsync()
+        {
+            var result = new List<ITableUploadable>();
+            result.AddRange(new List<ITableUploadable>
+                            {
+                                Address, AssetMaterial, GeoAsset, HistoryRecord,
+                                HistoryRecordDependentLists, Inspection, Job,
+                                UserJob
+                            });
+            foreach (var photo in JobPhotos)
+            {
+                result.Add(photo);
+                result.Add(photo.HistoryRecord);
+            }
+
+            // Original photos that are no longer in JobPhotos are still uploaded, together with
+            // their history records. Photos that are still present were already added by the loop
+            // above.
+            foreach (var originalPhoto in _originalPhotos)
+            {
+                var photo = JobPhotos.FirstOrDefault(currentPhoto => currentPhoto._id == originalPhoto._id);
+                if (photo != null)
+                {
+                    continue;
+                }
+                result.Add(originalPhoto);
+                result.Add(originalPhoto.HistoryRecord);
+            }
+            return result;
+        }
+    }
+}

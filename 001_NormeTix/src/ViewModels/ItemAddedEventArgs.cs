@@ -1,0 +1,13 @@
+using NormeTix.Models.View.Itemised;
+using System;
+
+namespace NormeTix.ViewModels
+{
+    /// <summary>
+    /// Carries the view model of an item just added.
+    /// </summary>
+    public class ItemAddedEventArgs : EventArgs
+    {
+        public TimesheetTypeViewModel ItemViewModel { get; set; }
+    }
+}

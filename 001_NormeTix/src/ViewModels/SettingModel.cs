@@ -1,0 +1,34 @@
+using System
+.Collections.ObjectModel;
+using AssetVision.Constants.Settings;
+using NormeTix.Data.DataServices.Companies;
+using NormeTix.Data.Repository;
+using AutoMapper;
+using MvvmCross.Commands;
+using MvvmCross.ViewModels;
+using NormeTix.Models;
+using MvvmCross.Localization;
+using Plugin.SecureStorage;
+using MvvmCross;
+using AssetVision.Constants;
+using Xamarin.Essentials;
+using System.Net.Http;
+using Newtonsoft.Json;
+using Xamarin.Auth;
+using AssetVision.Helpers;
+
+
+
+
+namespace NormeTix.ViewModels;
+
+/// <summary>
+/// One settings row: a label, an on/off value and the record it belongs to. Setters are internal,
+/// so only this assembly fills them.
+/// </summary>
+public class SettingModel
+{
+    public string Text { get; internal set; }
+    public bool Value { get; internal set; }
+    public int RecordId { get; internal set; }
+}

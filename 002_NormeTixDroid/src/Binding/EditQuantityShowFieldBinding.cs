@@ -1,0 +1,20 @@
+using System.Reflection;
+using MvvmCross.Binding;
+using MvvmCross.Binding.Bindings.Target;
+using NormeTix.Droid.CustomViews;
+
+namespace NormeTix.Droid.Binding
+{
+    /// <summary>
+    /// One-way binding of an EditQuantity property by reflection. The view never writes the value
+    /// back to the view model.
+    /// </summary>
+    public class EditQuantityShowFieldBinding : MvxPropertyInfoTargetBinding<EditQuantity>
+    {
+        public override MvxBindingMode DefaultMode => MvxBindingMode.OneWay;
+
+        public EditQuantityShowFieldBinding(object target, PropertyInfo targetPropertyInfo) : base(target, targetPropertyInfo)
+        {
+        }
+    }
+}

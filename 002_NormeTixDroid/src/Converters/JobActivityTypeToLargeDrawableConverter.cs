@@ -1,0 +1,56 @@
+using Android.App;
+using Android.Graphics.Drawables;
+using AndroidX.Core.Content;
+using AndroidX.Core.Graphics;
+using NormeTix.Models;
+using MvvmCross.Converters;
+using System;
+using System.Globalization;
+using Color = Android.Graphics.Color;
+using ActivityType = DatabaseValue.ActivityType;
+
+namespace NormeTix.Droid.Converters
+{
+    /// <summary>
+    /// Large map-marker drawable for a job type, tinted with the job type's colour. A null job type
+    /// gives no drawable.
+    /// </summary>
+    public class JobActivityTypeToLargeDrawableConverter : MvxValueConverter<JobType, Drawable>
+    {
+        protected override Drawable Convert(JobType jobType, Type targetType, object parameter, CultureInfo culture)
+        {
+            if (jobType == null)
+            {
+                return null;
+            }
+
+            // Marker used for activity types not listed below.
+            var drawable = ContextCompat.GetDrawable(Application.Context, Resource.Drawable.marker_other);
+
+            // Highway inspections use the inventory marker, and both vehicle restraint kinds use
+            // the safety fence marker.
+            switch ((ActivityType)jobType.ActivityType)
+            {
+                case ActivityType.DrainageMaintenance:
+                    drawable = ContextCompat.GetDrawable(Application.Context, Resource.Drawable.marker_drainage);
+                    break;
+                case ActivityType.HighwayInspection:
+                    drawable = ContextCompat.GetDrawable(Application.Context, Resource.Drawable.marker_inventory);
+                    break;
+                case ActivityType.VehicleRestraintQualityControlInspection:
+                case ActivityType.VehicleRestraintGeneralInspection:
+                    drawable = ContextCompat.GetDrawable(Application.Context, Resource.Drawable.marker_safety_fence);
+                    break;
+                case ActivityType.BridgeInspection:
+                    drawable = ContextCompat.GetDrawable(Application.Context, Resource.Drawable.marker_structure);
+                    break;
+            }
+
+            // Mutate stops the tint from spreading to other uses of the shared marker drawable.
+            // The leading '#' is optional in the stored colour.
+            drawable.Mutate().SetColorFilter(BlendModeColorFilterCompat.CreateBlendModeColorFilterCompat(Color.ParseColor("#" + jobType.Colour.TrimStart('#')), BlendModeCompat.SrcAtop));
+
+            return drawable;
+        }
+    }
+}

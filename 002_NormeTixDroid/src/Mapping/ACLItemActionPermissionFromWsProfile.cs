@@ -1,0 +1,13 @@
+using NormeTix.Droid.SynchronisationWS;
+using NormeTix.Extensions;
+using AutoMapper;
+
+namespace NormeTix.Droid.Mapping
+{
+    /// <summary>
+    /// Adds no overrides; the service record maps only as the base profile sets up.
+    /// </summary>
+    public class ACLItemActionPermissionFromWsProfile : BaseFromWsProfile<SynchronisationWS.ACLItemActionPermission, Models.ACLItemActionPermission>
+    {
+    }
+}

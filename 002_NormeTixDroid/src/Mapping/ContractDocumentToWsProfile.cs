@@ -1,0 +1,11 @@
+using NormeTix.Models;
+
+namespace NormeTix.Droid.Mapping
+{
+    /// <summary>
+    /// Adds no rules of its own, so whatever the base profile configures covers every member.
+    /// </summary>
+    public class ContractDocumentToWsProfile : BaseToWsProfile<ContractDocument, NormeTix.Droid.SynchronisationWS.ContractDocument>
+    {
+    }
+}

@@ -1,0 +1,15 @@
+using System.Linq.Expressions;
+using NormeTix.Droid.SynchronisationWS;
+using AutoMapper;
+using NormeTix.Extensions;
+using Point = NormeTix.Models.Point;
+
+namespace NormeTix.Droid.Mapping
+{
+	/// <summary>
+	/// Uses only the base map: ID to _id and Modified as a timestamp.
+	/// </summary>
+	public class PointFromWsProfile : BaseFromWsProfile<SynchronisationWS.Point, Point>
+	{
+	}
+}

@@ -1,0 +1,14 @@
+using System.Linq.Expressions;
+using NormeTix.Droid.SynchronisationWS;
+using AutoMapper;
+using NormeTix.Extensions;
+using Road = NormeTix.Models.Road;
+
+namespace NormeTix.Droid.Mapping
+{
+	/// <summary>
+	/// Uses only the base map: ID to _id and Modified as a timestamp.
+	/// </summary>
+	public class RoadFromWsProfile : BaseFromWsProfile<SynchronisationWS.Road, Road>
+	{ }
+}

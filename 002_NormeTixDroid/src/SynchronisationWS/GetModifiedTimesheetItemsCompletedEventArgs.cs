@@ -1,0 +1,28 @@
+namespace NormeTix.Droid.SynchronisationWS {
+    using System;
+    using System.Web.Services;
+    using System.Diagnostics;
+    using System.Web.Services.Protocols;
+    using System.Xml.Serialization;
+    using System.ComponentModel;
+
+    
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("VisualStudio", "8.10.25.2")]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    public class GetModifiedTimesheetItemsCompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs {
+        private object[] results;
+        
+        internal GetModifiedTimesheetItemsCompletedEventArgs(object[] results, System.Exception exception, bool cancelled, object userState) : 
+                base(exception, cancelled, userState) {
+            this.results = results;
+        }
+        
+        public GetModifiedResponseOfTimesheetItem Result {
+            get {
+                this.RaiseExceptionIfNecessary();
+                return ((GetModifiedResponseOfTimesheetItem)(this.results[0]));
+            }
+        }
+    }
+}
