@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using MvvmCross.Converters;
 using System.Globalization;
-using DatabaseValue;
+using static NormeTix.DatabaseValue;
 
 namespace NormeTix.Converters
 {

@@ -4,14 +4,12 @@ using System.Linq;
 using System.Threading.Tasks;
 using NormeTix.Extensions;
 using NormeTix.Services;
-using GeoAPI.CoordinateSystems;
-using GeoAPI.CoordinateSystems.Transformations;
+using ProjNet.CoordinateSystems;
+using ProjNet.CoordinateSystems.Transformations;
 using MvvmCross;
 using NetTopologySuite.Geometries;
 using NetTopologySuite.Operation.Distance;
-using ProjNet.CoordinateSystems;
 using ProjNet.CoordinateSystems.Projections;
-using ProjNet.CoordinateSystems.Transformations;
 using GeoCoordinate = GeoAPI.Geometries.Coordinate;
 
 namespace NormeTix.Extras

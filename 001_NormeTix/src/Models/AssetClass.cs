@@ -1,4 +1,3 @@
-using static NormeTix.DataObjects.AuditData;
 using Newtonsoft.Json;
 
 namespace NormeTix.Models

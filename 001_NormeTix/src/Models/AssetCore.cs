@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using static NormeTix.DataObjects.AuditData;
 using Newtonsoft.Json;
 
 namespace NormeTix.Models

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using NormeTix.Models;
-using DatabaseValue;
+using static NormeTix.DatabaseValue;
 
 namespace NormeTix.Services
 {

@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using NormeTix.Services.Custom.Zip;
-using Param = NormeTix.Services.Custom.Zip.Param;
 
 namespace NormeTix.Services
 {

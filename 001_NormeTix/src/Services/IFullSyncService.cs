@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using NormeTix.LocalModels;
 using NormeTix.Models;
-using DatabaseValue;
+using static NormeTix.DatabaseValue;
 
 namespace NormeTix.Services
 {

@@ -1,4 +1,4 @@
-using DatabaseValue;
+using static NormeTix.DatabaseValue;
 
 namespace NormeTix.Services
 {

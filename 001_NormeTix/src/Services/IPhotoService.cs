@@ -1,15 +1,12 @@
-using DatabaseValue;
+using static NormeTix.DatabaseValue;
 using System;
 using System.IO;
 using System.Threading.Tasks;
 using NormeTix.Data.Repository;
 using NormeTix.LocalModels;
 using NormeTix.Models;
-using NormeTix.Services.Exceptions;
-using NormeTix.Utilities;
 using System.Collections.Generic;
 using Newtonsoft.Json;
-using NormeTix.Utilities.Repository;
 using NetTopologySuite.Geometries;
 
 namespace NormeTix.Services

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using NormeTix.Models;
 using NormeTix.ViewModels;
-using DatabaseValue;
+using static NormeTix.DatabaseValue;
 
 namespace NormeTix.Services
 {

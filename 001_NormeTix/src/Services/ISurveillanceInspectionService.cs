@@ -4,7 +4,7 @@ using System.Threading.Tasks;
 using NormeTix.Models;
 using NormeTix.Models.Composite;
 using NormeTix.ViewModels;
-using DatabaseValue;
+using static NormeTix.DatabaseValue;
 
 namespace NormeTix.Services
 {

@@ -2,7 +2,6 @@ using System;
 using System.Threading.Tasks;
 using NormeTix.LocalModels;
 using NormeTix.Models;
-using NormeTix.Utilities;
 using NormeTix.ViewModels;
 using MvvmCross.ViewModels;
 

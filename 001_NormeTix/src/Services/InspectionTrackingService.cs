@@ -7,7 +7,7 @@ using NormeTix.LocalModels;
 using NormeTix.Models;
 using NormeTix.Models.Composite;
 using NormeTix.ViewModels;
-using DatabaseValue;
+using static NormeTix.DatabaseValue;
 using MvvmCross;
 
 namespace NormeTix.Services

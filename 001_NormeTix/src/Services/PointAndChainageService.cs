@@ -9,7 +9,6 @@ using NormeTix.Data.Repository;
 using NormeTix.Extensions;
 using NormeTix.Models;
 using MvvmCross;
-using Statements.POCO;
 
 namespace NormeTix.Services
 {

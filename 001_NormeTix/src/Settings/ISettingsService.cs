@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using NormeTix.Data;
 using NormeTix.Data.DataServices.InspectionList;
 using NormeTix.Models;
-using DatabaseValue;
+using static NormeTix.DatabaseValue;
 
 namespace NormeTix.Settings
 

@@ -13,7 +13,6 @@ using MvvmCross.Plugin.Messenger;
 using Acr.UserDialogs;
 using NormeTix.Extras;
 using AutoMapper;
-using Notification = NormeTix.Models.Composite.NotificationJobInspection;
 
 namespace NormeTix.ViewModels
 {

@@ -1,15 +1,13 @@
 using Acr.UserDialogs;
-using NormeTix.Data.DataServices.Locations;
 using NormeTix.Extras;
 using NormeTix.Models;
 using NormeTix.Models.Composite;
-using NormeTix.ViewModels.Base;
-using DatabaseValue;
+using static NormeTix.DatabaseValue;
 using MvvmCross.Commands;
 using MvvmCross.Navigation;
 using MvvmCross.ViewModels;
 using NetTopologySuite.Geometries;
-using NetTopologySuite.IO.GeoJSON;
+using NetTopologySuite.IO;
 using Plugin.DownloadManager;
 using Plugin.DownloadManager.Abstractions;
 using Plugin.FilePicker;

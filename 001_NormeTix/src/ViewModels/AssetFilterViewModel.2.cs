@@ -20,7 +20,7 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using static NormeTix.Values.DatabaseValue;
+using static NormeTix.DatabaseValue;
 
 namespace NormeTix.ViewModels
 {

@@ -1,12 +1,10 @@
 using NormeTix.Data.DataServices.Assets;
-using NormeTix.Data.DataServices.References;
 using NormeTix.Data.DataServices;
 using NormeTix.Settings;
 using MvvmCross.Commands;
 using MvvmCross.Navigation;
 using MvvmCross.ViewModels;
 using System.Collections.Generic;
-using NormeTix.ViewModels.Base;
 using NormeTix.Data;
 
 namespace NormeTix.ViewModels

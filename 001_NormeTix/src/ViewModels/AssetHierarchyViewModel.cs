@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using NormeTix.Data.DataServices.Contracts;
-using NormeTix.Data.DataServices.Downloader;
 using NormeTix.Data.DataServices.Permissions;
 using NormeTix.Data.DataServices.Settings;
 using NormeTix.Data.Repository;

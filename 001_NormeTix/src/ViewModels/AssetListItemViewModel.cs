@@ -3,7 +3,7 @@ using System.Windows.Input;
 using NormeTix.Extras;
 using NormeTix.Models;
 using NormeTix.Models.Composite;
-using DatabaseValue;
+using static NormeTix.DatabaseValue;
 using MvvmCross.Commands;
 using Xamarin.Essentials;
 

@@ -4,7 +4,7 @@ using System.Drawing;
 using NormeTix.LocalModels;
 using NormeTix.Models.Composite;
 using NormeTix.ViewLogic.Enumerations;
-using DatabaseValue;
+using static NormeTix.DatabaseValue;
 using MvvmCross.ViewModels;
 using NetTopologySuite.Geometries;
 using NetTopologySuite.IO;

@@ -13,10 +13,8 @@ using NormeTix.Data.DataServices.Contracts;
 using NormeTix.Data.DataServices.InspectionList;
 using NormeTix.Data.DataServices.InspectionTypes;
 using NormeTix.Data.DataServices.JobList;
-using NormeTix.Data.DataServices.MapCamera;
 using NormeTix.Data.DataServices.Settings;
 using NormeTix.Data.DataServices.Permissions;
-using NormeTix.Data.DataServices.JobsForList;
 using NormeTix.Data.Repository;
 using NormeTix.Extensions;
 using NormeTix.Extras;
@@ -35,7 +33,7 @@ using MvvmCross.Plugin.Messenger;
 using MvvmCross.ViewModels;
 using System.IO.Abstractions;
 using static NormeTix.LocalModels.SyncMessage;
-using DatabaseValue;
+using static NormeTix.DatabaseValue;
 
 namespace NormeTix.ViewModels
 {

@@ -15,7 +15,6 @@ using NormeTix.LocalModels;
 using NormeTix.Models;
 using NormeTix.Services;
 using NormeTix.Settings;
-using NormeTix.ViewModels.Navigation;
 using MvvmCross.Commands;
 using MvvmCross.Navigation;
 using MvvmCross.Plugin.Messenger;

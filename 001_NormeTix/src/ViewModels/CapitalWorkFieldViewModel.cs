@@ -4,7 +4,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using NormeTix.Models;
 using AutoMapper;
-using DatabaseValue = NormeTix.Database.Values.Constants;
+using DatabaseValue = NormeTix.Constants;
 using NormeTix.Extensions;
 using NormeTix.Extras;
 using MvvmCross;

@@ -9,7 +9,7 @@ using NormeTix.LocalModels;
 using NormeTix.Models;
 using NormeTix.Models.Composite;
 using NormeTix.Services;
-using DatabaseValue;
+using static NormeTix.DatabaseValue;
 using MvvmCross;
 using MvvmCross.Commands;
 using MvvmCross.Navigation;

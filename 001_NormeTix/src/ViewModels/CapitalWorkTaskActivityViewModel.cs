@@ -4,7 +4,6 @@ using NormeTix.Data.DataServices.CapitalWorkTasks;
 using NormeTix.Data.DataServices.InspectionTypes;
 using NormeTix.Data.DataServices.Permissions;
 using NormeTix.Data.Repository;
-using NormeTix.Data.Services;
 using NormeTix.Models;
 using NormeTix.Models.Composite;
 using NormeTix.Services;

@@ -23,7 +23,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Input;
-using DatabaseValue = NormeTix.Constants.DatabaseValue;
+using DatabaseValue = NormeTix.DatabaseValue;
 using Point = NetTopologySuite.Geometries.Point;
 using System.Threading.Tasks;
 using Xamarin.Essentials;

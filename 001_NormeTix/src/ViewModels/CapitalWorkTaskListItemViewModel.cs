@@ -16,7 +16,7 @@ using NormeTix.Extras;
 using NormeTix.LocalModels;
 using NormeTix.Models;
 using NormeTix.Services;
-using DatabaseValue;
+using static NormeTix.DatabaseValue;
 using NormeTix.ViewLogic.Enumerations;
 
 namespace NormeTix.ViewModels

@@ -4,7 +4,6 @@ using NormeTix.Services;
 using MvvmCross.Commands;
 using MvvmCross.ViewModels;
 using Plugin.Media.Abstractions;
-using NormeTix.Shared;
 
 namespace NormeTix.ViewModels
 {

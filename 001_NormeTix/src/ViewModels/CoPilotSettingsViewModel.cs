@@ -21,7 +21,7 @@ using System.Windows.Input;
 
 namespace NormeTix.ViewModels
 {
-    using QuickJobPreviewPosition = DatabaseValue.QuickJobPreviewPosition;
+    using QuickJobPreviewPosition = NormeTix.DatabaseValue.QuickJobPreviewPosition;
 
     /**
      * CoPilotSettingsViewModel allows adjusting of all possible CoPilot settings

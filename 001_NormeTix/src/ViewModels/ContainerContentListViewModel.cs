@@ -14,7 +14,6 @@ using NormeTix.Models;
 using NormeTix.Models.Composite;
 using NormeTix.Services;
 using NormeTix.ViewLogic.Enumerations;
-using NormeTix.ViewModels.Interfaces;
 using MvvmCross;
 using MvvmCross.Commands;
 using MvvmCross.Navigation;

@@ -1,13 +1,9 @@
-using NormeTix.Business.InspectionForms;
-using NormeTix.Business.Projections;
-using NormeTix.Business.Services;
 using NormeTix.Data;
 using NormeTix.Data.DataServices.InspectionList;
 using NormeTix.Data.Repository;
-using NormeTix.Data.Services;
 using NormeTix.Models;
 using NormeTix.Services;
-using DatabaseValue;
+using static NormeTix.DatabaseValue;
 using MvvmCross;
 using MvvmCross.Commands;
 using MvvmCross.ViewModels;

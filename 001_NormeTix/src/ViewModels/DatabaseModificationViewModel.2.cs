@@ -6,7 +6,6 @@ using MvvmCross.Plugin.Location;
 using MvvmCross.ViewModels;
 using NormeTix.Data.Repository;
 using NormeTix.LocalModels;
-using NormeTix.Logic;
 using NormeTix.Models;
 
 namespace NormeTix.ViewModels

@@ -1,22 +1,13 @@
-using AssetVision.Constants;
-using AssetVision.Constants.ExceptionLogging;
+using static NormeTix.Constants;
 using NormeTix.Data;
 using NormeTix.Data.DataServices.ContractRoads;
 using NormeTix.Extensions;
-using AssetVision.Helpers;
 using NormeTix.Models;
 using NormeTix.Models.Composite;
 using NormeTix.Services;
-using NormeTix.Services.LocationProviders;
-using AssetVision.Utilities.Maps;
-using AssetVision.Strategies.CachedAssetSelector;
-using AssetVision.Strategies.LinearReferenceLocator;
-using AssetVision.Utilities;
 using NormeTix.ViewLogic.Enumerations;
-using NormeTix.ViewLogic.Interfaces;
-using NormeTix.ViewLogic.Utilities;
 using NormeTix.ViewModels.DropDown;
-using DatabaseValue;
+using static NormeTix.DatabaseValue;
 using MvvmCross;
 using MvvmCross.Commands;
 using MvvmCross.ViewModels;
@@ -25,7 +16,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using AssetVision.Utilities.Extensions;
 using NetTopologySuite.Geometries;
 
 namespace NormeTix.ViewModels

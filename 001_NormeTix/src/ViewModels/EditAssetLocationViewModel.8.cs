@@ -5,7 +5,7 @@ using NormeTix.Models;
 using NormeTix.Data.DataServices.Location;
 using Acr.UserDialogs;
 using NormeTix.ViewLogic.Enumerations;
-using DatabaseValue;
+using static NormeTix.DatabaseValue;
 using System.Linq;
 using NetTopologySuite.Geometries;
 using System.Collections.Generic;

@@ -11,22 +11,13 @@ using NormeTix.Data.DataServices.Assets;
 using NormeTix.Data.DataServices.AssetTypes;
 using NormeTix.Data.DataServices.ContractRoads;
 using NormeTix.Data.DataServices.Contracts;
-using NormeTix.Data.DataServices.CustomFieldLists;
-using NormeTix.Data.DataServices.CustomFields;
-using NormeTix.Data.DataServices.CustomForms;
 using NormeTix.Data.DataServices.Location;
-using NormeTix.Data.DataServices.LocationUpdate;
-using NormeTix.Data.DataServices.Patrol;
-using NormeTix.Data.DataServices.Reference;
 using NormeTix.Data.DataServices.Settings;
 using NormeTix.Data.Repository;
-using NormeTix.Globals;
 using NormeTix.Models;
 using NormeTix.Models.Composite;
 using NormeTix.Services;
-using NormeTix.Utilities;
 using NormeTix.ViewModels.DropDown;
-using NormeTix.ViewModels.Views.Assets.EditAsset;
 using MvvmCross.Commands;
 using MvvmCross.ViewModels;
 using MvvmCross.Plugin.Location;
@@ -38,11 +29,7 @@ using Plugin.FirebasePushNotification;
 using Plugin.Permissions;
 using Plugin.Permissions.Abstractions;
 using SkiaSharp;
-using DatabaseValue = NormeTix.Models.DatabaseValue;
-using static NormeTix.Models.DatabaseValue;
-using NormeTix.Data.Repository.Readable;
-using SQLiteNetExtensionsAsync.Extensions;
-using NormeTix.Notifications;
+using static NormeTix.DatabaseValue;
 
 namespace NormeTix.ViewModels
 {

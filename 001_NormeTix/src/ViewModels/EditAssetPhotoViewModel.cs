@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using Acr.UserDialogs;
 using NormeTix.Data.Repository;
 using NormeTix.Models;
-using NormeTix.ViewModels.MenuItems;
 using MvvmCross.Navigation;
 using MvvmCross.ViewModels;
 using System;

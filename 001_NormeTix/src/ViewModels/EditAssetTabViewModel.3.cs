@@ -8,19 +8,15 @@ using Acr.UserDialogs;
 using NormeTix.Data;
 using NormeTix.Data.Repository;
 using NormeTix.LocalModels;
-using NormeTix.LocalModels.Settings;
-using NormeTix.LocalModels.SyncMessage;
+using static NormeTix.LocalModels.SyncMessage;
 using NormeTix.Models;
 using NormeTix.Models.Composite;
-using AssetVision.Resources;
 using NormeTix.Services;
-using NormeTix.ViewModels.Map;
 using MvvmCross;
 using MvvmCross.Commands;
 using MvvmCross.Navigation;
 using MvvmCross.Plugin.Messenger;
 using MvvmCross.ViewModels;
-using ILocalAppSettings = NormeTix.LocalModels.Settings.ILocalAppSettings;
 
 namespace NormeTix.ViewModels
 {

@@ -2,10 +2,8 @@ using Acr.UserDialogs;
 using NormeTix.Data.DataServices.Contracts;
 using NormeTix.Data.Repository;
 using NormeTix.Extensions;
-using AssetVision.Images;
 using NormeTix.Models;
 using NormeTix.Models.Composite;
-using NormeTix.Services.Assets;
 using MvvmCross;
 using MvvmCross.Navigation;
 using MvvmCross.ViewModels;
@@ -17,10 +15,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using NormeTix.Data.DataServices.Permissions;
-using AssetVision.Utilities;
-using DatabaseValue;
+using static NormeTix.DatabaseValue;
 using NormeTix.ViewModels.DropDown;
-using NormeTix.ViewModels.FilterMenu;
 
 namespace NormeTix.ViewModels
 {

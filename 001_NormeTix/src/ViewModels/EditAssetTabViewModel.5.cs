@@ -2,12 +2,10 @@ namespace NormeTix.ViewModels
 {
     #region Usings
 
-    using NormeTix.Abstractions.Plugins;
     using NormeTix.Data.DataServices.ContractRoads;
     using NormeTix.Data.Repository;
     using NormeTix.Extensions;
     using NormeTix.Extras;
-    using NormeTix.InfrastructureServices.CrashReportingServices;
     using NormeTix.Models;
     using NormeTix.Models.Composite;
     using MvvmCross.ViewModels;

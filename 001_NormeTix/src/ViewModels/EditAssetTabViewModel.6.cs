@@ -1,8 +1,4 @@
 using Acr.UserDialogs;
-using NormeTix.Business.Helpers;
-using NormeTix.BusinessLogic.DataAccess;
-using NormeTix.BusinessLogic.Helpers;
-using NormeTix.BusinessLogic.ImageHelpers;
 using NormeTix.Models;
 using MvvmCross.Navigation;
 using MvvmCross.ViewModels;

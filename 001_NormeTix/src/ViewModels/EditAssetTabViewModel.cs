@@ -8,31 +8,23 @@ using MvvmCross.Logging;
 using MvvmCross.Navigation;
 using MvvmCross.Plugin.Messenger;
 using MvvmCross.ViewModels;
-using NormeTix.Config;
 using NormeTix.Models;
 using NormeTix.Data.DataServices.Assets;
 using NormeTix.Data.DataServices.Contracts;
 using NormeTix.Data.Repository;
 using NormeTix.Data.DataServices.Settings;
 using NormeTix.Extensions;
-using NormeTix.Messages.Maps;
-using NormeTix.Messages.Permissions;
 using NormeTix.LocalModels;
 using NormeTix.Services;
-using NormeTix.XFBridge.Utility;
 using Statements;
-using NormeTix.ViewModels.Messages;
 using MvvmCross;
 using NormeTix.Data.DataServices.AssetTypes;
 using NormeTix.Data.DataServices.Roads;
 using NormeTix.Data.DataServices.Points;
 using NormeTix.Data.DataServices.ContractRoads;
-using NormeTix.Resources;
 using Plugin.SecureStorage.Abstractions;
-using Point = NormeTix.Models.Point;
 using NormeTix.Data.DataServices.Permissions;
 using NormeTix.Data.DataServices.AssetLocations;
-using NormeTix.Services.Telemetry;
 
 namespace NormeTix.ViewModels
 {

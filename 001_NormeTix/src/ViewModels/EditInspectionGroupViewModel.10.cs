@@ -1,8 +1,5 @@
 using NormeTix.Models.Composite;
 using NormeTix.Services;
-using NormeTix.Services.Models;
-using NormeTix.ViewModels.Fragments;
-using NormeTix.ViewModels.Views;
 using AutoMapper;
 using MvvmCross.Navigation;
 using MvvmCross.ViewModels;

@@ -1,19 +1,13 @@
 using Acr.UserDialogs;
-using NormeTix.Data.DataServices.Asset;
-using NormeTix.Data.DataServices.AssetClassification;
 using NormeTix.Data.DataServices.Companies;
 using NormeTix.Data.DataServices.Contracts;
-using NormeTix.Data.DataServices.Inspection;
-using NormeTix.Data.DataServices.Inspection.Header;
-using NormeTix.Data.DataServices.Inspection.Problem;
-using NormeTix.Data.DataServices.Inspection.Site;
 using NormeTix.Data.DataServices.Permissions;
 using NormeTix.Data.Repository;
 using NormeTix.Extras;
 using NormeTix.LocalModels;
 using NormeTix.Models;
 using NormeTix.Services;
-using DatabaseValue;
+using static NormeTix.DatabaseValue;
 using MvvmCross;
 using MvvmCross.Base;
 using MvvmCross.Commands;
@@ -24,7 +18,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Timers;
 using System.Web;
-using NormeTix.Data.DataServices.Inspection.Mmi;
 using NormeTix.Extensions;
 
 namespace NormeTix.ViewModels

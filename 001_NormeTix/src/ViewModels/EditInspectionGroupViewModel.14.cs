@@ -1,6 +1,5 @@
 using NormeTix.Data.DataServices.ContractRoads;
 using NormeTix.Extensions;
-using AssetVision.Helpers;
 using NormeTix.Models;
 using NormeTix.Models.Composite;
 using MvvmCross.ViewModels;

@@ -1,4 +1,4 @@
-using DatabaseValue;
+using static NormeTix.DatabaseValue;
 using MvvmCross.ViewModels;
 using System;
 using System.Collections.Generic;

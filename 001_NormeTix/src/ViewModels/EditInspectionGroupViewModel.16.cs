@@ -1,12 +1,10 @@
-using NormeTix.Constants;
+using static NormeTix.Constants;
 using NormeTix.Data.DataServices.Contracts;
 using NormeTix.Data.DataServices.Inspections;
 using NormeTix.Data.DataServices.InspectionRoutes;
 using NormeTix.Extras;
-using NormeTix.Factories;
 using NormeTix.Models;
 using NormeTix.Models.Composite;
-using NormeTix.Navigation;
 using MvvmCross.Commands;
 using MvvmCross.ViewModels;
 using System;

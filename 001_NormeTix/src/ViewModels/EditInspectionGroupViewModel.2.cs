@@ -1,27 +1,16 @@
 using Acr.UserDialogs;
-using NormeTix.Constants;
+using static NormeTix.Constants;
 using NormeTix.Data.DataServices.Assets;
 using NormeTix.Data.DataServices.Contracts;
 using NormeTix.Data.DataServices.ContractRoads;
-using NormeTix.Data.DataServices.InspectionExternalStatus;
-using NormeTix.Data.DataServices.Identity;
 using NormeTix.Data.DataServices.Inspections;
 using NormeTix.Data.DataServices.InspectionRoutes;
 using NormeTix.Data.DataServices.InspectionTypes;
 using NormeTix.Data.DataServices.Regions;
-using NormeTix.Enums;
-using NormeTix.Exceptions;
 using NormeTix.Extensions;
-using NormeTix.Helpers;
-using NormeTix.Managers;
 using NormeTix.Models;
 using NormeTix.Models.Composite;
-using NormeTix.Models.Custom;
-using NormeTix.Plugins.Permissions;
 using NormeTix.Services;
-using NormeTix.Services.SynchronisationService;
-using NormeTix.ValueConverters;
-using Landmarks;
 using MvvmCross;
 using MvvmCross.Base;
 using MvvmCross.Commands;
@@ -31,7 +20,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using DatabaseValue = NormeTix.Constants.DatabaseValue;
+using DatabaseValue = NormeTix.DatabaseValue;
 using NormeTix.Data.Repository;
 
 namespace NormeTix.ViewModels

@@ -1,15 +1,10 @@
-using NormeTix.Data.DataServices.FundingAgencies;
 using NormeTix.Data.DataServices.InspectionRouteRoads;
-using NormeTix.Data.DataServices.InspectionRouteRoadTypes;
 using NormeTix.Data.DataServices.Inspections;
 using NormeTix.Data.Repository;
 using NormeTix.Extensions;
-using AssetVision.Helpers;
 using NormeTix.Models;
 using NormeTix.Models.Composite;
-using AssetVision.PlatformSpecificCode.Extension;
 using NormeTix.ViewLogic.Enumerations;
-using NormeTix.ViewModels.Tables.HighwaysServices;
 using MvvmCross;
 using MvvmCross.IoC;
 using MvvmCross.Navigation;

@@ -2,7 +2,6 @@ using Acr.UserDialogs;
 using NormeTix.Data.DataServices.Inspections;
 using NormeTix.Data.DataServices.Settings;
 using NormeTix.Data.Repository;
-using AssetVision.Enumerations;
 using NormeTix.Extensions;
 using NormeTix.Extras;
 using NormeTix.Models;

@@ -7,26 +7,15 @@ using System.Windows.Input;
 using Acr.UserDialogs;
 using NormeTix.Data;
 using NormeTix.Data.Repository;
-using NormeTix.Eventing;
 using NormeTix.Extensions;
 using NormeTix.LocalModels;
 using NormeTix.Models;
 using NormeTix.Models.Composite;
-using NormeTix.Modules.Document;
-using NormeTix.Modules.Exif;
-using NormeTix.Modules.Map;
-using NormeTix.Modules.Messenger;
-using NormeTix.Modules.Settings;
-using NormeTix.Modules.UI;
-using NormeTix.Modules.User;
-using NormeTix.Resources.Text;
 using NormeTix.Services;
-using NormeTix.ViewModels.Map;
 using MvvmCross.Commands;
 using MvvmCross.Plugin.Messenger;
 using MvvmCross.ViewModels;
 using NetTopologySuite.Geometries;
-using Point = NetTopologySuite.Geometries.Point;
 
 namespace NormeTix.ViewModels
 {

@@ -4,26 +4,20 @@ using System.ComponentModel;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using AssetVision.CrossCutting;
 using NormeTix.Extensions;
-using AssetVision.IoC;
 using NormeTix.LocalModels;
 using NormeTix.Models;
 using NormeTix.Models.Composite;
 using NormeTix.Services;
-using NormeTix.Services.Database;
-using NormeTix.Services.Settings;
-using NormeTix.Services.System;
 using AutoMapper;
 using MvvmCross;
 using MvvmCross.Commands;
 using MvvmCross.Logging;
 using MvvmCross.Plugin.Messenger;
 using MvvmCross.ViewModels;
-using NormeTix.Services.API;
 using Azure.Storage.Blobs;
 using Azure.Storage.Blobs.Models;
-using DatabaseValue;
+using static NormeTix.DatabaseValue;
 
 namespace NormeTix.ViewModels
 {

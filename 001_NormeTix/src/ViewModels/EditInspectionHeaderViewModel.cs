@@ -10,8 +10,6 @@ using NormeTix.LocalModels;
 using NormeTix.Models;
 using NormeTix.Models.Composite;
 using NormeTix.Services;
-using AssetVision.Utilities;
-using NormeTix.ViewLogic.commands;
 using NormeTix.ViewLogic.Enumerations;
 using MvvmCross;
 using MvvmCross.Commands;

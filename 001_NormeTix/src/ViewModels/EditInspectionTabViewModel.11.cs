@@ -1,6 +1,5 @@
 using NormeTix.Models;
 using NormeTix.ViewLogic.Enumerations;
-using NormeTix.ViewLogic.ViewModels;
 using MvvmCross.ViewModels;
 using System;
 using System.Collections.Generic;

@@ -2,8 +2,6 @@ using System;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using NormeTix.Domains;
-using NormeTix.Enums;
 using NormeTix.Extensions;
 using NormeTix.Extras;
 using NormeTix.Models;

@@ -9,9 +9,7 @@ using System.Diagnostics.CodeAnalysis;
 using Acr.UserDialogs;
 
 using NormeTix.Data;
-using NormeTix.Data.Enums;
 using NormeTix.Data.Repository;
-using NormeTix.Data.Repository.WritableRepository;
 using NormeTix.Data.DataServices.Inspections;
 
 using NormeTix.Extensions;

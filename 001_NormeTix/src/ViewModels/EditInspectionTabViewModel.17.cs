@@ -1,35 +1,15 @@
-using NormeTix.Adapters.Messaging;
-using NormeTix.Data.Cache;
 using NormeTix.Data.DataServices;
-using NormeTix.Data.DataServices.AssetAttributes;
-using NormeTix.Data.DataServices.AssetFeatures;
 using NormeTix.Data.DataServices.AssetLocations;
 using NormeTix.Data.DataServices.Assets;
-using NormeTix.Data.DataServices.InspectionBoundaries;
-using NormeTix.Data.DataServices.InspectionInfolayers;
 using NormeTix.Data.DataServices.Inspections;
-using NormeTix.Data.DataServices.InspectionSelections;
 using NormeTix.Data.DataServices.Points;
-using NormeTix.Data.DataServices.Routes;
-using NormeTix.Data.DataServices.VisualInspectionMedia;
-using NormeTix.Data.DataServices.VisualInspectionSummaryMedia;
-using NormeTix.Data.DataServices.VisualInspections;
 using NormeTix.Extensions;
-using NormeTix.Localisation;
 using NormeTix.LocalModels;
-using NormeTix.MissionPlanner;
 using NormeTix.Models;
-using NormeTix.Models.API.Domain;
 using NormeTix.Models.Composite;
-using NormeTix.Models.Domain;
 using NormeTix.Services;
-using NormeTix.Services.LocationTrackingService;
-using NormeTix.SynchronisationService;
-using NormeTix.ValidationLogic.Models;
+using static NormeTix.Services.LocationTrackingService;
 using NormeTix.ViewLogic.Enumerations;
-using NormeTix.ViewModels.FormViewModels;
-using NormeTix.ViewModels.FormViewModels.Inputs;
-using NormeTix.ViewModels.InspectionViewModels;
 using ExifLib;
 using MvvmCross;
 using MvvmCross.Logging;
@@ -42,7 +22,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
-using Point = NormeTix.Models.Domain.Point;
 
 namespace NormeTix.ViewModels
 {

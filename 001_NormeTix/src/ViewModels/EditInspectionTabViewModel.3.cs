@@ -1,16 +1,9 @@
-using NormeTix.Data.Repositories;
-using NormeTix.Data.Services;
 using NormeTix.Data.DataServices;
-using NormeTix.Data.DataServices.DataService;
-using NormeTix.Data.DataServices.HttpClients;
 using NormeTix.Data.DataServices.Permissions;
 using NormeTix.LocalModels;
 using NormeTix.Models;
-using NormeTix.Repositories;
-using NormeTix.Resources;
 using NormeTix.Services;
-using NormeTix.ViewModels.Display;
-using GeoAPI.Geometries;
+using NetTopologySuite.Geometries;
 using MvvmCross;
 using MvvmCross.Base;
 using MvvmCross.Commands;
@@ -27,10 +20,9 @@ using System.Diagnostics;
 using System.Drawing;
 using System.Linq;
 using System.Threading.Tasks;
-using static NormeTix.Resources.DatabaseValue;
+using static NormeTix.DatabaseValue;
 
 using InspectionTypeModel = NormeTix.Models.InspectionType;
-using GeologyModel = NormeTix.Models.Geology;
 
 namespace NormeTix.ViewModels
 {

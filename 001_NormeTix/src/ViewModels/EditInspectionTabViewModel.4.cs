@@ -14,7 +14,7 @@ using NormeTix.Extras;
 using NormeTix.Extensions;
 using NormeTix.Models.Composite;
 using NormeTix.Settings;
-using DatabaseValue;
+using static NormeTix.DatabaseValue;
 using MvvmCross.Navigation;
 using MvvmCross.Plugin.Location;
 using MvvmCross.ViewModels;

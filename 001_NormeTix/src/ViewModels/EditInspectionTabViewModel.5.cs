@@ -1,9 +1,6 @@
 using Acr.UserDialogs;
 using NormeTix.Data.DataServices.Permissions;
-using NormeTix.Data.DataServices.SynchronisationDataService;
-using NormeTix.Dialog;
 using NormeTix.Extensions;
-using NormeTix.Helpers;
 using NormeTix.LocalModels;
 using NormeTix.Models;
 using NormeTix.Models.Composite;

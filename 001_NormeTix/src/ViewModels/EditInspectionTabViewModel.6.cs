@@ -3,25 +3,17 @@ using System.Drawing;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using NormeTix.Data.Composite;
 using NormeTix.Data.Repository;
 using NormeTix.Extensions;
-using AssetVision.Interfaces;
-using AssetVision.Interfaces.MVVM;
 using NormeTix.LocalModels;
-using AssetVision.Messenger;
 using NormeTix.Models;
 using NormeTix.Models.Composite;
 using NormeTix.Services;
-using AssetVision.Spatial;
 using NormeTix.ViewLogic;
 using NormeTix.ViewLogic.Enumerations;
-using NormeTix.ViewLogic.Enumerations.SettingsEditing;
 using MvvmCross.Commands;
 using MvvmCross.ViewModels;
 using Newtonsoft.Json;
-using Statement = NormeTix.LocalModels.Statements.Statement;
-using StatementType = NormeTix.LocalModels.Statements.StatementType;
 
 namespace NormeTix.ViewModels
 {

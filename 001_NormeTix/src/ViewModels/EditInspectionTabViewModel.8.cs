@@ -4,21 +4,14 @@ using Acr.UserDialogs;
 using MvvmCross.ViewModels;
 using NormeTix.Extensions;
 using SkiaSharp;
-using AssetVision.Workflow;
 using NormeTix.ViewLogic.Enumerations;
 using NormeTix.Models;
-using AssetVision.Workflow.Interfaces;
-using AssetVision.Interfaces;
 using NormeTix.LocalModels;
 using NormeTix.Services;
-using static NormeTix.Models.DatabaseValue;
+using static NormeTix.DatabaseValue;
 using NormeTix.Data.Repository;
-using AssetVision.ExecutionServices;
-using NormeTix.Data.Results;
 using MvvmCross.Plugin.Location;
-using AssetVision.Additional_Files.Json_Classes;
 using MvvmCross.Navigation;
-using NormeTix.Data.Tables;
 
 namespace NormeTix.ViewModels
 {

@@ -5,9 +5,8 @@ using System.Threading.Tasks;
 using Acr.UserDialogs;
 using NormeTix.Data.Repository;
 using NormeTix.Models;
-using NormeTix.Resources;
 using NormeTix.Services;
-using DatabaseValue;
+using static NormeTix.DatabaseValue;
 using MvvmCross.ViewModels;
 using MvvmCross.Commands;
 

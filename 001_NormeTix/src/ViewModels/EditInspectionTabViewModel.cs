@@ -34,8 +34,6 @@ using Plugin.Media.Abstractions;
 using Plugin.Permissions.Abstractions;
 using Xamarin.Essentials;
 using Action = System.Action;
-using File = System.IO.File;
-using Math = System.Math;
 using ProjNet.CoordinateSystems;
 using ProjNet.CoordinateSystems.Transformations;
 

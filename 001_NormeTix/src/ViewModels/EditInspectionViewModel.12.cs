@@ -8,28 +8,15 @@ using NormeTix.Extensions;
 using NormeTix.Models;
 using NormeTix.Models.Composite;
 using NormeTix.Services;
-using NormeTix.Statements.Actions;
-using NormeTix.Statements.AssetLocations;
-using NormeTix.Statements.AssetTypes;
-using NormeTix.Statements.Assets;
-using NormeTix.Statements.ContractAssets;
-using NormeTix.Statements.ContractReferences;
-using NormeTix.Statements.ContractRoads;
-using NormeTix.Statements.InspectionActions;
-using NormeTix.Statements.InspectionActionReferenceItems;
-using NormeTix.Statements.Inspections;
-using NormeTix.Statements.Points;
-using NormeTix.Statements.ReferenceItems;
 using NetTopologySuite.Geometries;
 using NetTopologySuite.IO;
-using Index = DatabaseValue.Index;
 using NormeTix.LocalModels;
 using MvvmCross;
 using MvvmCross.Commands;
 using MvvmCross.Plugin.Messenger;
 using MvvmCross.ViewModels;
 using Task = NormeTix.Models.Task;
-using DatabaseValue;
+using static NormeTix.DatabaseValue;
 
 namespace NormeTix.ViewModels
 {

@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using Acr.UserDialogs;
 using NormeTix.Data;
 using NormeTix.Data.Repository;
-using AssetVision.Events;
 using NormeTix.Extensions;
 using NormeTix.Models;
 using NormeTix.Models.Composite;

@@ -1,16 +1,14 @@
 using NormeTix.Data.DataServices.AssetLocations;
 using NormeTix.Data.DataServices.Assets;
-using NormeTix.Data.DataServices.AssetTypeSettings;
 using NormeTix.Data.DataServices.Points;
 using NormeTix.Data.Repository;
 using NormeTix.Extensions;
-using NormeTix.GeoPackage.Extensions;
 using NormeTix.Models;
 using NormeTix.Models.Composite;
 using NormeTix.Services;
 using NormeTix.ViewLogic.Enumerations;
 using Acr.UserDialogs;
-using DatabaseValue;
+using static NormeTix.DatabaseValue;
 using MvvmCross.Commands;
 using MvvmCross.ViewModels;
 using Plugin.FilePicker;

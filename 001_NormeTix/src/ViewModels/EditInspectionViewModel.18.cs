@@ -2,15 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using AssetVision.Core.Extensions;
 using NormeTix.Data;
 using NormeTix.Data.Repository;
 using NormeTix.Extras;
 using NormeTix.Models;
 using NormeTix.Models.Composite;
-using NormeTix.Models.Transfer;
 using NormeTix.Services;
-using LabeledValue = NormeTix.Models.Transfer.LabeledValue;
 using MvvmCross.ViewModels;
 
 namespace NormeTix.ViewModels;

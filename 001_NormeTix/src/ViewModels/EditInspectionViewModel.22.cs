@@ -11,7 +11,7 @@ using NormeTix.Models;
 using NormeTix.Models.Composite;
 using NormeTix.Services;
 using NormeTix.ViewLogic.Enumerations;
-using DatabaseValue;
+using static NormeTix.DatabaseValue;
 using MvvmCross;
 using MvvmCross.Commands;
 using MvvmCross.Navigation;

@@ -8,9 +8,8 @@ using MvvmCross.Navigation;
 using MvvmCross.ViewModels;
 using NormeTix.Extensions;
 using NormeTix.LocalModels;
-using NormeTix.LocalServices;
 using NormeTix.Models;
-using DatabaseValue;
+using static NormeTix.DatabaseValue;
 using NormeTix.Models.Composite;
 
 using Inspection = NormeTix.Models.Inspection;

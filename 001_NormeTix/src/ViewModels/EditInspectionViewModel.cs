@@ -28,16 +28,12 @@ using NormeTix.Data.DataServices.Settings;
 using NormeTix.Data.DataServices.TimesheetTypesWithCompany;
 using NormeTix.Data.Repository;
 using NormeTix.LocalModels;
-using AssetVision.Logging;
 using NormeTix.Models;
 using NormeTix.Models.Composite;
-using AssetVision.ModuleHandlers;
-using AssetVision.Resources.Text;
 using NormeTix.Services;
-using AssetVision.Utilities;
 using NormeTix.ViewModels.DropDown;
-using DatabaseValue;
-using GeoAPI.Geometries;
+using static NormeTix.DatabaseValue;
+using NetTopologySuite.Geometries;
 using MvvmCross;
 using MvvmCross.Base;
 using MvvmCross.Commands;
@@ -48,7 +44,6 @@ using Newtonsoft.Json;
 using Plugin.DeviceInfo;
 using Plugin.Media.Abstractions;
 using Statements;
-using IConnectivityService = NormeTix.Services.IConnectivityService;
 
 namespace NormeTix.ViewModels
 {

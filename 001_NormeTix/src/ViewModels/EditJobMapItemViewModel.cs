@@ -6,7 +6,7 @@ using NormeTix.LocalModels;
 using NormeTix.Models;
 using NormeTix.Services;
 using NormeTix.ViewLogic.Enumerations;
-using DatabaseValue;
+using static NormeTix.DatabaseValue;
 using NetTopologySuite.Geometries;
 
 namespace NormeTix.ViewModels

@@ -12,9 +12,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using System.Linq;
 using System.Windows.Input;
-using NormeTix.Data.DataServices.Contract;
 using MvvmCross.Navigation;
-using NormeTix.Views;
 using NormeTix.LocalModels;
 
 namespace NormeTix.ViewModels

@@ -1,33 +1,24 @@
 using System.Collections.Generic;
 using Acr.UserDialogs;
 using NormeTix.Data;
-using NormeTix.Data.DataServices.Defects;
 using NormeTix.Data.DataServices.Jobs;
 using NormeTix.Data.DataServices.Location;
 using NormeTix.Data.DataServices.Points;
-using NormeTix.Data.DataServices.Routes;
-using NormeTix.Data.DataServices.Surveillances;
 using NormeTix.Data.DataServices.Users;
 using NormeTix.Extensions;
 using NormeTix.LocalModels;
 using NormeTix.Models;
 using NormeTix.Models.Composite;
 using NormeTix.Services;
-using NormeTix.ViewLogic.CallbackMessages;
 using NormeTix.ViewLogic.Enumerations;
-using NormeTix.ViewLogic.PerformSync;
-using NormeTix.ViewModels.ValidationRules;
-using AssetVision.Views.JobDetails;
 using Dropbox.Api.Files;
-using GeoAPI.CoordinateSystems.Transformations;
-using GeoAPI.Geometries;
+using ProjNet.CoordinateSystems.Transformations;
+using NetTopologySuite.Geometries;
 using MvvmCross;
 using MvvmCross.Commands;
 using MvvmCross.Plugin.Location;
 using MvvmCross.ViewModels;
-using NetTopologySuite.Geometries;
 using Pluralize.NET;
-using Point = NetTopologySuite.Geometries.Point;
 
 namespace NormeTix.ViewModels
 {

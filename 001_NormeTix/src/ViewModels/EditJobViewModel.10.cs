@@ -6,24 +6,16 @@ using System.Windows.Input;
 
 using Acr.UserDialogs;
 
-using NormeTix.Constants;
+using static NormeTix.Constants;
 using NormeTix.Data.DataServices.CompaniesAndUsers;
-using NormeTix.Data.DataServices.CompanyRates;
-using NormeTix.Data.DataServices.ContractCorrections;
 using NormeTix.Data.DataServices.Interventions;
 using NormeTix.Data.DataServices.Jobs;
-using NormeTix.Data.DataServices.Roadworks;
-using NormeTix.Dialogue;
 using NormeTix.Extensions;
 using NormeTix.Extras;
-using NormeTix.Factories.Abstract;
-using NormeTix.Geolocation.Abstract;
 using NormeTix.LocalModels;
 using NormeTix.Models;
 using NormeTix.Models.Composite;
 using NormeTix.Services;
-using NormeTix.Services.Abstract;
-using NormeTix.Services.Helpers;
 
 using MvvmCross.Commands;
 using MvvmCross.ViewModels;

@@ -13,26 +13,13 @@ using NormeTix.Services;
 using NormeTix.Data.DataServices.Assets;
 using NormeTix.Extensions;
 using NormeTix.Data.DataServices.AssetTypes;
-using PropertyChanged;
-using NormeTix.Data.DataServices.Containers;
 using System.Threading;
 using NormeTix.Extras;
-using NormeTix.Services.GPS;
 using System.Windows.Input;
-using NormeTix.Data.Repository.NonTracked;
-using NormeTix.Services.WebAPI;
-using AssetVision.Entities.Entities_Extensions.Containers;
 using Acr.UserDialogs;
-using NormeTix.Data.DataServices.Containers.ContainerProgress;
 using Xamarin.Essentials;
-using NormeTix.Services.Exceptions;
 using NormeTix.Models.Composite;
-using AssetVision.Helpers;
-using AssetVision.Entities.Entities_Extensions.Assets;
 using Plugin.Media.Abstractions;
-using AssetVision.CrossCutting.Device;
-using AssetVision.Presentation.Setup;
-using AssetVision.CrossCutting.Version;
 
 namespace NormeTix.ViewModels
 {

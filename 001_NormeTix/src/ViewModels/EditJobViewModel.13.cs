@@ -29,8 +29,7 @@ using MvvmCross;
 using MvvmCross.ViewModels;
 using Xamarin.Essentials;
 using Task = System.Threading.Tasks.Task;
-using AssetVision.Utilities;
-using DatabaseValue = NormeTix.Models.DatabaseValue;
+using DatabaseValue = NormeTix.DatabaseValue;
 
 namespace NormeTix.ViewModels
 {

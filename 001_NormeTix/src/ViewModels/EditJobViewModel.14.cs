@@ -22,7 +22,7 @@ using NormeTix.LocalModels;
 using MvvmCross;
 using NormeTix.Data.DataServices;
 using NormeTix.Data.DataServices.Jobs;
-using Carriageway = DatabaseValue.Carriageway;
+using Carriageway = NormeTix.DatabaseValue.Carriageway;
 
 namespace NormeTix.ViewModels
 {

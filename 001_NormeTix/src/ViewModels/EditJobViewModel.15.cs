@@ -5,19 +5,12 @@
  using NormeTix.Data;
  using NormeTix.Data.DataServices.Settings;
  using NormeTix.Data.Repository;
- using NormeTix.Exceptions;
  using NormeTix.Extensions;
  using NormeTix.Extras;
- using NormeTix.ExtensionHelpers;
- using NormeTix.Interfaces;
  using NormeTix.LocalModels;
  using NormeTix.Models;
  using NormeTix.Models.Composite;
- using NormeTix.ResultsFactory;
- using NormeTix.ResultsFactory.Enumerations;
  using NormeTix.Services;
- using NormeTix.ViewLogic.Extensions;
- using NormeTix.ViewModels.Interfaces;
  using Newtonsoft.Json;
  using NetTopologySuite.Geometries;
  using System;
@@ -27,7 +20,6 @@
  using System.Windows.Input;
  using System.IO;
  using NormeTix.ViewLogic.Enumerations;
- using NormeTix.ViewLogic.GeometryHelper;
  
  namespace NormeTix.ViewModels
  {

@@ -6,9 +6,6 @@ using System.Linq.Expressions;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using NormeTix.Data.DataServices.JobList;
-using NormeTix.Data.DataServices.JobTypeIntervention;
-using NormeTix.Data.DataServices.SystemUser;
-using NormeTix.Data.DataServices.WorksOrder;
 using NormeTix.Data.Repository;
 using NormeTix.Extensions;
 using NormeTix.Extras;
@@ -21,7 +18,6 @@ using MvvmCross.Base;
 using MvvmCross.Commands;
 using MvvmCross.ViewModels;
 using NetTopologySuite.Geometries;
-using Timer = System.Timers.Timer;
 
 namespace NormeTix.ViewModels
 {

@@ -10,8 +10,7 @@ using System.Timers;
 
 using Acr.UserDialogs;
 
-using AssetVision.Constants;
-using AssetVision.Core.Comparers;
+using static NormeTix.Constants;
 using NormeTix.Data.DataServices;
 using NormeTix.Data.DataServices.Activities;
 using NormeTix.Data.DataServices.ActivityCategories;
@@ -36,13 +35,8 @@ using NormeTix.Data.DataServices.Regions;
 using NormeTix.Data.DataServices.Settings;
 using NormeTix.Data.DataServices.TimesheetItems;
 using NormeTix.Data.DataServices.TimesheetTypesWithCompany;
-using NormeTix.Data.Exceptions;
-using NormeTix.Data.QueryHandler;
 using NormeTix.Data.Repository;
-using NormeTix.Data.Services;
-using AssetVision.DataTransferObjects.ApiResponse;
 using NormeTix.LocalModels;
-using AssetVision.Model;
 using NormeTix.Models;
 using NormeTix.Models.Composite;
 using NormeTix.Services;
@@ -51,7 +45,7 @@ using NormeTix.ViewModels.DropDown;
 
 using AutoMapper;
 
-using DatabaseValue;
+using static NormeTix.DatabaseValue;
 
 using MvvmCross;
 using MvvmCross.Commands;

@@ -5,21 +5,14 @@ using System.Linq;
 using System.Threading.Tasks;
 using NormeTix.Data.DataServices.Assets;
 using NormeTix.Data.DataServices.Contracts;
-using NormeTix.Data.DataServices.ContractSectionTypes;
-using NormeTix.Data.DataServices.ImpliedFilterLogics;
 using NormeTix.Data.DataServices.Permissions;
 using NormeTix.Data.DataServices.Responses;
 using NormeTix.Data.DataServices.Settings;
-using NormeTix.Data.DataServices.Workflows;
-using NormeTix.Data.DataServices.ClassificationQuestions;
 using NormeTix.Data.Repository;
 using NormeTix.Extensions;
-using NormeTix.HelperClasses;
 using NormeTix.LocalModels;
 using NormeTix.Models;
 using NormeTix.Models.Composite;
-using NormeTix.PopupServices;
-using NormeTix.Resources;
 using NormeTix.Services;
 using AutoMapper;
 using MvvmCross;
@@ -28,7 +21,6 @@ using MvvmCross.IoC;
 using MvvmCross.ViewModels;
 using NetTopologySuite.Geometries;
 using static NormeTix.DatabaseValue;
-using static NormeTix.ViewModels.ClassificationViewModel;
 
 namespace NormeTix.ViewModels
 {

@@ -16,18 +16,15 @@ using NetTopologySuite.Geometries;
 
 using Pluralize.NET;
 
-using NormeTix.Constants;
-using NormeTix.Data.DataServices.JobsWithLatestJobLogs;
+using static NormeTix.Constants;
 using NormeTix.Data.DataServices.TimesheetTypesWithCompany;
 using NormeTix.Data.Repository;
 using NormeTix.Extensions;
 using NormeTix.Extras;
 using NormeTix.LocalModels;
-using NormeTix.Managers;
 using NormeTix.Models;
 using NormeTix.Models.Composite;
 using NormeTix.Services;
-using NormeTix.Services.Forge;
 
 namespace NormeTix.ViewModels
 {

@@ -6,8 +6,7 @@ using System.Windows.Input;
 using NormeTix.Data.DataServices.Interventions;
 using NormeTix.Data.DataServices.Responses;
 using NormeTix.Data.Repository;
-using NormeTix.DatabaseValue;
-using NormeTix.Exceptions;
+using static NormeTix.DatabaseValue;
 using NormeTix.Extensions;
 using NormeTix.Extras;
 using NormeTix.Models;
@@ -16,7 +15,6 @@ using NormeTix.Services;
 using MvvmCross.Commands;
 using MvvmCross.ViewModels;
 using Plugin.SecureStorage;
-using JobVersionChange = NormeTix.Enums.JobVersionChange;
 
 namespace NormeTix.ViewModels
 {

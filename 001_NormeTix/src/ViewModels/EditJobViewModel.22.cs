@@ -1,14 +1,8 @@
-using NormeTix.Cameras;
-using NormeTix.CustomControls;
-using NormeTix.CustomControls.ImageMarkup;
-using NormeTix.Database;
 using NormeTix.Extensions;
 using NormeTix.Extras;
 using NormeTix.Models;
 using NormeTix.Models.Composite;
-using NormeTix.Models.Enums;
 using NormeTix.Services;
-using NormeTix.ViewModels.GridItem;
 using MvvmCross;
 using MvvmCross.Commands;
 using MvvmCross.Logging;
@@ -22,23 +16,12 @@ using System.IO.Abstractions;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using NormeTix.Plugins.ImageMarkingTask.Abstractions;
 using NetTopologySuite.Features;
 using NetTopologySuite.Geometries;
 using static NormeTix.DatabaseValue;
-using static NormeTix.Reporting.AccidentReportingHelper;
-using static NormeTix.Utilities;
 using NormeTix.LocalModels;
-using BitmapAnnotatorService;
-using static NormeTix.Services.MessagingService;
 using static MvvmCross.ViewModels.MvxViewModelResult;
-using static NormeTix.Services.PropertyListenerService;
-using NormeTix.Models.Interfaces;
 using Plugin.SecureStorage;
-using NormeTix.Services.Requirement;
-using NormeTix.Services.ReverseGeocodingService;
-using NormeTix.AuthorisedUsers.RequiredItems;
-using NormeTix.Plugins.Sync.Abstractions;
 
 namespace NormeTix.ViewModels
 {

@@ -3,29 +3,22 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using NormeTix.Core.Data;
 using NormeTix.Data;
 using NormeTix.Data.Repository;
 using NormeTix.Extras;
 using NormeTix.Models;
 using NormeTix.Models.Composite;
 using NormeTix.Services;
-using NormeTix.Services.Request;
-using NormeTix.Services.Request.Options;
-using NormeTix.Services.Synchronisation;
-using GeoAPI.Geometries;
+using NetTopologySuite.Geometries;
 using MvvmCross.Base;
 using MvvmCross.Commands;
 using MvvmCross.ViewModels;
 using NetTopologySuite.Utilities;
-using Geometry = NetTopologySuite.Geometries.Geometry;
 using Acr.UserDialogs;
 using MvvmCross;
 using SQLite;
 using System.IO.Abstractions;
-using static NormeTix.Services.AssetLocationsService;
 using System.Diagnostics.CodeAnalysis;
-using static NormeTix.Services.LocationCalculator;
 
 #nullable enable
 

@@ -1,5 +1,4 @@
 using System.Threading.Tasks;
-using AssetVision.Enumeration;
 using NormeTix.Extensions;
 using NormeTix.Extras;
 using NormeTix.Models;

@@ -3,8 +3,6 @@
 using NormeTix.Extensions;
 using NormeTix.Models;
 using NormeTix.Models.Composite;
-using NormeTix.Models.Db;
-using NormeTix.ViewModels.Custom;
 using MvvmCross.ViewModels;
 using Statements;
 using System;
@@ -12,7 +10,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Threading.Tasks;
-using Models = NormeTix.Models;
 
 namespace NormeTix.ViewModels
 {

@@ -1,33 +1,22 @@
 using System;
 using System.Collections.Generic;
 using MvvmCross.ViewModels;
-using AssetVision.DatabaseValue;
+using static NormeTix.DatabaseValue;
 using System.Linq;
 using System.Windows.Input;
 using MvvmCross.Commands;
 using MvvmCross;
 using System.Threading.Tasks;
-using NormeTix.ViewModels.Jobs.Tasks;
 using NetTopologySuite.Geometries;
 using NormeTix.Extensions;
 using NormeTix.Extras;
 using NormeTix.Models;
 using NormeTix.Services;
-using NormeTix.Services.Upload;
-using Coordinate = NetTopologySuite.Geometries.Coordinate;
-using AssetVision.Huawei.Services.Push;
-using AssetVision.Exceptions;
-using NormeTix.Extras.AssetHierarchy;
-using AssetVision.Helpers;
 using NormeTix.LocalModels;
-using AssetVision.Security.Operation;
-using NormeTix.Services.Jobs.NotificationHandler;
 using MvvmCross.Plugin.Messenger;
 using Newtonsoft.Json;
-using static NormeTix.LocalModels.PresentationJobs;
 using static NormeTix.Services.LocationTrackingService;
 using Activity = NormeTix.Models.Activity;
-using LayerType = AssetVision.DatabaseValue.LayerType;
 
 namespace NormeTix.ViewModels
 {

@@ -12,7 +12,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using static NormeTix.Data.DatabaseValue;
+using static NormeTix.DatabaseValue;
 
 namespace NormeTix.ViewModels
 {

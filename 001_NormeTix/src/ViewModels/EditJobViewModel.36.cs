@@ -1,18 +1,10 @@
 using NormeTix.Data.DataServices.AssetLocations;
 using NormeTix.Data.Repository;
-using NormeTix.DataServices.ContractSettings;
 using NormeTix.Extensions;
-using NormeTix.Messaging.MapReloadRequest;
-using NormeTix.Messaging.RoadMapReload;
-using NormeTix.Messaging.SelfieCancelMessage;
 using NormeTix.Models;
 using NormeTix.Models.Composite;
-using NormeTix.Navigation;
-using NormeTix.Plugin.DownloadManager;
 using NormeTix.Services;
-using NormeTix.Services.WorkflowSteps;
-using NormeTix.ViewModels.MapTemplates;
-using DatabaseValue;
+using static NormeTix.DatabaseValue;
 using MvvmCross;
 using MvvmCross.Base;
 using MvvmCross.Commands;
@@ -31,7 +23,6 @@ using System.Threading.Tasks;
 using System.Timers;
 using Xamarin.Essentials;
 using static Xamarin.Essentials.Permissions;
-using Timer = System.Timers.Timer;
 
 namespace NormeTix.ViewModels
 {

@@ -3,18 +3,15 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using NormeTix.Models;
-using AssetVision.CustomActions;
 using static NormeTix.DatabaseValue;
 using Acr.UserDialogs;
 using NormeTix.Data.Repository;
 using NormeTix.Services;
-using AssetVision.Utilities;
 using MvvmCross;
 using MvvmCross.Commands;
 using MvvmCross.ViewModels;
 using Newtonsoft.Json;
 using Xamarin.Essentials;
-using static NormeTix.Utilities.ConfigurationProvider;
 using System.Linq.Expressions;
 
 namespace NormeTix.ViewModels

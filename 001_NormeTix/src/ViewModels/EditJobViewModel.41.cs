@@ -1,11 +1,8 @@
 using NormeTix.Data;
 using NormeTix.Data.DataServices.Assets;
-using NormeTix.Data.DataServices.UI;
 using NormeTix.Data.Repository;
-using AssetVision.Helpers;
 using NormeTix.Models;
 using NormeTix.Models.Composite;
-using NormeTix.Models.Upload;
 using MvvmCross.ViewModels;
 using System;
 using System.Collections.Generic;
@@ -14,9 +11,6 @@ using System.Threading.Tasks;
 using System.Runtime.CompilerServices;
 using System.Linq.Expressions;
 using NormeTix.Extensions;
-using AssetVision.Jobs;
-using NormeTix.Models.ReferenceLookup;
-using NormeTix.Data.DataServices.Assets.TaskHandlers;
 
 namespace NormeTix.ViewModels
 {

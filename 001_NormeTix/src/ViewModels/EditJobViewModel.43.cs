@@ -1,12 +1,8 @@
 using Acr.UserDialogs;
 using NormeTix.Data;
 using NormeTix.Data.Repository;
-using NormeTix.Database;
-using NormeTix.ExtensionMethods;
 using NormeTix.Models;
-using NormeTix.Models.FilterOptions;
 using NormeTix.Services;
-using GeospatialFunctions;
 using MvvmCross;
 using MvvmCross.Commands;
 using MvvmCross.Plugin.WebBrowser;
@@ -19,7 +15,6 @@ using System.Linq;
 using System.Text.Json;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
-using AlertConfig = Acr.UserDialogs.AlertConfig;
 
 namespace NormeTix.ViewModels
 {

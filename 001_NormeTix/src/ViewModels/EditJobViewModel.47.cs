@@ -4,28 +4,15 @@ using System.Threading.Tasks;
 using System.Collections.Generic;
 using MvvmCross.ViewModels;
 using NormeTix.Models;
-using NormeTix.Models.Database;
-using NormeTix.Services.Connectivity;
-using NormeTix.Services.Messages;
-using NormeTix.Services.Core;
-using NormeTix.Services.LocalServices;
-using AssetVision.Views;
-using NormeTix.ViewModels.ItemViewModels;
 using MvvmCross.Commands;
 using NetTopologySuite;
 using NetTopologySuite.Geometries;
 using NetTopologySuite.IO;
 using Newtonsoft.Json;
-using NormeTix.Models.ContractManagement;
 using NormeTix.ViewLogic.Enumerations;
-using DataModel;
-using DatabaseValue;
-using NormeTix.ViewModels.JobAttributesViewModels;
+using static NormeTix.DatabaseValue;
 using Acr.UserDialogs;
 using NormeTix.Models.Composite;
-using static Statements.GeneratedStatements;
-using NormeTix.Services.DataManipulation;
-using NormeTix.ViewModels.JobDocumentChildViewModels;
 
 namespace NormeTix.ViewModels
 {

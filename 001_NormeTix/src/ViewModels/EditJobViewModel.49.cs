@@ -4,21 +4,13 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
-using NormeTix.Common;
 using NormeTix.Data.DataServices;
-using NormeTix.Data.DataServices.Geometry;
-using NormeTix.Data.DataServices.Job;
-using NormeTix.Data.DataServices.JobOffline;
-using NormeTix.Data.DataServices.Lookups;
 using NormeTix.Data.DataServices.Permissions;
-using NormeTix.Data.DataServices.Project;
 using NormeTix.Data.Repository;
-using NormeTix.Dialog;
 using NormeTix.Extensions;
 using NormeTix.Models;
 using NormeTix.Models.Composite;
 using NormeTix.Services;
-using NormeTix.ViewModels.Args;
 using MvvmCross.Base;
 using MvvmCross.Commands;
 using MvvmCross.Localization;
@@ -28,8 +20,7 @@ using Newtonsoft.Json;
 using Plugin.DownloadManager;
 using Plugin.DownloadManager.Abstractions;
 using Plugin.Media;
-using static DatabaseValue;
-using Point = NetTopologySuite.Geometries.Point;
+using static NormeTix.DatabaseValue;
 
 namespace NormeTix.ViewModels
 {    

@@ -3,16 +3,12 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Threading.Tasks;
-using NormeTix.Data.Cache.ModelCaches;
 using NormeTix.Data.Repository;
 using NormeTix.Extensions;
 using NormeTix.Models;
 using NormeTix.Models.Composite;
-using NormeTix.Models.Views;
 using MvvmCross.ViewModels;
-using NormeTix.Models.Comparers;
-using NormeTix.Models.DatabaseValue;
-using AssetVision.Plugins.Interfaces;
+using static NormeTix.DatabaseValue;
 using Plugin.Media.Abstractions;
 
 namespace NormeTix.ViewModels

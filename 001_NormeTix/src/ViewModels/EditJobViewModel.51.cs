@@ -4,8 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Timers;
 using Acr.UserDialogs;
-using AssetVision.CustomLogging;
-using NormeTix.Data.DataServices.JobHistory;
 using NormeTix.Data.DataServices.JobList;
 using NormeTix.Data.Repository;
 using NormeTix.Extensions;
@@ -13,15 +11,13 @@ using NormeTix.LocalModels;
 using NormeTix.Models;
 using NormeTix.Models.Composite;
 using NormeTix.Services;
-using NormeTix.Services.ApiInterface;
-using NormeTix.ViewLogic.Constants;
+using static NormeTix.Constants;
 using NormeTix.ViewLogic.Enumerations;
 using AutoMapper;
-using DatabaseValue;
+using static NormeTix.DatabaseValue;
 using MvvmCross;
 using MvvmCross.Navigation;
 using MvvmCross.ViewModels;
-using Environment = System.Environment;
 
 namespace NormeTix.ViewModels
 {

@@ -1,14 +1,7 @@
-using AssetVision.Constants;
-using AssetVision.Helpers;
+using static NormeTix.Constants;
 using NormeTix.Models;
 using NormeTix.Models.Composite;
-using AssetVision.Resx;
 using NormeTix.Services;
-using AssetVision.Tasks.Interface;
-using AssetVision.Tasks.ITasks;
-using AssetVision.Tasks.IUITasks;
-using AssetVision.Tasks.UITask;
-using AssetVision.Tasks.UITasks;
 using MvvmCross;
 using MvvmCross.Commands;
 using MvvmCross.Navigation;

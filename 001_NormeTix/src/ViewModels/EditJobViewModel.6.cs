@@ -6,7 +6,7 @@ using Acr.UserDialogs;
 using NormeTix.Models;
 using NormeTix.Models.Composite;
 using NormeTix.ViewLogic.Enumerations;
-using DatabaseValue;
+using static NormeTix.DatabaseValue;
 using MvvmCross.ViewModels;
 using NormeTix.Data.DataServices.Points;
 using NormeTix.Data.Repository;

@@ -15,7 +15,7 @@ using MvvmCross.ViewModels;
 
 namespace NormeTix.ViewModels
 {
-    using Carriageway = DatabaseValue.Carriageway;
+    using Carriageway = NormeTix.DatabaseValue.Carriageway;
 
     public partial class EditJobViewModel : MvxViewModel<EditJobViewArguments, EditJobViewResult>, ITasksHandler
     {

@@ -28,7 +28,7 @@ using NormeTix.Models;
 using NormeTix.Models.Composite;
 using NormeTix.Services;
 using NormeTix.Settings;
-using DatabaseValue;
+using static NormeTix.DatabaseValue;
 using MvvmCross.Navigation;
 using MvvmCross.Plugin.Messenger;
 using MvvmCross.ViewModels;

@@ -14,18 +14,16 @@ using NormeTix.Data.Repository;
 using NormeTix.Extensions;
 using NormeTix.Extras;
 using NormeTix.LocalModels;
-using AssetVision.Messages;
 using NormeTix.Models;
 using NormeTix.Models.Composite;
 using NormeTix.Services;
 using NormeTix.ViewLogic.Enumerations;
-using DatabaseValue;
+using static NormeTix.DatabaseValue;
 using MvvmCross;
 using MvvmCross.Commands;
 using MvvmCross.Plugin.Location;
 using MvvmCross.Plugin.Messenger;
 using MvvmCross.ViewModels;
-using TaskStatus = DatabaseValue.TaskStatus;
 using InspectionStatus = NormeTix.ViewLogic.Enumerations.InspectionStatus;
 
 namespace NormeTix.ViewModels

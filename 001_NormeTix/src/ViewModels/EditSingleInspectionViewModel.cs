@@ -28,7 +28,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using static NormeTix.ViewModels.EditInspectionBaseViewModel;
 using static NormeTix.ViewModels.EditInspectionViewModel;
 using static NormeTix.ViewModels.EditSingleInspectionViewModel;
 

@@ -18,7 +18,6 @@ using MvvmCross.Plugin.Messenger;
 using MvvmCross.ViewModels;
 using SkiaSharp;
 using DataServices = NormeTix.Data.DataServices;
-using Extensions = NormeTix.Extensions;
 
 namespace NormeTix.ViewModels
 {

@@ -7,7 +7,6 @@ using NormeTix.Data.Repository;
 using NormeTix.Extensions;
 using NormeTix.Models;
 using NormeTix.Models.Composite;
-using NormeTix.Models.Devmode;
 using MvvmCross;
 using MvvmCross.ViewModels;
 using NormeTix.Data.DataServices.AssetLocations;

@@ -8,7 +8,6 @@ using NormeTix.Data.DataServices.JobList;
 using NormeTix.Data.DataServices.Points;
 using NormeTix.Data.DataServices.Settings;
 using NormeTix.Data.DataServices.InspectionList;
-using NormeTix.Data.Helpers;
 using NormeTix.Data.Repository;
 using NormeTix.Extensions;
 using NormeTix.Extras;

@@ -1,13 +1,8 @@
-using NormeTix.Exceptions;
 using NormeTix.Extensions;
 using NormeTix.LocalModels;
 using NormeTix.Models;
 using NormeTix.Models.Composite;
-using NormeTix.Models.Logic;
-using NormeTix.Models.Static;
-using NormeTix.Properties;
 using NormeTix.Services;
-using NormeTix.Services.JobAdditionalValidation;
 using NormeTix.ViewLogic.Enumerations;
 using MvvmCross.Commands;
 using MvvmCross.ViewModels;

@@ -1,15 +1,10 @@
-using AssetVision.CodeDescribers;
-using NormeTix.Data.Constants;
+using static NormeTix.Constants;
 using NormeTix.Data.DataServices.AssetLocations;
 using NormeTix.Data.Repository;
-using NormeTix.Data.Repository.SQLite;
 using NormeTix.LocalModels;
 using NormeTix.Models;
 using NormeTix.Models.Composite;
-using AssetVision.Navigation;
-using NormeTix.Services.DialogService;
-using DatabaseValue;
-using DatabaseValue.Models;
+using static NormeTix.DatabaseValue;
 using MvvmCross.Binding.Extensions;
 using MvvmCross.ViewModels;
 using NetTopologySuite.Geometries;

@@ -4,8 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using NormeTix.Data.DataServices.AssetLocations;
 using NormeTix.Data.DataServices.Points;
-using NormeTix.Data.ExifTools;
-using NormeTix.Data.Mapping;
 using NormeTix.Data.Repository;
 using NormeTix.Extensions;
 using NormeTix.LocalModels;
@@ -15,7 +13,7 @@ using MvvmCross;
 using MvvmCross.Commands;
 using MvvmCross.ViewModels;
 using NetTopologySuite.Geometries;
-using DatabaseValue;
+using static NormeTix.DatabaseValue;
 using NormeTix.Data.DataServices.Location;
 
 namespace NormeTix.ViewModels

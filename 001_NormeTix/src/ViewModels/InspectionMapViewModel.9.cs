@@ -8,7 +8,6 @@ using NormeTix.LocalModels;
 using NormeTix.Models;
 using NormeTix.Models.Composite;
 using NormeTix.Services;
-using NormeTix.ViewModels.Messages;
 using AutoMapper;
 using MvvmCross;
 using MvvmCross.Commands;

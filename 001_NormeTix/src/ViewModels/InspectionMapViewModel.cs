@@ -18,7 +18,6 @@ using NormeTix.Data.DataServices.Permissions;
 using NormeTix.Data.Repository;
 using NormeTix.Extensions;
 using NormeTix.LocalModels;
-using NormeTix.Messages;
 using NormeTix.Models;
 using NormeTix.Models.Composite;
 using NormeTix.Services;
@@ -28,9 +27,6 @@ using MvvmCross.Plugin.Messenger;
 using MvvmCross.ViewModels;
 using Xamarin.Essentials;
 using MvvmCross;
-using NormeTix.Services.Messengers;
-using NormeTix.Support;
-using Geometry = NetTopologySuite.Geometries.Geometry;
 
 namespace NormeTix.ViewModels {
 	public partial class InspectionMapViewModel

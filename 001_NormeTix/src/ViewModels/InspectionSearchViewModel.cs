@@ -3,7 +3,6 @@ using NormeTix.Data.DataServices.AssetTypeWithCompanyNames;
 using NormeTix.Data.DataServices.Assets;
 using NormeTix.Data.DataServices.CompaniesAndUsers;
 using NormeTix.Data.DataServices.Contracts;
-using NormeTix.Data.DataServices.InspectionDates;
 using NormeTix.Data.DataServices.Permissions;
 using NormeTix.Data.DataServices.RegionWithCompanyNames;
 using NormeTix.Data.DataServices.Settings;

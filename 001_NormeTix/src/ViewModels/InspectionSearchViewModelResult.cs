@@ -1,6 +1,5 @@
 using System;
 using NormeTix.Data;
-using NormeTix.Data.DataServices.Base;
 using NormeTix.Data.DataServices.Inspections;
 using NormeTix.Models;
 using NormeTix.Models.Composite;

@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
-using NormeTix.Data.DataServices.Helpers;
-using AssetVision.Http;
 using NormeTix.Models;
-using NormeTix.ViewModels.Factories;
 using MvvmCross.ViewModels;
 using AutoMapper;
 using NormeTix.Models.Composite;

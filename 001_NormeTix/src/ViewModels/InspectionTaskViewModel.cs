@@ -2,12 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using NormeTix.Data.DataServices.Helpers;
 using NormeTix.Data.Repository;
 using NormeTix.Extensions;
 using NormeTix.Models;
 using MvvmCross;
-using DatabaseValue;
+using static NormeTix.DatabaseValue;
 using AutoMapper;
 using NormeTix.Models.Composite;
 

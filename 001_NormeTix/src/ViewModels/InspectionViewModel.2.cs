@@ -9,7 +9,6 @@ using NormeTix.Data.DataServices.InspectionRoutes;
 using NormeTix.Data.DataServices.InspectionTypes;
 using NormeTix.Data.DataServices.Points;
 using NormeTix.Data.DataServices.Permissions;
-using NormeTix.Data.DataServices.ReferenceTables;
 using NormeTix.Data.DataServices.Settings;
 using NormeTix.Data.DataServices.TimesheetTypesWithCompany;
 using NormeTix.Data.Repository;

@@ -5,13 +5,10 @@ using MvvmCross;
 using System.Linq.Expressions;
 using NormeTix.Data;
 using NormeTix.Data.DataServices;
-using NormeTix.Data.DataServices.Helpers;
 using NormeTix.Data.DataServices.InspectionList;
 using NormeTix.Data.Repository;
-using AssetVision.Http;
 using NormeTix.Services;
 using NormeTix.ViewLogic.Enumerations;
-using NormeTix.ViewModels.Synchronization;
 using AutoMapper;
 using MvvmCross.Commands;
 using MvvmCross.Logging;
@@ -20,13 +17,8 @@ using MvvmCross.Plugin.Location;
 using MvvmCross.Plugin.Visibility;
 using MvvmCross.ViewModels;
 using Plugin.SecureStorage;
-using TaskUtilities = NormeTix.ViewLogic.Utility.TaskUtilities;
 using NormeTix.Models;
-using AssetVision.DataSynchronisation;
 using NormeTix.Models.Composite;
-using NormeTix.Data.DataServices.SurveillanceList2;
-using DatabaseValueDeletedLookup = DatabaseValue.DeletedLookup;
-using NormeTix.ViewModels.Helpers;
 
 namespace NormeTix.ViewModels
 {

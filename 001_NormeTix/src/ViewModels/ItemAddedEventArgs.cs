@@ -1,4 +1,3 @@
-using NormeTix.Models.View.Itemised;
 using System;
 
 namespace NormeTix.ViewModels

@@ -21,7 +21,6 @@ using MvvmCross.Plugin.Messenger;
 using MvvmCross.ViewModels;
 using System.IO.Abstractions;
 using MvvmCross.Commands;
-using Statement = NormeTix.Models.Statement;
 
 namespace NormeTix.ViewModels
 {

@@ -1,5 +1,4 @@
 using Acr.UserDialogs;
-using AssetVision.Components;
 using NormeTix.Data.DataServices.CompaniesAndUsers;
 using NormeTix.Data.DataServices.Settings;
 using NormeTix.Data.Repository;

@@ -30,17 +30,11 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
-using NormeTix.Data.DataServices.TimesheetTypes;
 using Point = NetTopologySuite.Geometries.Point;
 
-using static NormeTix.Extensions.PermissionExtensions;
 using static NormeTix.Data.DataServices.Permissions.PermissionsService;
 using static NormeTix.Data.DataServices.Contracts.ContractService;
-using NormeTix.Data.DataServices.SystemUsers;
-using NormeTix.Data.DataServices.TimesheetSubTypes;
 using NormeTix.Data.DataServices.Jobs;
-using NormeTix.Data.DataServices.JobFlags;
-using NormeTix.Data.DataServices.Capitalworks;
 using NormeTix.Data.DataServices.CapitalWorkTasks;
 
 namespace NormeTix.ViewModels

@@ -15,7 +15,6 @@ using NormeTix.Data.DataServices.Contracts;
 using NormeTix.Data.DataServices.Councils;
 using NormeTix.Data.DataServices.Interventions;
 using NormeTix.Data.DataServices.Permissions;
-using NormeTix.Data.DataServices.Photos;
 using NormeTix.Data.DataServices.Points;
 using NormeTix.Data.DataServices.Regions;
 using NormeTix.Data.DataServices.Settings;
@@ -29,14 +28,11 @@ using NormeTix.Models.Composite;
 using NormeTix.Services;
 using NormeTix.Settings;
 using NormeTix.ViewLogic.Enumerations;
-using NormeTix.ViewModels.ListItems;
 using Color = System.Drawing.Color;
 using IUserDialogs = Acr.UserDialogs.IUserDialogs;
 using Job = NormeTix.Models.Job;
 using NormeTix.LocalModels;
 using MvvmCross.Navigation;
-using NormeTix.ChangeVersion;
-using NormeTix.Data.ChangeVersion;
 using System.Threading.Tasks;
 using NormeTix.Data;
 using MvvmCross.Plugin.Messenger;
@@ -45,11 +41,8 @@ using System.IO;
 using System.IO.Abstractions;
 using MvvmCross.Commands;
 using MvvmCross.Base;
-using NormeTix.Data.Repository.SQLite;
 using NetTopologySuite.Geometries;
 using NetTopologySuite.IO;
-using NormeTix.Data.Pagination;
-using NormeTix.ViewLogic.Dropbox;
 
 namespace NormeTix.ViewModels
 {

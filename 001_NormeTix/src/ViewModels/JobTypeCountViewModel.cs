@@ -1,7 +1,7 @@
 using MvvmCross.ViewModels;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
-using DatabaseValue;
+using static NormeTix.DatabaseValue;
 
 namespace NormeTix.ViewModels
 {

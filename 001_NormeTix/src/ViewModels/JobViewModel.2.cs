@@ -1,12 +1,9 @@
-using NormeTix.Common.Extensions;
 using NormeTix.Data.DataServices;
 using NormeTix.Data.DataServices.JobList;
 using NormeTix.Data.DataServices.Permissions;
 using NormeTix.Data.DataServices.Settings;
-using NormeTix.Data.DataServices.Synchronisation;
 using NormeTix.Data.Repository;
 using NormeTix.Models;
-using NormeTix.Services.Bluetooth;
 using NormeTix.Settings;
 using Plugin.DeviceInfo;
 using MvvmCross;
@@ -21,7 +18,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using MvvmCross.Plugin.WebBrowser;
-using NormeTix.Services.Information;
 
 namespace NormeTix.ViewModels
 {

@@ -1,15 +1,10 @@
 using NormeTix.Data.DataServices.AssetTypes;
 using NormeTix.Data.DataServices.Inspections;
 using NormeTix.Data.DataServices.Jobs;
-using NormeTix.Data.DataServices.JobTypes;
-using NormeTix.Data.DataServices.JobTypesJobLocations;
-using NormeTix.Data.DataServices.JobValueDivisionGraphs;
 using NormeTix.Data.DataServices.Settings;
 using NormeTix.Data.Repository;
 using NormeTix.Extensions;
 using NormeTix.Extras;
-using AssetVision.Helpers;
-using AssetVision.Localmodels;
 using NormeTix.Models;
 using NormeTix.Models.Composite;
 using Acr.UserDialogs;
@@ -23,16 +18,10 @@ using NormeTix.Services;
 using System.Threading.Tasks;
 using MvvmCross.Commands;
 using MvvmCross.Navigation;
-using NormeTix.Data.DataServices.JobAttachments;
-using NormeTix.Data.ViewModelFiltering;
 using NormeTix.LocalModels;
-using AssetVision.Resources;
 using System.IO.Abstractions;
-using NormeTix.Services.EmailService;
 using Xamarin.Essentials;
-using Environment = System.Environment;
 using ExifLib;
-using Statements = NormeTix.LocalModels.Statements;
 
 namespace NormeTix.ViewModels
 {

@@ -4,27 +4,15 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
 
-using NormeTix.Common;
 using NormeTix.ViewLogic.Enumerations;
 using NormeTix.Data.DataServices.JobList;
 using NormeTix.Data.DataServices.Permissions;
 using NormeTix.Data.Repository;
-using NormeTix.Data.Services;
-using NormeTix.Data.Settings;
 using NormeTix.Extras;
 using NormeTix.LocalModels;
-using NormeTix.LocalServices;
 using NormeTix.Models;
 using NormeTix.Models.Composite;
-using NormeTix.Models.Grouping;
-using NormeTix.Models.Lookup;
 using NormeTix.Services;
-using NormeTix.Services.Sync;
-using NormeTix.Services.Sync.Switch;
-using NormeTix.Services.Versioning;
-using NormeTix.ViewModels.Interfaces;
-using NormeTix.ViewModels.Lists;
-using NormeTix.Views;
 
 using AutoMapper;
 

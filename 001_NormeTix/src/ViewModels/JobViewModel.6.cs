@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using MvvmCross;
 using MvvmCross.ViewModels;
-using NormeTix.Data.DataServices.Enumerations;
 using NormeTix.Data.DataServices.JobList;
 using NormeTix.Models;
 using NormeTix.Services;
@@ -14,12 +13,9 @@ using NetTopologySuite.Geometries;
 using NormeTix.Data.DataServices.Settings;
 using NormeTix.Data.DataServices;
 using NormeTix.Models.Composite;
-using NormeTix.Services.Sync;
 using NormeTix.Settings;
 using Acr.UserDialogs;
-using NormeTix.Services.Exceptions;
 using Pluralize.NET;
-using Action = NormeTix.ViewLogic.Action;
 
 namespace NormeTix.ViewModels
 {

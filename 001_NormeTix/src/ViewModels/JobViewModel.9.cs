@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using NormeTix.Data;
-using NormeTix.Data.DataServices.FileTransferToken;
 using MvvmCross.ViewModels;
 using System.Linq.Expressions;
 using MvvmCross.Plugin.Location;
@@ -12,31 +11,12 @@ using NormeTix.Models;
 using NormeTix.Data.DataServices;
 using NormeTix.Data.DataServices.Jobs;
 using NormeTix.Data.DataServices.Inspections;
-using NormeTix.Data.DataServices.ManagedPoints;
-using NormeTix.Data.DataServices.JobInspections;
-using NormeTix.Data.DataServices.Maps;
-using NormeTix.Data.DataServices.JobDefects;
-using NormeTix.Data.DataServices.Defects;
-using NormeTix.Data.DataServices.ManagedPointTypes;
-using NormeTix.Data.DataServices.ManagedPointTypeFields;
-using NormeTix.Data.DataServices.JobManagedPoints;
 using NormeTix.Data.DataServices.Assets;
 using NormeTix.Data.DataServices.Location;
-using NormeTix.Data.DataServices.ClientSettings;
-using NormeTix.Data.DataServices.PointDistances;
-using NormeTix.Data.DataServices.ManagedPointPhotos;
-using NormeTix.Data.DataServices.Policy;
-using NormeTix.Data.DataServices.ManagedPointsReplication;
-using NormeTix.Services.Jobs;
 using MvvmCross.Plugin.Visibility;
-using NormeTix.Services.Receipts;
 using NormeTix.Services;
-using NormeTix.Data.DataServices.AdHocEvents;
 using System.Drawing.Drawing2D;
-using NormeTix.Services.Geometry;
 
-using NormeTix.Services.MultiPointCreation;
-using NormeTix.Services.FileProcessor;
 using NetTopologySuite.Features;
 using NetTopologySuite.IO.Converters;
 using Newtonsoft.Json;
@@ -45,8 +25,6 @@ using NetTopologySuite.Geometries;
 using System.Runtime.CompilerServices;
 using NormeTix.Data.Repository;
 using Acr.UserDialogs;
-using NormeTix.Data.DataServices.Inspections.Items;
-using NormeTix.Data.DataServices.Inspections.Readings;
 
 namespace NormeTix.ViewModels
 {

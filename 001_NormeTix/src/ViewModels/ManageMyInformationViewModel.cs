@@ -2,7 +2,6 @@ using Acr.UserDialogs;
 using NormeTix.Data.Repository;
 using NormeTix.Extensions;
 using NormeTix.Extras;
-using AssetVision.Localization;
 using NormeTix.Models;
 using NormeTix.Services;
 using NormeTix.WebServices;

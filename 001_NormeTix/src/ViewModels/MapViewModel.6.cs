@@ -1,21 +1,10 @@
-using NormeTix.Data.Api;
 using NormeTix.Data.DataServices;
-using NormeTix.Data.DataServices.CachedModels;
-using NormeTix.Data.DataServices.ConditionalStyling;
-using NormeTix.Data.DataServices.Defects;
-using NormeTix.Data.DataServices.Maps;
-using NormeTix.Data.DataServices.Models;
 using NormeTix.Data.DataServices.Permissions;
-using NormeTix.Data.DataServices.Synchronisations;
-using NormeTix.Data.DataServices.UserMessaging;
 using NormeTix.LocalModels;
 using NormeTix.Maps;
 using NormeTix.Models;
 using NormeTix.Models.Composite;
 using NormeTix.Services;
-using NormeTix.Services.Logs;
-using NormeTix.Services.Media;
-using NormeTix.Services.RelocationStrategies;
 using MvvmCross;
 using MvvmCross.Base;
 using MvvmCross.Navigation;
@@ -32,13 +21,10 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO.Abstractions;
 using Xamarin.Essentials;
-using NormeTix.Data.DataServices.Connection;
 using NetTopologySuite.Features;
 using Newtonsoft.Json;
-using NormeTix.Models.MediaCaptures;
 using Plugin.DownloadManager.Abstractions;
 using Plugin.DownloadManager;
-using NormeTix.Maps.Models;
 
 namespace NormeTix.ViewModels
 {

@@ -1,14 +1,9 @@
 using Acr.UserDialogs;
-using NormeTix.Data.DataServices.AssetUsageLogs;
 using NormeTix.Data.DataServices.Assets;
-using NormeTix.Data.DataServices.Questionnaires;
 using NormeTix.Extensions;
-using NormeTix.Helpers;
 using NormeTix.Models;
 using NormeTix.Models.Composite;
-using NormeTix.Serialisation.Conditions;
 using NormeTix.Services;
-using NormeTix.FileServices;
 using MvvmCross;
 using MvvmCross.Commands;
 using MvvmCross.Navigation;
@@ -16,7 +11,7 @@ using MvvmCross.Plugin.Location;
 using MvvmCross.Plugin.Messenger;
 using MvvmCross.ViewModels;
 using NetTopologySuite.Geometries;
-using NetTopologySuite.IO.GeoJSON;
+using NetTopologySuite.IO;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -26,7 +21,6 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
 using NormeTix.LocalModels;
-using NormeTix.Models.Settings;
 using Color = System.Drawing.Color;
 
 namespace NormeTix.ViewModels

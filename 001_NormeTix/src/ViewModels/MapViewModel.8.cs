@@ -7,19 +7,16 @@ using System.Threading;
 using System.Threading.Tasks;
 using NormeTix.Data;
 using NormeTix.Data.DataServices.Assets;
-using NormeTix.Resources.Languages;
 using NormeTix.Services;
 using NetTopologySuite.Geometries;
 using MvvmCross;
 using MvvmCross.Binding.BindingContext;
 using MvvmCross.ViewModels;
-using NormeTix.Data.Encapsulation;
-using DatabaseValue = NormeTix.Utilities.DatabaseValue;
+using DatabaseValue = NormeTix.DatabaseValue;
 using NormeTix.Data.DataServices.AssetTypes;
 using NormeTix.LocalModels;
 using NormeTix.Models;
 using NormeTix.Models.Composite;
-using NormeTix.Utilities;
 using Xamarin.Essentials;
 
 namespace NormeTix.ViewModels

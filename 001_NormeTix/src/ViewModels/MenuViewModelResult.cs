@@ -1,4 +1,3 @@
-using NormeTix.Data.AssetInitialization;
 
 namespace NormeTix.ViewModels
 {

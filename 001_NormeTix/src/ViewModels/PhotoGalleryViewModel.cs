@@ -8,7 +8,6 @@ using MvvmCross.Navigation;
 using MvvmCross.Plugin.Messenger;
 using MvvmCross.ViewModels;
 using System.IO.Abstractions;
-using NormeTix.Data.Enums;
 
 namespace NormeTix.ViewModels
 {  

@@ -1,7 +1,6 @@
 using Acr.UserDialogs;
 using NormeTix.Data.DataServices.Assets;
 using NormeTix.Data.DataServices.AssetTypes;
-using NormeTix.Data.DataServices.Codes;
 using NormeTix.Data.DataServices.Contracts;
 using NormeTix.Data.DataServices.Councils;
 using NormeTix.Data.DataServices.Permissions;
@@ -11,7 +10,6 @@ using NormeTix.Extensions;
 using NormeTix.Models;
 using NormeTix.Services;
 using NormeTix.ViewModels.CellViewModel;
-using NormeTix.Views;
 using MvvmCross;
 using MvvmCross.Commands;
 using MvvmCross.Navigation;

@@ -1,6 +1,5 @@
 using System
 .Collections.ObjectModel;
-using AssetVision.Constants.Settings;
 using NormeTix.Data.DataServices.Companies;
 using NormeTix.Data.Repository;
 using AutoMapper;
@@ -10,12 +9,11 @@ using NormeTix.Models;
 using MvvmCross.Localization;
 using Plugin.SecureStorage;
 using MvvmCross;
-using AssetVision.Constants;
+using static NormeTix.Constants;
 using Xamarin.Essentials;
 using System.Net.Http;
 using Newtonsoft.Json;
 using Xamarin.Auth;
-using AssetVision.Helpers;
 
 
 

@@ -2,7 +2,6 @@ using System;
 using System
 .Collections.ObjectModel;
 using System.Threading.Tasks;
-using AssetVision.Constants.Settings;
 using NormeTix.Data.DataServices.Companies;
 using NormeTix.Data.Repository;
 using AutoMapper;
@@ -13,12 +12,11 @@ using MvvmCross.Localization;
 using Plugin.SecureStorage;
 using System.Windows.Input;
 using MvvmCross;
-using AssetVision.Constants;
+using static NormeTix.Constants;
 using Xamarin.Essentials;
 using System.Net.Http;
 using Newtonsoft.Json;
 using Xamarin.Auth;
-using AssetVision.Helpers;
 
 
 

@@ -1,10 +1,8 @@
 using NormeTix.Data.Repository;
 using NormeTix.Extensions;
 using NormeTix.Models;
-using NormeTix.Models.Action;
 using NormeTix.Models.Composite;
-using AssetVision.Threading;
-using DatabaseValue;
+using static NormeTix.DatabaseValue;
 using MvvmCross;
 using MvvmCross.Navigation;
 using MvvmCross.ViewModels;

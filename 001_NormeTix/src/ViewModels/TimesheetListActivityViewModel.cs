@@ -2,8 +2,6 @@ using NormeTix.Data.DataServices.Settings;
 using NormeTix.Data.DataServices.TimesheetList;
 using NormeTix.Data.DataServices.TimesheetTypesWithCompany;
 using NormeTix.Data.Repository;
-using AssetVision.Json;
-using NormeTix.LocalModels.Core;
 using NormeTix.Models;
 using NormeTix.Services;
 using Acr.UserDialogs;
@@ -11,7 +9,6 @@ using MvvmCross.ViewModels;
 using MvvmCross.Navigation;
 using MvvmCross.Plugin.Messenger;
 using NormeTix.LocalModels;
-using AssetVision.Json.Sync;
 using MvvmCross.Commands;
 
 namespace NormeTix.ViewModels

@@ -1,10 +1,4 @@
-using AssetVision.DataContracts.Sync;
-using AssetVision.Utilities.Comparers;
-using AssetVision.Managers;
-using AssetVision.Managers.Interfaces;
 using NormeTix.Models.Composite;
-using NormeTix.Models.Rest;
-using AssetVision.Utilities;
 using AutoMapper;
 using MvvmCross.Navigation.EventArguments;
 using MvvmCross.ViewModels;
@@ -13,9 +7,6 @@ using NormeTix.Extensions;
 using System;
 using System.Collections.Generic;
 using NormeTix.Models;
-using NormeTix.Models.LocalIntermediate;
-using NormeTix.Models.LocalIntermediateWithDetail;
-using PhotoAlbum = NormeTix.Models.PhotoAlbum;
 using MvvmCross.Commands;
 
 namespace NormeTix.ViewModels

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using NormeTix.Commands;
 using NormeTix.Data;
 using NormeTix.Data.Repository;
 using NormeTix.Extensions;
@@ -17,7 +16,6 @@ using NormeTix.Models.Composite;
 using MvvmCross.Navigation;
 using MvvmCross.ViewModels;
 using Acr.UserDialogs;
-using NormeTix.Utilities;
 using System.Threading;
 using System.Windows.Input;
 

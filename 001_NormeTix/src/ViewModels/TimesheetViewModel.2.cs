@@ -14,7 +14,6 @@ using NormeTix.Data.DataServices.TimesheetTypesWithCompany;
 using NormeTix.Data.Repository;
 using NormeTix.Extensions;
 using NormeTix.LocalModels;
-using NormeTix.Messages;
 using NormeTix.Models;
 using NormeTix.Models.Composite;
 using NormeTix.Services;

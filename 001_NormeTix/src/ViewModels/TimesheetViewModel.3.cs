@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
-using NormeTix.Data.Services;
 using NormeTix.Extensions;
 using NormeTix.Models;
 using NormeTix.Models.Composite;

@@ -1,27 +1,12 @@
-using NormeTix.Data.DataRepositories.AssetTypes;
-using DatabaseValue;
-using DatabaseValue.SqliteAPI.System;
-using DatabaseValue.SqliteTable;
+using static NormeTix.DatabaseValue;
 using System;
 using System.Threading.Tasks;
 using NormeTix.Models;
 using NormeTix.Data;
 using static NormeTix.Constants;
-using DatabaseValue.SqliteAPI;
-using NormeTix.Services.ContractAssetService;
 using NormeTix.Data.DataServices.TimesheetItems;
-using NormeTix.Services.SettingService;
-using DatabaseValue.SqliteTable.Item;
-using AssetVision.ServicesApi.ContractAssets;
-using NormeTix.Data.Enums;
-using NormeTix.Data.WorkflowProviderModels;
-using NormeTix.Data.DataServices.AssetTypeDetails;
-using DatabaseValue.SqliteAPI.Item;
-using NormeTix.Data.DataServices.SettingService;
 using NormeTix.Extensions;
 using Plugin.Permissions.Abstractions;
-using AssetVision.Factories;
-using NormeTix.Services.AlertService;
 using MvvmCross.ViewModels;
 using NormeTix.Data.DataServices.Settings;
 

@@ -4,13 +4,10 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Threading.Tasks;
 using NormeTix.Data.Repository;
-using NormeTix.Enums;
 using NormeTix.Extensions;
 using NormeTix.Extras;
 using NormeTix.Models;
-using NormeTix.ValueConverters;
 using MvvmCross.ViewModels;
-using Location = NormeTix.Models.Location;
 
 namespace NormeTix.ViewModels
 {

@@ -3,7 +3,7 @@ using MvvmCross.Navigation;
 using MvvmCross.Commands;
 using MvvmCross.Plugin.Messenger;
 using MvvmCross.ViewModels;
-using Pluralize.NET.Core;
+using Pluralize.NET;
 using SQLite;
 using System;
 using System.Collections.Generic;

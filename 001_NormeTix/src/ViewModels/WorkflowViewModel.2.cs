@@ -9,7 +9,7 @@ using NormeTix.Services;
 using AutoMapper.Internal;
 using MvvmCross.Commands;
 using MvvmCross.ViewModels;
-using Pluralize.NET.Core;
+using Pluralize.NET;
 using System;
 using System.Collections.Generic;
 using System.Linq;

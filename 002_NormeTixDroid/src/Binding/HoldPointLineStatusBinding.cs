@@ -1,8 +1,7 @@
-using AssetVision.Core.Constants;
-using AssetVision.Databases.Azure.DatabaseModels;
+using static NormeTix.Constants;
 using NormeTix.Droid.CustomViews;
 using NormeTix.Droid.Extensions;
-using DatabaseValue = AssetVision.Databases.Azure.DatabaseValue;
+using DatabaseValue = NormeTix.DatabaseValue;
 
 namespace NormeTix.Droid.Binding
 {

@@ -3,7 +3,7 @@ using NormeTix.Models;
 using MvvmCross.Converters;
 using System;
 using System.Globalization;
-using Carriageway = DatabaseValue.Carriageway;
+using Carriageway = NormeTix.DatabaseValue.Carriageway;
 
 namespace NormeTix.Droid.Converters
 {

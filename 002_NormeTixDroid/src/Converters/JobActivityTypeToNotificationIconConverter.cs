@@ -7,7 +7,7 @@ using MvvmCross.Converters;
 using System;
 using System.Globalization;
 using Color = Android.Graphics.Color;
-using ActivityType = DatabaseValue.ActivityType;
+using ActivityType = NormeTix.DatabaseValue.ActivityType;
 
 namespace NormeTix.Droid.Converters
 {

@@ -6,7 +6,7 @@ using NormeTix.ViewModels;
 using Google.Android.Material.TextField;
 using MvvmCross.Platforms.Android.Binding.Views;
 using System;
-using static DatabaseValue;
+using static NormeTix.DatabaseValue;
 
 namespace NormeTix.Droid.CustomViews
 {

@@ -17,14 +17,12 @@ using Android.Widget;
 using AndroidX.ConstraintLayout.Widget;
 using AndroidX.Core.Content;
 using NormeTix.Droid.Extensions;
-using AssetVision.Helpers.Storage;
 using NormeTix.ViewModels;
 using NormeTix.ViewModels.DropDown;
 using Google.Android.Material.Button;
 using MvvmCross.Commands;
 using MvvmCross.Platforms.Android.Binding;
 using MvvmCross.Platforms.Android.Binding.Views;
-using Path = System.IO.Path;
 
 namespace NormeTix.Droid.CustomViews
 {

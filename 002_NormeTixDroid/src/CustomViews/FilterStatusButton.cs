@@ -1,7 +1,6 @@
 using Android.Content;
 using Android.Graphics;
 using Android.Graphics.Drawables;
-using NormeTix.ViewLogic.Interfaces;
 using AndroidX.Core.Content;
 using AndroidX.Core.Graphics.Drawable;
 using NormeTix.ViewLogic.Enumerations;

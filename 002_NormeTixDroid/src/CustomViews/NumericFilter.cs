@@ -1,5 +1,4 @@
 using Android.Text;
-using NormeTix.Data.DataServices.Tasks;
 using NormeTix.Extensions;
 using Java.Lang;
 

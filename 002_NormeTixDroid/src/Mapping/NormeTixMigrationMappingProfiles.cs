@@ -1,5 +1,3 @@
-using NormeTix.Common.Globalisation;
-using NormeTix.DataAccess;
 using NormeTix.Droid.SynchronisationWS;
 using NormeTix.Extensions;
 using NormeTix.Models;

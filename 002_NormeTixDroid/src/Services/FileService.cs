@@ -13,8 +13,6 @@ using Java.Util.Zip;
 using Path = System.IO.Path;
 using File = System.IO.File;
 using InvalidDataException = System.IO.InvalidDataException;
-using Stream = System.IO.Stream;
-using NormeTix.Utilities;
 using Acr.UserDialogs;
 using Java.Nio.Channels;
 using Xamarin.Essentials;

@@ -7,12 +7,8 @@ using System.Threading;
 using System.Threading.Tasks;
 using NormeTix.Data.DataServices.Councils;
 using NormeTix.Data.Repository;
-using NormeTix.Data.Services;
-using NormeTix.Data.Services.Serializer;
 using NormeTix.Droid.Extensions;
-using NormeTix.Droid.Receivers;
 using NormeTix.Droid.SynchronisationWS;
-using NormeTix.Droid.ViewModels;
 using NormeTix.Extensions;
 using NormeTix.LocalModels;
 using NormeTix.Models;
@@ -20,16 +16,11 @@ using NormeTix.Services;
 using AutoMapper;
 using MvvmCross;
 using MvvmCross.Plugin.Messenger;
-using Parameter = NormeTix.Droid.SynchronisationWS.Parameter;
 using Url = NormeTix.WebServices.Url;
-using GlobalData = NormeTix.Droid.Services.Data.GlobalData;
 using Plugin.CurrentActivity;
 using Plugin.SecureStorage;
 using Android.Util;
-using NormeTix.Data.DataServices.Shared;
 using NormeTix.Extras;
-using Environment = NormeTix.Droid.Services.Data.Environment;
-using File = System.IO.File;
 
 namespace NormeTix.Droid.Services
 {

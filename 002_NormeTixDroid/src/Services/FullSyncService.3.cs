@@ -4,29 +4,20 @@ using System.Linq;
 using System.Threading.Tasks;
 using Mvx = MvvmCross.Mvx;
 using NormeTix.Data.Repository;
-using NormeTix.Helpers;
 using NormeTix.Models;
 using NormeTix.Services;
 using MvvmCross.Plugin.Messenger;
-using NormeTix.Data.Json;
-using NormeTix.MessageModels;
 using System.Diagnostics;
 using Plugin.CurrentActivity;
 using Xamarin.Essentials;
-using NormeTix.Models.Exceptions;
-using NormeTix.Core.Helpers;
 using NormeTix.LocalModels;
 
-using NormeTix.Resources;
 using System.Net.NetworkInformation;
 using System.Security.Authentication;
-using NormeTix.Droid.Views.Fragments;
 using Android.Graphics;
 using Acr.UserDialogs;
 using NormeTix.Droid.SynchronisationWS;
 using AutoMapper;
-using NormeTix.Core.Services;
-using NormeTix.Core.Models;
 
 namespace NormeTix.Droid.Services
 {

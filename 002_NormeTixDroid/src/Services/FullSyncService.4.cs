@@ -9,22 +9,17 @@ namespace NormeTix.Droid.Services
     using System.Timers;
     using System.Web.Services.Protocols;
 
-    using NormeTix.Cloud;
     using NormeTix.Data.Repository;
     using NormeTix.Droid.Extensions;
     using NormeTix.Droid.SynchronisationWS;
     using NormeTix.LocalModels;
-    using NormeTix.Misc;
     using NormeTix.Models;
     using NormeTix.Services;
 
     using AutoMapper;
-    using NormeTix.Models.ViewModels;
     using MvvmCross;
-    using NormeTix.Models.Enums;
-    using DatabaseValue;
+    using static NormeTix.DatabaseValue;
     using NormeTix.Models.Composite;
-    using NormeTix.Logging;
 
     public partial class FullSyncService : IFullSyncService
     {

@@ -14,8 +14,6 @@ using NormeTix.Services;
 using NormeTix.Settings;
 using MvvmCross;
 using SQLite;
-using Exception = System.Exception;
-using Thread = System.Threading.Thread;
 using WS = NormeTix.Droid.SynchronisationWS;
 using Photo = NormeTix.Models.Photo;
 using Road = NormeTix.Models.Road;

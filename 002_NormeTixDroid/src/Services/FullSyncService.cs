@@ -14,7 +14,7 @@ using NormeTix.LocalModels;
 using NormeTix.Models;
 using NormeTix.Services;
 using NormeTix.WebServices;
-using DatabaseValue;
+using static NormeTix.DatabaseValue;
 using MvvmCross;
 using MvvmCross.Plugin.Messenger;
 using MvvmCross.Plugin.WebBrowser;

@@ -8,10 +8,8 @@ using NormeTix.Extensions;
 using NormeTix.LocalModels;
 using NormeTix.Models;
 using NormeTix.Services;
-using Global;
 using Xamarin.Auth;
 using Xamarin.Essentials;
-using ExtensionMethods = NormeTix.Droid.Extensions.ExtensionMethods;
 using ServiceModels = NormeTix.Droid.SynchronisationWS;
 
 namespace NormeTix.Droid.Services

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Android.Content.Res;
-using AssetVision.Api.Webservice;
 using NormeTix.Data.Repository;
 using NormeTix.Droid.Extensions;
 using NormeTix.LocalModels;

@@ -9,11 +9,9 @@ using NormeTix.Models;
 using System.Web.Services.Description;
 using AutoMapper;
 using NormeTix.Models.Composite;
-using File = NormeTix.Models.File;
 using NormeTix.Droid.Extensions;
 using NormeTix.LocalModels;
 using Acr.UserDialogs;
-using Action = System.Action;
 
 namespace NormeTix.Droid.Services
 {

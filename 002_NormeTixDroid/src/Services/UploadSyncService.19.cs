@@ -5,7 +5,7 @@ using NormeTix.Data.Repository;
 using NormeTix.Droid.NotificationsWS;
 using NormeTix.Droid.SynchronisationWS;
 using NormeTix.LocalModels;
-using NormeTix.LocalModels.SyncMessage;
+using static NormeTix.LocalModels.SyncMessage;
 using NormeTix.Models;
 using NormeTix.Services;
 using NormeTix.WebServices;

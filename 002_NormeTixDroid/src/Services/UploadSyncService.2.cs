@@ -4,25 +4,17 @@ using System.Linq;
 using System.Collections.Generic;
 using System.Security.Cryptography;
 using System.Threading.Tasks;
-using AssetVision.Core;
-using AssetVision.Core.Converters;
-using AssetVision.Core.Models;
-using AssetVision.Core.Models.Mispar;
 using NormeTix.Data.Repository;
 using NormeTix.Droid.Extensions;
 using NormeTix.Models;
 using NormeTix.Models.Composite;
-using NormeTix.Models.Enums;
 using NormeTix.Services;
 using SQLite;
-using NormeTix.Services.Read;
-using NormeTix.Services.Write;
 using NormeTix.LocalModels;
-using NormeTix.LocalModels.SyncMessage;
+using static NormeTix.LocalModels.SyncMessage;
 using static NormeTix.LocalModels.SyncMessage.SyncMessageProgress;
 using Android.Security.Identity;
 using AndroidX.Fragment.App;
-using FileInfo = System.IO.FileInfo;
 using NormeTix.Droid.SynchronisationWS;
 
 namespace NormeTix.Droid.Services

@@ -6,7 +6,7 @@ using NormeTix.Data.Repository;
 using NormeTix.Droid.Extensions;
 using WS = NormeTix.Droid.SynchronisationWS;
 using NormeTix.LocalModels;
-using NormeTix.LocalModels.SyncMessage;
+using static NormeTix.LocalModels.SyncMessage;
 using NormeTix.Models;
 using NormeTix.Models.Composite;
 using NormeTix.Services;

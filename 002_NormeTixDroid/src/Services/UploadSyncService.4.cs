@@ -7,12 +7,9 @@ using NormeTix.Data.Repository;
 using NormeTix.Models;
 using NormeTix.Services;
 using NormeTix.LocalModels;
-using NormeTix.Messengers;
-using Utilities;
 using NormeTix.Droid.Extensions;
 using System.Net.Sockets;
-using NormeTix.Helpers;
-using NormeTix.LocalModels.SyncMessage;
+using static NormeTix.LocalModels.SyncMessage;
 using MvvmCross;
 
 namespace NormeTix.Droid.Services

@@ -3,10 +3,7 @@ using NormeTix.Data.Repository;
 using NormeTix.Droid.Extensions;
 using NormeTix.Droid.SynchronisationWS;
 using NormeTix.LocalModels;
-using NormeTix.Messages;
 using NormeTix.Models;
-using NormeTix.PlatformSpecific;
-using NormeTix.Security;
 using NormeTix.Services;
 using NormeTix.WebServices;
 using MvvmCross;
@@ -34,14 +31,12 @@ using System.Web.Services;
 using NormeTix.Converters;
 using Model = NormeTix.Models;
 using WebAPI = NormeTix.Repositories.WebAPI.Clients;
-using NormeTix.Repositories.WebAPI.Repositories;
 
 using Xamarin.Essentials;
 using InteractiveAlert = NormeTix.LocalModels.InteractiveAlert;
 using Task = System.Threading.Tasks.Task;
 using NormeTix.Droid.Services;
 #if DEBUG
-using NormeTix.Repositories.WebAPI;
 
 #endif
 

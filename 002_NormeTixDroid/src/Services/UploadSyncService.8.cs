@@ -5,7 +5,6 @@ using NormeTix.Data;
 using NormeTix.Data.Repository;
 using NormeTix.Droid.Extensions;
 using NormeTix.Droid.SynchronisationWS;
-using AssetVision.Enums;
 using NormeTix.Extensions;
 using NormeTix.LocalModels;
 using NormeTix.Models;

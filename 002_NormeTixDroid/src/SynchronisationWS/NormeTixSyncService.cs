@@ -5,7 +5,6 @@ namespace NormeTix.Droid.SynchronisationWS {
     using System.Web.Services;
     using System.ComponentModel;
     using System.Web.Services.Protocols;
-    using System.Xml.Serialization;
 
     [System.CodeDom.Compiler.GeneratedCodeAttribute("VisualStudio", "8.10.25.2")]
     [System.Diagnostics.DebuggerStepThroughAttribute()]

@@ -7,7 +7,6 @@ using Android.Content;
 using Android.Content.PM;
 using Android.Runtime;
 using Android.OS;
-using AssetVision.Helpers;
 using NormeTix.ViewModels;
 using MvvmCross;
 using MvvmCross.Commands;

@@ -6,15 +6,13 @@ using Android.OS;
 using Android.Runtime;
 using Android.Views;
 using AndroidX.AppCompat.Widget;
-using AssetVision.Mappers;
 using NormeTix.ViewModels;
-using DatabaseValue;
+using static NormeTix.DatabaseValue;
 using Google.Android.Material.Tabs;
 using MvvmCross.Platforms.Android.Binding.BindingContext;
 using MvvmCross.Platforms.Android.Presenters.Attributes;
 
 using static Android.Widget.AdapterView;
-using static NormeTix.Droid.CustomViews.DragSelect;
 
 namespace NormeTix.Droid.Views
 {

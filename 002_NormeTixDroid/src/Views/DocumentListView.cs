@@ -24,7 +24,6 @@ using MvvmCross.Plugin.Messenger;
 using System;
 using NormeTix.Droid.Extensions;
 using AndroidX.Core.Content;
-using NormeTix.Service.Utils;
 using Java.IO;
 using System.Linq;
 using System.IO;

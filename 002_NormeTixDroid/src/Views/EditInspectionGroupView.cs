@@ -24,7 +24,6 @@ using AndroidX.CoordinatorLayout.Widget;
 using AndroidHUD;
 using Java.Lang;
 using NormeTix.Droid.Services;
-using NormeTix.Exceptions;
 
 namespace NormeTix.Droid.Views
 {

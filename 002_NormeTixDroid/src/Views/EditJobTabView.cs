@@ -9,7 +9,6 @@ namespace NormeTix.Droid.Views
     using MvvmCross.Platforms.Android.Presenters.Attributes;
     using MvvmCross.ViewModels;
     using NormeTix.Extensions;
-    using AssetVision.Mapping;
     using NormeTix.ViewModels;
     using System;
     using AndroidX.Fragment.App;

@@ -10,7 +10,6 @@ using AndroidX.Fragment.App;
 using AndroidX.ViewPager.Widget;
 using NormeTix.Services;
 using NormeTix.ViewModels;
-using AsseVisionBroker;
 using MvvmCross;
 using MvvmCross.Commands;
 using MvvmCross.ViewModels;
@@ -29,7 +28,6 @@ using static AndroidX.AppCompat.Widget.Toolbar;
 using ZXing;
 using Xamarin.Essentials;
 using NormeTix.Extensions;
-using AssetVision.Utilities.Extensions;
 using Plugin.Permissions;
 using Toolbar = AndroidX.AppCompat.Widget.Toolbar;
 

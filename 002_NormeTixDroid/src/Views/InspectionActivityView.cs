@@ -11,15 +11,12 @@ using AndroidX.AppCompat.Widget;
 using AndroidX.Core.Content;
 using AndroidX.Core.Content.Resources;
 using AndroidX.Fragment.App;
-using AssetVision.Attributes;
-using AssetVision.Mappers;
 using NormeTix.ViewModels;
-using DatabaseValue;
+using static NormeTix.DatabaseValue;
 using Google.Android.Material.Tabs;
 using MvvmCross.Platforms.Android.Binding.BindingContext;
 using MvvmCross.Platforms.Android.Presenters.Attributes;
 using static Android.Widget.AdapterView;
-using static NormeTix.Droid.CustomViews.DragSelect;
 using Toolbar = AndroidX.AppCompat.Widget.Toolbar;
 
 namespace NormeTix.Droid.Views

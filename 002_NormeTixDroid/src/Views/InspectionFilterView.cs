@@ -3,7 +3,6 @@ using Android.Content.PM;
 using Android.Runtime;
 using AndroidX.AppCompat.App;
 using AndroidX.AppCompat.Widget;
-using NormeTix.Droid.CustomBindings;
 using NormeTix.Droid.CustomViews;
 using NormeTix.Models;
 using NormeTix.Models.Composite;

@@ -4,7 +4,6 @@ using Android.OS;
 using AndroidX.AppCompat.App;
 using AndroidX.AppCompat.Widget;
 using AndroidX.RecyclerView.Widget;
-using NormeTix.Droid.CustomBindings;
 using NormeTix.Droid.CustomViews;
 using NormeTix.Droid.Extensions;
 using NormeTix.Extensions;

@@ -11,7 +11,7 @@ using AndroidX.Core.Content.Resources;
 using AndroidX.Fragment.App;
 using NormeTix.Droid.CustomViews;
 using NormeTix.ViewModels;
-using DatabaseValue;
+using static NormeTix.DatabaseValue;
 using Google.Android.Material.Tabs;
 using MvvmCross.Binding.BindingContext;
 using MvvmCross.Platforms.Android.Binding.BindingContext;

@@ -3,7 +3,6 @@ using Android.Runtime;
 using Android.Views;
 using Android.Widget;
 using NormeTix.Droid.CustomViews;
-using AssetVision.Helpers;
 using NormeTix.ViewModels;
 using Google.Android.Material.Dialog;
 using Google.Android.Material.FloatingActionButton;
@@ -13,8 +12,6 @@ using MvvmCross.Platforms.Android.Binding.BindingContext;
 using MvvmCross.Platforms.Android.Presenters;
 using MvvmCross.Platforms.Android.Presenters.Attributes;
 using MvvmCross.Platforms.Android.Views.Fragments;
-using Color = Android.Graphics.Color;
-using Fragment = AndroidX.Fragment.App.Fragment;
 
 namespace NormeTix.Droid.Views
 {

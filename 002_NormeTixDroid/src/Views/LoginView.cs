@@ -9,7 +9,6 @@ using Android.Widget;
 using AndroidX.AppCompat.App;
 using AndroidX.AppCompat.Widget;
 using NormeTix.Droid.Extensions;
-using NormeTix.Droid.Models;
 using NormeTix.ViewModels;
 using MvvmCross.Platforms.Android.Views;
 using System;

@@ -3,7 +3,6 @@ using Android.Gms.Maps;
 using Android.Gms.Maps.Model;
 using NormeTix.Extensions;
 using NormeTix.LocalModels;
-using AssetVision.Repositories;
 using NormeTix.ViewModels;
 using NetTopologySuite.Geometries;
 using System.Collections.Generic;

@@ -4,8 +4,8 @@ using NormeTix.Models;
 using System.Threading.Tasks;
 using NormeTix.Models.Composite;
 using MvvmCross.Plugin.Location;
-using DatabaseValue;
-using GeoAPI.Geometries;
+using static NormeTix.DatabaseValue;
+using NetTopologySuite.Geometries;
 
 namespace NormeTix.Data.DataServices
 {

@@ -1,4 +1,3 @@
-using NormeTix.ViewModels.Models;
 using SQLite;
 using System;
 namespace NormeTix.Models.Composite

@@ -1,4 +1,3 @@
-using NormeTix.Interfaces;
 using MvvmCross.Commands;
 using System;
 using System.Windows.Input;

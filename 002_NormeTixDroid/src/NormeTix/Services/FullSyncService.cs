@@ -6,7 +6,7 @@ using NormeTix.LocalModels;
 using MvvmCross.Plugin.Messenger;
 using NormeTix.Data.DataServices.Sync;
 using NormeTix.Models;
-using DatabaseValue;
+using static NormeTix.DatabaseValue;
 using MvvmCross.Plugin.WebBrowser;
 using Acr.UserDialogs;
 using SynchronisationCredentials =

@@ -1,4 +1,3 @@
-using NormeTix.Models.Interfaces;
 
 namespace NormeTix.Data.DataServices.AssetLocationAssets
 {

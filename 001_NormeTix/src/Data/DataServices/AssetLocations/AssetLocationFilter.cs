@@ -1,7 +1,7 @@
 using System;
 using NormeTix.Extensions;
 using NetTopologySuite.Geometries;
-using static DatabaseValue;
+using static NormeTix.DatabaseValue;
 using System.Linq;
 using System.Collections.Generic;
 

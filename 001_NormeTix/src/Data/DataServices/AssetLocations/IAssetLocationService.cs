@@ -2,7 +2,7 @@ using NormeTix.Data.Repository;
 using NormeTix.Models;
 using NormeTix.Models.Composite;
 using NormeTix.Services;
-using DatabaseValue;
+using static NormeTix.DatabaseValue;
 using NetTopologySuite.Geometries;
 using System.Collections.Generic;
 using System.Threading.Tasks;

@@ -6,8 +6,7 @@ using NormeTix.Data.DataServices.Permissions;
 using NormeTix.Data.Repository;
 using NormeTix.Models;
 using NormeTix.Models.Composite;
-using static NormeTix.Data.SQL;
-using static DatabaseValue;
+using static NormeTix.DatabaseValue;
 
 namespace NormeTix.Data.DataServices.AssetTypes
 {

@@ -1,7 +1,7 @@
 using NormeTix.Data.Repository;
 using NormeTix.Models;
 using NormeTix.Models.Composite;
-using DatabaseValue;
+using static NormeTix.DatabaseValue;
 using System.Collections.Generic;
 using System.Linq.Expressions;
 using System.Threading.Tasks;

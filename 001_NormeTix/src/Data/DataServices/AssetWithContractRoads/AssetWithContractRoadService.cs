@@ -4,7 +4,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using NormeTix.Data.Repository;
 using NormeTix.Models.Composite;
-using DatabaseValue = NormeTix.Models.DatabaseValue;
+using DatabaseValue = NormeTix.DatabaseValue;
 
 namespace NormeTix.Data.DataServices.AssetWithContractRoads
 {

@@ -1,5 +1,5 @@
 using NormeTix.Models.Composite;
-using DatabaseValue;
+using static NormeTix.DatabaseValue;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 

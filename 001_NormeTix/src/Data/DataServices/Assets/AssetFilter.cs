@@ -6,7 +6,7 @@ namespace NormeTix.Data.DataServices.Assets
     using NormeTix.Models;
     using NormeTix.Services;
     using NormeTix.Settings;
-    using DatabaseValue;
+    using static NormeTix.DatabaseValue;
     using MvvmCross;
     using NetTopologySuite.Geometries;
     using System;

@@ -1,7 +1,7 @@
 using NormeTix.Data.DataServices.AssetLocationAssets;
 using NormeTix.Models;
 using NormeTix.Settings;
-using DatabaseValue;
+using static NormeTix.DatabaseValue;
 using NetTopologySuite.Geometries;
 using System.Collections.Generic;
 using System.Threading.Tasks;

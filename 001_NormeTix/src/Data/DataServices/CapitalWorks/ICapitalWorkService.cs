@@ -1,6 +1,6 @@
 using NormeTix.Models;
 using NormeTix.Models.Composite;
-using DatabaseValue;
+using static NormeTix.DatabaseValue;
 using System.Collections.Generic;
 using System.Linq.Expressions;
 using System.Threading.Tasks;

@@ -1,6 +1,6 @@
 using NormeTix.Data.Repository;
 using NormeTix.Models;
-using DatabaseValue;
+using static NormeTix.DatabaseValue;
 using System.Threading.Tasks;
 
 namespace NormeTix.Data.DataServices.Classifications

@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 using System.Linq.Expressions;
 using System.Threading.Tasks;
-using NormeTix.Data.DataSources.Local;
 using NormeTix.Data.Repository;
-using AssetVision.DataServices;
 using NormeTix.Models;
 
 namespace NormeTix.Data.DataServices.InspectionGroups

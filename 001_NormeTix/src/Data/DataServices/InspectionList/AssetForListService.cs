@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using NormeTix.Data.DataServices.AssetHierarchyItems;
 using NormeTix.Data.DataServices.Assets;
-using NormeTix.Data.DataServices.Composite;
 using NormeTix.Data.Repository;
 using NormeTix.Models;
 using NormeTix.Models.Composite;

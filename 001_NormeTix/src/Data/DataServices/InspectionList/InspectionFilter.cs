@@ -1,8 +1,7 @@
-using AssetVision.DatabaseValue;
+using static NormeTix.DatabaseValue;
 using NormeTix.Extensions;
 using NormeTix.Models;
 using NormeTix.Services;
-using AssetVision.Statics;
 using NormeTix.Settings;
 using MvvmCross;
 using NetTopologySuite.Geometries;

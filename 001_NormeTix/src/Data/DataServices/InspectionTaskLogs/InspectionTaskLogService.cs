@@ -2,7 +2,7 @@ namespace NormeTix.Data.DataServices.InspectionTaskLogs
 {
     using NormeTix.Data.Repository;
     using NormeTix.Models;
-    using DatabaseValue;
+    using static NormeTix.DatabaseValue;
     using System.Collections.Generic;
     using System.Threading.Tasks;
 

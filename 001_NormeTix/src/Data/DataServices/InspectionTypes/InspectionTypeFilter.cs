@@ -1,7 +1,7 @@
 namespace NormeTix.Data.DataServices.InspectionTypes
 {
     using NormeTix.Extensions;
-    using DatabaseValue;
+    using static NormeTix.DatabaseValue;
     using System.Collections.Generic;
     using System.Linq;
 

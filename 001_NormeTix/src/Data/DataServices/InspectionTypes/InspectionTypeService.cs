@@ -3,7 +3,7 @@ namespace NormeTix.Data.DataServices.InspectionTypes
     using NormeTix.Data.Repository;
     using NormeTix.Models;
     using NormeTix.Models.Composite;
-    using DatabaseValue;
+    using static NormeTix.DatabaseValue;
     using System.Collections.Generic;
     using System.Linq;
     using System.Threading.Tasks;

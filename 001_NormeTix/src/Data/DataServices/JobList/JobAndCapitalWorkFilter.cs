@@ -1,5 +1,4 @@
 using Acr.UserDialogs;
-using NormeTix.Data.DatabaseModel;
 using NormeTix.Extensions;
 using NormeTix.Models;
 using NormeTix.Services;

@@ -1,6 +1,6 @@
 using NormeTix.Models;
 using NormeTix.Models.Composite;
-using DatabaseValue;
+using static NormeTix.DatabaseValue;
 using NetTopologySuite.Geometries;
 
 namespace NormeTix.Data.DataServices.Location

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using NormeTix.Models;
-using DatabaseValue;
+using static NormeTix.DatabaseValue;
 using NetTopologySuite.Geometries;
 
 namespace NormeTix.Data.DataServices.Location

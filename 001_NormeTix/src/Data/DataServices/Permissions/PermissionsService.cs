@@ -9,7 +9,6 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using System.Linq;
-using NormeTix.Models.Enum;
 
 namespace NormeTix.Data.DataServices.Permissions
 {

@@ -6,9 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using NormeTix.Data.Logging;
 using NormeTix.Extras;
-using AssetVision.Forms;
 
 namespace NormeTix.Data.DataServices.Settings
 {

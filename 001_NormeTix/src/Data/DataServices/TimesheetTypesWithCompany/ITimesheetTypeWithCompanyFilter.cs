@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using DatabaseValue;
+using static NormeTix.DatabaseValue;
 
 namespace NormeTix.Data.DataServices.TimesheetTypesWithCompany
 {

@@ -4,7 +4,7 @@ using NormeTix.Models.Composite;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using static NormeTix.Models.DatabaseValue;
+using static NormeTix.DatabaseValue;
 
 namespace NormeTix.Data.DataServices.TimesheetTypesWithCompany
 {

@@ -3,7 +3,7 @@ using NormeTix.Models;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using static NormeTix.Models.DatabaseValue;
+using static NormeTix.DatabaseValue;
 
 namespace NormeTix.Data.DataServices.Users
 {
