@@ -1,5 +1,7 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 
 namespace NormeTix.Extensions
 {
@@ -14,7 +16,7 @@ namespace NormeTix.Extensions
             return source;
         }
 
-        public static bool IsNullOrEmpty<T>(this ICollection<T> collection)
+        public static bool IsNullOrEmpty<T>(this IEnumerable<T> collection)
         {
             return collection == null || !collection.Any();
         }
@@ -22,6 +24,17 @@ namespace NormeTix.Extensions
         public static bool AllElementsMatch<T>(this ICollection<T> listA, ICollection<T> listB)
         {
             return !listA.Except(listB.ToList()).Any() && !listB.Except(listA).Any();
+        }
+
+        /// <summary>
+        /// Runs the action on one chunk of the list after another, so no query gets an unbounded list.
+        /// </summary>
+        public static async Task ActionPerChunk<T>(this List<T> list, Func<List<T>, Task> action, int chunkSize = 500)
+        {
+            for (var i = 0; i < list.Count; i += chunkSize)
+            {
+                await action(list.GetRange(i, Math.Min(chunkSize, list.Count - i)));
+            }
         }
     }
 }

@@ -66,7 +66,7 @@ namespace NormeTix.Data.DataServices
                         {
                             // Latitude and longitude stay null when location or its coordinates
                             // are null, so entries can still be built without a position fix.
-                            ret.Add(new WorkflowItemHistory() { _id = 0, Status = (int)Models.DatabaseValue.Status.Active, UniqueID = Guid.NewGuid().ToString(),
+                            ret.Add(new WorkflowItemHistory() { _id = 0, Status = (int)DatabaseValue.Status.Active, UniqueID = Guid.NewGuid().ToString(),
                                 WorkflowItemID = nextItem._id, SourceTableName = sourceTableName, SourceTableID = sourceTableId,
                                 StatusDate = DateTime.Now.ToLong(), Comment = null, ReferenceItemID = null,
                                 GPSLat = (decimal?)location?.Coordinates?.Latitude, GPSLong = (decimal?)location?.Coordinates?.Longitude,

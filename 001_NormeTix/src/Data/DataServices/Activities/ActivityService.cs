@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using NormeTix.Data.Repository;
 using NormeTix.Extensions;
 using NormeTix.Models;
+using static NormeTix.DatabaseValue;
 
 namespace NormeTix.Data.DataServices.Activities
 {
@@ -40,7 +41,7 @@ namespace NormeTix.Data.DataServices.Activities
                               where Activity.Status={2}
                               {3}
                               order by Activity.Code, Activity.Name",
-             filter.Distinct(), filter.Joins(), (int)Status.Normal, filter.Where());
+             filter.Distinct(), filter.Joins(), (int)Status.Active, filter.Where());
 
             return await Repository.ExecuteQuery(query);
         }
@@ -103,7 +104,7 @@ namespace NormeTix.Data.DataServices.Activities
                 IncludeOnlyForChildJobs.HasValue ||
                 IncludeNotForChildJobs.HasValue)
             {
-                query += String.Format(@" left outer join Intervention on Intervention.ActivityID = Activity._id and Intervention.Status={0}", (int)Status.Normal);
+                query += String.Format(@" left outer join Intervention on Intervention.ActivityID = Activity._id and Intervention.Status={0}", (int)Status.Active);
             }
 
             if (RoutineMustHaveResponseForRoadClass.HasValue ||
@@ -115,13 +116,13 @@ namespace NormeTix.Data.DataServices.Activities
                 // fallback here, so it also sets the road class.
                 var roadClass = RoutineMustHaveResponseForRoadClass ?? ProvisionalMustHaveResponseForRoadClass ?? ProgrammedMustHaveResponseForRoadClass ?? ExcludeWhereNoPriorityForRoadClass;
                 query += String.Format(@" left outer join Response on Response.InterventionID=Intervention._id and Response.Status={0} and Response.RoadClass={1}",
-                        (int)Status.Normal, roadClass);
+                        (int)Status.Active, roadClass);
             }
 
             if (SpecificationId.HasValue)
             {
                 // Joined only so Where() can test ActivityCategory.SpecificationID.
-                query += String.Format(@" inner join ActivityCategory on Activity.ActivityCategoryID = ActivityCategory._id and ActivityCategory.Status={0} ", (int)Status.Normal);
+                query += String.Format(@" inner join ActivityCategory on Activity.ActivityCategoryID = ActivityCategory._id and ActivityCategory.Status={0} ", (int)Status.Active);
             }
 
             return query;
@@ -163,22 +164,22 @@ namespace NormeTix.Data.DataServices.Activities
             {
                 if (IncludeOnlyForChildJobs.Value)
                 {
-                    query += String.Format(" and (Intervention.Usage is null or Intervention.Usage in ({0}, {1}))", (int)InterventionUsage.Both, (int)InterventionUsage.Child);
+                    query += String.Format(" and (Intervention.Usage is null or Intervention.Usage in ({0}, {1}))", (int)InterventionUsage.All, (int)InterventionUsage.OnlyForChildJobs);
                 }
                 else
                 {
-                    query += String.Format(" and (Intervention.Usage is null or Intervention.Usage <> {0})", (int)InterventionUsage.Child);
+                    query += String.Format(" and (Intervention.Usage is null or Intervention.Usage <> {0})", (int)InterventionUsage.OnlyForChildJobs);
                 }
             }
             if (IncludeNotForChildJobs.HasValue)
             {
                 if (IncludeNotForChildJobs.Value)
                 {
-                    query += String.Format(" and (Intervention.Usage is null or Intervention.Usage in ({0}, {1}))", (int)InterventionUsage.Both, (int)InterventionUsage.Parent);
+                    query += String.Format(" and (Intervention.Usage is null or Intervention.Usage in ({0}, {1}))", (int)InterventionUsage.All, (int)InterventionUsage.NotForChildJobs);
                 }
                 else
                 {
-                    query += String.Format(" and (Intervention.Usage is null or Intervention.Usage <> {0})", (int)InterventionUsage.Parent);
+                    query += String.Format(" and (Intervention.Usage is null or Intervention.Usage <> {0})", (int)InterventionUsage.NotForChildJobs);
                 }
             }
 

@@ -5,6 +5,7 @@ using NormeTix.Models;
 using System.Threading.Tasks;
 using System.Linq;
 using NormeTix.Extensions;
+using static NormeTix.DatabaseValue;
 using System.Linq.Expressions;
 
 namespace NormeTix.Data.DataServices.Activities
@@ -23,7 +24,7 @@ namespace NormeTix.Data.DataServices.Activities
 
         public async Task<List<ContractAdministrator>> GetContractAdministrators(IContractAdministratorFilter filter)
         {
-            var query = String.Format(@"select ContractAdministrator.* from ContractAdministrator {0} where ContractAdministrator.Status={1}{2}", filter.Joins(), (int)Status.Normal, filter.Where());
+            var query = String.Format(@"select ContractAdministrator.* from ContractAdministrator {0} where ContractAdministrator.Status={1}{2}", filter.Joins(), (int)Status.Active, filter.Where());
 
             return await Repository.ExecuteQuery(query);
         }
@@ -45,7 +46,7 @@ namespace NormeTix.Data.DataServices.Activities
 
             if (CompanyId.HasValue)
             {
-                query += String.Format(" inner join SystemUser on ContractAdministrator.SystemUserID = SystemUser._id and SystemUser.Status={0}", (int)Status.Normal);
+                query += String.Format(" inner join SystemUser on ContractAdministrator.SystemUserID = SystemUser._id and SystemUser.Status={0}", (int)Status.Active);
             }
 
             return query;

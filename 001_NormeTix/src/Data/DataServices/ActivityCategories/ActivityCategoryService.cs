@@ -5,6 +5,7 @@ using NormeTix.Models;
 using System.Threading.Tasks;
 using System.Linq;
 using NormeTix.Extensions;
+using static NormeTix.DatabaseValue;
 
 namespace NormeTix.Data.DataServices.ActivityCategories
 {
@@ -24,7 +25,7 @@ namespace NormeTix.Data.DataServices.ActivityCategories
         {
             // Fragments are spliced in order: distinct keyword, joins, then extra where clauses
             // that each start with " and ".
-            var query = String.Format(@"select {0} ActivityCategory.* from ActivityCategory {1} where ActivityCategory.Status={2}{3} order by ActivityCategory.Code, ActivityCategory.Name", filter.Distinct(), filter.Joins(), (int)Status.Normal, filter.Where());
+            var query = String.Format(@"select {0} ActivityCategory.* from ActivityCategory {1} where ActivityCategory.Status={2}{3} order by ActivityCategory.Code, ActivityCategory.Name", filter.Distinct(), filter.Joins(), (int)Status.Active, filter.Where());
 
             return await Repository.ExecuteQuery(query);
         }
@@ -85,7 +86,7 @@ namespace NormeTix.Data.DataServices.ActivityCategories
             {
                 query += String.Format(@" left outer join Activity on Activity.ActivityCategoryID = ActivityCategory._id and Activity.Status={0}
                              left outer join Intervention on Intervention.ActivityID = Activity._id and Intervention.Status={1}",
-                             (int)Status.Normal, (int)Status.Normal);
+                             (int)Status.Active, (int)Status.Active);
             }
 
             // When only ExcludeWhereNoPriorityForRoadClass is set, Intervention is not joined
@@ -99,7 +100,7 @@ namespace NormeTix.Data.DataServices.ActivityCategories
                 // yields 0, not the ExcludeWhereNoPriority value.
                 var roadClass = RoutineMustHaveResponseForRoadClass ?? ProvisionalMustHaveResponseForRoadClass ?? ProgrammedMustHaveResponseForRoadClass.GetValueOrDefault();
                 query += String.Format(@" left outer join Response on Response.InterventionID=Intervention._id and Response.Status={0} and Response.RoadClass={1}",
-                        (int)Status.Normal, roadClass);
+                        (int)Status.Active, roadClass);
             }
             return query;
         }
@@ -138,22 +139,22 @@ namespace NormeTix.Data.DataServices.ActivityCategories
             {
                 if (IncludeOnlyForChildJobs.Value)
                 {
-                    query += String.Format(" and (Intervention.Usage is null or Intervention.Usage in ({0}, {1}))", (int)InterventionUsage.Both, (int)InterventionUsage.Child);
+                    query += String.Format(" and (Intervention.Usage is null or Intervention.Usage in ({0}, {1}))", (int)InterventionUsage.All, (int)InterventionUsage.OnlyForChildJobs);
                 }
                 else
                 {
-                    query += String.Format(" and (Intervention.Usage is null or Intervention.Usage <> {0})", (int)InterventionUsage.Child);
+                    query += String.Format(" and (Intervention.Usage is null or Intervention.Usage <> {0})", (int)InterventionUsage.OnlyForChildJobs);
                 }
             }
             if (IncludeNotForChildJobs.HasValue)
             {
                 if (IncludeNotForChildJobs.Value)
                 {
-                    query += String.Format(" and (Intervention.Usage is null or Intervention.Usage in ({0}, {1}))", (int)InterventionUsage.Both, (int)InterventionUsage.Parent);
+                    query += String.Format(" and (Intervention.Usage is null or Intervention.Usage in ({0}, {1}))", (int)InterventionUsage.All, (int)InterventionUsage.NotForChildJobs);
                 }
                 else
                 {
-                    query += String.Format(" and (Intervention.Usage is null or Intervention.Usage <> {0})", (int)InterventionUsage.Parent);
+                    query += String.Format(" and (Intervention.Usage is null or Intervention.Usage <> {0})", (int)InterventionUsage.NotForChildJobs);
                 }
             }
 

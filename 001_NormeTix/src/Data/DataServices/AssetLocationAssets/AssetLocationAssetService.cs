@@ -5,6 +5,7 @@ using NormeTix.Extensions;
 using NormeTix.Models;
 using NormeTix.Models.Composite;
 using NormeTix.Services;
+using static NormeTix.DatabaseValue;
 using NetTopologySuite.Geometries;
 using System;
 using System.Collections.Generic;

@@ -10,28 +10,6 @@ using static NormeTix.DatabaseValue;
 
 namespace NormeTix.Data.DataServices.AssetTypes
 {
-    public interface IAssetTypeService : IBaseDataService<AssetType>
-    {
-        Task<List<AssetType>> GetList(int? contractId);
-        Task<List<ChildAndParentAssetType>> GetChildAndParentAssetTypeDetails(List<int> childAssetTypeIDs);
-        Task<List<ChildAndParentAssetType>> GetAllChildAndParentAssetTypeDetails();
-        Task<List<AssetType>> GetImmediateParentAssetTypes(int childAssetTypeId);
-        Task<List<AssetType>> GetChildAssetTypesOfCategory(int assetTypeID, AssetTypeCategory category);
-        Task<List<AssetType>> AssetTypesForCreatingJobs(int? contractId, string aclItemName = null, string aclItemActionName = null);
-        Task<List<AssetType>> AssetTypesForCreatingAssetInspections(int? contractId = null, bool filterByPermission = true, string aclItemName = null, string aclItemActionName = null);
-
-        Task<IAssetTypePermissions> GetAssetTypePermissions(List<AssetType> assetTypes = null, List<string> actions = null);
-
-        public interface IAssetTypePermissions
-        {
-            List<int> AllowedViewAssetTypeIds { get; set; }
-            List<int> AllowedCreateAssetTypeIds { get; set; }
-            List<int> AllowedEditAssetTypeIds { get; set; }
-            List<int> AllowedDeleteAssetTypeIds { get; set; }
-            List<int> AllowedEditStageAssetTypeIds { get; set; }
-            List<int> AllowedEditLocationAssetTypeIds { get; set; }
-        }
-    }
     public class AssetTypeService : IAssetTypeService
     {
         readonly IReadableRepositoryAsync<ChildAndParentAssetType> _childAndParentRepository;

@@ -1,6 +1,7 @@
 using NormeTix.Data.DataServices.Settings;
 using NormeTix.Extensions;
 using NormeTix.Models;
+using static NormeTix.DatabaseValue;
 using MvvmCross;
 using MvvmCross.Plugin.Location;
 using System.Collections.Generic;

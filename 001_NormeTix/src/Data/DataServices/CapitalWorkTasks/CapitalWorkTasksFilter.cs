@@ -96,21 +96,4 @@ namespace NormeTix.Data.DataServices.CapitalWorkTasks
             return sb.ToString();
         }
     }
-
-    public interface ICapitalWorkTasksFilter
-    {
-        int? CapitalWorkId { get; set; }
-
-        List<int> CapitalWorkTaskIDs { get; set; }
-
-        int? AssignedToUserId { get; set; }
-
-        int? AssignedToCompanyId { get; set; }
-
-        int? ContainerInspectionID { get; set; }
-
-        string Joins();
-
-        string Where();
-    }
 }

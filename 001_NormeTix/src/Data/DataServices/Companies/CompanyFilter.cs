@@ -15,7 +15,7 @@ namespace NormeTix.Data.DataServices.Companies
             if (ContractId.HasValue)
             {
                 joins +=
-                    $" inner join CompanyContract on Company._id = CompanyContract.CompanyID and CompanyContract.Status={(int)Models.Status.Active} and CompanyContract.ContractID={ContractId}";
+                    $" inner join CompanyContract on Company._id = CompanyContract.CompanyID and CompanyContract.Status={(int)DatabaseValue.Status.Active} and CompanyContract.ContractID={ContractId}";
             }
 
             return joins;

@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using NormeTix.Data.Repository;
 using NormeTix.Extensions;
 using NormeTix.Models;
+using static NormeTix.DatabaseValue;
 using MvvmCross;
 
 namespace NormeTix.Data.DataServices.Companies

@@ -1,6 +1,7 @@
 using System.Threading.Tasks;
 using NormeTix.Data.Repository;
 using NormeTix.Models;
+using static NormeTix.DatabaseValue;
 
 namespace NormeTix.Data.DataServices.CompaniesAndUsers
 {
@@ -20,7 +21,7 @@ namespace NormeTix.Data.DataServices.CompaniesAndUsers
         public async Task<bool> IsCompanyDescendant(int parentCompanyId, int childCompanyId, int contractId)
         {
             var companyContracts = await Repository.WhereAsync(cc =>
-                cc.CompanyID == childCompanyId && cc.Status == Status.Active && cc.ContractID == contractId);
+                cc.CompanyID == childCompanyId && cc.Status == (int)Status.Active && cc.ContractID == contractId);
 
             if (companyContracts?.Exists(cc => cc.ParentCompanyID == parentCompanyId) == true)
             {

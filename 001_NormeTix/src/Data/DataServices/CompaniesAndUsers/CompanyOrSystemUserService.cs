@@ -9,6 +9,7 @@ using NormeTix.Data.Repository;
 using NormeTix.Extensions;
 using NormeTix.Models;
 using NormeTix.Models.Composite;
+using static NormeTix.DatabaseValue;
 
 namespace NormeTix.Data.DataServices.CompaniesAndUsers
 {
@@ -50,8 +51,8 @@ namespace NormeTix.Data.DataServices.CompaniesAndUsers
                     ShowMyCompany = filter.ShowMyCompany
                 });
             var companyContracts = !filter.ContractId.HasValue
-                ? await _companyContractRepository.WhereAsync(cc => cc.Status == Status.Active)
-                : await _companyContractRepository.WhereAsync(cc => cc.Status == Status.Active && cc.ContractID == filter.ContractId);
+                ? await _companyContractRepository.WhereAsync(cc => cc.Status == (int)Status.Active)
+                : await _companyContractRepository.WhereAsync(cc => cc.Status == (int)Status.Active && cc.ContractID == filter.ContractId);
             foreach (var company in companies)
             {
                 // A company is listed only if it is the current company, or a direct child or
@@ -99,7 +100,7 @@ namespace NormeTix.Data.DataServices.CompaniesAndUsers
                                 // under SQLite-net may match no rows, so the company would be left
                                 // out.
                                 if (await _systemUserContractRepository.FindAsync(suc =>
-                                    suc.Status == Status.Active && suc.ContractID == filter.ContractId &&
+                                    suc.Status == (int)Status.Active && suc.ContractID == filter.ContractId &&
                                     adminUserIds.Contains(suc.SystemUserID) && suc.ShowInList == true) != null)
                                 {
                                     result.Add(new CompanyOrSystemUser
@@ -115,11 +116,11 @@ namespace NormeTix.Data.DataServices.CompaniesAndUsers
                     // it through an active relationship, scoped to the contract when one is given.
                     if (company._id == App.CompanyID || (filter.ContractId.HasValue && await _companyRelationshipRepository.CountAsync(companyRelationship =>
                                 companyRelationship.ContractID == filter.ContractId &&
-                                companyRelationship.CompanyID == company._id && companyRelationship.SharedWithCompanyID == App.CompanyID && companyRelationship.Status == Status.Active) > 0) || ((!filter.ContractId.HasValue) && await _companyRelationshipRepository.CountAsync(
+                                companyRelationship.CompanyID == company._id && companyRelationship.SharedWithCompanyID == App.CompanyID && companyRelationship.Status == (int)Status.Active) > 0) || ((!filter.ContractId.HasValue) && await _companyRelationshipRepository.CountAsync(
                                 companyRelationship =>
                                     companyRelationship.CompanyID == company._id &&
                                     companyRelationship.SharedWithCompanyID == App.CompanyID &&
-                                    companyRelationship.Status == Status.Active) > 0))
+                                    companyRelationship.Status == (int)Status.Active) > 0))
                     {
                         var users = await _userService.GetUsers(
                             new UserFilter
@@ -155,7 +156,7 @@ namespace NormeTix.Data.DataServices.CompaniesAndUsers
             var hasCompanyRelationship = await _companyRelationshipRepository.CountAsync(
                 companyRelationship =>
                     companyRelationship.ContractID == contractId &&
-                    companyRelationship.CompanyID == systemUser.CompanyID && companyRelationship.SharedWithCompanyID == App.CompanyID  && companyRelationship.Status == Status.Active) > 0;
+                    companyRelationship.CompanyID == systemUser.CompanyID && companyRelationship.SharedWithCompanyID == App.CompanyID  && companyRelationship.Status == (int)Status.Active) > 0;
             if (systemUser.CompanyID == App.CompanyID || hasCompanyRelationship)
             {
                 return new CompanyOrSystemUser

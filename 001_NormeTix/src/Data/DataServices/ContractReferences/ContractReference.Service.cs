@@ -85,7 +85,7 @@ namespace NormeTix.Data.DataServices.ContractReferences
 
 			if (contractReferences == null)
 			{
-				contractReferences = await Repository.WhereAsync(cr => cr.ContractID == contractId && cr.Status == DatabaseValue.Status.Active);
+				contractReferences = await Repository.WhereAsync(cr => cr.ContractID == contractId && cr.Status == (int)DatabaseValue.Status.Active);
 			}
 
 			// With no active references for the contract, neither the setting nor the asset is
@@ -101,7 +101,7 @@ namespace NormeTix.Data.DataServices.ContractReferences
 			{
 				// Loaded before the scoped searches so it is ready if they all fail; ForInspection
 				// and ForJob read different setting names.
-				contractSettingForOrder = await _contractSettingRepository.FindAsync(cr => cr.ContractID == contractId && cr.Name == precedenceContractSetting && cr.Status == DatabaseValue.Status.Active);
+				contractSettingForOrder = await _contractSettingRepository.FindAsync(cr => cr.ContractID == contractId && cr.Name == precedenceContractSetting && cr.Status == (int)DatabaseValue.Status.Active);
 			}
 			
 			// 1. Search for references matching the Asset & ContractRoad
@@ -249,7 +249,7 @@ namespace NormeTix.Data.DataServices.ContractReferences
 			// A preloaded list is filtered only by asset type; only the repository query also
 			// requires Active status.
 			var allAssetDefs = allAssetDefinitions?.Where(ad => ad.AssetTypeID == asset.AssetTypeID)
-			                   ?? await _assetDefinitionRepository.WhereAsync(ad => ad.AssetTypeID == asset.AssetTypeID && ad.Status == DatabaseValue.Status.Active);
+			                   ?? await _assetDefinitionRepository.WhereAsync(ad => ad.AssetTypeID == asset.AssetTypeID && ad.Status == (int)DatabaseValue.Status.Active);
 
 			// Definitions with a SortOrder of -1 or lower are left out, so references tied to them
 			// never match here.
@@ -271,7 +271,7 @@ namespace NormeTix.Data.DataServices.ContractReferences
 					var assetDef = allAssetDefs.FirstOrDefault(ad => ad._id == contractRef.AssetDefinitionID);
 					// Only single-select dropdown definitions are compared; references on other
 					// field types are dropped.
-					if (assetDef != null && assetDef.FieldType == DatabaseValue.TaskFieldType.SingleSelectDropDown)
+					if (assetDef != null && assetDef.FieldType == (int)DatabaseValue.TaskFieldType.SingleSelectDropDown)
 					{
 						// FieldName must name a public property of Asset; otherwise GetProperty
 						// yields null and the GetValue call throws. Only an int property value can
@@ -317,7 +317,7 @@ namespace NormeTix.Data.DataServices.ContractReferences
 
 			foreach (var task in allTasks)
 			{
-				if (!allowFillWritableFields && task.ReadOnly == DatabaseValue.ReadOnly.Writable)
+				if (!allowFillWritableFields && task.ReadOnly == DatabaseValue.TaskReadOnlyMode.ReadWrite)
 					continue;
 
 				// Tasks bound to an asset definition are never pre-filled from a contract
@@ -349,14 +349,14 @@ namespace NormeTix.Data.DataServices.ContractReferences
 
 				// Calculated tasks are never treated as overwriteable, since their value comes
 				// from an expression.
-				var isValueOverwriteable = (allowOverwriteValues || task.ReadOnly != DatabaseValue.ReadOnly.Writable)
+				var isValueOverwriteable = (allowOverwriteValues || task.ReadOnly != DatabaseValue.TaskReadOnlyMode.ReadWrite)
 				                           && !task.IsCalculationExpression;
 
 				// Each field-type block is entered when the reference has a value or the task is
 				// not Writable. A non-Writable task therefore gets cleared when the reference has
 				// no value, and a reference value always replaces an existing one even when
 				// overwriting is not allowed; an existing value is kept only when both are absent.
-				if (foundContractReference?.CustomBit != null || task.ReadOnly != DatabaseValue.ReadOnly.Writable)
+				if (foundContractReference?.CustomBit != null || task.ReadOnly != DatabaseValue.TaskReadOnlyMode.ReadWrite)
 				{
 					if (task.FieldType == DatabaseValue.TaskFieldType.Bit)
 					{
@@ -373,7 +373,7 @@ namespace NormeTix.Data.DataServices.ContractReferences
 					}
 				}
 
-				if (foundContractReference?.CustomDate != null || task.ReadOnly != DatabaseValue.ReadOnly.Writable)
+				if (foundContractReference?.CustomDate != null || task.ReadOnly != DatabaseValue.TaskReadOnlyMode.ReadWrite)
 				{
 					if (task.FieldType == DatabaseValue.TaskFieldType.Datetime)
 					{
@@ -391,7 +391,7 @@ namespace NormeTix.Data.DataServices.ContractReferences
 					}
 				}
 
-				if (foundContractReference?.CustomNumber != null || task.ReadOnly != DatabaseValue.ReadOnly.Writable)
+				if (foundContractReference?.CustomNumber != null || task.ReadOnly != DatabaseValue.TaskReadOnlyMode.ReadWrite)
 				{
 					if (task.FieldType == DatabaseValue.TaskFieldType.Number)
 					{
@@ -408,7 +408,7 @@ namespace NormeTix.Data.DataServices.ContractReferences
 					}
 				}
 
-				if (foundContractReference?.CustomNumber != null || task.ReadOnly != DatabaseValue.ReadOnly.Writable)
+				if (foundContractReference?.CustomNumber != null || task.ReadOnly != DatabaseValue.TaskReadOnlyMode.ReadWrite)
 				{
 					if (task.FieldType == DatabaseValue.TaskFieldType.BitNullable)
 					{
@@ -426,9 +426,9 @@ namespace NormeTix.Data.DataServices.ContractReferences
 					}
 				}
 
-				if (foundContractReference?.CustomText != null || task.ReadOnly != DatabaseValue.ReadOnly.Writable)
+				if (foundContractReference?.CustomText != null || task.ReadOnly != DatabaseValue.TaskReadOnlyMode.ReadWrite)
 				{
-					if (task.FieldType == DatabaseValue.TaskFieldType.Text)
+					if (task.FieldType == DatabaseValue.TaskFieldType.String)
 					{
 						if (task.CustomText != null && !isValueOverwriteable)
 						{
@@ -443,7 +443,7 @@ namespace NormeTix.Data.DataServices.ContractReferences
 					}
 				}
 
-				if (foundContractReference?.CustomReferenceItemID != null || task.ReadOnly != DatabaseValue.ReadOnly.Writable)
+				if (foundContractReference?.CustomReferenceItemID != null || task.ReadOnly != DatabaseValue.TaskReadOnlyMode.ReadWrite)
 				{
 					if (task.FieldType == DatabaseValue.TaskFieldType.SingleSelectDropDown)
 					{
@@ -530,7 +530,7 @@ namespace NormeTix.Data.DataServices.ContractReferences
 
 			foreach (var task in tasks)
 			{
-				if (!allowFillWritableFields && task.ReadOnly == DatabaseValue.ReadOnly.Writable)
+				if (!allowFillWritableFields && task.ReadOnly == (int)DatabaseValue.TaskReadOnlyMode.ReadWrite)
 					continue;
 				
 				// Only overwrite default values in empty fields
@@ -555,11 +555,11 @@ namespace NormeTix.Data.DataServices.ContractReferences
 				}
 
 				// No calculation-expression check applies here, unlike the view-model version.
-				var isValueOverwriteable = (allowOverwriteValues || task.ReadOnly != DatabaseValue.ReadOnly.Writable);
+				var isValueOverwriteable = (allowOverwriteValues || task.ReadOnly != (int)DatabaseValue.TaskReadOnlyMode.ReadWrite);
 
-				if (foundContractReference?.CustomBit != null || task.ReadOnly != DatabaseValue.ReadOnly.Writable)
+				if (foundContractReference?.CustomBit != null || task.ReadOnly != (int)DatabaseValue.TaskReadOnlyMode.ReadWrite)
 				{
-					if (task.FieldType == DatabaseValue.TaskFieldType.Bit)
+					if (task.FieldType == (int)DatabaseValue.TaskFieldType.Bit)
 					{
 						if (action.CustomBit != null && !isValueOverwriteable)
 						{
@@ -579,9 +579,9 @@ namespace NormeTix.Data.DataServices.ContractReferences
 					}
 				}
 
-				if (foundContractReference?.CustomDate != null || task.ReadOnly != DatabaseValue.ReadOnly.Writable)
+				if (foundContractReference?.CustomDate != null || task.ReadOnly != (int)DatabaseValue.TaskReadOnlyMode.ReadWrite)
 				{
-					if (task.FieldType == DatabaseValue.TaskFieldType.Datetime)
+					if (task.FieldType == (int)DatabaseValue.TaskFieldType.Datetime)
 					{
 						if (action.CustomDate != null && !isValueOverwriteable)
 						{
@@ -599,9 +599,9 @@ namespace NormeTix.Data.DataServices.ContractReferences
 					}
 				}
 
-				if (foundContractReference?.CustomNumber != null || task.ReadOnly != DatabaseValue.ReadOnly.Writable)
+				if (foundContractReference?.CustomNumber != null || task.ReadOnly != (int)DatabaseValue.TaskReadOnlyMode.ReadWrite)
 				{
-					if (task.FieldType == DatabaseValue.TaskFieldType.Number)
+					if (task.FieldType == (int)DatabaseValue.TaskFieldType.Number)
 					{
 						if (action.CustomNumber != null && !isValueOverwriteable)
 						{
@@ -619,9 +619,9 @@ namespace NormeTix.Data.DataServices.ContractReferences
 					}
 				}
 
-				if (foundContractReference?.CustomNumber != null || task.ReadOnly != DatabaseValue.ReadOnly.Writable)
+				if (foundContractReference?.CustomNumber != null || task.ReadOnly != (int)DatabaseValue.TaskReadOnlyMode.ReadWrite)
 				{
-					if (task.FieldType == DatabaseValue.TaskFieldType.BitNullable)
+					if (task.FieldType == (int)DatabaseValue.TaskFieldType.BitNullable)
 					{
 						if (action.CustomNumber != null && !isValueOverwriteable)
 						{
@@ -639,9 +639,9 @@ namespace NormeTix.Data.DataServices.ContractReferences
 					}
 				}
 
-				if (foundContractReference?.CustomText != null || task.ReadOnly != DatabaseValue.ReadOnly.Writable)
+				if (foundContractReference?.CustomText != null || task.ReadOnly != (int)DatabaseValue.TaskReadOnlyMode.ReadWrite)
 				{
-					if (task.FieldType == DatabaseValue.TaskFieldType.Text)
+					if (task.FieldType == (int)DatabaseValue.TaskFieldType.String)
 					{
 						if (action.CustomText != null && !isValueOverwriteable)
 						{
@@ -659,9 +659,9 @@ namespace NormeTix.Data.DataServices.ContractReferences
 					}
 				}
 
-				if (foundContractReference?.CustomReferenceItemID != null || task.ReadOnly != DatabaseValue.ReadOnly.Writable)
+				if (foundContractReference?.CustomReferenceItemID != null || task.ReadOnly != (int)DatabaseValue.TaskReadOnlyMode.ReadWrite)
 				{
-					if (task.FieldType == DatabaseValue.TaskFieldType.SingleSelectDropDown)
+					if (task.FieldType == (int)DatabaseValue.TaskFieldType.SingleSelectDropDown)
 					{
 						if (action.CustomReferenceItemID != null && !isValueOverwriteable)
 						{

@@ -96,7 +96,7 @@ namespace NormeTix.Data.DataServices.InspectionList
 			{
 				// Uses the latest active workflow history row, ordered by Modified, so only the
 				// current workflow stage is matched.
-				joins.Add($"left outer join WorkflowItemHistory on WorkflowItemHistory._id = (select _id from WorkflowItemHistory where SourceTableName='Inspection' and SourceTableID=Inspection._id and Status={(int)Database.RecordStatus.Active} order by Modified desc limit 1)");
+				joins.Add($"left outer join WorkflowItemHistory on WorkflowItemHistory._id = (select _id from WorkflowItemHistory where SourceTableName='Inspection' and SourceTableID=Inspection._id and Status={(int)Status.Active} order by Modified desc limit 1)");
 				joins.Add("left outer join WorkflowItem on WorkflowItemHistory.WorkflowItemID = WorkflowItem._id");
 			}
 
@@ -112,14 +112,14 @@ namespace NormeTix.Data.DataServices.InspectionList
 			// range.
 			if (!onlyReturnCoreFieldsAndReferencedFields || CreatedDateFrom != null || CreatedDateTo != null)
 			{
-				joins.Add($"left outer join InspectionStatus StartedStatus on StartedStatus._id = (select iss._id from InspectionStatus iss where iss.InspectionID = Inspection._id and iss.Status = {(int)Database.RecordStatus.Active} and iss.InspectionStatus = {(int)Database.InspectionStatus.Started} order by iss.Modified asc limit 1)");
+				joins.Add($"left outer join InspectionStatus StartedStatus on StartedStatus._id = (select iss._id from InspectionStatus iss where iss.InspectionID = Inspection._id and iss.Status = {(int)Status.Active} and iss.InspectionStatus = {(int)InspectionStatus.Started} order by iss.Modified asc limit 1)");
 			}
 
 			// CompletedStatus is the latest active Complete status; needed for completed dates and
 			// the Completed flag.
 			if (!onlyReturnCoreFieldsAndReferencedFields || CompletedDateFrom != null || CompletedDateTo != null || Completed != null)
 			{
-				joins.Add($"left outer join InspectionStatus CompletedStatus on CompletedStatus._id = (select iss._id from InspectionStatus iss where iss.InspectionID = Inspection._id and iss.Status = {(int)Database.RecordStatus.Active} and iss.InspectionStatus = {(int)Database.InspectionStatus.Complete} order by iss.Modified desc limit 1)");
+				joins.Add($"left outer join InspectionStatus CompletedStatus on CompletedStatus._id = (select iss._id from InspectionStatus iss where iss.InspectionID = Inspection._id and iss.Status = {(int)Status.Active} and iss.InspectionStatus = {(int)InspectionStatus.Completed} order by iss.Modified desc limit 1)");
 			}
 
 			return string.Join("\n", joins);
@@ -254,10 +254,10 @@ namespace NormeTix.Data.DataServices.InspectionList
 				// outer route query tests the latest status across all inspections of the group.
 				string inspectionStatus = "";
 				if (filterDestination == FilterDestination.InspectionRouteInnerQuery || filterDestination == FilterDestination.SingleInspectionQuery)
-					inspectionStatus = $@"(select InspectionStatus from InspectionStatus where InspectionID = Inspection._id and InspectionStatus.Status = {(int)Database.RecordStatus.Active} order by StatusDate desc, Modified desc, _id desc limit 1)";
+					inspectionStatus = $@"(select InspectionStatus from InspectionStatus where InspectionID = Inspection._id and InspectionStatus.Status = {(int)Status.Active} order by StatusDate desc, Modified desc, _id desc limit 1)";
 				else
 					inspectionStatus = "(select InspectionStatus from InspectionStatus iss inner join Inspection i on iss.InspectionID = i._id " +
-						$"where i.InspectionGroupID=InspectionGroup._id and iss.Status = {(int)Database.RecordStatus.Active} " +
+						$"where i.InspectionGroupID=InspectionGroup._id and iss.Status = {(int)Status.Active} " +
 						$"order by iss.StatusDate desc, iss.Modified desc, iss._id desc limit 1)";
 				whereClauseService.AddNotInClause(where, inspectionStatus, NotInspectionStatuses?.ToArray(), true, false);
 				whereClauseService.AddInClause(where, inspectionStatus, InspectionStatuses?.ToArray(), false, true);
@@ -272,10 +272,10 @@ namespace NormeTix.Data.DataServices.InspectionList
 					// status; other-direction, quick and child inspections are left out of both
 					// counts.
 					string isCompleteGroup = "(select count(*) from InspectionGroup as G " +
-						$"inner join Inspection I on G._id = I.inspectionGroupId and I.ParentInspectionID is null and I.OtherDirectionInspectionID is null and I.QuickInspectionParentID is null and G.Status={(int)Database.RecordStatus.Active} and I.Status={(int)Database.RecordStatus.Active} " +
-						$"where G._id = InspectionGroup._id and exists (select 1 from InspectionStatus iss where iss.InspectionID = I._id and iss.InspectionStatus = {(int)Database.InspectionStatus.Complete}))";
+						$"inner join Inspection I on G._id = I.inspectionGroupId and I.ParentInspectionID is null and I.OtherDirectionInspectionID is null and I.QuickInspectionParentID is null and G.Status={(int)Status.Active} and I.Status={(int)Status.Active} " +
+						$"where G._id = InspectionGroup._id and exists (select 1 from InspectionStatus iss where iss.InspectionID = I._id and iss.InspectionStatus = {(int)InspectionStatus.Completed}))";
 					string groupTotalCount = "(select count(*) from Inspection " +
-						$"where InspectionGroupID = InspectionGroup._id and Inspection.ParentInspectionID is null and Inspection.OtherDirectionInspectionID is null and Inspection.QuickInspectionParentID is null and Status={(int)Database.RecordStatus.Active})";
+						$"where InspectionGroupID = InspectionGroup._id and Inspection.ParentInspectionID is null and Inspection.OtherDirectionInspectionID is null and Inspection.QuickInspectionParentID is null and Status={(int)Status.Active})";
 					// A group counts as completed when the complete count reaches the total;
 					// Completed false gives groups still short of it.
 					if (Completed == true)
@@ -429,12 +429,12 @@ namespace NormeTix.Data.DataServices.InspectionList
 						// active status other than Scheduled or 8.
 						surveillanceConditions.Add($" (not exists (select 1 from InspectionStatus iis\n" +
 							$"                                    where iis.InspectionID = Inspection._id \n" +
-							$"                                    and iis.InspectionStatus not in ({(int)DatabaseValue.InspectionStatus.Scheduled}, 8)\n" +
-							$"                                    and iis.Status = {(int)Database.RecordStatus.Active})\n" +
+							$"                                    and iis.InspectionStatus not in ({(int)DatabaseValue.InspectionStatus.Planned}, 8)\n" +
+							$"                                    and iis.Status = {(int)Status.Active})\n" +
 							$"                        and exists (select 1 from InspectionStatus iis\n" +
 							$"                                    where iis.InspectionID = Inspection._id \n" +
-							$"                                    and iis.InspectionStatus = {(int)DatabaseValue.InspectionStatus.Scheduled}\n" +
-							$"                                    and iis.Status = {(int)Database.RecordStatus.Active}))");
+							$"                                    and iis.InspectionStatus = {(int)DatabaseValue.InspectionStatus.Planned}\n" +
+							$"                                    and iis.Status = {(int)Status.Active}))");
 					}
 
 					// Open
@@ -444,14 +444,14 @@ namespace NormeTix.Data.DataServices.InspectionList
 						// active status is not Scheduled.
 						surveillanceConditions.Add($" (not exists (select 1 from InspectionStatus iis\n" +
 							$"                                    where iis.InspectionID = Inspection._id \n" +
-							$"                                    and iis.InspectionStatus = {(int)DatabaseValue.InspectionStatus.Complete}\n" +
-							$"                                    and iis.Status = {(int)Database.RecordStatus.Active})\n" +
+							$"                                    and iis.InspectionStatus = {(int)DatabaseValue.InspectionStatus.Completed}\n" +
+							$"                                    and iis.Status = {(int)Status.Active})\n" +
 							$"                        and ((select InspectionStatus\n" +
 							$"                                from InspectionStatus iis\n" +
 							$"                                where iis.InspectionID = Inspection._id \n" +
-							$"                                and iis.Status ={(int)Database.RecordStatus.Active}\n" +
+							$"                                and iis.Status ={(int)Status.Active}\n" +
 							$"                                order by Modified desc\n" +
-							$"                                limit 1) <> {(int)DatabaseValue.InspectionStatus.Scheduled}))");
+							$"                                limit 1) <> {(int)DatabaseValue.InspectionStatus.Planned}))");
 					}
 
 					// Complete
@@ -459,8 +459,8 @@ namespace NormeTix.Data.DataServices.InspectionList
 					{
 						surveillanceConditions.Add($" (exists (select 1 from InspectionStatus iis\n" +
 							$"                                where iis.InspectionID = Inspection._id\n" +
-							$"                                and iis.InspectionStatus = {(int)DatabaseValue.InspectionStatus.Complete}\n" +
-							$"                                and iis.Status = {(int)Database.RecordStatus.Active}))");
+							$"                                and iis.InspectionStatus = {(int)DatabaseValue.InspectionStatus.Completed}\n" +
+							$"                                and iis.Status = {(int)Status.Active}))");
 					}
 				}
 
@@ -509,20 +509,20 @@ namespace NormeTix.Data.DataServices.InspectionList
 								$"                                         where i.InspectionGroupID = InspectionGroup._id\n" +
 								$"                                         and exists (select 1 from InspectionStatus iis\n" +
 								$"                                                    where iis.InspectionID = i._id \n" +
-								$"                                                    and iis.InspectionStatus not in ({(int)DatabaseValue.InspectionStatus.Scheduled}, 8)\n" +
-								$"                                                    and iis.Status = {(int)Database.RecordStatus.Active})\n" +
-								$"                                         and i.Status = {(int)Database.RecordStatus.Active}))");
+								$"                                                    and iis.InspectionStatus not in ({(int)DatabaseValue.InspectionStatus.Planned}, 8)\n" +
+								$"                                                    and iis.Status = {(int)Status.Active})\n" +
+								$"                                         and i.Status = {(int)Status.Active}))");
 						}
 						else
 						{
 							assetTypeConditions.Add($" (not exists (select 1 from InspectionStatus iis\n" +
 								$"                                           where iis.InspectionID = Inspection._id \n" +
-								$"                                           and iis.InspectionStatus not in ({(int)DatabaseValue.InspectionStatus.Scheduled}, 8)\n" +
-								$"                                           and iis.Status = {(int)Database.RecordStatus.Active})\n" +
+								$"                                           and iis.InspectionStatus not in ({(int)DatabaseValue.InspectionStatus.Planned}, 8)\n" +
+								$"                                           and iis.Status = {(int)Status.Active})\n" +
 								$"                             and exists (select 1 from InspectionStatus iis\n" +
 								$"                                         where iis.InspectionID = Inspection._id \n" +
-								$"                                         and iis.InspectionStatus = {(int)DatabaseValue.InspectionStatus.Scheduled}\n" +
-								$"                                         and iis.Status = {(int)Database.RecordStatus.Active}))");
+								$"                                         and iis.InspectionStatus = {(int)DatabaseValue.InspectionStatus.Planned}\n" +
+								$"                                         and iis.Status = {(int)Status.Active}))");
 						}
 					}
 
@@ -537,11 +537,11 @@ namespace NormeTix.Data.DataServices.InspectionList
 								$"                        where i.InspectionGroupID = InspectionGroup._id\n" +
 								$"                        and (select InspectionStatus from InspectionStatus iis\n" +
 								$"                            where iis.InspectionID = i._id \n" +
-								$"                            and iis.Status = {(int)Database.RecordStatus.Active}\n" +
-								$"                            and iis.InspectionStatus <> {(int)DatabaseValue.InspectionStatus.Deleted}\n" +
+								$"                            and iis.Status = {(int)Status.Active}\n" +
+								$"                            and iis.InspectionStatus <> {(int)DatabaseValue.InspectionStatus.LocationUpdated}\n" +
 								$"                            order by iis.StatusDate desc, iis.Modified desc\n" +
 								$"                            limit 1) in ({(int)DatabaseValue.InspectionStatus.Started},{(int)DatabaseValue.InspectionStatus.Planned})\n" +
-								$"                        and i.Status = {(int)Database.RecordStatus.Active})");
+								$"                        and i.Status = {(int)Status.Active})");
 						}
 						else
 						{
@@ -549,8 +549,8 @@ namespace NormeTix.Data.DataServices.InspectionList
 							// Deleted rows.
 							assetTypeConditions.Add($" (select InspectionStatus from InspectionStatus iis\n" +
 								$"                                where iis.InspectionID = Inspection._id \n" +
-								$"                                and iis.Status ={(int)Database.RecordStatus.Active}\n" +
-								$"                                and iis.InspectionStatus <> {(int)DatabaseValue.InspectionStatus.Deleted}\n" +
+								$"                                and iis.Status ={(int)Status.Active}\n" +
+								$"                                and iis.InspectionStatus <> {(int)DatabaseValue.InspectionStatus.LocationUpdated}\n" +
 								$"                                order by iis.StatusDate desc, iis.Modified desc\n" +
 								$"                                limit 1) in ({(int)DatabaseValue.InspectionStatus.Started},{(int)DatabaseValue.InspectionStatus.Planned})");
 						}
@@ -568,34 +568,34 @@ namespace NormeTix.Data.DataServices.InspectionList
 								$"                        where i.InspectionGroupID = InspectionGroup._id\n" +
 								$"                        and (select InspectionStatus from InspectionStatus iis\n" +
 								$"                            where iis.InspectionID = i._id \n" +
-								$"                            and iis.Status = {(int)Database.RecordStatus.Active}\n" +
-								$"                            and iis.InspectionStatus <> {(int)DatabaseValue.InspectionStatus.Deleted}\n" +
+								$"                            and iis.Status = {(int)Status.Active}\n" +
+								$"                            and iis.InspectionStatus <> {(int)DatabaseValue.InspectionStatus.LocationUpdated}\n" +
 								$"                            order by iis.StatusDate desc, iis.Modified desc\n" +
-								$"                            limit 1) in ({(int)DatabaseValue.InspectionStatus.Paused},{(int)DatabaseValue.InspectionStatus.Complete})\n" +
-								$"                        and i.Status = {(int)Database.RecordStatus.Active})\n" +
+								$"                            limit 1) in ({(int)DatabaseValue.InspectionStatus.Paused},{(int)DatabaseValue.InspectionStatus.Completed})\n" +
+								$"                        and i.Status = {(int)Status.Active})\n" +
 								$"            and not exists (select 1 from Inspection i\n" +
 								$"                            where i.InspectionGroupID = InspectionGroup._id\n" +
 								$"                            and (select InspectionStatus from InspectionStatus iis\n" +
 								$"                                where iis.InspectionID = i._id \n" +
-								$"                                and iis.Status = {(int)Database.RecordStatus.Active}\n" +
-								$"                                and iis.InspectionStatus <> {(int)DatabaseValue.InspectionStatus.Deleted}\n" +
+								$"                                and iis.Status = {(int)Status.Active}\n" +
+								$"                                and iis.InspectionStatus <> {(int)DatabaseValue.InspectionStatus.LocationUpdated}\n" +
 								$"                                order by iis.StatusDate desc, iis.Modified desc\n" +
 								$"                                limit 1) in ({(int)DatabaseValue.InspectionStatus.Started},{(int)DatabaseValue.InspectionStatus.Planned})\n" +
-								$"                            and i.Status = {(int)Database.RecordStatus.Active}))\n" +
+								$"                            and i.Status = {(int)Status.Active}))\n" +
 								$"            and exists (select 1 from Inspection i\n" +
 								$"                        where i.InspectionGroupID = InspectionGroup._id\n" +
 								$"                        and not exists (select 1 from InspectionStatus iis\n" +
 								$"                                        where iis.InspectionID = i._id \n" +
-								$"                                        and iis.InspectionStatus = {(int)DatabaseValue.InspectionStatus.Complete}\n" +
-								$"                                        and iis.Status ={(int)Database.RecordStatus.Active})\n" +
-								$"                        and i.Status = {(int)Database.RecordStatus.Active})");
+								$"                                        and iis.InspectionStatus = {(int)DatabaseValue.InspectionStatus.Completed}\n" +
+								$"                                        and iis.Status ={(int)Status.Active})\n" +
+								$"                        and i.Status = {(int)Status.Active})");
 						}
 						else
 						{
 							assetTypeConditions.Add($" (select InspectionStatus from InspectionStatus iis\n" +
 								$"                                where iis.InspectionID = Inspection._id \n" +
-								$"                                and iis.Status = {(int)Database.RecordStatus.Active}\n" +
-								$"                                and iis.InspectionStatus <> {(int)DatabaseValue.InspectionStatus.Deleted}\n" +
+								$"                                and iis.Status = {(int)Status.Active}\n" +
+								$"                                and iis.InspectionStatus <> {(int)DatabaseValue.InspectionStatus.LocationUpdated}\n" +
 								$"                                order by iis.StatusDate desc, iis.Modified desc\n" +
 								$"                                limit 1) = {(int)DatabaseValue.InspectionStatus.Paused}");
 						}
@@ -612,16 +612,16 @@ namespace NormeTix.Data.DataServices.InspectionList
 								$"                             where i.InspectionGroupID = InspectionGroup._id\n" +
 								$"                             and not exists (select 1 from InspectionStatus iis\n" +
 								$"                                             where iis.InspectionID = i._id \n" +
-								$"                                             and iis.InspectionStatus = {(int)DatabaseValue.InspectionStatus.Complete}\n" +
-								$"                                             and iis.Status ={(int)Database.RecordStatus.Active})\n" +
-								$"                             and i.Status = {(int)Database.RecordStatus.Active}))");
+								$"                                             and iis.InspectionStatus = {(int)DatabaseValue.InspectionStatus.Completed}\n" +
+								$"                                             and iis.Status ={(int)Status.Active})\n" +
+								$"                             and i.Status = {(int)Status.Active}))");
 						}
 						else
 						{
 							assetTypeConditions.Add($" (exists (select 1 from InspectionStatus iis\n" +
 								$"                          where iis.InspectionID = Inspection._id\n" +
-								$"                          and iis.InspectionStatus = {(int)DatabaseValue.InspectionStatus.Complete}\n" +
-								$"                          and iis.Status = {(int)Database.RecordStatus.Active}))");
+								$"                          and iis.InspectionStatus = {(int)DatabaseValue.InspectionStatus.Completed}\n" +
+								$"                          and iis.Status = {(int)Status.Active}))");
 						}
 					}
 				}
@@ -736,7 +736,7 @@ namespace NormeTix.Data.DataServices.InspectionList
 		/// </summary>
 		public async Task LoadAssetTypeFilters(List<AssetType> assetTypes, ISettingsService settingService = null, bool? scheduled = null, bool? running = null, bool? paused = null, bool? complete = null)
 		{
-			var companies = await Mvx.IoCProvider.Resolve<IReadableRepositoryAsync<Company>>().WhereAsync(company => company.Status == (int)Database.RecordStatus.Active);
+			var companies = await Mvx.IoCProvider.Resolve<IReadableRepositoryAsync<Company>>().WhereAsync(company => company.Status == (int)Status.Active);
 			AssetTypeFilters = new List<InspectionAssetTypeFilter>();
 			foreach (var assetType in assetTypes)
 			{
@@ -764,7 +764,7 @@ namespace NormeTix.Data.DataServices.InspectionList
 
 		public async Task LoadSurveillanceInspectionTypeFilters(List<InspectionType> inspectionTypes, ISettingsService settingService = null, bool? scheduled = null, bool? open = null, bool? complete = null)
 		{
-			var companies = await Mvx.IoCProvider.Resolve<IReadableRepositoryAsync<Company>>().WhereAsync(company => company.Status == (int)Database.RecordStatus.Active);
+			var companies = await Mvx.IoCProvider.Resolve<IReadableRepositoryAsync<Company>>().WhereAsync(company => company.Status == (int)Status.Active);
 			SurveillanceInspectionTypeFilters = new List<SurveillanceInspectionTypeFilter>();
 			foreach (var inspectionType in inspectionTypes)
 			{

@@ -209,14 +209,14 @@ namespace NormeTix.Data.DataServices.Interventions
                 {
                     where += string.Format(
                     " and (Intervention.Usage is null or Intervention.Usage in ({0}, {1}))",
-                    (int)DatabaseValue.InterventionUsage.ChildJobAndStandalone,
-                    (int)DatabaseValue.InterventionUsage.ChildJobOnly);
+                    (int)DatabaseValue.InterventionUsage.All,
+                    (int)DatabaseValue.InterventionUsage.OnlyForChildJobs);
                 }
                 else
                 {
                     where += string.Format(
                     " and (Intervention.Usage is null or Intervention.Usage <> {0})",
-                    (int)DatabaseValue.InterventionUsage.ChildJobOnly);
+                    (int)DatabaseValue.InterventionUsage.OnlyForChildJobs);
                 }
             }
 
@@ -226,14 +226,14 @@ namespace NormeTix.Data.DataServices.Interventions
                 {
                     where += string.Format(
                     " and (Intervention.Usage is null or Intervention.Usage in ({0}, {1}))",
-                    (int)DatabaseValue.InterventionUsage.ChildJobAndStandalone,
-                    (int)DatabaseValue.InterventionUsage.StandaloneOnly);
+                    (int)DatabaseValue.InterventionUsage.All,
+                    (int)DatabaseValue.InterventionUsage.NotForChildJobs);
                 }
                 else
                 {
                     where += string.Format(
                     " and (Intervention.Usage is null or Intervention.Usage <> {0})",
-                    (int)DatabaseValue.InterventionUsage.StandaloneOnly);
+                    (int)DatabaseValue.InterventionUsage.NotForChildJobs);
                 }
             }
 

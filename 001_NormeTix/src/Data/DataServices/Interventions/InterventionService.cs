@@ -41,7 +41,7 @@ namespace NormeTix.Data.DataServices.Interventions
         /// </summary>
         public async Task<List<Intervention>> GetInterventions(IInterventionFilter filter)
         {
-            string sql = $@"select {filter.Distinct()} Intervention.* from Intervention {filter.Joins(false)} where Intervention.Status={(int) GeneralExtensions.Status.Active}{filter.Where()} order by Intervention.Code, Intervention.Name";
+            string sql = $@"select {filter.Distinct()} Intervention.* from Intervention {filter.Joins(false)} where Intervention.Status={(int) DatabaseValue.Status.Active}{filter.Where()} order by Intervention.Code, Intervention.Name";
             return await Repository.ExecuteQuery(sql);
         }
 
@@ -51,10 +51,10 @@ namespace NormeTix.Data.DataServices.Interventions
         /// </summary>
         public async Task<List<InterventionAndActivity>> GetInterventionAndActivities(IInterventionFilter filter, bool includeArchived)
         {
-            var statusWhere = $"Intervention.Status={(int) GeneralExtensions.Status.Active}";
+            var statusWhere = $"Intervention.Status={(int) DatabaseValue.Status.Active}";
             if (includeArchived)
             {
-                statusWhere = $"Intervention.Status<>{(int) GeneralExtensions.Status.Archived}";
+                statusWhere = $"Intervention.Status<>{(int) DatabaseValue.Status.Archived}";
             }
             string sql = $@"select {filter.Distinct()} Intervention._id as InterventionID, Activity._id as ActivityID, Intervention.Code as InterventionCode, Activity.Code as ActivityCode, Intervention.Name as InterventionName, Activity.Name as ActivityName,Intervention.JobTypeID as JobTypeID, Intervention.UnitID as UnitID, Unit.Name as UnitName, Unit.Type as UnitType, Intervention.MinimumQuantity, Intervention.QuantityIncrement, Intervention.QuantityRounding, Intervention.EnforceQuantityRules from Intervention {filter.Joins(true)} inner join Unit on Intervention.UnitID = Unit._id where {statusWhere}{filter.Where()} order by Intervention.Code, Intervention.Name";
             return await _interventionAndActivityRepository.ExecuteQuery(sql);

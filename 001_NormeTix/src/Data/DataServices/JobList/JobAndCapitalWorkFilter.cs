@@ -315,24 +315,24 @@ namespace NormeTix.Data.DataServices.JobList {
             // active child job belongs to the inspection. It can repeat a parent row once for each
             // matching child.
             if (InspectionIdForJobs != null) {
-                list.Add($"left outer join Job ChildJob on ChildJob.ParentJobID = Job._id and ChildJob.Status={(int)DatabaseValue.RecordStatus.Active}");
+                list.Add($"left outer join Job ChildJob on ChildJob.ParentJobID = Job._id and ChildJob.Status={(int)DatabaseValue.Status.Active}");
             }
             // CouncilRoad is joined on Point.RoadID, so the outer query must already join Point.
             if (!NotCouncilIds.IsNullOrEmpty()) {
-                list.Add($"left outer join CouncilRoad on CouncilRoad.RoadID = Point.RoadID and CouncilRoad.Status={(int)DatabaseValue.RecordStatus.Active}");
+                list.Add($"left outer join CouncilRoad on CouncilRoad.RoadID = Point.RoadID and CouncilRoad.Status={(int)DatabaseValue.Status.Active}");
             }
             if (AssetId != null) {
-                list.Add($"left outer join JobAsset on JobAsset.JobID=Job._id and JobAsset.Status={(int)DatabaseValue.RecordStatus.Active}");
+                list.Add($"left outer join JobAsset on JobAsset.JobID=Job._id and JobAsset.Status={(int)DatabaseValue.Status.Active}");
             }
             // When FlaggedToMe is set, the user condition goes in the join itself, so Flag._id is
             // non-null only for this user's active flag.
             if (FlaggedToMe == true || FlaggedToUserId != null) {
-                list.Add($"left outer join Flag on Flag.JobId = Job._id {(FlaggedToMe == true ? $"and Flag.SystemUserId = {App.UserID}" : "")} and Flag.Status={(int)DatabaseValue.RecordStatus.Active}");
+                list.Add($"left outer join Flag on Flag.JobId = Job._id {(FlaggedToMe == true ? $"and Flag.SystemUserId = {App.UserID}" : "")} and Flag.Status={(int)DatabaseValue.Status.Active}");
             }
             if (WorkflowItemCode != null || WorkflowItemID != null) {
                 // Joins only the most recently modified active history row for each job, so a job
                 // matches on its current workflow item rather than on any past one.
-                list.Add($"left outer join WorkflowItemHistory on WorkflowItemHistory._id = (select _id from WorkflowItemHistory where SourceTableName='Job' and SourceTableID=Job._id and Status={(int)DatabaseValue.RecordStatus.Active} order by Modified desc limit 1)");
+                list.Add($"left outer join WorkflowItemHistory on WorkflowItemHistory._id = (select _id from WorkflowItemHistory where SourceTableName='Job' and SourceTableID=Job._id and Status={(int)DatabaseValue.Status.Active} order by Modified desc limit 1)");
                 list.Add($"left outer join WorkflowItem on WorkflowItemHistory.WorkflowItemID=WorkflowItem._id");
             }
             return String.Join(" ", list);
@@ -355,7 +355,7 @@ namespace NormeTix.Data.DataServices.JobList {
                         // whether the response has a HazardResponseID.
                         providedActivityTypeFilter = " and Response.HazardResponseID is not null";
                     }
-                    else if (filter.ActivityType == DatabaseValue.ActivityType.Defect) {
+                    else if (filter.ActivityType == DatabaseValue.ActivityType.Routine) {
                         providedActivityTypeFilter = " and Response.HazardResponseID is null";
                     }
                     var activityTypeFilter = string.Empty;
@@ -396,10 +396,10 @@ namespace NormeTix.Data.DataServices.JobList {
 
             // Priorities
             var enabledPriorities = new List<int>();
-            if (PriorityUrgent == true) { enabledPriorities.Add((int)DatabaseValue.JobPriority.Urgent); }
-            if (PriorityHigh == true) { enabledPriorities.Add((int)DatabaseValue.JobPriority.High); }
-            if (PriorityMedium == true) { enabledPriorities.Add((int)DatabaseValue.JobPriority.Medium); }
-            if (PriorityLow == true) { enabledPriorities.Add((int)DatabaseValue.JobPriority.Low); }
+            if (PriorityUrgent == true) { enabledPriorities.Add((int)DatabaseValue.Priority.Urgent); }
+            if (PriorityHigh == true) { enabledPriorities.Add((int)DatabaseValue.Priority.High); }
+            if (PriorityMedium == true) { enabledPriorities.Add((int)DatabaseValue.Priority.Medium); }
+            if (PriorityLow == true) { enabledPriorities.Add((int)DatabaseValue.Priority.Low); }
 
             // Location Bounds
             if (LocationBounds != null) {
@@ -571,7 +571,7 @@ namespace NormeTix.Data.DataServices.JobList {
         public string BuildCapitalWorkJoins() {
             var list = new List<string>();
             if (WorkflowItemCode != null || WorkflowItemID != null) {
-                list.Add($"left outer join WorkflowItemHistory on WorkflowItemHistory._id = (select _id from WorkflowItemHistory where SourceTableName='CapitalWork' and SourceTableID=CapitalWork._id and Status={(int)DatabaseValue.RecordStatus.Active} order by Modified desc limit 1)");
+                list.Add($"left outer join WorkflowItemHistory on WorkflowItemHistory._id = (select _id from WorkflowItemHistory where SourceTableName='CapitalWork' and SourceTableID=CapitalWork._id and Status={(int)DatabaseValue.Status.Active} order by Modified desc limit 1)");
                 list.Add($"left outer join WorkflowItem on WorkflowItemHistory.WorkflowItemID=WorkflowItem._id");
             }
             return String.Join(" ", list);
@@ -685,8 +685,8 @@ namespace NormeTix.Data.DataServices.JobList {
             // callers can tell "no restriction".
             var clauses = new List<string>();
             if (showOpen ?? false) { clauses.Add($"Job.Completed = {(int)DatabaseValue.JobCompleteStatus.Open}"); }
-            if (showComplete ?? false) { clauses.Add($"Job.Completed = {(int)DatabaseValue.JobCompleteStatus.Complete}"); }
-            if (showNoAction ?? false) { clauses.Add($"Job.Completed = {(int)DatabaseValue.JobCompleteStatus.NoAction}"); }
+            if (showComplete ?? false) { clauses.Add($"Job.Completed = {(int)DatabaseValue.JobCompleteStatus.Completed}"); }
+            if (showNoAction ?? false) { clauses.Add($"Job.Completed = {(int)DatabaseValue.JobCompleteStatus.NoActionRequired}"); }
             return (clauses.Count > 0 ? ("(" + String.Join(" or ", clauses) + ")") : null);
         }
 
@@ -967,12 +967,12 @@ namespace NormeTix.Data.DataServices.JobList {
         private bool AddCapitalWorksAssignedToUserIDClause(StringBuilder @where) {
             bool added = false;
             if (CapitalWorkAssignedToUserId != null) {
-                @where.Append($" and (CapitalWork.SupervisorUserID={CapitalWorkAssignedToUserId} or exists (select _id from CapitalWorkTask where CapitalWorkID=CapitalWork._id and CapitalWorkTask.AssignedUserID={CapitalWorkAssignedToUserId} and CapitalWorkTask.Status={(int)DatabaseValue.RecordStatus.Active}))");
+                @where.Append($" and (CapitalWork.SupervisorUserID={CapitalWorkAssignedToUserId} or exists (select _id from CapitalWorkTask where CapitalWorkID=CapitalWork._id and CapitalWorkTask.AssignedUserID={CapitalWorkAssignedToUserId} and CapitalWorkTask.Status={(int)DatabaseValue.Status.Active}))");
                 added = true;
             }
             if (CapitalWorkAssignedToCompanyId != null) {
                 @where.Append($" and exists(select CapitalWorkTask._id from CapitalWorkTask inner join SystemUser AssignedUser on CapitalWorkTask.AssignedUserID=AssignedUser._id " +
-                    $"where CapitalWorkTask.CapitalWorkID = CapitalWork._id and AssignedUser.CompanyID={CapitalWorkAssignedToCompanyId} and CapitalWorkTask.Status={(int)DatabaseValue.RecordStatus.Active})");
+                    $"where CapitalWorkTask.CapitalWorkID = CapitalWork._id and AssignedUser.CompanyID={CapitalWorkAssignedToCompanyId} and CapitalWorkTask.Status={(int)DatabaseValue.Status.Active})");
                 added = true;
             }
             return added;
@@ -1019,12 +1019,12 @@ namespace NormeTix.Data.DataServices.JobList {
                 foreach (var group in groupIdsByContractId) {
                     clauses.Add($"exists (select CapitalWorkTask._id from CapitalWorkTask inner join SystemUser TaskAssignedUser on TaskAssignedUser._id = CapitalWorkTask.AssignedUserID " +
                         $"where CapitalWorkTask.CapitalWorkID=CapitalWork._id and TaskAssignedUser.CompanyID in " +
-                        $"({string.Join(",", group.Select(cc => cc.CompanyId))}) and CapitalWork.ContractID={group.Key} and CapitalWorkTask.Status={(int)DatabaseValue.RecordStatus.Active})");
+                        $"({string.Join(",", group.Select(cc => cc.CompanyId))}) and CapitalWork.ContractID={group.Key} and CapitalWorkTask.Status={(int)DatabaseValue.Status.Active})");
                 }
                 if (clauses.Any()) {
                     // A capital work passes if my company supervises it, if it has no active
                     // tasks, or if a task is assigned to an allowed company for its contract.
-                    @where.Append($" and (SupervisorCompany._id = {App.CompanyID} or not exists (select CapitalWorkTask._id from CapitalWorkTask where CapitalWorkTask.Status={(int)DatabaseValue.RecordStatus.Active} and CapitalWorkTask.CapitalWorkID=CapitalWork._id) or ({string.Join(" or ", clauses)}))");
+                    @where.Append($" and (SupervisorCompany._id = {App.CompanyID} or not exists (select CapitalWorkTask._id from CapitalWorkTask where CapitalWorkTask.Status={(int)DatabaseValue.Status.Active} and CapitalWorkTask.CapitalWorkID=CapitalWork._id) or ({string.Join(" or ", clauses)}))");
                 }
                 return true;
             }

@@ -55,24 +55,24 @@ namespace NormeTix.Data.DataServices.JobList
                     null as ActualStart, Job.CompletedDate as CompletedDate, 
                     Job.Modified as ModifiedDate, Job.AssignedUserID as AssignedUserID, (AssignedUser.FirstName || ' ' || AssignedUser.LastName) as AssignedUserName, AssignedCompany._id as AssignedCompanyID, 
                     AssignedCompany.Name as AssignedCompanyName, AssignedCompany.Abbreviation as AssignedCompanyAbbreviation, ActivityCategory.Code as ActivityCategoryCode, ActivityCategory.Name as ActivityCategoryName, Activity.Code as ActivityCode, Intervention._id as InterventionID, Intervention.Code as InterventionCode, Intervention.Name as InterventionName, Intervention.Usage as InterventionUsage, HazardResponse.HazardCode, Activity._id as ActivityID, 
-                    case when (Response.HazardResponseID is null) then JobType.ActivityType else {(int) GeneralExtensions.JobActivityType.HazardReport} end as JobTypeActivityType,
+                    case when (Response.HazardResponseID is null) then JobType.ActivityType else {(int) DatabaseValue.ActivityType.Hazard} end as JobTypeActivityType,
                     case when (Response.HazardResponseID is null) then JobType.Colour else HazardJobType.Colour end as JobTypeColour,
                     case when (Response.HazardResponseID is null) then JobType.Name else HazardJobType.Name end as JobTypeName,
                     Job.FutureWorks as FutureWorks, Job.Quantity as Quantity, Unit.Name as UnitName, 
                     Job.Carriageway as Carriageway, Job.ChainageFrom as ChainageFrom, Job.ChainageTo as ChainageTo, Point.Name as PointName, PointType.Code as PointTypeCode, Point.Forward as PointForward, Point.Reverse as PointReverse, Job.ETSID as JobEtsId, 
                     Job.GpsLat as JobGpsLat, Job.GpsLong as JobGpsLong, null as MarkerID,
-                    exists (select ContractRoadForward._id from ContractRoad ContractRoadForward where ContractRoadForward.RoadID=Point.RoadID and ContractRoadForward.Status = {(int) GeneralExtensions.Status.Active} and ContractRoadForward.ChainageFromForward is not null) as ContractRoadHasForward,
-                    exists (select ContractRoadReverse._id from ContractRoad ContractRoadReverse where ContractRoadReverse.RoadID=Point.RoadID and ContractRoadReverse.Status = {(int) GeneralExtensions.Status.Active} and ContractRoadReverse.ChainageFromReverse is not null) as ContractRoadHasReverse,
-                    (select _id || FileExtension from Photo where SourceTableName='Job' and SourceTableID=Job._id and Status={(int) GeneralExtensions.Status.Active} order by ImageType desc, Modified desc limit 1) as LatestPhotoFileName, 
-                    (select ThumbnailURL from Photo where SourceTableName='Job' and SourceTableID=Job._id and Status={(int) GeneralExtensions.Status.Active} order by ImageType desc, Modified desc limit 1) as ThumbnailURL, null as LocationWkb, Job.InspectionID as InspectionID,
+                    exists (select ContractRoadForward._id from ContractRoad ContractRoadForward where ContractRoadForward.RoadID=Point.RoadID and ContractRoadForward.Status = {(int) DatabaseValue.Status.Active} and ContractRoadForward.ChainageFromForward is not null) as ContractRoadHasForward,
+                    exists (select ContractRoadReverse._id from ContractRoad ContractRoadReverse where ContractRoadReverse.RoadID=Point.RoadID and ContractRoadReverse.Status = {(int) DatabaseValue.Status.Active} and ContractRoadReverse.ChainageFromReverse is not null) as ContractRoadHasReverse,
+                    (select _id || FileExtension from Photo where SourceTableName='Job' and SourceTableID=Job._id and Status={(int) DatabaseValue.Status.Active} order by ImageType desc, Modified desc limit 1) as LatestPhotoFileName, 
+                    (select ThumbnailURL from Photo where SourceTableName='Job' and SourceTableID=Job._id and Status={(int) DatabaseValue.Status.Active} order by ImageType desc, Modified desc limit 1) as ThumbnailURL, null as LocationWkb, Job.InspectionID as InspectionID,
                     ifNull(Intervention.MarkerText, Activity.MarkerText) as ActivityMarkerText, ifNull(Intervention.MarkerForeColour, Activity.MarkerForeColour) as ActivityMarkerForeColour, ifNull(Intervention.MarkerBackColour, Activity.MarkerBackColour) as ActivityMarkerBackColour, null as CapitalWorkBackColour,
                     (select sum(ifNull(TimesheetItem.Quantity, 0)) 
                         from TimesheetItem 
                         inner join Timesheet on TimesheetItem.TimesheetID = Timesheet._id 
                         inner join TimesheetType on TimesheetItem.TimesheetTypeID=TimesheetType._id
-                        where Timesheet.Status={(int) GeneralExtensions.Status.Active} and Timesheet.SourceTableName='Job' and Timesheet.SourceTableID=Job._id and TimesheetType.Type={(int) GeneralExtensions.TimesheetTypeType.ActivityLog}) as CompletedQuantity,
-                    (select exists(select TimesheetType._id from TimesheetType where Status={(int) GeneralExtensions.Status.Active} and Type={(int) GeneralExtensions.TimesheetTypeType.ActivityLog} and
-                        (Display & {(int) GeneralExtensions.LayoutInformation.Digital} != 0 or Display & {(int) GeneralExtensions.LayoutInformation.DigitalSingle} != 0 or Display & {(int) GeneralExtensions.LayoutInformation.DigitalDouble} != 0)
+                        where Timesheet.Status={(int) DatabaseValue.Status.Active} and Timesheet.SourceTableName='Job' and Timesheet.SourceTableID=Job._id and TimesheetType.Type={(int) DatabaseValue.TimesheetTypeType.Quantity}) as CompletedQuantity,
+                    (select exists(select TimesheetType._id from TimesheetType where Status={(int) DatabaseValue.Status.Active} and Type={(int) DatabaseValue.TimesheetTypeType.Quantity} and
+                        (Display & {(int) DatabaseValue.TimesheetTypeDisplay.JobNotComplete} != 0 or Display & {(int) DatabaseValue.TimesheetTypeDisplay.JobNoConfirmation} != 0 or Display & {(int) DatabaseValue.TimesheetTypeDisplay.JobComplete} != 0)
                         and CompanyID=AssetType.CompanyID)) as TimesheetHasQuantity, Job.Completed, CurrentPlanner.FromDatetime as TeamPlannerStart, LatestComment.Comment, LatestComment.ActualModified as CommentDate, CommentCompany.Abbreviation as CommentCompany
                     {(filter.ContainerInspectionID != null ? ", CustomModuleLink.SortOrder ContainerSortOrder" : string.Empty)}";
 
@@ -86,35 +86,35 @@ namespace NormeTix.Data.DataServices.JobList
             // listed (ParentJobID is null).
             return $@"select {selectStatement}
                                    from Job 
-                                   inner join Contract on Job.ContractId = Contract._id and Contract.Status={(int) GeneralExtensions.Status.Active} 
-                                   inner join Region on Contract.RegionId = Region._id and Region.Status={(int) GeneralExtensions.Status.Active} 
+                                   inner join Contract on Job.ContractId = Contract._id and Contract.Status={(int) DatabaseValue.Status.Active} 
+                                   inner join Region on Contract.RegionId = Region._id and Region.Status={(int) DatabaseValue.Status.Active} 
                                    inner join Asset on Job.AssetID=Asset._id
                                    inner join AssetType on Asset.AssetTypeID = AssetType._id
-                                   left outer join Point on Job.PointID = Point._id and Point.Status={(int) GeneralExtensions.Status.Active} 
-                                   left outer join PointType on Point.PointTypeID = PointType._id and PointType.Status={(int) GeneralExtensions.Status.Active}
-                                   inner join Intervention on Job.InterventionID = Intervention._id and Intervention.Status<>{(int) GeneralExtensions.Status.Archived}
-                                   inner join JobType on Intervention.JobTypeID = JobType._id and JobType.Status<>{(int) GeneralExtensions.Status.Archived}
-                                   inner join Activity on Intervention.ActivityID = Activity._id and Activity.Status<>{(int) GeneralExtensions.Status.Archived}
-                                   inner join ActivityCategory on Activity.ActivityCategoryID = ActivityCategory._id and ActivityCategory.Status<>{(int) GeneralExtensions.Status.Archived}
-                                   left outer join JobType HazardJobType on JobType.HazardJobTypeID = HazardJobType._id and HazardJobType.Status<>{(int) GeneralExtensions.Status.Archived}
-                                   left outer join Unit on ifNull(Job.UnitID, Intervention.UnitID) = Unit._id and Unit.Status={(int) GeneralExtensions.Status.Active}
-                                   left outer join SystemUser CreatedUser on Job.CreatedUserId = CreatedUser._id and CreatedUser.Status={(int) GeneralExtensions.Status.Active}
-                                   left outer join SystemUser AssignedUser on Job.AssignedUserID = AssignedUser._id and AssignedUser.Status={(int) GeneralExtensions.Status.Active}
-                                   left outer join Company AssignedCompany on AssignedUser.CompanyId = AssignedCompany._id and AssignedCompany.Status={(int) GeneralExtensions.Status.Active}
-                                   left outer join Response on Job.ResponseID = Response._id and Response.Status={(int) GeneralExtensions.Status.Active}
-                                   left outer join HazardResponse on Response.HazardResponseID = HazardResponse._id and HazardResponse.Status={(int) GeneralExtensions.Status.Active}
+                                   left outer join Point on Job.PointID = Point._id and Point.Status={(int) DatabaseValue.Status.Active} 
+                                   left outer join PointType on Point.PointTypeID = PointType._id and PointType.Status={(int) DatabaseValue.Status.Active}
+                                   inner join Intervention on Job.InterventionID = Intervention._id and Intervention.Status<>{(int) DatabaseValue.Status.Archived}
+                                   inner join JobType on Intervention.JobTypeID = JobType._id and JobType.Status<>{(int) DatabaseValue.Status.Archived}
+                                   inner join Activity on Intervention.ActivityID = Activity._id and Activity.Status<>{(int) DatabaseValue.Status.Archived}
+                                   inner join ActivityCategory on Activity.ActivityCategoryID = ActivityCategory._id and ActivityCategory.Status<>{(int) DatabaseValue.Status.Archived}
+                                   left outer join JobType HazardJobType on JobType.HazardJobTypeID = HazardJobType._id and HazardJobType.Status<>{(int) DatabaseValue.Status.Archived}
+                                   left outer join Unit on ifNull(Job.UnitID, Intervention.UnitID) = Unit._id and Unit.Status={(int) DatabaseValue.Status.Active}
+                                   left outer join SystemUser CreatedUser on Job.CreatedUserId = CreatedUser._id and CreatedUser.Status={(int) DatabaseValue.Status.Active}
+                                   left outer join SystemUser AssignedUser on Job.AssignedUserID = AssignedUser._id and AssignedUser.Status={(int) DatabaseValue.Status.Active}
+                                   left outer join Company AssignedCompany on AssignedUser.CompanyId = AssignedCompany._id and AssignedCompany.Status={(int) DatabaseValue.Status.Active}
+                                   left outer join Response on Job.ResponseID = Response._id and Response.Status={(int) DatabaseValue.Status.Active}
+                                   left outer join HazardResponse on Response.HazardResponseID = HazardResponse._id and HazardResponse.Status={(int) DatabaseValue.Status.Active}
                                    left outer join ContractRoad on ContractRoad._id = Job.ContractRoadID
                                    left outer join Planner LastPlanner on LastPlanner._id = (select _id from Planner where SourceTableName = 'Job' and SourceTableID = Job._id order by Planner.ToDatetime desc limit 1)
                                    left outer join Planner CurrentPlanner on CurrentPlanner._id = (select _id from Planner where SourceTableName = 'Job' and SourceTableID = Job._id and Planner.ToDatetime < {localTime} order by Planner.FromDatetime asc limit 1)
                                    left outer join JobComment LatestComment on LatestComment._id = (select _id from JobComment where JobComment.JobID = Job._id order by ActualModified desc limit 1)
                                    left outer join SystemUser CommentSystemUser on LatestComment.ModifiedUserID = CommentSystemUser._id
                                    left outer join Company CommentCompany on CommentSystemUser.CompanyID = CommentCompany._id
-                                   {(filter.ContainerInspectionID != null ? $"left outer join CustomModuleLink on CustomModuleLink.SourceTableName = 'Job' and CustomModuleLink.SourceTableID = Job._id and CustomModuleLink.Status={(int) GeneralExtensions.Status.Active}" : string.Empty)}
+                                   {(filter.ContainerInspectionID != null ? $"left outer join CustomModuleLink on CustomModuleLink.SourceTableName = 'Job' and CustomModuleLink.SourceTableID = Job._id and CustomModuleLink.Status={(int) DatabaseValue.Status.Active}" : string.Empty)}
                                    {filter.BuildJobJoins()}
-                                   where Job.Status={(int) GeneralExtensions.Status.Active}
-                                   and AssignedUser.Status={(int) GeneralExtensions.Status.Active}
-                                   and (Point._id is null or Point.Status={(int) GeneralExtensions.Status.Active})
-                                   and (ContractRoad._id is null or ContractRoad.Status <> {(int) GeneralExtensions.Status.Archived})
+                                   where Job.Status={(int) DatabaseValue.Status.Active}
+                                   and AssignedUser.Status={(int) DatabaseValue.Status.Active}
+                                   and (Point._id is null or Point.Status={(int) DatabaseValue.Status.Active})
+                                   and (ContractRoad._id is null or ContractRoad.Status <> {(int) DatabaseValue.Status.Archived})
                                    and {filter.BuildJobWhereClause()}
                                    and Job.ParentJobID is null 
                                    {(forCount ? "" : "group by Job._id")}";
@@ -150,10 +150,10 @@ namespace NormeTix.Data.DataServices.JobList
                                   null as ActivityID, null as JobTypeActivityType, null as JobTypeColour, null as JobTypeName,
                                   null as FutureWorks, CapitalWork.Area as Quantity, null as UnitName, CapitalWork.Carriageway as Carriageway, CapitalWork.FromTdi as ChainageFrom, CapitalWork.ToTdi as ChainageTo, null as PointName, null as PointTypeCode, null as PointForward, 
                                   null as PointReverse, null as JobEtsId, null as JobGpsLat, null as JobGpsLong, CapitalWork.MarkerID as MarkerID,
-                                  exists (select ContractRoadForward._id from ContractRoad ContractRoadForward where ContractRoadForward.RoadID=Road._id and ContractRoadForward.Status = {(int) GeneralExtensions.Status.Active} and ContractRoadForward.ChainageFromForward is not null) as ContractRoadHasForward,
-                                  exists (select ContractRoadReverse._id from ContractRoad ContractRoadReverse where ContractRoadReverse.RoadID=Road._id and ContractRoadReverse.Status = {(int) GeneralExtensions.Status.Active} and ContractRoadReverse.ChainageFromReverse is not null) as ContractRoadHasReverse,
-                                  (select _id || FileExtension from Photo where SourceTableName='CapitalWork' and SourceTableID=CapitalWork._id and Status={(int) GeneralExtensions.Status.Active} order by ImageType desc, Modified desc limit 1) as LatestPhotoFileName, 
-                                  (select ThumbnailURL from Photo where SourceTableName='CapitalWork' and SourceTableID=CapitalWork._id and Status={(int) GeneralExtensions.Status.Active} order by ImageType desc, Modified desc limit 1) as ThumbnailURL, 
+                                  exists (select ContractRoadForward._id from ContractRoad ContractRoadForward where ContractRoadForward.RoadID=Road._id and ContractRoadForward.Status = {(int) DatabaseValue.Status.Active} and ContractRoadForward.ChainageFromForward is not null) as ContractRoadHasForward,
+                                  exists (select ContractRoadReverse._id from ContractRoad ContractRoadReverse where ContractRoadReverse.RoadID=Road._id and ContractRoadReverse.Status = {(int) DatabaseValue.Status.Active} and ContractRoadReverse.ChainageFromReverse is not null) as ContractRoadHasReverse,
+                                  (select _id || FileExtension from Photo where SourceTableName='CapitalWork' and SourceTableID=CapitalWork._id and Status={(int) DatabaseValue.Status.Active} order by ImageType desc, Modified desc limit 1) as LatestPhotoFileName, 
+                                  (select ThumbnailURL from Photo where SourceTableName='CapitalWork' and SourceTableID=CapitalWork._id and Status={(int) DatabaseValue.Status.Active} order by ImageType desc, Modified desc limit 1) as ThumbnailURL, 
                                   AsBinary(Location) as LocationWkb, null as InspectionID, null as ActivityMarkerText, null as ActivityMarkerForeColour, null as ActivityMarkerBackColour, ifNull(CapitalWork.BackgroundColour, CapitalWorkType.BackgroundColour) as CapitalWorkBackColour,
                                   null as CompletedQuantity, null as TimesheetHasQuantity, CASE WHEN CapitalWork.ActualFinish is null THEN 0 ELSE 1 END as Completed, null as TeamPlannerStart, null as Comment, null as CommentDate, null as CommentCompany
                                   {(filter.ContainerInspectionID != null ? ", CustomModuleLink.SortOrder ContainerSortOrder" : string.Empty)}";
@@ -165,17 +165,17 @@ namespace NormeTix.Data.DataServices.JobList
             return $@"select {selectStatement}
                               from CapitalWork 
                               left outer join Asset on CapitalWork.AssetID = Asset._id 
-                              left outer join Road on CapitalWork.RoadID = Road._id and Road.Status={(int) GeneralExtensions.Status.Active} 
-                              left outer join SystemUser SupervisorUser on CapitalWork.SupervisorUserID = SupervisorUser._id and SupervisorUser.Status={(int) GeneralExtensions.Status.Active} 
-                              left outer join Company SupervisorCompany on SupervisorCompany._id = SupervisorUser.CompanyID and SupervisorCompany.Status={(int) GeneralExtensions.Status.Active}
-                              left outer join SystemUser CreatedUser on CapitalWork.CreatedUserID = CreatedUser._id and CreatedUser.Status={(int) GeneralExtensions.Status.Active}
-                              left outer join Contract on CapitalWork.ContractID = Contract._id and Contract.Status={(int) GeneralExtensions.Status.Active}
-                              left outer join Region on Contract.RegionId = Region._id and Region.Status={(int) GeneralExtensions.Status.Active} 
-                              left outer join CouncilRoad on CouncilRoad.RoadID = Road._id and CouncilRoad.Status={(int) GeneralExtensions.Status.Active} and CouncilRoad.Status={(int) GeneralExtensions.Status.Active}
-                              left outer join CapitalWorkType on CapitalWorkType._id = CapitalWork.CapitalWorkTypeID and CapitalWorkType.Status={(int) GeneralExtensions.Status.Active}
-                              {(filter.ContainerInspectionID != null ? $"left outer join CustomModuleLink on CustomModuleLink.SourceTableName = 'CapitalWork' and CustomModuleLink.SourceTableID = CapitalWork._id and CustomModuleLink.Status={(int) GeneralExtensions.Status.Active}" : string.Empty)}
+                              left outer join Road on CapitalWork.RoadID = Road._id and Road.Status={(int) DatabaseValue.Status.Active} 
+                              left outer join SystemUser SupervisorUser on CapitalWork.SupervisorUserID = SupervisorUser._id and SupervisorUser.Status={(int) DatabaseValue.Status.Active} 
+                              left outer join Company SupervisorCompany on SupervisorCompany._id = SupervisorUser.CompanyID and SupervisorCompany.Status={(int) DatabaseValue.Status.Active}
+                              left outer join SystemUser CreatedUser on CapitalWork.CreatedUserID = CreatedUser._id and CreatedUser.Status={(int) DatabaseValue.Status.Active}
+                              left outer join Contract on CapitalWork.ContractID = Contract._id and Contract.Status={(int) DatabaseValue.Status.Active}
+                              left outer join Region on Contract.RegionId = Region._id and Region.Status={(int) DatabaseValue.Status.Active} 
+                              left outer join CouncilRoad on CouncilRoad.RoadID = Road._id and CouncilRoad.Status={(int) DatabaseValue.Status.Active} and CouncilRoad.Status={(int) DatabaseValue.Status.Active}
+                              left outer join CapitalWorkType on CapitalWorkType._id = CapitalWork.CapitalWorkTypeID and CapitalWorkType.Status={(int) DatabaseValue.Status.Active}
+                              {(filter.ContainerInspectionID != null ? $"left outer join CustomModuleLink on CustomModuleLink.SourceTableName = 'CapitalWork' and CustomModuleLink.SourceTableID = CapitalWork._id and CustomModuleLink.Status={(int) DatabaseValue.Status.Active}" : string.Empty)}
                               {filter.BuildCapitalWorkJoins()}
-                              where CapitalWork.Status={(int) GeneralExtensions.Status.Active} and {filter.BuildCapitalWorksWhereClause()}";
+                              where CapitalWork.Status={(int) DatabaseValue.Status.Active} and {filter.BuildCapitalWorksWhereClause()}";
         }
 
         /// <summary>
@@ -202,8 +202,8 @@ namespace NormeTix.Data.DataServices.JobList
                                        from AssetLocation
                                        left outer join Road on AssetLocation.AssetID = Road.AssetID
                                        left outer join Job on AssetLocation.AssetID = Job.AssetID
-                                       where AssetLocation.Status={(int) GeneralExtensions.Status.Active}
-                                       and Job.Status={(int) GeneralExtensions.Status.Active}
+                                       where AssetLocation.Status={(int) DatabaseValue.Status.Active}
+                                       and Job.Status={(int) DatabaseValue.Status.Active}
                                        and (AssetLocation.Carriageway is null or (AssetLocation.Carriageway=Job.Carriageway and Job.ChainageFrom < AssetLocation.ChainageTo and AssetLocation.ChainageFrom < Job.ChainageTo))
                                        and Job._id in ({string.Join(",", chunkOfIds)})";
 
@@ -343,12 +343,12 @@ namespace NormeTix.Data.DataServices.JobList
                     // Forward-carriageway items use ChainageFrom directly. Reverse-carriageway
                     // items are mapped onto the forward scale through the point's forward and
                     // reverse chainages. A missing PointForward is treated as -1.
-                    return $"AssetName asc, case Carriageway when {(int) GeneralExtensions.RoadCarriageway.Foreward} then ChainageFrom when {(int) GeneralExtensions.RoadCarriageway.Reverse} then case ifNull(PointForward, -1) when -1 then 999999 - PointReverse else PointForward - (ChainageFrom - PointReverse) end end";
+                    return $"AssetName asc, case Carriageway when {(int) DatabaseValue.Carriageway.Forward} then ChainageFrom when {(int) DatabaseValue.Carriageway.Reverse} then case ifNull(PointForward, -1) when -1 then 999999 - PointReverse else PointForward - (ChainageFrom - PointReverse) end end";
 
                 case JobForListSortOrder.ChainageReverse:
                     // Mirror of the forward case: forward-carriageway items are mapped onto the
                     // reverse scale, and reverse-carriageway items use ChainageFrom directly.
-                    return $"AssetName asc, case Carriageway when {(int) GeneralExtensions.RoadCarriageway.Foreward} then case ifNull(PointReverse, -1) when -1 then 999999 - PointForward else PointReverse - (ChainageFrom - PointForward) end when {(int) GeneralExtensions.RoadCarriageway.Reverse} then ChainageFrom end";
+                    return $"AssetName asc, case Carriageway when {(int) DatabaseValue.Carriageway.Forward} then case ifNull(PointReverse, -1) when -1 then 999999 - PointForward else PointReverse - (ChainageFrom - PointForward) end when {(int) DatabaseValue.Carriageway.Reverse} then ChainageFrom end";
 
                 case JobForListSortOrder.ScheduledStart:
                     // Items with a current planner entry are ordered by it first. PlannedStart

@@ -29,8 +29,8 @@ namespace NormeTix.Data.DataServices.TimesheetTypesWithCompany
                               ContractSetting.Value as ContractSettingDisplay
                               from TimesheetType
                               left outer join CompanyTimesheetType on CompanyTimesheetType.TimesheetTypeID=TimesheetType._id
-                              inner join ContractSetting on ContractSetting.Name='TimesheetType_' || TimesheetType._id || '_Display' and ContractSetting.Status={(int)Models.DatabaseValue.Status.Active}
-                              where TimesheetType.Status={(int)Models.DatabaseValue.Status.Active} and (CompanyTimesheetType.Status is null or CompanyTimesheetType.Status={(int)Models.DatabaseValue.Status.Active})
+                              inner join ContractSetting on ContractSetting.Name='TimesheetType_' || TimesheetType._id || '_Display' and ContractSetting.Status={(int)DatabaseValue.Status.Active}
+                              where TimesheetType.Status={(int)DatabaseValue.Status.Active} and (CompanyTimesheetType.Status is null or CompanyTimesheetType.Status={(int)DatabaseValue.Status.Active})
                               {filter.Where()}";
             return await Repository.ExecuteQuery(sql);
         }

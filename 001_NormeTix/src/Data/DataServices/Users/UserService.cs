@@ -23,7 +23,7 @@ namespace NormeTix.Data.DataServices.Users
 			// rows. The filter's joins and where text must agree, since Where() refers to tables
 			// that only Joins() brings in.
 			return await Repository.ExecuteQuery($@"select distinct SystemUser.* from SystemUser {filter.Joins()} " +
-                $"where SystemUser.Status={(int)Models.DatabaseValue.Status.Active} {filter.Where()} order by SystemUser.FirstName, SystemUser.LastName");
+                $"where SystemUser.Status={(int)DatabaseValue.Status.Active} {filter.Where()} order by SystemUser.FirstName, SystemUser.LastName");
         }
     }
 
@@ -39,13 +39,13 @@ namespace NormeTix.Data.DataServices.Users
             string ret = "";
             if (ContractId != null)
             {
-                ret += $" inner join CompanyContract on SystemUser.CompanyID=CompanyContract.CompanyID and CompanyContract.Status={(int)Models.DatabaseValue.Status.Active}";
+                ret += $" inner join CompanyContract on SystemUser.CompanyID=CompanyContract.CompanyID and CompanyContract.Status={(int)DatabaseValue.Status.Active}";
             }
             // SystemUserContract is joined whenever ShowInList or ContractId is set, because
             // Where() filters on its columns in both cases.
             if (ShowInList != null || ContractId != null)
             {
-                ret += $" inner join SystemUserContract on SystemUserContract.SystemUserID = SystemUser._id and SystemUserContract.Status={(int)Models.DatabaseValue.Status.Active}";
+                ret += $" inner join SystemUserContract on SystemUserContract.SystemUserID = SystemUser._id and SystemUserContract.Status={(int)DatabaseValue.Status.Active}";
             }
             return ret;
         }
