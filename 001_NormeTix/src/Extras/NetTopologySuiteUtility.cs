@@ -10,7 +10,6 @@ using MvvmCross;
 using NetTopologySuite.Geometries;
 using NetTopologySuite.Operation.Distance;
 using ProjNet.CoordinateSystems.Projections;
-using GeoCoordinate = GeoAPI.Geometries.Coordinate;
 
 namespace NormeTix.Extras
 {
@@ -19,10 +18,10 @@ namespace NormeTix.Extras
         /// <summary>
         /// Uses only X and Y, so any Z value is dropped.
         /// </summary>
-        public static Point TransformPointIntoAnotherCoordinateSystem( Point inputPoint, IMathTransform transformer )
+        public static Point TransformPointIntoAnotherCoordinateSystem( this Point inputPoint, MathTransform transformer )
         {
-            var outputCoordinate = transformer.Transform( new GeoCoordinate( inputPoint.X, inputPoint.Y ) );
-            var outputPoint = new Point( outputCoordinate.X, outputCoordinate.Y );
+            var (x, y) = transformer.Transform( inputPoint.X, inputPoint.Y );
+            var outputPoint = new Point( x, y );
             return outputPoint;
         }
 
@@ -30,15 +29,15 @@ namespace NormeTix.Extras
         /// Runs on a background task; points the transform returns as null are dropped, and any
         /// failure is logged and returns null instead of throwing.
         /// </summary>
-        public static async Task<LineString> TransformLineStringToCoordinateSystem( LineString inputLineString, IMathTransform transformer )
+        public static async Task<LineString> TransformLineStringToCoordinateSystem( LineString inputLineString, MathTransform transformer )
         {
             return await Task.Run( () =>
             {
                 try
                 {
                     var coords = inputLineString.Coordinates.ToList();
-                    return new LineString( transformer.TransformList( coords.ConvertAll( c => new GeoCoordinate( c.X, c.Y ) ) ).ToList()
-                        .Where( c => c != null ).ToList().ConvertAll( c => new Coordinate( c.X, c.Y ) ).ToArray() );
+                    return new LineString( transformer.TransformList( coords.ConvertAll( c => new[] { c.X, c.Y } ) ).ToList()
+                        .Where( c => c != null ).ToList().ConvertAll( c => new Coordinate( c[ 0 ], c[ 1 ] ) ).ToArray() );
                 }
                 catch ( Exception ex )
                 {
@@ -54,14 +53,14 @@ namespace NormeTix.Extras
         /// <summary>
         /// Picks the northern-hemisphere UTM zone from the longitude, so results are in metres.
         /// </summary>
-        public static ICoordinateTransformation GetTransformationToUtmForLongitude( double longitude )
+        public static ICoordinateTransformation GetTransformationToUtmForLongitude( this double longitude )
         {
-            IGeographicCoordinateSystem cs = GeographicCoordinateSystem.WGS84;
+            GeographicCoordinateSystem cs = GeographicCoordinateSystem.WGS84;
             var projCs = ProjectedCoordinateSystem.WGS84_UTM( ( int ) MapProjectionExposer.CalcUtmZone( longitude ), false );
             return new CoordinateTransformationFactory().CreateFromCoordinateSystems( cs, projCs );
         }
 
-        public static ICoordinateTransformation GetTransformationFromUtm( ICoordinateSystem sourceCs )
+        public static ICoordinateTransformation GetTransformationFromUtm( this CoordinateSystem sourceCs )
         {
             var targetCs = GeographicCoordinateSystem.WGS84;
             return new CoordinateTransformationFactory().CreateFromCoordinateSystems( sourceCs, targetCs );

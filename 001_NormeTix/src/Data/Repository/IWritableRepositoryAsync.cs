@@ -8,6 +8,13 @@ using NormeTix.Models;
 namespace NormeTix.Data.Repository
 {
   /// <summary>
+  /// The non-generic base lets callers keep writable repositories of different types in one list.
+  /// </summary>
+  public interface IWritableRepositoryAsync : IReadableRepositoryAsync
+  {
+  }
+
+  /// <summary>
   /// Entities must be ITable, so every write can set Status, Modified and ModifiedUserID.
   /// </summary>
   public interface IWritableRepositoryAsync<T> : IReadableRepositoryAsync<T>, IWritableRepositoryAsync where T : class, ITable, new()

@@ -43,12 +43,12 @@ namespace NormeTix.Data.DataServices.AssetLocations
             _roadRepository = roadRepository;
         }
 
-        public async Task<List<AssetLocationWithWkb>> GetAssetLocations(IAssetLocationFilter filter, bool returnLocationWkb)
+        public async Task<List<AssetLocationWithWkb>> GetAssetLocations(IAssetLocationFilter filter, bool returnLocationWkb = false)
         {
             try
             {
                 string substringQuery = returnLocationWkb ? ", AsBinary(AssetLocation.Location) as LocationWkb" : "";
-                string query = $"select AssetLocation.*{substringQuery}, Road._id as RoadID from AssetLocation {filter.Joins()} where AssetLocation.Status={(int)ObjectStatus.Normal} {filter.Where()} order by {filter.OrderBy()}";
+                string query = $"select AssetLocation.*{substringQuery}, Road._id as RoadID from AssetLocation {filter.Joins()} where AssetLocation.Status={(int)Status.Active} {filter.Where()} order by {filter.OrderBy()}";
                 return await Repository.ExecuteQuery(query);
             }
             catch (Exception ex)
@@ -298,7 +298,7 @@ namespace NormeTix.Data.DataServices.AssetLocations
         {
             // A RoadID from the query is preferred. Otherwise the only lookup is a road with the
             // same AssetID and Normal status.
-            return assetLocation.RoadID ?? (await _roadRepository.FindAsync(road => road.AssetID == assetLocation.AssetID && road.Status == ObjectStatus.Normal))?._id;
+            return assetLocation.RoadID ?? (await _roadRepository.FindAsync(road => road.AssetID == assetLocation.AssetID && road.Status == (int)Status.Active))?._id;
         }
 
         public async Task<int?> GetDistanceFromPoint(int assetLocationId, Point point)
@@ -313,7 +313,7 @@ namespace NormeTix.Data.DataServices.AssetLocations
 
             // A missing road is passed as 0, not skipped. Carriageway must be set, or the cast
             // throws.
-            return await _pointService.GetNearbyPoint(roadId ?? default, latitude, longitude, (Carriageway)assetLocation.Carriageway!, chainage: null);
+            return await _pointService.GetNearbyPoint(roadId ?? default, latitude, longitude, (Carriageway)assetLocation.Carriageway!);
         }
 
         private async Task<Models.Point> GetNearestPointForCoordinate(List<Models.Point> points, int roadID, Carriageway carriageway, double latitude, double longitude)
@@ -335,12 +335,12 @@ namespace NormeTix.Data.DataServices.AssetLocations
                 // This loads every Normal point on the road with a Forward chainage, then picks
                 // the one nearest the target in memory. Ties go to the first in the returned
                 // order.
-                nearbyPoint = (await _pointService.Repository.WhereAsync(p => p.RoadID == roadId && p.Forward != null && p.Status == ObjectStatus.Normal)).OrderBy(p => Math.Abs((Int32)p.Forward! - chainage)).FirstOrDefault();
+                nearbyPoint = (await _pointService.Repository.WhereAsync(p => p.RoadID == roadId && p.Forward != null && p.Status == (int)Status.Active)).OrderBy(p => Math.Abs((Int32)p.Forward! - chainage)).FirstOrDefault();
             }
             else
             {
                 nearbyPoint =
-                (await _pointService.Repository.WhereAsync(p => p.RoadID == roadId && p.Reverse != null && p.Status == ObjectStatus.Normal)).OrderBy(p => Math.Abs((Int32)p.Reverse! - chainage)).FirstOrDefault();
+                (await _pointService.Repository.WhereAsync(p => p.RoadID == roadId && p.Reverse != null && p.Status == (int)Status.Active)).OrderBy(p => Math.Abs((Int32)p.Reverse! - chainage)).FirstOrDefault();
             }
             return nearbyPoint;
         }

@@ -24,7 +24,7 @@ namespace NormeTix.Data.DataServices.AssetTypeWithCompanyNames
             var query = "select distinct AssetType._id, AssetType.Name, Company.Name as CompanyName " +
                         "from AssetType inner join Company on AssetType.CompanyID = Company._id " +
                                 "inner join ContractAssetType on ContractAssetType.AssetTypeID = AssetType._id " +
-                                "where " + $"{nameof(AssetType)}.Status={(int)ModelStatus.Active} " +
+                                "where " + $"{nameof(AssetType)}.Status={(int)DatabaseValue.Status.Active} " +
                                             (string.IsNullOrEmpty(where?.Trim()) ? "" : "and " + where + " ") +
                                 "order by AssetType.Name, Company.Name";
             return query;

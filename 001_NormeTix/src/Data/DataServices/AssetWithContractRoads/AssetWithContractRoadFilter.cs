@@ -82,7 +82,7 @@ namespace NormeTix.Data.DataServices.AssetWithContractRoads
                 {
                     // Left outer join keeps roads with no active council link; the where clause
                     // then allows CouncilRoad._id is null.
-                    joins += $" left outer join CouncilRoad on CouncilRoad.RoadID = Road._id and CouncilRoad.Status={(int)ModelStatus.Active}";
+                    joins += $" left outer join CouncilRoad on CouncilRoad.RoadID = Road._id and CouncilRoad.Status={(int)DatabaseValue.Status.Active}";
                     councilRoadJoinAdded = true;
                 }
             }
@@ -97,7 +97,7 @@ namespace NormeTix.Data.DataServices.AssetWithContractRoads
                 // the alias.
                 if (notCouncilIds?.Any() == true && !councilRoadJoinAdded && !subquery.GetValueOrDefault())
                 {
-                    joins += $" left outer join CouncilRoad on CouncilRoad.RoadID = Road._id and CouncilRoad.Status={(int)ModelStatus.Active}";
+                    joins += $" left outer join CouncilRoad on CouncilRoad.RoadID = Road._id and CouncilRoad.Status={(int)DatabaseValue.Status.Active}";
                 }
             }
 
@@ -112,7 +112,7 @@ namespace NormeTix.Data.DataServices.AssetWithContractRoads
                     // in the outer query.
                     if (subquery ?? true)
                     {
-                        joins += $" inner join AssetLocation on AssetLocation.AssetID = Asset._id and AssetLocation.Status={(int)ModelStatus.Active}";
+                        joins += $" inner join AssetLocation on AssetLocation.AssetID = Asset._id and AssetLocation.Status={(int)DatabaseValue.Status.Active}";
                     }
                 }
             }
@@ -121,7 +121,7 @@ namespace NormeTix.Data.DataServices.AssetWithContractRoads
             {
                 if (subquery ?? true)
                 {
-                    joins += $" left outer join AssetHierarchyItemAsset on AssetHierarchyItemAsset.AssetID = Asset._id and AssetHierarchyItemAsset.Status={(int)ModelStatus.Active}";
+                    joins += $" left outer join AssetHierarchyItemAsset on AssetHierarchyItemAsset.AssetID = Asset._id and AssetHierarchyItemAsset.Status={(int)DatabaseValue.Status.Active}";
                 }
             }
 
@@ -157,7 +157,7 @@ namespace NormeTix.Data.DataServices.AssetWithContractRoads
                     // Empty or null ChildAssetTypeIds adds no type condition, so a child of any
                     // active type counts.
                     var includeThisChildAssetType = ChildAssetTypeIds.IsNullOrEmpty() ? string.Empty : "and ChildAsset.AssetTypeID in (" + string.Join(", ", ChildAssetTypeIds.ToList()) + ")";
-                    where += $" and {(hasChildren ? "exists" : "not exists")} (select _id from Asset ChildAsset where ChildAsset.ParentAssetID = Subquery.AssetID and ChildAsset.Status = {(int)ModelStatus.Active} {includeThisChildAssetType}\n                             and (ChildAsset.Direction is null or\n                             (ChildAsset.Direction = 0 and ((ChildAsset.ChainageTo is null and ChildAsset.ChainageFrom <= ContractRoad.ChainageToForward and ChildAsset.ChainageFrom >= ContractRoad.ChainageFromForward) or (ChildAsset.ChainageTo is not null and ChildAsset.ChainageFrom < ContractRoad.ChainageToForward and ContractRoad.ChainageFromForward < ChildAsset.ChainageTo))) or\n                             (ChildAsset.Direction = 1 and ((ChildAsset.ChainageTo is null and ChildAsset.ChainageFrom <= ContractRoad.ChainageFromReverse and ChildAsset.ChainageFrom >= ContractRoad.ChainageToReverse) or (ChildAsset.ChainageTo is not null and ChildAsset.ChainageFrom < ContractRoad.ChainageFromReverse and ContractRoad.ChainageToReverse < ChildAsset.ChainageTo)))))";
+                    where += $" and {(hasChildren ? "exists" : "not exists")} (select _id from Asset ChildAsset where ChildAsset.ParentAssetID = Subquery.AssetID and ChildAsset.Status = {(int)DatabaseValue.Status.Active} {includeThisChildAssetType}\n                             and (ChildAsset.Direction is null or\n                             (ChildAsset.Direction = 0 and ((ChildAsset.ChainageTo is null and ChildAsset.ChainageFrom <= ContractRoad.ChainageToForward and ChildAsset.ChainageFrom >= ContractRoad.ChainageFromForward) or (ChildAsset.ChainageTo is not null and ChildAsset.ChainageFrom < ContractRoad.ChainageToForward and ContractRoad.ChainageFromForward < ChildAsset.ChainageTo))) or\n                             (ChildAsset.Direction = 1 and ((ChildAsset.ChainageTo is null and ChildAsset.ChainageFrom <= ContractRoad.ChainageFromReverse and ChildAsset.ChainageFrom >= ContractRoad.ChainageToReverse) or (ChildAsset.ChainageTo is not null and ChildAsset.ChainageFrom < ContractRoad.ChainageFromReverse and ContractRoad.ChainageToReverse < ChildAsset.ChainageTo)))))";
                 }
             }
 

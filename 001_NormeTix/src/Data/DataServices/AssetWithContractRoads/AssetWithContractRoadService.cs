@@ -29,7 +29,7 @@ namespace NormeTix.Data.DataServices.AssetWithContractRoads
             // When allowArchivedContractData is true, contract rows of any status except Archived
             // are joined. Otherwise only Current rows are joined. Because these are left joins, an
             // asset with no matching contract row still comes back, with null contract columns.
-            var contractDataStatus = allowArchivedContractData ? $"<>{((int)DatabaseValue.ContractStatus.Archived)}" : $"={((int)DatabaseValue.ContractStatus.Current)}";
+            var contractDataStatus = allowArchivedContractData ? $"<>{((int)DatabaseValue.Status.Archived)}" : $"={((int)DatabaseValue.Status.Active)}";
 
             return $@"select distinct Asset._id as AssetID, Asset.UniqueID as AssetUniqueID, Asset.Code as AssetCode, Asset.Barcode as AssetBarcode, Asset.Name as AssetName, Asset.AssetTypeID as AssetTypeID, Asset.ClassificationID as AssetClassificationID, 
             Asset.ParentAssetID as AssetParentAssetID, Asset.Direction as AssetDirection, Asset.ChainageFrom as AssetChainageFrom, AssetType.CompanyID as AssetCompanyID, AssetType.AutoPilotPhoto as AssetTypeAutoPilotPhoto,
@@ -51,7 +51,7 @@ namespace NormeTix.Data.DataServices.AssetWithContractRoads
         /// </summary>
         private string GetSubquerySelect(bool allowArchivedContractData, bool includeAssetTypeName = false)
         {
-            var contractDataStatus = allowArchivedContractData ? $"<>{((int)DatabaseValue.ContractStatus.Archived)}" : $"={((int)DatabaseValue.ContractStatus.Current)}";
+            var contractDataStatus = allowArchivedContractData ? $"<>{((int)DatabaseValue.Status.Archived)}" : $"={((int)DatabaseValue.Status.Active)}";
 
             return $@"select distinct Asset._id as AssetID, Asset.UniqueID as AssetUniqueID, Asset.Code as AssetCode, Asset.Barcode as AssetBarcode, Asset.Name as AssetName, Asset.AssetTypeID as AssetTypeID, Asset.ClassificationID as AssetClassificationID, 
                Asset.ParentAssetID as AssetParentAssetID, Asset.Direction as AssetDirection, Asset.ChainageFrom as AssetChainageFrom, AssetType.CompanyID as AssetCompanyID, Road._id as RoadID, Road.UniqueID as RoadUniqueID, Asset.Stage, Asset.AlertNotes,
@@ -72,8 +72,8 @@ namespace NormeTix.Data.DataServices.AssetWithContractRoads
                 var int0Where = await filter.WhereClause(true);
 
                 var subQuery = $" where Asset.Status={assetStatus} {int0Where} ";
-                var contractAssetStatus = (int)DatabaseValue.ContractStatus.Current;
-                var contractFilter = (int)DatabaseValue.ContractStatus.Current;
+                var contractAssetStatus = (int)DatabaseValue.Status.Active;
+                var contractFilter = (int)DatabaseValue.Status.Active;
                 
                 // In this path both contract joins use Current regardless of
                 // allowArchivedContractData.
@@ -104,7 +104,7 @@ namespace NormeTix.Data.DataServices.AssetWithContractRoads
 
         public async Task<int> CountAssetWithContractRoads(IAssetWithContractRoadFilter filter, bool allowArchivedContractData)
         {
-            var contractFilter = allowArchivedContractData ? $"<>{((int)DatabaseValue.ContractStatus.Archived)}" : $"={((int)DatabaseValue.ContractStatus.Current)}";
+            var contractFilter = allowArchivedContractData ? $"<>{((int)DatabaseValue.Status.Archived)}" : $"={((int)DatabaseValue.Status.Active)}";
 
             if (filter.FasterWithSubquery)
             {

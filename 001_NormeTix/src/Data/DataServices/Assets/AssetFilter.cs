@@ -178,7 +178,7 @@ namespace NormeTix.Data.DataServices.Assets
         /// </summary>
         public async Task LoadAssetTypeFilters(List<AssetType> assetTypes, ISettingsService? settingService = null, bool? selected = null)
         {
-            var company = await Mvx.IoCProvider.Resolve<IReadableRepositoryAsync<Company>>().WhereAsync(company => company.Status == (int)Status.Operational);
+            var company = await Mvx.IoCProvider.Resolve<IReadableRepositoryAsync<Company>>().WhereAsync(company => company.Status == (int)Status.Active);
 
             AssetTypeFilters = new List<AssetTypeForAssetFilter>();
             foreach (var assetType in assetTypes)
@@ -225,13 +225,13 @@ namespace NormeTix.Data.DataServices.Assets
 
                 if (joinToContractRoad)
                 {
-                    joins += $" left outer join ContractRoad on Road._id=ContractRoad.RoadID and ContractRoad.Status={(int)Status.Operational}";
+                    joins += $" left outer join ContractRoad on Road._id=ContractRoad.RoadID and ContractRoad.Status={(int)Status.Active}";
                 }
             }
 
             if (RegionId != null)
             {
-                joins += $" inner join Contract on ContractAsset.ContractID=Contract._id and Contract.Status={(int)Status.Operational}";
+                joins += $" inner join Contract on ContractAsset.ContractID=Contract._id and Contract.Status={(int)Status.Active}";
             }
 
             // Any spatial or distance condition, or joinToParent, needs AssetLocation;
@@ -266,7 +266,7 @@ namespace NormeTix.Data.DataServices.Assets
 
             if (!AssetHierarchyItemIDs.IsNullOrEmpty())
             {
-                joins += $" left outer join AssetHierarchyItemAsset on AssetHierarchyItemAsset.AssetID = Asset._id and AssetHierarchyItemAsset.Status={(int)Status.Operational}";
+                joins += $" left outer join AssetHierarchyItemAsset on AssetHierarchyItemAsset.AssetID = Asset._id and AssetHierarchyItemAsset.Status={(int)Status.Active}";
             }
 
             return joins;
@@ -420,7 +420,7 @@ namespace NormeTix.Data.DataServices.Assets
 
                 // Archived mode keeps every row that is not deleted; otherwise only operational
                 // links count. Either branch ends with the ")" that closes the exists subquery.
-                wheres.Add(allowArchivedContractData ? $" and ContractAsset.Status<>{(int)Status.Deleted})" : $" and ContractAsset.Status={(int)Status.Operational})");
+                wheres.Add(allowArchivedContractData ? $" and ContractAsset.Status<>{(int)Status.Deleted})" : $" and ContractAsset.Status={(int)Status.Active})");
 
                 // Relies on the ContractRoad join that Joins adds when
                 // ExcludeExtentsOutsideContract is set and joinToContractRoad is true. A null
@@ -447,7 +447,7 @@ namespace NormeTix.Data.DataServices.Assets
             {
                 foreach (var contractID in InAllContractIds)
                 {
-                    wheres.Add($" and exists (select 1 from ContractAsset ca where Asset._id = ca.AssetID and ca.Status = {(int)Status.Operational} and ca.ContractID = {contractID})");
+                    wheres.Add($" and exists (select 1 from ContractAsset ca where Asset._id = ca.AssetID and ca.Status = {(int)Status.Active} and ca.ContractID = {contractID})");
                 }
             }
 
@@ -458,7 +458,7 @@ namespace NormeTix.Data.DataServices.Assets
                 wheres.Add($" and CouncilRoad.CouncilID={CouncilId}");
             }
 
-            if (AssetFilterMode == AssetFilterMode.AssetTypeHierarchy && AssetTypeNodes.IsNullOrEmpty() == false)
+            if (AssetFilterMode == AssetFilterMode.AssetTypes && AssetTypeNodes.IsNullOrEmpty() == false)
             {
                 // Node values are quoted but not escaped, so each node's text becomes a string
                 // literal as it stands.

@@ -57,8 +57,8 @@ namespace NormeTix.Data.DataServices.CapitalWorkTasks
                                   "from TimesheetItem \n" +
                                   "inner join Timesheet on TimesheetItem.TimesheetID = Timesheet._id \n" +
                                   "inner join TimesheetType on TimesheetItem.TimesheetTypeID=TimesheetType._id\n" +
-                                  $"where Timesheet.Status={(int) Enums.TimesheetStatus.Submitted} and Timesheet.SourceTableName='CapitalWorkTask' and Timesheet.SourceTableID=CapitalWorkTask._id and TimesheetType.Type={(int) Enums.TimesheetTypeType.Work}) as CompletedQuantity,\n" +
-                              $"(select exists(select TimesheetType._id from TimesheetType where Status={(int) Enums.TimesheetTypeStatus.Active} and Type={(int) Enums.TimesheetTypeType.Work} and Display & {(int)Enums.TimesheetTypeDisplay.Quantity} != 0 and CompanyID=CapitalWorkType.CompanyID)) as TimesheetHasQuantity,\n" +
+                                  $"where Timesheet.Status={(int) DatabaseValue.Status.Active} and Timesheet.SourceTableName='CapitalWorkTask' and Timesheet.SourceTableID=CapitalWorkTask._id and TimesheetType.Type={(int) DatabaseValue.TimesheetTypeType.Quantity}) as CompletedQuantity,\n" +
+                              $"(select exists(select TimesheetType._id from TimesheetType where Status={(int) DatabaseValue.Status.Active} and Type={(int) DatabaseValue.TimesheetTypeType.Quantity} and Display & {(int)DatabaseValue.TimesheetTypeDisplay.CapitalWorkTask} != 0 and CompanyID=CapitalWorkType.CompanyID)) as TimesheetHasQuantity,\n" +
                               "CapitalWork.ContractID,\n" +
                               "Contract.RegionID\n" +
                               $"{(containerInspectionID.HasValue ? ", CustomModuleLink.SortOrder ContainerSortOrder" : "")} " + 
@@ -72,7 +72,7 @@ namespace NormeTix.Data.DataServices.CapitalWorkTasks
                               "left outer join CapitalWork on CapitalWorkTask.CapitalWorkID=CapitalWork._id\n" +
                               "left outer join Contract on CapitalWork.ContractID=Contract._id\n" +
                               "left outer join CapitalWorkType on CapitalWork.CapitalWorkTypeID=CapitalWorkType._id\n" +
-                              $"{(containerInspectionID.HasValue ? $"left outer join CustomModuleLink on CustomModuleLink.SourceTableName = 'CapitalWorkTask' and CustomModuleLink.SourceTableID = CapitalWorkTask._id and CustomModuleLink.Status={(int) Enums.CustomModuleLinkStatus.Active}" : "")} \n" +
+                              $"{(containerInspectionID.HasValue ? $"left outer join CustomModuleLink on CustomModuleLink.SourceTableName = 'CapitalWorkTask' and CustomModuleLink.SourceTableID = CapitalWorkTask._id and CustomModuleLink.Status={(int) DatabaseValue.Status.Active}" : "")} \n" +
                               $"where CapitalWorkTask._id = {capitalWorkTaskID}");
             // The filter is on the primary key, so at most one row is expected.
             return (await _capitalWorkTaskListItemRepository.ExecuteQuery(query)).FirstOrDefault();
@@ -111,8 +111,8 @@ namespace NormeTix.Data.DataServices.CapitalWorkTasks
                                   "from TimesheetItem \n" +
                                   "inner join Timesheet on TimesheetItem.TimesheetID = Timesheet._id \n" +
                                   "inner join TimesheetType on TimesheetItem.TimesheetTypeID=TimesheetType._id\n" +
-                                  $"where Timesheet.Status={(int) Enums.TimesheetStatus.Submitted} and Timesheet.SourceTableName='CapitalWorkTask' and Timesheet.SourceTableID=CapitalWorkTask._id and TimesheetType.Type={(int) Enums.TimesheetTypeType.Work}) as CompletedQuantity,\n" +
-                              $"(select exists(select TimesheetType._id from TimesheetType where Status={(int) Enums.TimesheetTypeStatus.Active} and Type={(int) Enums.TimesheetTypeType.Work} and Display & {(int) Enums.TimesheetTypeDisplay.Quantity} != 0 and CompanyID=CapitalWorkType.CompanyID)) as TimesheetHasQuantity,\n" +
+                                  $"where Timesheet.Status={(int) DatabaseValue.Status.Active} and Timesheet.SourceTableName='CapitalWorkTask' and Timesheet.SourceTableID=CapitalWorkTask._id and TimesheetType.Type={(int) DatabaseValue.TimesheetTypeType.Quantity}) as CompletedQuantity,\n" +
+                              $"(select exists(select TimesheetType._id from TimesheetType where Status={(int) DatabaseValue.Status.Active} and Type={(int) DatabaseValue.TimesheetTypeType.Quantity} and Display & {(int) DatabaseValue.TimesheetTypeDisplay.CapitalWorkTask} != 0 and CompanyID=CapitalWorkType.CompanyID)) as TimesheetHasQuantity,\n" +
                               "CapitalWork.ContractID,\n" +
                               "Contract.RegionID\n" +
                               $"{(filter.ContainerInspectionID.HasValue ? ", CustomModuleLink.SortOrder ContainerSortOrder" : "")} " + 
@@ -126,9 +126,9 @@ namespace NormeTix.Data.DataServices.CapitalWorkTasks
                               "left outer join CapitalWork on CapitalWorkTask.CapitalWorkID=CapitalWork._id\n" +
                               "left outer join Contract on CapitalWork.ContractID=Contract._id\n" +
                               "left outer join CapitalWorkType on CapitalWork.CapitalWorkTypeID=CapitalWorkType._id\n" +
-                              $"{(filter.ContainerInspectionID.HasValue ? $"left outer join CustomModuleLink on CustomModuleLink.SourceTableName = 'CapitalWorkTask' and CustomModuleLink.SourceTableID = CapitalWorkTask._id and CustomModuleLink.Status={(int) Enums.CustomModuleLinkStatus.Active}" : "")} \n" +
+                              $"{(filter.ContainerInspectionID.HasValue ? $"left outer join CustomModuleLink on CustomModuleLink.SourceTableName = 'CapitalWorkTask' and CustomModuleLink.SourceTableID = CapitalWorkTask._id and CustomModuleLink.Status={(int) DatabaseValue.Status.Active}" : "")} \n" +
                               $"{filter.Joins()}\n" +
-                              $"where CapitalWorkTask.Status<>{(int) Enums.CapitalWorkTaskStatus.Deleted}\n" +
+                              $"where CapitalWorkTask.Status<>{(int) DatabaseValue.Status.Deleted}\n" +
                               $"{filter.Where()}\n" +
                               "order by CapitalWorkTask.SortOrder asc, CapitalWorkTask._id asc");
             return await _capitalWorkTaskListItemRepository.ExecuteQuery(query);
@@ -164,9 +164,9 @@ namespace NormeTix.Data.DataServices.CapitalWorkTasks
                                   "from TimesheetItem \n" +
                                   "inner join Timesheet on TimesheetItem.TimesheetID = Timesheet._id \n" +
                                   "inner join TimesheetType on TimesheetItem.TimesheetTypeID=TimesheetType._id\n" +
-                                  $"where Timesheet.Status={(int) Enums.TimesheetStatus.Submitted} and Timesheet.SourceTableName='CapitalWorkTask' and Timesheet.SourceTableID=CapitalWorkTask._id and TimesheetType.Type={(int) Enums.TimesheetTypeType.Work}) as CompletedQuantity,\n" +
-                              $"(select exists(select TimesheetType._id from TimesheetType where Status={(int) Enums.TimesheetTypeStatus.Active} " +
-                                        $"and Type={(int) Enums.TimesheetTypeType.Work} and Display & {(int) Enums.TimesheetTypeDisplay.Quantity} != 0 and CompanyID=CapitalWorkType.CompanyID)) " +
+                                  $"where Timesheet.Status={(int) DatabaseValue.Status.Active} and Timesheet.SourceTableName='CapitalWorkTask' and Timesheet.SourceTableID=CapitalWorkTask._id and TimesheetType.Type={(int) DatabaseValue.TimesheetTypeType.Quantity}) as CompletedQuantity,\n" +
+                              $"(select exists(select TimesheetType._id from TimesheetType where Status={(int) DatabaseValue.Status.Active} " +
+                                        $"and Type={(int) DatabaseValue.TimesheetTypeType.Quantity} and Display & {(int) DatabaseValue.TimesheetTypeDisplay.CapitalWorkTask} != 0 and CompanyID=CapitalWorkType.CompanyID)) " +
                                    "as TimesheetHasQuantity,\n" +
                               "CapitalWork.ContractID,\n" +
                               "Contract.RegionID\n" +
@@ -181,9 +181,9 @@ namespace NormeTix.Data.DataServices.CapitalWorkTasks
                               "left outer join CapitalWork on CapitalWorkTask.CapitalWorkID=CapitalWork._id\n" +
                               "left outer join Contract on CapitalWork.ContractID=Contract._id\n" +
                               "left outer join CapitalWorkType on CapitalWork.CapitalWorkTypeID=CapitalWorkType._id\n" +
-                              $"{(filter.ContainerInspectionID.HasValue ? $"left outer join CustomModuleLink on CustomModuleLink.SourceTableName = 'CapitalWorkTask' and CustomModuleLink.SourceTableID = CapitalWorkTask._id and CustomModuleLink.Status={(int) Enums.CustomModuleLinkStatus.Active}" : "")} \n" +
+                              $"{(filter.ContainerInspectionID.HasValue ? $"left outer join CustomModuleLink on CustomModuleLink.SourceTableName = 'CapitalWorkTask' and CustomModuleLink.SourceTableID = CapitalWorkTask._id and CustomModuleLink.Status={(int) DatabaseValue.Status.Active}" : "")} \n" +
                               $"{filter.BuildCapitalWorkJoins()}\n" +
-                              $"where CapitalWorkTask.Status<>{(int) Enums.CapitalWorkTaskStatus.Deleted}\n" +
+                              $"where CapitalWorkTask.Status<>{(int) DatabaseValue.Status.Deleted}\n" +
                               $"and {filter.BuildCapitalWorksWhereClause(true)}\n" +
                               "order by CapitalWorkTask.SortOrder asc, CapitalWorkTask._id asc");
                               

@@ -1,6 +1,7 @@
 namespace NormeTix.Data.DataServices.InspectionTypes
 {
     using NormeTix.Extensions;
+    using NormeTix.Models;
     using static NormeTix.DatabaseValue;
     using System.Collections.Generic;
     using System.Linq;
@@ -33,10 +34,10 @@ namespace NormeTix.Data.DataServices.InspectionTypes
             // those linked to the listed contracts.
             if (!this.ContractIDs.IsNullOrEmpty())
             {
-                where += $" and (exists (select _id from {AssetTable.ContractInspectionType} where ContractID in ({string.Join(",", this.ContractIDs)}) and InspectionTypeID=InspectionType._id and {AssetTable.ContractInspectionType}.Status = {(int)Status.Active})";
+                where += $" and (exists (select _id from {ContractInspectionType.TableNameConst} where ContractID in ({string.Join(",", this.ContractIDs)}) and InspectionTypeID=InspectionType._id and {ContractInspectionType.TableNameConst}.Status = {(int)Status.Active})";
                 if (this.AllowNoContracts == true)
                 {
-                    where += $" or not exists (select _id from {AssetTable.ContractInspectionType} where InspectionTypeID=InspectionType._id and {AssetTable.ContractInspectionType}.Status = {(int)Status.Active})";
+                    where += $" or not exists (select _id from {ContractInspectionType.TableNameConst} where InspectionTypeID=InspectionType._id and {ContractInspectionType.TableNameConst}.Status = {(int)Status.Active})";
                 }
                 where += ")";
             }
@@ -44,7 +45,7 @@ namespace NormeTix.Data.DataServices.InspectionTypes
             // False requires at least one active contract link; null applies no such rule.
             if (this.AllowNoContracts == false)
             {
-                where += $" and exists (select _id from {AssetTable.ContractInspectionType} where InspectionTypeID=InspectionType._id and {AssetTable.ContractInspectionType}.Status = {(int)Status.Active})";
+                where += $" and exists (select _id from {ContractInspectionType.TableNameConst} where InspectionTypeID=InspectionType._id and {ContractInspectionType.TableNameConst}.Status = {(int)Status.Active})";
             }
 
             if (this.Category != null)

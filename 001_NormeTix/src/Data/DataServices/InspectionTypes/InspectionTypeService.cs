@@ -105,7 +105,7 @@ namespace NormeTix.Data.DataServices.InspectionTypes
         public async Task<List<InspectionType>> GetModuleInspectionTypes(List<int> contractIds,
             int? category = null)
         {
-            var categorySql = $"and (InspectionType.Category = {(int)InspectionTypeCategory.CyclicLocationModule} or InspectionType.Category = {(int)InspectionTypeCategory.DirectQueryModule})";
+            var categorySql = $"and (InspectionType.Category = {(int)InspectionTypeCategory.Container} or InspectionType.Category = {(int)InspectionTypeCategory.ParentedModule})";
             if (category.HasValue)
             {
                 categorySql = $"and InspectionType.Category = {category}";

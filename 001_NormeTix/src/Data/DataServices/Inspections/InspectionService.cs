@@ -438,7 +438,7 @@ namespace NormeTix.Data.DataServices.Inspections
         public async Task<IInspectionService.IInspectionResult> SaveNewInspectionAndChildren(InspectionWithRouteRoad inspectionWithRouteRoad, InspectionGroup inspectionGroup, List<int> otherInspectionTypeIDs, int contractID, int? jobID, string jobUniqueID, int? capitalWorkID, List<Inspection> nonPrimaryInspections, int? assignedUserId, SaveInspectionPreload preload = null)
         {
             var currentUser = await _systemUserRepository.FindAsync(App.UserID);
-            var allowedCouncilIds = (await Extras.UserValues.CouncilIds(null, null, null, null, null, true)).ToList();
+            var allowedCouncilIds = (await Extras.UserValues.CouncilIds(filterOutNotPreferred: true)).ToList();
 
             // A group with no Modified value counts as unsaved and is stored first, so its _id is
             // set before inspections refer to it.

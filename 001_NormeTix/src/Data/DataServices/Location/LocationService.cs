@@ -393,7 +393,7 @@ namespace NormeTix.Data.DataServices.Location
                 contractRoads = await _contractRoadRepository.WhereAsync(cr =>
                     cr.RoadID == roadId &&
                     cr.ContractID == contractId &&
-                    cr.Status == DatabaseValue.ContractRoadStatus.Active);
+                    cr.Status == (int)DatabaseValue.Status.Active);
             }
 
             foreach (var contractRoad in contractRoads)

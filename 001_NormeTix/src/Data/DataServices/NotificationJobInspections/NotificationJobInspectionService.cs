@@ -20,8 +20,8 @@ namespace NormeTix.Data.DataServices.NotificationJobInspections
         /// so App.UserID and App.CompanyID are read once, when the service is built.
         /// </summary>
         private readonly string UserCompanyContractFilter =
-            $" exists (select SystemUserContract._id from SystemUserContract where SystemUserContract.SystemUserID={App.UserID} and SystemUserContract.Status={(int)RowStatus.Active} and SystemUserContract.ContractID=ifNull(Job.ContractID, Inspection.ContractID))" +
-            $" and exists (select CompanyContract._id from CompanyContract where CompanyContract.CompanyID={App.CompanyID} and CompanyContract.Status={(int)RowStatus.Active} and CompanyContract.ContractID=ifNull(Job.ContractID, Inspection.ContractID))";
+            $" exists (select SystemUserContract._id from SystemUserContract where SystemUserContract.SystemUserID={App.UserID} and SystemUserContract.Status={(int)DatabaseValue.Status.Active} and SystemUserContract.ContractID=ifNull(Job.ContractID, Inspection.ContractID))" +
+            $" and exists (select CompanyContract._id from CompanyContract where CompanyContract.CompanyID={App.CompanyID} and CompanyContract.Status={(int)DatabaseValue.Status.Active} and CompanyContract.ContractID=ifNull(Job.ContractID, Inspection.ContractID))";
 
         public NotificationJobInspectionService(IWritableRepositoryAsync<NotificationJobInspection> repository)
         {
@@ -40,7 +40,7 @@ namespace NormeTix.Data.DataServices.NotificationJobInspections
                 $@"select {(forCount ? "count(*)" : $@"Notification.*, Inspection.InspectionTypeID as InspectionTypeID, InspectionType.Name as InspectionTypeName, Inspection.UniqueID as InspectionUniqueID, Job.UniqueID as JobUniqueID,
                        ifNull(JobModifiedUser.FirstName, InspectionModifiedUser.FirstName) as ModifiedUserFirstName, ifNull(JobModifiedUser.LastName, InspectionModifiedUser.LastName) as ModifiedUserLastName,
                        SystemUser.FirstName as SystemUserFirstName, SystemUser.LastName as SystemUserLastName,
-                       case when (Response.HazardResponseID is null) then JobType.ActivityType else {(int)JobTypeActivityType.Hazard} end as JobTypeActivityType,
+                       case when (Response.HazardResponseID is null) then JobType.ActivityType else {(int)DatabaseValue.ActivityType.Hazard} end as JobTypeActivityType,
                        case when (Response.HazardResponseID is null) then JobType.Colour else HazardJobType.Colour end as JobTypeColour,
                        case when (Response.HazardResponseID is null) then JobType.Name else HazardJobType.Name end as JobTypeName")}
                     from Notification
@@ -51,7 +51,7 @@ namespace NormeTix.Data.DataServices.NotificationJobInspections
                     left outer join Intervention on Job.InterventionID = Intervention._id
                     left outer join JobType on Intervention.JobTypeID = JobType._id
                     left outer join JobType HazardJobType on JobType.HazardJobTypeID = HazardJobType._id
-                    left outer join Response on Job.ResponseID = Response._id and Response.Status={(int)RowStatus.Active}
+                    left outer join Response on Job.ResponseID = Response._id and Response.Status={(int)DatabaseValue.Status.Active}
                     left outer join SystemUser JobAssignedUser on Job.AssignedUserID=JobAssignedUser._id
                     left outer join SystemUser JobModifiedUser on Job.ModifiedUserID=JobModifiedUser._id
                     left outer join SystemUser InspectionModifiedUser on Inspection.ModifiedUserID=InspectionModifiedUser._id
@@ -110,7 +110,7 @@ namespace NormeTix.Data.DataServices.NotificationJobInspections
             }
 
             // Newest notifications come first.
-            var sql = $"{GetBaseQuery(false)} where {orClause} {(orClause != "" ? "and" : "")} {UserCompanyContractFilter}{andClause} and Notification.Status={(int)RowStatus.Active} order by Notification.DateCreated desc";
+            var sql = $"{GetBaseQuery(false)} where {orClause} {(orClause != "" ? "and" : "")} {UserCompanyContractFilter}{andClause} and Notification.Status={(int)DatabaseValue.Status.Active} order by Notification.DateCreated desc";
 
             return await _repository.ExecuteQuery(sql);
         }
@@ -122,7 +122,7 @@ namespace NormeTix.Data.DataServices.NotificationJobInspections
         {
             var whereClause = GetWhereClause(filter, false);
 
-            var sql = $"{GetBaseQuery(true)} where {whereClause} {(whereClause != "" ? "and" : "")} {UserCompanyContractFilter} and Notification.Status={(int)RowStatus.Active}";
+            var sql = $"{GetBaseQuery(true)} where {whereClause} {(whereClause != "" ? "and" : "")} {UserCompanyContractFilter} and Notification.Status={(int)DatabaseValue.Status.Active}";
 
             return await _repository.ScalarAsync<int>(sql);
         }

@@ -21,9 +21,9 @@ namespace NormeTix.Data.DataServices.Points
         /// Start and end points are chosen within the council and contract chainage ranges that
         /// apply. The preferred point type contract decides which point types are preferred.
         /// </summary>
-        Task<Point> GetStartPoint(int roadID, DatabaseValue.Carriageway carriageway, int? chainageFrom, int? chainageTo, List<ChainageRange> applicableCouncilChainageRanges, List<ChainageRange> applicableContractChainageRanges, int? preferredPointTypeContractID = null);
+        Task<Point> GetStartPoint(int roadID, DatabaseValue.Carriageway carriageway, int? chainageFrom = null, int? chainageTo = null, List<ChainageRange> applicableCouncilChainageRanges = null, List<ChainageRange> applicableContractChainageRanges = null, int? contractID = null);
 
-        Task<Point> GetEndPoint(int roadID, DatabaseValue.Carriageway carriageway, int? chainageFrom, int? chainageTo, List<ChainageRange> applicableCouncilChainageRanges, List<ChainageRange> applicableContractChainageRanges, int? preferredPointTypeContractID = null);
+        Task<Point> GetEndPoint(int roadID, DatabaseValue.Carriageway carriageway, int? chainageFrom = null, int? chainageTo = null, List<ChainageRange> applicableCouncilChainageRanges = null, List<ChainageRange> applicableContractChainageRanges = null, int? contractID = null);
 
         /// <summary>
         /// Finds the first point after a dual carriageway section, starting from the given
@@ -35,7 +35,7 @@ namespace NormeTix.Data.DataServices.Points
         /// allowedBefore and allowedAfter set whether the search may move before or after the
         /// chainage. allowedOtherType lets it fall back to a point type that is not preferred.
         /// </summary>
-        Task<Point> GetUsablePoint(int roadID, int chainage, DatabaseValue.Carriageway carriageway, bool allowedBefore, bool allowedAfter, ChainageRange applicableRange, bool allowedOtherType, int? preferredPointTypeContractID, List<int> preferredPointTypeIds = null);
+        Task<Point> GetUsablePoint(int roadID, int chainage, DatabaseValue.Carriageway carriageway, bool allowedBefore = true, bool allowedAfter = true, ChainageRange applicableRange = null, bool allowedOtherType = true, int? contractID = null, List<int> preferredPointTypeIds = null);
 
         Task<Point> GetNearbyPoint(int roadID, double latitude, double longitude, DatabaseValue.Carriageway carriageway, int? preferredPointTypeContractID = null);
 

@@ -49,14 +49,14 @@ namespace NormeTix.Data.DataServices.Points
             int roadID,
             int chainage,
             DatabaseValue.Carriageway carriageway,
-            bool allowedBefore,
-            bool allowedAfter,
-            ChainageRange applicableRange,
-            bool allowedOtherType,
-            int? preferredPointTypeContractID,
+            bool allowedBefore = true,
+            bool allowedAfter = true,
+            ChainageRange applicableRange = null,
+            bool allowedOtherType = true,
+            int? contractID = null,
             List<int> preferredPointTypeIds = null)
         {
-            var point = await GetUsablePoint(roadID, chainage, carriageway, preferredPointTypeContractID, preferredPointTypeIds, allowedBefore, allowedAfter, applicableRange);
+            var point = await GetUsablePoint(roadID, chainage, carriageway, contractID, preferredPointTypeIds, allowedBefore, allowedAfter, applicableRange);
             if (allowedOtherType && point == null)
             {
                 point = await GetUsablePoint(roadID, chainage, carriageway, null, null, allowedBefore, allowedAfter, applicableRange);
@@ -148,14 +148,14 @@ namespace NormeTix.Data.DataServices.Points
             };
             return (await GetPoints(filter))?.FirstOrDefault();
         }
-        public async Task<Point> GetStartPoint(int roadID, DatabaseValue.Carriageway carriageway, int? chainageFrom, int? chainageTo, List<ChainageRange> applicableCouncilChainageRanges, List<ChainageRange> applicableContractChainageRanges, int? preferredPointTypeContractID)
+        public async Task<Point> GetStartPoint(int roadID, DatabaseValue.Carriageway carriageway, int? chainageFrom = null, int? chainageTo = null, List<ChainageRange> applicableCouncilChainageRanges = null, List<ChainageRange> applicableContractChainageRanges = null, int? contractID = null)
         {
             var filter = new PointFilter{
                 RoadId = roadID,
                 Carriageway = carriageway,
                 CouncilRanges = applicableCouncilChainageRanges,
                 ContractRanges = applicableContractChainageRanges,
-                PreferredPointTypeSettingContractID = preferredPointTypeContractID,
+                PreferredPointTypeSettingContractID = contractID,
                 SelectFirst = true,
                 ChainageFrom = chainageFrom,
                 ChainageTo = chainageTo,
@@ -168,14 +168,14 @@ namespace NormeTix.Data.DataServices.Points
         /// Same filter as GetStartPoint but sorted descending, so the highest chainage in range
         /// comes first.
         /// </summary>
-        public async Task<Point> GetEndPoint(int roadID, DatabaseValue.Carriageway carriageway, int? chainageFrom, int? chainageTo, List<ChainageRange> applicableCouncilChainageRanges, List<ChainageRange> applicableContractChainageRanges, int? preferredPointTypeContractID)
+        public async Task<Point> GetEndPoint(int roadID, DatabaseValue.Carriageway carriageway, int? chainageFrom = null, int? chainageTo = null, List<ChainageRange> applicableCouncilChainageRanges = null, List<ChainageRange> applicableContractChainageRanges = null, int? contractID = null)
         {
             var filter = new PointFilter{
                 RoadId = roadID,
                 Carriageway = carriageway,
                 CouncilRanges = applicableCouncilChainageRanges,
                 ContractRanges = applicableContractChainageRanges,
-                PreferredPointTypeSettingContractID = preferredPointTypeContractID,
+                PreferredPointTypeSettingContractID = contractID,
                 SelectFirst = true,
                 ChainageFrom = chainageFrom,
                 ChainageTo = chainageTo,

@@ -274,9 +274,9 @@ namespace NormeTix.Data.DataServices.Settings
 
             foreach (var setting in rows)
             {
-                // includeTimeStamps is passed so the Modified stamp changes, which is presumably
+                // setModified is passed so the Modified stamp changes, which is presumably
                 // what marks the row for synchronisation.
-                await SettingRepository.InsertOrUpdateAsync(setting, includeTimeStamps: true);
+                await SettingRepository.InsertOrUpdateAsync(setting, setModified: true);
             }
         }
 

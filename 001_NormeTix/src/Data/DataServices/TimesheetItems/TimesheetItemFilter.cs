@@ -40,7 +40,7 @@ namespace NormeTix.Data.DataServices.TimesheetItems
 
             // The inner join also drops items whose timesheet is not active.
             if (JoiningToTimesheet)
-                result += $" inner join {TableNames.Timesheets} on {TableNames.TimesheetItems}.{ColumnNames.TimesheetID} = {TableNames.Timesheets}.{ColumnNames.SQLiteID} and {TableNames.Timesheets}.{ColumnNames.Status}={(int)DatabaseValue.StatusType.Active}";
+                result += $" inner join {TableNames.Timesheets} on {TableNames.TimesheetItems}.{ColumnNames.TimesheetID} = {TableNames.Timesheets}.{ColumnNames.SQLiteID} and {TableNames.Timesheets}.{ColumnNames.Status}={(int)DatabaseValue.Status.Active}";
 
             if (TimesheetTypeType.HasValue || !AssetTypeIds.IsNullOrEmpty())
                 result += $" inner join {TableNames.TimesheetTypes} on {TableNames.TimesheetItems}.{ColumnNames.TimesheetTypeID}={TableNames.TimesheetTypes}.{ColumnNames.SQLiteID} ";

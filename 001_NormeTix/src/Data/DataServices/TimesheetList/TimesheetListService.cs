@@ -45,8 +45,8 @@ namespace NormeTix.Data.DataServices.TimesheetList
                 $"and {TableNames.Timesheets}.{ColumnNames.SourceTableID} = {TableNames.Inspections}.{ColumnNames.SQLiteID} " +
                 $"left outer join {TableNames.Jobs} on {TableNames.Timesheets}.{ColumnNames.SourceTableName} = '{TableNames.Jobs}' " +
                 $"and {TableNames.Timesheets}.{ColumnNames.SourceTableID} = {TableNames.Jobs}.{ColumnNames.SQLiteID} " +
-                $"where {TableNames.Timesheets}.{ColumnNames.Status} = {(int)DatabaseValue.StatusType.Active} " +
-                $"and {TableNames.TimesheetItems}.{ColumnNames.Status} = {(int)DatabaseValue.StatusType.Active} {filter.Where()} " +
+                $"where {TableNames.Timesheets}.{ColumnNames.Status} = {(int)DatabaseValue.Status.Active} " +
+                $"and {TableNames.TimesheetItems}.{ColumnNames.Status} = {(int)DatabaseValue.Status.Active} {filter.Where()} " +
                 $"limit {page * pageSize}, {pageSize}");
 
             // filtered by page
@@ -60,8 +60,8 @@ namespace NormeTix.Data.DataServices.TimesheetList
                 $"left outer join {TableNames.Inspections} on {TableNames.Timesheets}.{ColumnNames.SourceTableName} = '{TableNames.Inspections}' " +
                 $"and {TableNames.Timesheets}.{ColumnNames.SourceTableID} = {TableNames.Inspections}.{ColumnNames.SQLiteID} " +
                 $"left outer join {TableNames.InspectionTypes} on {TableNames.Inspections}.{ColumnNames.InspectionTypeID} = {TableNames.InspectionTypes}.{ColumnNames.SQLiteID} " +
-                $"where {TableNames.Timesheets}.{ColumnNames.Status} = {(int)DatabaseValue.StatusType.Active} " +
-                $"and {TableNames.TimesheetItems}.{ColumnNames.Status} = {(int)DatabaseValue.StatusType.Active} " +
+                $"where {TableNames.Timesheets}.{ColumnNames.Status} = {(int)DatabaseValue.Status.Active} " +
+                $"and {TableNames.TimesheetItems}.{ColumnNames.Status} = {(int)DatabaseValue.Status.Active} " +
                 $"and {TableNames.Timesheets}.{ColumnNames.RelatedTimesheetUniqueID} in ({string.Join(",", timesheetUniqueIds.Select(id => $"'{id.RelatedTimesheetUniqueID?.Replace("'", "''")}'"))}) " +
                 $"order by {TableNames.Timesheets}.{ColumnNames.CreatedDate} ";
 
@@ -80,7 +80,7 @@ namespace NormeTix.Data.DataServices.TimesheetList
                 $"inner join {TableNames.Timesheets} on {TableNames.TimesheetItems}.{ColumnNames.TimesheetID} = {TableNames.Timesheets}.{ColumnNames.SQLiteID} " +
                 $"inner join {TableNames.TimesheetTypes} on {TableNames.TimesheetItems}.{ColumnNames.TimesheetTypeID} = {TableNames.TimesheetTypes}.{ColumnNames.SQLiteID} " +
                 $"inner join {TableNames.CompanyRates} on {TableNames.Timesheets}.{ColumnNames.CompanyRateID} = {TableNames.CompanyRates}.{ColumnNames.SQLiteID} " +
-                $"where ({ColumnNames.TimesheetID} in ({string.Join(",", timesheets.Select(t => t.TimesheetID))}) or ({ColumnNames.TimesheetUniqueID} in ({string.Join(",", timesheets.Select(t => $"'{t.TimesheetUniqueID?.Replace("'", "''")}'"))}))) and {TableNames.TimesheetItems}.{ColumnNames.Status}={(int)DatabaseValue.StatusType.Active}");
+                $"where ({ColumnNames.TimesheetID} in ({string.Join(",", timesheets.Select(t => t.TimesheetID))}) or ({ColumnNames.TimesheetUniqueID} in ({string.Join(",", timesheets.Select(t => $"'{t.TimesheetUniqueID?.Replace("'", "''")}'"))}))) and {TableNames.TimesheetItems}.{ColumnNames.Status}={(int)DatabaseValue.Status.Active}");
 
             // group by RelatedTimesheetUniqueId
             timesheets = timesheets.GroupBy(t => t.RelatedTimesheetUniqueID).Select(group =>

@@ -26,7 +26,7 @@ namespace NormeTix.Data.DataServices.TimesheetTypesWithCompany
             // The creator and rate company IDs come from the joins the filter adds, so the select
             // list only works when filter.Joins() supplies the CreatedUser alias and the rate
             // table. Newest timesheets come first.
-            var list = await Repository.ExecuteQuery($"select {TableNames.Timesheets}.*, CreatedUser.{ColumnNames.CompanyID} as {AliasNames.CreatedUserCompanyID}, CompanyRate.{ColumnNames.CompanyID} as {AliasNames.CompanyRateCompanyID} from {TableNames.Timesheets} {filter.Joins()} where {TableNames.Timesheets}.{ColumnNames.Status}={(int)DatabaseValue.StatusType.Active}{filter.Where()} order by {TableNames.Timesheets}.{ColumnNames.CreatedDate} desc");
+            var list = await Repository.ExecuteQuery($"select {TableNames.Timesheets}.*, CreatedUser.{ColumnNames.CompanyID} as {AliasNames.CreatedUserCompanyID}, CompanyRate.{ColumnNames.CompanyID} as {AliasNames.CompanyRateCompanyID} from {TableNames.Timesheets} {filter.Joins()} where {TableNames.Timesheets}.{ColumnNames.Status}={(int)DatabaseValue.Status.Active}{filter.Where()} order by {TableNames.Timesheets}.{ColumnNames.CreatedDate} desc");
 
             return list;
         }
