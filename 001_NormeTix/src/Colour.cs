@@ -21,7 +21,7 @@ namespace NormeTix
         public static readonly Color InspectionComplete = Color.FromArgb(0, 174, 0);
         public static readonly Color InspectionScheduled = Color.FromArgb(139, 139, 139);
 
-        public static readonly Color AssetVisionGreen = Color.FromArgb(0, 162, 142);
+        public static readonly Color NormeTixGreen = Color.FromArgb(0, 162, 142);
         public static readonly Color Unchecked = Color.FromArgb(128, 128, 128); //DISABLED
 
         public static readonly Color MapButtonSelectedBackground = Color.FromArgb(49, 88, 166);

@@ -108,7 +108,7 @@ public class DashboardJobSectionViewModel : MvxViewModel
         var filter = GetInitialFiltering();
         // Dates are worked out on each call, so a range such as Today follows the clock at the
         // moment of counting or tapping.
-        var dates = FromToDate.ForValues(JobRange, shiftStart: _shiftStart, shiftEnd: _shiftEnd);
+        var dates = FromToDate.ForValues(JobRange, false, _shiftStart, _shiftEnd);
 
         filter.CurrentPlannedStartFromIfCompletionNull = dates.FromDate;
         filter.CurrentPlannedStartTo = dates.ToDate;
@@ -137,7 +137,7 @@ public class DashboardJobSectionViewModel : MvxViewModel
     private JobAndCapitalWorkFilter CreateJobCreatedFiltering()
     {
         var filter = GetInitialFiltering();
-        var dates = FromToDate.ForValues(JobRange, shiftStart: _shiftStart, shiftEnd: _shiftEnd);
+        var dates = FromToDate.ForValues(JobRange, true, _shiftStart, _shiftEnd);
 
         filter.CreatedDateFrom = dates.FromDate;
         filter.CreatedDateTo = dates.ToDate;
@@ -148,7 +148,7 @@ public class DashboardJobSectionViewModel : MvxViewModel
     private JobAndCapitalWorkFilter CreateJobCompletedFiltering()
     {
         var filter = GetInitialFiltering();
-        var dates = FromToDate.ForValues(JobRange, shiftStart: _shiftStart, shiftEnd: _shiftEnd);
+        var dates = FromToDate.ForValues(JobRange, true, _shiftStart, _shiftEnd);
 
         filter.CompletedDateFrom = dates.FromDate;
         filter.CompletedDateTo = dates.ToDate;

@@ -3,6 +3,7 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Threading.Tasks;
 using NormeTix.Data.DataServices.Permissions;
+using NormeTix.Data.DataServices.Settings;
 using NormeTix.Data.Repository;
 using NormeTix.Models;
 using NormeTix.Models.Composite;
@@ -123,8 +124,8 @@ namespace NormeTix.Data.DataServices.AssetTypes
         {
             // The defaults apply only when null is passed. An explicit empty string is forwarded
             // as is.
-            if (aclItemName == null) { aclItemName = ACLItem.NAME_JOB; }
-            if (aclItemActionName == null) { aclItemActionName = ACLItemAction.NAME_DEVICE_CREATE; }
+            if (aclItemName == null) { aclItemName = PermissionsService.AclItemJob; }
+            if (aclItemActionName == null) { aclItemActionName = PermissionsService.AclItemActionCreate; }
 
             // Only inter-company entries with Allowed false are collected. Their contract IDs are
             // turned into an exclusion list.
@@ -151,7 +152,7 @@ namespace NormeTix.Data.DataServices.AssetTypes
                                                                 inner join ContractAssetType on ContractAssetType.AssetTypeID = AssetType._id and ContractAssetType.Status={(int)Status.Active}
                                                                 inner join CompanyContract on CompanyContract.ContractID = ContractAssetType.ContractID and CompanyContract.ParentCompanyID is null and CompanyContract.Status = {(int)Status.Active} and CompanyContract.CompanyID = AssetType.CompanyID
                                                                 inner join Contract on CompanyContract.ContractID = Contract._id and Contract.Status = {(int)Status.Active}
-                                                                left outer join Setting on Setting.Name='{SettingNames.PreferredContracts}' and Setting.Status={(int)Status.Active}
+                                                                left outer join Setting on Setting.Name='{DbSettingService.PreferredContracts}' and Setting.Status={(int)Status.Active}
                                                                 left outer join SettingList on SettingList.SettingID=Setting._id and SettingList.Status={(int)Status.Active} and SettingList.RecordID=Contract._id
                                                                 where AssetType.Status={(int)Status.Active} and AssetType.AllowJobs <> 0
                                                                 and (SettingList.Value is null or SettingList.Value <> '0')
@@ -173,10 +174,10 @@ namespace NormeTix.Data.DataServices.AssetTypes
             // result.
             if (filterByPermission)
             {
-                if (aclItemName == null) { aclItemName = ACLItem.NAME_INSPECTION; }
+                if (aclItemName == null) { aclItemName = PermissionsService.AclItemInspection; }
                 if (aclItemActionName == null)
                 {
-                    aclItemActionName = ACLItemAction.NAME_DEVICE_CREATE;
+                    aclItemActionName = PermissionsService.AclItemActionCreate;
                 }
 
                 var deniedContracts = (await _permissionsService.GetInterCompanyPermissionsForAction(App.CompanyID,
@@ -197,7 +198,7 @@ namespace NormeTix.Data.DataServices.AssetTypes
                                                                 inner join Contract on CompanyContract.ContractID = Contract._id and Contract.Status = {(int)Status.Active}
                                                                 inner join InspectionType on InspectionType.Category = {(int)InspectionTypeCategory.Asset} and (InspectionType.AssetTypeID is null or InspectionType.AssetTypeID=AssetType._id) and InspectionType.Status = {(int)Status.Active}
                                                                 inner join ContractInspectionType on ContractInspectionType.ContractID = Contract._id and ContractInspectionType.InspectionTypeID = InspectionType._id and ContractInspectionType.Status = {(int)Status.Active}
-                                                                left outer join Setting on Setting.Name='{SettingNames.PreferredContracts}' and Setting.Status={(int)Status.Active}
+                                                                left outer join Setting on Setting.Name='{DbSettingService.PreferredContracts}' and Setting.Status={(int)Status.Active}
                                                                 left outer join SettingList on SettingList.SettingID=Setting._id and SettingList.Status={(int)Status.Active} and SettingList.RecordID=Contract._id
                                                                 where AssetType.Status={(int)Status.Active} and AssetType.AllowInspections <> 0
                                                                 and (SettingList.Value is null or SettingList.Value <> '0')
@@ -248,12 +249,12 @@ namespace NormeTix.Data.DataServices.AssetTypes
             // lists for the actions left out.
             if (actions == null)
             {
-                actions = new List<string>() { ACLItemAction.NAME_DEVICE_VIEW,
-                                               ACLItemAction.NAME_DEVICE_CREATE,
-                                               ACLItemAction.NAME_DEVICE_EDIT,
-                                               ACLItemAction.NAME_DEVICE_DELETE,
-                                               ACLItemAction.NAME_DEVICE_EDIT_STAGE,
-                                               ACLItemAction.NAME_DEVICE_EDIT_LOCATION
+                actions = new List<string>() { PermissionsService.AclItemActionView,
+                                               PermissionsService.AclItemActionCreate,
+                                               PermissionsService.AclItemActionEdit,
+                                               PermissionsService.AclItemActionDelete,
+                                               PermissionsService.AclItemActionEditStage,
+                                               PermissionsService.AclItemActionEditLocation
                 };
             }
 
@@ -308,22 +309,22 @@ namespace NormeTix.Data.DataServices.AssetTypes
                             {
                                 switch (permission.ActionName)
                                 {
-                                    case ACLItemAction.NAME_DEVICE_VIEW:
+                                    case PermissionsService.AclItemActionView:
                                         assetTypeIDsToView.Add(assetType._id);
                                         break;
-                                    case ACLItemAction.NAME_DEVICE_CREATE:
+                                    case PermissionsService.AclItemActionCreate:
                                         assetTypeIDsToCreate.Add(assetType._id);
                                         break;
-                                    case ACLItemAction.NAME_DEVICE_EDIT:
+                                    case PermissionsService.AclItemActionEdit:
                                         assetTypeIDsToEdit.Add(assetType._id);
                                         break;
-                                    case ACLItemAction.NAME_DEVICE_DELETE:
+                                    case PermissionsService.AclItemActionDelete:
                                         assetTypeIDsToDelete.Add(assetType._id);
                                         break;
-                                    case ACLItemAction.NAME_DEVICE_EDIT_STAGE:
+                                    case PermissionsService.AclItemActionEditStage:
                                         assetTypeIDsToEditStage.Add(assetType._id);
                                         break;
-                                    case ACLItemAction.NAME_DEVICE_EDIT_LOCATION:
+                                    case PermissionsService.AclItemActionEditLocation:
                                         assetTypeIDsToEditLocation.Add(assetType._id);
                                         break;
                                 }
