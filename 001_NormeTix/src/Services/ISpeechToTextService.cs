@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using MvvmCross.Views;
 
 namespace NormeTix.Services
 {

@@ -13,7 +13,6 @@ using NormeTix.Models;
 using NormeTix.Models.Composite;
 using NormeTix.ViewLogic.Enumerations;
 using NetTopologySuite.Geometries;
-using MvvmCross.Binding.Bindings;
 using MvvmCross.Commands;
 using MvvmCross.ViewModels;
 using NetTopologySuite.Algorithm;

@@ -22,7 +22,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using NormeTix.Data.DataServices.InspectionList;
-using MvvmCross.Plugin;
 
 namespace NormeTix.ViewModels
 {

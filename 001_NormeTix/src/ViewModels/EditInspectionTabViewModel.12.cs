@@ -11,7 +11,6 @@ using NormeTix.Models.Composite;
 using NormeTix.Services;
 using MvvmCross;
 using MvvmCross.Navigation;
-using MvvmCross.Plugin;
 using MvvmCross.ViewModels;
 using Point = NormeTix.Models.Point;
 

@@ -12,7 +12,6 @@ using MvvmCross.Navigation;
 using MvvmCross.Plugin.Messenger;
 using MvvmCross.Plugin.Visibility;
 using MvvmCross.Plugin.WebBrowser;
-using MvvmCross.Presenters.Hints;
 using MvvmCross.ViewModels;
 
 using System;

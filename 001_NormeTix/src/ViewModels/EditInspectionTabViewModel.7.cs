@@ -9,7 +9,6 @@ using NormeTix.Models;
 using NormeTix.Services;
 using static NormeTix.DatabaseValue;
 using MvvmCross.Commands;
-using MvvmCross.Views;
 using MvvmCross.ViewModels;
 using MvvmCross.Navigation;
 using MvvmCross.Plugin.Location;

@@ -14,7 +14,6 @@ using MvvmCross;
 using MvvmCross.Base;
 using MvvmCross.Commands;
 using MvvmCross.Navigation;
-using MvvmCross.Navigation.EventArguments;
 using MvvmCross.Plugin.Location;
 using MvvmCross.Plugin.Messenger;
 using MvvmCross.ViewModels;

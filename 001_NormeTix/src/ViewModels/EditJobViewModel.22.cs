@@ -6,7 +6,6 @@ using NormeTix.Services;
 using MvvmCross;
 using MvvmCross.Commands;
 using MvvmCross.Logging;
-using MvvmCross.Navigation.EventArguments;
 using MvvmCross.ViewModels;
 using Plugin.Media.Abstractions;
 using Plugin.Permissions.Abstractions;
@@ -20,7 +19,6 @@ using NetTopologySuite.Features;
 using NetTopologySuite.Geometries;
 using static NormeTix.DatabaseValue;
 using NormeTix.LocalModels;
-using static MvvmCross.ViewModels.MvxViewModelResult;
 using Plugin.SecureStorage;
 
 namespace NormeTix.ViewModels

@@ -8,7 +8,6 @@ using static NormeTix.DatabaseValue;
 using MvvmCross;
 using MvvmCross.Base;
 using MvvmCross.Commands;
-using MvvmCross.Localization;
 using MvvmCross.Navigation;
 using MvvmCross.ViewModels;
 using NetTopologySuite.Geometries;

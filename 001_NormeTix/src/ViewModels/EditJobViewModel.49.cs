@@ -13,7 +13,6 @@ using NormeTix.Models.Composite;
 using NormeTix.Services;
 using MvvmCross.Base;
 using MvvmCross.Commands;
-using MvvmCross.Localization;
 using MvvmCross.Presenters;
 using MvvmCross.ViewModels;
 using Newtonsoft.Json;

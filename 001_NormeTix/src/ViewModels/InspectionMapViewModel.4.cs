@@ -15,7 +15,6 @@ using NormeTix.Models;
 using NormeTix.Services;
 using NormeTix.ViewLogic.Enumerations;
 using MvvmCross.Commands;
-using MvvmCross.Navigation.EventArguments;
 using MvvmCross.ViewModels;
 using NormeTix.Extensions;
 using NormeTix.Extras;

@@ -5,7 +5,6 @@ using NormeTix.LocalModels;
 using NormeTix.Models;
 using NormeTix.Models.Composite;
 using static NormeTix.DatabaseValue;
-using MvvmCross.Binding.Extensions;
 using MvvmCross.ViewModels;
 using NetTopologySuite.Geometries;
 using NetTopologySuite.IO;

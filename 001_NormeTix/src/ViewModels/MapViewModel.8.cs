@@ -10,7 +10,6 @@ using NormeTix.Data.DataServices.Assets;
 using NormeTix.Services;
 using NetTopologySuite.Geometries;
 using MvvmCross;
-using MvvmCross.Binding.BindingContext;
 using MvvmCross.ViewModels;
 using DatabaseValue = NormeTix.DatabaseValue;
 using NormeTix.Data.DataServices.AssetTypes;

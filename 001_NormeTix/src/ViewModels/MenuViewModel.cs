@@ -19,7 +19,6 @@ using MvvmCross.Navigation;
 using MvvmCross.Plugin.Messenger;
 using MvvmCross.Plugin.WebBrowser;
 using MvvmCross.ViewModels;
-using MvvmCross.Views;
 using Plugin.SecureStorage.Abstractions;
 using Plugin.SecureStorage;
 using SkiaSharp;

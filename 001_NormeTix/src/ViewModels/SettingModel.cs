@@ -6,7 +6,6 @@ using AutoMapper;
 using MvvmCross.Commands;
 using MvvmCross.ViewModels;
 using NormeTix.Models;
-using MvvmCross.Localization;
 using Plugin.SecureStorage;
 using MvvmCross;
 using static NormeTix.Constants;

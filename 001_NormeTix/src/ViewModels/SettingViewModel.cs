@@ -8,7 +8,6 @@ using AutoMapper;
 using MvvmCross.Commands;
 using MvvmCross.ViewModels;
 using NormeTix.Models;
-using MvvmCross.Localization;
 using Plugin.SecureStorage;
 using System.Windows.Input;
 using MvvmCross;

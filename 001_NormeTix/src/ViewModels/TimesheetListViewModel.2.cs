@@ -1,6 +1,5 @@
 using NormeTix.Models.Composite;
 using AutoMapper;
-using MvvmCross.Navigation.EventArguments;
 using MvvmCross.ViewModels;
 using Newtonsoft.Json;
 using NormeTix.Extensions;

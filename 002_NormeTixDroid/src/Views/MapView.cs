@@ -47,7 +47,6 @@ using MvvmCross.Plugin.Location;
 using MvvmCross.Plugin.Messenger;
 using System.Collections;
 using System.Windows.Input;
-using MvvmCross.Localization;
 using MvvmCross.Plugin.WebBrowser;
 using ZXing.Mobile;
 using Point = NetTopologySuite.Geometries.Point;
