@@ -13,7 +13,7 @@ namespace Statements.Services
         public bool EvaluateStatementAsBoolWithVariables(string statement, List<Variable> objectNames, List<DateTime> publicHolidays = null)
         {
             statement = ReplaceAllPropertiesInStatement(statement, objectNames, publicHolidays);
-            return EvaluateStatementAsBool(statement);
+            return EvaluateStatementAsBool(statement, publicHolidays);
         }
 
         /// <summary>
@@ -25,7 +25,7 @@ namespace Statements.Services
         {
             string evaluatedStatement = ReplaceVariablesInStatement(statement, publicHolidays);
             evaluatedStatement = ReplaceStringsWithChars(evaluatedStatement);
-            evaluatedStatement = EvaluateBrackets(evaluatedStatement);
+            evaluatedStatement = EvaluateBrackets(evaluatedStatement, publicHolidays);
             evaluatedStatement = EvaluateLogicalOperations(evaluatedStatement, publicHolidays);
             evaluatedStatement = EvaluateOperations(evaluatedStatement, publicHolidays);
             if (EvaluateComparison(evaluatedStatement, publicHolidays) is bool comparison) evaluatedStatement = comparison.ToString();
@@ -48,12 +48,10 @@ namespace Statements.Services
             int lastIndex = statement.IndexOf("(");
             while (lastIndex >= 0)
             {
-                // The tz(...) arguments have to survive as literal text for date maths. The test
-                // reads the original statement, while the splices modify evaluatedStatement, so
-                // the two can drift apart once a group has been replaced.
-                if (lastIndex >= 2 && statement.Substring(lastIndex - 2, 3) == "tz(")
+                // The tz(...) arguments have to survive as literal text for date maths.
+                if (lastIndex >= 2 && evaluatedStatement.Substring(lastIndex - 2, 3) == "tz(")
                 {
-                    lastIndex = statement.IndexOf('(', lastIndex + 1);
+                    lastIndex = evaluatedStatement.IndexOf('(', lastIndex + 1);
                     continue;
                 }
 
@@ -256,8 +254,8 @@ namespace Statements.Services
                     _ => throw new InvalidOperationException()
                 }
             };
-            comparison.Value0 = EvaluateOperations(statement.Substring(0, match.Index));
-            comparison.Value1 = EvaluateOperations(statement.Substring(match.Index + match.Length));
+            comparison.Value0 = EvaluateOperations(statement.Substring(0, match.Index), publicHolidays);
+            comparison.Value1 = EvaluateOperations(statement.Substring(match.Index + match.Length), publicHolidays);
             return EvaluateComparison(comparison);
         }
 
@@ -278,7 +276,7 @@ namespace Statements.Services
 
             // A '-' that directly follows a digit is always a binary minus. Other minus signs are
             // checked below.
-            Regex operatorsRegex = new Regex(@"(?<!\d)-|[\/*+=]");
+            Regex operatorsRegex = new Regex(@"-|[\/*+=<>!]");
             var opMatches =
                 operatorsRegex.Matches(evaluatedStatement).ToList().Select(match => new RegexMatch() { Index = match.Index, Value = match.Value });
             opMatches = opMatches.Where(om =>
@@ -288,7 +286,7 @@ namespace Statements.Services
                     var previousOp = opMatches.Where(m => m.Index < om.Index).OrderByDescending(m => m.Index).FirstOrDefault();
                     // A '-' at the start, or one separated from the previous operator only by
                     // whitespace, is a unary sign and belongs to the number.
-                    if (om.Index == 0 || previousOp != null && string.IsNullOrWhiteSpace(evaluatedStatement.Substring(previousOp.Index + 1, om.Index - (previousOp.Index + 1)))) return false;
+                    if (string.IsNullOrWhiteSpace(evaluatedStatement.Substring(0, om.Index)) || previousOp != null && string.IsNullOrWhiteSpace(evaluatedStatement.Substring(previousOp.Index + 1, om.Index - (previousOp.Index + 1)))) return false;
                 }
                 return true;
             }).ToList();
