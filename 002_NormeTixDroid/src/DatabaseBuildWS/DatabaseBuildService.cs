@@ -45,7 +45,7 @@ namespace NormeTix.Droid.DatabaseBuildWS {
     [System.CodeDom.Compiler.GeneratedCodeAttribute("VisualStudio", "8.10.6.10")]
     public delegate void DeleteDatabaseFromCloudAsyncCompletedEventHandler(object sender, DeleteDatabaseFromCloudAsyncCompletedEventArgs e);
 
-    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.normetix.example")]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.normetix.com.au")]
     [System.CodeDom.Compiler.GeneratedCodeAttribute("VisualStudio", "8.10.6.10")]
     [System.Serializable()]
     public enum BuildStatus {
@@ -57,7 +57,7 @@ namespace NormeTix.Droid.DatabaseBuildWS {
         Failed,
     }
     
-    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.normetix.example")]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.normetix.com.au")]
     [System.CodeDom.Compiler.GeneratedCodeAttribute("VisualStudio", "8.10.6.10")]
     [System.Serializable()]
     public enum RegistrationResponse {

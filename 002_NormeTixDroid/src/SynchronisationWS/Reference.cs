@@ -6,7 +6,7 @@ namespace NormeTix.Droid.SynchronisationWS {
     [System.SerializableAttribute()]
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     [System.ComponentModel.DesignerCategoryAttribute("code")]
-    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.normetix.example")]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.normetix.com.au")]
     public partial class InspectionAction : UploadableObject {
         
         public string Name;
@@ -45,7 +45,7 @@ namespace NormeTix.Droid.SynchronisationWS {
     [System.SerializableAttribute()]
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     [System.ComponentModel.DesignerCategoryAttribute("code")]
-    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.normetix.example")]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.normetix.com.au")]
     public partial class InspectionTracking : UploadableObject {
         
         public int InspectionID;
@@ -64,7 +64,7 @@ namespace NormeTix.Droid.SynchronisationWS {
     [System.SerializableAttribute()]
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     [System.ComponentModel.DesignerCategoryAttribute("code")]
-    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.normetix.example")]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.normetix.com.au")]
     public partial class Inspection : UploadableObject {
         
         public int InspectionTypeID;
@@ -173,7 +173,7 @@ namespace NormeTix.Droid.SynchronisationWS {
     [System.SerializableAttribute()]
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     [System.ComponentModel.DesignerCategoryAttribute("code")]
-    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.normetix.example")]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.normetix.com.au")]
     public partial class JobAsset : UploadableObject {
         
         public int JobID;
@@ -196,7 +196,7 @@ namespace NormeTix.Droid.SynchronisationWS {
     [System.SerializableAttribute()]
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     [System.ComponentModel.DesignerCategoryAttribute("code")]
-    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.normetix.example")]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.normetix.com.au")]
     public partial class Flag : UploadableObject {
         
         public int JobID;
@@ -210,7 +210,7 @@ namespace NormeTix.Droid.SynchronisationWS {
     [System.SerializableAttribute()]
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     [System.ComponentModel.DesignerCategoryAttribute("code")]
-    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.normetix.example")]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.normetix.com.au")]
     public partial class JobComment : UploadableObject {
         
         public int JobID;
@@ -231,7 +231,7 @@ namespace NormeTix.Droid.SynchronisationWS {
     [System.SerializableAttribute()]
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     [System.ComponentModel.DesignerCategoryAttribute("code")]
-    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.normetix.example")]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.normetix.com.au")]
     [System.Xml.Serialization.XmlIncludeAttribute(typeof(JobLog))]
     public partial class Job : UploadableObject {
         
@@ -451,7 +451,7 @@ namespace NormeTix.Droid.SynchronisationWS {
     [System.SerializableAttribute()]
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     [System.ComponentModel.DesignerCategoryAttribute("code")]
-    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.normetix.example")]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.normetix.com.au")]
     public partial class JobLog : Job {
         
         public int JobID;
@@ -461,7 +461,7 @@ namespace NormeTix.Droid.SynchronisationWS {
     [System.SerializableAttribute()]
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     [System.ComponentModel.DesignerCategoryAttribute("code")]
-    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.normetix.example")]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.normetix.com.au")]
     public partial class AssetConditionalStyling : UploadableObject {
         
         public int AssetTypeID;
@@ -487,7 +487,7 @@ namespace NormeTix.Droid.SynchronisationWS {
     [System.SerializableAttribute()]
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     [System.ComponentModel.DesignerCategoryAttribute("code")]
-    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.normetix.example")]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.normetix.com.au")]
     public partial class InspectionDocument : UploadableObject {
         
         public int InspectionID;
@@ -502,7 +502,7 @@ namespace NormeTix.Droid.SynchronisationWS {
     [System.SerializableAttribute()]
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     [System.ComponentModel.DesignerCategoryAttribute("code")]
-    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.normetix.example")]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.normetix.com.au")]
     public partial class JobDocument : UploadableObject {
         
         public int JobID;
@@ -517,7 +517,7 @@ namespace NormeTix.Droid.SynchronisationWS {
     [System.SerializableAttribute()]
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     [System.ComponentModel.DesignerCategoryAttribute("code")]
-    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.normetix.example")]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.normetix.com.au")]
     public partial class AssetDocument : UploadableObject {
         
         public int AssetID;
@@ -532,7 +532,7 @@ namespace NormeTix.Droid.SynchronisationWS {
     [System.SerializableAttribute()]
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     [System.ComponentModel.DesignerCategoryAttribute("code")]
-    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.normetix.example")]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.normetix.com.au")]
     public partial class ContractDocument : UploadableObject {
         
         public int ContractID;
@@ -547,7 +547,7 @@ namespace NormeTix.Droid.SynchronisationWS {
     [System.SerializableAttribute()]
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     [System.ComponentModel.DesignerCategoryAttribute("code")]
-    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.normetix.example")]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.normetix.com.au")]
     public partial class CapitalWorkTaskDocument : UploadableObject {
         
         public int CapitalWorkTaskID;
@@ -562,7 +562,7 @@ namespace NormeTix.Droid.SynchronisationWS {
     [System.SerializableAttribute()]
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     [System.ComponentModel.DesignerCategoryAttribute("code")]
-    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.normetix.example")]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.normetix.com.au")]
     public partial class CapitalWorkDocument : UploadableObject {
         
         public int CapitalWorkID;
@@ -577,7 +577,7 @@ namespace NormeTix.Droid.SynchronisationWS {
     [System.SerializableAttribute()]
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     [System.ComponentModel.DesignerCategoryAttribute("code")]
-    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.normetix.example")]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.normetix.com.au")]
     public partial class Document : UploadableObject {
         
         public string Name;
@@ -613,7 +613,7 @@ namespace NormeTix.Droid.SynchronisationWS {
     [System.SerializableAttribute()]
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     [System.ComponentModel.DesignerCategoryAttribute("code")]
-    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.normetix.example")]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.normetix.com.au")]
     public partial class Client : UploadableObject {
         
         [System.Xml.Serialization.XmlElementAttribute(IsNullable=true)]
@@ -648,7 +648,7 @@ namespace NormeTix.Droid.SynchronisationWS {
     [System.SerializableAttribute()]
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     [System.ComponentModel.DesignerCategoryAttribute("code")]
-    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.normetix.example")]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.normetix.com.au")]
     public partial class CapitalWorkType : UploadableObject {
         
         public string Name;
@@ -664,7 +664,7 @@ namespace NormeTix.Droid.SynchronisationWS {
     [System.SerializableAttribute()]
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     [System.ComponentModel.DesignerCategoryAttribute("code")]
-    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.normetix.example")]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.normetix.com.au")]
     public partial class CapitalWorkTaskActionReferenceItem : UploadableObject {
         
         public int CapitalWorkTaskActionID;
@@ -678,7 +678,7 @@ namespace NormeTix.Droid.SynchronisationWS {
     [System.SerializableAttribute()]
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     [System.ComponentModel.DesignerCategoryAttribute("code")]
-    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.normetix.example")]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.normetix.com.au")]
     public partial class CapitalWorkActionReferenceItem : UploadableObject {
         
         public int CapitalWorkActionID;
@@ -692,7 +692,7 @@ namespace NormeTix.Droid.SynchronisationWS {
     [System.SerializableAttribute()]
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     [System.ComponentModel.DesignerCategoryAttribute("code")]
-    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.normetix.example")]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.normetix.com.au")]
     public partial class CapitalWorkTaskAction : UploadableObject {
         
         [System.Xml.Serialization.XmlElementAttribute(IsNullable=true)]
@@ -727,7 +727,7 @@ namespace NormeTix.Droid.SynchronisationWS {
     [System.SerializableAttribute()]
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     [System.ComponentModel.DesignerCategoryAttribute("code")]
-    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.normetix.example")]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.normetix.com.au")]
     public partial class CapitalWorkAction : UploadableObject {
         
         [System.Xml.Serialization.XmlElementAttribute(IsNullable=true)]
@@ -762,7 +762,7 @@ namespace NormeTix.Droid.SynchronisationWS {
     [System.SerializableAttribute()]
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     [System.ComponentModel.DesignerCategoryAttribute("code")]
-    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.normetix.example")]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.normetix.com.au")]
     public partial class CapitalWorkTask : UploadableObject {
         
         public int CapitalWorkID;

@@ -515,5 +515,12 @@ namespace NormeTix.Droid.SynchronisationWS {
                         creds,
                         timesheetItem}, this.InsertUpdateTimesheetItemOperationCompleted, userState);
         }
+        
+        private void OnInsertUpdateTimesheetItemOperationCompleted(object arg) {
+            if ((this.InsertUpdateTimesheetItemCompleted != null)) {
+                System.Web.Services.Protocols.InvokeCompletedEventArgs invokeArgs = ((System.Web.Services.Protocols.InvokeCompletedEventArgs)(arg));
+                this.InsertUpdateTimesheetItemCompleted(this, new InsertUpdateTimesheetItemCompletedEventArgs(invokeArgs.Results, invokeArgs.Error, invokeArgs.Cancelled, invokeArgs.UserState));
+            }
+        }
     }
 }

@@ -8,7 +8,7 @@ namespace NormeTix.Droid.SynchronisationWS {
     public partial class Synchronisation : System.Web.Services.Protocols.SoapHttpClientProtocol {
         
         /// <remarks/>
-        [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://www.normetix.example/GetModifiedCustomModuleParent", RequestNamespace="http://www.normetix.example", ResponseNamespace="http://www.normetix.example", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
+        [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://www.normetix.com.au/GetModifiedCustomModuleParent", RequestNamespace="http://www.normetix.com.au", ResponseNamespace="http://www.normetix.com.au", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
         public GetModifiedResponseOfCustomModuleParent GetModifiedCustomModuleParent(Credentials creds, ModifiedParameters modifiedParameters) {
             // The string given to Invoke must match the name of this method exactly. The base
             // class finds the method by that name to read its SOAP attribute and parameter list,
@@ -67,7 +67,7 @@ namespace NormeTix.Droid.SynchronisationWS {
         }
         
         /// <remarks/>
-        [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://www.normetix.example/InsertUpdateCustomModuleLink", RequestNamespace="http://www.normetix.example", ResponseNamespace="http://www.normetix.example", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
+        [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://www.normetix.com.au/InsertUpdateCustomModuleLink", RequestNamespace="http://www.normetix.com.au", ResponseNamespace="http://www.normetix.com.au", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
         public InsertUpdateResponseOfCustomModuleLink InsertUpdateCustomModuleLink(Credentials creds, CustomModuleLink customModuleLink) {
             // The name must stay in step with this method's name, as with every Invoke call in
             // this class. The record is sent as the second parameter, after creds.
@@ -110,7 +110,7 @@ namespace NormeTix.Droid.SynchronisationWS {
         }
         
         /// <remarks/>
-        [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://www.normetix.example/InsertUpdateCustomModuleParent", RequestNamespace="http://www.normetix.example", ResponseNamespace="http://www.normetix.example", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
+        [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://www.normetix.com.au/InsertUpdateCustomModuleParent", RequestNamespace="http://www.normetix.com.au", ResponseNamespace="http://www.normetix.com.au", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
         public InsertUpdateResponseOfCustomModuleParent InsertUpdateCustomModuleParent(Credentials creds, CustomModuleParent customModuleParent) {
             // The operation name and argument order follow the same rule as the other sends: the
             // name must equal the method name and creds comes first.
@@ -148,7 +148,7 @@ namespace NormeTix.Droid.SynchronisationWS {
         }
         
         /// <remarks/>
-        [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://www.normetix.example/GetModifiedContractCustomMapLayers", RequestNamespace="http://www.normetix.example", ResponseNamespace="http://www.normetix.example", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
+        [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://www.normetix.com.au/GetModifiedContractCustomMapLayers", RequestNamespace="http://www.normetix.com.au", ResponseNamespace="http://www.normetix.com.au", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
         public GetModifiedResponseOfContractCustomMapLayer GetModifiedContractCustomMapLayers(Credentials creds, ModifiedParameters modifiedParameters) {
             // The modified parameters go second; the server reads them as the second wrapped
             // element after the credentials.
@@ -184,7 +184,7 @@ namespace NormeTix.Droid.SynchronisationWS {
         }
         
         /// <remarks/>
-        [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://www.normetix.example/GetModifiedCustomMapLayerConditionalStylings", RequestNamespace="http://www.normetix.example", ResponseNamespace="http://www.normetix.example", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
+        [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://www.normetix.com.au/GetModifiedCustomMapLayerConditionalStylings", RequestNamespace="http://www.normetix.com.au", ResponseNamespace="http://www.normetix.com.au", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
         public GetModifiedResponseOfCustomMapLayerConditionalStyling GetModifiedCustomMapLayerConditionalStylings(Credentials creds, ModifiedParameters modifiedParameters) {
             // The operation name is plural, and the string must keep that plural form to match the
             // method name.
@@ -219,7 +219,7 @@ namespace NormeTix.Droid.SynchronisationWS {
         }
         
         /// <remarks/>
-        [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://www.normetix.example/GetModifiedJobTaskLogs", RequestNamespace="http://www.normetix.example", ResponseNamespace="http://www.normetix.example", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
+        [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://www.normetix.com.au/GetModifiedJobTaskLogs", RequestNamespace="http://www.normetix.com.au", ResponseNamespace="http://www.normetix.com.au", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
         public GetModifiedResponseOfJobTaskLog GetModifiedJobTaskLogs(Credentials creds, ModifiedParameters modifiedParameters) {
             // The name string and the method name must change together.
             object[] results = this.Invoke("GetModifiedJobTaskLogs", new object[] {
@@ -253,7 +253,7 @@ namespace NormeTix.Droid.SynchronisationWS {
         }
         
         /// <remarks/>
-        [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://www.normetix.example/GetModifiedJobActions", RequestNamespace="http://www.normetix.example", ResponseNamespace="http://www.normetix.example", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
+        [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://www.normetix.com.au/GetModifiedJobActions", RequestNamespace="http://www.normetix.com.au", ResponseNamespace="http://www.normetix.com.au", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
         public GetModifiedResponseOfJobAction GetModifiedJobActions(Credentials creds, ModifiedParameters modifiedParameters) {
             // The argument order must be creds and then modifiedParameters, matching the parameter
             // list.
@@ -288,7 +288,7 @@ namespace NormeTix.Droid.SynchronisationWS {
         }
         
         /// <remarks/>
-        [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://www.normetix.example/InsertUpdateJobAction", RequestNamespace="http://www.normetix.example", ResponseNamespace="http://www.normetix.example", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
+        [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://www.normetix.com.au/InsertUpdateJobAction", RequestNamespace="http://www.normetix.com.au", ResponseNamespace="http://www.normetix.com.au", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
         public InsertUpdateResponseOfJobAction InsertUpdateJobAction(Credentials creds, JobAction jobAction) {
             // The action record is sent as the second wrapped parameter.
             object[] results = this.Invoke("InsertUpdateJobAction", new object[] {
@@ -322,7 +322,7 @@ namespace NormeTix.Droid.SynchronisationWS {
         }
         
         /// <remarks/>
-        [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://www.normetix.example/GetModifiedJobActionReferenceItems", RequestNamespace="http://www.normetix.example", ResponseNamespace="http://www.normetix.example", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
+        [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://www.normetix.com.au/GetModifiedJobActionReferenceItems", RequestNamespace="http://www.normetix.com.au", ResponseNamespace="http://www.normetix.com.au", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
         public GetModifiedResponseOfJobActionReferenceItem GetModifiedJobActionReferenceItems(Credentials creds, ModifiedParameters modifiedParameters) {
             // The string must equal the method name for the base class to find the SOAP mapping.
             object[] results = this.Invoke("GetModifiedJobActionReferenceItems", new object[] {
@@ -356,7 +356,7 @@ namespace NormeTix.Droid.SynchronisationWS {
         }
         
         /// <remarks/>
-        [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://www.normetix.example/InsertUpdateJobActionReferenceItem", RequestNamespace="http://www.normetix.example", ResponseNamespace="http://www.normetix.example", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
+        [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://www.normetix.com.au/InsertUpdateJobActionReferenceItem", RequestNamespace="http://www.normetix.com.au", ResponseNamespace="http://www.normetix.com.au", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
         public InsertUpdateResponseOfJobActionReferenceItem InsertUpdateJobActionReferenceItem(Credentials creds, JobActionReferenceItem jobActionReferenceItem) {
             // The reference item follows creds in the argument array, matching the method's
             // parameter order.
@@ -391,7 +391,7 @@ namespace NormeTix.Droid.SynchronisationWS {
         }
         
         /// <remarks/>
-        [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://www.normetix.example/GetModifiedCustomJobFilters", RequestNamespace="http://www.normetix.example", ResponseNamespace="http://www.normetix.example", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
+        [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://www.normetix.com.au/GetModifiedCustomJobFilters", RequestNamespace="http://www.normetix.com.au", ResponseNamespace="http://www.normetix.com.au", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
         public GetModifiedResponseOfCustomJobFilter GetModifiedCustomJobFilters(Credentials creds, ModifiedParameters modifiedParameters) {
             // The name here and the method name must stay identical.
             object[] results = this.Invoke("GetModifiedCustomJobFilters", new object[] {
@@ -425,7 +425,7 @@ namespace NormeTix.Droid.SynchronisationWS {
         }
         
         /// <remarks/>
-        [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://www.normetix.example/GetModifiedContractCustomJobFilters", RequestNamespace="http://www.normetix.example", ResponseNamespace="http://www.normetix.example", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
+        [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://www.normetix.com.au/GetModifiedContractCustomJobFilters", RequestNamespace="http://www.normetix.com.au", ResponseNamespace="http://www.normetix.com.au", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
         public GetModifiedResponseOfContractCustomJobFilter GetModifiedContractCustomJobFilters(Credentials creds, ModifiedParameters modifiedParameters) {
             // The contract filter operation is separate from the general filter fetch above; keep
             // its name string distinct and exact.
@@ -460,7 +460,7 @@ namespace NormeTix.Droid.SynchronisationWS {
         }
         
         /// <remarks/>
-        [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://www.normetix.example/GetModifiedWorkflows", RequestNamespace="http://www.normetix.example", ResponseNamespace="http://www.normetix.example", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
+        [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://www.normetix.com.au/GetModifiedWorkflows", RequestNamespace="http://www.normetix.com.au", ResponseNamespace="http://www.normetix.com.au", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
         public GetModifiedResponseOfWorkflow GetModifiedWorkflows(Credentials creds, ModifiedParameters modifiedParameters) {
             // The name string matches the method name, as the base class's lookup requires.
             object[] results = this.Invoke("GetModifiedWorkflows", new object[] {
@@ -494,7 +494,7 @@ namespace NormeTix.Droid.SynchronisationWS {
         }
         
         /// <remarks/>
-        [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://www.normetix.example/GetModifiedWorkflowDefaults", RequestNamespace="http://www.normetix.example", ResponseNamespace="http://www.normetix.example", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
+        [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://www.normetix.com.au/GetModifiedWorkflowDefaults", RequestNamespace="http://www.normetix.com.au", ResponseNamespace="http://www.normetix.com.au", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
         public GetModifiedResponseOfWorkflowDefault GetModifiedWorkflowDefaults(Credentials creds, ModifiedParameters modifiedParameters) {
             // The string must track the method name when either changes.
             object[] results = this.Invoke("GetModifiedWorkflowDefaults", new object[] {
@@ -528,7 +528,7 @@ namespace NormeTix.Droid.SynchronisationWS {
         }
         
         /// <remarks/>
-        [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://www.normetix.example/GetModifiedWorkflowItems", RequestNamespace="http://www.normetix.example", ResponseNamespace="http://www.normetix.example", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
+        [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://www.normetix.com.au/GetModifiedWorkflowItems", RequestNamespace="http://www.normetix.com.au", ResponseNamespace="http://www.normetix.com.au", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
         public GetModifiedResponseOfWorkflowItem GetModifiedWorkflowItems(Credentials creds, ModifiedParameters modifiedParameters) {
             // The name string ties this call to the method's SOAP attribute.
             object[] results = this.Invoke("GetModifiedWorkflowItems", new object[] {

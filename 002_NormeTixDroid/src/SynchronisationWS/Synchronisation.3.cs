@@ -55,7 +55,7 @@ namespace NormeTix.Droid.SynchronisationWS
         /// parameter name becomes a child element in the service namespace. Renaming a parameter
         /// here changes the wire format and breaks the contract with the server.
         /// </summary>
-        [SoapDocumentMethod("http://www.normetix.example/GetModifiedWorkflowItemDefaultMovements", RequestNamespace = "http://www.normetix.example", ResponseNamespace = "http://www.normetix.example", Use = System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
+        [SoapDocumentMethod("http://www.normetix.com.au/GetModifiedWorkflowItemDefaultMovements", RequestNamespace = "http://www.normetix.com.au", ResponseNamespace = "http://www.normetix.com.au", Use = System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
         public GetModifiedResponseOfWorkflowItemDefaultMovement GetModifiedWorkflowItemDefaultMovements(Credentials creds, ModifiedParameters modifiedParameters)
         {
             // The order of the values in this array must match the order of the method's
@@ -103,7 +103,7 @@ namespace NormeTix.Droid.SynchronisationWS
             }
         }
 
-        [SoapDocumentMethod("http://www.normetix.example/GetModifiedWorkflowItemHistories", RequestNamespace = "http://www.normetix.example", ResponseNamespace = "http://www.normetix.example", Use = System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
+        [SoapDocumentMethod("http://www.normetix.com.au/GetModifiedWorkflowItemHistories", RequestNamespace = "http://www.normetix.com.au", ResponseNamespace = "http://www.normetix.com.au", Use = System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
         public GetModifiedResponseOfWorkflowItemHistory GetModifiedWorkflowItemHistories(Credentials creds, ModifiedParameters modifiedParameters)
         {
             // Parameter order must match the signature, because the values are serialized by
@@ -143,7 +143,7 @@ namespace NormeTix.Droid.SynchronisationWS
         /// This sends one history record. The response type wraps the server's outcome rather than
         /// a plain value, so check it as well as Error.
         /// </summary>
-        [SoapDocumentMethod("http://www.normetix.example/InsertUpdateWorkflowItemHistory", RequestNamespace = "http://www.normetix.example", ResponseNamespace = "http://www.normetix.example", Use = System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
+        [SoapDocumentMethod("http://www.normetix.com.au/InsertUpdateWorkflowItemHistory", RequestNamespace = "http://www.normetix.com.au", ResponseNamespace = "http://www.normetix.com.au", Use = System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
         public InsertUpdateResponseOfWorkflowItemHistory InsertUpdateWorkflowItemHistory(Credentials creds, WorkflowItemHistory workflowItemHistory)
         {
             object[] results = this.Invoke("InsertUpdateWorkflowItemHistory", new object[] {
@@ -181,7 +181,7 @@ namespace NormeTix.Droid.SynchronisationWS
             }
         }
 
-        [SoapDocumentMethod("http://www.normetix.example/GetModifiedWorkflowItemMovements", RequestNamespace = "http://www.normetix.example", ResponseNamespace = "http://www.normetix.example", Use = System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
+        [SoapDocumentMethod("http://www.normetix.com.au/GetModifiedWorkflowItemMovements", RequestNamespace = "http://www.normetix.com.au", ResponseNamespace = "http://www.normetix.com.au", Use = System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
         public GetModifiedResponseOfWorkflowItemMovement GetModifiedWorkflowItemMovements(Credentials creds, ModifiedParameters modifiedParameters)
         {
             object[] results = this.Invoke("GetModifiedWorkflowItemMovements", new object[] {
@@ -219,7 +219,7 @@ namespace NormeTix.Droid.SynchronisationWS
         /// This returns true or false from the server. A false result is not an exception, so
         /// callers need to check the value as well as catching faults.
         /// </summary>
-        [SoapDocumentMethod("http://www.normetix.example/SendJobPDFToEmail", RequestNamespace = "http://www.normetix.example", ResponseNamespace = "http://www.normetix.example", Use = System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
+        [SoapDocumentMethod("http://www.normetix.com.au/SendJobPDFToEmail", RequestNamespace = "http://www.normetix.com.au", ResponseNamespace = "http://www.normetix.com.au", Use = System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
         public bool SendJobPDFToEmail(Credentials creds, int jobID, string timezoneID, string emailAddress, bool includeCustomFields, bool includeTimesheets)
         {
             // The six values must stay in this order: creds, jobID, timezoneID, emailAddress,
@@ -274,7 +274,7 @@ namespace NormeTix.Droid.SynchronisationWS
         /// always sent. So with a null inspectionID, the request still names a group, for example 0
         /// if the caller left it at its default.
         /// </summary>
-        [SoapDocumentMethod("http://www.normetix.example/SendInspectionPDFToEmail", RequestNamespace = "http://www.normetix.example", ResponseNamespace = "http://www.normetix.example", Use = System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
+        [SoapDocumentMethod("http://www.normetix.com.au/SendInspectionPDFToEmail", RequestNamespace = "http://www.normetix.com.au", ResponseNamespace = "http://www.normetix.com.au", Use = System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
         public bool SendInspectionPDFToEmail(Credentials creds, [XmlElement(IsNullable = true)] System.Nullable<int> inspectionID, int inspectionGroupID, string timezoneID, string emailAddress)
         {
             // The nullable inspectionID is boxed into the array either as null or as the int
@@ -322,7 +322,7 @@ namespace NormeTix.Droid.SynchronisationWS
         /// The request object is serialized as a single element named request. Its own members
         /// decide the rest of the payload.
         /// </summary>
-        [SoapDocumentMethod("http://www.normetix.example/ProcessAutoPilotPhotos", RequestNamespace = "http://www.normetix.example", ResponseNamespace = "http://www.normetix.example", Use = System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
+        [SoapDocumentMethod("http://www.normetix.com.au/ProcessAutoPilotPhotos", RequestNamespace = "http://www.normetix.com.au", ResponseNamespace = "http://www.normetix.com.au", Use = System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
         public ProcessAutoPilotPhotosResponse ProcessAutoPilotPhotos(Credentials creds, ProcessAutoPilotPhotosRequest request)
         {
             // Any photo data inside request travels inline in the SOAP body. Large batches
@@ -362,7 +362,7 @@ namespace NormeTix.Droid.SynchronisationWS
         /// This is an insert-or-update. Whether a record is created or changed is decided by the
         /// server from the contents of roadClass, not by which method is called here.
         /// </summary>
-        [SoapDocumentMethod("http://www.normetix.example/InsertUpdateRoadClass", RequestNamespace = "http://www.normetix.example", ResponseNamespace = "http://www.normetix.example", Use = System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
+        [SoapDocumentMethod("http://www.normetix.com.au/InsertUpdateRoadClass", RequestNamespace = "http://www.normetix.com.au", ResponseNamespace = "http://www.normetix.com.au", Use = System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
         public InsertUpdateResponseOfRoadClass InsertUpdateRoadClass(Credentials creds, RoadClass roadClass)
         {
             object[] results = this.Invoke("InsertUpdateRoadClass", new object[] {
@@ -400,7 +400,7 @@ namespace NormeTix.Droid.SynchronisationWS
         /// Like the other GetModified methods, this takes ModifiedParameters so the server returns
         /// only changed rows. The same instance can be reused across entity types.
         /// </summary>
-        [SoapDocumentMethod("http://www.normetix.example/GetModifiedRoadCarriageways", RequestNamespace = "http://www.normetix.example", ResponseNamespace = "http://www.normetix.example", Use = System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
+        [SoapDocumentMethod("http://www.normetix.com.au/GetModifiedRoadCarriageways", RequestNamespace = "http://www.normetix.com.au", ResponseNamespace = "http://www.normetix.com.au", Use = System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
         public GetModifiedResponseOfRoadCarriageway GetModifiedRoadCarriageways(Credentials creds, ModifiedParameters modifiedParameters)
         {
             object[] results = this.Invoke("GetModifiedRoadCarriageways", new object[] {
@@ -437,7 +437,7 @@ namespace NormeTix.Droid.SynchronisationWS
         /// <summary>
         /// Same insert-or-update contract as InsertUpdateRoadClass, for a carriageway.
         /// </summary>
-        [SoapDocumentMethod("http://www.normetix.example/InsertUpdateRoadCarriageway", RequestNamespace = "http://www.normetix.example", ResponseNamespace = "http://www.normetix.example", Use = System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
+        [SoapDocumentMethod("http://www.normetix.com.au/InsertUpdateRoadCarriageway", RequestNamespace = "http://www.normetix.com.au", ResponseNamespace = "http://www.normetix.com.au", Use = System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
         public InsertUpdateResponseOfRoadCarriageway InsertUpdateRoadCarriageway(Credentials creds, RoadCarriageway roadCarriageway)
         {
             object[] results = this.Invoke("InsertUpdateRoadCarriageway", new object[] {
@@ -474,7 +474,7 @@ namespace NormeTix.Droid.SynchronisationWS
         /// <summary>
         /// The GetModified pattern for ramps: creds first, then modifiedParameters.
         /// </summary>
-        [SoapDocumentMethod("http://www.normetix.example/GetModifiedRamps", RequestNamespace = "http://www.normetix.example", ResponseNamespace = "http://www.normetix.example", Use = System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
+        [SoapDocumentMethod("http://www.normetix.com.au/GetModifiedRamps", RequestNamespace = "http://www.normetix.com.au", ResponseNamespace = "http://www.normetix.com.au", Use = System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
         public GetModifiedResponseOfRamp GetModifiedRamps(Credentials creds, ModifiedParameters modifiedParameters)
         {
             object[] results = this.Invoke("GetModifiedRamps", new object[] {
@@ -511,7 +511,7 @@ namespace NormeTix.Droid.SynchronisationWS
         /// <summary>
         /// The GetModified pattern for specifications.
         /// </summary>
-        [SoapDocumentMethod("http://www.normetix.example/GetModifiedSpecifications", RequestNamespace = "http://www.normetix.example", ResponseNamespace = "http://www.normetix.example", Use = System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
+        [SoapDocumentMethod("http://www.normetix.com.au/GetModifiedSpecifications", RequestNamespace = "http://www.normetix.com.au", ResponseNamespace = "http://www.normetix.com.au", Use = System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
         public GetModifiedResponseOfSpecification GetModifiedSpecifications(Credentials creds, ModifiedParameters modifiedParameters)
         {
             object[] results = this.Invoke("GetModifiedSpecifications", new object[] {
@@ -548,7 +548,7 @@ namespace NormeTix.Droid.SynchronisationWS
         /// <summary>
         /// The GetModified pattern for activities.
         /// </summary>
-        [SoapDocumentMethod("http://www.normetix.example/GetModifiedActivities", RequestNamespace = "http://www.normetix.example", ResponseNamespace = "http://www.normetix.example", Use = System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
+        [SoapDocumentMethod("http://www.normetix.com.au/GetModifiedActivities", RequestNamespace = "http://www.normetix.com.au", ResponseNamespace = "http://www.normetix.com.au", Use = System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
         public GetModifiedResponseOfActivity GetModifiedActivities(Credentials creds, ModifiedParameters modifiedParameters)
         {
             object[] results = this.Invoke("GetModifiedActivities", new object[] {
@@ -585,7 +585,7 @@ namespace NormeTix.Droid.SynchronisationWS
         /// <summary>
         /// The GetModified pattern for activity categories.
         /// </summary>
-        [SoapDocumentMethod("http://www.normetix.example/GetModifiedActivityCategories", RequestNamespace = "http://www.normetix.example", ResponseNamespace = "http://www.normetix.example", Use = System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
+        [SoapDocumentMethod("http://www.normetix.com.au/GetModifiedActivityCategories", RequestNamespace = "http://www.normetix.com.au", ResponseNamespace = "http://www.normetix.com.au", Use = System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
         public GetModifiedResponseOfActivityCategory GetModifiedActivityCategories(Credentials creds, ModifiedParameters modifiedParameters)
         {
             object[] results = this.Invoke("GetModifiedActivityCategories", new object[] {

@@ -1,11 +1,6 @@
 namespace NormeTix.Droid.SynchronisationWS {
     
     
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("VisualStudio", "8.10.25.2")]
-    [System.Diagnostics.DebuggerStepThroughAttribute()]
-    [System.ComponentModel.DesignerCategoryAttribute("code")]
-    [System.Web.Services.WebServiceBindingAttribute(Name="SynchronisationSoap", Namespace="http://www.normetix.com.au")]
-    [System.Xml.Serialization.XmlIncludeAttribute(typeof(BaseDataObject))]
     public partial class Synchronisation : System.Web.Services.Protocols.SoapHttpClientProtocol {
 
         [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://www.normetix.com.au/GetModifiedSystemUserCouncils", RequestNamespace="http://www.normetix.com.au", ResponseNamespace="http://www.normetix.com.au", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]

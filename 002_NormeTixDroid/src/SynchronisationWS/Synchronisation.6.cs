@@ -13,7 +13,7 @@ namespace NormeTix.Droid.SynchronisationWS
         /// serialises each parameter as a child element named after the C# parameter. Renaming
         /// creds or modifiedParameters therefore changes what goes over the wire.
         /// </summary>
-        [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://www.normetix.example/GetModifiedAssetClasses", RequestNamespace="http://www.normetix.example", ResponseNamespace="http://www.normetix.example", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
+        [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://www.normetix.com.au/GetModifiedAssetClasses", RequestNamespace="http://www.normetix.com.au", ResponseNamespace="http://www.normetix.com.au", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
         public GetModifiedResponseOfAssetClass GetModifiedAssetClasses(Credentials creds, ModifiedParameters modifiedParameters) {
             // Invoke blocks the calling thread until the response arrives or fails. On Android,
             // calling it from the UI thread freezes the interface, so use the Async overload
@@ -75,7 +75,7 @@ namespace NormeTix.Droid.SynchronisationWS
         /// The same wire-contract rules apply here: the action and namespaces must match the
         /// server, and the parameter names are the element names.
         /// </summary>
-        [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://www.normetix.example/GetModifiedAssetGroups", RequestNamespace="http://www.normetix.example", ResponseNamespace="http://www.normetix.example", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
+        [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://www.normetix.com.au/GetModifiedAssetGroups", RequestNamespace="http://www.normetix.com.au", ResponseNamespace="http://www.normetix.com.au", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
         public GetModifiedResponseOfAssetGroup GetModifiedAssetGroups(Credentials creds, ModifiedParameters modifiedParameters) {
             // This call blocks until the server replies. Arguments are positional and must stay in
             // declared order.
@@ -117,7 +117,7 @@ namespace NormeTix.Droid.SynchronisationWS
         /// <summary>
         /// The contract must match the server. Parameter names become the request element names.
         /// </summary>
-        [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://www.normetix.example/GetModifiedAssetHierarchies", RequestNamespace="http://www.normetix.example", ResponseNamespace="http://www.normetix.example", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
+        [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://www.normetix.com.au/GetModifiedAssetHierarchies", RequestNamespace="http://www.normetix.com.au", ResponseNamespace="http://www.normetix.com.au", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
         public GetModifiedResponseOfAssetHierarchy GetModifiedAssetHierarchies(Credentials creds, ModifiedParameters modifiedParameters) {
             // This call blocks the calling thread until the server responds.
             object[] results = this.Invoke("GetModifiedAssetHierarchies", new object[] {
@@ -157,7 +157,7 @@ namespace NormeTix.Droid.SynchronisationWS
         /// Contract assets use their own hierarchy operation, separate from
         /// GetModifiedAssetHierarchies. The action URI must match the server.
         /// </summary>
-        [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://www.normetix.example/GetModifiedContractAssetHierarchies", RequestNamespace="http://www.normetix.example", ResponseNamespace="http://www.normetix.example", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
+        [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://www.normetix.com.au/GetModifiedContractAssetHierarchies", RequestNamespace="http://www.normetix.com.au", ResponseNamespace="http://www.normetix.com.au", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
         public GetModifiedResponseOfContractAssetHierarchy GetModifiedContractAssetHierarchies(Credentials creds, ModifiedParameters modifiedParameters) {
             // This call blocks. Arguments are positional and follow the parameter order.
             object[] results = this.Invoke("GetModifiedContractAssetHierarchies", new object[] {
@@ -197,7 +197,7 @@ namespace NormeTix.Droid.SynchronisationWS
         /// Levels come from their own operation. The action URI and namespaces must match the
         /// server exactly.
         /// </summary>
-        [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://www.normetix.example/GetModifiedAssetHierarchyLevels", RequestNamespace="http://www.normetix.example", ResponseNamespace="http://www.normetix.example", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
+        [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://www.normetix.com.au/GetModifiedAssetHierarchyLevels", RequestNamespace="http://www.normetix.com.au", ResponseNamespace="http://www.normetix.com.au", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
         public GetModifiedResponseOfAssetHierarchyLevel GetModifiedAssetHierarchyLevels(Credentials creds, ModifiedParameters modifiedParameters) {
             // This call blocks until the reply arrives.
             object[] results = this.Invoke("GetModifiedAssetHierarchyLevels", new object[] {
@@ -235,7 +235,7 @@ namespace NormeTix.Droid.SynchronisationWS
         /// <summary>
         /// The element names come from the parameter names, so renaming them alters the request.
         /// </summary>
-        [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://www.normetix.example/GetModifiedAssetHierarchyItems", RequestNamespace="http://www.normetix.example", ResponseNamespace="http://www.normetix.example", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
+        [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://www.normetix.com.au/GetModifiedAssetHierarchyItems", RequestNamespace="http://www.normetix.com.au", ResponseNamespace="http://www.normetix.com.au", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
         public GetModifiedResponseOfAssetHierarchyItem GetModifiedAssetHierarchyItems(Credentials creds, ModifiedParameters modifiedParameters) {
             // This call blocks the calling thread.
             object[] results = this.Invoke("GetModifiedAssetHierarchyItems", new object[] {
@@ -275,7 +275,7 @@ namespace NormeTix.Droid.SynchronisationWS
         /// This operation fetches item-asset links that changed. The action URI must match the
         /// server.
         /// </summary>
-        [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://www.normetix.example/GetModifiedAssetHierarchyItemAssets", RequestNamespace="http://www.normetix.example", ResponseNamespace="http://www.normetix.example", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
+        [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://www.normetix.com.au/GetModifiedAssetHierarchyItemAssets", RequestNamespace="http://www.normetix.com.au", ResponseNamespace="http://www.normetix.com.au", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
         public GetModifiedResponseOfAssetHierarchyItemAsset GetModifiedAssetHierarchyItemAssets(Credentials creds, ModifiedParameters modifiedParameters) {
             // This call blocks until the server replies.
             object[] results = this.Invoke("GetModifiedAssetHierarchyItemAssets", new object[] {
@@ -316,7 +316,7 @@ namespace NormeTix.Droid.SynchronisationWS
         /// response type carries the outcome. The element name assetHierarchyItemAsset comes from
         /// the parameter name.
         /// </summary>
-        [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://www.normetix.example/InsertUpdateAssetHierarchyItemAsset", RequestNamespace="http://www.normetix.example", ResponseNamespace="http://www.normetix.example", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
+        [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://www.normetix.com.au/InsertUpdateAssetHierarchyItemAsset", RequestNamespace="http://www.normetix.com.au", ResponseNamespace="http://www.normetix.com.au", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
         public InsertUpdateResponseOfAssetHierarchyItemAsset InsertUpdateAssetHierarchyItemAsset(Credentials creds, AssetHierarchyItemAsset assetHierarchyItemAsset) {
             // This call blocks. The record is serialised as it is when Invoke runs, so later
             // changes to it are not sent.
@@ -357,7 +357,7 @@ namespace NormeTix.Droid.SynchronisationWS
         /// <summary>
         /// The contract must match the server, and the parameter names are the element names.
         /// </summary>
-        [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://www.normetix.example/GetModifiedContractAssets", RequestNamespace="http://www.normetix.example", ResponseNamespace="http://www.normetix.example", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
+        [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://www.normetix.com.au/GetModifiedContractAssets", RequestNamespace="http://www.normetix.com.au", ResponseNamespace="http://www.normetix.com.au", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
         public GetModifiedResponseOfContractAsset GetModifiedContractAssets(Credentials creds, ModifiedParameters modifiedParameters) {
             // This call blocks the calling thread.
             object[] results = this.Invoke("GetModifiedContractAssets", new object[] {
@@ -396,7 +396,7 @@ namespace NormeTix.Droid.SynchronisationWS
         /// One operation both inserts and updates. The whole contractAsset is sent in a single
         /// request.
         /// </summary>
-        [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://www.normetix.example/InsertUpdateContractAsset", RequestNamespace="http://www.normetix.example", ResponseNamespace="http://www.normetix.example", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
+        [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://www.normetix.com.au/InsertUpdateContractAsset", RequestNamespace="http://www.normetix.com.au", ResponseNamespace="http://www.normetix.com.au", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
         public InsertUpdateResponseOfContractAsset InsertUpdateContractAsset(Credentials creds, ContractAsset contractAsset) {
             // This call blocks. The record is serialised at the moment of the call.
             object[] results = this.Invoke("InsertUpdateContractAsset", new object[] {
@@ -434,7 +434,7 @@ namespace NormeTix.Droid.SynchronisationWS
         /// <summary>
         /// The action URI and namespaces must match the server exactly.
         /// </summary>
-        [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://www.normetix.example/GetModifiedContractAssetTypes", RequestNamespace="http://www.normetix.example", ResponseNamespace="http://www.normetix.example", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
+        [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://www.normetix.com.au/GetModifiedContractAssetTypes", RequestNamespace="http://www.normetix.com.au", ResponseNamespace="http://www.normetix.com.au", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
         public GetModifiedResponseOfContractAssetType GetModifiedContractAssetTypes(Credentials creds, ModifiedParameters modifiedParameters) {
             // This call blocks until the reply arrives.
             object[] results = this.Invoke("GetModifiedContractAssetTypes", new object[] {
@@ -472,7 +472,7 @@ namespace NormeTix.Droid.SynchronisationWS
         /// <summary>
         /// The parameter names define the request element names, so keep them as they are.
         /// </summary>
-        [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://www.normetix.example/GetModifiedCapitalWorks", RequestNamespace="http://www.normetix.example", ResponseNamespace="http://www.normetix.example", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
+        [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://www.normetix.com.au/GetModifiedCapitalWorks", RequestNamespace="http://www.normetix.com.au", ResponseNamespace="http://www.normetix.com.au", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
         public GetModifiedResponseOfCapitalWork GetModifiedCapitalWorks(Credentials creds, ModifiedParameters modifiedParameters) {
             // This call blocks the calling thread.
             object[] results = this.Invoke("GetModifiedCapitalWorks", new object[] {
@@ -510,7 +510,7 @@ namespace NormeTix.Droid.SynchronisationWS
         /// <summary>
         /// Insert and update share one operation, and the full capitalWork record is sent.
         /// </summary>
-        [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://www.normetix.example/InsertUpdateCapitalWork", RequestNamespace="http://www.normetix.example", ResponseNamespace="http://www.normetix.example", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
+        [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://www.normetix.com.au/InsertUpdateCapitalWork", RequestNamespace="http://www.normetix.com.au", ResponseNamespace="http://www.normetix.com.au", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
         public InsertUpdateResponseOfCapitalWork InsertUpdateCapitalWork(Credentials creds, CapitalWork capitalWork) {
             // This call blocks. The record is serialised at the time of the call.
             object[] results = this.Invoke("InsertUpdateCapitalWork", new object[] {
@@ -548,7 +548,7 @@ namespace NormeTix.Droid.SynchronisationWS
         /// <summary>
         /// Tasks come from their own operation. The action URI must match the server.
         /// </summary>
-        [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://www.normetix.example/GetModifiedCapitalWorkTasks", RequestNamespace="http://www.normetix.example", ResponseNamespace="http://www.normetix.example", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
+        [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://www.normetix.com.au/GetModifiedCapitalWorkTasks", RequestNamespace="http://www.normetix.com.au", ResponseNamespace="http://www.normetix.com.au", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
         public GetModifiedResponseOfCapitalWorkTask GetModifiedCapitalWorkTasks(Credentials creds, ModifiedParameters modifiedParameters) {
             // This call blocks until the server replies.
             object[] results = this.Invoke("GetModifiedCapitalWorkTasks", new object[] {
@@ -587,7 +587,7 @@ namespace NormeTix.Droid.SynchronisationWS
         /// One operation inserts or updates a task. The element name capitalWorkTask comes from the
         /// parameter name.
         /// </summary>
-        [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://www.normetix.example/InsertUpdateCapitalWorkTask", RequestNamespace="http://www.normetix.example", ResponseNamespace="http://www.normetix.example", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
+        [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://www.normetix.com.au/InsertUpdateCapitalWorkTask", RequestNamespace="http://www.normetix.com.au", ResponseNamespace="http://www.normetix.com.au", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
         public InsertUpdateResponseOfCapitalWorkTask InsertUpdateCapitalWorkTask(Credentials creds, CapitalWorkTask capitalWorkTask) {
             // This call blocks. The task is serialised as it stands when Invoke runs.
             object[] results = this.Invoke("InsertUpdateCapitalWorkTask", new object[] {

@@ -8,41 +8,7 @@ namespace NormeTix.Droid.SynchronisationWS {
     using System.ComponentModel;
     
     
-    /// <remarks/>
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("VisualStudio", "8.10.25.2")]
-    [System.Diagnostics.DebuggerStepThroughAttribute()]
-    [System.ComponentModel.DesignerCategoryAttribute("code")]
-    [System.Web.Services.WebServiceBindingAttribute(Name="SynchronisationSoap", Namespace="http://www.normetix.com.au")]
-    [System.Xml.Serialization.XmlIncludeAttribute(typeof(BaseDataObject))]
     public partial class Synchronisation : System.Web.Services.Protocols.SoapHttpClientProtocol {
-        
-        private System.Threading.SendOrPostCallback InsertUpdateCapitalWorkTaskOperationCompleted;
-        
-        private System.Threading.SendOrPostCallback GetModifiedCapitalWorkFieldLogsOperationCompleted;
-        
-        private System.Threading.SendOrPostCallback GetModifiedCapitalWorkTaskFieldLogsOperationCompleted;
-        
-        private System.Threading.SendOrPostCallback GetModifiedCapitalWorkActionsOperationCompleted;
-        
-        private System.Threading.SendOrPostCallback InsertUpdateCapitalWorkActionOperationCompleted;
-        
-        private System.Threading.SendOrPostCallback GetModifiedCapitalWorkTaskActionsOperationCompleted;
-        
-        private System.Threading.SendOrPostCallback InsertUpdateCapitalWorkTaskActionOperationCompleted;
-        
-        private System.Threading.SendOrPostCallback GetModifiedCapitalWorkActionReferenceItemsOperationCompleted;
-        
-        private System.Threading.SendOrPostCallback InsertUpdateCapitalWorkActionReferenceItemOperationCompleted;
-        
-        private System.Threading.SendOrPostCallback GetModifiedCapitalWorkTaskActionReferenceItemsOperationCompleted;
-        
-        private System.Threading.SendOrPostCallback InsertUpdateCapitalWorkTaskActionReferenceItemOperationCompleted;
-        
-        private System.Threading.SendOrPostCallback GetModifiedCapitalWorkTypesOperationCompleted;
-        
-        private System.Threading.SendOrPostCallback InsertUpdateCapitalWorkTypeOperationCompleted;
-        
-        private System.Threading.SendOrPostCallback GetModifiedClientsOperationCompleted;
 
         /// <remarks/>
         public void InsertUpdateCapitalWorkTaskAsync(Credentials creds, CapitalWorkTask capitalWorkTask, object userState) {

@@ -129,7 +129,7 @@ namespace NormeTix.Droid.SynchronisationWS {
     [System.CodeDom.Compiler.GeneratedCodeAttribute("VisualStudio", "8.10.25.2")]
     public delegate void CanSwitchUsersCompletedEventHandler(object sender, CanSwitchUsersCompletedEventArgs e);
     
-    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.normetix.example")]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.normetix.com.au")]
     [System.CodeDom.Compiler.GeneratedCodeAttribute("VisualStudio", "8.10.25.2")]
     [System.Serializable()]
     public enum FilterConjunction {
@@ -139,7 +139,7 @@ namespace NormeTix.Droid.SynchronisationWS {
         AndConjunction,
     }
     
-    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.normetix.example")]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.normetix.com.au")]
     [System.CodeDom.Compiler.GeneratedCodeAttribute("VisualStudio", "8.10.25.2")]
     [System.Serializable()]
     public enum FilterOperator {
@@ -161,7 +161,7 @@ namespace NormeTix.Droid.SynchronisationWS {
         IsNotNull,
     }
     
-    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.normetix.example")]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.normetix.com.au")]
     [System.CodeDom.Compiler.GeneratedCodeAttribute("VisualStudio", "8.10.25.2")]
     [System.Serializable()]
     public enum CloudMessageItemAction {
