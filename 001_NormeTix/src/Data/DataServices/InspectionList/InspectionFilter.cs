@@ -322,9 +322,9 @@ namespace NormeTix.Data.DataServices.InspectionList
 				if (CreatedOrModifiedUserId != null)
 				{
 					var sqlCreated = new StringBuilder();
-					whereClauseService.AddEqualsClause(sqlCreated, "Inspection.CreatedUserID", CreatedOrModifiedUserId, useSeparatorIfExists: false);
+					whereClauseService.AddEqualsClause(sqlCreated, "Inspection.CreatedUserID", CreatedOrModifiedUserId, prefixAnd: false);
 					var sqlModified = new StringBuilder();
-					whereClauseService.AddEqualsClause(sqlModified, "Inspection.ModifiedUserID", CreatedOrModifiedUserId, useSeparatorIfExists: false);
+					whereClauseService.AddEqualsClause(sqlModified, "Inspection.ModifiedUserID", CreatedOrModifiedUserId, prefixAnd: false);
 					where.Append($" and ({sqlCreated} or {sqlModified})");
 				}
 				

@@ -418,7 +418,7 @@ namespace NormeTix.Data.DataServices.JobList {
             var filterService = Mvx.IoCProvider.Resolve<IWhereClauseService>();
             // Assuming this helper matches its argument names, rows with a null priority still
             // pass, and no clause is added when no priority is ticked.
-            filterService.AddInClause(@where, "Job.Priority", enabledPriorities.ToArray(), trueIf0: false, trueIfNull: true);
+            filterService.AddInClause(@where, "Job.Priority", enabledPriorities.ToArray(), allowNull: true);
 
             // JobId and UniqueID are alternatives, so a job matching either one passes.
             if (JobId != null || !String.IsNullOrWhiteSpace(UniqueID)) {
@@ -430,7 +430,7 @@ namespace NormeTix.Data.DataServices.JobList {
                 @where.Append(" and (" + String.Join(" or ", clauses) + ")");
             }
 
-            filterService.AddInClause(@where, "Job._id", JobIDs?.ToArray(), trueIf0: false, trueIfNull: true);
+            filterService.AddInClause(@where, "Job._id", JobIDs?.ToArray(), allowNull: true);
             filterService.AddNotInClause(@where, "Job._id", NotJobIDs?.ToArray());
 
             filterService.AddBooleanClause(@where, JobAssignedToMyCompanyOnly, "AssignedCompany._id", App.CompanyID.ToString());
@@ -470,20 +470,20 @@ namespace NormeTix.Data.DataServices.JobList {
             filterService.AddGreaterThanOrEqualToClause(@where, "Job.CompletedDate", CompletedDateFrom);
             filterService.AddLessThanOrEqualToClause(@where, "Job.CompletedDate", CompletedDateTo);
             filterService.AddInClause(@where, "Job.Completed", JobCompletedStatuses?.ConvertAll(status => (int)status).ToArray());
-            filterService.AddLessThanOrEqualToClause(@where, "CurrentPlanner.FromDatetime", CurrentPlannedStartTo, trueIfNull: PlannedStartOrCompletionNotNull ?? false, alternateFieldForNull: "Job.PlannedStart");
-            filterService.AddGreaterThanOrEqualToClause(@where, "CurrentPlanner.FromDatetime", CurrentPlannedStartFrom, trueIfNull: PlannedStartOrCompletionNotNull ?? false, alternateFieldForNull: "Job.PlannedStart");
+            filterService.AddLessThanOrEqualToClause(@where, "CurrentPlanner.FromDatetime", CurrentPlannedStartTo, allowNull: PlannedStartOrCompletionNotNull ?? false, isNullFieldName: "Job.PlannedStart");
+            filterService.AddGreaterThanOrEqualToClause(@where, "CurrentPlanner.FromDatetime", CurrentPlannedStartFrom, allowNull: PlannedStartOrCompletionNotNull ?? false, isNullFieldName: "Job.PlannedStart");
             // Keeps jobs that have a planned completion. Jobs without one pass only if their
             // start, taken from the current planner first and then from the job, is on or after
             // this value.
             if (CurrentPlannedStartFromIfCompletionNull != null) {
                 @where.Append($" and (IfNull(CurrentPlanner.ToDatetime,Job.PlannedCompletion) is not null or IfNull(CurrentPlanner.FromDatetime,Job.PlannedStart) >= {CurrentPlannedStartFromIfCompletionNull})");
             }
-            filterService.AddLessThanOrEqualToClause(@where, "CurrentPlanner.ToDatetime", CurrentPlannedCompletionTo, trueIfNull: PlannedStartOrCompletionNotNull ?? false, alternateFieldForNull: "Job.PlannedCompletion");
-            filterService.AddGreaterThanOrEqualToClause(@where, "CurrentPlanner.ToDatetime", CurrentPlannedCompletionFrom, trueIfNull: PlannedStartOrCompletionNotNull ?? false, alternateFieldForNull: "Job.PlannedCompletion");
-            filterService.AddLessThanOrEqualToClause(@where, "LastPlanner.FromDatetime", PlannedStartTo, trueIfNull: PlannedStartOrCompletionNotNull ?? false, alternateFieldForNull: "Job.PlannedStart");
-            filterService.AddGreaterThanOrEqualToClause(@where, "LastPlanner.FromDatetime", PlannedStartFrom, trueIfNull: PlannedStartOrCompletionNotNull ?? false, alternateFieldForNull: "Job.PlannedStart");
-            filterService.AddLessThanOrEqualToClause(@where, "LastPlanner.ToDatetime", PlannedCompletionTo, trueIfNull: PlannedStartOrCompletionNotNull ?? false, alternateFieldForNull: "Job.PlannedCompletion");
-            filterService.AddGreaterThanOrEqualToClause(@where, "LastPlanner.ToDatetime", PlannedCompletionFrom, trueIfNull: PlannedStartOrCompletionNotNull ?? false, alternateFieldForNull: "Job.PlannedCompletion");
+            filterService.AddLessThanOrEqualToClause(@where, "CurrentPlanner.ToDatetime", CurrentPlannedCompletionTo, allowNull: PlannedStartOrCompletionNotNull ?? false, isNullFieldName: "Job.PlannedCompletion");
+            filterService.AddGreaterThanOrEqualToClause(@where, "CurrentPlanner.ToDatetime", CurrentPlannedCompletionFrom, allowNull: PlannedStartOrCompletionNotNull ?? false, isNullFieldName: "Job.PlannedCompletion");
+            filterService.AddLessThanOrEqualToClause(@where, "LastPlanner.FromDatetime", PlannedStartTo, allowNull: PlannedStartOrCompletionNotNull ?? false, isNullFieldName: "Job.PlannedStart");
+            filterService.AddGreaterThanOrEqualToClause(@where, "LastPlanner.FromDatetime", PlannedStartFrom, allowNull: PlannedStartOrCompletionNotNull ?? false, isNullFieldName: "Job.PlannedStart");
+            filterService.AddLessThanOrEqualToClause(@where, "LastPlanner.ToDatetime", PlannedCompletionTo, allowNull: PlannedStartOrCompletionNotNull ?? false, isNullFieldName: "Job.PlannedCompletion");
+            filterService.AddGreaterThanOrEqualToClause(@where, "LastPlanner.ToDatetime", PlannedCompletionFrom, allowNull: PlannedStartOrCompletionNotNull ?? false, isNullFieldName: "Job.PlannedCompletion");
             // Requires both planned dates on the job itself, even when the planner range checks
             // above let nulls through.
             if (PlannedStartOrCompletionNotNull ?? false) {
@@ -496,14 +496,14 @@ namespace NormeTix.Data.DataServices.JobList {
             filterService.AddEqualsClause(@where, new string[] { "Job.CreatedUserID", "Job.ModifiedUserID", "Job.AssignedUserID" }, RelatedSystemUserId);
             filterService.AddEqualsClause(@where, "CreatedUser.CompanyID", CreatedCompanyId);
             filterService.AddEqualsClause(@where, new string[] { "Job.InspectionID", "ChildJob.InspectionID" }, InspectionIdForJobs);
-            filterService.AddNotInClause(@where, "Job.ContractID", NotContractIds?.ToArray(), trueIfNull: true);
+            filterService.AddNotInClause(@where, "Job.ContractID", NotContractIds?.ToArray(), allowNull: true);
             AddJobNotCouncilClause(@where);
             // Excludes a job if any of its JobAsset rows references one of the listed assets,
             // whether or not that row is active.
             if (!NotAssetIds.IsNullOrEmpty()) {
                 @where.Append(" and not exists (select 1 from JobAsset where JobAsset.JobID = Job._id and JobAsset.AssetID in (" + String.Join(",", NotAssetIds) + "))");
             }
-            filterService.AddNotInClause(@where, "Point.PointTypeID", NotPointTypeIds?.ToArray(), trueIfNull: true);
+            filterService.AddNotInClause(@where, "Point.PointTypeID", NotPointTypeIds?.ToArray(), allowNull: true);
             filterService.AddEqualsClause(@where, "Job.LinkedJobID", LinkedJobId);
             AddSynchronisedClause(@where, "Job._id");
             // Overdue only acts as an on/off switch, and false filters the same way as true. A due
@@ -629,21 +629,21 @@ namespace NormeTix.Data.DataServices.JobList {
             filterService.AddLessThanOrEqualToClause(@where, "CapitalWork.PlannedFinish", PlannedCompletionTo.AddDays(1));
             filterService.AddGreaterThanOrEqualToClause(@where, "CapitalWork.PlannedFinish", PlannedCompletionFrom);
             filterService.AddGreaterThanOrEqualToClause(@where, "CapitalWork.PlannedFinish", DueDateFrom);
-            filterService.AddLessThanOrEqualToClause(@where, "CapitalWork.PlannedStart", CurrentPlannedStartTo.AddDays(1), trueIfNull: PlannedStartOrCompletionNotNull ?? false);
-            filterService.AddGreaterThanOrEqualToClause(@where, "CapitalWork.PlannedStart", CurrentPlannedStartFrom, trueIfNull: PlannedStartOrCompletionNotNull ?? false);
+            filterService.AddLessThanOrEqualToClause(@where, "CapitalWork.PlannedStart", CurrentPlannedStartTo.AddDays(1), allowNull: PlannedStartOrCompletionNotNull ?? false);
+            filterService.AddGreaterThanOrEqualToClause(@where, "CapitalWork.PlannedStart", CurrentPlannedStartFrom, allowNull: PlannedStartOrCompletionNotNull ?? false);
             if (CurrentPlannedStartFromIfCompletionNull != null) {
                 @where.Append($" and (CapitalWork.PlannedFinish is not null or CapitalWork.PlannedStart >= {CurrentPlannedStartFromIfCompletionNull})");
             }
             if (LocationBounds != null) {
                 @where.Append(" and ST_Intersects(GeomFromText('" + LocationBounds.AsText() + "'), CapitalWork.Location) = 1");
             }
-            filterService.AddLessThanOrEqualToClause(@where, "CapitalWork.PlannedFinish", CurrentPlannedCompletionTo.AddDays(1), trueIfNull: PlannedStartOrCompletionNotNull ?? false);
-            filterService.AddGreaterThanOrEqualToClause(@where, "CapitalWork.PlannedFinish", CurrentPlannedCompletionFrom, trueIfNull: PlannedStartOrCompletionNotNull ?? false);
+            filterService.AddLessThanOrEqualToClause(@where, "CapitalWork.PlannedFinish", CurrentPlannedCompletionTo.AddDays(1), allowNull: PlannedStartOrCompletionNotNull ?? false);
+            filterService.AddGreaterThanOrEqualToClause(@where, "CapitalWork.PlannedFinish", CurrentPlannedCompletionFrom, allowNull: PlannedStartOrCompletionNotNull ?? false);
             filterService.AddLessThanClause(@where, "CapitalWork.PlannedFinish", DueDateTo.AddDays(1));
             filterService.AddEqualsClause(@where, "CapitalWork.CreatedUserID", CreatedUserId);
             filterService.AddEqualsClause(@where, "CreatedUser.CompanyID", CreatedCompanyId);
-            filterService.AddNotInClause(@where, "CapitalWork.ContractID", NotContractIds?.ToArray(), trueIfNull: true);
-            filterService.AddNotInClause(@where, "CapitalWork.AssetID", NotAssetIds?.ToArray(), trueIfNull: true);
+            filterService.AddNotInClause(@where, "CapitalWork.ContractID", NotContractIds?.ToArray(), allowNull: true);
+            filterService.AddNotInClause(@where, "CapitalWork.AssetID", NotAssetIds?.ToArray(), allowNull: true);
             // Only applies the not-yet-started condition when the overdue clause was actually
             // added.
             if (filterService.AddLessThanClause(@where, "CapitalWork.PlannedStart", Overdue == null ? (long?)null : DateTime.Now.ToLong())) { // overdue is "upcoming" too
@@ -669,7 +669,7 @@ namespace NormeTix.Data.DataServices.JobList {
             filterService.AddEqualsClause(@where, "WorkflowItem.Code", WorkflowItemCode);
             filterService.AddEqualsClause(@where, "WorkflowItemHistory.WorkflowItemID", WorkflowItemID);
 
-            filterService.AddInClause(@where, "CapitalWork._id", CapitalWorkIDs?.ToArray(), trueIf0: false, trueIfNull: true);
+            filterService.AddInClause(@where, "CapitalWork._id", CapitalWorkIDs?.ToArray(), allowNull: true);
             filterService.AddNotInClause(@where, "CapitalWork._id", NotCapitalWorkIDs?.ToArray());
             filterService.AddNotInClause(@where, "CapitalWorkTask._id", NotCapitalWorkTaskIDs?.ToArray());
 
@@ -888,7 +888,7 @@ namespace NormeTix.Data.DataServices.JobList {
         private bool AddJobNotCouncilClause(StringBuilder @where) {
             if (NotCouncilIds != null && NotCouncilIds.Count > 0) {
                 var filterService = Mvx.IoCProvider.Resolve<IWhereClauseService>();
-                filterService.AddNotInClause(@where, "CouncilRoad.CouncilID", NotCouncilIds?.ToArray(), trueIfNull: true);
+                filterService.AddNotInClause(@where, "CouncilRoad.CouncilID", NotCouncilIds?.ToArray(), allowNull: true);
                 // Rows pass when they have no matching council road or no carriageway, or when
                 // their chainage lies inside the council road's span for that direction. Reverse
                 // spans run from high to low.
