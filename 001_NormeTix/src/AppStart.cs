@@ -118,7 +118,7 @@ namespace NormeTix
                 // when it is missing.
                 App.LogLevel = 4;
 
-                if (appInfoService.Platform == AppInfoService.PlatformEnum.iOS)
+                if (appInfoService.Platform == Platform.iOS)
                 {
                     App.LogLevel = await _dbSettingsService.GetIntValue("Log Level") ?? 4;
                     logService.SetKeywords(await _dbSettingsService.GetStringValue("Log Keys"));
@@ -140,7 +140,7 @@ namespace NormeTix
                     // A stored database version below DatabaseValue.Version sends the user to the
                     // patch screen instead of home.
                     var arguments = new DatabaseModificationArguments { Modification = DatabaseModification.Patch };
-                    if (appInfoService.Platform == AppInfoService.PlatformEnum.iOS)
+                    if (appInfoService.Platform == Platform.iOS)
                     {
                         await NavigationService.Navigate<DatabaseModificationViewModel, DatabaseModificationArguments>(arguments);
                     }
@@ -151,7 +151,7 @@ namespace NormeTix
                 }
                 else
                 {
-                    if (appInfoService.Platform == AppInfoService.PlatformEnum.iOS)
+                    if (appInfoService.Platform == Platform.iOS)
                     {
                         // Need to wait for this to work for iOS
                         await Mvx.IoCProvider.Resolve<ITerminologyService>().LoadTerminology(App.CompanyID);
@@ -176,7 +176,7 @@ namespace NormeTix
             }
             else
             {
-                if (appInfoService.Platform == AppInfoService.PlatformEnum.iOS)
+                if (appInfoService.Platform == Platform.iOS)
                 {
                     await NavigationService.Navigate<LoginViewModel>();
                 }

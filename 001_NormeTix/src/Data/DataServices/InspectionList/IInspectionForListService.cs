@@ -33,7 +33,7 @@ namespace NormeTix.Data.DataServices.InspectionList
         /// countIndividualRouteInspections decides whether each inspection on a route counts on its
         /// own.
         /// </summary>
-        Task<int> GetCount(InspectionFilter filter, bool countIndividualRouteInspections);
+        Task<int> GetCount(InspectionFilter filter, bool countIndividualRouteInspections = false);
         Task<List<GroupInspectionCount>> GetCountGroupedByInspectionType(InspectionFilter filter);
 
         Task<List<InspectionLocation>> GetSurveillanceLocations(InspectionFilter filter);
