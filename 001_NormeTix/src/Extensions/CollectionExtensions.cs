@@ -21,6 +21,46 @@ namespace NormeTix.Extensions
             return collection == null || !collection.Any();
         }
 
+        public static bool IsNotNullOrEmpty<T>(this IEnumerable<T> collection)
+        {
+            return !collection.IsNullOrEmpty();
+        }
+
+        /// <summary>
+        /// The Locking methods share a list between threads; every caller locks on the same object.
+        /// </summary>
+        public static bool LockingContains<T>(this List<T> list, T item, object locker)
+        {
+            lock (locker)
+            {
+                return list.Contains(item);
+            }
+        }
+
+        public static void LockingAdd<T>(this List<T> list, T item, object locker)
+        {
+            lock (locker)
+            {
+                list.Add(item);
+            }
+        }
+
+        public static void LockingAddRange<T>(this List<T> list, IEnumerable<T> items, object locker)
+        {
+            lock (locker)
+            {
+                list.AddRange(items);
+            }
+        }
+
+        public static bool LockingRemove<T>(this List<T> list, T item, object locker)
+        {
+            lock (locker)
+            {
+                return list.Remove(item);
+            }
+        }
+
         public static bool AllElementsMatch<T>(this ICollection<T> listA, ICollection<T> listB)
         {
             return !listA.Except(listB.ToList()).Any() && !listB.Except(listA).Any();

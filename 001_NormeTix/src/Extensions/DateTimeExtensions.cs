@@ -17,5 +17,18 @@ namespace NormeTix.Extensions
         {
             return TimeUtility.UnixTimeFromDate(date);
         }
+
+        public static DateTime ToDateTimeToday(this TimeSpan time)
+        {
+            return DateTime.Today + time;
+        }
+
+        /// <summary>
+        /// The time of day on the given date; null when there is no date.
+        /// </summary>
+        public static DateTime? MergeIntoDateTime(this TimeSpan time, DateTime? date)
+        {
+            return date?.Date + time;
+        }
     }
 }
