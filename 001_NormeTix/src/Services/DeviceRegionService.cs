@@ -34,6 +34,11 @@ namespace NormeTix.Services
 
         public string GetServerStringsUrl(StringsRegion? region = null)
         {
+            // NORMETIX_INFORMATION_URL, when set, is the Information service for every region.
+            var informationUrl = System.Environment.GetEnvironmentVariable("NORMETIX_INFORMATION_URL");
+            if (!string.IsNullOrEmpty(informationUrl))
+                return informationUrl;
+
             region = region ?? GetCurrentRegion();
             switch (region)
             {

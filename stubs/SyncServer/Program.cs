@@ -1,0 +1,72 @@
+// Stands in for the company's servers: the ASMX web services the app calls, the device database
+// downloads, GetImage.aspx for photos, and the blob storage that photos and documents go to.
+// Start: dotnet run --project stubs/SyncServer -- --urls http://127.0.0.1:5080 [--data FOLDER]
+using System;
+using System.IO;
+using System.Linq;
+using System.Security.Cryptography;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.StaticFiles;
+using NormeTix.Models;
+
+namespace SyncServer
+{
+    public static class Program
+    {
+        public static void Main(string[] args) => Create(args).Run();
+
+        /// <summary>
+        /// The server, not yet started. Its store is made anew in the data folder ("--data",
+        /// by default "data" beside the program) from the seed.json beside the program.
+        /// </summary>
+        public static WebApplication Create(string[] args)
+        {
+            var app = WebApplication.CreateBuilder(args).Build();
+            var store = new Store(app.Configuration["data"] ?? Path.Combine(AppContext.BaseDirectory, "data"), Path.Combine(AppContext.BaseDirectory, "seed.json"));
+            var operations = new Operations(store);
+            var types = new FileExtensionContentTypeProvider();
+
+            app.MapPost("/{service}.asmx", (HttpContext context, string service) => Soap.Handle(context, service, operations.Invoke));
+
+            app.MapGet("/builds/{file}", (string file) => Results.File(Path.Combine(store.Folder, "builds", Path.GetFileName(file)), "application/zip"));
+
+            app.MapGet("/GetImage.aspx", (int id) =>
+            {
+                var photo = (Photo)store.Find(store.Table(nameof(Photo)), id);
+                var file = Path.Combine(store.Folder, "photos", id + Path.GetFileName(photo?.FileExtension ?? ""));
+                return photo == null || !File.Exists(file) ? Results.NotFound() : Results.File(file, types.TryGetContentType(file, out var type) ? type : "application/octet-stream");
+            });
+
+            // Blob storage at the addresses GetThirdPartyInfo hands out: put, get and properties.
+            app.MapMethods("/blobs/{container}/{**name}", new[] { "GET", "HEAD", "PUT" }, async (HttpContext context, string container, string name) =>
+            {
+                var root = Path.GetFullPath(Path.Combine(store.Folder, "blobs"));
+                var file = Path.GetFullPath(Path.Combine(root, container, name));
+                if (!file.StartsWith(root + Path.DirectorySeparatorChar)) return Results.BadRequest();
+                if (context.Request.Method == "PUT")
+                {
+                    Directory.CreateDirectory(Path.GetDirectoryName(file));
+                    using (var stream = File.Create(file)) await context.Request.Body.CopyToAsync(stream);
+                    context.Response.StatusCode = StatusCodes.Status201Created;
+                }
+                else if (!File.Exists(file))
+                {
+                    context.Response.Headers["x-ms-error-code"] = "BlobNotFound";
+                    return Results.NotFound();
+                }
+                var info = new FileInfo(file);
+                var headers = context.Response.Headers;
+                headers["Content-MD5"] = Convert.ToBase64String(MD5.HashData(File.ReadAllBytes(file)));
+                headers.ETag = $"\"0x{info.LastWriteTimeUtc.Ticks:X}\"";
+                headers.LastModified = info.LastWriteTimeUtc.ToString("R");
+                headers["x-ms-blob-type"] = "BlockBlob";
+                if (context.Request.Method == "PUT") return Results.Empty;
+                headers.ContentLength = info.Length;
+                return context.Request.Method == "HEAD" ? Results.Empty : Results.File(file, "application/octet-stream");
+            });
+
+            return app;
+        }
+    }
+}
