@@ -66,10 +66,9 @@ namespace SyncServer
 
         public Store(string folder, string seedFile)
         {
-            Folder = folder;
-            if (Directory.Exists(folder)) Directory.Delete(folder, true);
-            Directory.CreateDirectory(folder);
-            Db = new SQLiteConnection(Path.Combine(folder, "store.db3"));
+            Folder = Directory.CreateDirectory(folder).FullName;
+            File.Delete(Path.Combine(Folder, "store.db3"));
+            Db = new SQLiteConnection(Path.Combine(Folder, "store.db3"));
             foreach (var map in ModelTables(Db)) _tables[map.TableName] = map;
             Db.CreateTable<ServerPassword>();
             Db.CreateTable<ServerDevice>();
