@@ -262,7 +262,9 @@ namespace SyncServer
                 photo.URL = photo.ThumbnailURL = $"{c.Host}GetImage.aspx?id={photo._id}";
                 Locked(db => db.Execute("update Photo set URL = ?, ThumbnailURL = ? where _id = ?", photo.URL, photo.URL, photo._id));
             }
-            return Make(type, ("Inserted", _store.ToDto(row, map, dtoType)), ("Credentials", c.Credentials));
+            var inserted = _store.ToDto(row, map, dtoType);
+            Set(inserted, "ModifiedDeviceID", DeviceId(c));
+            return Make(type, ("Inserted", inserted), ("Credentials", c.Credentials));
         }
     }
 }

@@ -208,7 +208,7 @@ namespace SyncServer
             {
                 var id = (int)Get(dto, "ID");
                 var row = id > 0 ? Find(map, id) : null;
-                if (row == null && map.FindColumn("UniqueID") != null && Get(dto, "UniqueID") is string unique && unique != "")
+                if (row == null && map.FindColumn("UniqueID") != null && Get(dto, "UniqueID")?.ToString() is string unique && unique != "")
                     row = Db.FindWithQuery(map, $"select * from [{map.TableName}] where UniqueID = ?", unique);
                 if (row != null) id = (int)map.FindColumn("_id").GetValue(row);
                 else if (id <= 0) id = Db.ExecuteScalar<int>($"select ifnull(max(_id), 0) + 1 from [{map.TableName}]");
@@ -359,6 +359,10 @@ namespace SyncServer
                         return new WKTWriter().Write(new WKBReader().Read(wkb));
                     case string wkt when target == typeof(byte[]):
                         return wkt == "" ? null : new WKBWriter().Write(new WKTReader().Read(wkt));
+                    case string guid when target == typeof(Guid):
+                        return Guid.Parse(guid);
+                    case var _ when target == typeof(string):
+                        return value.ToString();
                     case string name when target.IsEnum:
                         return Enum.Parse(target, name);
                     case var _ when target.IsEnum:
