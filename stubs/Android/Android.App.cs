@@ -1,0 +1,145 @@
+// Stands in for the Android platform: activities, the application and Android.OS, with no device behind them.
+// Lifecycle methods are virtual and only run when the device stand-in calls them through Instrumentation.
+using System;
+using System.Collections.Generic;
+using Android.Content;
+using Android.Content.PM;
+using Android.Views;
+using Android.Widget;
+
+namespace Android.App
+{
+    public class Activity : ContextThemeWrapper
+    {
+        View _content;
+
+        public Intent Intent { get; set; } = new Intent();
+        public Window Window { get; } = new Window();
+        public MenuInflater MenuInflater { get; } = new MenuInflater();
+        public View CurrentFocus => null;
+        public bool IsDestroyed { get; private set; }
+        public bool IsFinishing { get; private set; }
+        public ScreenOrientation RequestedOrientation { get; set; }
+
+        protected internal virtual void OnCreate(Android.OS.Bundle savedInstanceState) { }
+        protected internal virtual void OnStart() { }
+        protected internal virtual void OnResume() { }
+        protected internal virtual void OnPause() { }
+        protected internal virtual void OnStop() { }
+
+        protected internal virtual void OnDestroy()
+        {
+            IsDestroyed = true;
+        }
+
+        protected internal virtual void OnActivityResult(int requestCode, Result resultCode, Intent data) { }
+
+        public virtual void OnBackPressed()
+        {
+            Finish();
+        }
+
+        public virtual bool OnCreateOptionsMenu(IMenu menu) => true;
+        public virtual bool OnOptionsItemSelected(IMenuItem item) => false;
+        public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, Permission[] grantResults) { }
+
+        public void SetContentView(int layoutResID)
+        {
+            _content = new FrameLayout(this) { Id = layoutResID };
+        }
+
+        View Content => _content ??= new FrameLayout(this);
+
+        public View FindViewById(int id) => Content.FindViewById(id);
+        public T FindViewById<T>(int id) where T : View => Content.FindViewById<T>(id);
+
+        public void RunOnUiThread(Action action) => action();
+
+        public void InvalidateOptionsMenu() => OnCreateOptionsMenu(new Menu());
+
+        public void StartActivityForResult(Intent intent, int requestCode) => StartActivity(intent);
+
+        public virtual void Finish()
+        {
+            IsFinishing = true;
+        }
+    }
+
+    public enum Result { Canceled = 0, FirstUser = 1, Ok = -1 }
+
+    /// <summary>Where the device stand-in drives an activity's lifecycle, in the order Android uses.</summary>
+    public class Instrumentation
+    {
+        public void CallActivityOnCreate(Activity activity, Android.OS.Bundle savedInstanceState) => activity.OnCreate(savedInstanceState);
+        public void CallActivityOnStart(Activity activity) => activity.OnStart();
+        public void CallActivityOnResume(Activity activity) => activity.OnResume();
+        public void CallActivityOnPause(Activity activity) => activity.OnPause();
+        public void CallActivityOnStop(Activity activity) => activity.OnStop();
+        public void CallActivityOnDestroy(Activity activity) => activity.OnDestroy();
+    }
+
+    public class Application : ContextWrapper
+    {
+        public static Context Context { get; set; } = new Application();
+
+        public Application() : base(null) { }
+    }
+
+    [AttributeUsage(AttributeTargets.Class)]
+    public sealed class ActivityAttribute : Attribute
+    {
+        public string Label { get; set; }
+        public string Theme { get; set; }
+        public ScreenOrientation ScreenOrientation { get; set; }
+        public LaunchMode LaunchMode { get; set; }
+        public bool NoHistory { get; set; }
+        public bool Exported { get; set; }
+    }
+
+    [Flags]
+    public enum NotificationFlags { AutoCancel = 16 }
+
+    public class Notification : Java.Lang.Object
+    {
+        public NotificationFlags Flags { get; set; }
+        public string Title { get; set; }
+        public string Text { get; set; }
+    }
+
+    /// <summary>Keeps the notifications shown, by id.</summary>
+    public class NotificationManager : Java.Lang.Object
+    {
+        public Dictionary<int, Notification> Shown { get; } = new Dictionary<int, Notification>();
+
+        public void Notify(int id, Notification notification) => Shown[id] = notification;
+    }
+}
+
+namespace Android.OS
+{
+    public class Bundle : Java.Lang.Object
+    {
+        readonly Dictionary<string, object> _values = new Dictionary<string, object>();
+
+        public void PutString(string key, string value) => _values[key] = value;
+        public string GetString(string key) => _values.TryGetValue(key, out var value) ? value as string : null;
+    }
+
+    public enum BuildVersionCodes { N = 24, O = 26, Q = 29 }
+
+    public static class Build
+    {
+        public static class VERSION
+        {
+            public static BuildVersionCodes SdkInt => BuildVersionCodes.Q;
+        }
+    }
+
+    public static class Environment
+    {
+        public const string DirectoryDownloads = "Download";
+        public const string DirectoryPictures = "Pictures";
+
+        public static Java.IO.File GetExternalStoragePublicDirectory(string type) => new Java.IO.File(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "sdcard", type));
+    }
+}

@@ -1,0 +1,419 @@
+// Stands in for the Android platform: the AndroidX libraries (AppCompat, Fragment, Core, ConstraintLayout, ViewPager, RecyclerView, CardView).
+// A committed fragment is attached to its host and taken through its lifecycle up to resumed, as the fragment manager does.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Android.Content;
+using Android.Graphics;
+using Android.Graphics.Drawables;
+using Android.OS;
+using Android.Runtime;
+using Android.Util;
+using Android.Views;
+using Android.Widget;
+
+namespace AndroidX.AppCompat.App
+{
+    public class DialogClickEventArgs : EventArgs
+    {
+        public DialogClickEventArgs(int which) { Which = which; }
+
+        public int Which { get; }
+    }
+
+    public class AppCompatActivity : AndroidX.Fragment.App.FragmentActivity
+    {
+        public ActionBar SupportActionBar { get; private set; }
+
+        public void SetSupportActionBar(AndroidX.AppCompat.Widget.Toolbar toolbar) => SupportActionBar = new ActionBar();
+    }
+
+    public class ActionBar : Java.Lang.Object
+    {
+        public string Title { get; set; }
+        public bool DisplayHomeAsUpEnabled { get; private set; }
+        public bool DisplayShowTitleEnabled { get; private set; } = true;
+
+        public void SetDisplayHomeAsUpEnabled(bool showHomeAsUp) => DisplayHomeAsUpEnabled = showHomeAsUp;
+        public void SetDisplayShowTitleEnabled(bool showTitle) => DisplayShowTitleEnabled = showTitle;
+    }
+
+    public class AlertDialog : Java.Lang.Object
+    {
+        public string Title { get; private set; }
+        public string Message { get; private set; }
+        public bool IsShowing { get; private set; }
+
+        public void SetTitle(string title) => Title = title;
+        public void SetMessage(string message) => Message = message;
+        public void Show() => IsShowing = true;
+        public void Dismiss() => IsShowing = false;
+
+        public EventHandler<DialogClickEventArgs> PositiveButton { get; private set; }
+
+        public class Builder : Java.Lang.Object
+        {
+            readonly AlertDialog _dialog = new AlertDialog();
+
+            public Builder(Context context) { }
+
+            public AlertDialog Create() => _dialog;
+
+            public Builder SetTitle(string title)
+            {
+                _dialog.SetTitle(title);
+                return this;
+            }
+
+            public Builder SetMessage(string message)
+            {
+                _dialog.SetMessage(message);
+                return this;
+            }
+
+            public Builder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> handler)
+            {
+                _dialog.PositiveButton = handler;
+                return this;
+            }
+
+            public AlertDialog Show()
+            {
+                _dialog.Show();
+                return _dialog;
+            }
+        }
+    }
+}
+
+namespace AndroidX.AppCompat.Widget
+{
+    public class Toolbar : ViewGroup
+    {
+        public Toolbar(Context context) : base(context) { }
+        public Toolbar(Context context, IAttributeSet attrs) : base(context, attrs) { }
+
+        public string Title { get; set; }
+        public Drawable NavigationIcon { get; set; }
+        public IMenu Menu { get; } = new Android.Views.Menu();
+
+        public event EventHandler<NavigationClickEventArgs> NavigationClick;
+        public event EventHandler<MenuItemClickEventArgs> MenuItemClick;
+
+        /// <summary>Raises NavigationClick, as a tap on the Up button does.</summary>
+        public void PerformNavigationClick() => NavigationClick?.Invoke(this, new NavigationClickEventArgs());
+
+        /// <summary>Raises MenuItemClick for the menu item with this id, as a tap on it does.</summary>
+        public void PerformMenuItemClick(int id) => MenuItemClick?.Invoke(this, new MenuItemClickEventArgs(Menu.FindItem(id)));
+
+        public class NavigationClickEventArgs : EventArgs { }
+
+        public class MenuItemClickEventArgs : EventArgs
+        {
+            public MenuItemClickEventArgs(IMenuItem item) { Item = item; }
+
+            public IMenuItem Item { get; }
+            public bool Handled { get; set; } = true;
+        }
+    }
+}
+
+namespace AndroidX.Fragment.App
+{
+    public class FragmentActivity : Android.App.Activity
+    {
+        public FragmentManager SupportFragmentManager { get; }
+
+        public FragmentActivity() { SupportFragmentManager = new FragmentManager(this, null); }
+    }
+
+    public class Fragment : Java.Lang.Object
+    {
+        FragmentManager _childFragmentManager;
+
+        public FragmentActivity Activity { get; internal set; }
+        public Context Context => Activity;
+        public Android.Content.Res.Resources Resources => Activity?.Resources;
+        public View View { get; internal set; }
+        public string Tag { get; internal set; }
+        public bool IsAdded => Activity != null;
+        public bool IsDetached { get; internal set; }
+        public bool RetainInstance { get; set; }
+        public bool HasOptionsMenu { get; set; }
+
+        public FragmentManager ChildFragmentManager => _childFragmentManager ??= new FragmentManager(Activity, this);
+
+        public virtual void OnCreate(Bundle savedInstanceState) { }
+        public virtual View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState) => null;
+        public virtual void OnViewCreated(View view, Bundle savedInstanceState) { }
+        public virtual void OnStart() { }
+        public virtual void OnResume() { }
+        public virtual void OnPause() { }
+        public virtual void OnStop() { }
+        public virtual void OnDestroyView() { }
+        public virtual void OnDestroy() { }
+        public virtual void OnSaveInstanceState(Bundle outState) { }
+        public virtual void OnCreateOptionsMenu(IMenu menu, MenuInflater inflater) { }
+        public virtual void OnActivityResult(int requestCode, int resultCode, Intent data) { }
+        public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, Android.Content.PM.Permission[] grantResults) { }
+
+        public void StartActivityForResult(Intent intent, int requestCode) => Activity?.StartActivity(intent);
+    }
+
+    /// <summary>Holds the fragments added to an activity or to a parent fragment.</summary>
+    public class FragmentManager : Java.Lang.Object
+    {
+        readonly FragmentActivity _activity;
+        readonly Fragment _parent;
+        readonly List<(Fragment Fragment, int ContainerViewId)> _added = new List<(Fragment, int)>();
+
+        public FragmentManager(FragmentActivity activity, Fragment parent)
+        {
+            _activity = activity;
+            _parent = parent;
+        }
+
+        public IList<Fragment> Fragments => _added.Select(a => a.Fragment).ToList();
+        public int BackStackEntryCount => 0;
+
+        public FragmentTransaction BeginTransaction() => new FragmentTransaction(this);
+
+        public Fragment FindFragmentByTag(string tag) => _added.Select(a => a.Fragment).FirstOrDefault(f => f.Tag == tag);
+
+        public Fragment FindFragmentById(int id) => _added.LastOrDefault(a => a.ContainerViewId == id).Fragment;
+
+        public bool PopBackStackImmediate() => false;
+        public void PopBackStack() { }
+
+        internal void Add(int containerViewId, Fragment fragment, string tag)
+        {
+            fragment.Activity = _activity;
+            fragment.Tag = tag ?? fragment.Tag;
+            _added.Add((fragment, containerViewId));
+            var container = _parent?.View as ViewGroup;
+            fragment.OnCreate(null);
+            fragment.View = fragment.OnCreateView(LayoutInflater.From(_activity), container, null);
+            fragment.OnViewCreated(fragment.View, null);
+            fragment.OnStart();
+            fragment.OnResume();
+        }
+
+        internal void Remove(Fragment fragment)
+        {
+            if (_added.RemoveAll(a => a.Fragment == fragment) == 0)
+                return;
+            fragment.OnPause();
+            fragment.OnStop();
+            fragment.OnDestroyView();
+            fragment.OnDestroy();
+            fragment.View = null;
+            fragment.Activity = null;
+        }
+
+        internal void Replace(int containerViewId, Fragment fragment, string tag)
+        {
+            foreach (var old in _added.Where(a => a.ContainerViewId == containerViewId && a.Fragment != fragment).ToList())
+                Remove(old.Fragment);
+            if (!fragment.IsAdded)
+                Add(containerViewId, fragment, tag);
+        }
+    }
+
+    /// <summary>The operations run in order when the transaction is committed.</summary>
+    public class FragmentTransaction : Java.Lang.Object
+    {
+        readonly FragmentManager _manager;
+        readonly List<Action> _operations = new List<Action>();
+
+        public FragmentTransaction(FragmentManager manager) { _manager = manager; }
+
+        FragmentTransaction Operation(Action operation)
+        {
+            _operations.Add(operation);
+            return this;
+        }
+
+        public FragmentTransaction Add(int containerViewId, Fragment fragment) => Add(containerViewId, fragment, null);
+        public FragmentTransaction Add(int containerViewId, Fragment fragment, string tag) => Operation(() => _manager.Add(containerViewId, fragment, tag));
+        public FragmentTransaction Replace(int containerViewId, Fragment fragment) => Replace(containerViewId, fragment, null);
+        public FragmentTransaction Replace(int containerViewId, Fragment fragment, string tag) => Operation(() => _manager.Replace(containerViewId, fragment, tag));
+        public FragmentTransaction Remove(Fragment fragment) => Operation(() => _manager.Remove(fragment));
+        public FragmentTransaction AddToBackStack(string name) => this;
+
+        public int Commit()
+        {
+            _operations.ForEach(operation => operation());
+            _operations.Clear();
+            return 0;
+        }
+    }
+
+    public abstract class FragmentPagerAdapter : AndroidX.ViewPager.Widget.PagerAdapter
+    {
+        protected FragmentPagerAdapter(FragmentManager fm) { }
+
+        public abstract Fragment GetItem(int position);
+    }
+}
+
+namespace AndroidX.Core.Content
+{
+    public static class ContextCompat
+    {
+        public static Drawable GetDrawable(Context context, int id) => context?.GetDrawable(id);
+
+        /// <summary>Resource colours are not read: every colour is black.</summary>
+        public static int GetColor(Context context, int id) => Color.Black;
+    }
+
+    public class FileProvider : Java.Lang.Object
+    {
+        public static Android.Net.Uri GetUriForFile(Context context, string authority, Java.IO.File file) => Android.Net.Uri.Parse("content://" + authority + file.AbsolutePath);
+    }
+}
+
+namespace AndroidX.Core.Content.Resources
+{
+    public static class ResourcesCompat
+    {
+        public static Drawable GetDrawable(Android.Content.Res.Resources res, int id, Android.Content.Res.Resources.Theme theme) => new Drawable { ResourceId = id };
+    }
+}
+
+namespace AndroidX.Core.App
+{
+    public class NotificationCompat : Java.Lang.Object
+    {
+        public class Builder : Java.Lang.Object
+        {
+            readonly Android.App.Notification _notification = new Android.App.Notification();
+
+            public Builder(Context context, string channelId) { }
+
+            public Builder SetContentTitle(string title)
+            {
+                _notification.Title = title;
+                return this;
+            }
+
+            public Builder SetContentText(string text)
+            {
+                _notification.Text = text;
+                return this;
+            }
+
+            public Builder SetSmallIcon(int icon) => this;
+
+            public Builder SetAutoCancel(bool autoCancel)
+            {
+                if (autoCancel)
+                    _notification.Flags |= Android.App.NotificationFlags.AutoCancel;
+                return this;
+            }
+
+            public Android.App.Notification Build() => _notification;
+        }
+    }
+}
+
+namespace AndroidX.Core.Graphics
+{
+    public enum BlendModeCompat { SrcAtop }
+
+    public static class BlendModeColorFilterCompat
+    {
+        public static ColorFilter CreateBlendModeColorFilterCompat(int color, BlendModeCompat blendModeCompat) => new PorterDuffColorFilter(new Color(color), PorterDuff.Mode.SrcAtop);
+    }
+}
+
+namespace AndroidX.Core.Graphics.Drawable
+{
+    public class RoundedBitmapDrawable : Android.Graphics.Drawables.Drawable
+    {
+        public bool Circular { get; set; }
+    }
+
+    public static class RoundedBitmapDrawableFactory
+    {
+        public static RoundedBitmapDrawable Create(Android.Content.Res.Resources res, string filepath) => new RoundedBitmapDrawable();
+    }
+
+    public static class DrawableCompat
+    {
+        public static Android.Graphics.Drawables.Drawable Wrap(Android.Graphics.Drawables.Drawable drawable) => drawable;
+    }
+}
+
+namespace AndroidX.Core.Widget
+{
+    public class NestedScrollView : FrameLayout
+    {
+        public NestedScrollView(Context context) : base(context) { }
+        public NestedScrollView(Context context, IAttributeSet attrs) : base(context, attrs) { }
+        public NestedScrollView(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
+
+        public event EventHandler<ScrollChangeEventArgs> ScrollChange;
+
+        public class ScrollChangeEventArgs : EventArgs { }
+    }
+}
+
+namespace AndroidX.ConstraintLayout.Widget
+{
+    public class ConstraintLayout : ViewGroup
+    {
+        public ConstraintLayout(Context context) : base(context) { }
+        public ConstraintLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
+        public ConstraintLayout(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
+    }
+}
+
+namespace AndroidX.CardView.Widget
+{
+    public class CardView : FrameLayout
+    {
+        public CardView(Context context) : base(context) { }
+    }
+}
+
+namespace AndroidX.ViewPager.Widget
+{
+    public abstract class PagerAdapter : Java.Lang.Object
+    {
+        public abstract int Count { get; }
+    }
+
+    public class ViewPager : ViewGroup
+    {
+        public ViewPager(Context context) : base(context) { }
+
+        public PagerAdapter Adapter { get; set; }
+        public int OffscreenPageLimit { get; set; }
+        public int CurrentItem { get; set; }
+    }
+}
+
+namespace AndroidX.RecyclerView.Widget
+{
+    public class RecyclerView : ViewGroup
+    {
+        public RecyclerView(Context context) : base(context) { }
+        public RecyclerView(Context context, IAttributeSet attrs) : base(context, attrs) { }
+
+        public abstract class ViewHolder : Java.Lang.Object
+        {
+            protected ViewHolder(View itemView) { ItemView = itemView; }
+
+            public View ItemView { get; }
+            public int LayoutPosition { get; internal set; }
+        }
+
+        public abstract class Adapter : Java.Lang.Object
+        {
+            public abstract int ItemCount { get; }
+            public abstract void OnBindViewHolder(ViewHolder holder, int position);
+            public abstract ViewHolder OnCreateViewHolder(ViewGroup parent, int viewType);
+            public virtual int GetItemViewType(int position) => 0;
+        }
+    }
+}
