@@ -4,7 +4,6 @@ using Android.Content.PM;
 using Android.Content.Res;
 using Android.Graphics;
 using Android.Graphics.Drawables;
-using Android.Graphics.Pdf;
 using Android.OS;
 using Android.Runtime;
 using Android.Views;

@@ -1,6 +1,5 @@
 using Android.App;
 using Android.Content;
-using Android.Preferences;
 using Android.Views;
 using Android.Views.InputMethods;
 

@@ -65,6 +65,54 @@ namespace Android.App
         }
     }
 
+    /// <summary>A dialog holds what it is given; its buttons, by their text, are there for the device stand-in to press.</summary>
+    public class AlertDialog : Java.Lang.Object
+    {
+        public string Title { get; private set; }
+        public string Message { get; private set; }
+        public bool IsShowing { get; private set; }
+        public Dictionary<string, EventHandler<DialogClickEventArgs>> Buttons { get; } = new Dictionary<string, EventHandler<DialogClickEventArgs>>();
+
+        public void SetTitle(string title) => Title = title;
+        public void SetMessage(string message) => Message = message;
+        public void SetButton(string text, EventHandler<DialogClickEventArgs> handler) => Buttons[text] = handler;
+        public void Show() => IsShowing = true;
+        public void Dismiss() => IsShowing = false;
+
+        public class Builder : Java.Lang.Object
+        {
+            readonly AlertDialog _dialog = new AlertDialog();
+
+            public Builder(Context context) { }
+
+            public AlertDialog Create() => _dialog;
+
+            public Builder SetTitle(string title)
+            {
+                _dialog.SetTitle(title);
+                return this;
+            }
+
+            public Builder SetMessage(string message)
+            {
+                _dialog.SetMessage(message);
+                return this;
+            }
+
+            public Builder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> handler)
+            {
+                _dialog.SetButton(text, handler);
+                return this;
+            }
+
+            public AlertDialog Show()
+            {
+                _dialog.Show();
+                return _dialog;
+            }
+        }
+    }
+
     public enum Result { Canceled = 0, FirstUser = 1, Ok = -1 }
 
     /// <summary>Where the device stand-in drives an activity's lifecycle, in the order Android uses.</summary>
@@ -94,6 +142,17 @@ namespace Android.App
         public LaunchMode LaunchMode { get; set; }
         public bool NoHistory { get; set; }
         public bool Exported { get; set; }
+    }
+
+    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
+    public sealed class IntentFilterAttribute : Attribute
+    {
+        public IntentFilterAttribute(string[] actions) { Actions = actions; }
+
+        public string[] Actions { get; }
+        public string[] Categories { get; set; }
+        public string[] DataSchemes { get; set; }
+        public string DataPath { get; set; }
     }
 
     [Flags]
@@ -141,5 +200,17 @@ namespace Android.OS
         public const string DirectoryPictures = "Pictures";
 
         public static Java.IO.File GetExternalStoragePublicDirectory(string type) => new Java.IO.File(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "sdcard", type));
+    }
+}
+
+namespace Android
+{
+    /// <summary>The platform's own resources that the app names.</summary>
+    public static class Resource
+    {
+        public static class Color
+        {
+            public const int White = 0x0106000b;
+        }
     }
 }

@@ -126,15 +126,11 @@ namespace Android.Content
         ClearTop = 67108864
     }
 
-    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
-    public sealed class IntentFilterAttribute : Attribute
+    public class DialogClickEventArgs : EventArgs
     {
-        public IntentFilterAttribute(string[] actions) { Actions = actions; }
+        public DialogClickEventArgs(int which) { Which = which; }
 
-        public string[] Actions { get; }
-        public string[] Categories { get; set; }
-        public string[] DataSchemes { get; set; }
-        public string DataPath { get; set; }
+        public int Which { get; }
     }
 
     public enum FileCreationMode { Private = 0, Append = 32768 }

@@ -39,6 +39,7 @@ namespace Android.Views
         public float TranslationY { get; set; }
         public int Height { get; set; }
         public int Width { get; set; }
+        public int ScrollX { get; set; }
         public int ScrollY { get; set; }
         public ViewGroup.LayoutParams LayoutParameters { get; set; }
         public Android.Graphics.Drawables.Drawable Background { get; set; }
@@ -230,20 +231,17 @@ namespace Android.Views
 
         public int IndexOfChild(View child) => _children.IndexOf(child);
 
-        public virtual void AddView(View child) => AddView(child, _children.Count);
+        public void AddView(View child) => AddView(child, -1, child.LayoutParameters);
+        public void AddView(View child, int index) => AddView(child, index, child.LayoutParameters);
+        public void AddView(View child, LayoutParams @params) => AddView(child, -1, @params);
 
-        public virtual void AddView(View child, int index)
+        public virtual void AddView(View child, int index, LayoutParams @params)
         {
+            child.LayoutParameters = @params;
             _children.Insert(index < 0 ? _children.Count : index, child);
             child.Parent = this;
             OnViewAdded(child);
             ChildViewAdded?.Invoke(this, new ChildViewAddedEventArgs(this, child));
-        }
-
-        public void AddView(View child, LayoutParams @params)
-        {
-            child.LayoutParameters = @params;
-            AddView(child);
         }
 
         public virtual void OnViewAdded(View child) { }
@@ -522,5 +520,14 @@ namespace Android.Views.InputMethods
 
 namespace Android.Util
 {
-    public interface IAttributeSet { }
+    public interface IAttributeSet
+    {
+        int AttributeCount { get; }
+        string GetAttributeName(int index);
+        string GetAttributeValue(int index);
+        bool GetAttributeBooleanValue(int index, bool defaultValue);
+        int GetAttributeIntValue(int index, int defaultValue);
+        int GetAttributeListValue(int index, string[] options, int defaultValue);
+        int GetAttributeResourceValue(int index, int defaultValue);
+    }
 }

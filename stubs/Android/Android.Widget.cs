@@ -376,6 +376,7 @@ namespace Android.Widget
         public void ShowAtLocation(View parent, GravityFlags gravity, int x, int y) => IsShowing = true;
         public void ShowAsDropDown(View anchor) => IsShowing = true;
         public void ShowAsDropDown(View anchor, int xoff, int yoff) => IsShowing = true;
+        public void ShowAsDropDown(View anchor, int xoff, int yoff, GravityFlags gravity) => IsShowing = true;
 
         public void Dismiss() => IsShowing = false;
     }

@@ -14,12 +14,6 @@ using Android.Widget;
 
 namespace AndroidX.AppCompat.App
 {
-    public class DialogClickEventArgs : EventArgs
-    {
-        public DialogClickEventArgs(int which) { Which = which; }
-
-        public int Which { get; }
-    }
 
     public class AppCompatActivity : AndroidX.Fragment.App.FragmentActivity
     {
@@ -38,50 +32,11 @@ namespace AndroidX.AppCompat.App
         public void SetDisplayShowTitleEnabled(bool showTitle) => DisplayShowTitleEnabled = showTitle;
     }
 
-    public class AlertDialog : Java.Lang.Object
+    public class AlertDialog : Android.App.AlertDialog
     {
-        public string Title { get; private set; }
-        public string Message { get; private set; }
-        public bool IsShowing { get; private set; }
-
-        public void SetTitle(string title) => Title = title;
-        public void SetMessage(string message) => Message = message;
-        public void Show() => IsShowing = true;
-        public void Dismiss() => IsShowing = false;
-
-        public EventHandler<DialogClickEventArgs> PositiveButton { get; private set; }
-
-        public class Builder : Java.Lang.Object
+        public new class Builder : Android.App.AlertDialog.Builder
         {
-            readonly AlertDialog _dialog = new AlertDialog();
-
-            public Builder(Context context) { }
-
-            public AlertDialog Create() => _dialog;
-
-            public Builder SetTitle(string title)
-            {
-                _dialog.SetTitle(title);
-                return this;
-            }
-
-            public Builder SetMessage(string message)
-            {
-                _dialog.SetMessage(message);
-                return this;
-            }
-
-            public Builder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> handler)
-            {
-                _dialog.PositiveButton = handler;
-                return this;
-            }
-
-            public AlertDialog Show()
-            {
-                _dialog.Show();
-                return _dialog;
-            }
+            public Builder(Context context) : base(context) { }
         }
     }
 }
@@ -365,6 +320,16 @@ namespace AndroidX.ConstraintLayout.Widget
         public ConstraintLayout(Context context) : base(context) { }
         public ConstraintLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
         public ConstraintLayout(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
+
+        public new class LayoutParams : MarginLayoutParams
+        {
+            public LayoutParams(int width, int height) : base(width, height) { }
+
+            public int EndToEnd { get; set; }
+            public int BottomToBottom { get; set; }
+            public float MatchConstraintPercentWidth { get; set; }
+            public float MatchConstraintPercentHeight { get; set; }
+        }
     }
 }
 

@@ -49,6 +49,7 @@ namespace Firebase.Crashlytics
         public List<string> Logs { get; } = new List<string>();
 
         public void SetCustomKey(string key, string value) => CustomKeys[key] = value;
+        public void SetCustomKey(string key, int value) => CustomKeys[key] = value.ToString();
         public void Log(string message) => Logs.Add(message);
     }
 }

@@ -4,6 +4,7 @@ using System.Linq;
 using Android.Content;
 using Android.Text;
 using Android.Util;
+using Android.Views;
 using Android.Widget;
 using NormeTix.Extensions;
 using Java.Lang;

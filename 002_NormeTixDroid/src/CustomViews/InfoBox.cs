@@ -8,7 +8,6 @@ using Android.Graphics.Drawables;
 using AndroidX.Core.Content;
 using AndroidX.Core.Widget;
 using Java.Lang;
-using Google.Android.Material.FloatingActionButton;
 namespace NormeTix.Droid.CustomViews
 {
 	/// <summary>

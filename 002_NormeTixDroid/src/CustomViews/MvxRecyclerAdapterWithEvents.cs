@@ -1,4 +1,3 @@
-using Android.Opengl;
 using MvvmCross.DroidX.RecyclerView;
 using MvvmCross.Platforms.Android.Binding.BindingContext;
 using System;

@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Abstractions;
 using System.Linq;
-using Java.Text;
 using Java.Util;
 using Java.IO;
 using Java.Util.Zip;
@@ -14,7 +13,6 @@ using Path = System.IO.Path;
 using File = System.IO.File;
 using InvalidDataException = System.IO.InvalidDataException;
 using Acr.UserDialogs;
-using Java.Nio.Channels;
 using Xamarin.Essentials;
 
 namespace NormeTix.Droid.Services

@@ -13,7 +13,6 @@ using SQLite;
 using NormeTix.LocalModels;
 using static NormeTix.LocalModels.SyncMessage;
 using static NormeTix.LocalModels.SyncMessage.SyncMessageProgress;
-using Android.Security.Identity;
 using AndroidX.Fragment.App;
 using NormeTix.Droid.SynchronisationWS;
 

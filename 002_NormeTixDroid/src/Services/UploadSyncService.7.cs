@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using AndroidHUD;
 using NormeTix.Droid.Extensions;
 using NormeTix.Droid.SynchronisationWS;
 using NormeTix.Extensions;
@@ -9,7 +8,6 @@ using NormeTix.LocalModels;
 using NormeTix.Models;
 using NormeTix.Services;
 using Newtonsoft.Json;
-using static Android.Provider.Settings;
 
 namespace NormeTix.Droid.Services
 {

@@ -20,8 +20,6 @@ using MvvmCross.Platforms.Android.Presenters.Attributes;
 using MvvmCross.Platforms.Android.Views.Fragments;
 using Android.Graphics;
 using NormeTix.Droid.CustomViews;
-using AndroidX.CoordinatorLayout.Widget;
-using AndroidHUD;
 using Java.Lang;
 using NormeTix.Droid.Services;
 

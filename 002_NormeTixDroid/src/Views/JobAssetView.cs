@@ -18,7 +18,6 @@ using MvvmCross.Binding.BindingContext;
 using MvvmCross.Commands;
 using MvvmCross.DroidX.RecyclerView;
 using MvvmCross.Platforms.Android.Binding.BindingContext;
-using Google.Android.Material.FloatingActionButton;
 using AndroidX.RecyclerView.Widget;
 using Toolbar = AndroidX.AppCompat.Widget.Toolbar;
 using MenuItemClickEventArgs = AndroidX.AppCompat.Widget.Toolbar.MenuItemClickEventArgs;

@@ -4,8 +4,6 @@ using Android.Views;
 using Android.Widget;
 using NormeTix.Droid.CustomViews;
 using NormeTix.ViewModels;
-using Google.Android.Material.Dialog;
-using Google.Android.Material.FloatingActionButton;
 using Google.Android.Material.TextField;
 using MvvmCross;
 using MvvmCross.Platforms.Android.Binding.BindingContext;

@@ -15,7 +15,6 @@ using MvvmCross.DroidX.RecyclerView;
 using AndroidX.Core.Content.Resources;
 using Google.Android.Material.Tabs;
 using Android.Widget;
-using Google.Android.Material.AppBar;
 using NormeTix.Droid.Extensions;
 using Android.Graphics.Drawables;
 using Android.Content.Res;

@@ -3,7 +3,6 @@ using AndroidX.AppCompat.Widget;
 using Android.Runtime;
 using Android.Content;
 using Android.Views;
-using Android.Animation;
 using Android.Content.PM;
 using AndroidX.Core.Content;
 using NormeTix.ViewModels;

@@ -38,7 +38,7 @@ using NormeTix.Maps;
 using MvvmCross.Base;
 using Android.Gms.Maps;
 using Android.Gms.Maps.Model;
-using Android.Gms.Common;
+using Marker = Android.Gms.Maps.Model.Marker;
 using AndroidX.Fragment.App;
 using NormeTix.Droid.Maps;
 using Android.Graphics.Drawables;

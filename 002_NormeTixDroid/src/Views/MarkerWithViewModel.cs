@@ -1,5 +1,6 @@
 using Android.Gms.Maps;
 using Android.Gms.Maps.Model;
+using Marker = Android.Gms.Maps.Model.Marker;
 using NormeTix.Models;
 using NormeTix.ViewModels;
 using NetTopologySuite.Geometries;
