@@ -40,7 +40,6 @@ namespace Android.App
         }
 
         public virtual bool OnCreateOptionsMenu(IMenu menu) => true;
-        public virtual bool OnOptionsItemSelected(IMenuItem item) => false;
         public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, Permission[] grantResults) { }
 
         public void SetContentView(int layoutResID)
@@ -56,8 +55,6 @@ namespace Android.App
         public void RunOnUiThread(Action action) => action();
 
         public void InvalidateOptionsMenu() => OnCreateOptionsMenu(new Menu());
-
-        public void StartActivityForResult(Intent intent, int requestCode) => StartActivity(intent);
 
         public virtual void Finish()
         {

@@ -290,7 +290,6 @@ namespace Android.Content.Res
     public class TypedArray : Java.Lang.Object
     {
         public int GetInt(int index, int defValue) => defValue;
-        public void Recycle() { }
     }
 
     public class ColorStateList : Java.Lang.Object

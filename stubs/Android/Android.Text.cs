@@ -55,18 +55,9 @@ namespace Android.Text
 
     public class TextChangedEventArgs : EventArgs
     {
-        public TextChangedEventArgs(ICharSequence text, int start, int before, int after)
-        {
-            Text = text;
-            Start = start;
-            BeforeCount = before;
-            AfterCount = after;
-        }
+        public TextChangedEventArgs(ICharSequence text) { Text = text; }
 
         public ICharSequence Text { get; }
-        public int Start { get; }
-        public int BeforeCount { get; }
-        public int AfterCount { get; }
     }
 
     public class TextPaint : Android.Graphics.Paint { }

@@ -26,9 +26,8 @@ namespace Android.Widget
             get => _text;
             set
             {
-                var before = _text;
                 _text = value ?? "";
-                TextChanged?.Invoke(this, new Android.Text.TextChangedEventArgs(new Java.Lang.String(_text), 0, before.Length, _text.Length));
+                TextChanged?.Invoke(this, new Android.Text.TextChangedEventArgs(new Java.Lang.String(_text)));
             }
         }
 
@@ -186,9 +185,6 @@ namespace Android.Widget
         public GridLayout(Context context) : base(context) { }
         public GridLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
-        public int ColumnCount { get; set; }
-        public int RowCount { get; set; }
-
         public static Spec InvokeSpec(int start) => new Spec(start);
 
         public class Spec : Java.Lang.Object
@@ -218,7 +214,6 @@ namespace Android.Widget
     {
         public abstract int Count { get; }
         public abstract Java.Lang.Object GetItem(int position);
-        public abstract long GetItemId(int position);
         public abstract View GetView(int position, View convertView, ViewGroup parent);
         public virtual int GetItemViewType(int position) => 0;
         public virtual int ViewTypeCount => 1;
@@ -238,7 +233,6 @@ namespace Android.Widget
 
         public override int Count => _items.Count;
         public override Java.Lang.Object GetItem(int position) => _items[position];
-        public override long GetItemId(int position) => position;
         public override View GetView(int position, View convertView, ViewGroup parent) => convertView;
 
         public virtual Filter Filter => null;

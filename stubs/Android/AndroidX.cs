@@ -137,7 +137,6 @@ namespace AndroidX.Fragment.App
 
         public Fragment FindFragmentById(int id) => _added.LastOrDefault(a => a.ContainerViewId == id).Fragment;
 
-        public bool PopBackStackImmediate() => false;
         public void PopBackStack() { }
 
         internal void Add(int containerViewId, Fragment fragment, string tag)
@@ -201,13 +200,6 @@ namespace AndroidX.Fragment.App
             _operations.Clear();
             return 0;
         }
-    }
-
-    public abstract class FragmentPagerAdapter : AndroidX.ViewPager.Widget.PagerAdapter
-    {
-        protected FragmentPagerAdapter(FragmentManager fm) { }
-
-        public abstract Fragment GetItem(int position);
     }
 }
 
@@ -375,9 +367,7 @@ namespace AndroidX.RecyclerView.Widget
 
         public abstract class Adapter : Java.Lang.Object
         {
-            public abstract int ItemCount { get; }
             public abstract void OnBindViewHolder(ViewHolder holder, int position);
-            public abstract ViewHolder OnCreateViewHolder(ViewGroup parent, int viewType);
             public virtual int GetItemViewType(int position) => 0;
         }
     }

@@ -127,7 +127,6 @@ namespace Android.Gms.Maps
     {
         public bool MyLocationButtonEnabled { get; set; }
         public bool MapToolbarEnabled { get; set; }
-        public bool ZoomControlsEnabled { get; set; }
     }
 
     /// <summary>With no screen, the visible region is the camera's target point.</summary>
