@@ -5,10 +5,14 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
+using System.Text;
+using System.Text.Json;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.StaticFiles;
+using Newtonsoft.Json.Linq;
 using NormeTix.Models;
+using NormeTix.Services;
 
 namespace SyncServer
 {
@@ -36,6 +40,26 @@ namespace SyncServer
                 var photo = (Photo)store.Find(store.Table(nameof(Photo)), id);
                 var file = Path.Combine(store.Folder, "photos", id + Path.GetFileName(photo?.FileExtension ?? ""));
                 return photo == null || !File.Exists(file) ? Results.NotFound() : Results.File(file, types.TryGetContentType(file, out var type) ? type : "application/octet-stream");
+            });
+
+            // Common.asmx/GetThirdPartyInfo: the photo and document storage addresses, each encrypted
+            // with a key made from the device id as ThirdPartyInfoService makes it.
+            app.MapPost("/Common.asmx/GetThirdPartyInfo", async (HttpContext context) =>
+            {
+                var credentials = JObject.Parse(await new StreamReader(context.Request.Body).ReadToEndAsync())["creds"];
+                if (store.Authenticate((string)credentials?["user"], (string)credentials?["pwHash"]) == null) return Results.Unauthorized();
+                var deviceId = (string)credentials["deviceId"] ?? "";
+                var expiry = Uri.EscapeDataString(DateTime.UtcNow.AddDays(1).ToString("yyyy-MM-ddTHH:mm:ssZ"));
+                string Address(string container) => $"{context.Request.Scheme}://{context.Request.Host}/blobs/{container}?sv=2020-08-04&se={expiry}&sr=c&sp=racwdl&sig=local";
+                string Key(int hashes)
+                {
+                    var hash = Encoding.UTF8.GetBytes(deviceId);
+                    for (var i = 0; i < hashes; i++) hash = SHA256.HashData(hash);
+                    return Convert.ToBase64String(hash).ToLower();
+                }
+                // The core's EncryptionService, the counterpart of the app's decryption.
+                var encryption = (IEncryptionService)Activator.CreateInstance(typeof(IEncryptionService).Assembly.GetType("NormeTix.Services.EncryptionService", true));
+                return Results.Json(new { d = new { AutoPilot = encryption.SimpleEncryptWithPassword(Address("photos"), Key(1)), Documents = encryption.SimpleEncryptWithPassword(Address("documents"), Key(2)) } }, new JsonSerializerOptions());
             });
 
             // Blob storage at the addresses GetThirdPartyInfo hands out: put, get and properties.
