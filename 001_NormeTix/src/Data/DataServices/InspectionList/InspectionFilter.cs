@@ -425,8 +425,8 @@ namespace NormeTix.Data.DataServices.InspectionList
 					// Scheduled
 					if (showScheduled == true)
 					{
-						// Scheduled means the inspection has an active Scheduled status and no
-						// active status other than Scheduled or 8.
+						// Scheduled means the inspection has an active Planned status and no
+						// active status other than Planned or 8.
 						surveillanceConditions.Add($" (not exists (select 1 from InspectionStatus iis\n" +
 							$"                                    where iis.InspectionID = Inspection._id \n" +
 							$"                                    and iis.InspectionStatus not in ({(int)DatabaseValue.InspectionStatus.Planned}, 8)\n" +
@@ -504,7 +504,7 @@ namespace NormeTix.Data.DataServices.InspectionList
 						if (isInspectionRoute)
 						{
 							// For routes, scheduled means no active inspection in the group holds
-							// an active status other than Scheduled or 8.
+							// an active status other than Planned or 8.
 							assetTypeConditions.Add($" (not exists (select 1 from Inspection i\n" +
 								$"                                         where i.InspectionGroupID = InspectionGroup._id\n" +
 								$"                                         and exists (select 1 from InspectionStatus iis\n" +
@@ -532,7 +532,7 @@ namespace NormeTix.Data.DataServices.InspectionList
 						if (isInspectionRoute)
 						{
 							// For routes, running means at least one active inspection's latest
-							// non-deleted status is Started or Planned.
+							// status, other than a location update, is Started or Planned.
 							assetTypeConditions.Add($" exists (select 1 from Inspection i\n" +
 								$"                        where i.InspectionGroupID = InspectionGroup._id\n" +
 								$"                        and (select InspectionStatus from InspectionStatus iis\n" +
@@ -546,7 +546,7 @@ namespace NormeTix.Data.DataServices.InspectionList
 						else
 						{
 							// Latest status is picked by StatusDate, then Modified, ignoring
-							// Deleted rows.
+							// location updates.
 							assetTypeConditions.Add($" (select InspectionStatus from InspectionStatus iis\n" +
 								$"                                where iis.InspectionID = Inspection._id \n" +
 								$"                                and iis.Status ={(int)Status.Active}\n" +
