@@ -30,7 +30,6 @@ using NormeTix.Droid.Mapping;
 using MvvmCross.Plugin.Color;
 using MvvmCross.ViewModels;
 using Android.Content.Res;
-using Plugin.DownloadManager.Impl;
 using MvvmCross.Platforms.Android.Core;
 using MvvmCross.Platforms.Android.Presenters.Attributes;
 

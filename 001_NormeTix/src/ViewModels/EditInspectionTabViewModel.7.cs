@@ -18,7 +18,6 @@ using Acr.UserDialogs;
 using Plugin.FilePicker;
 using static NormeTix.Services.LocationTrackingService;
 using Plugin.DeviceInfo;
-using Plugin.DeviceInfo.Abstractions;
 using Plugin.SecureStorage;
 using System.Net.Http;
 using Xamarin.Essentials;

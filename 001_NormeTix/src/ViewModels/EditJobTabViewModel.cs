@@ -11,7 +11,6 @@ using NormeTix.Models;
 using NormeTix.Models.Composite;
 using NormeTix.Services;
 using NormeTix.ViewLogic.Enumerations;
-using Dropbox.Api.Files;
 using ProjNet.CoordinateSystems.Transformations;
 using NetTopologySuite.Geometries;
 using MvvmCross;

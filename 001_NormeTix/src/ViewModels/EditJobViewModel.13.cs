@@ -14,7 +14,6 @@ using Plugin.Permissions.Abstractions;
 #pragma warning restore CA1416
 using Newtonsoft.Json;
 using Plugin.FirebasePushNotification;
-using Plugin.FirebasePushNotification.Abstractions;
 using Plugin.SecureStorage;
 using Statements;
 using System;

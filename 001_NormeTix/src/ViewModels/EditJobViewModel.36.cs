@@ -22,7 +22,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Timers;
 using Xamarin.Essentials;
-using static Xamarin.Essentials.Permissions;
 
 namespace NormeTix.ViewModels
 {

@@ -10,7 +10,6 @@ using MvvmCross.ViewModels;
 using Plugin.DownloadManager;
 using Plugin.DownloadManager.Abstractions;
 using Plugin.FirebasePushNotification;
-using Plugin.FirebasePushNotification.Abstractions;
 using Plugin.SecureStorage;
 using NormeTix.Data;
 using NormeTix.Data.DataServices;

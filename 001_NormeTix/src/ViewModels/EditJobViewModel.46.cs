@@ -28,7 +28,6 @@ using static NormeTix.DatabaseValue;
 #endif
 using System.Dynamic;
 using NormeTix.Data;
-using Plugin.Geolocator;
 
 namespace NormeTix.ViewModels
 {

@@ -1,0 +1,8 @@
+// Stand-in for Plugin.DeviceInfo: the device's platform.
+namespace Plugin.DeviceInfo.Abstractions
+{
+    public enum Platform
+    {
+        Android
+    }
+}

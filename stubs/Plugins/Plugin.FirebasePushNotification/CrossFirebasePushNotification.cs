@@ -1,0 +1,18 @@
+// Stand-in for Plugin.FirebasePushNotification: its shared instance. There is no push service here:
+// no token, no messages.
+using System;
+
+namespace Plugin.FirebasePushNotification
+{
+    public static class CrossFirebasePushNotification
+    {
+        public static IFirebasePushNotification Current { get; } = new NoPushNotification();
+
+        private class NoPushNotification : IFirebasePushNotification
+        {
+            public string Token => null;
+            public event EventHandler<FirebasePushNotificationTokenEventArgs> OnTokenRefresh { add { } remove { } }
+            public event EventHandler<FirebasePushNotificationDataEventArgs> OnNotificationReceived { add { } remove { } }
+        }
+    }
+}

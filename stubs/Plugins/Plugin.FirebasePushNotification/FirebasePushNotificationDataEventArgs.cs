@@ -1,0 +1,11 @@
+// Stand-in for Plugin.FirebasePushNotification: a message's data.
+using System;
+using System.Collections.Generic;
+
+namespace Plugin.FirebasePushNotification
+{
+    public class FirebasePushNotificationDataEventArgs : EventArgs
+    {
+        public IDictionary<string, object> Data { get; }
+    }
+}

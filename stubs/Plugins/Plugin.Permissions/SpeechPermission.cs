@@ -1,0 +1,7 @@
+// Stand-in for Plugin.Permissions: the speech permission.
+namespace Plugin.Permissions
+{
+    public class SpeechPermission : BasePermission
+    {
+    }
+}

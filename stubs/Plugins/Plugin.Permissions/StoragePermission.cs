@@ -1,0 +1,7 @@
+// Stand-in for Plugin.Permissions: the storage permission.
+namespace Plugin.Permissions
+{
+    public class StoragePermission : BasePermission
+    {
+    }
+}
