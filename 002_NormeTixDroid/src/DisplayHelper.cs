@@ -10,7 +10,6 @@ using Android.Views;
 using AndroidX.Core.Graphics.Drawable;
 using Java.IO;
 using Java.Lang;
-using Plugin.FirebasePushNotification;
 
 namespace NormeTix.Droid
 {

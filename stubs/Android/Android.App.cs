@@ -20,6 +20,7 @@ namespace Android.App
         public bool IsDestroyed { get; private set; }
         public bool IsFinishing { get; private set; }
         public ScreenOrientation RequestedOrientation { get; set; }
+        public string Title { get; set; }
 
         protected internal virtual void OnCreate(Android.OS.Bundle savedInstanceState) { }
         protected internal virtual void OnStart() { }
@@ -49,7 +50,8 @@ namespace Android.App
 
         View Content => _content ??= new FrameLayout(this);
 
-        public View FindViewById(int id) => Content.FindViewById(id);
+        /// <summary>Android.Resource.Id.Content gives the content view itself.</summary>
+        public View FindViewById(int id) => id == Android.Resource.Id.Content ? Content : Content.FindViewById(id);
         public T FindViewById<T>(int id) where T : View => Content.FindViewById<T>(id);
 
         public void RunOnUiThread(Action action) => action();
@@ -208,6 +210,11 @@ namespace Android
         public static class Color
         {
             public const int White = 0x0106000b;
+        }
+
+        public static class Id
+        {
+            public const int Content = 0x01020002;
         }
     }
 }

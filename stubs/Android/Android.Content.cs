@@ -90,8 +90,12 @@ namespace Android.Content
 
         public Intent() { }
         public Intent(string action) { Action = action; }
+        public Intent(Context packageContext, Type type) { ActivityType = type; }
 
         public string Action { get; }
+
+        /// <summary>The activity class the intent starts, for the device stand-in to make.</summary>
+        public Type ActivityType { get; }
         public Android.Net.Uri Data { get; private set; }
         public string Type { get; private set; }
         public ActivityFlags Flags { get; private set; }

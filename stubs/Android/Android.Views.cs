@@ -2,6 +2,7 @@
 // Nothing is drawn or measured; a view holds what it is given, and FindViewById makes one view per id.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Android.Content;
 using Android.Runtime;
 using Android.Util;
@@ -43,6 +44,7 @@ namespace Android.Views
         public int ScrollY { get; set; }
         public ViewGroup.LayoutParams LayoutParameters { get; set; }
         public Android.Graphics.Drawables.Drawable Background { get; set; }
+        public Android.Content.Res.ColorStateList BackgroundTintList { get; set; }
         public IBinder WindowToken => null;
         public ViewTreeObserver ViewTreeObserver { get; } = new ViewTreeObserver();
 
@@ -59,15 +61,27 @@ namespace Android.Views
         }
 
         /// <summary>The view made for this id, once; a later lookup for another type replaces it.</summary>
-        public T FindViewById<T>(int id) where T : View
+        public T FindViewById<T>(int id) where T : View => (T)Find(id, typeof(T));
+
+        /// <summary>The view made for this id, or a new one of the class the app's layouts give the id.</summary>
+        public View FindViewById(int id) => Find(id, null);
+
+        /// <summary>
+        /// The view class that the app's layouts give each id, by the name the layout XML uses (such
+        /// as "AutoCompleteTextView" or "normetix.droid.customviews.TaskLayout"); the app fills it as it loads.
+        /// </summary>
+        public static Dictionary<int, string> LayoutViewClasses { get; } = new Dictionary<int, string>();
+
+        View Find(int id, Type type)
         {
             lock (_views)
             {
-                if (_views.TryGetValue(id, out var view) && view is T found)
-                    return found;
-                var made = (T)(typeof(T).GetConstructor(new[] { typeof(Context) }) != null
-                    ? Activator.CreateInstance(typeof(T), Context)
-                    : Activator.CreateInstance(typeof(T), Context, null));
+                if (_views.TryGetValue(id, out var view) && (type == null || type.IsInstanceOfType(view)))
+                    return view;
+                type ??= LayoutViewClasses.TryGetValue(id, out var name) ? ViewClass(name) : typeof(View);
+                var made = (View)(type.GetConstructor(new[] { typeof(Context) }) != null
+                    ? Activator.CreateInstance(type, Context)
+                    : Activator.CreateInstance(type, Context, null));
                 made.Id = id;
                 made.Parent = this as IViewParent;
                 _views[id] = made;
@@ -75,7 +89,24 @@ namespace Android.Views
             }
         }
 
-        public View FindViewById(int id) => FindViewById<View>(id);
+        /// <summary>The loaded view class with the layout name's last part as its name, the one whose full name matches first.</summary>
+        static Type ViewClass(string layoutName) =>
+            AppDomain.CurrentDomain.GetAssemblies().Where(assembly => !assembly.IsDynamic).SelectMany(LoadableTypes)
+                .Where(type => typeof(View).IsAssignableFrom(type) && type.Name == layoutName.Substring(layoutName.LastIndexOf('.') + 1))
+                .OrderBy(type => string.Equals(type.FullName, layoutName, StringComparison.OrdinalIgnoreCase) ? 0 : 1)
+                .FirstOrDefault() ?? typeof(View);
+
+        static IEnumerable<Type> LoadableTypes(System.Reflection.Assembly assembly)
+        {
+            try
+            {
+                return assembly.GetTypes();
+            }
+            catch (System.Reflection.ReflectionTypeLoadException e)
+            {
+                return e.Types.Where(type => type != null);
+            }
+        }
 
         public float GetY() => 0;
 

@@ -80,6 +80,14 @@ namespace AndroidX.Fragment.App
         public FragmentManager SupportFragmentManager { get; }
 
         public FragmentActivity() { SupportFragmentManager = new FragmentManager(this, null); }
+
+        /// <summary>Its fragments are destroyed with it.</summary>
+        protected internal override void OnDestroy()
+        {
+            foreach (var fragment in SupportFragmentManager.Fragments)
+                SupportFragmentManager.Remove(fragment);
+            base.OnDestroy();
+        }
     }
 
     public class Fragment : Java.Lang.Object

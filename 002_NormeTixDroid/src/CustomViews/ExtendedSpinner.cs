@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using System.Web.Util;
 using System.Windows.Input;
 using Android.App;
 using Android.Content;
@@ -595,7 +594,7 @@ namespace NormeTix.Droid.CustomViews
         private void TextViewClick(object sender, EventArgs e)
         {
             if (TextView.Context is Activity activity)
-                activity.CloseKeyboard();
+                InputHelper.CloseKeyboard(activity);
 
             // The Checked flags are resynced from CheckedItems by ID each time the spinner is
             // clicked. This runs before the Enabled check, and the result is also saved as the

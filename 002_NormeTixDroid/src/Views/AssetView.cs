@@ -175,6 +175,16 @@ namespace NormeTix.Droid.Views
         {
             return base.OnBackPressed();
         }
+
+        /// <summary>
+        /// Shows the map or the list, whichever the view model is showing.
+        /// </summary>
+        private void SetupUIForSelectedTab()
+        {
+            _rootView.FindViewById(Resource.Id.asset_detail_map).Visibility = ViewModel.ShowingMap ? ViewStates.Visible : ViewStates.Gone;
+            _rootView.FindViewById(Resource.Id.asset_list).Visibility = ViewModel.ShowingMap ? ViewStates.Gone : ViewStates.Visible;
+        }
+
         private void SetupMap()
         {
             string tag = "MapView";

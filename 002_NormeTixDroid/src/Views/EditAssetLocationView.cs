@@ -204,7 +204,7 @@ namespace NormeTix.Droid.Views
                 transaction.Commit();
 
                 // Must be set post committing fragment transaction. Fragment must exist.
-                mapView.SetZoomLevel(14);
+                mapView.SetZoomLevel(14, false);
             }
             else
             {

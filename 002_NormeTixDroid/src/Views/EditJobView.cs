@@ -230,7 +230,7 @@ namespace NormeTix.Droid.Views
                 var fragment = new MapView() { ViewModel = ViewModel.MapViewModel, RetainInstance = true };
                 fragTrans.Add(Resource.Id.mapView, fragment, tag);
                 fragTrans.Commit();
-                fragment.SetZoomLevel(14f, fitAllPoints: false, moveCamera: false);
+                fragment.SetZoomLevel(14f, false, false);
             }
             else
             {

@@ -59,6 +59,11 @@ namespace NormeTix.Droid.Views
         private TabLayout _tabLayout;
         private MvxPropertyChangedListener _enableBackButtonListener;
 
+        /// <summary>
+        /// The activity's content view.
+        /// </summary>
+        private global::Android.Views.View _view;
+
         #endregion
 
         #region Methods
@@ -86,6 +91,7 @@ namespace NormeTix.Droid.Views
             }
 
             SetContentView(Resource.Layout.view_viewpager_activity);
+            _view = FindViewById(Android.Resource.Id.Content);
 
             SetupViews();
 

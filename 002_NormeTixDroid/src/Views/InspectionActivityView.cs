@@ -29,10 +29,16 @@ namespace NormeTix.Droid.Views
         /// the same set, keeping subscribe and unsubscribe paired.
         /// </summary>
         private readonly List<IHandler> _handlers = new List<IHandler>();
+
+        /// <summary>
+        /// The activity's content view.
+        /// </summary>
+        private View _view;
         protected override void OnCreate(Bundle bundle)
         {
             base.OnCreate(bundle);
             SetContentView(Resource.Layout.view_inspectionactivity);
+            _view = FindViewById(Android.Resource.Id.Content);
 
             var toolbar = FindViewById<AndroidX.AppCompat.Widget.Toolbar>(Resource.Id.toolbar);
             SetSupportActionBar(toolbar);
@@ -114,6 +120,14 @@ namespace NormeTix.Droid.Views
             }
 
             SetupUIForSelectedTab();
+        }
+
+        /// <summary>
+        /// Shows the map while the view model is showing it, and hides it for the list.
+        /// </summary>
+        private void SetupUIForSelectedTab()
+        {
+            FindViewById(Resource.Id.container).Visibility = ViewModel.ShowingMap ? ViewStates.Visible : ViewStates.Gone;
         }
 
         private void SetupMap()

@@ -84,6 +84,14 @@ namespace NormeTix.Droid.Views
 		}
 
 
+		/// <summary>
+		/// Shows the map while the view model is showing it, and hides it for the list.
+		/// </summary>
+		private void SetupUIForSelectedTab()
+		{
+			FindViewById(Resource.Id.inspection_map_fragment).Visibility = ViewModel.ShowingMap ? ViewStates.Visible : ViewStates.Gone;
+		}
+
 		private void SetupMap()
 		{
 			// With no map view model no map fragment is added.

@@ -112,6 +112,15 @@ namespace NormeTix.Droid.Views
             ViewModel.DownloadThumbnailCommand?.Execute(args.Index);
         }
 
+        /// <summary>
+        /// Shows the map or the list, whichever the view model is showing.
+        /// </summary>
+        private void SetupUIForSelectedTab()
+        {
+            _rootView.FindViewById(Resource.Id.fragmentMap).Visibility = ViewModel.ShowingMap ? ViewStates.Visible : ViewStates.Gone;
+            _rootView.FindViewById(Resource.Id.recycler).Visibility = ViewModel.ShowingMap ? ViewStates.Gone : ViewStates.Visible;
+        }
+
         private void SetupMap()
         {
             if (ViewModel.MapViewModel == null)

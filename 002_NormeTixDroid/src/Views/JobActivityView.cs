@@ -27,11 +27,17 @@ namespace NormeTix.Droid.Views
         /// </summary>
         private readonly List<IHandler> _handlers = new List<IHandler>();
 
+        /// <summary>
+        /// The activity's content view.
+        /// </summary>
+        private View _view;
+
         protected override void OnCreate(Bundle bundle)
         {
             base.OnCreate(bundle);
 
             SetContentView(Resource.Layout.activity_main);
+            _view = FindViewById(Android.Resource.Id.Content);
 
             var toolbar = FindViewById<AndroidX.AppCompat.Widget.Toolbar>(Resource.Id.toolbarMain);
             SetSupportActionBar(toolbar);
@@ -104,6 +110,14 @@ namespace NormeTix.Droid.Views
             }
 
             SetupUIForSelectedTab();
+        }
+
+        /// <summary>
+        /// Shows the map while the view model is showing it, and hides it for the list.
+        /// </summary>
+        private void SetupUIForSelectedTab()
+        {
+            FindViewById(Resource.Id.map_container).Visibility = ViewModel.ShowingMap ? ViewStates.Visible : ViewStates.Gone;
         }
 
         private void SetupMap()

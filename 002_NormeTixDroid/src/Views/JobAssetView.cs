@@ -38,11 +38,17 @@ namespace NormeTix.Droid.Views
         /// </summary>
         private readonly List<IHandler> _handlers = new List<IHandler>();
 
+        /// <summary>
+        /// The activity's content view.
+        /// </summary>
+        private View _view;
+
         protected override void OnCreate(Bundle bundle)
         {
             base.OnCreate(bundle);
 
             SetContentView(Resource.Layout.activity_job_asset);
+            _view = FindViewById(Android.Resource.Id.Content);
             
             var toolbar = FindViewById<Toolbar>(Resource.Id.toolbar);
             SetSupportActionBar(toolbar);
@@ -129,6 +135,15 @@ namespace NormeTix.Droid.Views
             // model are still reachable.
             _handlers.ForEach(handler => handler.RemoveHandler()); 
             base.OnDestroy();
+        }
+
+        /// <summary>
+        /// Shows the map or the list, whichever the view model is showing.
+        /// </summary>
+        private void SetupUIForSelectedTab()
+        {
+            FindViewById(Resource.Id.mapcontainer).Visibility = ViewModel.ShowingMap ? ViewStates.Visible : ViewStates.Gone;
+            FindViewById(Resource.Id.recyclerView).Visibility = ViewModel.ShowingMap ? ViewStates.Gone : ViewStates.Visible;
         }
 
         private void SetupMap()

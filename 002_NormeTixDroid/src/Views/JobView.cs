@@ -166,6 +166,15 @@ namespace NormeTix.Droid.Views
         }
 
         #region Map setup
+        /// <summary>
+        /// Shows the map or the list, whichever the view model is showing.
+        /// </summary>
+        private void SetupUIForSelectedTab()
+        {
+            _rootView.FindViewById(Resource.Id.mapFragContainer).Visibility = ViewModel.ShowingMap ? ViewStates.Visible : ViewStates.Gone;
+            _rootView.FindViewById(Resource.Id.listJobs).Visibility = ViewModel.ShowingMap ? ViewStates.Gone : ViewStates.Visible;
+        }
+
         private void SetupMap()
         {
             ViewModel.AddDebugLogCommand.Execute("JobView.SetupMap");

@@ -1342,7 +1342,7 @@ namespace NormeTix.Droid.Views
                     // not read here.
                     if (jobItem.CapitalWorkBackColour is System.Drawing.Color colour)
                     {
-                        var pointerWithText = new PointerWithText(DisplayHelper.DpiMultiplier * 24, DisplayHelper.DpiMultiplier * 34, colour.ToAndroidColor(), Android.Graphics.Color.White);
+                        var pointerWithText = new PointerWithText(DisplayHelper.DpiMultiplier * 24, DisplayHelper.DpiMultiplier * 34, colour.ToAndroidColor(), Android.Graphics.Color.White, text: null);
                         var drawable = DrawableToBitmapDescriptor(pointerWithText, 24, 34);
                         var backgroundKey = "CapitalWork/" + colour.ToHexString();
                         _jobMarkerImages[backgroundKey] = drawable;

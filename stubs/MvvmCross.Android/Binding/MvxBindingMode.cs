@@ -1,0 +1,12 @@
+// Stands in for MvvmCross's Android platform: the binding modes a target binding asks for.
+namespace MvvmCross.Binding
+{
+    public enum MvxBindingMode
+    {
+        Default,
+        TwoWay,
+        OneWay,
+        OneTime,
+        OneWayToSource
+    }
+}
