@@ -3,10 +3,7 @@ namespace MvvmCross.Binding
 {
     public enum MvxBindingMode
     {
-        Default,
         TwoWay,
-        OneWay,
-        OneTime,
-        OneWayToSource
+        OneWay
     }
 }

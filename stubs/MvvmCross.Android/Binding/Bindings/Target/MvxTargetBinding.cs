@@ -1,4 +1,5 @@
-// Stands in for MvvmCross's Android platform: the base of a target binding, holding its view.
+// Stands in for MvvmCross's Android platform: the base of a target binding, holding its view. Bindings
+// here run one way, from the view model to the view, and are never disposed.
 using System;
 using MvvmCross.Base;
 
@@ -23,14 +24,10 @@ namespace MvvmCross.Binding.Bindings.Target
         {
         }
 
+        /// <summary>Raised when the view changes the value itself.</summary>
         public event EventHandler<MvxValueEventArgs<object>> ValueChanged;
 
         protected void FireValueChanged(object newValue) => ValueChanged?.Invoke(this, new MvxValueEventArgs<object>(newValue));
-
-        public void Dispose()
-        {
-            Dispose(true);
-        }
 
         protected virtual void Dispose(bool isDisposing)
         {
