@@ -27,7 +27,7 @@ namespace NormeTix
 
         public bool IsDownloading()
         {
-            return File != null && (File.Status == DownloadFileStatus.INITIALIZED || File.Status == DownloadFileStatus.PENDING || File.Status == DownloadFileStatus.RUNNING);
+            return File != null && (File.Status == DownloadFileStatus.INITIALIZED || File.Status == DownloadFileStatus.RUNNING);
         }
 
         public void AbortDownloading()

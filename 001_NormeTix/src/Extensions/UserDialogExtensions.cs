@@ -14,7 +14,7 @@ namespace NormeTix.Extensions
         {
             try
             {
-                return dialogs.Loading(title, onCancel: onCanceled, cancelText: cancelTitle, maskType: maskType ?? (noUserInteraction || showBackground ? MaskType.Black : MaskType.None));
+                return dialogs.Loading(title, onCancel: onCanceled, cancelText: cancelTitle, maskType: maskType ?? (noUserInteraction || showBackground ? MaskType.Black : (MaskType?)null));
             }
             catch (Exception)
             {
