@@ -360,7 +360,7 @@ namespace NormeTix.Services
                 foreach ((int? inspectionId, string uniqueId) in inspectionInfos)
                 {
                     // GetValueOrDefault turns a null id into 0 before the lookup.
-                    Inspection inspection = await _inspectionRepository.FindByUniqueIdOrId(uniqueId, inspectionId.GetValueOrDefault());
+                    Inspection inspection = await _inspectionRepository.FindByUniqueIdOrId<Inspection>(uniqueId, inspectionId.GetValueOrDefault());
                     //inspectionId caused by a user opening an inspection, taking photos, but not changing data; a new one isn't saved until a change is made.  remove the value here so it doesn't error
                     if (inspection?._id > 0)
                     {
@@ -410,7 +410,7 @@ namespace NormeTix.Services
         { return GetPendingCount() > 0; }
 
         public int GetPendingCount()
-        { return Directory.Exists(_fileService.AutoPilotPendingPhotosFolder) ? _fileSystem.DirectoryInfo.FromDirectoryName(_fileService.AutoPilotPendingPhotosFolder)?.GetFiles()?.Length ?? 0 : 0; }
+        { return Directory.Exists(_fileService.AutoPilotPendingPhotosFolder) ? _fileSystem.DirectoryInfo.New(_fileService.AutoPilotPendingPhotosFolder)?.GetFiles()?.Length ?? 0 : 0; }
 
         /// <summary>
         /// async void: exceptions here are not observed by the publisher.

@@ -155,9 +155,9 @@ namespace NormeTix.Services
                 // documents are retried along with new ones.
                 var documentFileStatuses = new List<int?>
                 {
-                    DocumentFileStatus.ReadyForUpload.GetIntValue(),
-                    DocumentFileStatus.ErrorUploading.GetIntValue(),
-                    DocumentFileStatus.LocalFileModified.GetIntValue(),
+                    (int)DatabaseValue.DocumentFileStatus.PendingUpload,
+                    (int)DatabaseValue.DocumentFileStatus.ErrorUploading,
+                    (int)DatabaseValue.DocumentFileStatus.Editing,
                 };
 
                 // Get the documents
@@ -172,9 +172,9 @@ namespace NormeTix.Services
 
                 var message = $"Uploading {documents.Count} documents to Azure";
                 if (documents.Count > 0)
-                    message += $", {documents.Count(doc => doc.LocalFileStatus == DocumentFileStatus.ReadyForUpload.GetIntValue())} pending upload, " +
-                               $"{documents.Count(doc => doc.LocalFileStatus == DocumentFileStatus.ErrorUploading.GetIntValue())} previously error uploading, " +
-                               $"{documents.Count(doc => doc.LocalFileStatus == DocumentFileStatus.LocalFileModified.GetIntValue())} editing";
+                    message += $", {documents.Count(doc => doc.LocalFileStatus == (int)DatabaseValue.DocumentFileStatus.PendingUpload)} pending upload, " +
+                               $"{documents.Count(doc => doc.LocalFileStatus == (int)DatabaseValue.DocumentFileStatus.ErrorUploading)} previously error uploading, " +
+                               $"{documents.Count(doc => doc.LocalFileStatus == (int)DatabaseValue.DocumentFileStatus.Editing)} editing";
                 await _logService.AddServerAndLocalLog(LogLevel.Important, UploadLogName, message, logHost);
     
                 // Upload each document
@@ -226,8 +226,8 @@ namespace NormeTix.Services
                         {
                             // Marks the document as uploading before the stream is opened, so
                             // other readers see that it is in progress.
-                            document.FileStatus = DocumentFileStatus.IsUploading.GetIntValue();
-                            document.LocalFileStatus = DocumentFileStatus.IsUploading.GetIntValue();
+                            document.FileStatus = (int)DatabaseValue.DocumentFileStatus.Uploading;
+                            document.LocalFileStatus = (int)DatabaseValue.DocumentFileStatus.Uploading;
                             await _documentRepository.UpdateAsync(document);
 
                             using (var stream = GetFileStream(DocumentFolder.Upload, fileName, false, logHost))
@@ -236,8 +236,8 @@ namespace NormeTix.Services
                                 {
                                     await _logService.AddServerLog(LogLevel.Critical, "CloudService",
                                         $"Unable to get stream for {fileName}", logHost, true);
-                                    document.FileStatus = DocumentFileStatus.ErrorUploading.GetIntValue();
-                                    document.LocalFileStatus = DocumentFileStatus.ErrorUploading.GetIntValue();
+                                    document.FileStatus = (int)DatabaseValue.DocumentFileStatus.ErrorUploading;
+                                    document.LocalFileStatus = (int)DatabaseValue.DocumentFileStatus.ErrorUploading;
                                     await _documentRepository.UpdateAsync(document, true);
                                     continue;
                                 }
@@ -256,8 +256,8 @@ namespace NormeTix.Services
                         {
                             await _logService.AddServerAndLocalLog(LogLevel.Critical, "CloudService",
                                 $"Failed to upload document {document._id}/{document.UniqueID}", exception, logHost, true);
-                            document.FileStatus = DocumentFileStatus.ErrorUploading.GetIntValue();
-                            document.LocalFileStatus = DocumentFileStatus.ErrorUploading.GetIntValue();
+                            document.FileStatus = (int)DatabaseValue.DocumentFileStatus.ErrorUploading;
+                            document.LocalFileStatus = (int)DatabaseValue.DocumentFileStatus.ErrorUploading;
                             await _documentRepository.UpdateAsync(document, true);
                         }
                     }
@@ -271,9 +271,9 @@ namespace NormeTix.Services
 
                         // The flag passed on to UpdateAsync is true only if the status really
                         // changed or a real upload took place.
-                        var fileStatusModified = document.FileStatus != DocumentFileStatus.LocalAndRemoteMatch.GetIntValue() || !alreadyUploaded;
-                        document.FileStatus = DocumentFileStatus.LocalAndRemoteMatch.GetIntValue();
-                        document.LocalFileStatus = DocumentFileStatus.LocalAndRemoteMatch.GetIntValue();
+                        var fileStatusModified = document.FileStatus != (int)DatabaseValue.DocumentFileStatus.UpToDate || !alreadyUploaded;
+                        document.FileStatus = (int)DatabaseValue.DocumentFileStatus.UpToDate;
+                        document.LocalFileStatus = (int)DatabaseValue.DocumentFileStatus.UpToDate;
                         await _documentRepository.UpdateAsync(document, fileStatusModified);
 
                         var cancelDocumentSync = new TaskCancel();
@@ -294,8 +294,8 @@ namespace NormeTix.Services
                     {
                         // A failed upload goes back to ReadyForUpload, so the next run picks it up
                         // again.
-                        document.FileStatus = DocumentFileStatus.ReadyForUpload.GetIntValue();
-                        document.LocalFileStatus = DocumentFileStatus.ReadyForUpload.GetIntValue();
+                        document.FileStatus = (int)DatabaseValue.DocumentFileStatus.PendingUpload;
+                        document.LocalFileStatus = (int)DatabaseValue.DocumentFileStatus.PendingUpload;
                         await _documentRepository.UpdateAsync(document, true);
                         
                         _messenger.Publish(new CloudServiceMessage(this)
@@ -471,18 +471,18 @@ namespace NormeTix.Services
                 var save = false;
 
                 // Confirm document is still marked as the right file status
-                if (document.FileStatus != DocumentFileStatus.LocalAndRemoteMatch.GetIntValue())
+                if (document.FileStatus != (int)DatabaseValue.DocumentFileStatus.UpToDate)
                 {
-                    document.FileStatus = DocumentFileStatus.LocalAndRemoteMatch.GetIntValue();
+                    document.FileStatus = (int)DatabaseValue.DocumentFileStatus.UpToDate;
                     save = true;
                     fileStatusModified = true;
                 }
 
                 // Confirm document is still marked as matching remote, not ready for upload
                 if (document.LocalFileStatus != null && document.LocalFileStatus !=
-                    DocumentFileStatus.LocalAndRemoteMatch.GetIntValue())
+                    (int)DatabaseValue.DocumentFileStatus.UpToDate)
                 {
-                    document.LocalFileStatus = DocumentFileStatus.LocalAndRemoteMatch.GetIntValue();
+                    document.LocalFileStatus = (int)DatabaseValue.DocumentFileStatus.UpToDate;
                     save = true;
                 }
 
@@ -492,11 +492,11 @@ namespace NormeTix.Services
                 return;
             }
 
-            document.FileStatus = DocumentFileStatus.ReadyForUpload.GetIntValue();
-            document.LocalFileStatus = DocumentFileStatus.ReadyForUpload.GetIntValue();
+            document.FileStatus = (int)DatabaseValue.DocumentFileStatus.PendingUpload;
+            document.LocalFileStatus = (int)DatabaseValue.DocumentFileStatus.PendingUpload;
             // The size is read from the file in the Document folder before the file is moved to
             // Upload.
-            document.FileSize = _fileSystem.FileInfo.FromFileName(localFilePath)?.Length ?? 0;
+            document.FileSize = _fileSystem.FileInfo.New(localFilePath)?.Length ?? 0;
             await _documentRepository.UpdateAsync(document);
             await MoveDocumentFolder(DocumentFolder.Document, DocumentFolder.Upload, GetFileName(document), logHost);
 
@@ -947,7 +947,7 @@ namespace NormeTix.Services
                 if ((await blobClient.ExistsAsync()).Value)
                 {
                     // Start download
-                    var response = await blobClient.DownloadStreamingAsync(new HttpRange(), null);
+                    var response = await blobClient.DownloadStreamingAsync();
 
                     if (await SaveFile(localFilePath, response.Value.Content,
                         response.Value.Details.ContentLength, downloadItem))
@@ -1468,8 +1468,8 @@ namespace NormeTix.Services
         {
             var fileName = $"{document?._id}{document?.FileExtension}";
             // Will read from the upload folder if the file status is 'Ready for upload' (1) or 'Error uploading' (4)
-            return document.LocalFileStatus == DocumentFileStatus.ReadyForUpload.GetIntValue()
-                || document.LocalFileStatus == DocumentFileStatus.ErrorUploading.GetIntValue()
+            return document.LocalFileStatus == (int)DatabaseValue.DocumentFileStatus.PendingUpload
+                || document.LocalFileStatus == (int)DatabaseValue.DocumentFileStatus.ErrorUploading
                 ? _fileService.GetDocumentPath(DocumentFolder.Upload, fileName)
                 : _fileService.GetDocumentPath(DocumentFolder.Document, fileName);
         }
@@ -1504,7 +1504,7 @@ namespace NormeTix.Services
             if (int.TryParse(Path.GetFileNameWithoutExtension(destinationPath), out var id))
             {
                 var document = await _documentRepository.FindAsync(id);
-                document.LocalFileStatus = DocumentFileStatus.LocalFileModified.GetIntValue();
+                document.LocalFileStatus = (int)DatabaseValue.DocumentFileStatus.Editing;
                 await _documentRepository.UpdateAsync(document, false);
                 var synchronisationService = Mvx.IoCProvider.Resolve<IFullSyncService>();
                 await UploadChangedDocument(document, synchronisationService.LastUsedHost);

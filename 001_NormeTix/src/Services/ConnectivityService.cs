@@ -36,7 +36,7 @@ namespace NormeTix.Services
             {
                 // Resolved only on failure so that the host is read when the error is logged.
                 var fullSyncService = Mvx.IoCProvider.Resolve<IFullSyncService>();
-                _logService.AddServerAndLocalLog(LogLevel.Critical, LogKey, "Failed to determine device's connectivity type", ex, fullSyncService.LastUsedHost, true, logKeys: LogKeyList);
+                _logService.AddServerAndLocalLog(LogLevel.Critical, LogKey, "Failed to determine device's connectivity type", ex, fullSyncService.LastUsedHost, true, keywords: LogKeyList);
                 // A platform failure is reported as Unknown instead of escaping to callers.
                 return ConnectivityType.Unknown;
             }
@@ -48,7 +48,7 @@ namespace NormeTix.Services
             // return false. No request is made, so a reachable server is not checked.
             if (!new[] { NetworkAccess.Internet, NetworkAccess.ConstrainedInternet }.Contains(Connectivity.NetworkAccess))
             {
-                await _logService.AddLog(LogLevel.Debug, LogKey, "Bailing from IsInternetAvailable as network access is not Internet or constrained Internet", logKeys: LogKeyList);
+                await _logService.AddLog(LogLevel.Debug, LogKey, "Bailing from IsInternetAvailable as network access is not Internet or constrained Internet", keywords: LogKeyList);
                 return false;
             }
 

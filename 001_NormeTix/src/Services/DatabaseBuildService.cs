@@ -187,6 +187,62 @@ namespace NormeTix.Services
             }
         }
 
+        /// <summary>
+        /// Checks the version and the credentials, then registers the device, which goes on to
+        /// build, download and install the database. Returns null when the version or the
+        /// credentials are refused; the outcome of the build arrives through the events.
+        /// </summary>
+        public async Task<IDatabaseBuildLoginResult> Login(string username, string passwordHash, string refreshToken, string accessToken, string tokenScheme)
+        {
+            var versionCheckComplete = await CheckVersionInfo(username);
+            if (versionCheckComplete == false)
+                return null;
+
+            DatabaseBuildStatusUpdate?.Invoke(this, new DatabaseBuildStatusEventArgs { CurrentStatus = "Checking your details" });
+            if (!await _databaseBuildWsService.LoginAsync(username, passwordHash, refreshToken, accessToken, tokenScheme, Constants.DeviceInfo.DeviceId))
+            {
+                DatabaseBuildComplete?.Invoke(this, new DatabaseBuildCompleteEventArgs
+                {
+                    Success = false,
+                    ErrorMessage = "That username/password combination doesn't match any in our system, please check your details and try again."
+                });
+                return null;
+            }
+
+            var loginResult = new DatabaseBuildLoginResult { PasswordHash = passwordHash, RefreshToken = refreshToken, AccessToken = accessToken };
+
+            // A token sign-in may come back with fresher tokens; the ones given stay in use when
+            // the server returns none.
+            if (refreshToken != null || accessToken != null)
+            {
+                try
+                {
+                    var authorised = await _commonWsService.CheckAuthorisation(new CommonCredentials
+                    {
+                        Username = username,
+                        PasswordHash = passwordHash,
+                        RefreshToken = refreshToken,
+                        AccessToken = accessToken,
+                        TokenScheme = tokenScheme,
+                        DeviceId = Constants.DeviceInfo.DeviceId
+                    });
+
+                    if (!string.IsNullOrEmpty(authorised?.RefreshToken))
+                        loginResult.RefreshToken = authorised.RefreshToken;
+                    if (!string.IsNullOrEmpty(authorised?.AccessToken))
+                        loginResult.AccessToken = authorised.AccessToken;
+                }
+                catch (Exception ex)
+                {
+                    _logService.AddServerAndLocalLog(LogLevel.Important, ErrorLogName, "Unable to refresh tokens at login", ex, _databaseBuildWsService.HostUrl).DoNotAwait();
+                }
+            }
+
+            await RegisterDevice(username, loginResult.PasswordHash, loginResult.RefreshToken, loginResult.AccessToken, tokenScheme);
+
+            return loginResult;
+        }
+
         public async Task Rebuild(string username, string passwordHash, string refreshToken, string accessToken, string tokenScheme)
         {
            var versionCheckComplete = await CheckVersionInfo(username);

@@ -19,7 +19,7 @@ namespace NormeTix.Services
         /// <summary>
         /// id is optional for the sync marker.
         /// </summary>
-        Task SetLastSync(string table, long time, int? id);
+        Task SetLastSync(string table, long time, int? id = null);
         Task RunDeviceActions(SynchronisationCredentials credentials, System.Collections.Generic.List<DeviceAction> deviceActions, DatabaseValue.WhenToExecute whenToExecute, string host, Func<DeviceAction, Task> postRun);
         /// <summary>
         /// confirmedButNotCommenced runs after confirmation and before the rebuild starts;

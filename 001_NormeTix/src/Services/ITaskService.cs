@@ -12,7 +12,7 @@ namespace NormeTix.Services
         /// <summary>
         /// onlyCheckValidNumericValues narrows the check to numeric values.
         /// </summary>
-        TaskValidation ValidateTasks(ICollection<TaskGroupViewModel> taskGroups, bool onlyCheckValidNumericValues);
+        TaskValidation ValidateTasks(ICollection<TaskGroupViewModel> taskGroups, bool onlyCheckValidNumericValues = false);
     }
 
 }

@@ -3,6 +3,7 @@ using NormeTix.Data.DataServices.AssetLocations;
 using NormeTix.Models.Composite;
 using NetTopologySuite.Geometries;
 using NetTopologySuite.IO;
+using Point = NormeTix.Models.Point;
 using static NormeTix.DatabaseValue;
 using NormeTix.Models;
 using System.Collections.Generic;

@@ -4,6 +4,7 @@ using NormeTix.Models;
 using NormeTix.Models.Composite;
 using NetTopologySuite.Geometries;
 using NetTopologySuite.IO;
+using Point = NormeTix.Models.Point;
 using System.Collections.Generic;
 
 namespace NormeTix.Services

@@ -237,7 +237,7 @@ namespace NormeTix.Services
                     inspectionTracking[inspection.UniqueID] = await _inspectionTrackingRepository.FindAsync(it =>
                         it.InspectionUniqueID == inspection.UniqueID &&
                         it.ChainageFrom <= chainage && it.ChainageTo >= chainage &&
-                        it.Status == InspectionTrackingStatus.Active);
+                        it.Status == (int)DatabaseValue.Status.Active);
                 }
 
                 // A cached row without a saved inspection ID or database ID is reloaded by its
@@ -364,7 +364,7 @@ namespace NormeTix.Services
                         var lineString = await _cacheService.GetByCustomKeyAsync<LineString>(assetLocation._id.ToString(), () =>
                         {
                             return Task.Run(() => reader.Read(assetLocation.LocationWkb) as LineString);
-                        }, links: new List<CacheLink>
+                        }, cacheLinks: new List<CacheLink>
                     {
                         new CacheLink
                         {
@@ -452,7 +452,7 @@ namespace NormeTix.Services
 
             var allTracking = await _inspectionTrackingRepository.WhereAsync(it =>
                 inspectionUniqueIDs.Contains(it.InspectionUniqueID) &&
-                it.Status == InspectionTrackingStatus.Active);
+                it.Status == (int)DatabaseValue.Status.Active);
 
             var runningInspection = allValidInspections.Find(i => i.UniqueID == runningInspectionUniqueID);
 

@@ -23,6 +23,7 @@ using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
 using File = System.IO.File;
+using Point = NetTopologySuite.Geometries.Point;
 
 
 namespace NormeTix.Services
@@ -141,7 +142,7 @@ namespace NormeTix.Services
                                     // A COMPLETED status alone is not trusted. A missing file or a
                                     // zero-byte file is reported as a failure.
                                     if (!_fileSystem.File.Exists(tempPath) ||
-                                        (_fileSystem.FileInfo.FromFileName(tempPath)?.Length ?? 0) == 0)
+                                        (_fileSystem.FileInfo.New(tempPath)?.Length ?? 0) == 0)
                                     {
                                         await _logService.AddLog(LogLevel.Critical, nameof(PhotoService),
                                             $"Unable to download image, temp file not present or zero byte response. Path: {url}");

@@ -41,9 +41,9 @@ namespace NormeTix.Services
 				to = contractRoad.ChainageFromReverse.Value;
 				from = contractRoad.ChainageToReverse.Value;
 				pointTo = await _pointService.GetUsablePoint(contractRoad.RoadID, to, oppositeCarriageway, true, true,
-					tdiRange, contractID: contractRoad?.ContractID);
+					tdiRange, true, contractRoad?.ContractID);
 				pointFrom = await _pointService.GetUsablePoint(contractRoad.RoadID, from, oppositeCarriageway, true, true,
-					tdiRange, contractID: contractRoad?.ContractID);
+					tdiRange, true, contractRoad?.ContractID);
 
 				return new PointsAndChainage
 				{
@@ -62,9 +62,9 @@ namespace NormeTix.Services
 			from = contractRoad.ChainageFromForward.Value;
 			to = contractRoad.ChainageToForward.Value;
 			pointTo = await _pointService.GetUsablePoint(contractRoad.RoadID, to, oppositeCarriageway, true, true,
-				tdiRange, contractID: contractRoad?.ContractID);
+				tdiRange, true, contractRoad?.ContractID);
 			pointFrom = await _pointService.GetUsablePoint(contractRoad.RoadID, from, oppositeCarriageway, true, true,
-				tdiRange, contractID: contractRoad?.ContractID);
+				tdiRange, true, contractRoad?.ContractID);
 
 			return new PointsAndChainage
 			{
@@ -82,9 +82,9 @@ namespace NormeTix.Services
 				: DatabaseValue.Carriageway.Forward;
 
 			var startPoint =
-				await _pointService.GetStartPoint(roadId, oppositeCarriageway, contractID: contractId);
+				await _pointService.GetStartPoint(roadId, oppositeCarriageway, null, null, null, null, contractId);
 			var endPoint =
-				await _pointService.GetEndPoint(roadId, oppositeCarriageway, contractID: contractId);
+				await _pointService.GetEndPoint(roadId, oppositeCarriageway, null, null, null, null, contractId);
 
 			// The chainage is read from the side that was passed in, not the opposite side, even
 			// though the point was looked up on the opposite carriageway.
@@ -143,13 +143,13 @@ namespace NormeTix.Services
 				{
 					var startOppoPoint =
 						await _pointService.GetStartPoint(contractRoad.RoadID, oppositeCarriageway,
-							contractID: contractRoad?.ContractID);
+							null, null, null, null, contractRoad?.ContractID);
 					if (startOppoPoint == null)
 					{
 						// This repeats the same call with the same arguments, so it can only
 						// differ if GetStartPoint is not deterministic.
 						startOppoPoint = await _pointService.GetStartPoint(contractRoad.RoadID, oppositeCarriageway,
-							contractID: contractRoad?.ContractID);
+							null, null, null, null, contractRoad?.ContractID);
 					}
 
 					if (startOppoPoint != null)
@@ -198,7 +198,7 @@ namespace NormeTix.Services
 			int chainage, List<Point> allPoints = null)
 		{
 			// Returns null when the road has no usable point at this chainage on this side.
-			var usablePoint = await _pointService.GetUsablePoint(roadId, chainage, carriageway);
+			var usablePoint = await _pointService.GetUsablePoint(roadId, chainage, carriageway, true, true, null, true, null);
 			if (usablePoint == null) return null;
 			var oppoCarriagewayValues = await GetOppositeCarriagewayValues(roadId, carriageway, usablePoint, chainage,
 				null, null, null, null, allPoints);
@@ -423,7 +423,7 @@ namespace NormeTix.Services
 			// Only a match that resolves to a usable point on the opposite carriageway is
 			// returned; otherwise the caller falls through to the third attempt.
 			var realPoint = await _pointService.GetUsablePoint(roadID, sourceLocation.Chainage.Value, oppoCw, true,
-				false, null, false);
+				false, null, false, null);
 			if (realPoint == null)
 				return null;
 

@@ -180,7 +180,7 @@ namespace NormeTix.Services
                         NotificationJobInspectionFilter jobsFilter = new NotificationJobInspectionFilter
                         {
                             Read = false,
-                            Status = NormeTix.LocalModels.Constants.Notifications.Status.Unread
+                            Status = (int)DatabaseValue.Status.Active
                         };
                         filterAction(jobsFilter);
 
@@ -225,7 +225,7 @@ namespace NormeTix.Services
             NormeTix.Data.DataServices.NotificationJobInspections.NotificationJobInspectionFilter jobsFilter = new NormeTix.Data.DataServices.NotificationJobInspections.NotificationJobInspectionFilter
             {
                 Read = false,
-                Status = NormeTix.LocalModels.Constants.Notifications.Status.Unread,
+                Status = (int)DatabaseValue.Status.Active,
                 JobIdNotNull = true,
                 EtsIdNotNull = true,
                 ActiveActions = new List<int>
@@ -234,7 +234,7 @@ namespace NormeTix.Services
                 },
                 InactiveActions = new List<int>
                 {
-                    NormeTix.LocalModels.Constants.Notifications.Action.NotificationAcknowledgedGoToSelected
+                    (int)DatabaseValue.NotificationAction.NotificationDisplayed
                 }
             };
             filterAction(jobsFilter);
@@ -251,16 +251,16 @@ namespace NormeTix.Services
             NormeTix.Data.DataServices.NotificationJobInspections.NotificationJobInspectionFilter jobsFilter = new NormeTix.Data.DataServices.NotificationJobInspections.NotificationJobInspectionFilter
             {
                 Read = false,
-                Status = NormeTix.LocalModels.Constants.Notifications.Status.Unread,
+                Status = (int)DatabaseValue.Status.Active,
                 JobIdNotNull = true,
                 ActiveActions = new List<int>
                 {
                     1,
-                    NormeTix.LocalModels.Constants.Notifications.Action.CompletedNotificationCreateForUser
+                    (int)DatabaseValue.NotificationAction.Assigned
                 },
                 InactiveActions = new List<int>
                 {
-                    NormeTix.LocalModels.Constants.Notifications.Action.NotificationAcknowledgedGoToSelected
+                    (int)DatabaseValue.NotificationAction.NotificationDisplayed
                 }
             };
             filterAction(jobsFilter);
@@ -277,16 +277,16 @@ namespace NormeTix.Services
             NormeTix.Data.DataServices.NotificationJobInspections.NotificationJobInspectionFilter jobsFilter = new NormeTix.Data.DataServices.NotificationJobInspections.NotificationJobInspectionFilter
             {
                 Read = false,
-                Status = NormeTix.LocalModels.Constants.Notifications.Status.Unread,
+                Status = (int)DatabaseValue.Status.Active,
                 JobIdNotNull = true,
                 ActiveActions = new List<int>
                 {
                     2,
-                    NormeTix.LocalModels.Constants.Notifications.Action.CompletedNotificationCreateForUser
+                    (int)DatabaseValue.NotificationAction.Assigned
                 },
                 InactiveActions = new List<int>
                 {
-                    NormeTix.LocalModels.Constants.Notifications.Action.NotificationAcknowledgedGoToSelected
+                    (int)DatabaseValue.NotificationAction.NotificationDisplayed
                 }
             };
             filterAction(jobsFilter);
@@ -303,16 +303,16 @@ namespace NormeTix.Services
             NormeTix.Data.DataServices.NotificationJobInspections.NotificationJobInspectionFilter jobsFilter = new NormeTix.Data.DataServices.NotificationJobInspections.NotificationJobInspectionFilter
             {
                 Read = false,
-                Status = NormeTix.LocalModels.Constants.Notifications.Status.Unread,
+                Status = (int)DatabaseValue.Status.Active,
                 JobIdNotNull = true,
-                ActivityType = NormeTix.LocalModels.Constants.Notifications.ActivityType.Job,
+                ActivityType = (int)DatabaseValue.NotificationActivityType.Provisional,
                 ActiveActions = new List<int>
                 {
-                    NormeTix.LocalModels.Constants.Notifications.Action.CrmJobValidated
+                    (int)DatabaseValue.NotificationAction.Approved
                 },
                 InactiveActions = new List<int>
                 {
-                    NormeTix.LocalModels.Constants.Notifications.Action.NotificationAcknowledgedGoToSelected
+                    (int)DatabaseValue.NotificationAction.NotificationDisplayed
                 }
             };
             filterAction(jobsFilter);
@@ -331,7 +331,7 @@ namespace NormeTix.Services
             NormeTix.Data.DataServices.NotificationJobInspections.NotificationJobInspectionFilter jobsFilter = new NormeTix.Data.DataServices.NotificationJobInspections.NotificationJobInspectionFilter
             {
                 Read = false,
-                Status = NormeTix.LocalModels.Constants.Notifications.Status.Unread,
+                Status = (int)DatabaseValue.Status.Active,
                 JobIdNotNull = true,
                 HazardCodeNotNull = true,
                 ActiveActions = new List<int>
@@ -340,7 +340,7 @@ namespace NormeTix.Services
                 },
                 InactiveActions = new List<int>
                 {
-                    NormeTix.LocalModels.Constants.Notifications.Action.NotificationAcknowledgedGoToSelected
+                    (int)DatabaseValue.NotificationAction.NotificationDisplayed
                 }
             };
             filterAction(jobsFilter);
@@ -359,15 +359,15 @@ namespace NormeTix.Services
             NormeTix.Data.DataServices.NotificationJobInspections.NotificationJobInspectionFilter jobsFilter = new NormeTix.Data.DataServices.NotificationJobInspections.NotificationJobInspectionFilter
             {
                 Read = false,
-                Status = NormeTix.LocalModels.Constants.Notifications.Status.Unread,
+                Status = (int)DatabaseValue.Status.Active,
                 JobIdNotNull = true,
                 ActiveActions = new List<int>
                 {
-                    NormeTix.LocalModels.Constants.Notifications.Action.FlaggedToMe
+                    (int)DatabaseValue.NotificationAction.Flagged
                 },
                 InactiveActions = new List<int>
                 {
-                    NormeTix.LocalModels.Constants.Notifications.Action.NotificationAcknowledgedGoToSelected
+                    (int)DatabaseValue.NotificationAction.NotificationDisplayed
                 }
             };
             filterAction(jobsFilter);
@@ -384,16 +384,16 @@ namespace NormeTix.Services
             NormeTix.Data.DataServices.NotificationJobInspections.NotificationJobInspectionFilter jobsFilter = new NormeTix.Data.DataServices.NotificationJobInspections.NotificationJobInspectionFilter
             {
                 Read = false,
-                Status = NormeTix.LocalModels.Constants.Notifications.Status.Unread,
+                Status = (int)DatabaseValue.Status.Active,
                 JobIdNotNull = true,
                 ActiveActions = new List<int>
                 {
                     2,
-                    NormeTix.LocalModels.Constants.Notifications.Action.CompletedNotificationCreateForCreator
+                    (int)DatabaseValue.NotificationAction.CreatedByUser
                 },
                 InactiveActions = new List<int>
                 {
-                    NormeTix.LocalModels.Constants.Notifications.Action.NotificationAcknowledgedGoToSelected
+                    (int)DatabaseValue.NotificationAction.NotificationDisplayed
                 }
             };
             filterAction(jobsFilter);
@@ -410,16 +410,16 @@ namespace NormeTix.Services
             NormeTix.Data.DataServices.NotificationJobInspections.NotificationJobInspectionFilter jobsFilter = new NormeTix.Data.DataServices.NotificationJobInspections.NotificationJobInspectionFilter
             {
                 Read = false,
-                Status = NormeTix.LocalModels.Constants.Notifications.Status.Unread,
+                Status = (int)DatabaseValue.Status.Active,
                 JobIdNotNull = true,
                 ActiveActions = new List<int>
                 {
-                    NormeTix.LocalModels.Constants.Notifications.Action.JobCompleted,
-                    NormeTix.LocalModels.Constants.Notifications.Action.CompletedNotificationCreateForCreator
+                    (int)DatabaseValue.NotificationAction.Closed,
+                    (int)DatabaseValue.NotificationAction.CreatedByUser
                 },
                 InactiveActions = new List<int>
                 {
-                    NormeTix.LocalModels.Constants.Notifications.Action.NotificationAcknowledgedGoToSelected
+                    (int)DatabaseValue.NotificationAction.NotificationDisplayed
                 }
             };
             filterAction(jobsFilter);
@@ -436,12 +436,12 @@ namespace NormeTix.Services
             NormeTix.Data.DataServices.NotificationJobInspections.NotificationJobInspectionFilter jobsFilter = new NormeTix.Data.DataServices.NotificationJobInspections.NotificationJobInspectionFilter
             {
                 Read = false,
-                Status = NormeTix.LocalModels.Constants.Notifications.Status.Unread,
+                Status = (int)DatabaseValue.Status.Active,
                 InspectionIdNotNull = true,
-                ActivityType = NormeTix.LocalModels.Constants.Notifications.ActivityType.Inspection,
+                ActivityType = (int)DatabaseValue.NotificationActivityType.ExpertInspection,
                 InactiveActions = new List<int>
                 {
-                    NormeTix.LocalModels.Constants.Notifications.Action.NotificationAcknowledgedGoToSelected
+                    (int)DatabaseValue.NotificationAction.NotificationDisplayed
                 }
             };
             filterAction(jobsFilter);
@@ -458,12 +458,12 @@ namespace NormeTix.Services
             NormeTix.Data.DataServices.NotificationJobInspections.NotificationJobInspectionFilter jobsFilter = new NormeTix.Data.DataServices.NotificationJobInspections.NotificationJobInspectionFilter
             {
                 Read = false,
-                Status = NormeTix.LocalModels.Constants.Notifications.Status.Unread,
+                Status = (int)DatabaseValue.Status.Active,
                 InspectionIdNotNull = true,
-                ActivityType = NormeTix.LocalModels.Constants.Notifications.ActivityType.Form,
+                ActivityType = (int)DatabaseValue.NotificationActivityType.InspectionFormAssigned,
                 InactiveActions = new List<int>
                 {
-                    NormeTix.LocalModels.Constants.Notifications.Action.NotificationAcknowledgedGoToSelected
+                    (int)DatabaseValue.NotificationAction.NotificationDisplayed
                 }
             };
             filterAction(jobsFilter);
@@ -480,14 +480,14 @@ namespace NormeTix.Services
             NormeTix.Data.DataServices.NotificationJobInspections.NotificationJobInspectionFilter jobsFilter = new NormeTix.Data.DataServices.NotificationJobInspections.NotificationJobInspectionFilter
             {
                 Read = false,
-                Status = NormeTix.LocalModels.Constants.Notifications.Status.Unread,
+                Status = (int)DatabaseValue.Status.Active,
                 ActiveActions = new List<int>
                 {
-                    NormeTix.LocalModels.Constants.Notifications.Action.CustomNotification
+                    (int)DatabaseValue.NotificationAction.ExpressionNotification
                 },
                 InactiveActions = new List<int>
                 {
-                    NormeTix.LocalModels.Constants.Notifications.Action.NotificationAcknowledgedGoToSelected
+                    (int)DatabaseValue.NotificationAction.NotificationDisplayed
                 }
             };
             filterAction(jobsFilter);
@@ -543,7 +543,7 @@ namespace NormeTix.Services
 
                     matchingNotifications.AsParallel().ForAll(notification =>
                     {
-                        notification.Action = (notification.Action | NormeTix.LocalModels.Constants.Notifications.Action.NotificationAcknowledgedGoToSelected);
+                        notification.Action = (notification.Action | (int)DatabaseValue.NotificationAction.NotificationDisplayed);
                     });
 
                     await _notificationRepository.UpdateAsync(matchingNotifications);

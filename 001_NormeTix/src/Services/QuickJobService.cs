@@ -567,7 +567,7 @@ namespace NormeTix.Services
             {
                 // Casting job.Carriageway to the enum throws when it is null; a non-null chainage
                 // implies a carriageway only because SetLocationFromGps sets both.
-                point = await _pointService.GetUsablePoint(roadId.Value, job.ChainageFrom.Value, (DatabaseValue.Carriageway)job.Carriageway, useClosest: true, tryStartPointOverEnd: true, contractId: job.ContractID);
+                point = await _pointService.GetUsablePoint(roadId.Value, job.ChainageFrom.Value, (DatabaseValue.Carriageway)job.Carriageway, true, true, null, true, job.ContractID);
 
                 var contractRoads = await _contractRoadService.GetContractRoads(new ContractRoadFilter
                 {
@@ -626,7 +626,7 @@ namespace NormeTix.Services
                 locationDetail = null;
             }
 
-            var classification = await _classificationService.GetClassification(asset, job.ContractID, assetType, roadId, point, (DatabaseValue.Carriageway?)carriageway, chainage);
+            var classification = await _classificationService.GetClassification(asset, job.ContractID, assetType, roadId, point, (DatabaseValue.Carriageway?)carriageway, chainage, chainage);
             return classification;
         }
 
@@ -1044,7 +1044,7 @@ namespace NormeTix.Services
             {
                 var publicHolidayIDs = (await _publicHolidayContractRepository.WhereAsync(phc => phc.ContractID == job.ContractID)).ConvertAll(phc => phc.PublicHolidayID);
                 var publicHolidays = await _publicHolidayRepository.WhereAsync(phc => publicHolidayIDs.Contains(phc._id));
-                var duration = Extras.ResponseUtility.ResponseTimeFromDate(response: response, jobAssignedDate: job.AssignedDate, publicHolidays: publicHolidays, displaySeconds: true);
+                var duration = Extras.ResponseUtility.ResponseTimeFromDate(response, job.AssignedDate, publicHolidays, true);
                 // A duration is added to the assigned date; an absolute response date is used as
                 // is. If the utility returns neither, the earlier DueDate is kept.
                 if (duration?.ResponseDuration != null)
@@ -1137,7 +1137,7 @@ namespace NormeTix.Services
                     {
                         await _photoSemaphore.WaitAsync();
 
-                        await _photoService.SavePhotos(parameters.PhotoBytes, "Job", jobId, jobUniqueId, forceCreateForNoGps: true, photoType: DatabaseValue.PhotoType.Before, addJobAction: async p =>
+                        await _photoService.SavePhotos(parameters.PhotoBytes, "Job", jobId, jobUniqueId, true, DatabaseValue.PhotoType.Before, async p =>
                         {
                             if (await _jobRepository.CountAsync(j => j._id == jobId) == 0 && !string.IsNullOrEmpty(jobUniqueId))
                             {

@@ -9,6 +9,8 @@ namespace NormeTix.Services
         Failed,
         ForceLogout,
         ForceFullLogin,
-        UnlockScreen
+        UnlockScreen,
+        UnexpectedFailure,
+        FailedToReRegisterUser
     }
 }

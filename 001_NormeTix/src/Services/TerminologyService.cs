@@ -29,9 +29,9 @@ namespace NormeTix.Services
 
         public async Task LoadTerminology(int companyID)
         {
-            var terminology = await _terminologyRepository.WhereAsync(t => t.Status == (int)ModelStatus.Live);
+            var terminology = await _terminologyRepository.WhereAsync(t => t.Status == (int)DatabaseValue.Status.Active);
             var companyTerminology = await _companyTerminologyRepository.WhereAsync(t =>
-                t.CompanyID == companyID && t.Status == (int)ModelStatus.Live);
+                t.CompanyID == companyID && t.Status == (int)DatabaseValue.Status.Active);
             
             foreach (var term in terminology)
             {

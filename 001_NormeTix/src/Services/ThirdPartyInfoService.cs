@@ -88,7 +88,7 @@ namespace NormeTix.Services
                     }
                 };
 
-                const string url = CommonApi.Function.GetThirdPartyInfo;
+                const CommonApi.Function url = CommonApi.Function.GetThirdPartyInfo;
                 var showError = true;
 
                 var requestInfo =

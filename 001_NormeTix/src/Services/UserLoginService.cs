@@ -336,6 +336,121 @@ namespace NormeTix.Services
         }
 
         /// <summary>
+        /// Switches the app to another user held in this device's database. The password is hashed
+        /// here. A user this database does not hold, or that the server won't let share it, needs
+        /// a full login (ForceFullLogin). On a locked device the same user unlocks it again
+        /// (UnlockScreen). Otherwise the current user's changes are uploaded first, the licence
+        /// moves to the new user and their credentials replace the stored ones.
+        /// </summary>
+        public async Task<SwitchAppUserResult> SwitchAppUser(string userName, string password, string refreshToken = null, string accessToken = null,
+            string emailHidden = null, string tokenScheme = null, Action<SwitchAppProgress> progressAction = null, bool uploadFirst = true,
+            SynchronisationCredentials credentials = null)
+        {
+            // A sign-in that hides the email gives no user name of its own.
+            userName = string.IsNullOrEmpty(userName) ? emailHidden : userName;
+            var passwordHash = password == null ? null : Extras.HashUtility.ConvertStringToMD5(password);
+            progressAction?.Invoke(new SwitchAppProgress { CurrentProgress = 0 });
+
+            var verInfo = await _versionInformationService.GetVersionInformation();
+            if (verInfo?.Url == null)
+            {
+                await _userDialogService.AlertAsync("We were unable to contact NormeTix at this time, please check your Internet connection and try again.", "No NormeTix connection");
+                return SwitchAppUserResult.Failed;
+            }
+
+            _databaseBuildWsService.HostUrl = verInfo.Url;
+            _commonWsService.HostUrl = verInfo.Url;
+
+            if (!await _databaseBuildWsService.LoginAsync(userName, passwordHash, refreshToken, accessToken, tokenScheme, Constants.DeviceInfo.DeviceId))
+            {
+                await _userDialogService.AlertAsync("That username/password combination doesn't match any in our system, please check your details and try again.");
+                return SwitchAppUserResult.Failed;
+            }
+
+            progressAction?.Invoke(new SwitchAppProgress { CurrentProgress = 20 });
+
+            var newUser = await _systemUserRepository.FindAsync(su => su.Name == userName);
+            var currentUser = await _systemUserRepository.FindAsync(App.UserID);
+            credentials = credentials ?? _downloadSyncService.GetCredentials();
+
+            if (newUser == null || currentUser == null)
+                return SwitchAppUserResult.ForceFullLogin;
+
+            // Locking gave up the licence, so the same user takes it back to unlock.
+            if (_settingsService.DeviceLocked && newUser._id == currentUser._id)
+            {
+                var reregistered = await RegisterDevice(userName, passwordHash, currentUser, refreshToken, accessToken, tokenScheme);
+                if (reregistered == SwitchAppUserResult.Success)
+                    _settingsService.DeviceLocked = false;
+
+                return reregistered == SwitchAppUserResult.Success ? SwitchAppUserResult.UnlockScreen : reregistered;
+            }
+
+            if (!_downloadSyncService.CanSwitchUsers(credentials, currentUser._id, newUser._id, verInfo.Url))
+                return SwitchAppUserResult.ForceFullLogin;
+
+            _settingsService.StartedUserSwitching = true;
+
+            // Locking has already uploaded the changes.
+            if (uploadFirst && !_settingsService.DeviceLocked)
+            {
+                var uploadResult = await _uploadSyncService.UploadAsync(credentials: credentials, allowRebuild: false);
+                if (uploadResult?.Success != true)
+                {
+                    _settingsService.StartedUserSwitching = false;
+                    TaskExtensions.DoNotAwait(_logService.AddServerAndLocalLog(LogLevel.Critical, "Switch User Error", "Unable to complete upload sync", verInfo.Url));
+                    await _userDialogService.AlertAsync("We weren't able to upload pending data before switching, please contact support if this error continues.");
+                    return SwitchAppUserResult.Failed;
+                }
+            }
+
+            progressAction?.Invoke(new SwitchAppProgress { CurrentProgress = 40 });
+
+            // The current user's licence is released so the new user can take this device.
+            if (!_settingsService.DeviceLocked)
+                await UnregisterThisDevice(currentUser.Name);
+
+            var registrationResult = await RegisterDevice(userName, passwordHash, currentUser, refreshToken, accessToken, tokenScheme);
+            if (registrationResult != SwitchAppUserResult.Success)
+                return registrationResult;
+
+            progressAction?.Invoke(new SwitchAppProgress { CurrentProgress = 60 });
+
+            SecureStorage.Instance.SetValue("Username", userName);
+            SetOrDeleteSecureValue("Password", passwordHash);
+            SetOrDeleteSecureValue("RefreshToken", refreshToken);
+            SetOrDeleteSecureValue("AccessToken", accessToken);
+            SetOrDeleteSecureValue("TokenScheme", tokenScheme);
+
+            App.UserID = newUser._id;
+            App.UserName = newUser.Name;
+            App.CompanyID = newUser.CompanyID;
+            _settingsService.UserId = newUser._id;
+            _settingsService.UserName = newUser.Name;
+            _settingsService.CompanyId = newUser.CompanyID;
+            _crashReportingService.UserId = newUser._id;
+            AddSystemUserIdToSwitchUserList(newUser._id);
+            _cacheService.ClearCache();
+
+            progressAction?.Invoke(new SwitchAppProgress { CurrentProgress = 80 });
+
+            _settingsService.DeviceLocked = false;
+            _settingsService.StartedUserSwitching = false;
+            _downloadSyncService.Sync(false);
+
+            progressAction?.Invoke(new SwitchAppProgress { CurrentProgress = 100 });
+            return SwitchAppUserResult.Success;
+        }
+
+        private static void SetOrDeleteSecureValue(string key, string value)
+        {
+            if (value == null)
+                SecureStorage.Instance.DeleteKey(key);
+            else
+                SecureStorage.Instance.SetValue(key, value);
+        }
+
+        /// <summary>
         /// Registers the device and returns the outcome of the registration.
         /// </summary>
         public async Task<SwitchAppUserResult> RegisterDevice(string userName, string passwordHash, Models.SystemUser currentUser, string refreshToken = null, string accessToken = null, string tokenScheme = null)
