@@ -372,7 +372,7 @@ namespace NormeTix.Services
 			var filter = new LocationFilter
 				{Asset = asset, Carriageway = carriageway, Chainage = chainage, AllowArchived = true};
 
-			var sourceLocation = await locationService.GetLocationDetail(filter, allPoints: allPoints);
+			var sourceLocation = await locationService.GetLocationDetail(filter, preloadedPoints: allPoints);
 			if (sourceLocation?.Coordinate == null) return null;
 			// The second lookup looks for the opposite carriageway within 100 of the source
 			// coordinate, not at a chainage.
@@ -385,7 +385,7 @@ namespace NormeTix.Services
 				AllowArchived = true
 			};
 
-			sourceLocation = await locationService.GetLocationDetail(filter, allPoints: allPoints);
+			sourceLocation = await locationService.GetLocationDetail(filter, preloadedPoints: allPoints);
 			if (sourceLocation?.Chainage == null)
 				return null;
 
