@@ -35,7 +35,7 @@ namespace NormeTix.Services
 
         public bool IsDownloading()
         {
-            return File?.Status == DownloadFileStatus.PENDING || File?.Status == DownloadFileStatus.RUNNING;
+            return File?.Status == DownloadFileStatus.RUNNING;
         }
 
         public void AbortDownloading()

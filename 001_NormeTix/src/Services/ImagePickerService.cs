@@ -43,7 +43,7 @@ namespace NormeTix.Services
             
             // On Android 13 and later the gallery is used without asking for storage permission,
             // and picking goes through MediaPicker instead of the storage-based picker.
-            if (appInfo.Platform == DeviceOs.ANDROID && CrossDeviceInfo.Current.VersionNumber.Major >= 13)
+            if (appInfo.Platform == Platform.Android && CrossDeviceInfo.Current.VersionNumber.Major >= 13)
             {
                 imageSources.Gallery = true;
             }
@@ -142,7 +142,7 @@ namespace NormeTix.Services
             }
 
             var appInfo = Mvx.IoCProvider.Resolve<IAppInfoService>();
-            var isAndroid13plus = appInfo.Platform == DeviceOs.ANDROID && CrossDeviceInfo.Current.VersionNumber.Major >= 13;
+            var isAndroid13plus = appInfo.Platform == Platform.Android && CrossDeviceInfo.Current.VersionNumber.Major >= 13;
             
             return await GetStreams(actionResult, percentQuality, allowCropping, singleSelectFromGallery, isAndroid13plus);
         }

@@ -66,7 +66,7 @@ namespace NormeTix.Services
 
 			MainThread.BeginInvokeOnMainThread(() =>
 			{
-				if (appInfoService.Platform == AppPlatform.Android)
+				if (appInfoService.Platform == Platform.Android)
 				{
 					// On Android the authorize URL is built by hand and opened in the browser. Its
 					// values are not URL-encoded, so the spaces in Scope go through raw.
