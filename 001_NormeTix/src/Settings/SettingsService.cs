@@ -649,9 +649,9 @@ namespace NormeTix.Settings
         /// </summary>
         public DateTime? GetDashboardJobStartDateForCustomJobFilterID(int customJobFilterID)
         {
-            // The explicit <DateTime?> type argument is needed because the null fallback alone
-            // cannot fix the type. An unset date reads as null.
-            return _settingsService.GetValueOrDefault<DateTime?>($"{IdDashboardCustomJobStartDate}_{customJobFilterID}", null);
+            // The null fallback is typed DateTime? to pick that overload. An unset date reads as
+            // null.
+            return _settingsService.GetValueOrDefault($"{IdDashboardCustomJobStartDate}_{customJobFilterID}", (DateTime?)null);
         }
         
         public void SetDashboardJobStartDateForCustomJobFilterID(int customJobFilterID, DateTime? value)
@@ -661,7 +661,7 @@ namespace NormeTix.Settings
 
         public DateTime? GetDashboardJobEndDateForCustomJobFilterID(int customJobFilterID)
         {
-            return _settingsService.GetValueOrDefault<DateTime?>($"{IdDashboardCustomJobEndDate}_{customJobFilterID}", null);
+            return _settingsService.GetValueOrDefault($"{IdDashboardCustomJobEndDate}_{customJobFilterID}", (DateTime?)null);
         }
         
         public void SetDashboardJobEndDateForCustomJobFilterID(int customJobFilterID, DateTime? value)
@@ -1016,49 +1016,49 @@ namespace NormeTix.Settings
         /// </summary>
         public DateTime? DashboardJobStartDate
         {
-            get => _settingsService.GetValueOrDefault<DateTime?>(IdDashboardJobStartDate, null);
+            get => _settingsService.GetValueOrDefault(IdDashboardJobStartDate, (DateTime?)null);
             set => _settingsService.AddOrUpdateValue(IdDashboardJobStartDate, value);
         }
 
         public DateTime? DashboardJobEndDate
         {
-            get => _settingsService.GetValueOrDefault<DateTime?>(IdDashboardJobEndDate, null);
+            get => _settingsService.GetValueOrDefault(IdDashboardJobEndDate, (DateTime?)null);
             set => _settingsService.AddOrUpdateValue(IdDashboardJobEndDate, value);
         }
 
         public DateTime? DashboardInspectionStartDate
         {
-            get => _settingsService.GetValueOrDefault<DateTime?>(IdDashboardInspectionStartDate, null);
+            get => _settingsService.GetValueOrDefault(IdDashboardInspectionStartDate, (DateTime?)null);
             set => _settingsService.AddOrUpdateValue(IdDashboardInspectionStartDate, value);
         }
 
         public DateTime? DashboardInspectionEndDate
         {
-            get => _settingsService.GetValueOrDefault<DateTime?>(IdDashboardInspectionEndDate, null);
+            get => _settingsService.GetValueOrDefault(IdDashboardInspectionEndDate, (DateTime?)null);
             set => _settingsService.AddOrUpdateValue(IdDashboardInspectionEndDate, value);
         }
 
         public DateTime? DashboardSurveillanceStartDate
         {
-            get => _settingsService.GetValueOrDefault<DateTime?>(IdDashboardSurveillanceStartDate, null);
+            get => _settingsService.GetValueOrDefault(IdDashboardSurveillanceStartDate, (DateTime?)null);
             set => _settingsService.AddOrUpdateValue(IdDashboardSurveillanceStartDate, value);
         }
 
         public DateTime? DashboardSurveillanceEndDate
         {
-            get => _settingsService.GetValueOrDefault<DateTime?>(IdDashboardSurveillanceEndDate, null);
+            get => _settingsService.GetValueOrDefault(IdDashboardSurveillanceEndDate, (DateTime?)null);
             set => _settingsService.AddOrUpdateValue(IdDashboardSurveillanceEndDate, value);
         }
 
         public DateTime? DashboardTimesheetStartDate
         {
-            get => _settingsService.GetValueOrDefault<DateTime?>(IdDashboardTimesheetStartDate, null);
+            get => _settingsService.GetValueOrDefault(IdDashboardTimesheetStartDate, (DateTime?)null);
             set => _settingsService.AddOrUpdateValue(IdDashboardTimesheetStartDate, value);
         }
 
         public DateTime? DashboardTimesheetEndDate
         {
-            get => _settingsService.GetValueOrDefault<DateTime?>(IdDashboardTimesheetEndDate, null);
+            get => _settingsService.GetValueOrDefault(IdDashboardTimesheetEndDate, (DateTime?)null);
             set => _settingsService.AddOrUpdateValue(IdDashboardTimesheetEndDate, value);
         }
     }
