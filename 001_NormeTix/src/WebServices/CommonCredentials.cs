@@ -1,8 +1,7 @@
 namespace NormeTix.WebServices
 {
     /// <summary>
-    /// Credentials sent to and returned by the Common web service: a password hash or tokens with
-    /// their scheme.
+    /// The credentials the Common web service takes and gives back; any field may be null.
     /// </summary>
     public class CommonCredentials
     {
