@@ -370,7 +370,8 @@ namespace NormeTix.Services
             progressAction?.Invoke(new SwitchAppProgress { CurrentProgress = 20 });
 
             var newUser = await _systemUserRepository.FindAsync(su => su.Name == userName);
-            var currentUser = await _systemUserRepository.FindAsync(App.UserID);
+            // The settings keep the user through a locked restart, when App.UserID is not set.
+            var currentUser = await _systemUserRepository.FindAsync(_settingsService.UserId);
             credentials = credentials ?? _downloadSyncService.GetCredentials();
 
             if (newUser == null || currentUser == null)
@@ -381,13 +382,40 @@ namespace NormeTix.Services
             {
                 var reregistered = await RegisterDevice(userName, passwordHash, currentUser, refreshToken, accessToken, tokenScheme);
                 if (reregistered == SwitchAppUserResult.Success)
+                {
                     _settingsService.DeviceLocked = false;
+                    App.UserID = currentUser._id;
+                    App.UserName = currentUser.Name;
+                    App.CompanyID = currentUser.CompanyID;
+                }
 
                 return reregistered == SwitchAppUserResult.Success ? SwitchAppUserResult.UnlockScreen : reregistered;
             }
 
-            if (!_downloadSyncService.CanSwitchUsers(credentials, currentUser._id, newUser._id, verInfo.Url))
-                return SwitchAppUserResult.ForceFullLogin;
+            // Asked with the new user's credentials, which were just checked; a locked device no
+            // longer holds the current user's licence.
+            var newCredentials = new SynchronisationCredentials
+            {
+                UserId = newUser._id,
+                User = userName,
+                PasswordHash = passwordHash,
+                RefreshToken = refreshToken,
+                AccessToken = accessToken,
+                TokenScheme = tokenScheme,
+                DeviceId = Constants.DeviceInfo.DeviceId
+            };
+
+            try
+            {
+                if (!await Task.Run(() => _downloadSyncService.CanSwitchUsers(newCredentials, currentUser._id, newUser._id, verInfo.Url)))
+                    return SwitchAppUserResult.ForceFullLogin;
+            }
+            catch (Exception ex)
+            {
+                TaskExtensions.DoNotAwait(_logService.AddServerAndLocalLog(LogLevel.Critical, "Switch User Error", "Unable to check the switch with the server", ex, verInfo.Url));
+                await _userDialogService.AlertAsync("We were unable to contact NormeTix at this time, please check your Internet connection and try again.", "No NormeTix connection");
+                return SwitchAppUserResult.Failed;
+            }
 
             _settingsService.StartedUserSwitching = true;
 
