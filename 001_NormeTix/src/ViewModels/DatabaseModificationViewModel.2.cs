@@ -12,7 +12,7 @@ namespace NormeTix.ViewModels
 {
 	public partial class DatabaseModificationViewModel : MvxViewModel<DatabaseModificationArguments>
 	{
-		private async Task LoadCompanySettings()
+		public static async Task LoadCompanySettings()
 		{
             var company = await Mvx.IoCProvider.Resolve<IReadableRepositoryAsync<Company>>().FindAsync(App.CompanyID);
 

@@ -8,7 +8,10 @@ using MvvmCross;
 using MvvmCross.Navigation;
 using MvvmCross.Plugin.Messenger;
 using MvvmCross.ViewModels;
+using NormeTix.Data.Repository;
 using System;
+using System.Linq;
+using System.Reflection;
 using System.Threading.Tasks;
 
 namespace NormeTix.ViewModels
@@ -97,6 +100,46 @@ namespace NormeTix.ViewModels
             await _dbBuildService.Rebuild(App.UserName, password, refreshToken, accessToken, tokenScheme);
         }
 
+        /// <summary>
+        /// Brings each table of the local database to this version's models and keeps its rows;
+        /// a table the database lacks is created. If that fails, the database is rebuilt instead.
+        /// </summary>
+        private async Task Patch()
+        {
+            _hardwareService.KeepScreenOn(_screenOnToken);
+            Title = "Updating your database";
+
+            try
+            {
+                var tableTypes = typeof(ITable).Assembly.GetTypes()
+                    .Where(type => type.Namespace == typeof(ITable).Namespace && type.IsClass && !type.IsAbstract && typeof(ITable).IsAssignableFrom(type) && type.GetConstructor(Type.EmptyTypes) != null)
+                    .ToList();
+                var patchTable = typeof(DatabaseModificationViewModel).GetMethod(nameof(PatchTable), BindingFlags.NonPublic | BindingFlags.Static);
+                for (var index = 0; index < tableTypes.Count; index++)
+                {
+                    Progress = $"{index * 100 / tableTypes.Count}%";
+                    await (Task)patchTable.MakeGenericMethod(tableTypes[index]).Invoke(null, null);
+                }
+
+                _settingsService.DatabaseVersion = DatabaseValue.Version;
+            }
+            catch (Exception ex)
+            {
+                await _logService.AddLog(LogLevel.Critical, ErrorLogName, "Patch failed, rebuilding", ex);
+                await Rebuild();
+                return;
+            }
+
+            Finished();
+        }
+
+        private static async Task PatchTable<T>() where T : class, ITable, new()
+        {
+            var repository = Mvx.IoCProvider.Resolve<IWritableRepositoryAsync<T>>();
+            if (!await repository.CreateRepositoryAsync())
+                await repository.RefreshSchemaAsync();
+        }
+
         public string Title
         {
             get { return _title; }
@@ -134,7 +177,7 @@ namespace NormeTix.ViewModels
             _hardwareService.AllowScreenOff(_screenOnToken);
             Mvx.IoCProvider.Resolve<ITerminologyService>().LoadTerminology(App.CompanyID);
             Mvx.IoCProvider.Resolve<IAutoPilotService>().ConfirmStorageExists();
-            SetCompanySettingsFromCompany().DoNotAwait();
+            LoadCompanySettings().DoNotAwait();
             _navigationService.Close(this);
 
             // Announces completion to other listeners before Home is shown.

@@ -450,7 +450,8 @@ namespace NormeTix.ViewModels
             var arg = new LoginArguments
             {
                 SwitchUserMode = true,
-                Locked = locked
+                Locked = locked,
+                HomeViewModel = _parameter.HomeViewModel
             };
 
             // The login screen's result is null when it is dismissed without a result; that is

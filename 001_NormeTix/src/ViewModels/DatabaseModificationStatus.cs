@@ -1,0 +1,7 @@
+namespace NormeTix.ViewModels
+{
+    public enum DatabaseModificationStatus
+    {
+        Completed
+    }
+}
