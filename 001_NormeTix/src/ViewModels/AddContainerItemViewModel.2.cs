@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Threading.Tasks;
@@ -97,6 +98,23 @@ namespace NormeTix.ViewModels
         /// returns.
         /// </summary>
         public Func<Task> WaitUntilTopmost { get; set; }
+
+        /// <summary>
+        /// The kinds of item a custom module holds besides module inspections. Positive child item
+        /// types are inspection type IDs, so these are zero and below. Declared in the order of
+        /// their values as unsigned numbers, which is the order their descriptions are read in.
+        /// </summary>
+        public enum ContainerItemType
+        {
+            [Description("Job")]
+            Job = 0,
+            [Description("Inspection")]
+            Inspection = -3,
+            [Description("Capital Work")]
+            CapitalWork = -2,
+            [Description("Capital Work Task")]
+            CapitalWorkTask = -1
+        }
 
         public AddContainerItemViewModel(IReadableRepositoryAsync<Inspection> inspectionRepository,
                                          IInspectionTypeService inspectionTypeService,
@@ -200,7 +218,7 @@ namespace NormeTix.ViewModels
                 }
                 else if (_childItemType != null && _childID != null)
                 {
-                    var moduleTypes = await _inspectionTypeService.GetModuleInspectionTypes(new List<int>() { _contractID }, (int)InspectionTypeCategory.Container);
+                    var moduleTypes = await _inspectionTypeService.GetModuleInspectionTypes(new List<int>() { _contractID }, (int)DatabaseValue.InspectionTypeCategory.Container);
                     var inspectionTypeIDs = moduleTypes.Select(m => m._id).ToList();
                     var permissions = await _permissionsService.GetAllowedItems(nameof(InspectionType), inspectionTypeIDs, new List<string>() { "Device - Add Items"});
                     var allowedInspectionTypeIDs = permissions.Where(m => m.Allowed).Select(m => m.SourceTableID).ToList();
@@ -241,18 +259,18 @@ namespace NormeTix.ViewModels
                 // Example: adding a job to a container named "Route" gives "Add Items to a Route".
                 // In child mode with a job it gives "Add Job to a Custom Module".
                 Title = "Add " + itemTypeName + " to a " + containerTypeName;
-                var assetTypes = await Mvx.IoCProvider.Resolve<IReadableRepositoryAsync<AssetType>>().WhereAsync(assetType => assetType.AllowInspections && assetType.Status == (int)ActiveStatus.Active);
+                var assetTypes = await Mvx.IoCProvider.Resolve<IReadableRepositoryAsync<AssetType>>().WhereAsync(assetType => assetType.AllowInspections && assetType.Status == (int)DatabaseValue.Status.Active);
                 // The saved inspection filter loads its per-asset-type filters here. Later
                 // searches carry these AssetTypeFilters forward into each new filter.
-                await _inspectionFilter.LoadFromSettings(_settingsService, assetTypes);
+                await _inspectionFilter.LoadFromSettings(_settingsService, assetTypes, null);
 
                 // Load list of Job type filters
-                var contractJobTypes = await _contractJobTypeRepository.WhereAsync(cjt => cjt.ContractID == _contractID && cjt.Status == (int)ActiveStatus.Active);
+                var contractJobTypes = await _contractJobTypeRepository.WhereAsync(cjt => cjt.ContractID == _contractID && cjt.Status == (int)DatabaseValue.Status.Active);
 
                 // Several contract rows can point to the same job type, so the IDs are
                 // de-duplicated before the lookup.
                 var jobTypeIDs = contractJobTypes.ConvertAll(cjt => cjt.JobTypeID).Distinct().ToList();
-                var jobTypes = await _jobTypeRepository.WhereAsync(cjt => cjt.Status == (int)ActiveStatus.Active && jobTypeIDs.Contains(cjt._id));
+                var jobTypes = await _jobTypeRepository.WhereAsync(cjt => cjt.Status == (int)DatabaseValue.Status.Active && jobTypeIDs.Contains(cjt._id));
 
                 _jobTypeFilters = new List<JobTypeSubFilter>();
                 foreach (var jobType in jobTypes)
@@ -265,7 +283,7 @@ namespace NormeTix.ViewModels
                         // A hazard type filters by the job types that name it as their
                         // HazardJobTypeID, not by its own ID. If no active type refers to it, the
                         // hazard gets no filter entry at all.
-                        if (jobType.ActivityType == (int)ActivityType.Hazard)
+                        if (jobType.ActivityType == (int)DatabaseValue.ActivityType.Hazard)
                         {
                             var filteringJobTypes = jobTypes.Where(jt => jt.HazardJobTypeID == jobType._id).ToList();
                             filteringJobTypeIDs = filteringJobTypes.ConvertAll(jt => jt._id);
@@ -286,20 +304,20 @@ namespace NormeTix.ViewModels
                         // two can be told apart. If the company is not found among active
                         // companies, the suffix reads " ()".
                         var notUniqueName = jobTypes.Any(jt => jt._id != jobType._id && jt.Name.ToLower().TrimEnd() == jobType.Name.ToLower().TrimEnd());
-                        var jobTypeCompanyAbbreviation = (await _companyRepository.WhereAsync(c => c.Status == (int)ActiveStatus.Active)).Find(c => c._id == jobType.CompanyID)?.Abbreviation;
+                        var jobTypeCompanyAbbreviation = (await _companyRepository.WhereAsync(c => c.Status == (int)DatabaseValue.Status.Active)).Find(c => c._id == jobType.CompanyID)?.Abbreviation;
                         _jobTypeFilters.Add(new JobTypeSubFilter()
                         {
                             DisplayedJobTypeID = jobType._id,
                             JobTypeIDs = filteringJobTypeIDs,
                             Colour = jobType.Colour,
                             Name = jobType.Name + (notUniqueName ? " (" + jobTypeCompanyAbbreviation + ")" : string.Empty),
-                            ActivityType = (ActivityType)jobType.ActivityType,
-                            ShowSubmitted = jobType.ActivityType == (int)ActivityType.Routine ? _settingsService.GetShowSubmittedJobsForJobTypeID(jobType._id, _settingsService.GetDefaultSubmittedSetting()) : (bool?)null,
-                            ShowApproved = jobType.ActivityType == (int)ActivityType.Routine ? _settingsService.GetShowApprovedJobsForJobTypeID(jobType._id, _settingsService.GetDefaultApprovedSetting()) : (bool?)null,
-                            ShowFuture = jobType.ActivityType == (int)ActivityType.Routine ? _settingsService.GetShowFutureJobsForJobTypeID(jobType._id, _settingsService.GetDefaultFutureSetting()) : (bool?)null,
-                            ShowOpen = jobType.ActivityType != (int)ActivityType.Routine ? _settingsService.GetShowOpenJobsForJobTypeID(jobType._id, _settingsService.GetDefaultOpenSettingForActivityType((ActivityType)jobType.ActivityType)) : (bool?)null,
-                            ShowCompleted = _settingsService.GetShowCompletedJobsForJobTypeID(jobType._id, _settingsService.GetDefaultCompletedSettingForActivityType((ActivityType)jobType.ActivityType)),
-                            ShowNoAction = _settingsService.GetShowNoActionJobsForJobTypeID(jobType._id, _settingsService.GetDefaultNoActionSettingForActivityType((ActivityType)jobType.ActivityType))
+                            ActivityType = (DatabaseValue.ActivityType)jobType.ActivityType,
+                            ShowSubmitted = jobType.ActivityType == (int)DatabaseValue.ActivityType.Routine ? _settingsService.GetShowSubmittedJobsForJobTypeID(jobType._id, _settingsService.GetDefaultSubmittedSetting()) : (bool?)null,
+                            ShowApproved = jobType.ActivityType == (int)DatabaseValue.ActivityType.Routine ? _settingsService.GetShowApprovedJobsForJobTypeID(jobType._id, _settingsService.GetDefaultApprovedSetting()) : (bool?)null,
+                            ShowFuture = jobType.ActivityType == (int)DatabaseValue.ActivityType.Routine ? _settingsService.GetShowFutureJobsForJobTypeID(jobType._id, _settingsService.GetDefaultFutureSetting()) : (bool?)null,
+                            ShowOpen = jobType.ActivityType != (int)DatabaseValue.ActivityType.Routine ? _settingsService.GetShowOpenJobsForJobTypeID(jobType._id, _settingsService.GetDefaultOpenSettingForActivityType((DatabaseValue.ActivityType)jobType.ActivityType)) : (bool?)null,
+                            ShowCompleted = _settingsService.GetShowCompletedJobsForJobTypeID(jobType._id, _settingsService.GetDefaultCompletedSettingForActivityType((DatabaseValue.ActivityType)jobType.ActivityType)),
+                            ShowNoAction = _settingsService.GetShowNoActionJobsForJobTypeID(jobType._id, _settingsService.GetDefaultNoActionSettingForActivityType((DatabaseValue.ActivityType)jobType.ActivityType))
                         });
                     }
                 }
@@ -572,7 +590,7 @@ namespace NormeTix.ViewModels
                         {
                             InspectionIDOrName = searchResult.Value,
                             InspectionTypeID = SelectedItemType._id,
-                            InspectionTypeCategory = (InspectionTypeCategory?)SelectedItemType.Category,
+                            InspectionTypeCategory = (DatabaseValue.InspectionTypeCategory?)SelectedItemType.Category,
                             AssignedToMyCompany = !_inspectionAllowedToViewOtherCompanies ? true : default(bool?),
                             AssignedUserID = _inspectionAllowedToViewOtherUsers ? _inspectionFilter.AssignedUserID : App.UserID,
                             ExcludeRoutes = true,
@@ -609,7 +627,7 @@ namespace NormeTix.ViewModels
                         RegionID = _regionID,
                         ContractID = _contractID,
                         InspectionType = SelectedItemType,
-                        InspectionTypeCategory = InspectionTypeCategory.Container,
+                        InspectionTypeCategory = DatabaseValue.InspectionTypeCategory.Container,
                         AssetTypeIDs = SelectedItemType?.AssetTypeID != null ? new List<int>() { SelectedItemType.AssetTypeID.Value } : null,
                         ContainerItemSourceTableID = _childID,
                         ContainerItemSourceTableUniqueID = _childUniqueID,
@@ -677,8 +695,8 @@ namespace NormeTix.ViewModels
                                 ShowOnlyCapitalWorks = itemFilter?.SavedShowOnlyCapitalWorksSearch,
                                 ArchivedAssetData = itemFilter?.ArchivedAssetData ?? false,
                                 OnlyAllowedContractID = _contractID,
-                                SearchMode = SelectedItemType?._id == (int)ContainerItemType.Job ? JobSearchMode.Job :
-                                            SelectedItemType?._id == (int)ContainerItemType.CapitalWork ? JobSearchMode.CapitalWork : JobSearchMode.CapitalWorkTask,
+                                SearchMode = SelectedItemType?._id == (int)ContainerItemType.Job ? JobSearchMode.JobsOnly :
+                                            SelectedItemType?._id == (int)ContainerItemType.CapitalWork ? JobSearchMode.CapitalWorksOnly : JobSearchMode.CapitalWorkTasksOnly,
                             });
 
                             // A null result means the search form was dismissed, and nothing more
@@ -780,7 +798,7 @@ namespace NormeTix.ViewModels
                                         CreatedDateFrom = inspectionSearchResult.DateCreatedFrom?.ToLong(),
                                         CreatedDateTo = inspectionSearchResult.DateCreatedTo?.ToLong(),
                                         NotAssetIds = assetIDs,
-                                        NotInspectionTypeCategories = new List<InspectionTypeCategory>() { InspectionTypeCategory.Form, InspectionTypeCategory.Container },
+                                        NotInspectionTypeCategories = new List<DatabaseValue.InspectionTypeCategory>() { DatabaseValue.InspectionTypeCategory.Form, DatabaseValue.InspectionTypeCategory.Container },
                                         ArchivedAssetData = inspectionSearchResult.ArchivedAssetData,
                                         Scheduled = inspectionSearchResult.Scheduled,
                                         Running = inspectionSearchResult.Running,
@@ -816,7 +834,7 @@ namespace NormeTix.ViewModels
                                     {
                                         InspectionIDOrName = searchResult.Value,
                                         InspectionTypeID = SelectedItemType._id,
-                                        InspectionTypeCategory = (InspectionTypeCategory?)SelectedItemType.Category,
+                                        InspectionTypeCategory = (DatabaseValue.InspectionTypeCategory?)SelectedItemType.Category,
                                         AssignedToMyCompany = !_inspectionAllowedToViewOtherCompanies ? true : default(bool?),
                                         AssignedUserID = _inspectionAllowedToViewOtherUsers ? _inspectionFilter.AssignedUserID : App.UserID,
                                         ExcludeRoutes = true,
@@ -877,7 +895,7 @@ namespace NormeTix.ViewModels
                                 RegionID = _regionID,
                                 ContractID = _contractID,
                                 ContainerInspectionID = _containerInspectionID,
-                                InspectionTypeCategory = InspectionTypeCategory.Asset,
+                                InspectionTypeCategory = DatabaseValue.InspectionTypeCategory.Asset,
                                 AssetTypeIDs = SelectedAssetType != null ? new List<int>() { SelectedAssetType._id } : null
                             });
 
@@ -899,7 +917,7 @@ namespace NormeTix.ViewModels
                                 ContractID = _contractID,
                                 ContainerInspectionID = _containerInspectionID,
                                 InspectionType = SelectedItemType,
-                                InspectionTypeCategory = (InspectionTypeCategory)SelectedItemType.Category.Value,
+                                InspectionTypeCategory = (DatabaseValue.InspectionTypeCategory)SelectedItemType.Category.Value,
                                 AssetTypeIDs = SelectedAssetType != null ? new List<int>() { SelectedAssetType._id } : null,
                             };
                             var inspectionItemResult = await _navigationService.Navigate<EditInspectionTabViewModel, EditInspectionTabViewModelArguments, EditInspectionTabViewModelResult>(editInspectionTabViewModelArguments);

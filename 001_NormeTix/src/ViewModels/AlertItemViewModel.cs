@@ -65,15 +65,15 @@ namespace NormeTix.ViewModels
                 case { JobID: not null }:
                     SetupViewModelAsJobNotification(notification, viewModel);
                     break;
-                // Rate without Remove is reported as an assignment to the current user; the
+                // Assigned without Updated is reported as an assignment to the current user; the
                 // Description, when present, overrides the generated text.
-                case { InspectionID: not null } when (notification.Action & (int) NotificationAction.Rate) > 0 && (notification.Action & (int) NotificationAction.Remove) == 0:
+                case { InspectionID: not null } when (notification.Action & (int) DatabaseValue.NotificationAction.Assigned) > 0 && (notification.Action & (int) DatabaseValue.NotificationAction.Updated) == 0:
                     viewModel.TitleColour = Colour.Blue;
                     viewModel.Title = notification.Description ?? $"{notification.InspectionTypeName} {notification.InspectionID} has been assigned to you";
                     break;
-                // This case also catches inspection notifications whose Action has neither Rate
-                // nor Remove, except those with the results-synced activity type.
-                case { InspectionID: not null } when notification.ActivityType != (int) ActivityType.IInspectionResultsSynced && (notification.Action & (int) NotificationAction.Remove) == 0:
+                // This case also catches inspection notifications whose Action has neither Assigned
+                // nor Updated, except those with the form-assigned activity type.
+                case { InspectionID: not null } when notification.ActivityType != (int) DatabaseValue.NotificationActivityType.InspectionFormAssigned && (notification.Action & (int) DatabaseValue.NotificationAction.Updated) == 0:
                 {
                     if (notification.Description == null)
                     {
@@ -85,10 +85,10 @@ namespace NormeTix.ViewModels
                         // others keep the short form.
                         switch (notification.ActivityType)
                         {
-                            case (int) ActivityType.SyncUnscheduledMaintenanceResult:
+                            case (int) DatabaseValue.NotificationActivityType.BeyondRoutineMaintenance:
                                 viewModel.Title += ", and it requires work beyond routine maintenance.";
                                 break;
-                            case (int) ActivityType.SyncSpecialistInspectionResult:
+                            case (int) DatabaseValue.NotificationActivityType.ExpertInspection:
                                 viewModel.Title += ", and it requires an expert inspection.";
                                 break;
                         }
@@ -99,9 +99,9 @@ namespace NormeTix.ViewModels
                     }
                     break;
                 }
-                // Any remaining inspection notification with Remove set gets "<type> <id>" plus an
+                // Any remaining inspection notification with Updated set gets "<type> <id>" plus an
                 // optional modifier suffix.
-                case { InspectionID: not null } when (notification.Action & (int) NotificationAction.Remove) != 0:
+                case { InspectionID: not null } when (notification.Action & (int) DatabaseValue.NotificationAction.Updated) != 0:
                 {
                     string modifiedBy = "";
                     // Only non-null name parts are joined, so a missing first or last name leaves
@@ -111,8 +111,8 @@ namespace NormeTix.ViewModels
                     viewModel.Title = notification.InspectionTypeName + " " + notification.InspectionID + modifiedBy;
                     break;
                 }
-                // Reached when neither ID is set, or by an inspection with the results-synced type
-                // and no Remove flag. With no Description, Title stays null.
+                // Reached when neither ID is set, or by an inspection with the form-assigned type
+                // and no Updated flag. With no Description, Title stays null.
                 default:
                     viewModel.Title = notification.Description ?? viewModel.Title;
                     break;
@@ -226,13 +226,13 @@ namespace NormeTix.ViewModels
             if (notification.Description == null)
             {
                 // A null Action makes this test true, so a null Action is treated as "not
-                // removed".
-                if ((notification.Action & (int)NotificationAction.Remove) == 0)
+                // updated".
+                if ((notification.Action & (int)DatabaseValue.NotificationAction.Updated) == 0)
                 {
                     string jobNumber = $"Job {notification.JobID}";
                     // Overdue is checked before the other flags and turns the title the "bad"
                     // colour, e.g. "Job 42 is overdue".
-                    if (notification.Action != null && (notification.Action & (int)NotificationAction.Overdue) > 0)
+                    if (notification.Action != null && (notification.Action & (int)DatabaseValue.NotificationAction.Overdue) > 0)
                     {
                         title = jobNumber + " is overdue";
                         viewModel.TitleColour = Colour.ColourBad;
@@ -243,9 +243,9 @@ namespace NormeTix.ViewModels
 
                         // Precedence when several flags are set is Close, then Approve, then Add;
                         // no matching flag yields "has updated".
-                        var verb = notification.Action != null && (notification.Action & (int)NotificationAction.Close) > 0 ? "has closed" :
-                            notification.Action != null && (notification.Action & (int)NotificationAction.Approve) > 0 ? "has approved" :
-                            notification.Action != null && (notification.Action & (int)NotificationAction.Add) > 0 ? "has created" : "has updated";
+                        var verb = notification.Action != null && (notification.Action & (int)DatabaseValue.NotificationAction.Closed) > 0 ? "has closed" :
+                            notification.Action != null && (notification.Action & (int)DatabaseValue.NotificationAction.Approved) > 0 ? "has approved" :
+                            notification.Action != null && (notification.Action & (int)DatabaseValue.NotificationAction.Created) > 0 ? "has created" : "has updated";
 
                         title = createdBy + " " + verb + " " + jobNumber;
                     }

@@ -298,7 +298,7 @@ namespace NormeTix.ViewModels
                             {
                                 Read = false,
                                 CreatedAfter = TimeUtility.UnixTimeFromDate(dateFilter),
-                                Status = (int)DatabaseValue.Prop_Status.Active,
+                                Status = (int)DatabaseValue.Status.Active,
                                 JobIdNotNull = true,
                                 ActiveActions = [ 1, 8 ]
                             });
@@ -310,7 +310,7 @@ namespace NormeTix.ViewModels
                             {
                                 Read = false,
                                 CreatedAfter = TimeUtility.UnixTimeFromDate(dateFilter),
-                                Status = (int)DatabaseValue.Prop_Status.Active,
+                                Status = (int)DatabaseValue.Status.Active,
                                 JobIdNotNull = true,
                                 ActiveActions = [ 2, 8 ]
                             });
@@ -322,9 +322,9 @@ namespace NormeTix.ViewModels
                             {
                                 Read = false,
                                 CreatedAfter = TimeUtility.UnixTimeFromDate(dateFilter),
-                                Status = (int)DatabaseValue.Prop_Status.Active,
+                                Status = (int)DatabaseValue.Status.Active,
                                 JobIdNotNull = true,
-                                ActivityType = (int)DatabaseValue.ActivityType.Status,
+                                ActivityType = (int)DatabaseValue.NotificationActivityType.Provisional,
                                 ActiveActions = [ 4 ]
                             });
                         }
@@ -335,7 +335,7 @@ namespace NormeTix.ViewModels
                             {
                                 Read = false,
                                 CreatedAfter = TimeUtility.UnixTimeFromDate(dateFilter),
-                                Status = (int)DatabaseValue.Prop_Status.Active,
+                                Status = (int)DatabaseValue.Status.Active,
                                 JobIdNotNull = true,
                                 EtsIdNotNull = true,
                                 ActiveActions = [ 1 ]
@@ -348,7 +348,7 @@ namespace NormeTix.ViewModels
                             {
                                 Read = false,
                                 CreatedAfter = TimeUtility.UnixTimeFromDate(dateFilter),
-                                Status = (int)DatabaseValue.Prop_Status.Active,
+                                Status = (int)DatabaseValue.Status.Active,
                                 JobIdNotNull = true,
                                 ActiveActions = [ 32 ]
                             });
@@ -360,7 +360,7 @@ namespace NormeTix.ViewModels
                             {
                                 Read = false,
                                 CreatedAfter = TimeUtility.UnixTimeFromDate(dateFilter),
-                                Status = (int)DatabaseValue.Prop_Status.Active,
+                                Status = (int)DatabaseValue.Status.Active,
                                 JobIdNotNull = true,
                                 ActiveActions = [ 2, 128 ]
                             });
@@ -372,7 +372,7 @@ namespace NormeTix.ViewModels
                             {
                                 Read = false,
                                 CreatedAfter = TimeUtility.UnixTimeFromDate(dateFilter),
-                                Status = (int)DatabaseValue.Prop_Status.Active,
+                                Status = (int)DatabaseValue.Status.Active,
                                 JobIdNotNull = true,
                                 ActiveActions = [ 16, 128 ]
                             });
@@ -384,7 +384,7 @@ namespace NormeTix.ViewModels
                             {
                                 Read = false,
                                 CreatedAfter = TimeUtility.UnixTimeFromDate(dateFilter),
-                                Status = (int)DatabaseValue.Prop_Status.Active,
+                                Status = (int)DatabaseValue.Status.Active,
                                 InspectionIdNotNull = true,
                                 ActiveActions = [ 8 ],
                             });
@@ -396,7 +396,7 @@ namespace NormeTix.ViewModels
                             {
                                 Read = false,
                                 CreatedAfter = TimeUtility.UnixTimeFromDate(dateFilter),
-                                Status = (int)DatabaseValue.Prop_Status.Active,
+                                Status = (int)DatabaseValue.Status.Active,
                                 InspectionIdNotNull = true,
                                 InspectionTypeIds = inspectionTypeIds,
                                 ActiveActions = [ 8 ],
@@ -410,9 +410,9 @@ namespace NormeTix.ViewModels
                         {
                             Read = false,
                             CreatedAfter = TimeUtility.UnixTimeFromDate(dateFilter),
-                            Status = (int)DatabaseValue.Prop_Status.Active,
+                            Status = (int)DatabaseValue.Status.Active,
                             InspectionIdNotNull = true,
-                            ActivityType = (int)DatabaseValue.ActivityType.Inspection
+                            ActivityType = (int)DatabaseValue.NotificationActivityType.InspectionFormAssigned
                         });
 
                         if (filters.Count == 0)
@@ -438,7 +438,7 @@ namespace NormeTix.ViewModels
                         filters.Add(new NotificationJobInspectionFilter()
                         {
                             Read = false,
-                            Status = (int)DatabaseValue.Prop_Status.Active
+                            Status = (int)DatabaseValue.Status.Active
                         });
                         break;
                 }
@@ -521,12 +521,12 @@ namespace NormeTix.ViewModels
             // Confirm that there are notification to mark
             var unreadNotificationsFilter = new List<INotificationJobInspectionFilter>
             {
-                new NotificationJobInspectionFilter() { Read = false, Status = (int)DatabaseValue.Prop_Status.Active }
+                new NotificationJobInspectionFilter() { Read = false, Status = (int)DatabaseValue.Status.Active }
             };
 
             // No permission filter is passed, so this count covers every active unread
             // notification, not just the ones visible in the current view.
-            var unreadNotifications = await _notificationService.GetNotificationsForList(unreadNotificationsFilter);
+            var unreadNotifications = await _notificationService.GetNotificationsForList(unreadNotificationsFilter, null);
 
             if (unreadNotifications.Count > 0)
             {
@@ -541,7 +541,7 @@ namespace NormeTix.ViewModels
                         NotificationMessageType = NotificationMessage.MessageType.NotificationCountUpdated,
                         NotificationCount = await _notificationService.GetCount(new NotificationJobInspectionFilter()
                         {
-                            Read = false, Status = (int)DatabaseValue.Prop_Status.Active
+                            Read = false, Status = (int)DatabaseValue.Status.Active
                         })
                     });
                     
@@ -765,7 +765,7 @@ namespace NormeTix.ViewModels
                 NotificationMessageType = NotificationMessage.MessageType.NotificationCountUpdated,
                 NotificationCount = await _notificationService.GetCount(new NotificationJobInspectionFilter()
                 {
-                    Read = false, Status = (int)DatabaseValue.Prop_Status.Active
+                    Read = false, Status = (int)DatabaseValue.Status.Active
                 })
             });
 

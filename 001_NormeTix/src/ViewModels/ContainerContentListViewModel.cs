@@ -143,7 +143,7 @@ namespace NormeTix.ViewModels
 
                 // ContractID is read here, but Prepare never sets it, so it holds whatever value
                 // it had when Initialize runs.
-                var c = await _contractSettingRepository.FindAsync(setting => setting.Name == "ShowPriority" && setting.ContractID == ContractID && setting.Status == (int)DataStatus.Normal);
+                var c = await _contractSettingRepository.FindAsync(setting => setting.Name == "ShowPriority" && setting.ContractID == ContractID && setting.Status == (int)DatabaseValue.Status.Active);
                 var showPriority = c?.Value;
                 bool canAddItems = await _permissionsService.IsUserAllowedByUsersCompany(null, "Device - Add Items", false, "InspectionType", ContainerInspectionType?._id);
                 CanAddItems = canAddItems;
@@ -219,7 +219,7 @@ namespace NormeTix.ViewModels
 
                 if (newValue != null)
                 {
-                    updatedCapitalWork.LoadFromJobListItem(newValue);
+                    updatedCapitalWork.LoadFromJobListItem(newValue, false);
                     refreshedItem = true;
                 }
             }
@@ -234,7 +234,7 @@ namespace NormeTix.ViewModels
                 // SyncStarting is set before Sync runs, so the UI shows "Starting sync" until the
                 // first progress arrives.
                 SyncStarting = true;
-                _fullSyncService.Sync(true, true, showProgressWhenOnline: true);
+                _fullSyncService.Sync(true, true);
             }
         }
 
@@ -273,7 +273,7 @@ namespace NormeTix.ViewModels
             if (SyncWhenDataUpdated)
             {
                 SyncStarting = true;
-                _fullSyncService.Sync(true, true, showProgressWhenOnline: true);
+                _fullSyncService.Sync(true, true);
             }
         }
 
@@ -327,7 +327,7 @@ namespace NormeTix.ViewModels
                     await _jobForListService.GetJob(updatedJob.ID, result.JobUniqueID, ContainerInspectionID);
                 if (newValue != null)
                 {
-                    updatedJob.LoadFromJobListItem(newValue);
+                    updatedJob.LoadFromJobListItem(newValue, false);
                     refreshedItem = true;
                 }
             }
@@ -362,7 +362,7 @@ namespace NormeTix.ViewModels
             if (SyncWhenDataUpdated)
             {
                 SyncStarting = true;
-                _fullSyncService.Sync(true, true, showProgressWhenOnline: true);
+                _fullSyncService.Sync(true, true);
             }
 
             return null;
@@ -473,8 +473,8 @@ namespace NormeTix.ViewModels
 
                 var newItems = newValue.ConvertAll(inspectionsListItem => new InspectionListItemViewModel(
                     inspectionsListItem, listItem => ShowInspectionMenu(listItem),
-                    allowInfringements: false, showPerformedDate: true, showInspectionType: true, showSafetyWorkCount: true,
-                    containerInspectionID: ContainerInspectionID, loadItemsOnMap: () => LoadContents(reload: true), removeFromContainer: RemoveFromContainer
+                    false, false, false, false,
+                    containerInspectionID: ContainerInspectionID, refreshListFunction: () => LoadContents(reload: true), removeItemFunction: RemoveFromContainer
                 ));
 
                 if (newItems.Count == 1)
@@ -499,7 +499,7 @@ namespace NormeTix.ViewModels
             if (SyncWhenDataUpdated)
             {
                 SyncStarting = true;
-                _fullSyncService.Sync(true, true, showProgressWhenOnline: true);
+                _fullSyncService.Sync(true, true);
             }
         }
 
@@ -569,7 +569,7 @@ namespace NormeTix.ViewModels
             _crashReportingService.RecordAction("AssetViewModel - StartSyncCommandAction", "AssetViewModel");
 
             SyncStarting = true;
-            _fullSyncService.Sync(true, false, showProgressWhenOnline: true);
+            _fullSyncService.Sync(true, false);
         }
 
         public bool SyncWhenBrowsingLists
@@ -759,7 +759,7 @@ namespace NormeTix.ViewModels
                     new List<string>() { "InspectionViewModel", "OnSyncMessage" });
                     // ForAll runs the assignments in parallel, but each item is written by only
                     // one thread.
-                    _contentsList?.Where(c => c is JobListItemViewModel jlvm && jlvm.ID == e.OriginalId).AsParallel().ForAll(c => c.ID = e.NewId);
+                    _contentsList?.Where(c => c is JobListItemViewModel jlvm && jlvm.ID == e.OriginalId).AsParallel().ForAll(c => (c as JobListItemViewModel).ID = e.NewId);
                     break;
                 case InspectionGroup _:
                     _crashReportingService.RecordAction($"{"InspectionViewModel"} - {"SyncMessageRecordUploaded"} - {e?.Item?.TableName}, {e?.OriginalId}, {e?.NewId}",
@@ -769,7 +769,7 @@ namespace NormeTix.ViewModels
                 case Inspection _:
                     _crashReportingService.RecordAction($"{"InspectionViewModel"} - {"SyncMessageRecordUploaded"} - {e?.Item?.TableName}, {e?.OriginalId}, {e?.NewId}",
                     new List<string>() { "InspectionViewModel", "OnSyncMessage" });
-                    _contentsList?.Where(c => c is InspectionListItemViewModel ilvm && ilvm.ID == e.OriginalId).AsParallel().ForAll(c => c.ID = e.NewId);
+                    _contentsList?.Where(c => c is InspectionListItemViewModel ilvm && ilvm.ID == e.OriginalId).AsParallel().ForAll(c => (c as InspectionListItemViewModel).ID = e.NewId);
 
                     // The container inspection itself may be the uploaded record, so its own ID
                     // follows the new one.
@@ -1114,7 +1114,7 @@ namespace NormeTix.ViewModels
                         var wkbReader = new WKBReader();
 
                         var capitalWorkTaskViewModel = new CapitalWorkTaskMapItemViewModel(
-                            capitalWorkTask, listItem => ShowCapitalWorkTaskMenu(listItem), showPerformedDate: false)
+                            capitalWorkTask, listItem => ShowCapitalWorkTaskMenu(listItem), false)
                         {
                             LocationGeometry = capitalWorkTask.LocationWkb == null ? null : wkbReader.Read(capitalWorkTask.LocationWkb)
                         };
@@ -1169,9 +1169,8 @@ namespace NormeTix.ViewModels
 
                         var jobViewModelList = jobs.ConvertAll(jobsListItem => new JobListItemViewModel(
                             jobsListItem, _locationTrackingService, ShowPriority,
-                            listItem => ShowJobMenu(listItem), showPerformedDate: true,
-                            showJobType: true, showHazardMarker: false, useSmallFontSize: isTablet,
-                            containerInspectionID: ContainerInspectionID, removeFromContainer: RemoveFromContainer
+                            listItem => ShowJobMenu(listItem), false, false, false, isTablet,
+                            containerInspectionID: ContainerInspectionID, removeItemFunction: RemoveFromContainer
                         ));
 
                         contentsResult.AddRange(jobViewModelList);
@@ -1203,8 +1202,8 @@ namespace NormeTix.ViewModels
 
                         var inspectionViewModelList = inspectionsList.ConvertAll(inspectionsListItem => new InspectionListItemViewModel(
                             inspectionsListItem, listItem => ShowInspectionMenu(listItem),
-                            allowInfringements: false, showPerformedDate: true, showInspectionType: true, showSafetyWorkCount: true,
-                            containerInspectionID: ContainerInspectionID, removeFromContainer: RemoveFromContainer
+                            false, false, false, false,
+                            containerInspectionID: ContainerInspectionID, removeItemFunction: RemoveFromContainer
                         ));
 
                         //Creates pins for the map
@@ -1291,7 +1290,7 @@ namespace NormeTix.ViewModels
                 {
                     // The link is soft-deleted by status so the removal can be synced, rather than
                     // deleting the row.
-                    link.Status = (int)DataStatus.Deleted;
+                    link.Status = (int)DatabaseValue.Status.Deleted;
                     await _customModuleLinkRepository.InsertOrUpdateAsync(link);
                     await LoadContents(reload: true);
                 }
@@ -1323,13 +1322,12 @@ namespace NormeTix.ViewModels
                     ShowCapitalWorksCompleted = true,
                     ShowCapitalWorksInProgress = true,
                     ShowCapitalWorksOpen = true
-                }, JobForListSortOrder.SortOrder);
+                }, JobForListSortOrder.ResponseTime);
             var isTablet = !await Mvx.IoCProvider.Resolve<IAppInfoService>().IsSmallDevice();
             var jobViewModelList = jobsList.ConvertAll(jobsListItem => new JobListItemViewModel(
                 jobsListItem, _locationTrackingService, ShowPriority,
-                listItem => ShowJobMenu(listItem), showPerformedDate: true,
-                showJobType: true, showHazardMarker: false, useSmallFontSize: isTablet,
-                containerInspectionID: ContainerInspectionID, removeFromContainer: RemoveFromContainer
+                listItem => ShowJobMenu(listItem), false, false, false, isTablet,
+                containerInspectionID: ContainerInspectionID, removeItemFunction: RemoveFromContainer
             ));
             contentsResult.AddRange(jobViewModelList);
 
@@ -1350,8 +1348,8 @@ namespace NormeTix.ViewModels
 
             var inspectionViewModelList = inspectionsList.ConvertAll(inspectionsListItem => new InspectionListItemViewModel(
                 inspectionsListItem, listItem => ShowInspectionMenu(listItem),
-                allowInfringements: false, showPerformedDate: true, showInspectionType: true, showSafetyWorkCount: true,
-                containerInspectionID: ContainerInspectionID, loadItemsOnMap: () => LoadContents(reload: true), removeFromContainer: RemoveFromContainer
+                false, false, false, false,
+                containerInspectionID: ContainerInspectionID, refreshListFunction: () => LoadContents(reload: true), removeItemFunction: RemoveFromContainer
             ));
             //Creates pins for the map
             if (inspectionLocations != null)
@@ -1398,7 +1396,7 @@ namespace NormeTix.ViewModels
             foreach (var task in capitalWorkTaskList)
             {
                 var capitalWorkTaskViewModel = new CapitalWorkTaskMapItemViewModel(
-                    task, listItem => ShowCapitalWorkTaskMenu(listItem), showPerformedDate: false)
+                    task, listItem => ShowCapitalWorkTaskMenu(listItem), false)
                 {
                     LocationGeometry = task.LocationWkb == null ? null : wkbReader.Read(task.LocationWkb)
                 };

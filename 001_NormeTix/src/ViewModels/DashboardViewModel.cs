@@ -595,7 +595,7 @@ namespace NormeTix.ViewModels
                 CompanyName = company?.Name ?? "";
 
                 var photo = await _photoRepository.FindAsync(photo => photo.SourceTableID == App.UserID &&
-                    photo.SourceTableName == "SystemUser" && photo.Status == DatabaseValue.Status.Active);
+                    photo.SourceTableName == "SystemUser" && photo.Status == (int)DatabaseValue.Status.Active);
 
                 SetProfilePicturePath(photo);
 
@@ -721,7 +721,7 @@ namespace NormeTix.ViewModels
         {
             _crashReportingService.RecordAction("DashboardViewModel - LoadContractSetting", nameof(DashboardViewModel));
 
-            var rows = await _contractSettingRepository.WhereAsync(cs => cs.Name == setting && cs.Status == DatabaseValue.Status.Active);
+            var rows = await _contractSettingRepository.WhereAsync(cs => cs.Name == setting && cs.Status == (int)DatabaseValue.Status.Active);
             // The setting is on if any active row parses as true. Missing or unparsable values
             // count as false.
             showProperty(rows.Any(row =>
@@ -738,13 +738,13 @@ namespace NormeTix.ViewModels
             // This needs _visibleContractIds from LoadContractData, so ViewCreated loads contract
             // data before building job type rows.
             var contractJobTypesList = await _contractJobTypeRepository.WhereAsync(cjt => _visibleContractIds.Contains(cjt.ContractID) &&
-                cjt.Status == DatabaseValue.Status.Active);
+                cjt.Status == (int)DatabaseValue.Status.Active);
 
             var jobTypeIDs = contractJobTypesList.ConvertAll(cjt => cjt.JobTypeID).Distinct().ToList();
-            var jobTypes = await _jobTypeRepository.WhereAsync(cjt => cjt.Status == DatabaseValue.Status.Active && jobTypeIDs.Contains(cjt._id));
+            var jobTypes = await _jobTypeRepository.WhereAsync(cjt => cjt.Status == (int)DatabaseValue.Status.Active && jobTypeIDs.Contains(cjt._id));
 
             var jobTypeCounts = new List<JobTypeCountViewModel>();
-            var companies = await _companyService.Repository.WhereAsync(c => c.Status == DatabaseValue.Status.Active);
+            var companies = await _companyService.Repository.WhereAsync(c => c.Status == (int)DatabaseValue.Status.Active);
 
             foreach (var jobType in jobTypes)
             {
@@ -890,9 +890,9 @@ namespace NormeTix.ViewModels
                 }
 
                 var assetRepository = Mvx.IoCProvider.Resolve<IReadableRepositoryAsync<AssetType>>();
-                var assetTypes = await assetRepository.WhereAsync(assetType => assetType.AllowInspections && assetType.Status == DatabaseValue.Status.Active);
+                var assetTypes = await assetRepository.WhereAsync(assetType => assetType.AllowInspections && assetType.Status == (int)DatabaseValue.Status.Active);
 
-                await _inspectionFilter.LoadFromSettings(_settingsService, assetTypes);
+                await _inspectionFilter.LoadFromSettings(_settingsService, assetTypes, null);
 
                 await LoadPermissions();
 
@@ -1064,7 +1064,7 @@ namespace NormeTix.ViewModels
                     }
                 }
 
-                var userList = await _userService.Repository.WhereAsync(u => u.Role == true && u.CompanyID == App.CompanyID && _allowedRoleIDs.Contains(u._id) && u.Status == DatabaseValue.Status.Active);
+                var userList = await _userService.Repository.WhereAsync(u => u.Role == true && u.CompanyID == App.CompanyID && _allowedRoleIDs.Contains(u._id) && u.Status == (int)DatabaseValue.Status.Active);
                 var hasRoles = userList != null && userList.Any();
 
                 // A role that was selected earlier but is no longer in the "Allow Assumed Roles"
@@ -1202,7 +1202,7 @@ namespace NormeTix.ViewModels
                 }
 
                 var photo = await _photoRepository.FindAsync(p => p.SourceTableName == "SystemUser" && p.SourceTableID == App.UserID &&
-                    p.Status == DatabaseValue.Status.Active);
+                    p.Status == (int)DatabaseValue.Status.Active);
 
                 if (photo == null)
                 {
@@ -1211,12 +1211,11 @@ namespace NormeTix.ViewModels
                         CreatedDate = TimeUtility.UnixTimeLocal,
                         CreatedUserID = App.UserID,
                         FileExtension = ".jpg",
-                        ImageType = DatabaseValue.ImageType.Photo,
                         Modified = TimeUtility.UnixTime,
                         ModifiedUserID = App.UserID,
                         SourceTableID = App.UserID,
                         SourceTableName = "SystemUser",
-                        Status = DatabaseValue.Status.Active,
+                        Status = (int)DatabaseValue.Status.Active,
                         UniqueID = Guid.NewGuid().ToString()
                     };
                 }
@@ -1300,7 +1299,7 @@ namespace NormeTix.ViewModels
         {
             try
             {
-                var systemUsers = await _userService.Repository.WhereAsync(u => u.Role == true && u.CompanyID == App.CompanyID && _allowedRoleIDs.Contains(u._id) && u.Status == DatabaseValue.Status.Active);
+                var systemUsers = await _userService.Repository.WhereAsync(u => u.Role == true && u.CompanyID == App.CompanyID && _allowedRoleIDs.Contains(u._id) && u.Status == (int)DatabaseValue.Status.Active);
                 var list = systemUsers?.OrderBy(u => u.Name).ToList();
 
                 // Ids -1 and -2 are markers for "No Role" and "Cancel". Real user ids are never
@@ -1362,7 +1361,7 @@ namespace NormeTix.ViewModels
                     var user = await _userService.Repository.FindAsync(roleId);
                     // A saved role whose user is missing or not Active is treated as no role and
                     // removed from settings.
-                    var woRoleNotApproved = user?.Status != DatabaseValue.Status.Active;
+                    var woRoleNotApproved = user?.Status != (int)DatabaseValue.Status.Active;
                     if (woRoleNotApproved)
                     {
                         roleId = null;
@@ -2337,7 +2336,7 @@ namespace NormeTix.ViewModels
                     Title = string.IsNullOrWhiteSpace(sum.AssetCode) ? "" : sum.AssetCode,
                     Quantity = sum.TotalQuantity,
                     Minutes = sum.TotalMinutes,
-                    Unit = sum.UnitName ?? (sum.TimesheetTypeType == DatabaseValue.TimesheetType.Labour || sum.TimesheetTypeType == DatabaseValue.TimesheetType.Plant ? "Hours" : ""),
+                    Unit = sum.UnitName ?? (sum.TimesheetTypeType == (int)DatabaseValue.TimesheetTypeType.HoursMinutes || sum.TimesheetTypeType == (int)DatabaseValue.TimesheetTypeType.TimeSpan ? "Hours" : ""),
                     TapAction = new MvxAsyncCommand(async () =>
                     {
                         // A row's tap narrows the list to that row's asset. AssetID may be null,
@@ -2356,8 +2355,8 @@ namespace NormeTix.ViewModels
 
         private async Task<List<TimesheetType>> GetTimesheetTypesForCard()
         {
-            var assetTypesGroupedByName = (await _assetTypeService.Repository.WhereAsync(at => at.Category == DatabaseValue.AssetTypeCategory.ResourceType &&
-                at.Status == DatabaseValue.Status.Active)).GroupBy(assetType => assetType.Name);
+            var assetTypesGroupedByName = (await _assetTypeService.Repository.WhereAsync(at => at.Category == (int)DatabaseValue.AssetTypeCategory.Resource &&
+                at.Status == (int)DatabaseValue.Status.Active)).GroupBy(assetType => assetType.Name);
 
             var canViewResourceTypes = new List<AssetType>();
 
@@ -2383,10 +2382,8 @@ namespace NormeTix.ViewModels
             // listed in this setting.
             var showingTimesheetTypes = await _dbSettingService.GetIDList("Timesheet Types for Timesheet Card", "-1");
 
-            // Types without an asset type are always eligible. NonBillable types never appear on
-            // the card.
-            var r = await _timesheetTypeRepository.WhereAsync(tt => (tt.AssetTypeID == null || canViewResourceTypeIds.Contains(tt.AssetTypeID)) &&
-                                                                    tt.Type != DatabaseValue.TimesheetType.NonBillable);
+            // Types without an asset type are always eligible.
+            var r = await _timesheetTypeRepository.WhereAsync(tt => tt.AssetTypeID == null || canViewResourceTypeIds.Contains(tt.AssetTypeID));
 
             return r.Where(tt => showingTimesheetTypes.Contains(tt._id)).ToList();
         }

@@ -1,8 +1,7 @@
 namespace NormeTix.ViewModels
 {
     /// <summary>
-    /// What the database modification screen does: bring the local database to this version, or
-    /// build it again from the server.
+    /// What the database modification screen does to the local database.
     /// </summary>
     public enum DatabaseModification
     {

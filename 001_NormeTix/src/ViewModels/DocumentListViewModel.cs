@@ -304,7 +304,7 @@ namespace NormeTix.ViewModels
                         .WhereAsync(document =>
                             (documentIdWithoutUniqueIds.Contains(document._id) || documentUniqueIds.Contains(document.UniqueID))
                             && (document.AllowedCompanyID == null || document.AllowedCompanyID == App.CompanyID)
-                            && document.Status == (int)FileStatus.Active);
+                            && document.Status == (int)DatabaseValue.Status.Active);
 
                     var section = new DocumentListSection
                     {
@@ -403,7 +403,7 @@ namespace NormeTix.ViewModels
                             return;
 
                         case SourceBrowse:
-                            var result = await FilePicker.PickAsync(new PickOptions { PickerTitle = "Add a Document" });
+                            var result = await Xamarin.Essentials.FilePicker.PickAsync(new PickOptions { PickerTitle = "Add a Document" });
                             if (result != null)
                             {
                                 fileStream = await result.OpenReadAsync();
@@ -415,7 +415,7 @@ namespace NormeTix.ViewModels
                             var info = Mvx.IoCProvider.Resolve<IAppInfoService>();
                             // The last argument is true only on iOS 13 or later, and false on
                             // every other platform.
-                            var galleryImageResult = await _imagePickerService.GetStreams("Gallery", 100, default, true, info.Platform == DevicePlatform.iOS ? CrossDeviceInfo.Current.VersionNumber.Major >= 13 : false);
+                            var galleryImageResult = await _imagePickerService.GetStreams("Gallery", 100, default, true, info.Platform == Services.Platform.iOS ? CrossDeviceInfo.Current.VersionNumber.Major >= 13 : false);
                             if (galleryImageResult.Cancelled || galleryImageResult.ImageStreams.IsNullOrEmpty())
                             {
                                 return;
@@ -437,7 +437,7 @@ namespace NormeTix.ViewModels
 
                         case SourceCamera:
                             var platform = Mvx.IoCProvider.Resolve<IAppInfoService>();
-                            var cameraImageResult = await _imagePickerService.GetStreams(SourceCamera, 100, default, true, platform.Platform == DevicePlatform.iOS ? CrossDeviceInfo.Current.VersionNumber.Major >= 13 : false);
+                            var cameraImageResult = await _imagePickerService.GetStreams(SourceCamera, 100, default, true, platform.Platform == Services.Platform.iOS ? CrossDeviceInfo.Current.VersionNumber.Major >= 13 : false);
                             if (cameraImageResult.Cancelled || cameraImageResult.ImageStreams.IsNullOrEmpty())
                             {
                                 return;
@@ -500,8 +500,8 @@ namespace NormeTix.ViewModels
                 CreatedUserID = App.UserID,
                 FileExtension = _fileSystem.Path.GetExtension(fileName),
                 FileSize = fileStream.CanSeek ? fileStream.Length : 0L,
-                FileStatus = (int)DocumentFileStatus.Active,
-                LocalFileStatus = (int)DocumentLocalFileStatus.Uploaded,
+                FileStatus = (int)DatabaseValue.DocumentFileStatus.PendingUpload,
+                LocalFileStatus = (int)DatabaseValue.DocumentFileStatus.PendingUpload,
                 Name = _fileSystem.Path.GetFileNameWithoutExtension(fileName) ?? DateTime.Now.ToString(Constants.LongDateOnlyFormat + " HHmm"),
                 Type = (int)DocumentType.Document,
                 UniqueID = Guid.NewGuid().ToString()
@@ -622,19 +622,19 @@ namespace NormeTix.ViewModels
                 return;
             }
 
-            if (document.Document.LocalFileStatus == (int)DocumentLocalFileStatus.Uploading)
+            if (document.Document.LocalFileStatus == (int)DatabaseValue.DocumentFileStatus.Uploading)
             {
                 await _userDialogService.AlertAsync("This document is currently uploading from your device, please wait until it's uploaded.");
                 return;
             }
 
             var filePath = _cloudService.GetDocumentFilePath(document.Document);
-            // A newer server copy is assumed when the local file is neither downloaded nor
-            // uploaded by this device while the server status is Active, Dirty or
-            // PhotoNeedUpdateThumbnail.
-            var serverHasNewerVersion = document.Document.LocalFileStatus != (int)DocumentLocalFileStatus.Downloaded
-                && document.Document.LocalFileStatus != (int)DocumentLocalFileStatus.Uploaded
-                && new[] { (int)DocumentFileStatus.Active, (int)DocumentFileStatus.Dirty, (int)DocumentFileStatus.PhotoNeedUpdateThumbnail }.Contains(document.Document.FileStatus);
+            // A newer server copy is assumed when the local file is neither up to date nor
+            // waiting to upload from this device while the server copy is still pending upload,
+            // uploading or being edited.
+            var serverHasNewerVersion = document.Document.LocalFileStatus != (int)DatabaseValue.DocumentFileStatus.UpToDate
+                && document.Document.LocalFileStatus != (int)DatabaseValue.DocumentFileStatus.PendingUpload
+                && new[] { (int)DatabaseValue.DocumentFileStatus.PendingUpload, (int)DatabaseValue.DocumentFileStatus.Uploading, (int)DatabaseValue.DocumentFileStatus.Editing }.Contains(document.Document.FileStatus);
 
             if (serverHasNewerVersion)
             {
@@ -654,7 +654,7 @@ namespace NormeTix.ViewModels
                     {
                         // Sync and document uploads are stopped before the file is opened or
                         // edited.
-                        await _fullSyncService.Stop();
+                        await _fullSyncService.Stop(false);
                         _cloudService.StopUploadingDocuments();
 
                         // These image extensions open in the image editor, and everything else
@@ -694,7 +694,7 @@ namespace NormeTix.ViewModels
 
                             if (handled)
                             {
-                                document.Document.LocalFileStatus = (int)DocumentLocalFileStatus.Downloaded;
+                                document.Document.LocalFileStatus = (int)DatabaseValue.DocumentFileStatus.UpToDate;
                                 await _documentRepository.UpdateAsync(document.Document);
                                 return;
                             }
@@ -709,7 +709,7 @@ namespace NormeTix.ViewModels
             }
             else
             {
-                await _fullSyncService.Stop();
+                await _fullSyncService.Stop(false);
                 _cloudService.StopUploadingDocuments();
 
                 if (new[] { ".gif", ".jpg", ".jpeg", ".bmp", ".png" }.Contains(document.Document.FileExtension?.ToLower()))
@@ -743,7 +743,7 @@ namespace NormeTix.ViewModels
 
                     if (handled)
                     {
-                        document.Document.LocalFileStatus = (int)DocumentLocalFileStatus.Downloaded;
+                        document.Document.LocalFileStatus = (int)DatabaseValue.DocumentFileStatus.UpToDate;
                         await _documentRepository.UpdateAsync(document.Document);
                         return;
                     }
@@ -788,7 +788,7 @@ namespace NormeTix.ViewModels
             }
             else
             {
-                document.Status = (int)FileStatus.Deleted;
+                document.Status = (int)DatabaseValue.Status.Deleted;
                 await _documentRepository.UpdateAsync(document);
                 _fileService.DeleteDocument(DocumentFolder.Document, documentViewModel.FileName);
             }
@@ -899,9 +899,9 @@ namespace NormeTix.ViewModels
                 return;
             }
 
-            var serverHasNewerVersion = sourceDocument.LocalFileStatus != (int)DocumentLocalFileStatus.Downloaded
-                && sourceDocument.LocalFileStatus != (int)DocumentLocalFileStatus.Uploaded
-                && new[] { (int)DocumentFileStatus.Active, (int)DocumentFileStatus.Dirty, (int)DocumentFileStatus.PhotoNeedUpdateThumbnail }.Contains(sourceDocument.FileStatus);
+            var serverHasNewerVersion = sourceDocument.LocalFileStatus != (int)DatabaseValue.DocumentFileStatus.UpToDate
+                && sourceDocument.LocalFileStatus != (int)DatabaseValue.DocumentFileStatus.PendingUpload
+                && new[] { (int)DatabaseValue.DocumentFileStatus.PendingUpload, (int)DatabaseValue.DocumentFileStatus.Uploading, (int)DatabaseValue.DocumentFileStatus.Editing }.Contains(sourceDocument.FileStatus);
 
             if (serverHasNewerVersion)
             {
@@ -920,15 +920,15 @@ namespace NormeTix.ViewModels
                     // does not need to be downloaded again.
                     var newDocument = new Document
                     {
-                        Status = (int)FileStatus.Active,
+                        Status = (int)DatabaseValue.Status.Active,
                         UniqueID = Guid.NewGuid().ToString(),
                         Name = sourceDocument.Name,
                         Description = sourceDocument.Description,
                         CreatedDate = DateTime.Now.ToLong(),
                         CreatedUserID = App.UserID,
                         FileExtension = sourceDocument.FileExtension,
-                        FileStatus = (int)DocumentFileStatus.Active,
-                        LocalFileStatus = (int)DocumentLocalFileStatus.Uploaded,
+                        FileStatus = (int)DatabaseValue.DocumentFileStatus.PendingUpload,
+                        LocalFileStatus = (int)DatabaseValue.DocumentFileStatus.PendingUpload,
                         FileSize = sourceDocument.FileSize,
                         CompanyID = App.CompanyID,
                         AllowedCompanyID = sharing == thisCompany ? App.CompanyID : (int?)null,

@@ -29,18 +29,18 @@ namespace NormeTix.ViewModels
 		) where T : class, ITable, new()
 		{
 			// A negative id marks a document not yet synced, so its link rows are deleted
-			// outright; synced links are instead marked hidden.
+			// outright; synced links are instead marked deleted.
 			if (document._id < 0)
 			{
 				await repository.DeleteWhereAsync(expression);
 			}
 			else
 			{
-				// Only the first matching link is hidden; if none matches, nothing is written.
+				// Only the first matching link is marked; if none matches, nothing is written.
 				var itemDocument = await ((IReadableRepositoryAsync<T>)repository).FindAsync(expression);
 				if (itemDocument != null)
 				{
-					itemDocument.Status = SyncStatus.Hidden;
+					itemDocument.Status = (int)DatabaseValue.Status.Deleted;
 					await repository.UpdateAsync(itemDocument);
 				}
 			}

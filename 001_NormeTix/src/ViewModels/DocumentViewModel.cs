@@ -43,10 +43,10 @@ namespace NormeTix.ViewModels
             _fileService = fileService;
             Document = document;
             Name = string.IsNullOrWhiteSpace(document.Name) ? document.URL : document.Name;
-            // A null status or UploadNeeded means the file sits in the Document folder; any other
-            // status looks in the Upload folder. FileName must be usable here because Document is
+            // A file waiting to upload, or that failed to, sits in the Upload folder; any other
+            // sits in the Document folder. FileName must be usable here because Document is
             // assigned on the line above.
-            string filePath = new[] { (int?)null, (int)DocumentStatus.UploadNeeded }.Contains(document.LocalFileStatus) ? fileService.GetDocumentPath(DocumentFolder.Document, FileName) : fileService.GetDocumentPath(DocumentFolder.Upload, FileName);
+            string filePath = new[] { (int?)DatabaseValue.DocumentFileStatus.PendingUpload, (int)DatabaseValue.DocumentFileStatus.ErrorUploading }.Contains(document.LocalFileStatus) ? fileService.GetDocumentPath(DocumentFolder.Upload, FileName) : fileService.GetDocumentPath(DocumentFolder.Document, FileName);
             FileExists = fileSystem.File.Exists(filePath);
 
             // ThumbnailPath dereferences Document without a null check, so the document passed in

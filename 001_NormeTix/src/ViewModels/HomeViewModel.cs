@@ -561,7 +561,7 @@ namespace NormeTix.ViewModels
             _logService.AddLog(LogLevel.Debug, nameof(HomeViewModel), nameof(OnNotificationMessage), LogKeyList);
 
             // Other message types are ignored. A count without a value resets the badge to 0.
-            if (message.NotificationMessageType == NotificationMessage.MessageType.NotificationCount)
+            if (message.NotificationMessageType == NotificationMessage.MessageType.NotificationCountUpdated)
                 UnreadNotifications = message.NotificationCount.GetValueOrDefault();
 
             _logService.AddLog(LogLevel.Debug, nameof(HomeViewModel), $"{nameof(OnNotificationMessage)} finished",

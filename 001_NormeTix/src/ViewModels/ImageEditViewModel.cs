@@ -50,11 +50,11 @@ namespace NormeTix.ViewModels
 
         private SKPoint _totalDistance;
 
-        private SKMatrix _initialMatrix = SKMatrix.MakeIdentity();
-        private SKMatrix _panZoomStartMatrix = SKMatrix.MakeIdentity();
+        private SKMatrix _initialMatrix = SKMatrix.CreateIdentity();
+        private SKMatrix _panZoomStartMatrix = SKMatrix.CreateIdentity();
         private SKPoint _startPanZoomAnchor = SKPoint.Empty;
         private float _scale = 1;
-        private SKMatrix _matrix = SKMatrix.MakeIdentity();
+        private SKMatrix _matrix = SKMatrix.CreateIdentity();
 
         private readonly List<PathWithInfo> _completedPaths = new List<PathWithInfo>();
         private readonly List<PathWithInfo> _completedPathsBitmapRelative = new List<PathWithInfo>();
@@ -426,8 +426,7 @@ namespace NormeTix.ViewModels
             using var surface = SKSurface.Create(info);
             using var paint = new SKPaint
             {
-                IsAntialias = true,
-                FilterQuality = SKFilterQuality.High
+                IsAntialias = true
             };
 
             // This returns null when no surface could be made. OpenImageFromFilePath treats a null
@@ -440,7 +439,7 @@ namespace NormeTix.ViewModels
             adaptCanvas?.Invoke(surface.Canvas);
             // The bitmap is drawn into info.Rect, which uses the possibly swapped size, after
             // adaptCanvas has set the transform.
-            surface.Canvas.DrawBitmap(bitmap, info.Rect, paint);
+            surface.Canvas.DrawBitmap(bitmap, info.Rect, new SKSamplingOptions(SKCubicResampler.Mitchell), paint);
 
             surface.Canvas.Flush();
             return surface.Snapshot();
@@ -464,10 +463,10 @@ namespace NormeTix.ViewModels
             }
             
             var canvasRec = SKRect.Create(_canvasSize.Width, _canvasSize.Height);
-            // GetAspectRectangle is given the canvas rectangle and gives back the fitted image
-            // rectangle. Its width divided by the bitmap width is the fit scale. For example, a
-            // 1920-wide image in a 960-wide rectangle gives a scale of 0.5.
-            var bitmapRec = _bitmapSize.GetAspectRectangle(canvasRec);
+            // AspectFit gives the image rectangle fitted into the canvas rectangle. Its width
+            // divided by the bitmap width is the fit scale. For example, a 1920-wide image in a
+            // 960-wide rectangle gives a scale of 0.5.
+            var bitmapRec = canvasRec.AspectFit(_bitmapSize);
             // _matrix is passed as the start matrix. It is identity only if no pan or zoom has
             // happened yet, so calling this again after panning compounds the transform.
             DoPanZoom(_matrix, new SKPoint(0, 0), new SKPoint(bitmapRec.Left, bitmapRec.Top / 2f),
@@ -492,7 +491,7 @@ namespace NormeTix.ViewModels
             var canvas = surface.Canvas;
             canvas.Clear();
 
-            Draw(canvas, SKMatrix.MakeIdentity());
+            Draw(canvas, SKMatrix.CreateIdentity());
             canvas.Flush();
             return surface.Snapshot().Encode(SKEncodedImageFormat.Jpeg, 80);
         }
@@ -525,7 +524,7 @@ namespace NormeTix.ViewModels
             // identity matrix. This comes after the completed paths so it stays on top.
             if (InProgressPath != null)
             {
-                canvas.SetMatrix(SKMatrix.MakeIdentity());
+                canvas.SetMatrix(SKMatrix.CreateIdentity());
                 canvas.DrawPath(InProgressPath, _paintBrush);
             }
         }
@@ -908,15 +907,15 @@ namespace NormeTix.ViewModels
         /// </summary>
         private void DoPanZoom(SKMatrix startMatrix, SKPoint anchorPoint, SKPoint translation, double scale)
         {
-            var t = SKMatrix.MakeTranslation(translation.X, translation.Y);
-            var s = SKMatrix.MakeScale((float)scale, (float)scale, anchorPoint.X, anchorPoint.Y);
-            var rc = SKMatrix.MakeIdentity();
+            var t = SKMatrix.CreateTranslation(translation.X, translation.Y);
+            var s = SKMatrix.CreateScale((float)scale, (float)scale, anchorPoint.X, anchorPoint.Y);
+            var rc = SKMatrix.CreateIdentity();
             
             // This is the order of using the Concat!!!
-            SKMatrix.Concat(ref rc, ref t, ref s);
+            SKMatrix.Concat(ref rc, t, s);
             // The result always replaces _matrix. Every caller therefore sets the live view
             // transform, and SetInitialMatrix reads _matrix straight after this call.
-            SKMatrix.Concat(ref _matrix, ref rc, ref startMatrix);
+            SKMatrix.Concat(ref _matrix, rc, startMatrix);
         
             _invalidateCanvasInteraction.Raise(null);
         }

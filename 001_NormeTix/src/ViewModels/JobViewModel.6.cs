@@ -22,6 +22,8 @@ namespace NormeTix.ViewModels
     public interface IViewModelWithMap
     {
         MapViewModel MapViewModel { get; }
+        Task SaveMapCamera();
+        void ClearMap();
     }
 
     public partial class JobViewModel : MvxViewModel<JobViewModelArguments, JobViewModelResult>, IClosableViewModel, IViewModelWithMap

@@ -397,7 +397,7 @@ namespace NormeTix.ViewModels
 
                 var newHash = HashUtility.ConvertStringToMD5(_currentPassword);
                 _databaseBuildWsService.HostUrl = versionInfo.Url;
-                if (await _databaseBuildWsService.LoginAsync(App.UserName, newHash, null, null, "AssetVision", Constants.DeviceInfo.DeviceId))
+                if (await _databaseBuildWsService.LoginAsync(App.UserName, newHash, null, null, "NormeTix", Constants.DeviceInfo.DeviceId))
                 {
                     LocalModels.SecureStorage.Instance.SetValue("Password", newHash);
                     return new ChangeResult { Success = true, Message = "Your password has been updated.", MessageTitle = "Password updated", CloseOnSuccessful = true};
@@ -420,6 +420,51 @@ namespace NormeTix.ViewModels
             {                
                 await _logService.AddServerAndLocalLog(LogLevel.Critical, nameof(ManageMyInformationViewModel), "Unable to change password", ex, versionInfo.Url);
                 return new ChangeResult { Success = false, Message = "Your password was unable to be changed at this time. Please contact support."};
+            }
+        }
+
+        /// <summary>
+        /// The username has changed on the server. The new username and the password are checked
+        /// there, and must belong to this device's user, before they replace the stored ones.
+        /// </summary>
+        private async Task<ChangeResult> ChangeUsername()
+        {
+            if (string.IsNullOrWhiteSpace(_username) || string.IsNullOrEmpty(_currentPassword))
+            {
+                return new ChangeResult { Success = false, Message = "Please enter your username and password."};
+            }
+
+            var versionInfo = await _versionInformationService.GetVersionInformation();
+            if (versionInfo?.Url == null || versionInfo?.Url == "")
+            {
+                return new ChangeResult { Success = false, Message = "We couldn't communicate with NormeTix's servers right now. Please try again later."};
+            }
+
+            try
+            {
+                _commonWsService.HostUrl = versionInfo.Url;
+                var passwordHash = HashUtility.ConvertStringToMD5(_currentPassword);
+                var authorised = await _commonWsService.CheckAuthorisation(new CommonCredentials { Username = _username, PasswordHash = passwordHash, DeviceId = Constants.DeviceInfo.DeviceId });
+                if (authorised == null)
+                {
+                    return new ChangeResult { Success = false, Message = "Are you sure that's the correct password? Please check your details and try again."};
+                }
+
+                if (authorised.UserId != App.UserID)
+                {
+                    await _logService.AddServerAndLocalLog(LogLevel.Critical, nameof(ManageMyInformationViewModel), "Entered another user's details when changing username", versionInfo.Url);
+                    return new ChangeResult { Success = false, MessageTitle = "Incorrect user", Message = "The details you entered belong to another user.  To login as another user, please logout using the logout button first."};
+                }
+
+                LocalModels.SecureStorage.Instance.SetValue("Username", _username);
+                LocalModels.SecureStorage.Instance.SetValue("Password", passwordHash);
+                App.UserName = _username;
+                return new ChangeResult { Success = true, MessageTitle = "Details updated", Message = "Your details have been updated.", CloseOnSuccessful = true};
+            }
+            catch (Exception ex)
+            {
+                await _logService.AddServerAndLocalLog(LogLevel.Critical, nameof(ManageMyInformationViewModel), "Unable to change username", ex, versionInfo.Url);
+                return new ChangeResult { Success = false, Message = "Your details were unable to be changed at this time. Please contact support."};
             }
         }
 

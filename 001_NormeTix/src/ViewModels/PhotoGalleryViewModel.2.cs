@@ -262,14 +262,14 @@ namespace NormeTix.ViewModels
             _parentPhotoModels = _parameter.ParentSourceIds != null
                 ? await _photoService.Repository.WhereAsync(photo => photo.SourceTableName == _parameter.SourceTable
                                                                      && _parameter.ParentSourceIds.Contains(photo.SourceTableID)
-                                                                     && photo.Status == (int)DatabaseValue.Photo.Status.Created)
+                                                                     && photo.Status == (int)DatabaseValue.Status.Active)
                 : new List<Photo>();
 
             // If there are no photos in the parameters but there should be then get them.
             _photoModels = _parameter.Photos ??
                 (_parameter.SourceIds != null ? await _photoService.Repository.WhereAsync(photo => photo.SourceTableName == _parameter.SourceTable &&
                                                                                            _parameter.SourceIds.Contains(photo.SourceTableID) &&
-                                                                                           photo.Status == (int)DatabaseValue.Photo.Status.Created) : new List<Photo>());
+                                                                                           photo.Status == (int)DatabaseValue.Status.Active) : new List<Photo>());
 
             // Only Job galleries are grouped into Before, During and After sections with headers.
             // Every other source table shows one flat section.
@@ -513,7 +513,7 @@ namespace NormeTix.ViewModels
                 if (!_parameter.SourceIds.IsNullOrEmpty())
                 {
                     newPhotos = await _photoService.SavePhotos(streams, _parameter.SourceTable, _parameter.SourceIds[0], _parameter.SourceUniqueIds[0], false,
-                        imageType, null, LoadAndSaveToTemp, getLocation: true);
+                        imageType, null, LoadAndSaveToTemp, tryExtractLocation: true);
                 }
             }
 
@@ -921,7 +921,7 @@ namespace NormeTix.ViewModels
                 // New photos always go into the Before stage, on the id held in
                 // SourceTableIdToAddTo, or on 0 when no id is set.
                 var newPhotos = await _photoService.SavePhotos(imageResult.ImageStreams, _parameter.SourceTable, _parameter.SourceTableIdToAddTo.GetValueOrDefault(), 
-                    _parameter.SourceTableUniqueIdToAddTo, imageResult.TakenFromCamera, DatabaseValue.PhotoType.Before, null, LoadAndSaveToTemp, getLocation: true);
+                    _parameter.SourceTableUniqueIdToAddTo, imageResult.TakenFromCamera, DatabaseValue.PhotoType.Before, null, LoadAndSaveToTemp, tryExtractLocation: true);
 
                 if (LoadAndSaveToTemp)
                 {

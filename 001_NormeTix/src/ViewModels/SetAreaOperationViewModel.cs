@@ -221,7 +221,7 @@ namespace NormeTix.ViewModels
             
             var repo = Mvx.IoCProvider.Resolve<IReadableRepositoryAsync<AssetType>>();
 
-            _assetTypes.AddRange((await repo.WhereAsync(assetType => assetType.Status == (int)RecordStatus.Active && assetType.AssetClassID != null)).OrderBy(at => at.Name));
+            _assetTypes.AddRange((await repo.WhereAsync(assetType => assetType.Status == (int)DatabaseValue.Status.Active && assetType.AssetClassID != null)).OrderBy(at => at.Name));
 
             var assetTypeIds = _assetTypes.Select(assetType => assetType._id).ToList();
             
@@ -245,7 +245,7 @@ namespace NormeTix.ViewModels
                     .OrderBy(asset => asset.Name)
                     .OrderBy(asset => asset.Code)
                     .Distinct(new AssetCoreEqualityComparer((a, b) => a._id == b._id, a => a._id))
-                    .Select(x => new SettingsCheckBoxCellViewModel((x.Code != null ? $"{x.Code} {x.Name}{(x.ContractAssetStatus == (int)ContractAssetStatus.Archived ? " (Archived)" : "")}" : $"{x.Name}{(x.ContractAssetStatus == (int)ContractAssetStatus.Archived ? " (Archived)" : "")}"), Convert.ToInt32(!notPreferredAssets.Contains(x._id)), assetType.Name, x._id)));
+                    .Select(x => new SettingsCheckBoxCellViewModel((x.Code != null ? $"{x.Code} {x.Name}{(x.ContractAssetStatus == (int)DatabaseValue.Status.Archived ? " (Archived)" : "")}" : $"{x.Name}{(x.ContractAssetStatus == (int)DatabaseValue.Status.Archived ? " (Archived)" : "")}"), Convert.ToInt32(!notPreferredAssets.Contains(x._id)), assetType.Name, x._id)));
 
                 // Empty groups are skipped. The group title is taken from the first row, which
                 // carries the asset type name.

@@ -91,11 +91,11 @@ namespace NormeTix.ViewModels
 
         private async Task LoadJobRelatedTitles()
         {
-            var visibleContractJobTypesMaps = await _contractJobTypeRepository.WhereAsync(cjt => _visibleContractIds.Contains(cjt.ContractID) && cjt.Status == DatabaseValue.Status.Active);
+            var visibleContractJobTypesMaps = await _contractJobTypeRepository.WhereAsync(cjt => _visibleContractIds.Contains(cjt.ContractID) && cjt.Status == (int)DatabaseValue.Status.Active);
             // Several contracts can map to the same job type, so ids are de-duplicated before the
             // lookup.
             var visibleJobTypeIDs = visibleContractJobTypesMaps.ConvertAll(cjt => cjt.JobTypeID).Distinct().ToList();
-            var jobTypes = await _jobTypeRepository.WhereAsync(cjt => cjt.Status == DatabaseValue.Status.Active && visibleJobTypeIDs.Contains(cjt._id));
+            var jobTypes = await _jobTypeRepository.WhereAsync(cjt => cjt.Status == (int)DatabaseValue.Status.Active && visibleJobTypeIDs.Contains(cjt._id));
 
             //Hazard
             var visibleHazardsJobTypes = jobTypes.Where(jt => jt.ActivityType == 7 && !jt.ParentJobTypeID.HasValue).Select(jt => jt.Name).Distinct().ToList();
@@ -251,7 +251,7 @@ namespace NormeTix.ViewModels
                     // Any active row whose value is not "0" counts as ticked, and types without a
                     // row stay unticked.
                     var inspectionTypeSettings = await _dbSettingsService.SettingListRepository.WhereAsync(sl =>
-                        sl.SettingID == inspectionTypeSetting._id && sl.Status == DatabaseValue.Status.Active &&
+                        sl.SettingID == inspectionTypeSetting._id && sl.Status == (int)DatabaseValue.Status.Active &&
                         sl.Value != "0");
                     foreach (var setting in inspectionTypeSettings)
                     {
@@ -323,7 +323,7 @@ namespace NormeTix.ViewModels
                 // depend on that id being available here.
                 if (inspectionTypeSetting != null)
                 {
-                    var inspectionTypeSettings = await _dbSettingsService.SettingListRepository.WhereAsync(sl => sl.SettingID == inspectionTypeSetting._id && sl.Status == DatabaseValue.Status.Active);
+                    var inspectionTypeSettings = await _dbSettingsService.SettingListRepository.WhereAsync(sl => sl.SettingID == inspectionTypeSetting._id && sl.Status == (int)DatabaseValue.Status.Active);
                     // Existing rows are rewritten rather than deleted. A type the user unticked
                     // keeps its row with "0", which the load path then skips, so the row can be
                     // reused if the type is ticked again.

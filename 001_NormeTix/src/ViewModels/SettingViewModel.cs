@@ -68,7 +68,7 @@ public class SettingViewModel
 
         // Password management is shown only when no refresh token is in secure storage; once one
         // is stored the option is hidden.
-        this.ShowManageMyInformation = CrossSecureStorage.Current.GetValue(nameof(IdentityModel.RefreshToken)) == null;
+        this.ShowManageMyInformation = CrossSecureStorage.Current.GetValue(Constants.SecureRefreshToken) == null;
     }
 
     #endregion Initializer

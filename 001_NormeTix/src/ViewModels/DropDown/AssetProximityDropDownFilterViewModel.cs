@@ -12,6 +12,7 @@ using NetTopologySuite.Geometries;
 using NormeTix.Data;
 using static NormeTix.Services.LocationTrackingService;
 using NormeTix.Models;
+using Point = NetTopologySuite.Geometries.Point;
 
 namespace NormeTix.ViewModels.DropDown
 {
@@ -86,10 +87,10 @@ namespace NormeTix.ViewModels.DropDown
 
             // MaxItemsToReturn and TooManyItems are not consulted, so every matching asset is
             // returned.
-            var assets = await _assetService.GetAssetCores(filter);
+            var assets = await _assetService.GetAssetCores(filter, false);
 
             // A fresh dictionary per call, so results from an earlier call never carry over.
-            FilteredList = new OrderedDictionary<int, AssetCore>(a => a.Id);
+            FilteredList = new OrderedDictionary<int, AssetCore>(a => a._id);
             assets.ForEach(t => FilteredList.Add(t));
             return FilteredList;
         }

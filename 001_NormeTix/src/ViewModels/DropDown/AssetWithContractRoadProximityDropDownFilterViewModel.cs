@@ -88,7 +88,7 @@ namespace NormeTix.ViewModels.DropDown
             }
 
             // The count query runs first so an oversized result is never fetched in full.
-            var count = await _assetService.CountAssetWithContractRoads(filter);
+            var count = await _assetService.CountAssetWithContractRoads(filter, false);
             TooManyItems = count > this.MaxItemsToReturn;
 
             // Returns null instead of an empty list when over the cap, e.g. 1001 matches against
@@ -98,7 +98,7 @@ namespace NormeTix.ViewModels.DropDown
                 return null;
             }
 
-            var assets = await _assetService.GetAssetWithContractRoads(filter, useAllAssetTypes : UseAllAssetTypes);
+            var assets = await _assetService.GetAssetWithContractRoads(filter, includeAssetTypeName: UseAllAssetTypes);
             FilteredList = new OrderedDictionary<int, AssetWithContractRoad>(a => a.AssetWithContractRoadID);
             // A null result from the service leaves an empty dictionary, and null entries are
             // skipped before adding.

@@ -1,0 +1,6 @@
+namespace NormeTix.ViewModels
+{
+    public class ContainerContentListViewModelResult
+    {
+    }
+}
