@@ -336,7 +336,12 @@ namespace NormeTix.ViewModels
                 return;
             }
 
-            CompleteLogin().DoNotAwait();
+            CompleteLogin().ContinueWith(async task =>
+            {
+                IsBusy = false;
+                await _logService.AddLog(LogLevel.Critical, LogName, "Completing the login failed", task.Exception);
+                await _userDialogService.AlertAsync("We were unable to open your downloaded database.  Please close and reopen the application.  If this problem continues, please contact support.", "Something went wrong");
+            }, TaskContinuationOptions.OnlyOnFaulted).DoNotAwait();
         }
 
         /// <summary>
