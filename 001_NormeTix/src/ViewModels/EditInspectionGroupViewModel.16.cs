@@ -22,7 +22,7 @@ namespace NormeTix.ViewModels
             Name = 2
         }
 
-        public async Task Initialize(EditInspectionGroupViewArguments parameter)
+        private async Task PrepareLoadInspectionGroup(EditInspectionGroupViewArguments parameter)
         {
             // Region and contract load only for a group tied to a contract; otherwise both
             // selections are cleared so no earlier values carry over.

@@ -215,14 +215,6 @@ namespace NormeTix.ViewModels
             _nextNewInspectionID = parameter?.NextNewInspectionID ?? new NextID();
         }
 
-        public override async Task Initialize()
-        {
-            await base.Initialize();
-            // Settings load after base initialization, so the route-combining flag is not set
-            // until Initialize finishes; anything reading _canCompleteAll or
-            // _combineRouteInspections earlier sees false.
-            await LoadSettings();
-        }
         #endregion
         public string StartButtonText
         {
@@ -542,18 +534,6 @@ namespace NormeTix.ViewModels
 
         #region Inspections
         bool _startingInspection;
-
-        public bool StartingInspection
-        {
-            get
-            {
-                return _startingInspection;
-            }
-            set
-            {
-                SetProperty<bool>(ref _startingInspection, value);
-            }
-        }
 
         private bool _regionLoading;
 

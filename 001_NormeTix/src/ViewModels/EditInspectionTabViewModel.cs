@@ -122,7 +122,6 @@ namespace NormeTix.ViewModels
         /// </summary>
         private bool _updateLocation = true;
         private bool _createGpxFromAutoPilot;
-        private DateTime? _onLocationErrorLogAdded;
         private MvxSubscriptionToken? _flicMessageSubscription;
         private MvxSubscriptionToken? _quickJobMessageSubscription;
         private DateTime? _lastStartOrPauseException;

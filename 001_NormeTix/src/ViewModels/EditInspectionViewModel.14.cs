@@ -14,7 +14,7 @@ using MvvmCross.ViewModels;
 
 namespace NormeTix.ViewModels
 {
-    public class EditInspectionViewModel : MvxViewModel<EditInspectionViewModelArguments>, IInspectionTasksHandler, ITasksHandler, IEditQuickInspectionViewModelParent
+    public partial class EditInspectionViewModel : MvxViewModel<EditInspectionViewModelArguments>, IInspectionTasksHandler, ITasksHandler, IEditQuickInspectionViewModelParent
     {
         public async Task AddNewJobForAssetType(AssetTypeGroupedByName assetTypes)
         {

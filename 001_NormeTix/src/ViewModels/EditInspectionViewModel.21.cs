@@ -32,36 +32,6 @@ namespace NormeTix.ViewModels
 
         #region Presentation-related
 
-        private async Task LoadInspectionGeometryOntoMap(bool resetBounds)
-        {
-            // With no road ID on the selected asset, nothing is cleared or reloaded and the map
-            // keeps its earlier contents.
-            if (SelectedAsset?.RoadID != null)
-            {
-                // Cleared before loading so that the count check below reflects only what this
-                // call loaded.
-                _inspectionLocations.Clear();
-
-                try
-                {
-                    await LoadInspectionGeometry(SelectedAsset.RoadID, Inspection, SelectedAsset);
-
-                    // If no location was loaded, the map is centred on the device instead of being
-                    // left empty.
-                    if (_inspectionLocations.Count == 0) //Fall back on using the current location
-                        MapViewModel.DefaultMapToCurrentLocation();
-                }
-                catch (Exception e)
-                {
-                    await _userDialogService.AlertAsync("We were unable to reload the inspection and job details onto the map. Please send in a diagnostic report with as much information as possible if this problem persists");
-                    var syncService = Mvx.IoCProvider.Resolve<IFullSyncService>();
-                    // The asset ID and location count are read null-safely so that building the
-                    // log message cannot throw inside the catch block.
-                    await _logService.AddServerAndLocalLog(LogLevel.Critical, "EditInspectionViewModel", $"Failed to load inspection and asset onto map.  Asset {SelectedAsset?.AssetID}; Inspection locations: {_inspectionLocations?.Count}", e, syncService.LastUsedHost, true, null);
-                }
-            }
-        }
-
         #endregion
 
         #region Map and Location

@@ -317,7 +317,6 @@ namespace NormeTix.ViewModels
 			}
 		}
 
-		private List<AssetWithContractRoad> assetsUnderlying = new List<AssetWithContractRoad>();
 		public List<AssetWithContractRoad> Assets
 		{
 			get => assetsUnderlying;
@@ -416,8 +415,6 @@ namespace NormeTix.ViewModels
 				UpdateMapButtonVisibility?.Invoke(this, new EventArgs());
 			}
 		}
-
-		private List<RoadCarriageway> _roadCarriageways;
 
 		public List<RoadCarriageway> RoadCarriageways
 		{

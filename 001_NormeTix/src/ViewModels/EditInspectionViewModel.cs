@@ -260,26 +260,22 @@ namespace NormeTix.ViewModels
 
         #region Inspection Properties
 
-        private AssetType _assetType;
         private string _headerText;
 
         #region Asset
         private MvxObservableCollection<AssetTypeGroupedByName> _jobAssetTypes = new MvxObservableCollection<AssetTypeGroupedByName>();
 
-        private bool _assetLoading;
         private List<RoadCarriageway> _roadCarriageways = new List<RoadCarriageway>();
         /// <summary>
         /// Public mutable list of the underlying asset records.
         /// </summary>
         public List<AssetWithContractRoad> assetsUnderlying = new List<AssetWithContractRoad>();
 
-        private AssetWithContractRoad _selectedAsset;
 
         #endregion
 
 
         #region Road
-        private Carriageway? _direction;
         private bool _bothDirections;
         private bool _entireRoad;
 

@@ -114,16 +114,6 @@ namespace NormeTix.ViewModels {
 
 		private MvxObservableCollection<AssetTypeGroupedByName> _assetTypes = new MvxObservableCollection<AssetTypeGroupedByName>();
 
-		public MapViewModel MapViewModel { get; }
-		public List<Inspection> Inspections { get; set; }
-		public Inspection InspectionForJobs { get; }
-		public MvxObservableCollection<AssetTypeGroupedByName> AssetTypes {
-			get => _assetTypes;
-			set => _assetTypes = value;
-		}
-
-		public List<InspectionMapItemViewModel> InspectionViewModelList { get; set; }
-
 		private ConcurrentBag<JobListItemViewModel> _inspectionJobs = new ConcurrentBag<JobListItemViewModel>();
 		private List<JobListItemViewModel> _nonInspectionJobs = new List<JobListItemViewModel>();
 		private List<JobListItemViewModel> _assignedJobsOutsideAssets = new List<JobListItemViewModel>();
