@@ -176,7 +176,7 @@ namespace NormeTix.ViewModels
         readonly object _determiningProximityLocker = new();
         Dictionary<string, bool> _completeOnPause = new();
         List<InspectionViewModel> _customModuleLists = new();
-        private System.Drawing.Color _autoPilotStatusColour = Colour.AssetVisionGreen;
+        private System.Drawing.Color _autoPilotStatusColour = Colour.NormeTixGreen;
 
         /// <summary>
         /// A value of -1 means no tab has been selected yet.

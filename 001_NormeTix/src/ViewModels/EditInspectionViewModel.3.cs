@@ -198,7 +198,7 @@ namespace NormeTix.ViewModels
 
             // New inspections always use the green colour. Existing ones take the colour of the
             // current status, not of the inspectionStatus passed in.
-            var colour = IsNewInspection ? Colour.AssetVisionGreen : GetStatusColour(CurrentInspectionStatus);
+            var colour = IsNewInspection ? Colour.NormeTixGreen : GetStatusColour(CurrentInspectionStatus);
             var inspectionLocations = await _locationService.GetMapItemsForRanges<InspectionMapItemViewModel>(assetID,
                 new List<ChainageRange>()
                 {

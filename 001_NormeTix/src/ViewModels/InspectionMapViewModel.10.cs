@@ -55,19 +55,19 @@ namespace NormeTix.ViewModels
             {
                 // Asset locations are fetched only when they will be drawn; otherwise
                 // assetLocations stays null and the opposite-side filter below yields null.
-                var assetLocations = addInspectionLocations ? await _assetLocationService.GetAssetLocations(alf) : null;
+                var assetLocations = addInspectionLocations ? await _assetLocationService.GetAssetLocations(alf, true) : null;
                 if (addInspectionLocations)
                 {
                     var inspectionLocationsOnSameDirection = assetLocations?.Where(a => a.Carriageway == inspection.Carriageway).ToList();
                     // Both chainages are known to be non-null here because of the early return
                     // above.
-                    inspectionLocations.AddRange(await GetBasicMapItemViewModelsWithAssetLocationSubstrings(assetType, inspectionLocationsOnSameDirection, inspection.Carriageway,
-                        inspectionChainageFrom.Value, inspectionChainageTo.Value));
+                    inspectionLocations.AddRange(await ConvertInspectionToMapAssetLocations(inspectionLocationsOnSameDirection, inspection.Carriageway,
+                        inspectionChainageFrom.Value, inspectionChainageTo.Value, false, assetType));
                 }
 
                 var roadCarriageways = await Mvx.IoCProvider.Resolve<IReadableRepositoryAsync<RoadCarriageway>>().WhereAsync(rc => rc.RoadID == inspection.RoadID && rc.Status == 0);
 
-                var points = await Mvx.IoCProvider.Resolve<IInspectionService>().GetPointsAndTdisForOtherDirection(inspection, startChainage: inspectionChainageFrom, endChainage: inspectionChainageTo, preferredPointTypeIds: preferredPointTypeIds);
+                var points = await Mvx.IoCProvider.Resolve<IInspectionService>().GetPointsAndTdisForOtherDirection(inspection, null, null, null, null, inspectionChainageFrom, inspectionChainageTo, preferredPointTypeIds: preferredPointTypeIds);
                 // The points found on the other carriageway may come in either order, so Min and
                 // Max are taken. For example, points at 900 and 400 give From 400 and To 900. If
                 // either chainage is missing, both bounds stay null.
@@ -90,9 +90,9 @@ namespace NormeTix.ViewModels
                         assetLocations?.Where(a => a.Carriageway == carriagewayId).ToList();
                     if (!inspectionLocationsOnOppositeDirection.IsNullOrEmpty())
                     {
-                        inspectionLocations.AddRange(await GetBasicMapItemViewModelsWithAssetLocationSubstrings(assetType, inspectionLocationsOnOppositeDirection,
+                        inspectionLocations.AddRange(await ConvertInspectionToMapAssetLocations(inspectionLocationsOnOppositeDirection,
                             carriagewayId, (int) oppositeChainageFrom,
-                            (int) oppositeChainageTo));
+                            (int) oppositeChainageTo, false, assetType));
                     }
                 }
 
@@ -129,7 +129,7 @@ namespace NormeTix.ViewModels
             {
                 if (addInspectionLocations)
                 {
-                    var assetLocations = await _assetLocationService.GetAssetLocations(alf);
+                    var assetLocations = await _assetLocationService.GetAssetLocations(alf, true);
 
                     inspectionLocations.AddRange(GetBasicMapItemViewModels(assetLocations, assetType));
                 }
@@ -137,7 +137,7 @@ namespace NormeTix.ViewModels
                 // Non-inspection jobs are added here even when addNonInspectionJobs is false, and
                 // no chainage range is passed for assets that are not SpatialType 1.
                 await AddNonInspectionJobsToList(_nonInspectionJobs, inspection._id, inspection.AssetID,
-                    inspection.ContractID, jobTypeFilters: jobTypeFilters);
+                    inspection.ContractID, null, null, null, null, jobTypeFilters);
             }
         }
     }

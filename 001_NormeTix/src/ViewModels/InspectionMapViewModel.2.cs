@@ -172,9 +172,9 @@ namespace NormeTix.ViewModels
                             && al.ChainageTo >= inspection.ChainageFrom);
                         if (locationWithWkb == null)
                         {
-                            // Carriageway 0 falls back to Center and any other value falls back to
-                            // Left.
-                            DatabaseValue.Carriageway otherCarriageway = inspection.Carriageway == 0 ? DatabaseValue.Carriageway.Center : DatabaseValue.Carriageway.Left;
+                            // Carriageway 0 falls back to Reverse and any other value falls back to
+                            // Forward.
+                            DatabaseValue.Carriageway otherCarriageway = inspection.Carriageway == 0 ? DatabaseValue.Carriageway.Reverse : DatabaseValue.Carriageway.Forward;
                             // If no location exists on the fallback carriageway, lowestChainage is
                             // null and the next line throws.
                             AssetLocationWithWkb lowestChainage = locations.OrderBy(al => al.ChainageFrom).FirstOrDefault(al => al.Carriageway == (int)otherCarriageway);

@@ -20,6 +20,8 @@ using NormeTix.Extensions;
 using NormeTix.Extras;
 using MvvmCross.Plugin.Location;
 using NetTopologySuite.Geometries;
+using InspectionStatus = NormeTix.ViewLogic.Enumerations.InspectionStatus;
+using Point = NetTopologySuite.Geometries.Point;
 
 namespace NormeTix.ViewModels
 {
@@ -273,7 +275,7 @@ namespace NormeTix.ViewModels
                 mapItem.AssetId = asset?._id;
                 mapItem.AssetUniqueId = asset?.UniqueID;
                 
-                mapItem.Locations.AddRange(await GetLocationsForInspection(inspectionWithStatus.Inspection));
+                mapItem.Locations.AddRange(await GetLocationsForChainages(inspectionWithStatus.Inspection));
                 SetColourAndStyleForInspectionLocations(mapItem);
                 mapViewModels.Add(mapItem);
             }
@@ -382,10 +384,10 @@ namespace NormeTix.ViewModels
 
         private async Task LoadRoadCarriageways(List<int> roadIds)
         {
-            // The collection is cleared before reloading, so it holds only the NSG carriageways of
-            // the current roads.
+            // The collection is cleared before reloading, so it holds only the active carriageways
+            // of the current roads.
             _roadCarriagewaysForInspectionAssets.Clear();
-            _roadCarriagewaysForInspectionAssets.AddRange(await _roadCarriagewayRepository.WhereAsync(rc => roadIds.Contains(rc.RoadID) && rc.Status == (int)RoadCarriagewayType.NSG));
+            _roadCarriagewaysForInspectionAssets.AddRange(await _roadCarriagewayRepository.WhereAsync(rc => roadIds.Contains(rc.RoadID) && rc.Status == (int)Status.Active));
         }
     }
 }

@@ -157,7 +157,7 @@ namespace NormeTix.ViewModels
 			if (Inspections == null || Inspections.Count == 0 || _isContainer) return;
 			if (inspectionAssetTypes == null)
 			{
-				inspectionAssetTypes = await MatchInspectionsWithAssetTypes(Inspections, i => i.UniqueID, i => i.AssetID ?? 0);
+				inspectionAssetTypes = await MatchInspectionsWithAssetTypes(Inspections, i => i.UniqueID, i => i.AssetID ?? 0, null, null);
 			}
 
 			// Set filter for jobs
@@ -178,7 +178,7 @@ namespace NormeTix.ViewModels
 				var mainInspectionLocation = new List<BasicMapItemViewModel>();
 				// The main inspection's location is collected into its own list so it stays on a
 				// separate layer from the other inspection assets.
-				await PrepareInspectionForMap(InspectionForJobs, inspectionAssetTypes.TryGetValue(InspectionForJobs.UniqueID, out var assetType) ? assetType : null, true, mainInspectionLocation, false, false, jobTypeFilters, preferredPointTypeIds);
+				await GetDependentViewModelDataAndAddToLists(InspectionForJobs, false, inspectionAssetTypes.TryGetValue(InspectionForJobs.UniqueID, out var assetType) ? assetType : null, true, false, mainInspectionLocation, preferredPointTypeIds, jobTypeFilters);
 				await MapViewModel.SetItemsForKey(MainInspectionMapKey, mainInspectionLocation);
 			}
 			if (reloadInspectionJobs)
@@ -195,7 +195,7 @@ namespace NormeTix.ViewModels
 
 			// Prepare lists
 			_mapAssetLocations = new List<BasicMapItemViewModel>();
-			// This is a concurrent bag because every PrepareInspectionForMap task below runs at
+			// This is a concurrent bag because every GetDependentViewModelDataAndAddToLists task below runs at
 			// the same time and may add jobs to it in parallel.
 			if (reloadInspectionJobs) _inspectionJobs = new ConcurrentBag<JobListItemViewModel>();
 			if (reloadNonInspectionJobs) _nonInspectionJobs.Clear();
@@ -207,7 +207,7 @@ namespace NormeTix.ViewModels
 				// The main inspection's location was already placed under its own key above, so it
 				// is excluded from the shared asset locations here to avoid drawing it twice. Its
 				// jobs are still collected.
-				tasks.Add(PrepareInspectionForMap(inspection, inspectionAssetTypes.TryGetValue(inspection.UniqueID, out var assetType) ? assetType : null, reloadLocations && inspection != InspectionForJobs, _mapAssetLocations, reloadInspectionJobs, reloadNonInspectionJobs, jobTypeFilters, preferredPointTypeIds));
+				tasks.Add(GetDependentViewModelDataAndAddToLists(inspection, reloadInspectionJobs, inspectionAssetTypes.TryGetValue(inspection.UniqueID, out var assetType) ? assetType : null, reloadLocations && inspection != InspectionForJobs, reloadNonInspectionJobs, _mapAssetLocations, preferredPointTypeIds, jobTypeFilters));
 			}
 
 			// Every inspection must finish preparing before any list is pushed to the map, or
@@ -245,7 +245,7 @@ namespace NormeTix.ViewModels
 				                                    {
 					                                    LocationGeometry = geometry,
 					                                    TappableOnMap = false,
-					                                    Colour = assetType?.BackgroundColour != null ? ColorConverters.FromHex(assetType.BackgroundColour) : Utils.Colour.NormeTixGreen
+					                                    Colour = assetType?.BackgroundColour != null ? ColorConverters.FromHex(assetType.BackgroundColour) : Colour.NormeTixGreen
 				                                    });
 			}
 
@@ -274,11 +274,11 @@ namespace NormeTix.ViewModels
 			var notContractIds = await _dbSettingsService.GetIDList("Preferred Contracts", "0");
 			// The "Preferred Contracts" setting lists contracts to exclude here. The default "0"
 			// keeps every contract.
-			var jobTypes = await _contractJobTypeRepository.WhereAsync(cjt => !notContractIds.Contains(cjt.ContractID) && cjt.Status == (int) StatusTypes.Active);
+			var jobTypes = await _contractJobTypeRepository.WhereAsync(cjt => !notContractIds.Contains(cjt.ContractID) && cjt.Status == (int) Status.Active);
 			var jobTypeIDs = jobTypes.ConvertAll(cjt => cjt.JobTypeID).Distinct().ToList();
 
 			// Get non contract job types
-			var temp = await _jobTypeRepository.WhereAsync(cjt => cjt.Status == (int) StatusTypes.Active && jobTypeIDs.Contains(cjt._id));
+			var temp = await _jobTypeRepository.WhereAsync(cjt => cjt.Status == (int) Status.Active && jobTypeIDs.Contains(cjt._id));
 
 			// Filter based on the settings
 			var jobTypeFilters = new List<JobTypeSubFilter>();
@@ -324,7 +324,7 @@ namespace NormeTix.ViewModels
 
 		private async Task<List<int>> GetPreferredPointTypeIds(int contractId)
 		{
-			var contractSettings = await _contractSettingRepository.WhereAsync(cs => cs.Name == "Preferred_PointType" && cs.Status == (int) StatusTypes.Active && cs.ContractID == contractId);
+			var contractSettings = await _contractSettingRepository.WhereAsync(cs => cs.Name == "Preferred_PointType" && cs.Status == (int) Status.Active && cs.ContractID == contractId);
 			// Values that are not numbers, or are 0, are dropped. For example "12", "abc" and "0"
 			// give [12].
 			var preferredPointTypeIds = contractSettings.Select(cs => int.TryParse(cs.Value, out var val) ? val : 0).Where(v => v != 0).ToList();

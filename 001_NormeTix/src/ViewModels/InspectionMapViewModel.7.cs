@@ -31,7 +31,7 @@ namespace NormeTix.ViewModels
                     new ChainageRange{ Carriageway = (Carriageway?)inspection.Carriageway, MinChainage = inspection.ChainageFrom, MaxChainage = inspection.ChainageTo} 
                 };
                 // A null AssetID is passed as 0.
-                return await GetLocationsForRanges(inspection.AssetID ?? 0, chainageRanges);
+                return await GetLocationsForAsset(inspection.AssetID ?? 0, chainageRanges);
             }
             else {
                 // Each stored location gets a fresh random UniqueID, so IDs differ between calls
@@ -72,13 +72,13 @@ namespace NormeTix.ViewModels
             if (geometries != null && geometries.Count > 0) {
                 var colour = Colour.Black;
                 try {
-                    colour = highlightInspection ? Colour.AssetVisionGreen : (assetType?.BackgroundColour != null ? ColorConverters.FromHex(assetType.BackgroundColour) : Colour.Black);
+                    colour = highlightInspection ? Colour.NormeTixGreen : (assetType?.BackgroundColour != null ? ColorConverters.FromHex(assetType.BackgroundColour) : Colour.Black);
                 } catch (Exception) {
                 }
                 // Shapes are display only and cannot be tapped. A highlighted inspection draws in
-                // AssetVisionGreen, anything else in black.
+                // NormeTixGreen, anything else in black.
                 assetLocationsForMap.AddRange(geometries.ConvertAll(geometry => new BasicMapItemViewModel() {
-                    LocationGeometry = geometry, TappableOnMap = false, Colour = highlightInspection ? Colour.AssetVisionGreen : Colour.Black
+                    LocationGeometry = geometry, TappableOnMap = false, Colour = highlightInspection ? Colour.NormeTixGreen : Colour.Black
                 }));
             }
             return assetLocationsForMap;

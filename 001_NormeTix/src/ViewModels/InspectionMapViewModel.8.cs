@@ -69,7 +69,7 @@ namespace NormeTix.ViewModels
 					{
 						// Single point
 
-						AssetLocationWithWkb nonNullAssetLocation = assetLocations.Find(assetLocation => assetLocation.Wkb != null && (range.Carriageway == null || assetLocation.Carriageway == (int)range.Carriageway));
+						AssetLocationWithWkb nonNullAssetLocation = assetLocations.Find(assetLocation => assetLocation.LocationWkb != null && (range.Carriageway == null || assetLocation.Carriageway == (int)range.Carriageway));
 
 						int singleChainage = range.MinChainage ?? 0;
 
@@ -91,7 +91,7 @@ namespace NormeTix.ViewModels
 							// point's chainage. Example: end 1000, min 300, start 0 gives 700. If
 							// any operand is null, the whole sum is null and falls back to 0.
 							singleChainage = endChainage - range.MinChainage + roadLength ?? 0;
-							nonNullAssetLocation = assetLocations.Find(assetLocation => assetLocation.Wkb != null && assetLocation.Carriageway == (int)otherCarriageway);
+							nonNullAssetLocation = assetLocations.Find(assetLocation => assetLocation.LocationWkb != null && assetLocation.Carriageway == (int)otherCarriageway);
 						}
 
 						// nonNullAssetLocation can still be null here if no location with Wkb

@@ -103,7 +103,7 @@ namespace NormeTix.ViewModels
                                     // On iOS the next add is deferred until the view appears again
                                     // instead of prompting now. AssetTypeID.Value throws if the
                                     // result has no asset type.
-                                    this._handleJobEditResultOnAppeared = () => this.AddJob(new List<int> { result.AssetTypeID.Value }, true, refreshJobId: result?.JobUniqueID);
+                                    this._handleJobEditResultOnAppeared = () => this.AddJob(new List<int> { result.AssetTypeID.Value }, true, copyFromJobUniqueId: result?.JobUniqueID);
 
                                     //In iOS this is throwing itself out at present! So leave like this but with helper fn.
                                 }
@@ -113,7 +113,7 @@ namespace NormeTix.ViewModels
                                     if (await this._userDialogService.ConfirmAsync("Your job has been saved, would you like to create another job?", "Another Job?", "Create Another", "No Thanks"))
                                     {
                                         //for JobAdded for inspectionlocation   set the options so that the road criteria is remembered
-                                        var addJobResult = await this.AddJob(new List<int> { result.AssetTypeID.Value }, true, refreshJobId: result?.JobUniqueID);
+                                        var addJobResult = await this.AddJob(new List<int> { result.AssetTypeID.Value }, true, copyFromJobUniqueId: result?.JobUniqueID);
                                         return await this.HandleAddEditJobResult(addJobResult, arguments);
                                     }
 
@@ -216,183 +216,5 @@ namespace NormeTix.ViewModels
             // Null when neither id matched a stored job; callers only use it for the error log.
             return job;
         }
-        private async Task AddPointsToDisplay(Inspection inspection, bool addInspectionJobs, AssetType assetType, bool addInspectionLocations, bool addNonInspectionJobs, List<BasicMapItemViewModel> inspectionLocations, List<int> preferredPointTypeIds, List<NormeTix.Data.DataServices.JobList.JobTypeSubFilter> jobTypeFilters)
-        {
-            // Both stay null in this method, so the highlight block below runs only when a view
-            // model is already highlighted.
-            int? selectedId = null;
-            int? selectedJobId = null;
-
-            List<JobListItemViewModel> anyJobsForInspection = null;
-            List<AssetLocationWithWkb> anyAssetLocationsForInspection = null;
-            List<RoadCarriageway> anyRoadLinks = null;
-            if (addInspectionJobs)
-            {
-                //Select all headers where job id is null
-                anyJobsForInspection = await this._jobDataService.GetJobListForInspection(inspection?._id,
-                    assetType?._id);
-
-
-                // Assumes the data service returns an empty list rather than null; null would
-                // throw here.
-                if (anyJobsForInspection.Any())
-                {
-                    //if we have something to show, insert those points
-                    //With the grand refactoring of "Jobs", some of the points we need to find are Jobs with `InspectionId = inspection._id`.
-
-                    if (!this.UseCluster)
-                    {
-                        // Clustered mode stores one marker per location instead of one per job.
-                        await this._modelDataService.InsertMany(anyJobsForInspection.Select(ap => Mapper.Map<JobListItemViewModel, JobMarker>(ap)));
-                    }
-                    else
-                    {
-                        //Transform to a single marker id/location as required.
-                        await this._modelDataService.InsertMany(InspectionGpsClusterHelpers.TransformResultsForClusteringSingleLoc(anyJobsForInspection));
-                    }
-
-                    //Need to remove from the list
-                    inspectionLocations.RemoveAll(m => this.SavedJobIds.Contains(m._id));
-
-                }
-                else if (!addInspectionLocations)
-                {
-                    //Don't persist new jobs if inspection locations added instead
-                    //Alert confirming new job created
-                    //if was already in sql/collection, we don't need...
-                    await this.AddNewPointFlag(inspectionLocations);
-                }
-
-            }
-
-
-
-            //Add previous locations
-            if (addInspectionLocations)
-            {
-                anyAssetLocationsForInspection = await this._assetLocationService.GetAssetLocationsInInspection(inspection?._id);
-
-                // Assumes the service returns an empty list rather than null.
-                if (anyAssetLocationsForInspection.Any())
-                {
-                    if (!this.UseCluster)
-                    {
-                        await this._modelDataService.InsertMany(anyAssetLocationsForInspection.Select(ap => Mapper.Map<AssetLocation, InspectionLocationMarker>(ap)));
-                    }
-                    else
-                    {
-                        //Transform to a single marker id/location as required.
-                        await this._modelDataService.InsertMany(InspectionGpsClusterHelpers.TransformResultsForClusteringSingleLoc(anyAssetLocationsForInspection));
-                    }
-
-                    // Fitting the map scale is only requested when asset locations were actually
-                    // added.
-                    if (this.TriggerScaleFittingActions != null)
-                    {
-                        this.TriggerScaleFittingActions(this, true);
-                    }
-                }
-            }
-
-            //Finally add contracts
-            if (this.ContractsForArea != null)
-            {
-                // Only roads with at least one job in the cluster are looked up, but every
-                // contract section is mapped below.
-                var anyRoadsWithSectionInCluster = this.ContractsForArea.Where(spc => spc.JobsInCluser > 0)
-                    .Select(spc => spc.RoadCarriagewayId).ToList();
-
-                if (anyRoadsWithSectionInCluster?.Count > 0)
-                {
-                    anyRoadLinks = this._modelDataService.Get<RoadCarriageway>()
-                        .Where(r => anyRoadsWithSectionInCluster.Contains(r._id)).ToList();
-                }
-                else
-                {
-                    anyRoadLinks = new List<RoadCarriageway>();
-                }
-
-
-                // Single throws if a section's road is not among the loaded links, such as a road
-                // whose section has no jobs in the cluster, or if a road id appears twice in the
-                // store. This call is not awaited.
-                this._modelDataService.InsertMany(
-                    this.ContractsForArea.Select(pcs => Mapper.Map<RoadCarriageway, ContractSection>(anyRoadLinks.Single(r => r._id == pcs.RoadCarriagewayId),
-                        opts => opts.Items[Constant.ViewModelMapper.ContractSectionProperties] = pcs)));
-
-
-            }
-
-            //new Vehicle Section geoms
-            if (this.DeliverablesForArea != null)
-            {
-                // Not awaited, so deliverable sections may still be inserting when unused spans
-                // are inactivated.
-                this._modelDataService.InsertMany(Mapper.Map<IEnumerable<DeliverableSectionSpatial>, IEnumerable<DeliverableSection>>(this.DeliverablesForArea));
-            }
-
-
-            // Spans and markers not refreshed by the inserts above are inactivated after all
-            // inserts have started.
-            await this.InactivateUnusedSpans();
-
-            await this.InactivateUnusedMarkers();
-
-
-
-            // When non-inspection jobs are requested this method does not add them; the caller is
-            // expected to load them.
-            if (!addNonInspectionJobs)
-            {
-                await this.AddAssetsAndJobs(showResync: true, orderByDate: this.OrderByDate);
-            }
-
-            //If the reload is needed, it should be called separately now Jan 2022 use {showResync: true} otherwise
-
-            //Slightly more tricky because the whole idea of "goto" to record point contexts was to persist the new record point.
-            if ((selectedId != null || selectedJobId != null || null != this._currentHighlightedViewModel) &&
-                selectedJobId != this._currentHighlightedViewModel?._id)
-            {
-                // The previous highlight is shown as a normal marker again before a new one is
-                // chosen.
-                if (this._currentHighlightedPoint != null)
-                {
-                    await this._modelDataService.MarkerToDisplay(this._currentHighlightedPoint);
-                }
-
-                if (selectedId != null)
-                {
-                    // Excludes job-type items so an id shared by a job and a location only matches
-                    // the location.
-                    this._currentHighlightedPoint = _modelDataService.Where<BasicMapItemViewModel>(m =>
-                        m._id == selectedId
-                        && m.MapItemType != AnnotatedMapItemType.Jobs
-                    ).SingleOrDefault();
-                }
-                else if (selectedJobId != null)
-                {
-                    this._currentHighlightedPoint = _modelDataService.Where<BasicMapItemViewModel>(m =>
-                        m._id == selectedJobId
-                        && m.MapItemType != AnnotatedMapItemType.Job
-                    ).SingleOrDefault();
-                }
-
-                if (this._currentHighlightedPoint != null)
-                {
-                    // Current maps the item type to its highlighted variant; the item is also
-                    // undeleted so the highlight is always visible.
-                    this._currentHighlightedPoint.MapItemType =
-                        AnnotatedMapItemType.Current(this._currentHighlightedPoint.MapItemType);
-
-                    this._currentHighlightedPoint.DeletedInThisSession = false;
-                    this._currentHighlightedPoint.Deleted = false;
-                    if (this._currentHighlightedPoint != null)
-                    {
-                        await this._modelDataService.MarkerToDisplay(this._currentHighlightedPoint);
-                    }
-                }
-            }
-        }
-
-}
+    }
 }

@@ -293,7 +293,7 @@ namespace NormeTix.ViewModels {
 			};
 			// Both names are fetched but only "ShowPriority" is applied. A contract with no active
 			// row gets no entry in the dictionary.
-			foreach (var setting in (await _contractSettingRepository.WhereAsync(setting => settingsToRead.Contains(setting.Name) && setting.Status == EntityStatus.Active)).Where(setting => setting.Name == "ShowPriority")) {
+			foreach (var setting in (await _contractSettingRepository.WhereAsync(setting => settingsToRead.Contains(setting.Name) && setting.Status == (int)DatabaseValue.Status.Active)).Where(setting => setting.Name == "ShowPriority")) {
 				// A null value counts as "true". A value that is not a valid boolean also ends up
 				// true, so priority is hidden only by an explicit "false" (case-insensitive, per
 				// bool.TryParse).

@@ -366,12 +366,12 @@ namespace NormeTix.ViewModels
         {
             await SetItemsForKey(key, new List<IMapItemViewModel> { newItem }, cluster, resetBounds, clusterSizes, clusterColours, waitUntilFinished: true);
         }
-        public async Task SetItemsForKey(string key, IEnumerable<IMapItemViewModel> newItems, bool cluster, bool resetBounds, List<int> clusterSizes = null, List<System.Drawing.Color> clusterColours = null, bool waitUntilFinished = false, TaskCancel taskCancel = null)
+        public async Task SetItemsForKey(string key, IEnumerable<IMapItemViewModel> newItems, bool cluster = false, bool resetBounds = false, List<int> clusterSizes = null, List<System.Drawing.Color> clusterColours = null, bool waitUntilFinished = false, TaskCancel taskCancel = null)
         {
             await AddItemsForKey(key, newItems, cluster, resetBounds, clusterSizes, clusterColours, true, waitUntilFinished, taskCancel);
         }
 
-        public async Task AddItemsForKey(string key, IEnumerable<IMapItemViewModel> newItems, bool cluster, bool resetBounds, List<int> clusterSizes = null, List<System.Drawing.Color> clusterColours = null, bool clearExistingItems = false, bool waitUntilFinished = false, TaskCancel taskCancel = null)
+        public async Task AddItemsForKey(string key, IEnumerable<IMapItemViewModel> newItems, bool cluster = false, bool resetBounds = false, List<int> clusterSizes = null, List<System.Drawing.Color> clusterColours = null, bool clearExistingItems = false, bool waitUntilFinished = false, TaskCancel taskCancel = null)
         {
             if(newItems == null)
             {

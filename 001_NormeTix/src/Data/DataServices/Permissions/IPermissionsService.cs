@@ -18,7 +18,7 @@ namespace NormeTix.Data.DataServices.Permissions
         /// when no entry is found.
         /// </summary>
         Task<bool> IsCompanyAndUserAllowed(int ownerCompany, int? contractId, string item, string action, bool defaultInterCompany, bool defaultUser, string sourceTableName = null, int? sourceTableId = null);
-        Task<bool> IsUserAllowedByUsersCompany(string item, string action, bool defaultValue, string sourceTableName = null, int? sourceTableId = null);
+        Task<bool> IsUserAllowedByUsersCompany(string item, string action, bool defaultValue = false, string sourceTableName = null, int? sourceTableId = null);
         /// <summary>
         /// The default value is used when no permission entry exists.
         /// </summary>
