@@ -16,7 +16,7 @@ namespace NormeTix.ViewModels
         /// and forms, and refreshes every open inspection when the contract actually changes. Any
         /// failure is logged and shown as an alert, never rethrown.
         /// </summary>
-        public async Task ContractSelected(NormeTix.Models.Contract contract, bool autoSelectAndCreateInspection)
+        public async Task ContractSelected(NormeTix.Models.Contract contract, bool autoSelectAndCreateInspection = true)
         {
             try
             {

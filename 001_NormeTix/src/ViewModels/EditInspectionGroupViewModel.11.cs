@@ -32,19 +32,19 @@ namespace NormeTix.ViewModels
         //
         // The method will be called on the main thread - it may gather data on a background thread,
         // but it must be back on the main thread when it does.
-        public async Task<EditInspectionHeaderViewModel> CreateInspectionHeaderViewModel(List<InspectionType> childInspectionTypes,
-                                                                                                  bool setIndependentInspectionTypes,
-                                                                                                  InspectionType primaryInspectionType,
-                                                                                                  int? assetTypeId,
+        public async Task<EditInspectionHeaderViewModel> CreateInspectionHeaderViewModel(Inspection inspection,
                                                                                                   InspectionRouteRoad routeRoad,
-                                                                                                  int? assetID,
+                                                                                                  int? assetTypeId,
                                                                                                   string assetUniqueID,
-                                                                                                  int? setAssignedUserId,
-                                                                                                  Inspection inspection,
+                                                                                                  int? assetID,
+                                                                                                  InspectionType primaryInspectionType,
+                                                                                                  List<InspectionType> childInspectionTypes,
                                                                                                   List<InspectionRouteRoadInspectionType> allInspectionRouteRoadInspectionTypesForRoute,
                                                                                                   List<InspectionTypeAndContract> surveillanceInspectionTypes,
+                                                                                                  bool setIndependentInspectionTypes,
                                                                                                   bool createSurveillanceAllowed,
-                                                                                                  bool viewSurveillanceAllowed)
+                                                                                                  bool viewSurveillanceAllowed,
+                                                                                                  int? setAssignedUserId)
         {
             List<InspectionType> independentInspectionTypes = null;
 

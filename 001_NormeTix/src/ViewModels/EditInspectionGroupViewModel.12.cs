@@ -306,8 +306,8 @@ namespace NormeTix.ViewModels
                 // from loading.
                 try
                 {
-                    if (InspectionGroup?.ContractID == 90 && InspectionHeaders?.Any(IsScannerInspection) == true)
-                        await _logService.AddServerAndLocalLog(LogLevel.DEBUG,
+                    if (InspectionGroup?.ContractID == 90)
+                        await _logService.AddServerAndLocalLog(LogLevel.Debug,
                             "DEBUG",
                             $"Inspections {string.Join(", ", InspectionHeaders?.Select((header) => header.InspectionWithRouteRoad?.Inspection?._id))} with inspection group ids {string.Join(", ", InspectionHeaders?.Select((header) => header.InspectionWithRouteRoad?.Inspection?.InspectionGroupID))} have loaded with InspectionGroupID {InspectionGroup?._id} in EditInspectionGroupViewModel.Initialize",
                             _fullSyncService.LastUsedHost, false);
@@ -345,7 +345,7 @@ namespace NormeTix.ViewModels
                 if (InspectionHeaders.Count > 0 && Arguments.InspectionID != null)
                 {
                     InspectionHeaders.FirstOrDefault(h => h.InspectionWithRouteRoad.Inspection._id == Arguments.InspectionID || (Arguments.InspectionUniqueId != null && h.InspectionWithRouteRoad.Inspection.UniqueID == Arguments.InspectionUniqueId))?.OpenInspectionCommand
-                        .Execute();
+                        .Execute(null);
                 }
             }
             catch (Exception ex)

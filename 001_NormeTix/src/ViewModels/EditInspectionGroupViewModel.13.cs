@@ -33,7 +33,7 @@ namespace NormeTix.ViewModels
                     continue;
                 // Each asset type is fetched from the repository at most once per call. A lookup
                 // that returns null is not cached and is retried for later assets.
-                var recordedAssetType = recordedAssetTypes.FirstOrDefault(at => at.Id == asset.AssetTypeID);
+                var recordedAssetType = recordedAssetTypes.FirstOrDefault(at => at._id == asset.AssetTypeID);
                 if (recordedAssetType == null)
                 {
                     recordedAssetType = await _assetTypeService.Repository.FindAsync(asset.AssetTypeID);
@@ -43,7 +43,7 @@ namespace NormeTix.ViewModels
                     }
                 }
 
-                hasLinearAssets |= (recordedAssetType?.SpatialType == Asset.SpatialTypeID.LINE);
+                hasLinearAssets |= (recordedAssetType?.SpatialType == (int)DatabaseValue.AssetTypeSpatialType.Linear);
 
                 // The flag becomes true at the first type that differs, and assetType is then left
                 // null.

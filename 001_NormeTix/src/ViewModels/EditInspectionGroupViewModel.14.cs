@@ -102,19 +102,19 @@ namespace NormeTix.ViewModels
                     if (!contractRoads.IsNullOrEmpty())
                     {
                         // With several candidates, carriageway 0 picks the road with the lowest
-                        // NSEE chainage from, and any other carriageway the lowest NSEW chainage
-                        // to. For example, chainage froms of 120, 40 and 75 pick the second road.
+                        // forward chainage from, and any other carriageway the lowest reverse
+                        // chainage to. For example, chainage froms of 120, 40 and 75 pick the second road.
                         // IndexOf returns the first minimum, so ties go to the earlier road.
                         if (contractRoads.Count == 1)
                             contractRoadId = contractRoads.FirstOrDefault()._id;
                         else if (item.Carriageway == 0)
                         {
-                            var chainageFroms = contractRoads.Select(cr => cr.NSEE_chainage_from).ToList();
+                            var chainageFroms = contractRoads.Select(cr => cr.ChainageFromForward).ToList();
                             contractRoadId = contractRoads[chainageFroms.IndexOf(chainageFroms.Min())]._id;
                         }
                         else
                         {
-                            var chainageTos = contractRoads.Select(cr => cr.NSEW_chainage_to).ToList();
+                            var chainageTos = contractRoads.Select(cr => cr.ChainageToReverse).ToList();
                             contractRoadId = contractRoads[chainageTos.IndexOf(chainageTos.Min())]._id;
                         }
                     }
@@ -178,7 +178,7 @@ namespace NormeTix.ViewModels
                     var inspectionHeaderViewModel = await CreateInspectionHeaderViewModel(inspection,
                         inspectionRouteRoadsForInspections.ContainsKey(inspection) ? inspectionRouteRoadsForInspections[inspection] : null, asset?.AssetTypeID, asset?.UniqueID,
                         asset?._id, inspectionType, childInspectionTypesForInspection,
-                            allChildInspectionTypes: null, surveillanceInspectionTypes: surveillanceInspectionDetails.InspectionTypes,
+                            null, surveillanceInspectionDetails.InspectionTypes,
                             inspectionGroupHasDiverseInspectionTypes, surveillanceInspectionDetails.CreateAllowed, surveillanceInspectionDetails.ViewAllowed, inspection.AssignedUserID);
 
                     if (inspectionHeaderViewModel != null)
@@ -192,9 +192,9 @@ namespace NormeTix.ViewModels
                 }
                 InspectionHeaders.ReplaceWith(inspectionHeaderViewModels);
 
-                // Photo flags are reset after the replace, so the rebuilt headers do not start out
+                // Change flags are reset after the replace, so the rebuilt headers do not start out
                 // marked as changed.
-                InspectionHeaders.ToList().ForEach(i => i.InspectionPhotos.ResetFlags());
+                InspectionHeaders.ToList().ForEach(i => i.Changed = false);
                 ShowCompleteAllChanged?.Invoke(this, new EventArgs());
             }
         }

@@ -79,7 +79,7 @@ namespace NormeTix.ViewModels
             // temporary copy first, else by unique ID or ID.
             if (parameter.InspectionGroupID != null)
             {
-                await LoadMultipleInspectionGroup(parameter.InspectionGroupID.Value, parameter.InspectionGroupUniqueId);
+                await UpdateViewModelFromExternalBackgroundUpdate(parameter.InspectionGroupID.Value, parameter.InspectionGroupUniqueId);
             }
             else if (parameter.InspectionID != null || parameter.TemporaryInspection != null)
             {
@@ -123,8 +123,8 @@ namespace NormeTix.ViewModels
                             // These three categories hide the inspection type, modified and
                             // start/end time fields; only ParentedModule also hides contract and
                             // inspection type.
-                            case DatabaseValue.InspectionTypeCategory.Project:
-                            case DatabaseValue.InspectionTypeCategory.UnscheduledMaintenance:
+                            case DatabaseValue.InspectionTypeCategory.Form:
+                            case DatabaseValue.InspectionTypeCategory.Container:
                             case DatabaseValue.InspectionTypeCategory.ParentedModule:
                                 InspectionTypeVisible = false;
                                 inspectionViewModel.InspectionTypeCategory = inspectionCategory;

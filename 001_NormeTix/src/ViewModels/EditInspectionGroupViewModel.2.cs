@@ -171,7 +171,7 @@ namespace NormeTix.ViewModels
             using (var loading = _userDialogService.LoadingWithCatch("Duplicating values..."))
             {
                 var inspectionGroupToCopy = await _inspectionGroupRepository
-                    .FindByUniqueIdOrId(groupUniqueId, groupId);
+                    .FindByUniqueIdOrId<InspectionGroup>(groupUniqueId, groupId);
                 // A missing source group ends the duplication after the alert, with nothing
                 // copied.
                 if (inspectionGroupToCopy == null)
@@ -419,7 +419,7 @@ namespace NormeTix.ViewModels
             }
             await DetermineAssetType();
             await ReloadJobAssetTypes();
-            await PopulateInspectionType(true, true);
+            await LoadInspectionTypes(true, true);
             RegionLoading = false;
             ContractLoading = false;
         }

@@ -79,9 +79,9 @@ namespace NormeTix.ViewModels
                 if (header.InspectionStatusForView == ViewLogic.Enumerations.InspectionStatus.Running)
                     return;
 
-                // A header that was Paused becomes Resumed, and any other status that is not
+                // A header that was Paused becomes Recommenced, and any other status that is not
                 // running becomes Started.
-                DatabaseValue.InspectionStatus newStatus = header.InspectionStatus == DatabaseValue.InspectionStatus.Paused ? DatabaseValue.InspectionStatus.Resumed : DatabaseValue.InspectionStatus.Started;
+                DatabaseValue.InspectionStatus newStatus = header.InspectionStatus == DatabaseValue.InspectionStatus.Paused ? DatabaseValue.InspectionStatus.Recommenced : DatabaseValue.InspectionStatus.Started;
                 await _inspectionService.AddStatusForInspectionAndChildren(header.InspectionWithRouteRoad.Inspection, newStatus,
                                                     null, _locationTrackingService?.CurrentLocation?.Coordinates);
                 header.SetCurrentInspectionStatus(newStatus, TimeUtility.UnixTime.AsUnixTime());
@@ -96,7 +96,7 @@ namespace NormeTix.ViewModels
         /// </summary>
         private async Task<EditInspectionViewModel> CreateInspectionViewModel(Inspection inspection, List<Inspection> childInspections, string assetUniqueID, int? assetID)
         {
-            List<ReferenceItem> allReferenceItems = await _referenceItemRepository.WhereAsync(ri => ri.Status == (int)DatabaseValue.Status.Default);
+            List<ReferenceItem> allReferenceItems = await _referenceItemRepository.WhereAsync(ri => ri.Status == (int)DatabaseValue.Status.Active);
 
             // We create the instance from the IoC to get all the other injected dependancies
             EditInspectionViewModel newInspection = Mvx.IoCProvider.IoCConstruct<EditInspectionViewModel>();
@@ -222,7 +222,7 @@ namespace NormeTix.ViewModels
             int? assetTypeId = AssetType?._id;
             // Viewing needs both an active contract asset type for this asset type and the "Device
             // - View" permission.
-            _canViewAssetType = await _contractAssetTypeRepository.FindAsync(cat => cat.AssetTypeID == assetTypeId && cat.Status == (int)DatabaseValue.Status.Default) != null &&
+            _canViewAssetType = await _contractAssetTypeRepository.FindAsync(cat => cat.AssetTypeID == assetTypeId && cat.Status == (int)DatabaseValue.Status.Active) != null &&
                 await _permissionsService.IsCompanyAndUserAllowed(AssetType.CompanyID.GetValueOrDefault(), null, null, "Device - View", true, false, "AssetType", AssetType._id);
 
             // Cache permission
@@ -323,11 +323,6 @@ namespace NormeTix.ViewModels
                 {
                 }
 
-                List<int> otherInspectionTypeIDs = SelectedChildInspectionTypes.ConvertAll(it => it.ID);
-                // A stored RoleID setting is passed as the user ID when present, and App.UserID is
-                // used only when that setting is null.
-                int currentUserId = await _dbSettingService.GetIntValue("RoleID") ?? App.UserID;
-
                 if (addTimesheet)
                 {
                     // With timesheets, completing the inspections is handed to the timesheet flow
@@ -335,20 +330,11 @@ namespace NormeTix.ViewModels
                     // complete right away in the loop below.
                     await NavigateToCompleteAllTimesheet(
                         InspectionHeaders.ToList().ConvertAll(header => header.InspectionWithRouteRoad.Inspection),
-                    async () =>
-                    {
-                        foreach (EditInspectionHeaderViewModel header in InspectionHeaders)
-                        {
-                            await header.CompleteInspectionsOnSave(comment, otherInspectionTypeIDs, currentUserId);
-                        }
-                    }, TimesheetTypes);
+                    async () => await CreateNonPrimaryInspections(comment), TimesheetTypes);
                 }
                 else
                 {
-                    foreach (EditInspectionHeaderViewModel header in InspectionHeaders)
-                    {
-                        await header.CompleteInspectionsOnSave(comment, otherInspectionTypeIDs, currentUserId);
-                    }
+                    await CreateNonPrimaryInspections(comment);
                 }
             }
             catch (Exception ex)
@@ -377,10 +363,10 @@ namespace NormeTix.ViewModels
 
             var inspectionsFiltered = inspections.Where(sr => !inspectionIDsWithTimesheets.Contains(sr._id)).ToList();
 
-            // Prompts only when at least one timesheet type has the InspectionListAddTimeSheet
+            // Prompts only when at least one timesheet type has the InspectionRouteCompleted
             // flag set and at least one inspection has no timesheet. With no flagged type or no
             // such inspection, it returns false without asking.
-            return !TimesheetTypes.Where(tt => (tt.ContractSettingDisplay & (int)DatabaseValue.ContractSettingFlags.InspectionListAddTimeSheet) != 0).IsNullOrEmpty() &&
+            return !TimesheetTypes.Where(tt => (tt.ContractSettingDisplay & (int)DatabaseValue.TimesheetTypeDisplay.InspectionRouteCompleted) != 0).IsNullOrEmpty() &&
                 !inspectionsFiltered.IsNullOrEmpty() &&
                 await _userDialogService.ConfirmAsync("Do you want to create a timesheet for any Inspections in this route without one?", okText: "Yes", cancelText: "No");
         }

@@ -49,14 +49,14 @@ namespace NormeTix.ViewModels
                 // Operator precedence matters here: && binds tighter than ||, so the Status filter
                 // applies only to the unique-id branch, and any action matching InspectionIdToCopy
                 // is returned whatever its status.
-                actionsToCopy = await _inspectionActionRepository.WhereAsync(ia => ia.Status == Status.Unchanged &&
+                actionsToCopy = await _inspectionActionRepository.WhereAsync(ia => ia.Status == (int)DatabaseValue.Status.Active &&
                                                                                    (ia.InspectionUniqueID != null && ia.InspectionUniqueID == header.InspectionUniqueIdToCopy) ||
                                                                                    ia.InspectionID == header.InspectionIdToCopy);
                 // Deferred query over the copied actions; it is evaluated inside the reference
                 // item filter below.
                 var actionIds = actionsToCopy.Select(ia => ia._id);
                 referenceItemsToCopy = await _inspectionActionReferenceItemRepository.WhereAsync(iari =>
-                    iari.Status == Status.Unchanged && actionIds.Contains(iari.InspectionActionID));
+                    iari.Status == (int)DatabaseValue.Status.Active && actionIds.Contains(iari.InspectionActionID));
             }
 
             // From here on both lists are non-null, so the loop can search them without null
@@ -95,7 +95,7 @@ namespace NormeTix.ViewModels
                         UniqueID = Guid.NewGuid().ToString(),
                         ActualModified = DateTime.UtcNow.ToLong(),
                         ReferenceItemID = existingReferenceItem.ReferenceItemID,
-                        Status = Status.Unchanged
+                        Status = (int)DatabaseValue.Status.Active
                     };
 
                     await _inspectionActionReferenceItemRepository.InsertOrUpdateAsync(referenceItem);
@@ -114,7 +114,7 @@ namespace NormeTix.ViewModels
             // Select tasks encode "name|custom text" in Name. Example: "Condition|Good" gives Name
             // "Condition" and CustomText "Good"; a name without '|' stays whole with no
             // CustomText.
-            if (task.FieldType == TaskFieldType.Select)
+            if (task.FieldType == (int)DatabaseValue.TaskFieldType.SingleSelectDropdownWithText)
             {
                 var splitName = task.Name.Split('|');
                 // Split always returns at least one element, so this branch always runs.
@@ -186,7 +186,7 @@ namespace NormeTix.ViewModels
                 Inspections = inspections,
                 ContractID = SelectedContract?._id,
                 OwnerCompanyID = SelectedInspectionType?.CompanyID,
-                TimesheetTypes = timesheetTypes?.Where(tt => (tt.ContractSettingDisplay & ContractSetting.ShowOnCompletedInspections) != 0).ToList(),
+                TimesheetTypes = timesheetTypes?.Where(tt => (tt.ContractSettingDisplay & (int)DatabaseValue.TimesheetTypeDisplay.InspectionRouteCompleted) != 0).ToList(),
                 PreSaveCallback = preSaveCallback,
                 DivideItemsProportionally = true
             };
@@ -242,7 +242,7 @@ namespace NormeTix.ViewModels
 
         public async Task PopulateInspectionType()
         {
-            await PopulateInspectionType(true, true);
+            await LoadInspectionTypes(true, true);
         }
 
         public async Task PopulateRegion(bool autoSelect = true)

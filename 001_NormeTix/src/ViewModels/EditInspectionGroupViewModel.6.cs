@@ -31,7 +31,7 @@ namespace NormeTix.ViewModels
             // is chosen; otherwise AssetType ends up null.
             if (!_allowedAssetTypeIds.IsNullOrEmpty()
                 && SelectedContract != null)
-                companyContracts = await _companyContractService.Repository.WhereAsync(companyContract => companyContract.Status == CompanyContractStatus.Approved
+                companyContracts = await _companyContractService.Repository.WhereAsync(companyContract => companyContract.Status == (int)DatabaseValue.Status.Active
                     && companyContract.ContractID == SelectedContract._id
                     && companyContract.ParentCompanyID == null);
 
@@ -308,12 +308,12 @@ namespace NormeTix.ViewModels
             if (docAssetType != null)
             {
                 // If there is an asset type then define by parent'ss type,
-                HasLinearAssets = docAssetType.SpatialType == (int)SpatialType.Linear;
+                HasLinearAssets = docAssetType.SpatialType == (int)DatabaseValue.AssetTypeSpatialType.Linear;
             }
             else
             {
                 // If there is no asset type defined by  multiple roadroads and owner of those roadroads
-                HasLinearAssets = routeRoads.Any(irr => irr.AssetTypeSpatialType == (int)SpatialType.Linear);
+                HasLinearAssets = routeRoads.Any(irr => irr.AssetTypeSpatialType == (int)DatabaseValue.AssetTypeSpatialType.Linear);
             }
         }
 
@@ -362,10 +362,10 @@ namespace NormeTix.ViewModels
                 _crashReportingService.RecordAction($"EditInspectionGroupViewModel - SyncMessageRecordDownloaded - {e?.Item?.TableName}, {e?.Item?._id}", 
                     new List<string> {nameof(EditInspectionGroupViewModel), "OnSyncMessage"});
 
-                // Every inspection currently showing the downloaded status id receives the new
-                // status object so its display refreshes.
-                var inspectionViewModels = Inspections.Where(i => i.Inspection != null && i.Inspection.StatusID == status._id).ToList();
-                inspectionViewModels?.ForEach(i => i.SetStatus(status));
+                // Every inspection the downloaded status belongs to takes it, so its display
+                // refreshes.
+                var inspectionViewModels = Inspections.Where(i => i.Inspection != null && i.Inspection._id == status.InspectionID).ToList();
+                inspectionViewModels?.ForEach(i => i.SetCurrentInspectionStatus((DatabaseValue.InspectionStatus)status.InspectionStatus, true).DoNotAwait());
             }
         }
 

@@ -33,10 +33,10 @@ namespace NormeTix.ViewModels
         /// These wrappers reload one picker without cascading: no inspections, or no inspection
         /// types, are loaded as a follow-on.
         /// </summary>
-        public Func<Task> PopulateInspectionTypeFunction => async () => await PopulateInspectionType(loadInspections: false);
+        public Func<Task> PopulateInspectionTypeFunction => async () => await LoadInspectionTypes();
         public Func<Task> PopulateRegionFunction => async () => await PopulateRegion();
-        public Func<Task> PopulateContractFunction => async () => await PopulateContract(populateInspectionTypes: false);
-        public Func<Task> PopulateRouteFunction => async () => await PopulateRoute(loadInspections: false);
+        public Func<Task> PopulateContractFunction => async () => await PopulateContract();
+        public Func<Task> PopulateRouteFunction => async () => await PopulateRoute();
         public bool InitializeStarted { get; set; } = false;
         #endregion Initial Values
 

@@ -106,33 +106,10 @@ namespace NormeTix.ViewModels
 
             return inspectionsCreated;
         }
-        private async Task UpdateInspectionHeaders(Models.InspectionStatus_ iS)
-        {
-            InspectionHeaders.Where(i => i.Inspection._id == iS.InspectionID).ToList().ForEach(inspection =>
-            {
-                // Only a status newer than the latest one shown is applied; older or equal
-                // statuses are ignored.
-                if (TimeUtility.LocalDateFromUTCUnixTime(iS.StatusDate) > inspection.LatestStatusDate)
-                {
-                    inspection.LatestStatusDate = iS.StatusDate.AsUnixTime();
-                    // The status change is not awaited.
-                    inspection.SetCurrentInspectionStatus((DatabaseValue.InspectionStatus) iS.InspectionStatus, false)
-                        .DoNotAwait();
-
-                    if (iS.InspectionStatus == (int) DatabaseValue.InspectionStatus.Started)
-                    {
-                        // The started date moves only when the incoming status is Started.
-                        inspection.StartedStatusDate = inspection.LatestStatusDate;
-                    }
-
-                }
-            });
-        }
-
         private async Task<int> GetCurrentUserId()
         {
-            // With no current user, 0 is used as the user id.
-            return  (await GetCurrentUser())?._id ?? 0;
+            // A stored RoleID setting is used as the user id when present, otherwise App.UserID.
+            return await _dbSettingService.GetIntValue("RoleID") ?? App.UserID;
         }
     }
 }

@@ -38,6 +38,7 @@ using MvvmCross.Plugin.Messenger;
 using MvvmCross.ViewModels;
 using NetTopologySuite.Noding;
 using Pluralize.NET;
+using InspectionStatus = NormeTix.ViewLogic.Enumerations.InspectionStatus;
 
 namespace NormeTix.ViewModels
 {

@@ -242,18 +242,18 @@ namespace NormeTix.ViewModels
                 case DatabaseValue.Carriageway.Forward:
                     startPoint = await _pointService.GetUsablePoint(asset.RoadID.GetValueOrDefault(),
                         asset.ChainageFromForward.GetValueOrDefault(), DatabaseValue.Carriageway.Forward, true, false,
-                        flexibility: true, contractId: asset.ContractID);
+                        null, true, asset.ContractID);
                     endPoint = await _pointService.GetUsablePoint(asset.RoadID.GetValueOrDefault(), asset.ChainageToForward.GetValueOrDefault(),
-                        DatabaseValue.Carriageway.Forward, true, false, flexibility: true, contractId: asset.ContractID);
+                        DatabaseValue.Carriageway.Forward, true, false, null, true, asset.ContractID);
                     chainageFrom = asset.ChainageFromForward;
                     chainageTo = asset.ChainageToForward;
                     break;
                 case DatabaseValue.Carriageway.Reverse:
                     startPoint = await _pointService.GetUsablePoint(asset.RoadID.GetValueOrDefault(),
                         asset.ChainageToReverse.GetValueOrDefault(), DatabaseValue.Carriageway.Reverse, true, false,
-                        flexibility: true, contractId: asset.ContractID);
+                        null, true, asset.ContractID);
                     endPoint = await _pointService.GetUsablePoint(asset.RoadID.GetValueOrDefault(), asset.ChainageFromReverse.GetValueOrDefault(),
-                        DatabaseValue.Carriageway.Reverse, true, false, flexibility: true, contractId: asset.ContractID);
+                        DatabaseValue.Carriageway.Reverse, true, false, null, true, asset.ContractID);
                     chainageFrom = asset.ChainageToReverse;
                     chainageTo = asset.ChainageFromReverse;
                     break;

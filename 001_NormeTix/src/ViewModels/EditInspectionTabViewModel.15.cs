@@ -56,10 +56,10 @@ namespace NormeTix.ViewModels
                     var displayMode = DatabaseValue.TimesheetTypeDisplay.AssetInspectionPaused;
                     switch (EditInspectionGroupViewModel.SelectedInspectionType?.Category)
                     {
-                        case (int)ModuleDefinition.InspectionModule.Form:
-                        case (int)ModuleDefinition.InspectionModule.DSR:
+                        case (int)DatabaseValue.InspectionTypeCategory.Form:
+                        case (int)DatabaseValue.InspectionTypeCategory.Container:
                             displayMode = DatabaseValue.TimesheetTypeDisplay.FormInspectionCompleted; break;
-                        case (int)ModuleDefinition.InspectionModule.Pavement:
+                        case (int)DatabaseValue.InspectionTypeCategory.Surveillance:
                             displayMode = DatabaseValue.TimesheetTypeDisplay.SurveillanceInspectionPaused; break;
                     }
 

@@ -57,7 +57,7 @@ namespace NormeTix.ViewModels
             }
         }
 
-        private async Task ResetTasksAndActions(List<TaskGroupViewModel> temporaryTaskGroups, bool newInspection)
+        public async Task LoadTasksAndActionsForInspection(bool newInspection = true, List<TaskGroupViewModel> temporaryTaskGroups = null)
         {
             // Reload is skipped only when the same inspection type and contract were already
             // loaded and groups exist; an empty TaskGroups list always forces a reload.

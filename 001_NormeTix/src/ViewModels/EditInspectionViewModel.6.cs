@@ -183,9 +183,9 @@ namespace NormeTix.ViewModels
                 // Only timesheet types flagged for this inspection category at completion are
                 // offered; pause flags are used by StopInspection instead.
                 var applicableTimesheetTypes = TimesheetTypes.Where((tt) =>
-                    InspectionTypeCategory == DatabaseValue.InspectionTypeCategory.Asset && tt.ContractSettingDisplay.HasFlag(Models.ContractAsTimesheetType.TimesheetType.Asset) ||
-                    (InspectionTypeCategory == DatabaseValue.InspectionTypeCategory.Form || InspectionTypeCategory == DatabaseValue.InspectionTypeCategory.Container) && tt.ContractSettingDisplay.HasFlag(Models.ContractAsTimesheetType.TimesheetType.Form) ||
-                    InspectionTypeCategory == DatabaseValue.InspectionTypeCategory.Surveillance && tt.ContractSettingDisplay.HasFlag(Models.ContractAsTimesheetType.TimesheetType.Surveillance)).ToList();
+                    InspectionTypeCategory == DatabaseValue.InspectionTypeCategory.Asset && (tt.ContractSettingDisplay & (int)DatabaseValue.TimesheetTypeDisplay.AssetInspectionCompleted) != 0 ||
+                    (InspectionTypeCategory == DatabaseValue.InspectionTypeCategory.Form || InspectionTypeCategory == DatabaseValue.InspectionTypeCategory.Container) && (tt.ContractSettingDisplay & (int)DatabaseValue.TimesheetTypeDisplay.FormInspectionCompleted) != 0 ||
+                    InspectionTypeCategory == DatabaseValue.InspectionTypeCategory.Surveillance && (tt.ContractSettingDisplay & (int)DatabaseValue.TimesheetTypeDisplay.SurveillanceInspectionCompleted) != 0).ToList();
 
                 if (showTimesheet && !applicableTimesheetTypes.IsNullOrEmpty() && CanCreateTimesheets)
                 {
@@ -270,9 +270,9 @@ namespace NormeTix.ViewModels
             DisableBackButton?.Invoke(this, new EventArgs());
 
             var applicableTimesheetTypes = TimesheetTypes.Where((tt) =>
-                InspectionTypeCategory == DatabaseValue.InspectionTypeCategory.Asset && tt.ContractSettingDisplay.HasFlag(Models.ContractAsTimesheetType.TimesheetType.AssetPause) ||
-                (InspectionTypeCategory == DatabaseValue.InspectionTypeCategory.Form || InspectionTypeCategory == DatabaseValue.InspectionTypeCategory.Container) && tt.ContractSettingDisplay.HasFlag(Models.ContractAsTimesheetType.TimesheetType.FormPause) ||
-                InspectionTypeCategory == DatabaseValue.InspectionTypeCategory.Surveillance && tt.ContractSettingDisplay.HasFlag(Models.ContractAsTimesheetType.TimesheetType.SurveillancePause)).ToList();
+                InspectionTypeCategory == DatabaseValue.InspectionTypeCategory.Asset && (tt.ContractSettingDisplay & (int)DatabaseValue.TimesheetTypeDisplay.AssetInspectionPaused) != 0 ||
+                (InspectionTypeCategory == DatabaseValue.InspectionTypeCategory.Form || InspectionTypeCategory == DatabaseValue.InspectionTypeCategory.Container) && (tt.ContractSettingDisplay & (int)DatabaseValue.TimesheetTypeDisplay.FormInspectionPaused) != 0 ||
+                InspectionTypeCategory == DatabaseValue.InspectionTypeCategory.Surveillance && (tt.ContractSettingDisplay & (int)DatabaseValue.TimesheetTypeDisplay.SurveillanceInspectionPaused) != 0).ToList();
 
             // Forms, surveillance and containers are saved and closed rather than paused; only the
             // remaining categories go through the status switch below.
