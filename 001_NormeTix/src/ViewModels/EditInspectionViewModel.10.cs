@@ -352,7 +352,7 @@ namespace NormeTix.ViewModels
         /// </summary>
         public bool CommentsEnabled => CanEditInspection
             && (UIInspectionStatus == InspectionStatus.Running
-            || InspectionTypeCategory != InspectionTypeCategory.Asset)
+            || InspectionTypeCategory != DatabaseValue.InspectionTypeCategory.Asset)
             && UIInspectionStatus != InspectionStatus.Completed;
 
         public int? JobID
@@ -509,8 +509,8 @@ namespace NormeTix.ViewModels
         /// enabled.
         /// </summary>
         public bool CanEditLocation => (IsNewInspection && !IsRouteRoad)
-                                        || ((InspectionTypeCategory == InspectionTypeCategory.Form
-                                        || InspectionTypeCategory == InspectionTypeCategory.Container)
+                                        || ((InspectionTypeCategory == DatabaseValue.InspectionTypeCategory.Form
+                                        || InspectionTypeCategory == DatabaseValue.InspectionTypeCategory.Container)
                                         && CurrentInspectionStatus != DatabaseValue.InspectionStatus.Completed)
                                         || (SelectedAsset != null
                                         && !InspectionDisabled);

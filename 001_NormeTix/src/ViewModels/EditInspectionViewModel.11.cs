@@ -288,7 +288,7 @@ namespace NormeTix.ViewModels
         public bool PhotosVisible => CanAddPhotos || HasPhotos;
 
         public string AssetTypeName => AssetType?.Name;
-        public bool IsAssetTypeLinear => AssetType?.SpatialType == (int)AssetSpatialType.Linear;
+        public bool IsAssetTypeLinear => AssetType?.SpatialType == (int)DatabaseValue.AssetTypeSpatialType.Linear;
         public string AssetDetailsButtonText => "OPEN DETAILS IN ASSET REGISTER";
         /// <summary>
         /// TaskGroups must be non-null for these to evaluate.
@@ -365,7 +365,7 @@ namespace NormeTix.ViewModels
         public bool MapButtonApplies => (AssetType == null || SelectedAsset != null) &&
             (InspectionTypeCategory == null || InspectionTypeCategory == DatabaseValue.InspectionTypeCategory.Asset) &&
             (!IsAssetTypeLinear || EntireRoad || SelectedStartPoint != null && StartDistancePast != null && (!ShowEndLocation || (SelectedEndPoint != null && EndDistancePast != null)) ||
-            new List<int>() { (int)AssetSpatialType.Point, (int)AssetSpatialType.Polygon }.Contains(AssetType?.SpatialType ?? 0)) && AssetType?.SpatialType != (int)AssetSpatialType.None;
+            new List<int>() { (int)DatabaseValue.AssetTypeSpatialType.Point, (int)DatabaseValue.AssetTypeSpatialType.Polygon }.Contains(AssetType?.SpatialType ?? 0)) && AssetType?.SpatialType != (int)DatabaseValue.AssetTypeSpatialType.None;
         /// <summary>
         /// Form inspections without an asset type, and Surveillance and Container inspections,
         /// always show status buttons. Other inspections hide them when an asset type lacks a

@@ -15,7 +15,6 @@ using MvvmCross;
 using MvvmCross.Commands;
 using MvvmCross.Plugin.Messenger;
 using MvvmCross.ViewModels;
-using Task = NormeTix.Models.Task;
 using static NormeTix.DatabaseValue;
 
 namespace NormeTix.ViewModels
@@ -287,9 +286,9 @@ namespace NormeTix.ViewModels
         {
             get
             {
-                if (InspectionType?.Category == (int)InspectionTypeCategory.Form || InspectionType?.Category == (int)InspectionTypeCategory.Forums)
+                if (InspectionType?.Category == (int)DatabaseValue.InspectionTypeCategory.Form || InspectionType?.Category == (int)DatabaseValue.InspectionTypeCategory.Container)
                     return _permissionsService.GetInspectionFormAclItem(InspectionType?.Name ?? "Form");
-                if (InspectionType?.Category == (int)InspectionTypeCategory.Surveillance)
+                if (InspectionType?.Category == (int)DatabaseValue.InspectionTypeCategory.Surveillance)
                     return _permissionsService.GetSurveillanceInspectionAclItem(InspectionType?.Name ?? Mvx.IoCProvider.Resolve<ITerminologyService>().GetTerminology(TerminologyKey.Surveillance));
                 return "Inspection";
             }

@@ -47,7 +47,7 @@ namespace NormeTix.ViewModels
             
             // Only on the first selection for a linear asset type are the end location and
             // entire-road defaults set, so a later reselection keeps what the user chose.
-            if (previousAsset == null && AssetType.SpatialType == (int)DatabaseValue.AssetTypeSpatialType.LinearAsset)
+            if (previousAsset == null && AssetType.SpatialType == (int)DatabaseValue.AssetTypeSpatialType.Linear)
             {
                 ShowEndLocation = InspectionTypeCategory == DatabaseValue.InspectionTypeCategory.Asset;
                 EntireRoad = InspectionTypeCategory == DatabaseValue.InspectionTypeCategory.Asset;
@@ -57,7 +57,7 @@ namespace NormeTix.ViewModels
             // When a linear asset has chainage in just one direction, force travel to that
             // direction; with both or neither present the current Direction is kept.
             if ((SelectedAsset?.ChainageFromForward == null || SelectedAsset?.ChainageFromReverse == null) 
-                && AssetType?.SpatialType == (int)DatabaseValue.AssetTypeSpatialType.LinearAsset)
+                && AssetType?.SpatialType == (int)DatabaseValue.AssetTypeSpatialType.Linear)
             {
                 if (SelectedAsset?.ChainageFromForward != null)
                 {
@@ -95,7 +95,7 @@ namespace NormeTix.ViewModels
 
             if (SelectedAsset != null)
             {
-                if (AssetType?.SpatialType == (int)DatabaseValue.AssetTypeSpatialType.LinearAsset)
+                if (AssetType?.SpatialType == (int)DatabaseValue.AssetTypeSpatialType.Linear)
                 {
                     // Child inspections of a linear asset share the parent's asset and road, so
                     // they are kept in step with it.
@@ -111,7 +111,7 @@ namespace NormeTix.ViewModels
                         
                     // Chainage ranges are loaded before the start and end points are populated
                     // from them, and the carriageways after.
-                    await PopulateChainageRanges();
+                    await EstablishApplicableChainageRanges();
 
                     await PopulateStartPoint(true);
                             
@@ -179,9 +179,9 @@ namespace NormeTix.ViewModels
                         assets.Add(location);
                     }
 
-                    // forceRefresh replaces any items already under this key, and zoomToBounds
-                    // fits the map to the asset's locations.
-                    await MapViewModel.SetItemsForKey("ContractAssetLocations", assets, forceRefresh: true, zoomToBounds: true);
+                    // The items replace any already under this key, and the map bounds are reset
+                    // to fit the asset's locations.
+                    await MapViewModel.SetItemsForKey("ContractAssetLocations", assets, false, true);
                 }
 
                 await GenerateQuickInspections();
@@ -190,157 +190,9 @@ namespace NormeTix.ViewModels
                 {
                     // Contract reference values are reapplied only when a different asset was
                     // chosen, so values entered for the same asset are not overwritten.
-                    await ApplyContractReferenceValues(surveillanceCriteriaID: 0);
+                    await ApplyContractReferenceValues(0);
                 }
             }
-        }
-
-        private Task LoadTasks(bool forceRefresh, TaskGroupViewModel expandTaskGroup = null)
-        {
-            // The inspection's type ID is passed as the job ID; it must already be set, as the
-            // cast throws on null.
-            return LoadTasks(forceRefresh, (int) Inspection.InspectionTypeID, expandTaskGroup);
-        }
-
-        private async Task LoadTasks(bool forceRefresh, int jobID, TaskGroupViewModel expandTaskGroup = null)
-        {
-            _crashReportingService.RecordAction($"EditInspectionViewModel - LoadTasks {jobID}", "EditInspectionViewModel");
-            
-            // Cancel any earlier load still in progress so its task group fetch is abandoned and
-            // only this call's token is live.
-            _cancellationTokenSource.Cancel();
-            _cancellationTokenSource = new CancellationTokenSource();
-            var cancellationToken = _cancellationTokenSource.Token;
-
-            if (forceRefresh)
-            {
-                // Handlers are detached before the groups are cleared so the discarded groups stop
-                // raising value changes into this view model.
-                TaskGroups?.ForEach(tg => tg.ValueChanged -= TaskGroupViewModel_ValueChanged);
-                TaskGroups?.Clear();
-                ChildInspections.Clear();
-            }
-
-            if (AssetType == null && JobType != null)
-            {
-                // The asset type is resolved from the job type first when it has not been set yet.
-                await SelectJobType(JobType);
-            }
-            
-            var selectedJobTypeTaskGroups = await _jobService.GetJobTaskGroups(jobID, cancellationToken);
-
-            // A disabled inspection still loads its task groups, but marks each one read-only.
-            if (InspectionDisabled)
-            {
-                foreach (var taskGroup in selectedJobTypeTaskGroups)
-                {
-                    taskGroup.EntryPermission = EntryPermission.NoEditing;
-                }
-            }
-
-            _cachedTaskGroups = selectedJobTypeTaskGroups;
-            
-            // Taken after any clearing above, so on a forced refresh this list is empty.
-            var childAssetIds = ChildInspections.Select(ci => ci.AssetID.GetValueOrDefault()).ToList();
-
-            void ProcessTaskGroup(TaskGroupViewModel taskGroup)
-            {
-                taskGroup.ValueChanged += TaskGroupViewModel_ValueChanged;
-                taskGroup.ExpandedToggled += TaskGroupViewModel_TaskGroupViewModel_ExpandedToggled;
-                taskGroup.OverlayTappedToResume += TaskGroupViewModel_OverlayTappedToResume;
-
-                taskGroup.TasksDisabled = InspectionPaused;
-            }
-
-            void ProcessQuickInspection(EditQuickInspectionViewModel qi)
-            {
-                qi.SelectionEnabled = !InspectionDisabled;
-
-                qi.SelectedChanged += QuickInspection_SelectedChanged;
-                qi.SelectAssetTypeForJob = SelectAssetTypeForJob;
-                
-                // Task groups of a quick inspection load later, so they are wired up when its
-                // TasksLoaded event fires.
-                qi.TasksLoaded += (sender, e) =>
-                {
-                    qi.TaskGroups?.ToList().ForEach(ProcessTaskGroup);
-                };
-            }
-
-            foreach (var taskGroup in selectedJobTypeTaskGroups)
-            {
-                TaskGroups.Add(taskGroup);
-                ProcessTaskGroup(taskGroup);
-            }
-            
-            // Keeps child inspections whose asset ID, with null read as 0, is not in
-            // childAssetIds; as that list comes from the same children, the result is empty
-            // whenever ChildInspections is unchanged in between.
-            var applicableQuickInspections = ChildInspections.Where(quickInspection => !childAssetIds.Contains(quickInspection.AssetID.GetValueOrDefault())).ToList();
-            
-            AssetType = await _categoryService.GetAssetType(Inspection.AssetTypeID);
-
-            var quickInspectionsForUpdate = GetQuickInspectionsForUpdate(jobID);
-            
-            var surveillanceCriteria = await _surveillanceCriteriaService.GetSurveillanceCriteria(GetSurveillanceCriteriaFilter(jobID, null));
-            var surveillanceCriterionMaterialIDs = surveillanceCriteria.Where(sc => sc.AppliesToType == DatabaseValue.AppliesToType.Material).Select(sc => sc.AppliesToID).ToList();
-            // With no material criteria, ID 0 is looked up instead so at least one material entry
-            // is loaded.
-            if (!surveillanceCriterionMaterialIDs.Any())
-            {
-                surveillanceCriterionMaterialIDs.Add(0);
-            }
-
-            var materials = new List<Category>();
-            foreach (var materialID in surveillanceCriterionMaterialIDs)
-            {
-                materials.Add(await _categoryService.GetMaterial(materialID));
-            }
-            
-            // Linear assets use the child inspections filtered above; other assets use the quick
-            // inspections fetched for this job.
-            var quickInspections = AssetType?.SpatialType == (int)DatabaseValue.AssetTypeSpatialType.LinearAsset 
-                ? applicableQuickInspections
-                    .Select(quickInspection => new EditQuickInspectionViewModel(this, _locationTrackingService, quickInspection, CanEditPhotos)).ToList()
-                : quickInspectionsForUpdate.Select(quickInspection => new EditQuickInspectionViewModel(this,  _locationTrackingService, quickInspection, CanEditPhotos)).ToList();
-            
-            quickInspections.ForEach(ProcessQuickInspection);
-            
-            InspectionMaterials.AddRange(materials);
-            InspectionAssets.AddRange(quickInspections);
-            await RaisePropertyChanged(() => ShowDistancePastLocation);
-
-            var allTasks = InspectionAssets.SelectMany(iq => iq.TaskGroups)
-                .SelectMany(tg => tg.TaskRows).SelectMany(tr => tr.Tasks)
-                .Concat(TaskGroups.SelectMany(tg => tg.TaskRows).SelectMany(tr => tr.Tasks)).ToList();
-                
-            // The site observation formula filter runs only on a forced refresh, over parent and
-            // quick inspection tasks together.
-            if (forceRefresh)
-            {
-                await _finalOutcomeFormulaService.ApplyFormulaFilter(FormulaFilterKey.SiteObservations, allTasks);
-            }
-                
-            await RaisePropertyChanged(() => WarningsNotViewed);
-
-            // A requested group is expanded and its text refreshed; otherwise the group carrying a
-            // badge is shown.
-            if (expandTaskGroup != null)
-            {
-                expandTaskGroup.Expanded = true;
-                if (expandTaskGroup.ExpandedTextChanged != null)
-                {
-                    await expandTaskGroup.ExpandedTextChanged(null, null);
-                }
-            }
-            else
-            {
-                DisplayTaskGroupWithBadge();
-            }
-            
-
-            // Recorded only after the whole load succeeds, since an exception above skips it.
-            _dateTimeService.LastTaskLoad = _dateTimeService.GetDateTime();
         }
     }
 }

@@ -175,44 +175,5 @@ namespace NormeTix.ViewModels
             Jobs.Add(job);
         }
 
-        internal async Task SetAssetAsync(AssetWithContractRoad asset)
-        {
-            // Setting the asset during initialisation waits until initialisation has finished, so
-            // it cannot race the initial load.
-            if (_initialising)
-            {
-                await WaitForInitiationAsync();
-            }
-
-            using (_userDialogService.LoadingWithCatch($"Loading {AssetTypeName ?? "asset"} details..."))
-            {
-                await SetAsset(asset);
-            }
-
-            // Alert notes are shown only after the loading dialog has closed, so they are not
-            // hidden behind it.
-            await ShowAssetAlertNotes();
-
-            // Only active hierarchy links are used to preselect items, so inactive placements of
-            // the asset are ignored.
-            var existingItems = await _assetHierarchyItemAssetRepository.WhereAsync(
-                ahia => ahia.AssetID == asset.AssetID &&
-                        ahia.Status == (int)AssetHierarchyItemAsset.ItemStatus.Active
-            );
-
-            var existingItemIds = existingItems
-                .ConvertAll(ahia => ahia.AssetHierarchyItemID);
-
-            await AssetHierarchyViewModel.SetSelectedAssetHierarchyItems(existingItemIds);
-
-            await RaisePropertyChanged(
-                () => ShowHierarchy
-            );
-
-            AssetChanged?.Invoke(
-                this,
-                new EventArgs()
-            );
-        }
     }
 }

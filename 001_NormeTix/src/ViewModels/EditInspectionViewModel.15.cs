@@ -24,6 +24,7 @@ using Xamarin.Essentials;
 using NetTopologySuite.IO;
 using NetTopologySuite.Geometries;
 using Point = NormeTix.Models.Point;
+using InspectionStatus = NormeTix.ViewLogic.Enumerations.InspectionStatus;
 
 namespace NormeTix.ViewModels
 {
@@ -101,9 +102,7 @@ namespace NormeTix.ViewModels
                     item.AssetTypePrefix = inspectionViewModel.AssetType?.Prefix;
                     // The spatial type is converted through its integer value, so the two enums
                     // must keep matching numeric values.
-                    item.AssetTypeSpatialType = inspectionViewModel.AssetType?.SpatialType.HasValue == true
-                                                    ? (AssetTypeSpatialType)(int)inspectionViewModel.AssetType.SpatialType
-                    : (AssetTypeSpatialType?)null;
+                    item.AssetTypeSpatialType = (AssetTypeSpatialType?)inspectionViewModel.AssetType?.SpatialType;
                     // Zero stands for "no asset type".
                     item.AssetTypeId = inspectionViewModel.AssetType?._id ?? 0;
                     item.Draggable = false;
@@ -140,7 +139,7 @@ namespace NormeTix.ViewModels
                                                       AssetTypeBackgroundColour = ((AssetType?.BackgroundColour != null) ? ColorConverters.FromHex(AssetType.BackgroundColour) : ((Color?)null)),
                                                       AssetTypeForegroundColour = ((AssetType?.ForegroundColour != null) ? ColorConverters.FromHex(AssetType.ForegroundColour) : ((Color?)null)),
                                                       AssetTypePrefix = AssetType?.Prefix,
-                                                      AssetTypeSpatialType = ((AssetType?.SpatialType.HasValue == true) ? ((AssetTypeSpatialType)(int)AssetType.SpatialType) : ((AssetTypeSpatialType?)null)),
+                                                      AssetTypeSpatialType = (AssetTypeSpatialType?)AssetType?.SpatialType,
                                                       AssetTypeId = (AssetType?._id ?? 0),
                                                       Draggable = false,
                                                       InspectionStatus = inspectionStatus,
@@ -149,53 +148,6 @@ namespace NormeTix.ViewModels
                 list3.Add(item);
             }
             return list3;
-        }
-        public async Task<List<AssetCoreWithContractAsset>> LoadAssets(AssetFilter assetFilter = null, int? contractID = null)
-        {
-            // Council ranges are included and contract ranges excluded here, and the returned
-            // ranges replace ApplicableContractChainageRanges as the contract filter below.
-            PointsAndChainage pointsAndChainage = await _pointService.GetPointsAndChainageForCarriageFlip(SelectedStartPoint, SelectedEndPoint, AcrossStartChainage, AcrossEndChainage, includeCouncil:  true, includeContract: false, SelectedContract?._id);
-            AssetFilter assetFilter2 = new AssetFilter
-                                       {
-                                           RoadId = SelectedAsset?.RoadID,
-                                           PointRange = pointsAndChainage._points,
-                                           Carriageway = Direction,
-                                           CouncilRanges = ApplicableCouncilChainageRanges,
-                                           ContractRanges = pointsAndChainage._assetFilterChainageRanges,
-                                           AssetTypeGroup = AssetTypeGroup?._id,
-                                           InspectionStatus = AssetInspectionStatus,
-                                           AssetName = AssetName,
-                                           RespectAssetStatus = true,
-                                           FinishedAssetStatuses = SelectedContract?.FinishedAssetStatuses?.ToList()
-                                       };
-            // A caller's filter supplies only AssetIDs and ContractIDs, and it takes priority over
-            // contractID; all other criteria always come from the current view state.
-            if(assetFilter != null)
-            {
-                assetFilter2.AssetIDs = assetFilter.AssetIDs;
-                assetFilter2.ContractIDs = assetFilter.ContractIDs;
-            }
-            else if(contractID.HasValue)
-            {
-                assetFilter2.ContractIDs = new List<int?>
-                                           {
-                                               contractID
-                                           };
-            }
-            List<AssetCore> list = await _assetService.GetAssets(assetFilter2, IsRestricted, AppUserID);
-            // The same filter is used for both queries so the contract assets line up with the
-            // returned assets by AssetID.
-            List<ContractAsset> list2 = await _assetLocationService.GetContractAssetsForAssets(assetFilter2, AddAssetTypeWithAssetContext, includePolygonText: false, includePointText: false);
-            // Only assets that came back from GetAssets are paired; an asset with no matching
-            // contract asset keeps a null ContractAsset rather than being dropped. The where
-            // clause removes entries whose Asset is null.
-            return (from asset in list.ConvertAll((AssetCore asset) => new AssetCoreWithContractAsset
-                                                                       {
-                                                                           Asset = asset,
-                                                                           ContractAsset = list2.Find((ContractAsset x) => x.AssetID == asset._id)
-                                                                       })
-                    where asset?.Asset != null
-                    select asset).ToList();
         }
     }
 }

@@ -54,14 +54,14 @@ namespace NormeTix.ViewModels
                     List<int> childAssetIds = assetWithContractAssets.Select(childAsset => childAsset.AssetCore._id).ToList();
 
                     List<Inspection> applicableQuickInspections = new List<Inspection>(allApplicableQuickInspections);
-                    applicableQuickInspections.RemoveAll(quickInspection => !childAssetIds.Contains(quickInspection.ChildAssetId));
+                    applicableQuickInspections.RemoveAll(quickInspection => !childAssetIds.Contains(quickInspection.AssetID ?? 0));
                     QuickInspections.AddRange(applicableQuickInspections.Select(quickInspection =>
-                        new EditQuickInspectionViewModel(this, quickInspection)));
+                        new EditQuickInspectionViewModel(this, _locationTrackingService, quickInspection, CanEditPhotos)));
 
                     // Each quick inspection is initialised with all the drafts that passed this
                     // filter. That lets each one see the others that belong to the current child
                     // assets.
-                    allApplicableQuickInspections.RemoveAll(quickInspection => !childAssetIds.Contains(quickInspection.ChildAssetId));
+                    allApplicableQuickInspections.RemoveAll(quickInspection => !childAssetIds.Contains(quickInspection.AssetID ?? 0));
 
                     foreach (EditQuickInspectionViewModel quickInspection in QuickInspections)
                     {
@@ -81,7 +81,7 @@ namespace NormeTix.ViewModels
             }
         }
 
-        public async Task<List<AssetCoreWithContractAsset>> GetQuickInspectionAssetsAndContractAssets()
+        private async Task<List<AssetCoreWithContractAsset>> GetQuickInspectionAssetsAndContractAssets()
         {
             // Returns null instead of an empty list when the inspection cannot yet name its child
             // assets. For spatial type 1 that means a start point, and an end point when one is

@@ -94,9 +94,9 @@ namespace NormeTix.ViewModels
                 var allActionIDs = actions.Select(ia => ia._id).ToList();
                 var referenceItems = await this._inspectionActionReferenceItemRepository.WhereAsync(ari => allActionIDs.Contains(ari.InspectionActionID) && ari.Status == 0);
 
-                // Links each reference item to its action; SingleOrDefault throws if two actions
-                // share an _id and leaves Action null when none matches.
-                referenceItems.ForEach(ari => ari.Action = actions.SingleOrDefault(ia => ia._id == ari.InspectionActionID));
+                // Gives each reference item the task of its action; SingleOrDefault throws if two
+                // actions share an _id, and the task stays 0 when none matches.
+                referenceItems.ForEach(ari => ari.TaskID = actions.SingleOrDefault(ia => ia._id == ari.InspectionActionID)?.TaskID ?? 0);
 
                 int? assetTypeID = null;
 

@@ -59,39 +59,4 @@ public partial class EditInspectionViewModel : MvxViewModel<EditInspectionViewMo
         }
     }
     
-    public async Task<int?> CreateLinearModules(Inspection inspection)
-    {
-        SystemUser user = await UserValues.SystemUser(_systemUserRepository);
-        Job job = await JobValues.Job(_jobRepository);
-        // The inspection is reloaded from the repository so the counts reflect the stored points,
-        // not the passed-in copy.
-        Inspection i = await _inspectionRepository.FindByIDAsync(inspection._id);
-        // One module per element: Key is the element ID (null becomes "0") and Value is how many
-        // points or chainages it has, so three entries for element 5 give Key "5", Value "3".
-        var linearModules = i.PointsAndChainages.GroupBy(ch => ch.ElementID)
-            .Select((g, indx) => new Module {
-                ID = NormeTix.Data.Module.GenerateID(), Key = (g.Key??0).ToString(), Value = g.Count().ToString(),
-                Section = 0, Index = indx,
-                CreatedBy = user?.Name ?? null, CreatedUser = user?.Login ?? null, CreatedBySystemUserID = user?._id ?? null, CreatedAt = DateTime.Now,
-                UpdatedBy = user?.Name ?? null, UpdatedUser = user?.Login ?? null, UpdatedBySystemUserID = user?._id ?? null, UpdatedAt = DateTime.Now,
-            })
-            .ToList();
-        var parent = new CustomModuleParent
-        {
-            InspectionID = inspection.Token, Index = 0, Name = "LinearParent",
-            CreatedBy = user?.Name ?? null, CreatedUser = user?.Login ?? null, CreatedBySystemUserID = user?._id ?? null, CreatedAt = DateTime.Now,
-            UpdatedBy = user?.Name ?? null, UpdatedUser = user?.Login ?? null, UpdatedBySystemUserID = user?._id ?? null, UpdatedAt = DateTime.Now,
-            Children = linearModules.ToList(),
-        };
-        // Children must carry the parent's ID before either insert, because each child row is
-        // written with whatever ParentID it holds at that moment.
-        foreach(var m in parent.Children)
-            m.ParentID = parent.ID;
-        // The parent is inserted first and its result returned; children follow one at a time, so
-        // a failure partway leaves the parent with only some children stored.
-        var parentId = await _customModuleParentRepository.InsertAsync(parent);
-        foreach(var cm in parent.Children)
-            await _customModuleRepository.InsertAsync(cm);
-        return parentId;
-    }
 }

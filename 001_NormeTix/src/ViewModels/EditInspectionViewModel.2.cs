@@ -35,6 +35,7 @@ using System.Drawing;
 using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
+using Point = NormeTix.Models.Point;
 
 namespace NormeTix.ViewModels
 {
@@ -184,7 +185,7 @@ namespace NormeTix.ViewModels
                 }
 
                 await RefreshInspection(new InspectionMapViewModel.InspectionWithStatus() { Inspection = Inspection }, true);
-                await LoadTimesheetTypes();
+                await PopulateTimesheetTypes();
                 await LoadTasksAndActionsForInspection(_isNewInspection, _parameter.TemporaryInspectionTaskGroups);
                 Comments = Inspection.Comments;
                 // Setting Comments marks them as changed, so the flag is cleared to keep the
@@ -194,7 +195,7 @@ namespace NormeTix.ViewModels
                 if (!_isNewInspection)
                 {
                     await LoadJobsAndPhotos();
-                    await LoadQuickInspections();
+                    await UpdateQuickInspectionsAndComments();
                 }
 
                 Initialised?.Invoke(this, new EventArgs());
@@ -225,7 +226,7 @@ namespace NormeTix.ViewModels
 
         public async Task UpdateWorkflowItems(int? inspectionTypeID)
         {
-            await WorkflowViewModel.Initialise(inspectionTypeID, Inspection._id);
+            await LoadWorkflowForInspectionType(inspectionTypeID);
             await base.RaisePropertyChanged(() => WorkflowTitle);
         }
 
@@ -355,7 +356,7 @@ namespace NormeTix.ViewModels
                 {
                     // Chainage ranges are filled before the start and end points, which depend on
                     // them.
-                    await PopulateChainageRanges();
+                    await EstablishApplicableChainageRanges();
 
                     if (IsAssetTypeLinear)
                     {
@@ -374,8 +375,8 @@ namespace NormeTix.ViewModels
         {
             // show the first inspection status of type 1 (this might need to change but currently we only show one line but need to know when we started)
             // get the most recent status of any type, except if it has been deleted
-            var statuses = await _inspectionStatusRepository.WhereAsync(iss => (iss.InspectionID == Inspection._id && iss.InspectionStatus != (int)InspectionStatus.Reset && iss.Status == (int)SyncObjectStatus.Live));
-            // The start time is the earliest Started status by Modified. Reset and non-live rows
+            var statuses = await _inspectionStatusRepository.WhereAsync(iss => (iss.InspectionID == Inspection._id && iss.InspectionStatus != (int)InspectionStatus.Cancelled && iss.Status == (int)Status.Active));
+            // The start time is the earliest Started status by Modified. Cancelled and non-live rows
             // are already filtered out, so a reset inspection shows its restart rather than the
             // first start.
             var startStatus = statuses.Where(iss => iss.InspectionStatus == (int)InspectionStatus.Started).OrderBy(iss => iss.Modified).FirstOrDefault();
@@ -401,7 +402,7 @@ namespace NormeTix.ViewModels
 
             Photos.Clear();
             // Only live photos attached to this inspection row are shown.
-            var photos = await _photoService.Repository.WhereAsync(photo => photo.SourceTableName == TableNames.Inspection && photo.SourceTableID == Inspection._id && photo.Status == (int)SyncObjectStatus.Live);
+            var photos = await _photoService.Repository.WhereAsync(photo => photo.SourceTableName == TableNames.Inspection && photo.SourceTableID == Inspection._id && photo.Status == (int)Status.Active);
             Photos.AddRange(photos.ToList());
         }
 
@@ -420,7 +421,7 @@ namespace NormeTix.ViewModels
                 SetSurveillanceValuesFromInspection(inspectionToCopy);
                 await SetSurveillanceParentInspection(inspectionToCopy.SurveillanceParentInspectionID);
                 await SetAssetValuesFromInspection(inspectionToCopy);
-                await SetTaskValuesFromInspection(inspectionToCopy);
+                await NewInspection(inspectionToCopy);
                 SetQuickInspectionsFromInspection(childInspections);
             }
             finally
@@ -446,7 +447,7 @@ namespace NormeTix.ViewModels
         {
             if (inspectionToCopy.AssetID != null)
             {
-                await PopulateChainageRanges();
+                await EstablishApplicableChainageRanges();
 
                 if (inspectionToCopy.Carriageway != null)
                 {
@@ -516,46 +517,7 @@ namespace NormeTix.ViewModels
         public async Task SetTaskValuesFromInspection(int inspectionIdToCopy, string inspectionToCopyUniqueId)
         {
             Inspection inspectionToCopy = await _inspectionService.Repository.FindByUniqueIdOrId<Inspection>(inspectionToCopyUniqueId, inspectionIdToCopy);
-            await SetTaskValuesFromInspection(inspectionToCopy);
-        }
-
-        private async Task SetTaskValuesFromInspection(Inspection inspectionToCopy)
-        {
-            var inspectionActions = (await _inspectionActionService.Repository.WhereAsync(a => a.InspectionID == inspectionToCopy._id)).ToList();
-            var referenceItemIDs = inspectionActions.Where(a => a.TaskIntValue.HasValue).Select(a => a.TaskIntValue.GetValueOrDefault()).Distinct();
-            var actionReferenceItems = await _inspectionActionReferenceItemService.Repository.WhereAsync(a => referenceItemIDs.Contains(a.ReferenceItemID));
-
-            // for non container tasks just populate the task values from the action items
-            if (!TaskGroups.IsNullOrEmpty())
-            {
-                // Selected and unselected multi reference items are passed as one list, so a
-                // copied action can resolve a reference item whichever list it is in.
-                await SetTaskValuesInListOfTasks(TaskGroups.Where(tg => tg.ContainerTask == null).ToList(), inspectionActions, SelectedMultiReferenceItems.Concat(MultiReferenceItems).ToList());
-            }
-
-            // for tasks with containers, add tasks with values saved back into the task container fields
-            for (int i = (TaskGroups.IsNullOrEmpty() ? 0 : TaskGroups.Count); i < inspectionActions.Count; i++)
-            {
-                InspectionAction inspectionAction = inspectionActions[i];
-                if (Descriptions.Any(d => d.TaskID == inspectionAction.TaskID))
-                {
-                    var matchingTasks = TaskGroups.Select(tg => tg.ContainerTask).Where(ct => ct?.TaskID == inspectionAction.TaskID).ToList();
-                    // Adds container tasks until the list holds at least TaskOrder + 1 entries, so
-                    // the index on the next line is in range. Example: with 1 matching task and
-                    // TaskOrder 2, j runs 0, 1, 2 and adds three more, giving 4. Every added task
-                    // copies matchingTasks[0], so at least one matching container task must
-                    // already exist.
-                    for (int j = matchingTasks.Count - 1; j <= inspectionAction.TaskOrder; j++)
-                    {
-                        await AddNewContainerTask(matchingTasks[0]);
-                    }
-
-                    // TaskOrder is a zero-based index into the container tasks that share this
-                    // TaskID.
-                    AssetTypeDescription matchingDescription = matchingTasks[inspectionAction.TaskOrder]?.Description;
-                    await TaskViewModel.PopulateTaskValueFromAction(inspectionAction, matchingDescription, SelectedMultiReferenceItems);
-                }
-            }
+            await NewInspection(inspectionToCopy);
         }
 
         private async Task SetTaskValuesInListOfTasks(List<TaskViewModel> tasks, List<InspectionAction> actions, List<InspectionActionReferenceItem> allSelectedMultiReferenceItems)

@@ -88,14 +88,12 @@ namespace NormeTix.ViewModels
         /// Starts the inspection; form, surveillance and container types, or calls without
         /// showConfirmations, skip the confirmation prompt.
         /// </summary>
-        public async Task<bool> ChangeStatus(
-            DatabaseValue.InspectionStatus oldStatus,
-            DatabaseValue.InspectionStatus newStatus,
-            bool showMapIfApplicable = true,
-            DateTime? statusDate = null,
+        public async Task<bool> StartInspection(
+            bool reload,
             bool showConfirmations = false,
-            bool reload = false,
-            bool resuming = false)
+            bool showMapIfApplicable = true,
+            bool resuming = false,
+            DateTime? statusDate = null)
         {
             var currentStatus = CurrentInspectionStatus;
             // The type name falls back to a word taken from the category, for example "form" for a
@@ -123,11 +121,11 @@ namespace NormeTix.ViewModels
                 // among the other settings checked here.
                 var showHierarchy = showMapIfApplicable && MapButtonApplies && _showMapOnStart && reload && AssetType?.SpatialType != -1;
 
-                // Calls the other ChangeStatus overload with Resumed or InProgress; its third
+                // Calls ChangeStatus with Recommenced or Started; its third
                 // argument is false only when the map is shown for a route road.
                 await ChangeStatus(
                     currentStatus,
-                    resuming ? DatabaseValue.InspectionStatus.Resumed : DatabaseValue.InspectionStatus.InProgress,
+                    resuming ? DatabaseValue.InspectionStatus.Recommenced : DatabaseValue.InspectionStatus.Started,
                     !showHierarchy || !IsRouteRoad,
                     statusDate).ConfigureAwait(false);
 

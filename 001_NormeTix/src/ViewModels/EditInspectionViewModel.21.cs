@@ -38,60 +38,6 @@ namespace NormeTix.ViewModels
 
         #region Tracking
 
-        /// <summary>
-        /// Draws the tracking trail for a single inspection, and only when tracking is on and the
-        /// inspection has both a road and an inspection group. The result is pushed through the
-        /// map's tracking layer key.
-        /// </summary>
-        private async Task RedrawInspectionsForTracking(Inspection inspection, List<InspectionLocation> allInspectionLocations, List<Point> allPointsInRoute)
-        {
-            //Only fetch tracking data if it could possibly exist
-            if (TrackingEnabled && inspection?.RoadID != null && inspection?.InspectionGroupID != null)
-            {
-                var inspectionTrackingViewModelList = new List<InspectionMapItemViewModel>
-                {
-                    new InspectionMapItemViewModel
-                    {
-                        Inspection = inspection,
-                        InspectionID = inspection._id,
-                        InspectionUniqueID = inspection.UniqueID,
-                        OtherDirectionInspectionID = inspection.OtherDirectionInspectionID,
-                        OtherDirectionInspectionUniqueID = inspection.OtherDirectionInspectionUniqueID,
-                        AssetTypePrefix = AssetType.Prefix,
-                        AssetTypeSpatialType = (AssetTypeSpatialType?) AssetType.SpatialType,
-                        MapId = inspection._id,
-                        AssetTypeId = AssetType._id,
-                        InspectionStatus = GetUIStatus(CurrentInspectionStatus),
-                        AssetName = SelectedAsset.ToString(),
-                        ZIndex = 100
-                    }
-                };
-
-                // Inspections without a unique ID are filtered out so that a null never appears in
-                // the repository query's Contains.
-                var inspectionUniqueIDs = inspectionTrackingViewModelList.Where(i => i.InspectionUniqueID != null).Select(i => i.InspectionUniqueID).ToList();
-                var inspectionTrackingLogs = await _inspectionTrackingRepository.WhereAsync(it => inspectionUniqueIDs.Contains(it.InspectionUniqueID));
-
-                if (!inspectionTrackingLogs.IsNullOrEmpty())
-                {
-                    // The trail is matched only against points on the inspection's own road chain,
-                    // which keeps other chains' locations out of it.
-                    var inspectionLocations = allInspectionLocations.Where(il => il.RoadChainID == inspection.RoadChainID).ToList(); //Only location points for this chain are relevant
-                    var allPoints = allPointsInRoute.Where(p => p.ChainID == inspection.RoadChainID).ToList(); //Only location points for this chain are relevant
-
-                    // Execute tasks in parallel
-                    await Task.WhenAll(inspectionTrackingLogs.Select(itl => itl.PopulateForMap(inspectionLocations, allPoints, false)));
-                }
-
-                foreach (var inspectionMapItemViewModel in inspectionTrackingViewModelList)
-                {
-                    // This runs even when no tracking logs were found, so the map item is always
-                    // reloaded.
-                    MapViewModel.ReloadItem(InspectionTrackingMapKey, inspectionMapItemViewModel);
-                }
-            }
-        }
-
         #endregion
 
         #endregion

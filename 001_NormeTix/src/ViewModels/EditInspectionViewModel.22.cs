@@ -162,7 +162,7 @@ namespace NormeTix.ViewModels
                                 // exist, so the first drag shows no line.
                                 if (_inspectionStartMarker != null && _inspectionEndMarker != null)
                                 {
-                                    await MapViewModel.SetItemsForKey(Constants.InspectionStartEndPointsMapKey,
+                                    await MapViewModel.SetItemsForKey("InspectionStartEndPoints",
                                         new List<AssetMapItemViewModel>
                                             {_inspectionStartMarker, _inspectionEndMarker});
                                 }

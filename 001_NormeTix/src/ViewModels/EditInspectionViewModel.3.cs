@@ -67,125 +67,6 @@ namespace NormeTix.ViewModels
             DeterminingClosestChainageTo = false;
         }
 
-        private async Task<List<InspectionMapItemViewModel>> GetNonLinearMapItemsForInspection(int assetID, InspectionStatus inspectionStatus)
-        {
-            // Non-linear assets are shown as a single point at ParentPoint, and this point cannot
-            // be tapped or edited.
-            var mapItem = new InspectionMapItemViewModel
-            {
-                LocationGeometry = new Point(new Coordinate((double)ParentPoint.Longitude, (double)ParentPoint.Latitude)),
-                AssetID = assetID,
-                Colour = inspectionStatus.GetColour(),
-                Transparency = 0.75f,
-                Icon = inspectionStatus.GetIconString(),
-                StrokeWeight = 3f,
-                TappableOnMap = false,
-                ShowStartEndAssetIcon = false,
-                EditMode = false,
-                InspectionStatus = inspectionStatus,
-                SpatialType = AssetType?.SpatialType,
-            };
-
-            return new List<InspectionMapItemViewModel>() { mapItem };
-        }
-
-        private async Task<List<T>> GetMapItemsForQuickInspections<T>(List<EditQuickInspectionViewModel> quickInspectionViewModels,
-            Color? colour = null,
-            int zIndex = 0) where T : AssetMapItemViewModel, new()
-        {
-            var mapItems = new List<T>();
-
-            if (quickInspectionViewModels == null || quickInspectionViewModels.Count == 0)
-            {
-                return mapItems;
-            }
-
-            foreach (var quickInspectionViewModel in quickInspectionViewModels)
-            {
-                if (quickInspectionViewModel == null)
-                {
-                    continue;
-                }
-
-                // A Forward or Reverse quick inspection is looked up on its own asset type and
-                // drawn on that carriageway only.
-                var carriageway = quickInspectionViewModel.QuickInspection.Direction;
-
-                if (carriageway == DatabaseValue.Carriageway.Forward
-                    || carriageway == DatabaseValue.Carriageway.Reverse)
-                {
-                    var locationItems = await _locationService.GetMapItemsForRanges<T>(quickInspectionViewModel.AssetType._id,
-                        new List<ChainageRange>()
-                        {
-                            new ChainageRange()
-                            {
-                                Carriageway = carriageway,
-                                MinChainage = quickInspectionViewModel.QuickInspection.ChainageFrom,
-                                MaxChainage = quickInspectionViewModel.QuickInspection.ChainageTo
-                            }
-                        }, CanEditLocation, colour, DefaultLengthForNewAsset);
-
-                    mapItems.AddRange(locationItems);
-
-                    continue;
-                }
-                else
-                {
-                    // Two-way quick inspections are drawn only when the inspection's asset type is
-                    // the one being shown, because the ranges below are looked up on
-                    // SelectedAsset.
-                    if (Inspection.AssetTypeID != AssetType._id)
-                    {
-                        continue;
-                    }
-
-                    // A quick inspection with no single carriageway is drawn on both carriageways
-                    // of the selected asset, not of the quick inspection's own asset type. The
-                    // forward range uses the plain from/to values.
-                    var chainageFromForwards = (await _locationService.GetMapItemsForRanges<T>(SelectedAsset.AssetID,
-                        new List<ChainageRange>()
-                        {
-                        new ChainageRange()
-                        {
-                            Carriageway = DatabaseValue.Carriageway.Forward,
-                            MinChainage = quickInspectionViewModel.QuickInspection.ChainageFrom,
-                            MaxChainage = quickInspectionViewModel.QuickInspection.ChainageTo
-                        }
-                        }, CanEditLocation, colour, DefaultLengthForNewAsset)).ToList();
-
-                    mapItems.AddRange(chainageFromForwards);
-
-                    mapItems.AddRange(await _locationService.GetMapItemsForRanges<T>(SelectedAsset.AssetID,
-                        new List<ChainageRange>()
-                        {
-                        new ChainageRange()
-                        {
-                            Carriageway = DatabaseValue.Carriageway.Reverse,
-                            MinChainage = SelectedAsset.ChainageIncreaseWithDirection == ChainageDirection.ForwardReverse ?
-                                quickInspectionViewModel.QuickInspection.ChainageToReverse : quickInspectionViewModel.QuickInspection.ChainageFromReverse,
-                            MaxChainage = SelectedAsset.ChainageIncreaseWithDirection == ChainageDirection.ForwardReverse ?
-                                quickInspectionViewModel.QuickInspection.ChainageFromReverse : quickInspectionViewModel.QuickInspection.ChainageToReverse
-                        }
-                        }, CanEditLocation, colour, DefaultLengthForNewAsset));
-
-                }
-            }
-
-
-
-            // Applied after all ranges are collected, so every item shares the edit, tap and
-            // z-order settings whichever branch produced it.
-            mapItems.ForEach(locationItem => 
-            {
-                locationItem.EditMode = CanEditLocation;
-                locationItem.TappableOnMap = CanEditLocation;
-                locationItem.UseGroupInDisplayKey = true;
-                locationItem.ZIndex = zIndex;
-            });
-            
-            return mapItems;
-        }
-
         private async Task AddInspectionToMapForDirectionByChainage(int assetID, int? inspectionID, string inspectionUniqueID, int inspectionGroupID, InspectionStatus inspectionStatus, DatabaseValue.Carriageway carriageway, int? chainageFrom, int? chainageTo,
             bool clearInspectionLines, bool resetBounds)
         {
@@ -330,8 +211,8 @@ namespace NormeTix.ViewModels
                 }
             }
 
-            var inspectionTrackingDbListViewModel = await _inspectionTrackingRepository.Query(inspectionTrackingRepo => inspectionTrackingRepo.Where(it =>
-                it.InspectionUniqueID == inspection.UniqueID));
+            var inspectionTrackingDbListViewModel = await _inspectionTrackingRepository.WhereAsync(it =>
+                it.InspectionUniqueID == inspection.UniqueID);
 
             // Road points are loaded only when the caller supplied none, and are kept only when
             // non-empty. The value passed on below is still the caller's allPointsInRoute.
@@ -351,13 +232,12 @@ namespace NormeTix.ViewModels
                 }
             }
 
-            var inspectionLocation = await _inspectionForListService.GetInspectionLocation(inspection._id);
+            var inspectionLocations = await _inspectionForListService.GetLocationsForInspectionID(inspection._id);
 
             var inspectionTrackingTasks = inspectionTrackingDbListViewModel
                 .Select(inspectionTracking => _inspectionTrackingService.AddInspectionTrackingToList(inspectionTrackingViewModelList,
-                                                                                                     inspectionLocation,
+                                                                                                     inspectionLocations,
                                                                                                      inspectionTracking,
-                                                                                                     isNewInspection: inspectionLocation == null,
                                                                                                      allPointsInRoute));
 
             // All tracking entries are added to the same list at once, so the service must

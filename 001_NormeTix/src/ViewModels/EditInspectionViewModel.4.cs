@@ -194,7 +194,7 @@ namespace NormeTix.ViewModels
                     ? Colour.White
                     : ColorConverters.FromHex(AssetType.ForegroundColour),
                 AssetTypePrefix = AssetType.Prefix,
-                AssetTypeSpatialType = (DatabaseValue.AssetTypeSpatialType) (AssetType.SpatialType ?? (byte) 0),
+                AssetTypeSpatialType = (DatabaseValue.AssetTypeSpatialType) AssetType.SpatialType,
                 AssetName = assetName,
                 Draggable = false
             });
@@ -354,7 +354,7 @@ namespace NormeTix.ViewModels
 
                 // The cleared list is replaced by a new one, so the map key is refreshed with only
                 // this asset's items.
-                _inspectionLocations = await GetNonLinearMapItemsForInspection(SelectedAsset.AssetID, UIInspectionStatus);
+                _inspectionLocations = await CreateInspectionMapItemViewModels(SelectedAsset.AssetID, UIInspectionStatus);
                 await MapViewModel.SetItemsForKey(InspectionLocationsMapKey, _inspectionLocations, false, true);
 
                 /*

@@ -92,7 +92,7 @@ namespace NormeTix.ViewModels
             if (SelectedAsset != null)
             {
                 // Select hierarchy
-                var assetHierarchyItemIds = (await _assetHierarchyItemAssetRepository.WhereAsync(ahia => ahia.AssetID == SelectedAsset.AssetID && ahia.Status == DatabaseValue.Status.Active)).ConvertAll(ahia => ahia.AssetHierarchyItemID);
+                var assetHierarchyItemIds = (await _assetHierarchyItemAssetRepository.WhereAsync(ahia => ahia.AssetID == SelectedAsset.AssetID && ahia.Status == (int)DatabaseValue.Status.Active)).ConvertAll(ahia => ahia.AssetHierarchyItemID);
                 await AssetHierarchyViewModel.SetSelectedAssetHierarchyItems(assetHierarchyItemIds);
             }
 
@@ -165,7 +165,7 @@ namespace NormeTix.ViewModels
                     }
                 }
 
-                await PopulateChainageRanges();
+                await EstablishApplicableChainageRanges();
             }
             else
             {
@@ -204,7 +204,7 @@ namespace NormeTix.ViewModels
             {
                 if (_entireRoad)
                 {
-                    await LoadInspectionGeometryOntoMap(animateCameraUpdate: false);
+                    await LoadInspectionGeometryOntoMap(false);
                 }
                 await SetSelectedPointsAndDistancePast(InspectionStartChainage.Value, InspectionEndChainage.Value);
             }
@@ -218,7 +218,7 @@ namespace NormeTix.ViewModels
                 ChildInspections.ForEach(i => i.EntireRoad = Inspection.EntireRoad);
 
                 await GenerateQuickInspections();
-                await LoadInspectionGeometryOntoMap(animateCameraUpdate: false);
+                await LoadInspectionGeometryOntoMap(false);
             }
         }
 
@@ -292,7 +292,7 @@ namespace NormeTix.ViewModels
                         arguments.PreCreatedSurveillance = false;
                     }, arguments =>
                     {
-                        return this.NavigateTo<EditInspectionTabViewModel, EditInspectionTabViewModelArguments, EditInspectionTabViewModelResult>(arguments, suppressSlideAnimation: true);
+                        return _navigationService.Navigate<EditInspectionTabViewModel, EditInspectionTabViewModelArguments, EditInspectionTabViewModelResult>(arguments);
                     }, assetTypeIDs);
 
                     // The prompt repeats while the last surveillance edit reports a change, so
@@ -315,7 +315,7 @@ namespace NormeTix.ViewModels
                             arguments.PreCreatedSurveillance = false;
                         }, arguments =>
                         {
-                            return this.NavigateTo<EditInspectionTabViewModel, EditInspectionTabViewModelArguments, EditInspectionTabViewModelResult>(arguments, suppressSlideAnimation: true);
+                            return _navigationService.Navigate<EditInspectionTabViewModel, EditInspectionTabViewModelArguments, EditInspectionTabViewModelResult>(arguments);
                         }, assetTypeIDs);
                     }
                 }
@@ -364,9 +364,9 @@ namespace NormeTix.ViewModels
         {
             // Chainage ranges are refreshed before the start and end points, because the points
             // and their distance past depend on the new direction's ranges.
-            await PopulateChainageRanges();
-            await PopulateStartPoint(populateDistancePast: true);
-            await PopulateEndPoint(populateDistancePast: true);
+            await EstablishApplicableChainageRanges();
+            await PopulateStartPoint(true);
+            await PopulateEndPoint(true);
 
             if (_initialising)
             {
@@ -380,7 +380,7 @@ namespace NormeTix.ViewModels
                 }
             }
 
-            await LoadInspectionGeometryOntoMap(animateCameraUpdate: false);
+            await LoadInspectionGeometryOntoMap(false);
         }
 
         private async Task ChangeEntireRoad()
@@ -396,7 +396,7 @@ namespace NormeTix.ViewModels
             ChildInspections.ForEach(i => i.EntireRoad = Inspection.EntireRoad);
 
             await GenerateQuickInspections();
-            await LoadInspectionGeometryOntoMap(animateCameraUpdate: false);
+            await LoadInspectionGeometryOntoMap(false);
         }
 
         private async Task<Inspection> CopyInspectionForDirection(Inspection inspection, DatabaseValue.Carriageway direction)
@@ -448,7 +448,7 @@ namespace NormeTix.ViewModels
             {
                 // Removal only marks the copy Inactive, so a later create can find it again by
                 // OtherDirectionInspectionID.
-                otherDirectionInspection.Status = DatabaseValue.Status.Active;
+                otherDirectionInspection.Status = (int)DatabaseValue.Status.Active;
             }
 
             OtherDirectionAddedOrRemoved?.Invoke(this, new EventArgs());
@@ -467,7 +467,7 @@ namespace NormeTix.ViewModels
 
             if (otherDirectionInspection != null)
             {
-                otherDirectionInspection.Status = DatabaseValue.Status.Inactive;
+                otherDirectionInspection.Status = (int)DatabaseValue.Status.Deleted;
             }
 
             OtherDirectionAddedOrRemoved?.Invoke(this, new EventArgs());
@@ -487,7 +487,7 @@ namespace NormeTix.ViewModels
             {
                 Inspection.BothDirections = BothDirections;
                 await CreateOrRemoveOtherDirectionInspection();
-                await LoadInspectionGeometryOntoMap(animateCameraUpdate: false);
+                await LoadInspectionGeometryOntoMap(false);
             }
             catch (Exception ex)
             {
@@ -573,7 +573,7 @@ namespace NormeTix.ViewModels
 
                 if (spatialType != null && spatialType == DatabaseValue.AssetTypeSpatialType.Linear)
                 {
-                    await UpdateInspectionLinesOnMap(setSelectedPointAndDistancePast: false);
+                    await UpdateInspectionLinesOnMap(false);
                 }
                 else
                 {
@@ -649,6 +649,14 @@ namespace NormeTix.ViewModels
             {
                 await StartOrResumeInspection(true, true, true, true, true);
             }
+        }
+
+        private async Task ShowAssetAlertNotes()
+        {
+            // The contract's notes for the asset come first, then the asset's own notes.
+            var alerts = new[] { SelectedAsset?.ContractAlertNotes, SelectedAsset?.AlertNotes }.Where(notes => !string.IsNullOrWhiteSpace(notes)).ToList();
+            if (alerts.Count > 0)
+                await _userDialogService.AlertAsync(string.Join("\n\n", alerts));
         }
     }
 }

@@ -73,7 +73,7 @@ namespace NormeTix.ViewModels
                             // The reload runs before the restart so the view has already been told
                             // to reload its tasks when the restart begins.
                             await StartInspectionReload();
-                            await RestartInspection(showMapIfApplicable);
+                            await StartInspection(false, false, showMapIfApplicable, true);
                         }
                         break;
                 }
@@ -237,8 +237,7 @@ namespace NormeTix.ViewModels
                 // completion status written next.
                 await StartInspection(false, false, true, CurrentInspectionStatus == DatabaseValue.InspectionStatus.Paused, DateTime.UtcNow.AddSeconds(-1));
             }
-            // Sync is suppressed here because the caller syncs after completion.
-            await ChangeStatus(previousInspectionStatus, DatabaseValue.InspectionStatus.Completed, withSync: false);
+            await ChangeStatus(previousInspectionStatus, DatabaseValue.InspectionStatus.Completed);
             await SaveWorkflow(true);
             await this.WorkflowViewModel.LoadCurrentWorkflowItems();
             this.WorkflowViewModel.SetEditable(true);

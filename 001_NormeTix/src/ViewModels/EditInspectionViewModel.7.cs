@@ -22,6 +22,7 @@ using AssetType = NormeTix.Models.AssetType;
 using Inspection = NormeTix.Models.Inspection;
 using Task = System.Threading.Tasks.Task;
 using NetTopologySuite.Geometries;
+using Point = NormeTix.Models.Point;
 using Plugin.DeviceInfo;
 using SkiaSharp;
 
@@ -139,7 +140,7 @@ namespace NormeTix.ViewModels
 
             if (BothDirections && existingOtherDirectionInspection != null)
             {
-                existingOtherDirectionInspection.Status = (int)DatabaseValue.Status.New;
+                existingOtherDirectionInspection.Status = (int)DatabaseValue.Status.Active;
             }
 
             foreach (var inspectionType in childInspectionTypes)
@@ -158,7 +159,7 @@ namespace NormeTix.ViewModels
 
                 if (existingInspection != null)
                 {
-                    existingInspection.Status = (int) DatabaseValue.Status.New;
+                    existingInspection.Status = (int) DatabaseValue.Status.Active;
 
                     if (BothDirections)
                     {
@@ -167,7 +168,7 @@ namespace NormeTix.ViewModels
 
                         if (otherDirectionInspection != null)
                         {
-                            otherDirectionInspection.Status = (int)DatabaseValue.Status.New;
+                            otherDirectionInspection.Status = (int)DatabaseValue.Status.Active;
                         }
                         else
                         {
@@ -358,7 +359,7 @@ namespace NormeTix.ViewModels
             
             var roadCarriageways =
                 await _roadCarriagewayRepository
-                    .WhereAsync(rc => rc.RoadID == roadID && rc.Status == (int)DatabaseValue.Status.New);
+                    .WhereAsync(rc => rc.RoadID == roadID && rc.Status == (int)DatabaseValue.Status.Active);
 
             RoadCarriageways = roadCarriageways;
         }
@@ -370,15 +371,15 @@ namespace NormeTix.ViewModels
 
         public async Task PopulateStartPoint(bool reload)
         {
-            var points = await GetAllPoints(reload);
+            var points = await LoadPoints(reload);
 
             // Once an end point is chosen, start points are limited to those at or before it along
             // the current direction. Points with no measure in that direction are dropped.
             // Example: end Forward 500 keeps a point at Forward 320 and drops one at 620.
             StartPoints = points.Where(p =>
                 SelectedEndPoint == null ||
-                (_direction == Carriageway.Forward && p.Forward != null && p.Forward <= SelectedEndPoint.Forward ||
-                 _direction == Carriageway.Reverse && p.Reverse != null &&
+                (_direction == DatabaseValue.Carriageway.Forward && p.Forward != null && p.Forward <= SelectedEndPoint.Forward ||
+                 _direction == DatabaseValue.Carriageway.Reverse && p.Reverse != null &&
                  p.Reverse <= SelectedEndPoint.Reverse)).ToList();
         }
 
@@ -389,14 +390,14 @@ namespace NormeTix.ViewModels
 
         public async Task PopulateEndPoint(bool reload)
         {
-            var points = await GetAllPoints(reload);
+            var points = await LoadPoints(reload);
 
             // This mirrors the start-point filter: once a start point is chosen, only points at or
             // beyond it are offered.
             EndPoints = points.Where(p => 
                 SelectedStartPoint == null ||
-                (_direction == Carriageway.Forward && p.Forward != null && p.Forward >= SelectedStartPoint.Forward ||
-                _direction == Carriageway.Reverse && p.Reverse != null && p.Reverse >= SelectedStartPoint.Reverse)).ToList();
+                (_direction == DatabaseValue.Carriageway.Forward && p.Forward != null && p.Forward >= SelectedStartPoint.Forward ||
+                _direction == DatabaseValue.Carriageway.Reverse && p.Reverse != null && p.Reverse >= SelectedStartPoint.Reverse)).ToList();
         }
 
         public async Task StartPointSelected(Point point)
@@ -440,6 +441,8 @@ namespace NormeTix.ViewModels
 
             EndDistancePast = 0;
         }
+
+        private static bool CheckForCancel(TaskCancel task) => task.Cancelled;
 
         private async Task GenerateQuickInspections()
         {
@@ -559,12 +562,10 @@ namespace NormeTix.ViewModels
         
         private async Task AddQuickAssetLocationsToMap()
         {
-            var assetsPins = QuickInspections.Where(qi => qi.AssetType?.SpatialType == (int)DatabaseValue.SpatialType.Asset);
+            var assetsPins = QuickInspections.Where(qi => qi.AssetType?.SpatialType == (int)DatabaseValue.AssetTypeSpatialType.Point);
             var quickAssetItems =
-                await GetMapItemsForQuickInspections<AssetMapItemViewModel>(assetsPins.ToList());
-            // The map is not refreshed here. The quick inspection locations added next are
-            // expected to trigger the refresh.
-            await MapViewModel.SetItemsForKey("QuickAssetLocations", quickAssetItems, refreshView:false);
+                await CreateAssetMapItemViewModels<AssetMapItemViewModel>(assetsPins.ToList(), null, 0);
+            await MapViewModel.SetItemsForKey("QuickAssetLocations", quickAssetItems);
         }
     }
 }

@@ -22,7 +22,7 @@ namespace NormeTix.ViewModels
         private async Task AddQuickInspectionLocationsToMap()
         {
             var selectedQuickInspections = QuickInspections.Where(qi => qi.Selected).ToList();
-            var mapItems = await this.GetMapItemsForQuickInspections<InspectionMapItemViewModel>(
+            var mapItems = await this.CreateAssetMapItemViewModels<InspectionMapItemViewModel>(
                 selectedQuickInspections.ToList(), null, DefaultLengthForNewAsset);
             mapItems.ForEach(i => i.InspectionStatus = UIInspectionStatus);
             await MapViewModel.SetItemsForKey("QuickInspectionLocations", mapItems, false, false, null, null, true, null);
@@ -89,7 +89,7 @@ namespace NormeTix.ViewModels
                     }).DoNotAwait();
                     break;
                 case 2: //Full sync
-                    _fullSyncService.Sync(waitUntilTrue: waitUntilTrue);
+                    _fullSyncService.Sync(true, true, waitUntilTrue);
                     break;
                 default: //Upload
                     _uploadSyncService.Upload(waitUntilTrue: waitUntilTrue);
@@ -304,7 +304,7 @@ namespace NormeTix.ViewModels
         /// </summary>
         public void Deregister() => _handlers.ForEach(handler => handler.RemoveHandler());
 
-        private ValidatedEventArgs Validate(bool completingInspection, bool validateNumericValues)
+        private ValidatedEventArgs Validate(bool completingInspection = false, bool validateNumericValues = false)
         {
             //validate asset
             var isValid = ValidateAsset();
@@ -382,7 +382,7 @@ namespace NormeTix.ViewModels
 
                 if (validAsset)
                 {
-                    if (AssetType.SpatialType == SpatialType.Linear &&
+                    if (AssetType.SpatialType == (int)DatabaseValue.AssetTypeSpatialType.Linear &&
                         SelectedAsset != null && PointsVisible)
                     {
                         // On any carriageway other than forward, the reverse chainages are read
@@ -418,7 +418,7 @@ namespace NormeTix.ViewModels
                 {
                     if (!ApplicableCouncilChainageRanges.IsNullOrEmpty())
                     {
-                        if (AssetType.SpatialType == SpatialType.Linear && PointsVisible)
+                        if (AssetType.SpatialType == (int)DatabaseValue.AssetTypeSpatialType.Linear && PointsVisible)
                         {
                             var inCouncilRange = false;
 

@@ -247,7 +247,7 @@ namespace NormeTix.ViewModels
 		};
 
 		public Func<Task> PopulateAssetNoProximityFunction => async () => {
-			await PopulateAssetNoProximity();
+			await PopulateAssetNoProximity(false);
 		};
 
 		public Func<Task> PopulateStartPointFunction => async () => {
@@ -298,7 +298,7 @@ namespace NormeTix.ViewModels
 		public ICommand ReverseSelectedCommand => new MvxAsyncCommand(ReverseSelectedCommandAction);
 		public ICommand DetermineClosestChainageFromOnSelectedAssetCommand => new MvxAsyncCommand(DetermineClosestChainageFromOnSelectedAsset);
 		public ICommand DetermineClosestChainageToOnSelectedAssetCommand => new MvxAsyncCommand(DetermineClosestChainageToOnSelectedAsset);
-		public ICommand ScanAssetBarcodeCommand => new MvxAsyncCommand(ScanAssetBarcode);
+		public ICommand ScanAssetBarcodeCommand => new MvxAsyncCommand(AskForNewAssetWhenAssetSelectedIsNull);
 		public ICommand OpenParentItemCommand => new MvxAsyncCommand(OpenParentItem);
 
 		private bool _assetLoading = true;

@@ -44,6 +44,7 @@ using Newtonsoft.Json;
 using Plugin.DeviceInfo;
 using Plugin.Media.Abstractions;
 using Statements;
+using Point = NormeTix.Models.Point;
 
 namespace NormeTix.ViewModels
 {
@@ -286,6 +287,7 @@ namespace NormeTix.ViewModels
         private bool _canViewAssetDetails;
         private bool _pointsLoading;
         private List<Point> _points = new List<Point>();
+        private List<Point> _roadPoints;
         private Point _selectedStartPoint;
         private Point _selectedEndPoint;
         /// <summary>
@@ -764,7 +766,7 @@ namespace NormeTix.ViewModels
             // view model already received, so both read the same data sources; it takes the item
             // service's Repository rather than the service itself.
             AssetHierarchyViewModel = new AssetHierarchyViewModel(assetHierarchyRepository, contractAssetHierarchyRepository, assetHierarchyLevelRepository, 
-                assetHierarchyItemService.Repository, dbSettingService, contractService, permissionsService);
+                assetHierarchyItemService.Repository, dbSettingService, contractService, permissionsService, false, true);
             // Choosing a different hierarchy item makes the loaded asset list and the current
             // selection stale, so the handler clears both.
             AssetHierarchyViewModel.HierarchyItemSelected += AssetHierarchyViewModel_HierarchyItemSelected;

@@ -13,7 +13,7 @@ namespace NormeTix.Data.DataServices.AssetWithContractRoads
         /// <summary>
         /// allowArchivedContractData lets rows from archived contracts into the results.
         /// </summary>
-        Task<List<AssetWithContractRoad>> GetAssetWithContractRoads(IAssetWithContractRoadFilter filter, bool allowArchivedContractData, bool includeAssetTypeName);
+        Task<List<AssetWithContractRoad>> GetAssetWithContractRoads(IAssetWithContractRoadFilter filter, bool allowArchivedContractData = false, bool includeAssetTypeName = false);
         Task<int> CountAssetWithContractRoads(IAssetWithContractRoadFilter filter, bool allowArchivedContractData);
 
         Task<AssetWithContractRoad> WithAssetId(int assetId, int? contractId = null, bool allowArchivedContractData = false);
@@ -21,13 +21,13 @@ namespace NormeTix.Data.DataServices.AssetWithContractRoads
         /// <summary>
         /// A barcode can match more than one asset in a contract, so this returns a list.
         /// </summary>
-        Task<List<AssetWithContractRoad>> WithBarcode(string barcode, int contractID, bool allowArchivedContractData);
-        Task<AssetWithContractRoad> WithAssetIdAndContractRoadId(int assetId, int? contractRoadId, bool allowArchivedContractData);
+        Task<List<AssetWithContractRoad>> WithBarcode(string barcode, int contractID, bool allowArchivedContractData = false);
+        Task<AssetWithContractRoad> WithAssetIdAndContractRoadId(int assetId, int? contractRoadId, bool allowArchivedContractData = false);
         /// <summary>
         /// One asset can sit on several contract roads of a contract, so several rows can come
         /// back.
         /// </summary>
-        Task<List<AssetWithContractRoad>> WithAssetIdAndContractId(int assetId, int contractId, bool allowArchivedContractData);
+        Task<List<AssetWithContractRoad>> WithAssetIdAndContractId(int assetId, int contractId, bool allowArchivedContractData = false);
         Task<AssetWithContractRoad> WithAssetIdAndChainage(int assetId, int contractId, Carriageway carriageway, int chainage, bool allowArchivedContractData);
         /// <summary>
         /// Finds the record whose chainage on the given carriageway matches the range from
