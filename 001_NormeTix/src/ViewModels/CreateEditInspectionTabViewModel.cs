@@ -23,7 +23,7 @@ namespace NormeTix.ViewModels
 		/// cancels this one; every await is followed by a token check so a superseded rebuild
 		/// returns without touching Tabs.
 		/// </summary>
-		public async Task UpdateTabs(bool justDetails = false, Nullable<int> contractID = default(Nullable<int>))
+		public async Task UpdateTabs(Nullable<int> contractID = default(Nullable<int>), bool justDetails = false)
 		{
 			CancellationTokenSource cancellationTokenSource = new CancellationTokenSource();
 			// The lock makes clearing the child lists, cancelling the previous rebuild and
@@ -42,7 +42,7 @@ namespace NormeTix.ViewModels
 			}
 			// On Android each child view model is initialized here before its tab is added; other
 			// platforms skip these awaits.
-			if (_appInfoService.Platform == MvxPlatform.Android && !EditInspectionGroupViewModel.InitializeStarted)
+			if (_appInfoService.Platform == Platform.Android && !EditInspectionGroupViewModel.InitializeStarted)
 			{
 				await EditInspectionGroupViewModel.Initialize();
 			}
@@ -78,7 +78,7 @@ namespace NormeTix.ViewModels
 					
 				if (inspectionTypeCategory.GetValueOrDefault() == inspectionTypeCategory2 && inspectionTypeCategory.HasValue)
 				{
-					if (_appInfoService.Platform == MvxPlatform.Android)
+					if (_appInfoService.Platform == Platform.Android)
 					{
 						await ContainerContentListViewModel.Initialize();
 					}
@@ -100,7 +100,7 @@ namespace NormeTix.ViewModels
 				// nullable comparison written in lifted form.
 				if (inspectionTypeCategory.GetValueOrDefault() == inspectionTypeCategory2 && inspectionTypeCategory.HasValue || _parameter.InspectionTypeCategory == InspectionTypeCategory.Container)
 				{
-					if (_appInfoService.Platform == MvxPlatform.Android)
+					if (_appInfoService.Platform == Platform.Android)
 					{
 						await InspectionMapViewModel.Initialize();
 					}
@@ -116,7 +116,7 @@ namespace NormeTix.ViewModels
 					};
 					tabs.Add(item);
 				}
-				if (_appInfoService.Platform == MvxPlatform.Android)
+				if (_appInfoService.Platform == Platform.Android)
 				{
 					await DocumentListViewModel.Initialize();
 				}
@@ -142,7 +142,7 @@ namespace NormeTix.ViewModels
 				// form never lists its own children.
 				if (inspectionTypeCategory.GetValueOrDefault() != inspectionTypeCategory2 || !inspectionTypeCategory.HasValue)
 				{
-					List<InspectionType> inspectionTypes = await _inspectionTypeRepository.WhereAsync((InspectionType cmp) => cmp.Category == 4 && cmp.Status == EntityStatus.Active, default(CancellationToken));
+					List<InspectionType> inspectionTypes = await _inspectionTypeRepository.WhereAsync((InspectionType cmp) => cmp.Category == 4 && cmp.Status == (int)DatabaseValue.Status.Active, default(CancellationToken));
 					List<InspectionViewModel> viewModels = new List<InspectionViewModel>();
 					Nullable<int> inspectionRouteID = EditInspectionGroupViewModel?.SelectedRoute?._id;
 					Nullable<int> inspectionGroupID = _parameter.InspectionGroupID;
@@ -150,7 +150,7 @@ namespace NormeTix.ViewModels
 					// looked up by unique id or id.
 					if (inspectionGroupID.HasValue && !inspectionRouteID.HasValue)
 					{
-						InspectionGroup inspectionGroup = await _inspectionGroupRepository.FindByUniqueIdOrId<InspectionGroup>(_parameter.InspectionGroupUniqueId, inspectionGroupID.Value, default(CancellationToken));
+						InspectionGroup inspectionGroup = await _inspectionGroupRepository.FindByUniqueIdOrId<InspectionGroup>(_parameter.InspectionGroupUniqueId, inspectionGroupID.Value);
 						inspectionRouteID = ((inspectionGroup != null) ? inspectionGroup.InspectionRouteID : null);
 					}
 					// Child form tabs are shown only with a contract and when the inspection has
@@ -163,7 +163,7 @@ namespace NormeTix.ViewModels
 							if (_parameter.InspectionTypeCategory == InspectionTypeCategory.Asset)
 							{
 								string settingName = $"CustomModuleParentsForInspectionType_{customModuleInspectionType._id}";
-								ContractSetting contractSetting = await _contractSettingRepository.FindAsync((ContractSetting cs) => cs.ContractID == contractID && cs.Name == settingName && cs.Status == EntityStatus.Active, default(CancellationToken));
+								ContractSetting contractSetting = await _contractSettingRepository.FindAsync((ContractSetting cs) => cs.ContractID == contractID && cs.Name == settingName && cs.Status == (int)DatabaseValue.Status.Active, default(CancellationToken));
 								int settingValue;
 								// The contract setting holds an integer bit mask; the tab shows
 								// only when bit value 2 is set. For example "3" or "6" shows it,
@@ -193,7 +193,7 @@ namespace NormeTix.ViewModels
 										if (currentInspectionTypeID.HasValue)
 										{
 											string parentInspectionTypeIDString = currentInspectionTypeID.ToString();
-											showTab = await _contractSettingRepository.FindAsync((ContractSetting cs) => cs.ContractID == contractID && cs.Name == formSettingName && cs.Value == parentInspectionTypeIDString && cs.Status == EntityStatus.Active, default(CancellationToken)) != null;
+											showTab = await _contractSettingRepository.FindAsync((ContractSetting cs) => cs.ContractID == contractID && cs.Name == formSettingName && cs.Value == parentInspectionTypeIDString && cs.Status == (int)DatabaseValue.Status.Active, default(CancellationToken)) != null;
 										}
 									}
 								}
@@ -232,7 +232,7 @@ namespace NormeTix.ViewModels
 								};
 								viewModel.Prepare(vmArguments);
 								viewModels.Add(viewModel);
-								if (_appInfoService.Platform == MvxPlatform.Android)
+								if (_appInfoService.Platform == Platform.Android)
 								{
 									Task task = viewModel.Initialize();
 									await task;
@@ -264,11 +264,6 @@ namespace NormeTix.ViewModels
 			
 			List<TabViewModel> previousTabs = Tabs.ToList();
 			Tabs.ReplaceWith(tabs);
-			// All tabs are reset to level 0 after the swap.
-			Tabs.ToList().ForEach(delegate (TabViewModel t)
-			{
-				t.Level = 0;
-			});
 			TabsUpdated?.Invoke(this, new EventArgs());
 			await RaisePropertyChanged(() => ShowTabs);
 		}

@@ -26,7 +26,7 @@ namespace NormeTix.ViewModels
 {
 	public partial class EditInspectionTabViewModel : MvxViewModel<EditInspectionTabViewModelArguments,EditInspectionTabViewModelResult>, IClosableViewModel
 	{
-		public async Task<DocumentListViewModelArguments> GetFilesArguementsForCurrentInspectionTab()
+		public async Task<DocumentListViewModelArguments> GetDocumentsParameter()
 		{
 			// Returns null when no contract or inspection type is selected, or when both lists
 			// exist and are empty. A null list makes its `?.Any() == false` test false, so
@@ -99,7 +99,52 @@ namespace NormeTix.ViewModels
 			};
 		}
 
-		private async Task<int?> GetChainageForCoordinates(string inspectionUniqueId, MvxCoordinates coordinates)
+		private async Task<List<IdAndUniqueId>> GetContractDocumentIds(int contractId)
+		{
+			return (await _contractDocumentRepository.WhereAsync(contractDoc => contractDoc.ContractID == contractId && contractDoc.Status == (int)DatabaseValue.Status.Active))
+				?.ConvertAll(contractDoc => new IdAndUniqueId { Id = contractDoc.DocumentID });
+		}
+
+		private Task OnContractDocumentDeleted(Document document)
+		{
+			var contractId = EditInspectionGroupViewModel?.SelectedContract?._id ?? 0;
+			return DocumentListViewModelArgumentsSection.GeneratePostDeleteDocument<ContractDocument>(document, _contractDocumentRepository, cd => cd.DocumentID == document._id && cd.ContractID == contractId);
+		}
+
+		private async Task<List<IdAndUniqueId>> GetInspectionDocumentIds(int? inspectionId)
+		{
+			return (await _inspectionDocumentRepository.WhereAsync(inspectionDoc => inspectionDoc.InspectionID == inspectionId && inspectionDoc.Status == (int)DatabaseValue.Status.Active))
+				?.ConvertAll(inspectionDoc => new IdAndUniqueId { Id = inspectionDoc.DocumentID, UniqueId = inspectionDoc.DocumentUniqueID });
+		}
+
+		private Task OnInspectionDocumentDeleted(Document document, int? inspectionId)
+		{
+			return DocumentListViewModelArgumentsSection.GeneratePostDeleteDocument<InspectionDocument>(document, _inspectionDocumentRepository, id => id.DocumentID == document._id && id.InspectionID == inspectionId);
+		}
+
+		/// <summary>
+		/// An inspection not saved yet (no id) holds the document until SaveNewDocuments links it.
+		/// </summary>
+		private async Task OnDocumentAdded(Document document, int contractId, int? inspectionId)
+		{
+			if (inspectionId == null || inspectionId == 0)
+			{
+				_unlinkedDocuments.Add(document);
+				return;
+			}
+
+			await _inspectionDocumentRepository.InsertOrUpdateAsync(new InspectionDocument
+			{
+				InspectionID = inspectionId.Value,
+				InspectionUniqueID = EditInspectionGroupViewModel.Inspections[0].Inspection.UniqueID,
+				DocumentID = document._id,
+				DocumentUniqueID = document.UniqueID,
+				Status = (int)DatabaseValue.Status.Active,
+				UniqueID = Guid.NewGuid().ToString()
+			});
+		}
+
+		private async Task<int?> GetNearestChainage(string inspectionUniqueId, MvxCoordinates coordinates)
 		{
 			// The result stays null when a coordinate is missing or no location matches.
 			int? chainage = null;
@@ -127,7 +172,7 @@ namespace NormeTix.ViewModels
 			return chainage;
 		}
 
-		public async Task OnFlicMessage(bool fromOnScreenButton, FlicMessage message)
+		public async Task OnFlicMessage(FlicMessage message, bool fromOnScreenButton)
 		{
 			try
 			{

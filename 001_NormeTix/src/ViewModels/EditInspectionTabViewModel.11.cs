@@ -18,7 +18,7 @@ namespace NormeTix.ViewModels
         /// refreshes map markers and tracking lines. Does nothing when no tab hosts an
         /// EditInspectionGroupViewModel.
         /// </summary>
-        public async Task CheckForAutoPilotStop()
+        public async Task PauseAndCompleteRunningInspection()
         {
             var editInspectionGroupViewModel = (Tabs.FirstOrDefault(tab => tab.ViewModel is EditInspectionGroupViewModel))
                 ?.ViewModel;
@@ -64,7 +64,7 @@ namespace NormeTix.ViewModels
 
                     // Stopped before the map is updated, so the marker is refreshed from the
                     // inspection's post-stop state and shown as Paused.
-                    await runningInspection.StopInspection(true);
+                    await runningInspection.StopInspection(true, true);
                     InspectionMapViewModel?.RefreshInspection(new InspectionMapViewModel.InspectionWithStatus()
                         {Inspection = runningInspection.Inspection, InspectionStatus = DatabaseValue.InspectionStatus.Paused});
 

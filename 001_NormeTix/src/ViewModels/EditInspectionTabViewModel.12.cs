@@ -21,7 +21,7 @@ namespace NormeTix.ViewModels
     {
         #region Methods
 
-        private async Task PopulateMap(int? inspectionGroupID, bool disableLocationLoadingOverlay = false)
+        private async Task PopulateMapAndCreateOtherDirectionInspections(bool disableLocationLoadingOverlay = false)
         {
             try
             {
@@ -63,7 +63,7 @@ namespace NormeTix.ViewModels
 
                             inspectionsWithStatus.Add(new InspectionMapViewModel.InspectionWithStatus()
                             {
-                                Inspection = inspection, InspectionStatus = header.InspectionStatus ?? DatabaseValue.InspectionStatus.Saved
+                                Inspection = inspection, InspectionStatus = header.InspectionStatus ?? DatabaseValue.InspectionStatus.Planned
                             });
 
                             // An inspection recorded for both directions gets a second record for
@@ -86,18 +86,18 @@ namespace NormeTix.ViewModels
                                             asset.ChainageFromReverse,
                                             asset.ChainageToReverse
                                         )
-                                    }
+                                    }, null, null
                                 );
 
                                 inspectionsWithStatus.Add(new InspectionMapViewModel.InspectionWithStatus()
                                 {
-                                    Inspection = otherDirectionResult.Inspection, InspectionStatus = header.InspectionStatus ?? DatabaseValue.InspectionStatus.Saved
+                                    Inspection = otherDirectionResult.Inspection, InspectionStatus = header.InspectionStatus ?? DatabaseValue.InspectionStatus.Planned
                                 });
 
                                 // The header in the same inspection group gets a link to the new
                                 // other-direction record. Only the first matching header is
                                 // updated.
-                                var otherDirection = inspectionGroupViewModel.InspectionHeaders.FirstOrDefault(x => x.Inspection.InspectionGroupID == inspection.InspectionGroupID);
+                                var otherDirection = inspectionGroupViewModel.InspectionHeaders.FirstOrDefault(x => x.InspectionWithRouteRoad.Inspection.InspectionGroupID == inspection.InspectionGroupID);
 
                                 if (otherDirection != null)
                                     otherDirection.OtherDirectionInspection = otherDirectionResult.Inspection;
@@ -155,7 +155,7 @@ namespace NormeTix.ViewModels
                             IInspectionService.IInspectionResult otherDirectionResult = null;
 
                             // Only point assets get an other-direction quick record.
-                            if (inspectionViewModel.AssetType?.SpatialType == DatabaseValue.AssetSpatialTypeEnum.Point)
+                            if (inspectionViewModel.AssetType?.SpatialType == (int)DatabaseValue.AssetTypeSpatialType.Point)
                             {
                                 otherDirectionResult = await _inspectionService.CreateInspectionForOtherDirection(
                                     inspection, inspectionViewModel.SelectedAsset, new List<ChainageRange>()
@@ -167,7 +167,7 @@ namespace NormeTix.ViewModels
                                             inspectionViewModel.SelectedAsset.ChainageFromReverse,
                                             inspectionViewModel.SelectedAsset.ChainageToReverse
                                         )
-                                    }
+                                    }, null, null
                                 );
                             }
 
@@ -178,7 +178,7 @@ namespace NormeTix.ViewModels
                             {
                                 childInspectionViewModels.Add(new()
                                 {
-                                    Inspection = otherDirectionResult.Inspection, InspectionStatus = DatabaseValue.InspectionStatus.Quick
+                                    Inspection = otherDirectionResult.Inspection, InspectionStatus = DatabaseValue.InspectionStatus.Planned
                                 });
                             }
 
@@ -188,20 +188,20 @@ namespace NormeTix.ViewModels
                                 .Where(i => i.Inspection != null).ToList().ConvertAll<InspectionMapViewModel.InspectionWithStatus>(i =>
 
                                 {
-                                    if (i.Inspection.AssetType?.SpatialType == DatabaseValue.AssetSpatialTypeEnum.Point)
+                                    if (i.AssetType?.SpatialType == (int)DatabaseValue.AssetTypeSpatialType.Point)
                                     {
                                         return new InspectionMapViewModel.InspectionWithStatus()
                                         {
                                             Inspection = i.Inspection,
-                                            InspectionStatus = DatabaseValue.InspectionStatus.Quick
+                                            InspectionStatus = DatabaseValue.InspectionStatus.Planned
                                         };
                                     }
-                                    else if (i.Inspection.AssetType?.SpatialType == DatabaseValue.AssetSpatialTypeEnum.Line)
+                                    else if (i.AssetType?.SpatialType == (int)DatabaseValue.AssetTypeSpatialType.Linear)
                                     {
                                         return new InspectionMapViewModel.InspectionWithStatus()
                                         {
                                             Inspection = i.Inspection,
-                                            InspectionStatus = DatabaseValue.InspectionStatus.QuickLine
+                                            InspectionStatus = DatabaseValue.InspectionStatus.Planned
                                         };
                                     }
 

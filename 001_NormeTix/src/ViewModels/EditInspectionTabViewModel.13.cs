@@ -17,7 +17,7 @@ namespace NormeTix.ViewModels
         /// tracking line, then refreshes each inspection's lines. Does nothing unless tracking is
         /// on and a map view model exists.
         /// </summary>
-        private async Task InitMapStuff(int inspectionGroupID)
+        private async Task RefreshAllTrackingLines(int inspectionGroupID)
         {
             if (TrackingEnabled && InspectionMapViewModel != null)
             {
@@ -54,11 +54,11 @@ namespace NormeTix.ViewModels
                 // If the group view model is null, the lifted `!` yields null and `?? false` skips
                 // the refresh.
                 if (!EditInspectionGroupViewModel?.Inspections.IsNullOrEmpty() ?? false)
-                    await Task.WhenAll(EditInspectionGroupViewModel.Inspections.Select(i => InitMapStuff(i.UniqueID, i.InspectionID, allPointsInRoute: allPoints)));
+                    await Task.WhenAll(EditInspectionGroupViewModel.Inspections.Select(i => RefreshTrackingLinesForInspection(null, allPoints, i.Inspection.UniqueID, i.Inspection._id)));
             }
         }
 
-        private async Task InitMapStuff(string inspectionUniqueID, int inspectionID, List<Inspection> allInspections = null, List<Point> allPointsInRoute = null)
+        private async Task RefreshTrackingLinesForInspection(List<Inspection> allInspections, List<Point> allPointsInRoute, string inspectionUniqueID, int inspectionID)
         {
             if (TrackingEnabled)
             {
@@ -72,9 +72,6 @@ namespace NormeTix.ViewModels
 
                 if (InspectionMapViewModel != null)
                     InspectionMapViewModel.UpdateTrackingLinesForInspection(_allInspectionLocations, inspectionTrackingEntities, allPoints, inspectionID);
-
-                if (!EditInspectionGroupViewModel?.Inspections.IsNullOrEmpty() ?? false)
-                    await Task.WhenAll(EditInspectionGroupViewModel.Inspections.Select(i => InitMapStuff(i.UniqueID, i.InspectionID, allInspections, allPointsInRoute)));
             }
         }
     }

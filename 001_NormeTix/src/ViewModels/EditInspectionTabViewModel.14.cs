@@ -23,13 +23,13 @@ namespace NormeTix.ViewModels
         /// timesheet without a parent returns a list summary; otherwise only workflow changes are
         /// saved.
         /// </summary>
-        private async Task CloseInspection()
+        private async Task SaveAndClose()
         {
             // Only the first inspection of the group is examined; an empty or null list leaves
             // inspection null and the non-timesheet branch returns early.
             var inspection = this.EditInspectionGroupViewModel.Inspections?.FirstOrDefault();
 
-            if (inspection?.InspectionType?.Category == InspectionTypeCategory.Timesheet)
+            if (inspection?.InspectionType?.Category == (int)DatabaseValue.InspectionTypeCategory.ParentedModule)
             {
                 if (inspection?.ParentSourceTableID!=null)
                 {
@@ -114,7 +114,7 @@ namespace NormeTix.ViewModels
                             TemporaryInspectionTaskGroups = inspection.TaskGroups.ToList(),
                             TemporaryInspectionGroup = this.EditInspectionGroupViewModel.InspectionGroup
                         };
-                        await _navigationService.Close<EditInspectionTabViewModelResult>(this, result, System.Threading.CancellationToken.None);
+                        await _navigationService.Close<EditInspectionTabViewModelResult>(this, result);
                         uniqueID = null;
                         id = null;
                         assignedSystemUser = null;

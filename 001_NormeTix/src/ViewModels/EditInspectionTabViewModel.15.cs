@@ -27,7 +27,7 @@ namespace NormeTix.ViewModels
         /// adds or removes them, and returns whichever stay. When updateTabsList is false, Tabs is
         /// left as it is and only the surviving tabs are returned.
         /// </summary>
-        private async Task<List<TabViewModel>> UpdateTimesheetTabsAsync(bool updateTabsList = true)
+        private async Task<List<TabViewModel>> SetupTimesheetTabs(bool updateTabsList = true)
         {
             // Serialises calls, so two overlapping updates cannot both find a tab missing and add
             // it twice.

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
@@ -29,7 +30,7 @@ namespace NormeTix.ViewModels
 {
     public partial class EditInspectionTabViewModel : MvxViewModel<EditInspectionTabViewModelArguments, EditInspectionTabViewModelResult>, IClosableViewModel
     {
-        public async Task StartOrResumeInspectionAsync(string runningInspectionUniqueID, int runningInspectionID, DatabaseValue.Carriageway? runningCarriageway, bool showMapIfApplicable = true, bool prompt = true)
+        public async Task StartInspection(string runningInspectionUniqueID, int runningInspectionID, DatabaseValue.Carriageway? runningCarriageway, bool showMapIfApplicable = true, bool prompt = true, Func<Task> afterStatusChange = null)
         {
             // Without a group view model there is nothing to start, so the method quietly does
             // nothing.
@@ -37,7 +38,7 @@ namespace NormeTix.ViewModels
                 return;
 
             // first, check if there is not currently a running inspection
-            var hasRunningInspection = await _inspectionStatusRepository.FindAsync(iss => ((runningInspectionUniqueID != null && iss.InspectionUniqueID == runningInspectionUniqueID) || iss.InspectionID == runningInspectionID) && iss.InspectionStatus == (int)NormeTix.ViewLogic.Enumerations.InspectionStatus.Running && iss.Status == (int)NormeTix.Data.Enums.DatabaseValue.Status.Normal) != null;
+            var hasRunningInspection = await _inspectionStatusRepository.FindAsync(iss => ((runningInspectionUniqueID != null && iss.InspectionUniqueID == runningInspectionUniqueID) || iss.InspectionID == runningInspectionID) && iss.InspectionStatus == (int)NormeTix.ViewLogic.Enumerations.InspectionStatus.Running && iss.Status == (int)DatabaseValue.Status.Active) != null;
 
             // An inspection that is already running, matched by UniqueID or id with normal status,
             // needs no prompt or save, so a repeat call is a no-op.
@@ -263,9 +264,9 @@ namespace NormeTix.ViewModels
                     // start.
                     if (runningHeader != null && runningInspection != null)
                     {
-                        // Every status other than Paused is shown as Pending, so the map marks a
+                        // Every status other than Paused is shown as Started, so the map marks a
                         // previously paused inspection differently from a fresh one.
-                        DatabaseValue.InspectionStatus headerStatus = runningHeader.InspectionStatus == DatabaseValue.InspectionStatus.Paused ? DatabaseValue.InspectionStatus.Paused : DatabaseValue.InspectionStatus.Pending;
+                        DatabaseValue.InspectionStatus headerStatus = runningHeader.InspectionStatus == DatabaseValue.InspectionStatus.Paused ? DatabaseValue.InspectionStatus.Paused : DatabaseValue.InspectionStatus.Started;
 
                         // Refresh new inspection
                         if (!runningCarriageway.HasValue || runningInspection.Carriageway == (int)runningCarriageway.Value)
@@ -296,9 +297,9 @@ namespace NormeTix.ViewModels
                         // let start function handle all this
                         await newInspectionViewModel.StartOrResumeInspection(false, showMapIfApplicable, true, true, true);
 
-                        // This uses the same Paused-or-Pending mapping as the header path, but it
+                        // This uses the same Paused-or-Started mapping as the header path, but it
                         // reads the status from the inspection view model after it has started.
-                        DatabaseValue.InspectionStatus pausedStatus = newInspectionViewModel.CurrentInspectionStatus == DatabaseValue.InspectionStatus.Paused ? DatabaseValue.InspectionStatus.Paused : DatabaseValue.InspectionStatus.Pending;
+                        DatabaseValue.InspectionStatus pausedStatus = newInspectionViewModel.CurrentInspectionStatus == DatabaseValue.InspectionStatus.Paused ? DatabaseValue.InspectionStatus.Paused : DatabaseValue.InspectionStatus.Started;
                         if (!runningCarriageway.HasValue || runningInspection.Carriageway == (int)runningCarriageway.Value)
                             InspectionMapViewModel?.RefreshInspection(new InspectionMapViewModel.InspectionWithStatus() { Inspection = runningInspection, InspectionStatus = pausedStatus });
 

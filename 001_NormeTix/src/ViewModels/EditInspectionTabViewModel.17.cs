@@ -34,7 +34,7 @@ namespace NormeTix.ViewModels
         /// updates its coverage, and pauses the running inspection when nothing is close enough. A
         /// pass that arrives while another is still running is dropped, not queued.
         /// </summary>
-        private async Task DetermineProximity(LocationTrackingService.LocationMessage locationMessage)
+        private async Task StartOrPauseAndDetermineCoverage(LocationTrackingService.LocationMessage locationMessage)
         {
             // The flag is checked and set under one lock so that two location messages can never
             // both enter the pass.
@@ -83,8 +83,7 @@ namespace NormeTix.ViewModels
                             {
                                 await StartInspection(nearbyInspection.InspectionUniqueID,
                                     nearbyInspection.InspectionID ?? 0,
-                                    navigateToFormWhenComplete: false,
-                                    carriageway: nearbyInspection.Carriageway);
+                                    nearbyInspection.Carriageway);
                             }
 
                             await PopulateAllInspectionsLocationAndPoints();
@@ -101,7 +100,7 @@ namespace NormeTix.ViewModels
                                                 .Where(i => i.AssetID != null)
                                                 .Select(i => i.AssetID.Value)
                                                 .ToList()
-                                        }, calibratedLocationIfAvailable: true
+                                        }, true
                                     );
                             }
 
@@ -125,7 +124,7 @@ namespace NormeTix.ViewModels
                                 var inspectionCompletingLinearInspection = nearbyInspection.Inspection;
                                 if (nearbyInspection.OtherDirectionInspectionID != null)
                                 {
-                                    inspectionCompletingLinearInspection = _allInspectionsInGroup.Find(e => e.ID == nearbyInspection.Inspection.OtherDirectionInspectionID);
+                                    inspectionCompletingLinearInspection = _allInspectionsInGroup.Find(e => e._id == nearbyInspection.Inspection.OtherDirectionInspectionID);
                                 }
 
                                 // This check runs after the other-direction lookup. When both IDs
@@ -133,7 +132,7 @@ namespace NormeTix.ViewModels
                                 if (nearbyInspection.QuickInspectionParentID != null)
                                 {
                                     inspectionCompletingLinearInspection =
-                                        _allInspectionsInGroup.Find(e => e.ID == nearbyInspection.Inspection.QuickInspectionParentID);
+                                        _allInspectionsInGroup.Find(e => e._id == nearbyInspection.Inspection.QuickInspectionParentID);
                                 }
 
                                 _completeOnPause[inspectionCompletingLinearInspection.UniqueID] = true;
@@ -230,7 +229,7 @@ namespace NormeTix.ViewModels
 
 
                         // The captured photos are handled in OnAutoPilotPhotosCaptured, not here.
-                        CameraOverlayViewModel?.TakePhoto(additionalData, false, 1, OnAutoPilotPhotosCaptured);
+                        CameraOverlayViewModel?.TakePhoto(additionalData, false, 1, pictures => CameraOverlayViewModel_AutoPilotPhotosTaken(pictures).DoNotAwait());
 
                         // AutoPilot is persisted only on the first photo of an inspection. Later
                         // photos skip the repository write.

@@ -28,7 +28,7 @@ namespace NormeTix.ViewModels
         /// failure the user is alerted, tracking is forced off and a critical log is sent to the
         /// server and kept locally.
         /// </summary>
-        public async Task ChangeTrackingMode()
+        public async Task ToggleTracking()
         {
             try
             {

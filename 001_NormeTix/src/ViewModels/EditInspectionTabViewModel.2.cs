@@ -110,7 +110,7 @@ namespace NormeTix.ViewModels
                 // After a reload the group view model is supplied from outside, so this waits up
                 // to 5 for it to appear before the title is read from it; the map and document
                 // waits below use 2.
-                await (() => EditInspectionGroupViewModel != null).WaitUntilTrue(5);
+                await FuncExtensions.WaitUntilTrue(() => EditInspectionGroupViewModel != null, 5);
 
                 TitleChanged();
             }
@@ -165,7 +165,7 @@ namespace NormeTix.ViewModels
                 }
                 else
                 {
-                    await (() => InspectionMapViewModel != null).WaitUntilTrue(2);
+                    await FuncExtensions.WaitUntilTrue(() => InspectionMapViewModel != null, 2);
                 }
 
                 // This subscribes to the group view model's JobAddedToInspection event even though
@@ -211,7 +211,7 @@ namespace NormeTix.ViewModels
             }
             else
             {
-                await (() => DocumentListViewModel != null).WaitUntilTrue(2);
+                await FuncExtensions.WaitUntilTrue(() => DocumentListViewModel != null, 2);
 
                 await ReloadDocuments();
             }
@@ -410,7 +410,7 @@ namespace NormeTix.ViewModels
 
             if (inspectionGroupVM != null)
             {
-                var runningInspectionVM = inspectionGroupVM.Inspections.ToList().Find(i => i.UIInspectionStatus == Enumerations.InspectionStatus.Running);
+                var runningInspectionVM = inspectionGroupVM.Inspections.ToList().Find(i => i.UIInspectionStatus == ViewLogic.Enumerations.InspectionStatus.Running);
 
                 if (runningInspectionVM != null)
                 {
@@ -418,7 +418,7 @@ namespace NormeTix.ViewModels
                 }
                 else if (inspectionGroupVM.InspectionHeaders?.Any() == true)
                 {
-                    var runningInspectionHeaderVM = inspectionGroupVM.InspectionHeaders?.FirstOrDefault(h => h.InspectionStatusForView == Enumerations.InspectionStatus.Running);
+                    var runningInspectionHeaderVM = inspectionGroupVM.InspectionHeaders?.FirstOrDefault(h => h.InspectionStatusForView == ViewLogic.Enumerations.InspectionStatus.Running);
                     return runningInspectionHeaderVM?.InspectionWithRouteRoad?.Inspection;
                 }
             }

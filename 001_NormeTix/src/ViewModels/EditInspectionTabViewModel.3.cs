@@ -161,10 +161,10 @@ namespace NormeTix.ViewModels
             int? sourceTableId = null;
             string aclItem = null;
 
-            // Defect, BOQ and General inspection types check permission against their own
+            // Surveillance, form and container inspection types check permission against their own
             // InspectionType row with no item. All other cases, including a null type, use this
             // model's item instead.
-            if (inspectionType?.Category == (int)InspectionTypeCategory.Defect || inspectionType?.Category == (int)InspectionTypeCategory.BOQ || inspectionType?.Category == (int)InspectionTypeCategory.General)
+            if (inspectionType?.Category == (int)InspectionTypeCategory.Surveillance || inspectionType?.Category == (int)InspectionTypeCategory.Form || inspectionType?.Category == (int)InspectionTypeCategory.Container)
             {
                 sourceTableName = "InspectionType";
                 sourceTableId = inspectionType._id;
@@ -324,8 +324,8 @@ namespace NormeTix.ViewModels
                         // Plain inspections are checked before inspection headers. With none
                         // running, nothing further is recorded for this fix.
                         var runningStatuses = new List<InspectionStatus?>() { InspectionStatus.Started, InspectionStatus.Recommenced };
-                        var runningInspectionId = EditInspectionGroupViewModel.Inspections?.FirstOrDefault(i => runningStatuses.Contains(i.Inspection?.Status))?.Inspection?._id
-                            ?? EditInspectionGroupViewModel.InspectionHeaders?.FirstOrDefault(i => runningStatuses.Contains(i.InspectionWithRouteRoad?.Inspection?.Status))?.InspectionWithRouteRoad?.Inspection?._id;
+                        var runningInspectionId = EditInspectionGroupViewModel.Inspections?.FirstOrDefault(i => runningStatuses.Contains(i.CurrentInspectionStatus))?.Inspection?._id
+                            ?? EditInspectionGroupViewModel.InspectionHeaders?.FirstOrDefault(i => runningStatuses.Contains(i.InspectionStatus))?.InspectionWithRouteRoad?.Inspection?._id;
 
                         var currentLocation = locationMessage?.Location?.Coordinates;
                         if (runningInspectionId == null || currentLocation == null)
@@ -352,11 +352,11 @@ namespace NormeTix.ViewModels
                         }
 
                         // The photo setting comes from the first header with a selected asset,
-                        // then from the group's asset type, then falls back to Disabled. So a
+                        // then from the group's asset type, then falls back to NotEnabled. So a
                         // group with neither never takes auto-pilot photos.
-                        var autoPilotPhotoValue = (DatabaseValue.AutoPilotPhoto?)EditInspectionGroupViewModel.InspectionHeaders?.FirstOrDefault(ioh => ioh.SelectedAsset?.Asset != null)?.SelectedAsset?.AssetTypeAutoPilotPhoto
+                        var autoPilotPhotoValue = (DatabaseValue.AutoPilotPhoto?)EditInspectionGroupViewModel.InspectionHeaders?.FirstOrDefault(ioh => ioh.SelectedAsset != null)?.SelectedAsset?.AssetTypeAutoPilotPhoto
                             ?? (DatabaseValue.AutoPilotPhoto?)EditInspectionGroupViewModel.AssetType?.AutoPilotPhoto
-                            ?? DatabaseValue.AutoPilotPhoto.Disabled;
+                            ?? DatabaseValue.AutoPilotPhoto.NotEnabled;
 
                         // Auto-pilot photos use their own clock and last point, separate from
                         // status tracking. They can fire every quarter second and need 0.01 km (10
@@ -364,7 +364,7 @@ namespace NormeTix.ViewModels
                         // marks auto-pilot as stopped.
                         if (_allowAutoPilot && CameraOverlayViewModel != null && TrackingEnabled
                             && (_lastLocationUpdatedTimeForAutoPilot == null || (now - _lastLocationUpdatedTimeForAutoPilot) > TimeSpan.FromSeconds(0.25))
-                            && autoPilotPhotoValue != DatabaseValue.AutoPilotPhoto.Disabled)
+                            && autoPilotPhotoValue != DatabaseValue.AutoPilotPhoto.NotEnabled)
                         {
                             _lastLocationUpdatedTimeForAutoPilot = now;
                             if (_lastLocationUpdatedForAutoPilot == null || IsDistanceBetweenLocationsWorthRecording(_lastLocationUpdatedForAutoPilot, currentLocation, _speedsForAutoPilot, 0.01))

@@ -77,7 +77,7 @@ namespace NormeTix.ViewModels
                             JobListItem refreshedJobListItem = await _jobForListService.GetJob(vm.ID, vm.UniqueID);
                             if (refreshedJobListItem != null)
                             {
-                                vm.LoadFromJobListItem(refreshedJobListItem);
+                                vm.LoadFromJobListItem(refreshedJobListItem, true);
                                 InspectionMapViewModel.MapViewModel.ReloadItem("InspectionJobs", vm);
                             }
                         });
@@ -171,23 +171,21 @@ namespace NormeTix.ViewModels
             var currentUser = await _systemUserRepository.FindAsync(App.UserID);
 
             var allUserCouncils = await UserValues.CouncilIds(
-                includeAll: true);
+                filterOutNotPreferred: false);
 
             // The group passed to the service comes from EditInspectionGroupViewModel and not from
             // the inspectionGroup argument. A missing contract is sent as 0.
             IInspectionService.IInspectionResult result = await _inspectionService.SaveInspection(
-                inspection: inspection,
-                temporaryDatabaseInformation: null,
+                inspectionWithRouteRoad: inspection,
+                assetWithContractRoad: null,
                 inspectionGroup: EditInspectionGroupViewModel.InspectionGroup,
-                inspectionContract: EditInspectionGroupViewModel.SelectedContract?._id ?? 0,
+                contractId: EditInspectionGroupViewModel.SelectedContract?._id ?? 0,
                 currentUser: currentUser,
                 jobId: EditInspectionGroupViewModel.JobID,
                 jobUniqueId: EditInspectionGroupViewModel.JobUniqueId,
                 capitalWorkId: EditInspectionGroupViewModel.CapitalWorkID,
-                userCouncilIds: allUserCouncils.ToList(),
-                includeCompletedTasksOnly: true,
-                originalChainage: null,
-                tempInspectionChangeLog: null);
+                allowedCouncilIds: allUserCouncils.ToList(),
+                applyContractReferenceValues: false);
 
             return result;
         }

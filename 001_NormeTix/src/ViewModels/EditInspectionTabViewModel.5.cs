@@ -69,7 +69,7 @@ namespace NormeTix.ViewModels
                     InspectionUniqueID = EditInspectionGroupViewModel.Inspections[0].Inspection.UniqueID,
                     DocumentID = document._id,
                     DocumentUniqueID = document.UniqueID,
-                    Status = DatabaseValue.Status.Created,
+                    Status = (int)DatabaseValue.Status.Active,
                     UniqueID = Guid.NewGuid().ToString()
                 });
             };
@@ -232,7 +232,7 @@ namespace NormeTix.ViewModels
 
             // Only the periodic count message updates the alert badge. Other notification types
             // are recorded but otherwise ignored.
-            if(message.NotificationMessageType == NotificationMessage.MessageType.NotificationCountInterval)
+            if(message.NotificationMessageType == NotificationMessage.MessageType.NotificationCountUpdated)
             {
                 UnreadAlerts = message.NotificationCount > 0;
                 AlertsUpdated?.Invoke(this, new EventArgs());
@@ -339,7 +339,7 @@ namespace NormeTix.ViewModels
         /// </summary>
         public ICommand SaveAndCloseCommand => new MvxAsyncCommand(SaveAndClose);
         public ICommand CompleteAllCommand => new MvxAsyncCommand(CompleteAll);
-        public ICommand CloseCommand => new MvxAsyncCommand(CloseCommandAction);
+        public ICommand CloseCommand => new MvxCommand(CloseCommandAction);
         public ICommand TabSelectedCommand => new MvxCommand<int>(TabSelectedCommandAction);
         public ICommand ShowAlertsCommand => new MvxAsyncCommand(ShowAlerts);
         public ICommand LogCommand => new MvxAsyncCommand<string>(AddLog);

@@ -196,7 +196,7 @@ namespace NormeTix.ViewModels
         /// </summary>
         public bool TrackingButtonEnabled =>
 	        (_allowCoPilot || _allowAutoPilot) &&
-            (EditInspectionGroupViewModel?.AssetType?.SpatialType == SpatialType.Nominal || EditInspectionGroupViewModel?.HasLinearAssets == true) &&
+            (EditInspectionGroupViewModel?.AssetType?.SpatialType == (int)DatabaseValue.AssetTypeSpatialType.Linear || EditInspectionGroupViewModel?.HasLinearAssets == true) &&
             (EditInspectionGroupViewModel?.CanEditInspection ?? false) &&
             (EditInspectionGroupViewModel?.InspectionHeaders.IsNullOrEmpty() == false ||
                 EditInspectionGroupViewModel?.Inspections?.Any() == true && EditInspectionGroupViewModel.Inspections[0].SelectedAsset != null) &&

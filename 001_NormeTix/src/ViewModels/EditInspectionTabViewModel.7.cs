@@ -28,7 +28,7 @@ namespace NormeTix.ViewModels
 {
     public partial class EditInspectionTabViewModel : MvxViewModel<EditInspectionTabViewModelArguments, EditInspectionTabViewModelResult>, IClosableViewModel
     {
-        public async Task OnQuickJobButtonClicked(string inspectionUniqueId = null, bool fromOnScreenButton = false)
+        public async Task AddCoPilotJobAndPhotos(string inspectionUniqueId = null, bool fromOnScreenButton = false)
         {
             // An explicit id takes precedence. Otherwise the running inspection is used, and if
             // none is running the id stays null for both the chainage lookup and the photo
@@ -91,14 +91,10 @@ namespace NormeTix.ViewModels
                     // inspection that supplied the asset.
                     j.InspectionID = inspectionToAttachTo?._id;
                     j.InspectionUniqueID = inspectionToAttachTo?.UniqueID;
-                    // The source records the trigger. Anything other than the on-screen button is
-                    // tagged as a Flic press.
-                    j.Source = fromOnScreenButton ? "OnScreenButton" : "Flic";
-                    Debug.WriteLine("QuickJob.Assessor: " + InspectionExtensions.FindWhoIsAssessing(GroupAttributeListViewModel.Attributes));
                 },
                 KeywordDetectionMode = _coPilotKeywordDetectionMode.ContainsKey(EditInspectionGroupViewModel.SelectedContract?._id ?? InspectionMapViewModel.InspectionForJobs?.ContractID ?? 0)
                     ? _coPilotKeywordDetectionMode[EditInspectionGroupViewModel.SelectedContract?._id ?? InspectionMapViewModel.InspectionForJobs?.ContractID ?? 0]
-                    : CoPilotKeywordDetectionMode.None,
+                    : CoPilotKeywordDetectionMode.Off,
                 CanSpeechToText = CanSpeechToText,
                 AfterJobSavedAndRecordingFinished = async (job) => {
                     // Asset and job reloads run in the background so that this callback does not
@@ -131,7 +127,7 @@ namespace NormeTix.ViewModels
             }
         }
 
-        private async Task<(bool, TabViewModel)> TryCreateTab(int assetOwnerId, int contractId, string permission, TabViewModel tabViewModel, string title, IMvxViewModel viewModel, bool updateTabsList, int preferredIndexForTab)
+        private async Task<(bool, TabViewModel)> AddTimesheetRelatedTab(int assetOwnerId, int contractId, string permission, string title, TabViewModel tabViewModel, IMvxViewModel viewModel, bool updateTabsList, int preferredIndexForTab)
         {
             string aclItem = null;
             string entityType = null;
@@ -178,7 +174,7 @@ namespace NormeTix.ViewModels
             return (true, tabViewModel);
         }
 
-        public async Task<bool> Close()
+        public async Task<bool> ClearAndCloseInspection()
         {
             // On Android, closing waits until this screen is topmost before navigating away.
             if (_appInfoService.Platform == Platform.Android && WaitUntilTopmost != null)

@@ -9,6 +9,7 @@ using NormeTix.Models;
 using NormeTix.LocalModels;
 using NormeTix.Services;
 using static NormeTix.DatabaseValue;
+using InspectionStatus = NormeTix.ViewLogic.Enumerations.InspectionStatus;
 using NormeTix.Data.Repository;
 using MvvmCross.Plugin.Location;
 using MvvmCross.Navigation;
@@ -61,7 +62,7 @@ namespace NormeTix.ViewModels
             // that are editable but locked for editing always close here, without pausing or
             // saving.
             if (EditInspectionGroupViewModel?.ShowingInspectionJobsList != false ||
-                (EditInspectionGroupViewModel?.SelectedInspectionType?.Category == (int)InspectionCategory.Hydrant) ||
+                (EditInspectionGroupViewModel?.SelectedInspectionType?.Category == (int)DatabaseValue.InspectionTypeCategory.ParentedModule) ||
                 (EditInspectionGroupViewModel?.IsWorkflowEditable() == true && EditInspectionGroupViewModel?.CanEditInspection == false))
             {
                 // Cleanup runs before the confirmation dialog. If the user declines, the screen
@@ -90,9 +91,9 @@ namespace NormeTix.ViewModels
                 
                 if (result)
                 {
-                    var isReactive = (EditInspectionGroupViewModel?.SelectedInspectionType?.Category == (int)InspectionCategory.Reactive);
-                    var isCalculation = (EditInspectionGroupViewModel?.SelectedInspectionType?.Category == (int)InspectionCategory.Calculation);
-                    var isDefect = (EditInspectionGroupViewModel?.SelectedInspectionType?.Category == (int)InspectionCategory.Defect);
+                    var isReactive = (EditInspectionGroupViewModel?.SelectedInspectionType?.Category == (int)DatabaseValue.InspectionTypeCategory.Surveillance);
+                    var isCalculation = (EditInspectionGroupViewModel?.SelectedInspectionType?.Category == (int)DatabaseValue.InspectionTypeCategory.Form);
+                    var isDefect = (EditInspectionGroupViewModel?.SelectedInspectionType?.Category == (int)DatabaseValue.InspectionTypeCategory.Container);
                     // Reactive, calculation and defect categories are reloaded by the caller on
                     // their own, so Changed is reported as false for them to avoid a second
                     // reload.
@@ -115,7 +116,7 @@ namespace NormeTix.ViewModels
                                           EditInspectionGroupViewModel.InspectionHeaders.Any(h => h.InspectionStatusForView == InspectionStatus.Running);
 
 
-            Nullable<Guid> inspectionUniqueID = null;
+            string inspectionUniqueID = null;
             Nullable<int> inspectionID = null;
             // The identifiers come from the first inspection only. They stay null when the list is
             // empty, and the later status query then matches on a null InspectionID.
@@ -134,12 +135,12 @@ namespace NormeTix.ViewModels
                 // depends on whether more than one inspection or header is present.
                 switch (EditInspectionGroupViewModel.SelectedInspectionType?.Category)
                 {
-                    case (int)InspectionCategory.Calculation:
+                    case (int)DatabaseValue.InspectionTypeCategory.Form:
                         confirmString = $"Your changes to this form will be lost, are you sure you want to exit?";
                         cancelled = true;
                         break;
-                    case (int)InspectionCategory.Reactive:
-                    case (int)InspectionCategory.Defect:
+                    case (int)DatabaseValue.InspectionTypeCategory.Surveillance:
+                    case (int)DatabaseValue.InspectionTypeCategory.Container:
                         confirmString = $"Your changes to this {EditInspectionGroupViewModel.SelectedInspectionType.Name} will be lost, are you sure you want to exit?";
                         cancelled = true;
                         break;
@@ -158,8 +159,8 @@ namespace NormeTix.ViewModels
                     {
                         // Reactive and defect inspections are never stopped or paused here. Their
                         // comments are still saved.
-                        if (EditInspectionGroupViewModel.SelectedInspectionType?.Category != (int)InspectionCategory.Reactive && 
-                            EditInspectionGroupViewModel.SelectedInspectionType?.Category != (int)InspectionCategory.Defect)
+                        if (EditInspectionGroupViewModel.SelectedInspectionType?.Category != (int)DatabaseValue.InspectionTypeCategory.Surveillance && 
+                            EditInspectionGroupViewModel.SelectedInspectionType?.Category != (int)DatabaseValue.InspectionTypeCategory.Container)
                         {
                             foreach (var inspection in EditInspectionGroupViewModel.Inspections)
                             {
@@ -190,7 +191,7 @@ namespace NormeTix.ViewModels
 
                                     var firstLatestInspectionStatus = latesestInspectionStatus?.FirstOrDefault();
 
-                                    await _inspectionService.AddStatusForInspectionAndChildren(inspection, DatabaseValue.InspectionStatus.Paused, coordinates: inspectionCoordinates);
+                                    await _inspectionService.AddStatusForInspectionAndChildren(inspection, DatabaseValue.InspectionStatus.Paused, null, inspectionCoordinates);
 
                                 }
                             }
@@ -216,12 +217,12 @@ namespace NormeTix.ViewModels
                             // The tracking choice is persisted only when the toggle was available
                             // to the user. The save is not awaited, so a failure in it does not
                             // block the close.
-                            _dbSettingService.Save(SettingsKeyValuePair.TrackingInspections, TrackingEnabled ? DatabaseValue.TrueString : DatabaseValue.FalseString).DoNotAwait();
+                            _dbSettingService.Save("TrackingInspections", TrackingEnabled ? DatabaseValue.TrueString : DatabaseValue.FalseString).DoNotAwait();
                         }
 
-                        var isReactive = (EditInspectionGroupViewModel.SelectedInspectionType?.Category == (int)InspectionCategory.Reactive);
-                        var isCalculation = (EditInspectionGroupViewModel.SelectedInspectionType?.Category == (int)InspectionCategory.Calculation);
-                        var isDefect = (EditInspectionGroupViewModel.SelectedInspectionType?.Category == (int)InspectionCategory.Defect);
+                        var isReactive = (EditInspectionGroupViewModel.SelectedInspectionType?.Category == (int)DatabaseValue.InspectionTypeCategory.Surveillance);
+                        var isCalculation = (EditInspectionGroupViewModel.SelectedInspectionType?.Category == (int)DatabaseValue.InspectionTypeCategory.Form);
+                        var isDefect = (EditInspectionGroupViewModel.SelectedInspectionType?.Category == (int)DatabaseValue.InspectionTypeCategory.Container);
                         var reloadInspection = (isReactive || isCalculation || isDefect);
 
                         ContainerContentListViewModel?.ClearTemporaryItemData();
@@ -244,11 +245,11 @@ namespace NormeTix.ViewModels
                 var confirmString = "";
                 switch (EditInspectionGroupViewModel.SelectedInspectionType?.Category)
                 {
-                    case (int)InspectionCategory.Calculation:
+                    case (int)DatabaseValue.InspectionTypeCategory.Form:
                         confirmString = $"Leaving this screen will cancel this form.  Are you sure?";
                         break;
-                    case (int)InspectionCategory.Reactive:
-                    case (int)InspectionCategory.Defect:
+                    case (int)DatabaseValue.InspectionTypeCategory.Surveillance:
+                    case (int)DatabaseValue.InspectionTypeCategory.Container:
                         confirmString = $"Leaving this screen will cancel this {EditInspectionGroupViewModel.SelectedInspectionType.Name}.  Are you sure?";
                         break;
                     default:
@@ -281,7 +282,7 @@ namespace NormeTix.ViewModels
                 var inspectionStatusResult = await _inspectionStatusRepository.WhereAsync(
                     iStatus => iStatus.InspectionID == inspectionID &&
                                iStatus.InspectionStatus != (int)InspectionStatus.Completed &&
-                               iStatus.Status == (int)WorkflowStatus.Building,
+                               iStatus.Status == (int)DatabaseValue.Status.Active,
                     iStatus => iStatus.StatusDate);
 
                 var latesestInspectionStatus = inspectionStatusResult?.FirstOrDefault();
@@ -299,7 +300,7 @@ namespace NormeTix.ViewModels
 
                             await inspection.SaveActions(inspection.Inspection._id, inspection.Inspection.UniqueID);
 
-                            await inspection.SaveWorkflow(stopInspection: false);
+                            await inspection.SaveWorkflow(false);
                         }
                     }
                 }
@@ -317,7 +318,7 @@ namespace NormeTix.ViewModels
             
             if (TrackingButtonEnabled)
             {
-                _dbSettingService.Save(SettingsKeyValuePair.TrackingInspections, TrackingEnabled ? DatabaseValue.TrueString : DatabaseValue.FalseString).DoNotAwait();
+                _dbSettingService.Save("TrackingInspections", TrackingEnabled ? DatabaseValue.TrueString : DatabaseValue.FalseString).DoNotAwait();
             }
 
             // Unlike the running-inspection path, Changed here is not suppressed for reactive,

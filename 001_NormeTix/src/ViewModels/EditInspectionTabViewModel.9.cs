@@ -19,7 +19,7 @@ namespace NormeTix.ViewModels
         /// request. Any failure is caught here and shown as a toast rather than thrown to the
         /// caller.
         /// </summary>
-        private async Task AddJobAndTakePictures(QuickJobRequest request, bool useSemaphore = false)
+        private async Task CoPilotPhotosTaken(QuickJobRequest request, bool useSemaphore = false)
         {
             try
             {
@@ -40,7 +40,7 @@ namespace NormeTix.ViewModels
                 // toast is shown; only the debug log entry is written.
                 if (job != null)
                 {
-                    var photosSaved = await _photoService.SavePhotos(request.Photos.ConvertAll(p => p.Bytes), "Job", job._id, job.UniqueID, true, PhotoType.Before, null, saveToFile: true);
+                    var photosSaved = await _photoService.SavePhotos(request.Photos.ConvertAll(p => p.Bytes), "Job", job._id, job.UniqueID, true, PhotoType.Before, null);
                     await _logService.AddLog(LogLevel.Debug, nameof(EditInspectionTabViewModel), "CoPilotPhotosTaken, pictures saved", LogKeyList);
 
                 }
@@ -66,7 +66,7 @@ namespace NormeTix.ViewModels
         /// Pauses the inspection being left and its opposite-direction twin, then completes the
         /// group inspection when headers exist.
         /// </summary>
-        private async Task SaveCurrentDirectionChanges(int? inspectionID)
+        private async Task CompleteInspection(int? inspectionID)
         {
             var editInspectionGroupViewModel = (EditInspectionGroupViewModel)Tabs.FirstOrDefault(tab => tab.ViewModel is EditInspectionGroupViewModel)?.ViewModel;
             if (editInspectionGroupViewModel == null)
@@ -145,7 +145,7 @@ namespace NormeTix.ViewModels
         /// Wires the inspection entries into the map, documents, timesheet and planned-resource
         /// tabs.
         /// </summary>
-        private async void LoadInspectionEntryVMs()
+        private async void EditInspectionGroupViewModel_InspectionsChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
         {
             var inspectionListViewModel = EditInspectionGroupViewModel;
             var inspectionEntryViewModels = inspectionListViewModel.Inspections.ToList();
@@ -185,9 +185,9 @@ namespace NormeTix.ViewModels
                     // For these categories, permissions are checked against the selected
                     // inspection type. For every other category, they are checked against this
                     // view model's AclItem. Exactly one of the two overrides is set.
-                    if (EditInspectionGroupViewModel.SelectedInspectionType?.Category == InspectionTypeCategory.TimberIntervention ||
-                        EditInspectionGroupViewModel.SelectedInspectionType?.Category == InspectionTypeCategory.TimberAssessment ||
-                        EditInspectionGroupViewModel.SelectedInspectionType?.Category == InspectionTypeCategory.HFST)
+                    if (EditInspectionGroupViewModel.SelectedInspectionType?.Category == (int)DatabaseValue.InspectionTypeCategory.Surveillance ||
+                        EditInspectionGroupViewModel.SelectedInspectionType?.Category == (int)DatabaseValue.InspectionTypeCategory.Form ||
+                        EditInspectionGroupViewModel.SelectedInspectionType?.Category == (int)DatabaseValue.InspectionTypeCategory.Container)
                     {
                         overridingACIItemTypeName = nameof(InspectionType);
                         overridingACIItemTypeID = EditInspectionGroupViewModel.SelectedInspectionType._id;

@@ -185,6 +185,7 @@ namespace NormeTix.ViewModels
         bool _handlersAdded;
         bool _initialized;
         CancellationTokenSource? _populateMapTokenSource;
+        CancellationToken _cancellationToken;
         private bool _inspectionGroupViewModelInitialised;
 
         /// <summary>
@@ -330,7 +331,7 @@ namespace NormeTix.ViewModels
             _inspectionTracking = new Dictionary<string, InspectionTracking>();
 
             // This records a crash-reporting breadcrumb each time the view model is constructed.
-            _crashReportingService.RecordAction(nameof(EditInspectionTabViewModel), null);
+            _crashReportingService.RecordAction(nameof(EditInspectionTabViewModel));
 
             NextNewInspectionGroupID = new NextID();
             NextNewInspectionID = new NextID();
