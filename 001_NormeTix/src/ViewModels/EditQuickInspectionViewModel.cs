@@ -116,7 +116,7 @@ namespace NormeTix.ViewModels
 	            if (_contractAsset == null && Inspection?.ContractID != null && Inspection?.AssetID != null)
 	            {
 		            var contractAssetResults = await Mvx.IoCProvider.Resolve<IReadableRepositoryAsync<ContractAsset>>()
-			            .WhereAsync(contractAsset => contractAsset.Status == (int) EntityStatus.Active &&
+			            .WhereAsync(contractAsset => contractAsset.Status == (int) Status.Active &&
 			                                         contractAsset.AssetID == Inspection.AssetID &&
 			                                         contractAsset.ContractID == Inspection.ContractID);
 		            _contractAsset = contractAssetResults?.FirstOrDefault();
@@ -189,7 +189,7 @@ namespace NormeTix.ViewModels
 
 		        if (roadId != null)
 		        {
-			        var roadCarriageways = await Mvx.IoCProvider.Resolve<IReadableRepositoryAsync<RoadCarriageway>>().WhereAsync(roadCarriageway => roadCarriageway.Status == (int) EntityStatus.Active && roadCarriageway.RoadID == roadId);
+			        var roadCarriageways = await Mvx.IoCProvider.Resolve<IReadableRepositoryAsync<RoadCarriageway>>().WhereAsync(roadCarriageway => roadCarriageway.Status == (int) Status.Active && roadCarriageway.RoadID == roadId);
 			        if (roadCarriageways.Any())
 			        {
 				        carriageway = roadCarriageways[0].Carriageway;
@@ -198,7 +198,7 @@ namespace NormeTix.ViewModels
 			        else
 				        carriageway = 0;
 			        
-			        var points = await Mvx.IoCProvider.Resolve<IReadableRepositoryAsync<Point>>().WhereAsync(point => point.Status == (int) EntityStatus.Active && point.RoadID == roadId);
+			        var points = await Mvx.IoCProvider.Resolve<IReadableRepositoryAsync<Point>>().WhereAsync(point => point.Status == (int) Status.Active && point.RoadID == roadId);
 
 					// Carriageway 0 orders points by Forward; any other carriageway orders them by
 					// Reverse, so start and end follow the direction of travel.
@@ -215,7 +215,7 @@ namespace NormeTix.ViewModels
 
 					if (_contractAsset != null)
 					{
-						var contractRoads = await Mvx.IoCProvider.Resolve<IReadableRepositoryAsync<ContractRoad>>().WhereAsync(contractRoad => contractRoad.Status == (int)EntityStatus.Active &&
+						var contractRoads = await Mvx.IoCProvider.Resolve<IReadableRepositoryAsync<ContractRoad>>().WhereAsync(contractRoad => contractRoad.Status == (int)Status.Active &&
 						                                                                                                                        contractRoad.ContractID == _contractAsset.ContractID &&
 						                                                                                                                        contractRoad.RoadID == roadId);
 						if ((carriageway ?? 0) == 0 && contractRoads.Any())
@@ -306,21 +306,21 @@ namespace NormeTix.ViewModels
             var loadAllActions = !newInspection;
 
             var taskLogs = newInspection ?
-	            await _inspectionTaskLogService.GetActiveInspectionTasks(Inspection.ContractID ?? 0, Inspection.InspectionTypeID).ConfigureAwait(false) :
+	            await _inspectionTaskLogService.GetActiveInspectionTasks(Inspection.ContractID ?? 0, Inspection.InspectionTypeID, false).ConfigureAwait(false) :
 	            await Mvx.IoCProvider.Resolve<IInspectionTaskLogService>().Repository
 		            .WhereAsync(t =>
 			            (t.InspectionTypeID == null || t.InspectionTypeID == Inspection.InspectionTypeID) &&
 			            t.ContractID == Inspection.ContractID &&
-			            t.Status == (int) EntityStatus.Active);
+			            t.Status == (int) Status.Active);
 
 	        IEnumerable<ITask> tasks = taskLogs;
 	        
 	        var actions = await _inspectionActionRepository
-            	.WhereAsync(a => a.InspectionID == Inspection._id && a.Status == (int)EntityStatus.Active).ConfigureAwait(false);
+            	.WhereAsync(a => a.InspectionID == Inspection._id && a.Status == (int)Status.Active).ConfigureAwait(false);
 
 			var allActionIDs = actions.ConvertAll(ia => ia._id);
 	        var taskActionReferences = (await _inspectionActionReferenceItemRepository
-		        .WhereAsync(ari => allActionIDs.Contains(ari.InspectionActionID) && ari.Status == (int) EntityStatus.Active)).ToList();
+		        .WhereAsync(ari => allActionIDs.Contains(ari.InspectionActionID) && ari.Status == (int) Status.Active)).ToList();
 	        // References get their task ID from the matching action; when no action matches, the
 	        // ID is 0.
 	        taskActionReferences.ForEach(ari => ari.TaskID = actions.FirstOrDefault(a => a._id == ari.ActionID)?.TaskID ?? 0);
@@ -400,11 +400,11 @@ namespace NormeTix.ViewModels
 	        if (_selectedAsset == null)
 		        return null;
 
-	        var childAssets = await Mvx.IoCProvider.Resolve<IAssetService>().GetAssetCores(new AssetFilter { ParentAssetId = _selectedAsset._id});
+	        var childAssets = await Mvx.IoCProvider.Resolve<IAssetService>().GetAssetCores(new AssetFilter { ParentAssetId = _selectedAsset._id}, false);
 	        var childAssetRepository = Mvx.IoCProvider.Resolve<IReadableRepositoryAsync<ContractAsset>>();
 	        var childIds = childAssets.Select(asset => asset._id).ToList();
 	        var childrenContractAssets = await childAssetRepository.WhereAsync(contractAsset =>
-		        childIds.Contains(contractAsset.AssetID) && contractAsset.Status == (int)ContractAssetStatus.Active &&
+		        childIds.Contains(contractAsset.AssetID) && contractAsset.Status == (int)Status.Active &&
 		        contractAsset.QuickInspectionTypeID != null && contractAsset.QuickInspectionTypeID != 0 &&
 		        contractAsset.ContractID == _contractAsset.ContractID);
 
@@ -568,7 +568,7 @@ namespace NormeTix.ViewModels
 			{
 				// Stale actions are marked inactive in the app rather than deleted, so the change
 				// is saved as an update to the record.
-				ia.Status = (int)EntityStatus.InactiveInApp;
+				ia.Status = (int)Status.Deleted;
 				await _inspectionActionRepository.InsertOrUpdateAsync(ia);
 			}
 

@@ -640,7 +640,7 @@ namespace NormeTix.ViewModels
                                 InspectionUniqueID = _editInspectionViewModel.Inspection.UniqueID,
                                 DocumentID = document._id!,
                                 DocumentUniqueID = document.UniqueID,
-                                Status = (long)DatabaseValue.Status.Active,
+                                Status = (int)DatabaseValue.Status.Active,
                                 UniqueID = Guid.NewGuid().ToString()
                             });
                         }
@@ -662,7 +662,7 @@ namespace NormeTix.ViewModels
                     InspectionUniqueID = EditInspectionViewModel.Inspection.UniqueID,
                     DocumentID = document._id,
                     DocumentUniqueID = document.UniqueID,
-                    Status = (long)DatabaseValue.Status.Active,
+                    Status = (int)DatabaseValue.Status.Active,
                     UniqueID = Guid.NewGuid().ToString()
                 });
             }
@@ -692,7 +692,7 @@ namespace NormeTix.ViewModels
                     SourceTableName = "Inspection",
                     ContractId = contractId,
                     AssetOwnerCompanyId = contractCompanyId,
-                    CanCreate = await _permissionsService.IsCompanyAndUserAllowed(contractCompanyId, contractId, "Inspection", "Device - Create Timesheets"),
+                    CanCreate = await _permissionsService.IsCompanyAndUserAllowed(contractCompanyId, contractId, "Inspection", "Device - Create Timesheets", false, false),
                     TimesheetTypesForCreation = _editInspectionViewModel.TimesheetTypes?.Where(tt => (tt.ContractSettingDisplay & 32) != 0 || (isCompleted && (tt.ContractSettingDisplay & 2) != 0))?.ToList(),
                     PlannedResource = false,
                     CommitTimesheetChanges = true,
@@ -707,7 +707,7 @@ namespace NormeTix.ViewModels
                     PlannedResource = true,
                     ContractId = contractId,
                     AssetOwnerCompanyId = contractCompanyId,
-                    CanCreate = await _permissionsService.IsCompanyAndUserAllowed(contractCompanyId, contractId, "Inspection", "Device - Create Planned Resources"),
+                    CanCreate = await _permissionsService.IsCompanyAndUserAllowed(contractCompanyId, contractId, "Inspection", "Device - Create Planned Resources", false, false),
                     TimesheetTypesForCreation = _editInspectionViewModel.TimesheetTypes?.Where(tt => (tt.ContractSettingDisplay & 32) != 0 || (isCompleted && (tt.ContractSettingDisplay & 2) != 0))?.ToList(),
                     CommitTimesheetChanges = true,
                 };
@@ -813,7 +813,7 @@ namespace NormeTix.ViewModels
         /// </summary>
         private async Task<(bool tabIcon, TabViewModel? tabViewModel)> AddTimesheetRelatedTab(int assetOwnerId, int contractId, string permission, string title, TabViewModel? tabViewModel, IMvxViewModel viewModel, bool updateTabsList, int preferredIndexForTab)
         {
-            if (await _permissionsService.IsCompanyAndUserAllowed(assetOwnerId, contractId, "Inspection", permission))
+            if (await _permissionsService.IsCompanyAndUserAllowed(assetOwnerId, contractId, "Inspection", permission, false, false))
             {
                 if (tabViewModel == null)
                 {
@@ -950,7 +950,7 @@ namespace NormeTix.ViewModels
                     // other inspections in app are more than likely created on the device already
 
                     var user = await _systemUserRepository.FindAsync(App.UserID);
-                    var companyIds = (await UserValues.CouncilIds(_systemUserRepository, _councilService, _systemUserCouncilRepository, _companyContractRepository, _systemUserContractRepository, useCompanyWhenNoSystemUserCouncil: true)).ToList();
+                    var companyIds = (await UserValues.CouncilIds(_systemUserRepository, _councilService, _systemUserCouncilRepository, _companyContractRepository, _systemUserContractRepository)).ToList();
 
                     using (_userDialogService.LoadingWithCatch("Saving..."))
                     {
@@ -1015,7 +1015,7 @@ namespace NormeTix.ViewModels
                             _editInspectionViewModel.JobUniqueId,
                             _editInspectionViewModel.CapitalWorkID,
                             companyIds,
-                            syncImmediately: false);
+                            false);
                             createdInspections.Add(opposingDirectionResult.Inspection);
                         }
                     }
@@ -1238,27 +1238,27 @@ namespace NormeTix.ViewModels
                     ContractReference? contractReference = contractReferences?.FirstOrDefault(cr => cr.InspectionTaskID == task.TaskID);
                     // A contract reference value overrides the copied value, but only for the
                     // field type it fits. Otherwise the copied value stays.
-                    if (contractReference?.CustomBit != null && task.FieldType == (int)EditInspectionBaseViewModel.TaskFieldType.CheckBox)
+                    if (contractReference?.CustomBit != null && task.FieldType == (int)DatabaseValue.TaskFieldType.Bit)
                     {
                         newAction.CustomBit = contractReference == null ? null : contractReference.CustomBit;
                     }
-                    else if (contractReference?.CustomDate != null && task.FieldType == (int)EditInspectionBaseViewModel.TaskFieldType.Date)
+                    else if (contractReference?.CustomDate != null && task.FieldType == (int)DatabaseValue.TaskFieldType.Datetime)
                     {
                         newAction.CustomDate = contractReference == null ? null : contractReference.CustomDate;
                     }
-                    else if (contractReference?.CustomNumber != null && task.FieldType == (int)EditInspectionBaseViewModel.TaskFieldType.NumberField)
+                    else if (contractReference?.CustomNumber != null && task.FieldType == (int)DatabaseValue.TaskFieldType.Number)
                     {
                         newAction.CustomNumber = contractReference == null ? null : contractReference.CustomNumber;
                     }
-                    else if (contractReference?.CustomNumber != null && task.FieldType == (int)EditInspectionBaseViewModel.TaskFieldType.SlopeCell)
+                    else if (contractReference?.CustomNumber != null && task.FieldType == (int)DatabaseValue.TaskFieldType.SingleSelectDropdownWithText)
                     {
                         newAction.CustomNumber = contractReference?.CustomNumber == null ? -1 : (int)(contractReference?.CustomNumber!);
                     }
-                    else if (contractReference?.CustomText != null && task.FieldType == (int)EditInspectionBaseViewModel.TaskFieldType.TextField)
+                    else if (contractReference?.CustomText != null && task.FieldType == (int)DatabaseValue.TaskFieldType.String)
                     {
                         newAction.CustomText = contractReference?.CustomText;
                     }
-                    else if (contractReference?.CustomReferenceItemID != null && task.FieldType == (int)EditInspectionBaseViewModel.TaskFieldType.Dropdown)
+                    else if (contractReference?.CustomReferenceItemID != null && task.FieldType == (int)DatabaseValue.TaskFieldType.SingleSelectDropDown)
                     {
                         newAction.CustomReferenceItemID = contractReference == null ? null : contractReference.CustomReferenceItemID;
                     }
@@ -1302,7 +1302,7 @@ namespace NormeTix.ViewModels
             // so actionname contains to seperator.
             // To avoid a migration script actionname and todtask is seperated buy | seperator
             // It's used for create and edit operations
-            if (task.FieldType == (int)EditInspectionBaseViewModel.TaskFieldType.SlopeCell)
+            if (task.FieldType == (int)DatabaseValue.TaskFieldType.SingleSelectDropdownWithText)
             {
                 // The task name is stored as "action name|custom text". For example, "Slope|Left"
                 // gives actionName "Slope" and customText "Left". Split always returns at least
@@ -1372,7 +1372,7 @@ namespace NormeTix.ViewModels
             {
                 // Only inspections whose latest non-Planned status is Started or Resumed are
                 // paused. Those with no status are left alone.
-                var statusesToPause = new List<int?> { (int)DatabaseValue.InspectionStatus.Started, (int)DatabaseValue.InspectionStatus.Resumed };
+                var statusesToPause = new List<int?> { (int)DatabaseValue.InspectionStatus.Started, (int)DatabaseValue.InspectionStatus.Recommenced };
                 foreach (InspectionWithRouteRoad inspection in _otherInspectionsInGroup)
                 {
                     InspectionStatus_? inspectionStatus = (await _inspectionStatusRepository.WhereAsync(iStatus => iStatus.InspectionID == inspection.Inspection._id && iStatus.InspectionStatus != (int)DatabaseValue.InspectionStatus.Planned,
@@ -1696,7 +1696,7 @@ namespace NormeTix.ViewModels
             {
                 // Workflow defaults are applied before the inspection is written. Unlinked
                 // documents are linked before closing.
-                EditInspectionViewModel.WorkflowViewModel?.SaveChangesWithDefaults(EditInspectionViewModel.Inspection._id);
+                EditInspectionViewModel.WorkflowViewModel?.SaveChangesWithDefaults(EditInspectionViewModel.Inspection._id, null);
                 await _inspectionService.Repository.InsertOrUpdateAsync(EditInspectionViewModel.Inspection);
                 await SaveNewDocuments();
                 EditInspectionViewModel.Deregister();

@@ -11,5 +11,6 @@ namespace NormeTix.ViewModels
         Inspection Inspection { get; }
         bool InspectionCompleted { get; }
         InspectionStatus UIInspectionStatus { get; }
+        DatabaseValue.Carriageway? Direction { get; }
     }
 }

@@ -4,12 +4,12 @@ using NormeTix.ViewLogic.Enumerations;
 namespace NormeTix.ViewModels
 {
     /// <summary>
-    /// An inspection that owns task view models: they read its status and category to decide what may be edited.
+    /// An inspection screen that holds tasks; its tasks follow its status.
     /// </summary>
     public interface IInspectionTasksHandler
     {
         event EventHandler<StatusChangedEventArgs> StatusChanged;
         InspectionStatus UIInspectionStatus { get; }
-        DatabaseValue.InspectionTypeCategory? InspectionTypeCategory { get; set; }
+        DatabaseValue.InspectionTypeCategory? InspectionTypeCategory { get; }
     }
 }

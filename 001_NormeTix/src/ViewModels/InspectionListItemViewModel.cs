@@ -31,6 +31,7 @@ using NormeTix.Data.DataServices.Companies;
 using NormeTix.Data.DataServices.Jobs;
 using InspectionStatus = NormeTix.ViewLogic.Enumerations.InspectionStatus;
 using Point = NetTopologySuite.Geometries.Point;
+using JobType = NormeTix.Models.JobType;
 
 namespace NormeTix.ViewModels
 {
@@ -461,7 +462,7 @@ namespace NormeTix.ViewModels
                 // the inspection ID, or the group ID when there is none.
                 if (!await uploadSyncService.SendInspectionPDFToEmail(InspectionID, InspectionGroupID, TimeZoneInfo.Local.Id, emailAddress))
                 {
-                    await logService.AddServerAndLocalLog(LogLevel.Error,
+                    await logService.AddServerAndLocalLog(LogLevel.Critical,
                         "Inspection PDF Failed",
                         $"Failed to send inspection PDF for ID: {InspectionID ?? InspectionGroupID} to email address: {emailAddress}",
                         fullSyncService.LastUsedHost);
@@ -526,7 +527,7 @@ namespace NormeTix.ViewModels
                 var inspectionTypes = await inspectionTypeService.GetModuleInspectionTypes(new List<int>()
                 {
                     ContractId.Value
-                }, (int)InspectionTypeModuleType.Container);
+                }, (int)DatabaseValue.InspectionTypeCategory.Container);
 
                 var allowedInspectionTypes = await permissionsService.GetAllowedItems(nameof(InspectionType), inspectionTypes.Select(m => m._id).ToList(), new List<string>()
                 {
@@ -769,7 +770,7 @@ namespace NormeTix.ViewModels
                         if (syncWhenDataUpdated)
                         {
                             // The sync runs in the background; the menu does not wait for it.
-                            _ = fullSyncService.Sync(true, true, null, true);
+                            fullSyncService.Sync(true, true, null, true);
                         }
                     }
                     break;

@@ -289,7 +289,7 @@ namespace NormeTix.ViewModels {
 				};
 				if (token.Cancelled) return;
 
-				List<AssetCore> assets = await assetService.GetAssetCores(assetFilter, archived: ArchivedAssetData);
+				List<AssetCore> assets = await assetService.GetAssetCores(assetFilter, ArchivedAssetData);
 				if (token.Cancelled) return;
 				assets.Insert(0, new AssetCore { _id = 0, Name = "All assets" });
 				if (token.Cancelled) return;
@@ -342,7 +342,7 @@ namespace NormeTix.ViewModels {
 			// The asset-type check only needs a selection. Assets with a matching barcode are
 			// searched across every type, limited only by contract.
 			if (!string.IsNullOrWhiteSpace(assetBarcode) && SelectedAssetType?._id != null) {
-				List<AssetCore> foundAssets = await MvxIoCProvider.Instance.Resolve<IAssetService>().GetAssetCores(new AssetFilter { Barcode = assetBarcode, ContractIds = SelectedContract == null ? null : new List<int> { SelectedContract._id } }, archived: ArchivedAssetData);
+				List<AssetCore> foundAssets = await MvxIoCProvider.Instance.Resolve<IAssetService>().GetAssetCores(new AssetFilter { Barcode = assetBarcode, ContractIds = SelectedContract == null ? null : new List<int> { SelectedContract._id } }, ArchivedAssetData);
 				if (foundAssets.IsNullOrEmpty() == false) {
 					// Waits until this screen is topmost again after the scanner view closes, so
 					// the selection or action sheet is shown on this screen.

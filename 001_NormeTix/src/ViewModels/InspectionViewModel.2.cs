@@ -983,7 +983,7 @@ namespace NormeTix.ViewModels
                     // used for permissions in Prepare.
                     var isForm = InspectionTypeCategory == DatabaseValue.InspectionTypeCategory.Form || InspectionTypeCategory == DatabaseValue.InspectionTypeCategory.Container || InspectionTypeCategory == DatabaseValue.InspectionTypeCategory.Surveillance;
 
-                    var inspectionViewModelList = inspectionList.ConvertAll(i => new InspectionListItemViewModel(i, async listItem => await ShowContextMenu(listItem), isForm, _allowViewInspectionsOnAsset, _allowViewJobsOnAsset, _allowAddToContainer, asyncLongPressCommand: async () => await LoadInspectionsAction()) { ShowMarkerOnMap = true });
+                    var inspectionViewModelList = inspectionList.ConvertAll(i => new InspectionListItemViewModel(i, async listItem => await ShowContextMenu(listItem), isForm, _allowViewInspectionsOnAsset, _allowViewJobsOnAsset, _allowAddToContainer, refreshListFunction: async () => await LoadInspectionsAction()) { ShowMarkerOnMap = true });
 
                     InspectionsList = inspectionViewModelList;
                     // Cleared only when this load finishes, so a later load that finds it null has
@@ -1286,7 +1286,7 @@ namespace NormeTix.ViewModels
                         // Tasks are saved only for items that already have an inspection ID.
                         if (listItem.InspectionID.HasValue)
                         {
-                            await taskGroup.SaveTasks(listItem.InspectionID.Value, listItem.InspectionUniqueID, linkedCommandCalled:false);
+                            await taskGroup.SaveTasks(listItem.InspectionID.Value, listItem.InspectionUniqueID);
                         }
                     }
                 }
@@ -1369,7 +1369,7 @@ namespace NormeTix.ViewModels
 
                             await UpdateLocationForInspection(arguments.InspectionID, arguments.InspectionGroupID);
 
-                            await _logService.AddLog(LogLevel.Information, "Updating Inspection List", $"List Item Found: ID / UniqueID / GroupID / GroupUniqueID ({inspection.InspectionID?.ToString() ?? "null"}/{inspection.InspectionUniqueID?.ToString() ?? "null"}/{inspection.InspectionGroupID}/{inspection.InspectionGroupUniqueID?.ToString() ?? "null"} - Inspection Updated: ID / UniqueID / GroupID / GroupUniqueID ({inspectionItem.InspectionID?.ToString() ?? "null"}/{inspectionItem.InspectionUniqueID?.ToString() ?? "null"}/{inspectionItem.InspectionGroupID?.ToString() ?? "null"}/{inspectionItem.InspectionGroupUniqueID?.ToString() ?? "null"})", LogKeyList);
+                            await _logService.AddLog(LogLevel.Info, "Updating Inspection List", $"List Item Found: ID / UniqueID / GroupID / GroupUniqueID ({inspection.InspectionID?.ToString() ?? "null"}/{inspection.InspectionUniqueID?.ToString() ?? "null"}/{inspection.InspectionGroupID}/{inspection.InspectionGroupUniqueID?.ToString() ?? "null"} - Inspection Updated: ID / UniqueID / GroupID / GroupUniqueID ({inspectionItem.InspectionID?.ToString() ?? "null"}/{inspectionItem.InspectionUniqueID?.ToString() ?? "null"}/{inspectionItem.InspectionGroupID?.ToString() ?? "null"}/{inspectionItem.InspectionGroupUniqueID?.ToString() ?? "null"})", LogKeyList);
 
                             inspectionUpdated = true;
                         }

@@ -28,11 +28,11 @@ namespace NormeTix.Data.DataServices.AssetWithContractRoads
         /// back.
         /// </summary>
         Task<List<AssetWithContractRoad>> WithAssetIdAndContractId(int assetId, int contractId, bool allowArchivedContractData = false);
-        Task<AssetWithContractRoad> WithAssetIdAndChainage(int assetId, int contractId, Carriageway carriageway, int chainage, bool allowArchivedContractData);
+        Task<AssetWithContractRoad> WithAssetIdAndChainage(int assetId, int contractId, Carriageway carriageway, int chainage, bool allowArchivedContractData = false);
         /// <summary>
         /// Finds the record whose chainage on the given carriageway matches the range from
         /// chainageFrom to chainageTo.
         /// </summary>
-        Task<AssetWithContractRoad> WithAssetIdAndChainageRange(int assetId, int contractId, Carriageway carriageway, int chainageFrom, int chainageTo, bool allowArchivedContractData);
+        Task<AssetWithContractRoad> WithAssetIdAndChainageRange(int assetId, int contractId, Carriageway carriageway, int chainageFrom, int chainageTo, bool allowArchivedContractData = false);
     }
 }
