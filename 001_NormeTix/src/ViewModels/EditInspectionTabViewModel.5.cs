@@ -339,7 +339,7 @@ namespace NormeTix.ViewModels
         /// </summary>
         public ICommand SaveAndCloseCommand => new MvxAsyncCommand(SaveAndClose);
         public ICommand CompleteAllCommand => new MvxAsyncCommand(CompleteAll);
-        public ICommand CloseCommand => new MvxCommand(CloseCommandAction);
+        public ICommand CloseCommand => new MvxAsyncCommand(CloseCommandAction);
         public ICommand TabSelectedCommand => new MvxCommand<int>(TabSelectedCommandAction);
         public ICommand ShowAlertsCommand => new MvxAsyncCommand(ShowAlerts);
         public ICommand LogCommand => new MvxAsyncCommand<string>(AddLog);

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Threading.Tasks;
 using Acr.UserDialogs;
 using MvvmCross.ViewModels;
 using NormeTix.Extensions;
@@ -25,7 +26,7 @@ namespace NormeTix.ViewModels
         /// new-inspection branch, then the plain save. Each branch that closes returns before the
         /// later ones run.
         /// </summary>
-        public async void CloseCommandAction()
+        public async Task CloseCommandAction()
         {
             _crashReportingService.RecordAction($"{nameof(EditInspectionTabViewModel)} - {nameof(CloseCommandAction)} - changed {EditInspectionGroupViewModel?.Changed}", nameof(EditInspectionTabViewModel));
 

@@ -49,7 +49,7 @@ namespace NormeTix.ViewModels
         }
 
         private async Task UseLocationToDetermineChainage(double latitude, double longitude, bool allowJumpToAsset,
-            MapMarkerType markerType, int? assetTypeID, AssetWithContractRoad forceAsset)
+            MapMarkerType markerType, AssetWithContractRoad forceAsset, int? assetTypeID = null)
         {
             try
             {

@@ -41,7 +41,7 @@ namespace NormeTix.ViewModels
         /// inspections and redraw the map. For example, three edits 100 ms apart with a delay of
         /// 500 ms run the reload once, 500 ms after the third edit.
         /// </summary>
-        private async Task ReloadPointsAndMapAfterChainageChange(MapMarkerType markerType, int delay)
+        private async Task ReloadPointsAndMapAfterChainageChange(MapMarkerType markerType, int delay = 0)
         {
             _crashReportingService.RecordAction("EditInspectionViewModel - ReloadPointsAndMapAfterChainageChange",
                 nameof(EditInspectionViewModel));

@@ -227,7 +227,7 @@ namespace NormeTix.ViewModels
 
 				// Custom values are forced only for new inspections; the unsaved case with
 				// IsNewInspection false reaches here without forcing.
-				await _contractReferenceService.FillInActionsWithinTasks(taskReferences, _taskGroups, forceCustomValue: IsNewInspection);
+				await _contractReferenceService.FillInActionsWithinTasks(taskReferences, _taskGroups, IsNewInspection);
 			}
 		}
 
