@@ -32,17 +32,17 @@ namespace NormeTix.Droid.Binding
                 {
                     // NotStarted deliberately uses the same colour as Scheduled, so both states
                     // look identical to the user.
-                    case InspectionStatus.NotStarted:
+                    case InspectionStatus.NewInspection:
                         {
                             View.SetColourFromColour(Colour.InspectionScheduled.ToAndroidColor());
                             break;
                         }
-                    case InspectionStatus.Scheduled:
+                    case InspectionStatus.Planned:
                         {
                             View.SetColourFromColour(Colour.InspectionScheduled.ToAndroidColor());
                             break;
                         }
-                    case InspectionStatus.InProgress:
+                    case InspectionStatus.Running:
                         {
                             View.SetColourFromColour(Colour.InspectionInProgress.ToAndroidColor());
                             break;
@@ -52,7 +52,7 @@ namespace NormeTix.Droid.Binding
                             View.SetColourFromColour(Colour.InspectionPaused.ToAndroidColor());
                             break;
                         }
-                    case InspectionStatus.Complete:
+                    case InspectionStatus.Completed:
                         {
                             View.SetColourFromColour(Colour.InspectionComplete.ToAndroidColor());
                             break;

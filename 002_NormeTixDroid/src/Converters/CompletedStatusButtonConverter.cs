@@ -16,13 +16,13 @@ namespace NormeTix.Droid.Converters
         {
             if (selected)
             {
-                return new Droid.CustomViews.FilterStatusButton(Colour.InspectionComplete.ToAndroidColor(), Colour.White.ToAndroidColor(), InspectionStatus.Complete, true);
+                return new Droid.CustomViews.FilterStatusButton(Colour.InspectionComplete.ToAndroidColor(), Colour.White.ToAndroidColor(), InspectionStatus.Completed, true);
             }
             else
             {
                 // When not selected both colours are the complete colour. The extra 4 is passed
                 // only in this state.
-                return new Droid.CustomViews.FilterStatusButton(Colour.InspectionComplete.ToAndroidColor(), Colour.InspectionComplete.ToAndroidColor(), InspectionStatus.Complete, false, 4);
+                return new Droid.CustomViews.FilterStatusButton(Colour.InspectionComplete.ToAndroidColor(), Colour.InspectionComplete.ToAndroidColor(), InspectionStatus.Completed, false, 4);
             }
         }
     }

@@ -18,13 +18,13 @@ namespace NormeTix.Droid.Converters
         {
             switch (value)
             {
-                case InspectionStatus.Pending:
+                case InspectionStatus.NewInspection:
                     return ContextCompat.GetDrawable(Application.Context, Resource.Drawable.action_unicon_plus);
-                case InspectionStatus.InProgress:
+                case InspectionStatus.Running:
                     return ContextCompat.GetDrawable(Application.Context, Resource.Drawable.action_unicon_play);
                 case InspectionStatus.Paused:
                     return ContextCompat.GetDrawable(Application.Context, Resource.Drawable.action_unicon_pause);
-                case InspectionStatus.Complete:
+                case InspectionStatus.Completed:
                     return ContextCompat.GetDrawable(Application.Context, Resource.Drawable.action_unicon_tick);
             }
             // Any other status, such as Scheduled, gives no icon.

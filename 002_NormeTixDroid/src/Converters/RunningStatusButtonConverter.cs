@@ -16,13 +16,13 @@ namespace NormeTix.Droid.Converters
         {
             if (selected)
             {
-                return new Droid.CustomViews.FilterStatusButton(Colour.InspectionInProgress.ToAndroidColor(), Colour.White.ToAndroidColor(), InspectionStatus.InProgress, true);
+                return new Droid.CustomViews.FilterStatusButton(Colour.InspectionInProgress.ToAndroidColor(), Colour.White.ToAndroidColor(), InspectionStatus.Running, true);
             }
             else
             {
                 // When not selected both colours are the in-progress colour. The extra 4 is passed
                 // only in this state.
-                return new Droid.CustomViews.FilterStatusButton(Colour.InspectionInProgress.ToAndroidColor(), Colour.InspectionInProgress.ToAndroidColor(), InspectionStatus.InProgress, false, 4);
+                return new Droid.CustomViews.FilterStatusButton(Colour.InspectionInProgress.ToAndroidColor(), Colour.InspectionInProgress.ToAndroidColor(), InspectionStatus.Running, false, 4);
             }
         }
     }

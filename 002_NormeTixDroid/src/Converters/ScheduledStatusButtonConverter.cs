@@ -16,13 +16,13 @@ namespace NormeTix.Droid.Converters
         {
             if (selected)
             {
-                return new Droid.CustomViews.FilterStatusButton(Colour.InspectionScheduled.ToAndroidColor(), Colour.White.ToAndroidColor(), InspectionStatus.Scheduled, true);
+                return new Droid.CustomViews.FilterStatusButton(Colour.InspectionScheduled.ToAndroidColor(), Colour.White.ToAndroidColor(), InspectionStatus.Planned, true);
             }
             else
             {
                 // When not selected both colours are the status colour. The extra 4 is passed to
                 // the button only in this state.
-                return new Droid.CustomViews.FilterStatusButton(Colour.InspectionScheduled.ToAndroidColor(), Colour.InspectionScheduled.ToAndroidColor(), InspectionStatus.Scheduled, false, 4);
+                return new Droid.CustomViews.FilterStatusButton(Colour.InspectionScheduled.ToAndroidColor(), Colour.InspectionScheduled.ToAndroidColor(), InspectionStatus.Planned, false, 4);
             }
         }
     }

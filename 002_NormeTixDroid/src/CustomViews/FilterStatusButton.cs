@@ -34,13 +34,13 @@ namespace NormeTix.Droid.CustomViews
                 case InspectionStatus.Planned:
                     _imageResourceId = Resource.Drawable.icon_inspectionstatus_notstarted;
                     break;
-                case InspectionStatus.InProgress:
+                case InspectionStatus.Running:
                     _imageResourceId = Resource.Drawable.icon_inspectionstatus_inprogress;
                     break;
-                case InspectionStatus.OnHold:
+                case InspectionStatus.Paused:
                     _imageResourceId = Resource.Drawable.icon_inspectionstatus_onhold;
                     break;
-                case InspectionStatus.Complete:
+                case InspectionStatus.Completed:
                     _imageResourceId = Resource.Drawable.icon_inspectionstatus_complete;
                     break;
             }
