@@ -3,7 +3,8 @@ using NormeTix.Models;
 namespace NormeTix.ViewModels
 {
     /// <summary>
-    /// The custom module whose contents are listed, and the item waiting to be added to it.
+    /// The custom module whose contents are listed, and an item waiting to be linked to it once
+    /// the module is saved.
     /// </summary>
     public class ContainerContentListViewModelArguments
     {
