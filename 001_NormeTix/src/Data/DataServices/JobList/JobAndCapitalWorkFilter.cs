@@ -315,24 +315,24 @@ namespace NormeTix.Data.DataServices.JobList {
             // active child job belongs to the inspection. It can repeat a parent row once for each
             // matching child.
             if (InspectionIdForJobs != null) {
-                list.Add($"left outer join Job ChildJob on ChildJob.ParentJobID = Job._id and ChildJob.Status={(int)DatabaseValue.RecordStatus.Active}");
+                list.Add($"left outer join Job ChildJob on ChildJob.ParentJobID = Job._id and ChildJob.Status={(int)DatabaseValue.Status.Active}");
             }
             // CouncilRoad is joined on Point.RoadID, so the outer query must already join Point.
             if (!NotCouncilIds.IsNullOrEmpty()) {
-                list.Add($"left outer join CouncilRoad on CouncilRoad.RoadID = Point.RoadID and CouncilRoad.Status={(int)DatabaseValue.RecordStatus.Active}");
+                list.Add($"left outer join CouncilRoad on CouncilRoad.RoadID = Point.RoadID and CouncilRoad.Status={(int)DatabaseValue.Status.Active}");
             }
             if (AssetId != null) {
-                list.Add($"left outer join JobAsset on JobAsset.JobID=Job._id and JobAsset.Status={(int)DatabaseValue.RecordStatus.Active}");
+                list.Add($"left outer join JobAsset on JobAsset.JobID=Job._id and JobAsset.Status={(int)DatabaseValue.Status.Active}");
             }
             // When FlaggedToMe is set, the user condition goes in the join itself, so Flag._id is
             // non-null only for this user's active flag.
             if (FlaggedToMe == true || FlaggedToUserId != null) {
-                list.Add($"left outer join Flag on Flag.JobId = Job._id {(FlaggedToMe == true ? $"and Flag.SystemUserId = {App.UserID}" : "")} and Flag.Status={(int)DatabaseValue.RecordStatus.Active}");
+                list.Add($"left outer join Flag on Flag.JobId = Job._id {(FlaggedToMe == true ? $"and Flag.SystemUserId = {App.UserID}" : "")} and Flag.Status={(int)DatabaseValue.Status.Active}");
             }
             if (WorkflowItemCode != null || WorkflowItemID != null) {
                 // Joins only the most recently modified active history row for each job, so a job
                 // matches on its current workflow item rather than on any past one.
-                list.Add($"left outer join WorkflowItemHistory on WorkflowItemHistory._id = (select _id from WorkflowItemHistory where SourceTableName='Job' and SourceTableID=Job._id and Status={(int)DatabaseValue.RecordStatus.Active} order by Modified desc limit 1)");
+                list.Add($"left outer join WorkflowItemHistory on WorkflowItemHistory._id = (select _id from WorkflowItemHistory where SourceTableName='Job' and SourceTableID=Job._id and Status={(int)DatabaseValue.Status.Active} order by Modified desc limit 1)");
                 list.Add($"left outer join WorkflowItem on WorkflowItemHistory.WorkflowItemID=WorkflowItem._id");
             }
             return String.Join(" ", list);
@@ -355,7 +355,7 @@ namespace NormeTix.Data.DataServices.JobList {
                         // whether the response has a HazardResponseID.
                         providedActivityTypeFilter = " and Response.HazardResponseID is not null";
                     }
-                    else if (filter.ActivityType == DatabaseValue.ActivityType.Defect) {
+                    else if (filter.ActivityType == DatabaseValue.ActivityType.Routine) {
                         providedActivityTypeFilter = " and Response.HazardResponseID is null";
                     }
                     var activityTypeFilter = string.Empty;
@@ -396,10 +396,10 @@ namespace NormeTix.Data.DataServices.JobList {
 
             // Priorities
             var enabledPriorities = new List<int>();
-            if (PriorityUrgent == true) { enabledPriorities.Add((int)DatabaseValue.JobPriority.Urgent); }
-            if (PriorityHigh == true) { enabledPriorities.Add((int)DatabaseValue.JobPriority.High); }
-            if (PriorityMedium == true) { enabledPriorities.Add((int)DatabaseValue.JobPriority.Medium); }
-            if (PriorityLow == true) { enabledPriorities.Add((int)DatabaseValue.JobPriority.Low); }
+            if (PriorityUrgent == true) { enabledPriorities.Add((int)DatabaseValue.Priority.Urgent); }
+            if (PriorityHigh == true) { enabledPriorities.Add((int)DatabaseValue.Priority.High); }
+            if (PriorityMedium == true) { enabledPriorities.Add((int)DatabaseValue.Priority.Medium); }
+            if (PriorityLow == true) { enabledPriorities.Add((int)DatabaseValue.Priority.Low); }
 
             // Location Bounds
             if (LocationBounds != null) {
@@ -418,7 +418,7 @@ namespace NormeTix.Data.DataServices.JobList {
             var filterService = Mvx.IoCProvider.Resolve<IWhereClauseService>();
             // Assuming this helper matches its argument names, rows with a null priority still
             // pass, and no clause is added when no priority is ticked.
-            filterService.AddInClause(@where, "Job.Priority", enabledPriorities.ToArray(), trueIf0: false, trueIfNull: true);
+            filterService.AddInClause(@where, "Job.Priority", enabledPriorities.ToArray(), allowNull: true);
 
             // JobId and UniqueID are alternatives, so a job matching either one passes.
             if (JobId != null || !String.IsNullOrWhiteSpace(UniqueID)) {
@@ -430,7 +430,7 @@ namespace NormeTix.Data.DataServices.JobList {
                 @where.Append(" and (" + String.Join(" or ", clauses) + ")");
             }
 
-            filterService.AddInClause(@where, "Job._id", JobIDs?.ToArray(), trueIf0: false, trueIfNull: true);
+            filterService.AddInClause(@where, "Job._id", JobIDs?.ToArray(), allowNull: true);
             filterService.AddNotInClause(@where, "Job._id", NotJobIDs?.ToArray());
 
             filterService.AddBooleanClause(@where, JobAssignedToMyCompanyOnly, "AssignedCompany._id", App.CompanyID.ToString());
@@ -470,20 +470,20 @@ namespace NormeTix.Data.DataServices.JobList {
             filterService.AddGreaterThanOrEqualToClause(@where, "Job.CompletedDate", CompletedDateFrom);
             filterService.AddLessThanOrEqualToClause(@where, "Job.CompletedDate", CompletedDateTo);
             filterService.AddInClause(@where, "Job.Completed", JobCompletedStatuses?.ConvertAll(status => (int)status).ToArray());
-            filterService.AddLessThanOrEqualToClause(@where, "CurrentPlanner.FromDatetime", CurrentPlannedStartTo, trueIfNull: PlannedStartOrCompletionNotNull ?? false, alternateFieldForNull: "Job.PlannedStart");
-            filterService.AddGreaterThanOrEqualToClause(@where, "CurrentPlanner.FromDatetime", CurrentPlannedStartFrom, trueIfNull: PlannedStartOrCompletionNotNull ?? false, alternateFieldForNull: "Job.PlannedStart");
+            filterService.AddLessThanOrEqualToClause(@where, "CurrentPlanner.FromDatetime", CurrentPlannedStartTo, allowNull: PlannedStartOrCompletionNotNull ?? false, isNullFieldName: "Job.PlannedStart");
+            filterService.AddGreaterThanOrEqualToClause(@where, "CurrentPlanner.FromDatetime", CurrentPlannedStartFrom, allowNull: PlannedStartOrCompletionNotNull ?? false, isNullFieldName: "Job.PlannedStart");
             // Keeps jobs that have a planned completion. Jobs without one pass only if their
             // start, taken from the current planner first and then from the job, is on or after
             // this value.
             if (CurrentPlannedStartFromIfCompletionNull != null) {
                 @where.Append($" and (IfNull(CurrentPlanner.ToDatetime,Job.PlannedCompletion) is not null or IfNull(CurrentPlanner.FromDatetime,Job.PlannedStart) >= {CurrentPlannedStartFromIfCompletionNull})");
             }
-            filterService.AddLessThanOrEqualToClause(@where, "CurrentPlanner.ToDatetime", CurrentPlannedCompletionTo, trueIfNull: PlannedStartOrCompletionNotNull ?? false, alternateFieldForNull: "Job.PlannedCompletion");
-            filterService.AddGreaterThanOrEqualToClause(@where, "CurrentPlanner.ToDatetime", CurrentPlannedCompletionFrom, trueIfNull: PlannedStartOrCompletionNotNull ?? false, alternateFieldForNull: "Job.PlannedCompletion");
-            filterService.AddLessThanOrEqualToClause(@where, "LastPlanner.FromDatetime", PlannedStartTo, trueIfNull: PlannedStartOrCompletionNotNull ?? false, alternateFieldForNull: "Job.PlannedStart");
-            filterService.AddGreaterThanOrEqualToClause(@where, "LastPlanner.FromDatetime", PlannedStartFrom, trueIfNull: PlannedStartOrCompletionNotNull ?? false, alternateFieldForNull: "Job.PlannedStart");
-            filterService.AddLessThanOrEqualToClause(@where, "LastPlanner.ToDatetime", PlannedCompletionTo, trueIfNull: PlannedStartOrCompletionNotNull ?? false, alternateFieldForNull: "Job.PlannedCompletion");
-            filterService.AddGreaterThanOrEqualToClause(@where, "LastPlanner.ToDatetime", PlannedCompletionFrom, trueIfNull: PlannedStartOrCompletionNotNull ?? false, alternateFieldForNull: "Job.PlannedCompletion");
+            filterService.AddLessThanOrEqualToClause(@where, "CurrentPlanner.ToDatetime", CurrentPlannedCompletionTo, allowNull: PlannedStartOrCompletionNotNull ?? false, isNullFieldName: "Job.PlannedCompletion");
+            filterService.AddGreaterThanOrEqualToClause(@where, "CurrentPlanner.ToDatetime", CurrentPlannedCompletionFrom, allowNull: PlannedStartOrCompletionNotNull ?? false, isNullFieldName: "Job.PlannedCompletion");
+            filterService.AddLessThanOrEqualToClause(@where, "LastPlanner.FromDatetime", PlannedStartTo, allowNull: PlannedStartOrCompletionNotNull ?? false, isNullFieldName: "Job.PlannedStart");
+            filterService.AddGreaterThanOrEqualToClause(@where, "LastPlanner.FromDatetime", PlannedStartFrom, allowNull: PlannedStartOrCompletionNotNull ?? false, isNullFieldName: "Job.PlannedStart");
+            filterService.AddLessThanOrEqualToClause(@where, "LastPlanner.ToDatetime", PlannedCompletionTo, allowNull: PlannedStartOrCompletionNotNull ?? false, isNullFieldName: "Job.PlannedCompletion");
+            filterService.AddGreaterThanOrEqualToClause(@where, "LastPlanner.ToDatetime", PlannedCompletionFrom, allowNull: PlannedStartOrCompletionNotNull ?? false, isNullFieldName: "Job.PlannedCompletion");
             // Requires both planned dates on the job itself, even when the planner range checks
             // above let nulls through.
             if (PlannedStartOrCompletionNotNull ?? false) {
@@ -496,14 +496,14 @@ namespace NormeTix.Data.DataServices.JobList {
             filterService.AddEqualsClause(@where, new string[] { "Job.CreatedUserID", "Job.ModifiedUserID", "Job.AssignedUserID" }, RelatedSystemUserId);
             filterService.AddEqualsClause(@where, "CreatedUser.CompanyID", CreatedCompanyId);
             filterService.AddEqualsClause(@where, new string[] { "Job.InspectionID", "ChildJob.InspectionID" }, InspectionIdForJobs);
-            filterService.AddNotInClause(@where, "Job.ContractID", NotContractIds?.ToArray(), trueIfNull: true);
+            filterService.AddNotInClause(@where, "Job.ContractID", NotContractIds?.ToArray(), allowNull: true);
             AddJobNotCouncilClause(@where);
             // Excludes a job if any of its JobAsset rows references one of the listed assets,
             // whether or not that row is active.
             if (!NotAssetIds.IsNullOrEmpty()) {
                 @where.Append(" and not exists (select 1 from JobAsset where JobAsset.JobID = Job._id and JobAsset.AssetID in (" + String.Join(",", NotAssetIds) + "))");
             }
-            filterService.AddNotInClause(@where, "Point.PointTypeID", NotPointTypeIds?.ToArray(), trueIfNull: true);
+            filterService.AddNotInClause(@where, "Point.PointTypeID", NotPointTypeIds?.ToArray(), allowNull: true);
             filterService.AddEqualsClause(@where, "Job.LinkedJobID", LinkedJobId);
             AddSynchronisedClause(@where, "Job._id");
             // Overdue only acts as an on/off switch, and false filters the same way as true. A due
@@ -571,7 +571,7 @@ namespace NormeTix.Data.DataServices.JobList {
         public string BuildCapitalWorkJoins() {
             var list = new List<string>();
             if (WorkflowItemCode != null || WorkflowItemID != null) {
-                list.Add($"left outer join WorkflowItemHistory on WorkflowItemHistory._id = (select _id from WorkflowItemHistory where SourceTableName='CapitalWork' and SourceTableID=CapitalWork._id and Status={(int)DatabaseValue.RecordStatus.Active} order by Modified desc limit 1)");
+                list.Add($"left outer join WorkflowItemHistory on WorkflowItemHistory._id = (select _id from WorkflowItemHistory where SourceTableName='CapitalWork' and SourceTableID=CapitalWork._id and Status={(int)DatabaseValue.Status.Active} order by Modified desc limit 1)");
                 list.Add($"left outer join WorkflowItem on WorkflowItemHistory.WorkflowItemID=WorkflowItem._id");
             }
             return String.Join(" ", list);
@@ -629,21 +629,21 @@ namespace NormeTix.Data.DataServices.JobList {
             filterService.AddLessThanOrEqualToClause(@where, "CapitalWork.PlannedFinish", PlannedCompletionTo.AddDays(1));
             filterService.AddGreaterThanOrEqualToClause(@where, "CapitalWork.PlannedFinish", PlannedCompletionFrom);
             filterService.AddGreaterThanOrEqualToClause(@where, "CapitalWork.PlannedFinish", DueDateFrom);
-            filterService.AddLessThanOrEqualToClause(@where, "CapitalWork.PlannedStart", CurrentPlannedStartTo.AddDays(1), trueIfNull: PlannedStartOrCompletionNotNull ?? false);
-            filterService.AddGreaterThanOrEqualToClause(@where, "CapitalWork.PlannedStart", CurrentPlannedStartFrom, trueIfNull: PlannedStartOrCompletionNotNull ?? false);
+            filterService.AddLessThanOrEqualToClause(@where, "CapitalWork.PlannedStart", CurrentPlannedStartTo.AddDays(1), allowNull: PlannedStartOrCompletionNotNull ?? false);
+            filterService.AddGreaterThanOrEqualToClause(@where, "CapitalWork.PlannedStart", CurrentPlannedStartFrom, allowNull: PlannedStartOrCompletionNotNull ?? false);
             if (CurrentPlannedStartFromIfCompletionNull != null) {
                 @where.Append($" and (CapitalWork.PlannedFinish is not null or CapitalWork.PlannedStart >= {CurrentPlannedStartFromIfCompletionNull})");
             }
             if (LocationBounds != null) {
                 @where.Append(" and ST_Intersects(GeomFromText('" + LocationBounds.AsText() + "'), CapitalWork.Location) = 1");
             }
-            filterService.AddLessThanOrEqualToClause(@where, "CapitalWork.PlannedFinish", CurrentPlannedCompletionTo.AddDays(1), trueIfNull: PlannedStartOrCompletionNotNull ?? false);
-            filterService.AddGreaterThanOrEqualToClause(@where, "CapitalWork.PlannedFinish", CurrentPlannedCompletionFrom, trueIfNull: PlannedStartOrCompletionNotNull ?? false);
+            filterService.AddLessThanOrEqualToClause(@where, "CapitalWork.PlannedFinish", CurrentPlannedCompletionTo.AddDays(1), allowNull: PlannedStartOrCompletionNotNull ?? false);
+            filterService.AddGreaterThanOrEqualToClause(@where, "CapitalWork.PlannedFinish", CurrentPlannedCompletionFrom, allowNull: PlannedStartOrCompletionNotNull ?? false);
             filterService.AddLessThanClause(@where, "CapitalWork.PlannedFinish", DueDateTo.AddDays(1));
             filterService.AddEqualsClause(@where, "CapitalWork.CreatedUserID", CreatedUserId);
             filterService.AddEqualsClause(@where, "CreatedUser.CompanyID", CreatedCompanyId);
-            filterService.AddNotInClause(@where, "CapitalWork.ContractID", NotContractIds?.ToArray(), trueIfNull: true);
-            filterService.AddNotInClause(@where, "CapitalWork.AssetID", NotAssetIds?.ToArray(), trueIfNull: true);
+            filterService.AddNotInClause(@where, "CapitalWork.ContractID", NotContractIds?.ToArray(), allowNull: true);
+            filterService.AddNotInClause(@where, "CapitalWork.AssetID", NotAssetIds?.ToArray(), allowNull: true);
             // Only applies the not-yet-started condition when the overdue clause was actually
             // added.
             if (filterService.AddLessThanClause(@where, "CapitalWork.PlannedStart", Overdue == null ? (long?)null : DateTime.Now.ToLong())) { // overdue is "upcoming" too
@@ -669,7 +669,7 @@ namespace NormeTix.Data.DataServices.JobList {
             filterService.AddEqualsClause(@where, "WorkflowItem.Code", WorkflowItemCode);
             filterService.AddEqualsClause(@where, "WorkflowItemHistory.WorkflowItemID", WorkflowItemID);
 
-            filterService.AddInClause(@where, "CapitalWork._id", CapitalWorkIDs?.ToArray(), trueIf0: false, trueIfNull: true);
+            filterService.AddInClause(@where, "CapitalWork._id", CapitalWorkIDs?.ToArray(), allowNull: true);
             filterService.AddNotInClause(@where, "CapitalWork._id", NotCapitalWorkIDs?.ToArray());
             filterService.AddNotInClause(@where, "CapitalWorkTask._id", NotCapitalWorkTaskIDs?.ToArray());
 
@@ -685,8 +685,8 @@ namespace NormeTix.Data.DataServices.JobList {
             // callers can tell "no restriction".
             var clauses = new List<string>();
             if (showOpen ?? false) { clauses.Add($"Job.Completed = {(int)DatabaseValue.JobCompleteStatus.Open}"); }
-            if (showComplete ?? false) { clauses.Add($"Job.Completed = {(int)DatabaseValue.JobCompleteStatus.Complete}"); }
-            if (showNoAction ?? false) { clauses.Add($"Job.Completed = {(int)DatabaseValue.JobCompleteStatus.NoAction}"); }
+            if (showComplete ?? false) { clauses.Add($"Job.Completed = {(int)DatabaseValue.JobCompleteStatus.Completed}"); }
+            if (showNoAction ?? false) { clauses.Add($"Job.Completed = {(int)DatabaseValue.JobCompleteStatus.NoActionRequired}"); }
             return (clauses.Count > 0 ? ("(" + String.Join(" or ", clauses) + ")") : null);
         }
 
@@ -888,7 +888,7 @@ namespace NormeTix.Data.DataServices.JobList {
         private bool AddJobNotCouncilClause(StringBuilder @where) {
             if (NotCouncilIds != null && NotCouncilIds.Count > 0) {
                 var filterService = Mvx.IoCProvider.Resolve<IWhereClauseService>();
-                filterService.AddNotInClause(@where, "CouncilRoad.CouncilID", NotCouncilIds?.ToArray(), trueIfNull: true);
+                filterService.AddNotInClause(@where, "CouncilRoad.CouncilID", NotCouncilIds?.ToArray(), allowNull: true);
                 // Rows pass when they have no matching council road or no carriageway, or when
                 // their chainage lies inside the council road's span for that direction. Reverse
                 // spans run from high to low.
@@ -967,12 +967,12 @@ namespace NormeTix.Data.DataServices.JobList {
         private bool AddCapitalWorksAssignedToUserIDClause(StringBuilder @where) {
             bool added = false;
             if (CapitalWorkAssignedToUserId != null) {
-                @where.Append($" and (CapitalWork.SupervisorUserID={CapitalWorkAssignedToUserId} or exists (select _id from CapitalWorkTask where CapitalWorkID=CapitalWork._id and CapitalWorkTask.AssignedUserID={CapitalWorkAssignedToUserId} and CapitalWorkTask.Status={(int)DatabaseValue.RecordStatus.Active}))");
+                @where.Append($" and (CapitalWork.SupervisorUserID={CapitalWorkAssignedToUserId} or exists (select _id from CapitalWorkTask where CapitalWorkID=CapitalWork._id and CapitalWorkTask.AssignedUserID={CapitalWorkAssignedToUserId} and CapitalWorkTask.Status={(int)DatabaseValue.Status.Active}))");
                 added = true;
             }
             if (CapitalWorkAssignedToCompanyId != null) {
                 @where.Append($" and exists(select CapitalWorkTask._id from CapitalWorkTask inner join SystemUser AssignedUser on CapitalWorkTask.AssignedUserID=AssignedUser._id " +
-                    $"where CapitalWorkTask.CapitalWorkID = CapitalWork._id and AssignedUser.CompanyID={CapitalWorkAssignedToCompanyId} and CapitalWorkTask.Status={(int)DatabaseValue.RecordStatus.Active})");
+                    $"where CapitalWorkTask.CapitalWorkID = CapitalWork._id and AssignedUser.CompanyID={CapitalWorkAssignedToCompanyId} and CapitalWorkTask.Status={(int)DatabaseValue.Status.Active})");
                 added = true;
             }
             return added;
@@ -1019,12 +1019,12 @@ namespace NormeTix.Data.DataServices.JobList {
                 foreach (var group in groupIdsByContractId) {
                     clauses.Add($"exists (select CapitalWorkTask._id from CapitalWorkTask inner join SystemUser TaskAssignedUser on TaskAssignedUser._id = CapitalWorkTask.AssignedUserID " +
                         $"where CapitalWorkTask.CapitalWorkID=CapitalWork._id and TaskAssignedUser.CompanyID in " +
-                        $"({string.Join(",", group.Select(cc => cc.CompanyId))}) and CapitalWork.ContractID={group.Key} and CapitalWorkTask.Status={(int)DatabaseValue.RecordStatus.Active})");
+                        $"({string.Join(",", group.Select(cc => cc.CompanyId))}) and CapitalWork.ContractID={group.Key} and CapitalWorkTask.Status={(int)DatabaseValue.Status.Active})");
                 }
                 if (clauses.Any()) {
                     // A capital work passes if my company supervises it, if it has no active
                     // tasks, or if a task is assigned to an allowed company for its contract.
-                    @where.Append($" and (SupervisorCompany._id = {App.CompanyID} or not exists (select CapitalWorkTask._id from CapitalWorkTask where CapitalWorkTask.Status={(int)DatabaseValue.RecordStatus.Active} and CapitalWorkTask.CapitalWorkID=CapitalWork._id) or ({string.Join(" or ", clauses)}))");
+                    @where.Append($" and (SupervisorCompany._id = {App.CompanyID} or not exists (select CapitalWorkTask._id from CapitalWorkTask where CapitalWorkTask.Status={(int)DatabaseValue.Status.Active} and CapitalWorkTask.CapitalWorkID=CapitalWork._id) or ({string.Join(" or ", clauses)}))");
                 }
                 return true;
             }
