@@ -122,7 +122,6 @@ namespace NormeTix.ViewModels
         /// </summary>
         private bool _updateLocation = true;
         private bool _createGpxFromAutoPilot;
-        private DateTime? _onLocationErrorLogAdded;
         private MvxSubscriptionToken? _flicMessageSubscription;
         private MvxSubscriptionToken? _quickJobMessageSubscription;
         private DateTime? _lastStartOrPauseException;
@@ -177,7 +176,7 @@ namespace NormeTix.ViewModels
         readonly object _determiningProximityLocker = new();
         Dictionary<string, bool> _completeOnPause = new();
         List<InspectionViewModel> _customModuleLists = new();
-        private System.Drawing.Color _autoPilotStatusColour = Colour.AssetVisionGreen;
+        private System.Drawing.Color _autoPilotStatusColour = Colour.NormeTixGreen;
 
         /// <summary>
         /// A value of -1 means no tab has been selected yet.
@@ -186,6 +185,7 @@ namespace NormeTix.ViewModels
         bool _handlersAdded;
         bool _initialized;
         CancellationTokenSource? _populateMapTokenSource;
+        CancellationToken _cancellationToken;
         private bool _inspectionGroupViewModelInitialised;
 
         /// <summary>
@@ -331,7 +331,7 @@ namespace NormeTix.ViewModels
             _inspectionTracking = new Dictionary<string, InspectionTracking>();
 
             // This records a crash-reporting breadcrumb each time the view model is constructed.
-            _crashReportingService.RecordAction(nameof(EditInspectionTabViewModel), null);
+            _crashReportingService.RecordAction(nameof(EditInspectionTabViewModel));
 
             NextNewInspectionGroupID = new NextID();
             NextNewInspectionID = new NextID();

@@ -57,7 +57,7 @@ namespace NormeTix.ViewModels
             }
         }
 
-        private async Task ResetTasksAndActions(List<TaskGroupViewModel> temporaryTaskGroups, bool newInspection)
+        public async Task LoadTasksAndActionsForInspection(bool newInspection = true, List<TaskGroupViewModel> temporaryTaskGroups = null)
         {
             // Reload is skipped only when the same inspection type and contract were already
             // loaded and groups exist; an empty TaskGroups list always forces a reload.
@@ -94,9 +94,9 @@ namespace NormeTix.ViewModels
                 var allActionIDs = actions.Select(ia => ia._id).ToList();
                 var referenceItems = await this._inspectionActionReferenceItemRepository.WhereAsync(ari => allActionIDs.Contains(ari.InspectionActionID) && ari.Status == 0);
 
-                // Links each reference item to its action; SingleOrDefault throws if two actions
-                // share an _id and leaves Action null when none matches.
-                referenceItems.ForEach(ari => ari.Action = actions.SingleOrDefault(ia => ia._id == ari.InspectionActionID));
+                // Gives each reference item the task of its action; SingleOrDefault throws if two
+                // actions share an _id, and the task stays 0 when none matches.
+                referenceItems.ForEach(ari => ari.TaskID = actions.SingleOrDefault(ia => ia._id == ari.InspectionActionID)?.TaskID ?? 0);
 
                 int? assetTypeID = null;
 
