@@ -13,10 +13,9 @@ using NormeTix.Models;
 using NormeTix.Services;
 using MvvmCross.ViewModels;
 using Xamarin.Essentials;
-using Location = NormeTix.Services.Location;
 using NetTopologySuite.Geometries;
 using NetTopologySuite.Operation.Distance;
-using GeoAPI.IO.WellKnownText;
+using Point = NetTopologySuite.Geometries.Point;
 using AutoMapper;
 using MvvmCross;
 using SkiaSharp;
@@ -362,16 +361,16 @@ namespace NormeTix.ViewModels
             DefaultMapToCurrentLocationCommand?.Execute(null);
         }
 
-        public async Task SetItemForKey(string key, IMapItemViewModel newItem, bool cluster, bool resetBounds, List<int> clusterSizes = null, List<System.Drawing.Color> clusterColours = null)
+        public async Task SetItemForKey(string key, IMapItemViewModel newItem, bool cluster = false, bool resetBounds = false, List<int> clusterSizes = null, List<System.Drawing.Color> clusterColours = null)
         {
             await SetItemsForKey(key, new List<IMapItemViewModel> { newItem }, cluster, resetBounds, clusterSizes, clusterColours, waitUntilFinished: true);
         }
-        public async Task SetItemsForKey(string key, IEnumerable<IMapItemViewModel> newItems, bool cluster, bool resetBounds, List<int> clusterSizes = null, List<System.Drawing.Color> clusterColours = null, bool waitUntilFinished = false, TaskCancel taskCancel = null)
+        public async Task SetItemsForKey(string key, IEnumerable<IMapItemViewModel> newItems, bool cluster = false, bool resetBounds = false, List<int> clusterSizes = null, List<System.Drawing.Color> clusterColours = null, bool waitUntilFinished = false, TaskCancel taskCancel = null)
         {
             await AddItemsForKey(key, newItems, cluster, resetBounds, clusterSizes, clusterColours, true, waitUntilFinished, taskCancel);
         }
 
-        public async Task AddItemsForKey(string key, IEnumerable<IMapItemViewModel> newItems, bool cluster, bool resetBounds, List<int> clusterSizes = null, List<System.Drawing.Color> clusterColours = null, bool clearExistingItems = false, bool waitUntilFinished = false, TaskCancel taskCancel = null)
+        public async Task AddItemsForKey(string key, IEnumerable<IMapItemViewModel> newItems, bool cluster = false, bool resetBounds = false, List<int> clusterSizes = null, List<System.Drawing.Color> clusterColours = null, bool clearExistingItems = false, bool waitUntilFinished = false, TaskCancel taskCancel = null)
         {
             if(newItems == null)
             {

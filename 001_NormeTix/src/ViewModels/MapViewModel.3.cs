@@ -29,6 +29,7 @@ using Newtonsoft.Json;
 using Plugin.Permissions;
 using Plugin.Permissions.Abstractions;
 using SQLite;
+using Point = NetTopologySuite.Geometries.Point;
 using static NormeTix.DatabaseValue;
 
 namespace NormeTix.ViewModels
@@ -95,12 +96,12 @@ namespace NormeTix.ViewModels
                                                    at._id == assetTypeID
                                                    && (assetTypeAllowJobs == null || at.AllowJobs == assetTypeAllowJobs)
                                                    && (assetTypeAllowInspections == null || at.AllowInspections == assetTypeAllowInspections)
-                                                   && at.Status == DatabaseValue.Status.Active))?.OrderBy(assetType => assetType.Name).ToList();
+                                                   && at.Status == (int)DatabaseValue.Status.Active))?.OrderBy(assetType => assetType.Name).ToList();
             // This list has at most the single requested asset type, since the query filters on
             // its id.
             var assetTypeIds = assetTypes.ConvertAll(at => at._id);
 
-            var contractAssetTypes = await _contractAssetTypeRepository.WhereAsync(cat => assetTypeIds.Contains(cat.AssetTypeID)  && cat.Status == DatabaseValue.Status.Active);
+            var contractAssetTypes = await _contractAssetTypeRepository.WhereAsync(cat => assetTypeIds.Contains(cat.AssetTypeID)  && cat.Status == (int)DatabaseValue.Status.Active);
             // Check Permissions
             // 1) Check if Usergroup permissions have been added to Job Activity yet or if there already exists a calculation done for these permissions
             // 2) Check if Inter Company permissions have been added to Job Activity yet or if there already exists a calculation done for these permissions

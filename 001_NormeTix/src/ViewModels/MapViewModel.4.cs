@@ -16,6 +16,7 @@ using MvvmCross.ViewModels;
 using MvvmCross.WeakSubscription;
 using NetTopologySuite.Geometries;
 using NetTopologySuite.IO;
+using Point = NetTopologySuite.Geometries.Point;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -137,7 +138,7 @@ namespace NormeTix.ViewModels
 
 			// When no permission set exists, all active asset types are offered instead.
 			var assetTypeIDsToView = _assetTypePermissions?.AllowedViewAssetTypeIds ??
-				(await _assetTypeService.WhereAsync(assetType => assetType.Status == STATUS.ACTIVE)).Select(assetType => assetType._id).ToList();
+				(await _assetTypeService.WhereAsync(assetType => assetType.Status == (int)DatabaseValue.Status.Active)).Select(assetType => assetType._id).ToList();
 
 			var parameters = new AssetFilterViewModelArguments()
 			{
@@ -302,7 +303,7 @@ namespace NormeTix.ViewModels
 					var utmToleranceCheckPoint = _nearbyAssetsReloadedPoint.TransformPointIntoAnotherCoordinateSystem(transformationToUtm.MathTransform);
 					var distanceToNearbyAssetsReloadedPoint = utmPositionPoint.Distance(utmToleranceCheckPoint);
 
-					if (App.LogLevel <= LogLevelInclusiveMaximum.Debug.ToInt())
+					if (App.LogLevel <= (int)LogLevel.Debug)
 					{
 						await _logService.AddLog(LogLevel.Debug, nameof(MapViewModel), $"{nameof(LoadCurrentLocationInfo)} check whether reload required, current {currentPoint.Coordinate.Y}, {currentPoint.Coordinate.X}, reloaded {_nearbyAssetsReloadedPoint.Coordinate.Y}, {_nearbyAssetsReloadedPoint.Coordinate.X}, distance {distanceToNearbyAssetsReloadedPoint}", LogKeyList);
 					}
@@ -359,100 +360,6 @@ namespace NormeTix.ViewModels
 				// ReSharper disable once MethodSupportsCancellation
 				await ReorderNearbyAssets(currentPoint);
 			}
-		}
-
-		private async Task LoadNearbyAssets(Point currentPoint)
-		{
-			// ReSharper disable once UnusedVariable
-			var (assetWithPointAndRange, nearbyAssets) = await _locationTrackingService.GetNearbyAssetsToLocationFromDbAsync(currentPoint, _currentLocationSelectedAssetType, CurrentAssetMaxRange, 1000);
-			// These flags are also set here because the background reload at the distance check
-			// calls this method directly.
-			_loadingNearbyAssets = false;
-			_nearbyAssetsInitialised = true;
-			_nearbyAssetsReloadedPoint = currentPoint;
-			_nearbyAssets = nearbyAssets ?? new List<AssetLocationAsset>();
-		}
-
-		private async Task ReorderNearbyAssets(Point currentPoint)
-		{
-			// Ordering is by planar distance in degrees, which is good enough for ranking nearby
-			// items but is not metres.
-			_nearbyAssets = !_nearbyAssets.Any() ? _nearbyAssets : _nearbyAssets.OrderBy(na =>
-			{
-				try
-				{
-					return currentPoint.Distance(na.CurrentAssetLocation.Point);
-				}
-				catch
-				{
-					//Unable to get current location, probably a tunnel
-					return double.MaxValue - 1;
-				}
-			}).ToList();
-		}
-
-		private async Task<bool> UpdateCurrentLocationDetailsFromNearbyAssets(Point currentPoint)
-		{
-			//nearby assets order approximately already using the order by from the query, some distances will inherently need to be recalculated using 
-			var (assetLocation, distanceFromAssetToPoint) = FindClosestNearbyPoint(new PointAndRange()
-			{
-				Coordinates = new MvxCoordinates
-				{
-					Latitude = currentPoint.Y,
-					Longitude = currentPoint.X
-				},
-				ToleranceRangeMeters = 2
-			},
-			_nearbyAssets.OrderBy(na => na.CurrentAssetLocation.AssetStatusId == "NEW" ?
-			100 :
-			na.CurrentAssetLocation.AssetStatusId == "MIS" ?
-			1000 : 200
-			).Select(na => na.CurrentAssetLocation));
-			await _logService.AddLog(LogLevel.Debug, nameof(MapViewModel), $"{nameof(LoadCurrentLocationInfo)} {assetLocation?.Asset ?? "not Found"}", LogKeyList);
-
-			if (assetLocation != null)
-			{
-				CurrentLocationAssetName = $"{_currentLocationSelectedAssetType?.Name ?? "Position"} {assetLocation.Asset}";
-				// A negative point enumeration reads "before", a positive one "after", and a
-				// missing value or zero reads "past".
-				CurrentLocationDistancePastPoint = assetLocation.PointEnumeration.HasValue && assetLocation.PointEnumeration < 0 ?
-					$"{assetLocation.DistancePastPoint}m before" :
-					assetLocation.PointEnumeration.HasValue && assetLocation.PointEnumeration > 0 ?
-					$"{assetLocation.DistancePastPoint}m after" :
-					$"{assetLocation.DistancePastPoint}m past";
-
-				NetTopologySuiteUtility.GetChainages(assetLocation.Point, out _, out var chainageMetresForward, out _, out var chainageMetresReverse);
-				if (chainageMetresForward.HasValue)
-				{
-					CurrentLocationChainageForward = "KP " + chainageMetresForward.Value.ConvertToChainagePointIntegers();
-				}
-				else
-				{
-					CurrentLocationChainageForward = null;
-				}
-
-				if (chainageMetresReverse.HasValue)
-				{
-					CurrentLocationChainageReverse = "KP " + chainageMetresReverse.Value.ConvertToChainagePointIntegers();
-				}
-				else
-				{
-					CurrentLocationChainageReverse = null;
-				}
-
-				if(assetLocation.Point != null)
-				{
-					// This distance is planar in coordinate units, not a geodesic metre value.
-					CurrentLocationDistancePastPoint += $"\n{Math.Round(Convert.ToDouble(currentPoint.Distance(assetLocation.Point)), 1)}m from asset";
-				}
-
-				return true;
-			}
-
-			// When no asset is found, the chainage and distance fields are cleared, while the
-			// asset name is set by the caller.
-			ClearCurrentLocationDetails();
-			return false;
 		}
 
 		private void ClearCurrentLocationDetails()

@@ -18,8 +18,6 @@ using System.Drawing;
 using System.Collections.Concurrent;
 using MvvmCross.Plugin.Messenger;
 using NormeTix.Extensions;
-using System.Security.AccessControl;
-using Acr.UserDialogs;
 using NetTopologySuite.Features;
 using Xamarin.Essentials;
 using Key = System.Tuple<int, string, string>;
@@ -80,23 +78,23 @@ namespace NormeTix.ViewModels
 
 			// Always-on layers come from the contract, not from the user's settings. Only active
 			// rows for one of the current ContractIDs count.
-			var alwaysOnLayersForContract = await _contractCustomMapLayerRepository.WhereAsync(layer => layer.DeviceAlwaysOn == true && layer.Status == NormeTix.Models.Status.Active && ContractIDs.Contains(layer.ContractID));
+			var alwaysOnLayersForContract = await _contractCustomMapLayerRepository.WhereAsync(layer => layer.DeviceAlwaysOn == true && layer.Status == (int)DatabaseValue.Status.Active && ContractIDs.Contains(layer.ContractID));
 			var alwaysOnLayers = alwaysOnLayersForContract.ConvertAll(layer => layer.CustomMapLayerID);
 
-			var customMapLayerIdsForTracking = await _dbSettingService.GetIDList("Custom Map Layers For Tracking");
-			var customMapLayerIdsForMap = await _dbSettingService.GetIDList("Custom Map Layers For Map Layer");
+			var customMapLayerIdsForTracking = await _dbSettingService.GetIDList("Custom Map Layers For Tracking", null);
+			var customMapLayerIdsForMap = await _dbSettingService.GetIDList("Custom Map Layers For Map Layer", null);
 
 			// Distinct keeps a layer selected in more than one place from being queried or loaded
 			// twice. For example, tracking {3, 5}, map {5} and always-on {7} give {3, 5, 7}.
 			var customMapLayerIds = customMapLayerIdsForTracking.Concat(customMapLayerIdsForMap).Concat(alwaysOnLayers).Distinct().ToList();
 
-			var customLayers = await _customMapLayerRepository.WhereAsync(layer => customMapLayerIds.Contains(layer._id) && layer.Status == NormeTix.Models.Status.Active);
+			var customLayers = await _customMapLayerRepository.WhereAsync(layer => customMapLayerIds.Contains(layer._id) && layer.Status == (int)DatabaseValue.Status.Active);
 
 			// These are active WMTS layers that are no longer selected. Their cached capabilities
 			// are dropped further down, so they are fetched again if they are re-selected.
-			var wmtsLayersToRemove = await _customMapLayerRepository.WhereAsync(layer => layer.ImportFromType == SearchResultType.WMTS && !customMapLayerIds.Contains(layer._id) && layer.Status == NormeTix.Models.Status.Active);
+			var wmtsLayersToRemove = await _customMapLayerRepository.WhereAsync(layer => layer.ImportFromType == (int)DatabaseValue.CustomLayerImportFromType.WMTSLayer && !customMapLayerIds.Contains(layer._id) && layer.Status == (int)DatabaseValue.Status.Active);
 
-			var customLayerStyling = await _customMapLayerStylingRepository.WhereAsync(styling => customMapLayerIds.Contains(styling.CustomMapLayerID) && styling.Status == NormeTix.Models.Status.Active);
+			var customLayerStyling = await _customMapLayerStylingRepository.WhereAsync(styling => customMapLayerIds.Contains(styling.CustomMapLayerID) && styling.Status == (int)DatabaseValue.Status.Active);
 
 			await _logService.AddLog(LogLevel.Debug, nameof(MapViewModel), $"{nameof(LoadCustomLayers)} tracking {customMapLayerIdsForTracking.Count}, displaying {customMapLayerIdsForMap.Count}", LogKeyList);
 
@@ -138,7 +136,7 @@ namespace NormeTix.ViewModels
 				{
 					// WMTS layers are not loaded as features. Only their capabilities are fetched
 					// and cached by layer id, and then the loop moves on.
-					if (customLayer.ImportFromType == SearchResultType.WMTS)
+					if (customLayer.ImportFromType == (int)DatabaseValue.CustomLayerImportFromType.WMTSLayer)
 					{
 						var wmtsLayersRemoving = mapForRemoval.Any(m => m.CustomMapLayer?._id == customLayer._id);
 
@@ -190,13 +188,13 @@ namespace NormeTix.ViewModels
 								{
 									// The first feature's main colour is used for every zoom band,
 									// with the app green when that feature has none.
-									var styling = existingCustomLayerWithFeatures.Features[0].MainStylingColour ?? Colour.AssetVisionGreen;
+									var styling = existingCustomLayerWithFeatures.Features[0].MainStylingColour ?? Colour.NormeTixGreen;
 									// The five ranges pair one-to-one with the five colours. The
 									// two lists must stay the same length.
 									await AddItemsForKey(layerKey, existingCustomLayerWithFeatures.Features, true, false,
 										new List<int> { 10, 20, CurrentAssetMaxRange, 100, 1000 },
 										new List<Color> { styling, styling, styling, styling, styling },
-										customSelection: false, false, taskCancel);
+										clearExistingItems: false, false, taskCancel);
 								}
 							}
 						}
@@ -448,7 +446,6 @@ namespace NormeTix.ViewModels
 		/// </summary>
 		public bool ShowFilterByCurrentUser => CanFilterByCurrentUser && !LoadingCurrentUserData;
 
-		private bool _canFilterByCurrentUser;
 
 		public bool CanFilterByCurrentUser
 		{
@@ -460,7 +457,6 @@ namespace NormeTix.ViewModels
 			}
 		}
 
-		private bool _filteringByCurrentUser;
 
 		public bool FilteringByCurrentUser
 		{
@@ -468,7 +464,6 @@ namespace NormeTix.ViewModels
 			set => SetProperty(ref _filteringByCurrentUser, value);
 		}
 
-		private bool _loadingCurrentUserData;
 
 		public bool LoadingCurrentUserData
 		{
@@ -481,49 +476,42 @@ namespace NormeTix.ViewModels
 		}
 		public string MapName { get; set; }
 
-		private double? _minItemLat;
 		public double? MinItemLat
 		{
 			get => _minItemLat;
 			set => SetProperty(ref _minItemLat, value);
 		}
 
-		private double? _minItemLong;
 		public double? MinItemLong
 		{
 			get => _minItemLong;
 			set => SetProperty(ref _minItemLong, value);
 		}
 
-		private double? _maxItemLat;
 		public double? MaxItemLat
 		{
 			get => _maxItemLat;
 			set => SetProperty(ref _maxItemLat, value);
 		}
 
-		private double? _maxItemLong;
 		public double? MaxItemLong
 		{
 			get => _maxItemLong;
 			set => SetProperty(ref _maxItemLong, value);
 		}
 
-		private double? _centreLat;
 		public double? CentreLat
 		{
 			get => _centreLat;
 			set => SetProperty(ref _centreLat, value);
 		}
 
-		private double? _centreLong;
 		public double? CentreLong
 		{
 			get => _centreLong;
 			set => SetProperty(ref _centreLong, value);
 		}
 
-		private Polygon _currentBounds;
 		public Polygon CurrentBounds
 		{
 			get => _currentBounds;
@@ -537,14 +525,12 @@ namespace NormeTix.ViewModels
 
 		public bool IsTablet { get; set; }
 
-		private bool _showFollowMeOption;
 		public bool ShowFollowMeOption
 		{
 			get => _showFollowMeOption;
 			set => SetProperty(ref _showFollowMeOption, value);
 		}
 
-		private bool _followMeActive;
 		public bool FollowMeActive
 		{
 			get => _followMeActive;
@@ -558,28 +544,24 @@ namespace NormeTix.ViewModels
 			}
 		}
 
-		private bool _rememberFollowMe;
 		public bool RememberFollowMe
 		{
 			get => _rememberFollowMe;
 			set => SetProperty(ref _rememberFollowMe, value);
 		}
 
-		private bool _rememberInspectionFollowMe;
 		public bool RememberInspectionFollowMe
 		{
 			get => _rememberInspectionFollowMe;
 			set => SetProperty(ref _rememberInspectionFollowMe, value);
 		}
 
-		private bool _myLocationAllowed;
 		public bool MyLocationAllowed
 		{
 			get => _myLocationAllowed;
 			set => SetProperty(ref _myLocationAllowed, value);
 		}
 
-		private bool _allowKeepAwake;
 		public bool AllowKeepAwake
 		{
 			get => _allowKeepAwake;

@@ -32,7 +32,6 @@ namespace NormeTix.ViewModels
     {
         #region Services
 
-        private readonly ITerminologyService _termService;
         /// <summary>
         /// Null when no terminology service is set, so the label binds to an empty value and does
         /// not throw.
@@ -58,7 +57,6 @@ namespace NormeTix.ViewModels
 
         #region Menu Buttons/Tabs
 
-        private bool _mapSettingsLoading;
         public bool MapSettingsLoading
         {
             get { return _mapSettingsLoading; }
@@ -81,28 +79,24 @@ namespace NormeTix.ViewModels
         /// </summary>
         public bool FollowMeRefreshed { get; set; }
 
-        private bool _showSatelliteViewOption;
         public bool ShowSatelliteViewOption
         {
             get { return _showSatelliteViewOption; }
             set { SetProperty(ref _showSatelliteViewOption, value); }
         }
 
-        private bool _satelliteViewActive;
         public bool SatelliteViewActive
         {
             get { return _satelliteViewActive; }
             set { SetProperty(ref _satelliteViewActive, value); }
         }
 
-        private bool _rememberSatelliteView;
         public bool RememberSatelliteView
         {
             get { return _rememberSatelliteView; }
             set { SetProperty(ref _rememberSatelliteView, value); }
         }
 
-        private bool _showAssetsOption;
         public bool ShowAssetsOption
         {
             get { return _showAssetsOption; }
@@ -129,14 +123,12 @@ namespace NormeTix.ViewModels
         /// </summary>
         public bool ShowAssetsNoOptionError => TooManyAssets && !LoadingAssets;
 
-        private bool _showAssetsFilterOption;
         public bool ShowAssetsFilterOption
         {
             get { return _showAssetsFilterOption; }
             set { SetProperty(ref _showAssetsFilterOption, value); }
         }
 
-        private bool _showingAssets;
         public bool ShowingAssets
         {
             get { return _showingAssets; }
@@ -149,7 +141,6 @@ namespace NormeTix.ViewModels
         /// </summary>
         public bool AssetsOptionShowing => _showAssetsOption && !LoadingAssets;
 
-        private bool _loadingAssets;
         public bool LoadingAssets
         {
             get { return _loadingAssets; }
@@ -167,7 +158,6 @@ namespace NormeTix.ViewModels
         }
         public bool AssetsFilterOptionEnabled => !LoadingAssets;
 
-        private int? _assetCount;
         public int? AssetCount
         {
             get { return _assetCount; }
@@ -180,7 +170,6 @@ namespace NormeTix.ViewModels
             }
         }
 
-        private bool _assetBoundsCantBeCreated;
         public bool AssetBoundsCantBeCreated
         {
             get { return _assetBoundsCantBeCreated; }
@@ -193,7 +182,6 @@ namespace NormeTix.ViewModels
             }
         }
 
-        private bool _tooManyAssets;
         public bool TooManyAssets
         {
             get { return _tooManyAssets; }
@@ -208,63 +196,54 @@ namespace NormeTix.ViewModels
             }
         }
 
-        private bool _showCurrentLocationInfo;
         public bool ShowCurrentLocationInfo
         {
             get { return _showCurrentLocationInfo; }
             set { SetProperty(ref _showCurrentLocationInfo, value); }
         }
 
-        private bool _currentLocationLoading;
         public bool CurrentLocationLoading
         {
             get { return _currentLocationLoading; }
             set { SetProperty(ref _currentLocationLoading, value); }
         }
 
-        private bool _currentLocationUpdating;
         public bool CurrentLocationUpdating
         {
             get { return _currentLocationUpdating; }
             set { SetProperty(ref _currentLocationUpdating, value); }
         }
 
-        private string _currentLocationAssetName;
         public string CurrentLocationAssetName
         {
             get { return _currentLocationAssetName; }
             set { SetProperty(ref _currentLocationAssetName, value); }
         }
 
-        private string _currentLocationDistancePastPoint;
         public string CurrentLocationDistancePastPoint
         {
             get { return _currentLocationDistancePastPoint; }
             set { SetProperty(ref _currentLocationDistancePastPoint, value); }
         }
 
-        private string _currentLocationChainageForward;
         public string CurrentLocationChainageForward
         {
             get { return _currentLocationChainageForward; }
             set { SetProperty(ref _currentLocationChainageForward, value); }
         }
 
-        private string _currentLocationChainageReverse;
         public string CurrentLocationChainageReverse
         {
             get { return _currentLocationChainageReverse; }
             set { SetProperty(ref _currentLocationChainageReverse, value); }
         }
 
-        private string _currentLocationSpeed;
         public string CurrentLocationSpeed
         {
             get { return _currentLocationSpeed; }
             set { SetProperty(ref _currentLocationSpeed, value); }
         }
 
-        private bool _showingCurrentLocationAssetTypes;
         public bool ShowingCurrentLocationAssetTypes
         {
             get { return _showingCurrentLocationAssetTypes; }
@@ -280,14 +259,12 @@ namespace NormeTix.ViewModels
         /// </summary>
         public bool ShowingOverlay => ShowingCurrentLocationAssetTypes;
 
-        private AssetType _currentLocationSelectedAssetType;
         public AssetType CurrentLocationSelectedAssetType
         {
             get { return _currentLocationSelectedAssetType; }
             set { SetProperty(ref _currentLocationSelectedAssetType, value); }
         }
 
-        private MvxObservableCollection<MapAssetTypeViewModel> _currentLocationAssetTypes;
         public MvxObservableCollection<MapAssetTypeViewModel> CurrentLocationAssetTypes
         {
             get { return _currentLocationAssetTypes; }
@@ -300,7 +277,6 @@ namespace NormeTix.ViewModels
         /// </summary>
         public bool ShowMatchingFeatures => MatchingFeatures.Count > 0;
 
-        private bool _navigateEnabled;
         public bool NavigateEnabled
         {
             get { return _navigateEnabled; }
@@ -316,7 +292,6 @@ namespace NormeTix.ViewModels
         /// </summary>
         public bool NavigateButtonShowing => _navigateEnabled && _navigateToCoordinate != null;
 
-        private MvxCoordinates _navigateToCoordinate;
         public MvxCoordinates NavigateToCoordinate
         {
             get { return _navigateToCoordinate; }
@@ -327,7 +302,6 @@ namespace NormeTix.ViewModels
             }
         }
 
-        private bool _zoomButtonShowing;
         public bool ZoomButtonShowing
         {
             get { return _zoomButtonShowing; }
@@ -338,7 +312,6 @@ namespace NormeTix.ViewModels
 
         #region Tasks?
 
-        private CameraLocationAndZoom _cameraSetting;
         /// <summary>
         /// Replacing the object notifies bindings; changing its fields in place does not.
         /// </summary>
@@ -348,21 +321,18 @@ namespace NormeTix.ViewModels
             set { SetProperty(ref _cameraSetting, value); }
         }
 
-        private bool _loadedCameraSetting;
         public bool LoadedCameraSetting
         {
             get { return _loadedCameraSetting; }
             set { SetProperty(ref _loadedCameraSetting, value); }
         }
 
-        private int? _contractID;
         public int? ContractID
         {
             get { return _contractID; }
             set { SetProperty(ref _contractID, value); }
         }
 
-        private List<int> _contractIDs;
         public List<int> ContractIDs
         {
             get { return _contractIDs; }
@@ -378,7 +348,6 @@ namespace NormeTix.ViewModels
             public string Key { get; set; }
         }
 
-        private bool _searchForNearbyLocationsEnabled;
         public bool SearchForNearbyLocationsEnabled
         {
             get { return _searchForNearbyLocationsEnabled; }
@@ -387,7 +356,6 @@ namespace NormeTix.ViewModels
             set { _searchForNearbyLocationsEnabled = value; }
         }
 
-        private bool _multiSelect;
         public bool MultiSelect
         {
             get { return _multiSelect; }
@@ -396,21 +364,18 @@ namespace NormeTix.ViewModels
 
         public Geometry LocationToFilterAssets { get; set; }
 
-        private bool _allowDrawing;
         public bool AllowDrawing
         {
             get { return _allowDrawing; }
             set { SetProperty(ref _allowDrawing, value); }
         }
 
-        private bool _inDrawingMode;
         public bool InDrawingMode
         {
             get { return _inDrawingMode; }
             set { SetProperty(ref _inDrawingMode, value); }
         }
 
-        private string _editModeMessage;
         public string EditModeMessage
         {
             get { return _editModeMessage; }

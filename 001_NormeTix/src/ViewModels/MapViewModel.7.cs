@@ -10,6 +10,7 @@ using MvvmCross.Navigation;
 using MvvmCross.Plugin.Location;
 using MvvmCross.Plugin.Messenger;
 using MvvmCross.ViewModels;
+using NetTopologySuite.Features;
 using NetTopologySuite.Geometries;
 using NetTopologySuite.IO;
 using System;
@@ -22,6 +23,7 @@ using System.Threading.Tasks;
 using Xamarin.Essentials;
 using NormeTix.LocalModels;
 using Color = System.Drawing.Color;
+using Point = NetTopologySuite.Geometries.Point;
 
 namespace NormeTix.ViewModels
 {
@@ -82,7 +84,7 @@ namespace NormeTix.ViewModels
 
             // The point is only written out when the log level is at Trivial or lower, which keeps
             // routine logs smaller.
-            if (App.LogLevel <= Severity.Trivial)
+            if (App.LogLevel <= (int)LogLevel.Verbose)
             {
                 await _logService.AddLog(LogLevel.Debug, nameof(MapViewModel),
                     $"{nameof(FindMatchingCustomLayerFeatures)}, current point {currentPoint.Geometry}", LogKeyList);
@@ -132,180 +134,51 @@ namespace NormeTix.ViewModels
         }
 
         /// <summary>
-        /// Reads one stored layer file and turns each feature into a styled pin. The layer is then
-        /// added to the map when it fits within the element limit, and to tracking when it is
+        /// Reads one stored GeoJSON layer file into styled features. The layer goes on the map when
+        /// it is selected for it and fits within the element limit, and into tracking when it is
         /// selected for tracking.
         /// </summary>
-        private async Task LoadCustomLayers(CustomMapLayer customLayer,
-            List<CustomMapLayerConditionalStyling> customLayerPossibleStyling, TaskCancel taskCancel,
-            bool selectedForMap, List<string> tooManyElementsList, bool selectedForTracking)
+        private async Task LoadCustomLayerForMapOrTracking(CustomMapLayer customLayer, List<CustomMapLayerConditionalStyling> customLayerStyling,
+            bool selectedForMap, bool selectedForTracking, List<string> tooManyElementsList, TaskCancel taskCancel)
         {
-            var customLayerKey = $"{MapLayersKey}-{customLayer._id}-{MapName}";
-
-            var customLayerWithFeatures = new CustomMapLayerWithFeatures(_logService) { CustomMapLayer = customLayer };
-
-            // The file is stored under the layer's id, using the extension of its original source.
-            var fullPath = _fileSystem.Path.Combine(_fileService.LayersFolder,
-                $"{customLayer._id}{_fileSystem.Path.GetExtension(customLayer.Source)}");
-
-            if (taskCancel.Cancelled)
+            var fullPath = _fileSystem.Path.Combine(_fileService.LayersFolder, $"{customLayer._id}{_fileSystem.Path.GetExtension(customLayer.Source)}");
+            if (!_fileSystem.File.Exists(fullPath))
             {
-                await _logService.AddLog(LogLevel.Debug, nameof(MapViewModel),
-                    $"{nameof(LoadCustomLayers)} cancelled during loop before file read", LogKeyList);
-
                 return;
             }
 
-            GeoJsonCollection featureCollection = null;
-            List<GeoJsonShape> features = null;
-
-            await Task.Run(() =>
-            {
-                featureCollection = _geoJsonSerialisationService.DeserializeJsonFile<GeoJsonCollection>(fullPath);
-                features = featureCollection.Features;
-            });
-
-            await _logService.AddLog(LogLevel.Debug, nameof(MapViewModel),
-                $"{nameof(LoadCustomLayers)} {customLayer.Name} file is read, {features.Count} features found", LogKeyList);
-
+            var features = await Task.Run(() => new GeoJsonReader().Read<FeatureCollection>(_fileSystem.File.ReadAllText(fullPath)));
             if (taskCancel.Cancelled)
             {
-                await _logService.AddLog(LogLevel.Debug, nameof(MapViewModel),
-                    $"{nameof(LoadCustomLayers)} cancelled during loop after file read", LogKeyList);
-
                 return;
-            }
-
-            // The whole layer is checked against the limit. For example, with a limit of 1000 and
-            // 900 elements already on the map, a 200-feature layer is turned away even though some
-            // of its features would fit. It can still be added to tracking.
-            if (selectedForMap && _customMapLayerElementCount + features.Count > CustomMapLayerElementLimit)
-            {
-                await _logService.AddLog(LogLevel.Debug, nameof(MapViewModel),
-                    $"{nameof(LoadCustomLayers)} {customLayer.Name} has too many elements to add to the map", LogKeyList);
-
-                tooManyElementsList.Add(customLayer.Name);
-
-                // Only the map step is switched off here; the features are still built below so
-                // that tracking can use them.
-                selectedForMap = false;
             }
 
             var defaultColour = customLayer.FeatureColour != null ? ColorConverters.FromHex(customLayer.FeatureColour) : (Color?)null;
-
-            await Task.Run(() =>
+            var possibleStyling = customLayerStyling.Where(styling => styling.CustomMapLayerID == customLayer._id).ToList();
+            var customLayerWithFeatures = new CustomMapLayerWithFeatures(_logService)
             {
-                _geoJsonSerialisationService.TransformToCurrentProjection(featureCollection);
+                CustomMapLayer = customLayer,
+                Features = features.Select(feature => new StyledFeatureViewModel(feature, customLayer, possibleStyling, defaultColour, _navigationService)).ToList()
+            };
 
-                foreach (var feature in features)
-                {
-                    // Stopping here leaves only part of the layer's features built; the
-                    // cancellation check after the loop keeps that partial layer from being added.
-                    if (taskCancel.Cancelled)
-                    {
-                        break;
-                    }
-
-                    var geoJsonFeature = feature as GeoJsonFeature;
-
-                    // Keys matching UkRegex are removed from the properties used for merging and
-                    // condition evaluation, while Populate is still given the full attribute set.
-                    var properties = geoJsonFeature?.Attributes.Where(a => !(a.Key is string key && Constants.UkRegex.IsMatch(key)))
-                        .ToDictionary(p => p.Key,
-                            p =>
-                                p.Value.ConvertJsonSpecialIdTypes()) ?? new Dictionary<string, object>();
-
-                    var additional = _questionnaireValueMergeService.MergeAdditionalData(typeof(GeoJsonFeatureForMap).FullName, properties, null) ?? new List<QuestionnaireValueMergeReference>();
-
-                    var conditionalStylingInfo = new CustomMapLayerConditionalStyling { StylingColour = defaultColour };
-
-                    // The rules are tried in list order and the first one whose conditions all
-                    // hold decides the style, so the order of the rules decides the outcome.
-                    var firstMatchingRule = customLayerPossibleStyling?
-                        .FirstOrDefault(c =>
-                            c.ConditionalWrappers.All(d => EvaluateCondition(properties, additional, d))
-                        );
-
-                    // Make sure that the colour (of the pin on the map) is not NormeTix Green - as it would blend in!
-                    var systemColourOfPin = GetSystemColorOfPin(firstMatchingRule);
-                    // The colours are compared as RGB strings, so a rule colour that is visually
-                    // identical to the green is caught even if it is a different Color value.
-                    if (systemColourOfPin.ToRGBString()
-                        .Equals(Colour.NormeTixGreen.ToRGBString(), StringComparison.InvariantCultureIgnoreCase))
-                    {
-                        // This log call is not awaited because the enclosing lambda is
-                        // synchronous.
-                        _logService.AddLog(LogLevel.Warning, nameof(MapViewModel), $"{nameof(LoadCustomLayers)} - a feature for custom map layer '{customLayer.Name}' has the same colour as the NormeTix Green pin ({Colour.NormeTixGreen.ToRGBString()}), changed to Teal Blue", LogKeyList);
-
-                        systemColourOfPin = Colour.DarkCyan;
-                    }
-
-                    var styledFeatureViewModel =
-                        new StyledFeatureViewModelCustomGeoJsonFeature(_fileSystem, _mapInformation,
-                            _userDialogs, _geoJsonSerialisationService, _questionnaireValueMergeService, _questionnaireCacheService,
-                            _stringReplacementService, _segregationService, _fileService, _dataService, _fileValueConverter,
-                            _settingsService, _syncService, _logService, _networkService, Mvx.IoCProvider.Resolve<IMvxNavigationService>())
-                            .Populate(customLayer, geoJsonFeature.Attributes, geoJsonFeature.Geometry, additional, systemColourOfPin, conditionalStylingInfo, out _);
-
-                    // Each pin gets its own single-feature collection holding a clone, so its
-                    // layer info does not share the feature with the layer collection that was
-                    // just reprojected.
-                    var singleFeatureCollection = new GeoJsonCollection { geoJsonFeature.Clone() as GeoJsonShape };
-
-                    styledFeatureViewModel.MapLayerInfo = _mapInformation.AddLayerInfo(styledFeatureViewModel.MapName, styledFeatureViewModel, null, singleFeatureCollection, null);
-
-                    customLayerWithFeatures.Features.Add(styledFeatureViewModel);
-                }
-            });
-
-            await _logService.AddLog(LogLevel.Debug, nameof(MapViewModel),
-                $"{nameof(LoadCustomLayers)} {customLayer.Name} converted to styled feature view models, {customLayerWithFeatures.Features.Count} of them", LogKeyList);
-
-            if (taskCancel.Cancelled)
+            if (selectedForMap && _customMapLayerElementCount + features.Count > CustomMapLayerElementLimit)
             {
-                await _logService.AddLog(LogLevel.Debug, nameof(MapViewModel),
-                    $"{nameof(LoadCustomLayers)} cancelled during loop after features set", LogKeyList);
-
-                return;
+                tooManyElementsList.Add(customLayer.Name);
+                selectedForMap = false;
             }
 
             if (selectedForMap)
             {
-                await _logService.AddLog(LogLevel.Debug, nameof(MapViewModel),
-                    $"{nameof(LoadCustomLayers)} {customLayer.Name} selected for map, adding items now", LogKeyList);
-
-                // The count goes up by the number of features read from the file, not the number
-                // built, so a load cancelled partway can never push the map past the limit.
-                _customMapLayerElementCount = _customMapLayerElementCount + features.Count;
-
-                if (!customLayerWithFeatures.Features.IsNullOrEmpty())
-                {
-                    // The band colours come from the first pin only, so every pin in the layer
-                    // shares the first feature's colour at every range; NormeTix Green is the
-                    // fallback.
-                    var mainStylingColour = customLayerWithFeatures.Features[0].MainStylingColour ??
-                                            Colour.NormeTixGreen;
-
-                    await AddItemsForKey(customLayerKey,
-                        customLayerWithFeatures.Features,
-                        true, false,
-                        new List<int>
-                        { 10, 20, CurrentAssetMaxRange, 100, 1000 },
-                        new List<Color>
-                        {
-                            mainStylingColour, mainStylingColour, mainStylingColour, mainStylingColour,
-                            mainStylingColour
-                        }, false, false, _loadCustomLayersCancel);
-                }
-
+                _customMapLayerElementCount += features.Count;
+                var colour = customLayerWithFeatures.Features.FirstOrDefault()?.MainStylingColour ?? Colour.NormeTixGreen;
+                await AddItemsForKey($"{MapLayersKey}-{customLayer._id}-{MapName}", customLayerWithFeatures.Features, true, false,
+                    new List<int> { 10, 20, CurrentAssetMaxRange, 100, 1000 },
+                    new List<Color> { colour, colour, colour, colour, colour }, false, false, taskCancel);
                 _customMapLayersForMap.Add(customLayerWithFeatures);
             }
 
             if (selectedForTracking)
             {
-                await _logService.AddLog(LogLevel.Debug, nameof(MapViewModel),
-                    $"{nameof(LoadCustomLayers)} {customLayer.Name} selected for tracking, adding to list now", LogKeyList);
-
                 _customMapLayersForTracking.Add(customLayerWithFeatures);
             }
         }

@@ -34,6 +34,15 @@ namespace NormeTix.ViewModels
     public partial class MapViewModel : MvxViewModel
     {
         /// <summary>
+        /// Loads the asset pins. After a data or filter change the loaded area is not trusted, so
+        /// the load runs even when it still covers the view.
+        /// </summary>
+        public Task ShowAssets(bool dataChanged = true, bool filterChanged = false, TaskCancel taskCancel = null)
+        {
+            return LoadAssetsList(dataChanged || filterChanged, filterChanged, taskCancel);
+        }
+
+        /// <summary>
         /// Loads the asset pins for the visible map area, grouped by asset type. Each call cancels
         /// the previous load, and it stops at every cancellation check if either its own token or
         /// outsideTaskCancel has been cancelled. Pass ignoreBoundsCheck to force a reload even when
@@ -133,16 +142,16 @@ namespace NormeTix.ViewModels
                 // filtered out.
                 _assetFilter.NotStages = new List<int>();
                 if (!_assetFilter.PlannedStage)
-                    _assetFilter.NotStages.Add((int)DatabaseValue.Stage.Planned);
+                    _assetFilter.NotStages.Add((int)DatabaseValue.AssetStage.Planned);
 
                 if (!_assetFilter.ActiveStage)
-                    _assetFilter.NotStages.Add((int)DatabaseValue.Stage.Active);
+                    _assetFilter.NotStages.Add((int)DatabaseValue.AssetStage.Active);
 
                 if (!_assetFilter.DisposedStage)
-                    _assetFilter.NotStages.Add((int)DatabaseValue.Stage.Disposed);
+                    _assetFilter.NotStages.Add((int)DatabaseValue.AssetStage.Disposed);
 
                 if (!_assetFilter.InactiveStage)
-                    _assetFilter.NotStages.Add((int)DatabaseValue.Stage.Inactive);
+                    _assetFilter.NotStages.Add((int)DatabaseValue.AssetStage.Inactive);
 
                 if (outsideTaskCancel?.Cancelled == true || taskCancel?.Cancelled == true)
                     return;
@@ -264,10 +273,8 @@ namespace NormeTix.ViewModels
                     var assetLocations = await _assetLocationAssetService.GetAssetLocations(_assetFilter);
                     await Task.Run(() =>
                     {
-                        var mapAsset =
-                            _mapAssetMerger.MergeMostImportantAsset(
-                                assetsWithoutLocation,
-                                assetLocations);
+                        var mapAsset = assetLocations?.Where(location => location.LocationWkb != null &&
+                            assetsWithoutLocation.Any(asset => asset.AssetID == location.AssetID)).ToList();
 
                         if (!mapAsset.IsNullOrEmpty())
                         {
@@ -301,10 +308,10 @@ namespace NormeTix.ViewModels
 
                         var assetTypeColor = sortAssetTypeLocations.Count > 0 && sortAssetTypeLocations[0].AssetTypeBackgroundColour != null ?
                             ColorConverters.FromHex(sortAssetTypeLocations[0].AssetTypeBackgroundColour)
-                            : Colour.AssetVisionGreen;
+                            : Colour.NormeTixGreen;
                         string key = $"{AssetsKey}-{by.Key}";
                         await SetItemsForKey(key, sortAssetTypeLocations.Select(asset =>
-                                new AssetLocationListItemViewModel(asset)),
+                                new AssetLocationListItemViewModel(asset, _locationTrackingService, _termService)),
                            true,
                            resetBounds,
                             new List<int>

@@ -76,6 +76,7 @@ namespace NormeTix.ViewModels
         private readonly IContractService _contractService;
 
         private const string LogKey = "Map";
+        private const string LogScope = nameof(MapViewModel);
         private readonly List<string> LogKeyList = new() { LogKey };
 
         public MvxObservableCollectionWithCancel<MapList> Items { get; private set; } = new();
@@ -390,10 +391,10 @@ namespace NormeTix.ViewModels
                     // Every zoom band uses the colour of the first feature, falling back to the
                     // default green when that feature has no styling colour, so a whole layer is
                     // drawn in one colour.
-                    var layerColours = customMapLayer.Features[0].MainStylingColour ?? Colour.AssetVisionGreen;
+                    var layerColours = customMapLayer.Features[0].MainStylingColour ?? Colour.NormeTixGreen;
                     // The range list and colour list are paired by position and must stay the same
                     // length; here five ranges get five copies of the same colour.
-                    await AddItemsForKey(key, customMapLayer.Features, shouldUpdateOnTheMap: true, showInLayersList: false, new List<int> { 10, 20, CurrentAssetMaxRange, 100, 1000 }, new List<Color> { layerColours, layerColours, layerColours, layerColours, layerColours });
+                    await AddItemsForKey(key, customMapLayer.Features, cluster: true, resetBounds: false, new List<int> { 10, 20, CurrentAssetMaxRange, 100, 1000 }, new List<Color> { layerColours, layerColours, layerColours, layerColours, layerColours });
                 }
             }
             MapSettingsLoading = false;

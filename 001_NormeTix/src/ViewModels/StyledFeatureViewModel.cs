@@ -97,6 +97,24 @@ namespace NormeTix.ViewModels
             public bool PreferredForStyling { get; set; }
         }
 
+        /// <summary>
+        /// One feature of a custom map layer. It is labelled by the layer's label field (or its
+        /// "Name"), styled by the layer's rules, and opens its details when tapped.
+        /// </summary>
+        public StyledFeatureViewModel(IFeature feature, CustomMapLayer layer, List<CustomMapLayerConditionalStyling> possibleStyling, Color? defaultMainColour, IMvxNavigationService navigationService)
+        {
+            _feature = feature;
+            _navigationService = navigationService;
+            Styling = new List<StylingWithMatchingProperty>();
+            LayerName = layer.Name;
+            FeatureName = feature.Attributes?.GetOptionalValue(layer.LabelFieldName ?? "Name")?.ToString();
+            LocationGeometry = feature.Geometry;
+            ShowMarkerOnMap = true;
+            TappableOnMap = true;
+            TapActionAsync = () => _navigationService.Navigate<CustomMapLayerFeatureViewModel, CustomMapLayerFeatureViewModelArguments, CustomMapLayerFeatureViewModelResult>(new CustomMapLayerFeatureViewModelArguments { Feature = this });
+            MatchStyling(possibleStyling, defaultMainColour);
+        }
+
         #region Methods
 
         /// <summary>

@@ -1,0 +1,9 @@
+using System.Threading.Tasks;
+
+namespace NormeTix.ViewModels
+{
+    /// <summary>
+    /// Runs after a timesheet has been saved.
+    /// </summary>
+    public delegate Task TimesheetPostSaveCallback();
+}
