@@ -582,13 +582,13 @@ namespace NormeTix.ViewModels
                 // Directional types and Class-category types are never offered for creation, and
                 // only types the user may create are kept.
                 var assetTypesToCreate = allAssetTypes.Where(at => 
-                        !new List<int>{ (int)SpatialType.Directional }.Contains(at.SpatialType) && 
-                        at.Category != (int) ModelEnums.AssetTypeCategory.Class &&
+                        !new List<int>{ (int)AssetTypeSpatialType.MultiLineString }.Contains(at.SpatialType) && 
+                        at.Category != (int) AssetTypeCategory.Resource &&
                         _assetTypeIDsToCreate.Contains(at._id))
                     .OrderBy(assetType => assetType.Name)
                     .ToList();
 
-                _assetTypesToView = allAssetTypes.Where(at => at.Category != (int) ModelEnums.AssetTypeCategory.Class &&
+                _assetTypesToView = allAssetTypes.Where(at => at.Category != (int) AssetTypeCategory.Resource &&
                                                     _assetTypeIDsToView.Contains(at._id))
                     .OrderBy(assetType => assetType.Name)
                     .ToList();
@@ -603,7 +603,7 @@ namespace NormeTix.ViewModels
                 var notPreferredContracts = await _dbSettingService.GetIDList("Preferred Contracts", "0");
                 var contractAssetTypes = await _contractAssetTypeRepository.WhereAsync(cat =>
                     allAssetTypeIds.Contains(cat.AssetTypeID) &&
-                    cat.Status == (int) Status.Current &&
+                    cat.Status == (int) Status.Active &&
                     !notPreferredContracts.Contains(cat.ContractID));
                 _allowedContractAssetTypes = contractAssetTypes.ToList().ConvertAll(cat => cat.AssetTypeID);
 
@@ -618,8 +618,8 @@ namespace NormeTix.ViewModels
                         .Where(childAndParents => childAndParents.ChildAssetTypeID == childAssetType._id)
                         .Any(childAndParents =>
                             (!childAndParents.ParentAssetTypeID.HasValue && 
-                                ((childAssetType.SpatialType == (int) SpatialType.Asset || 
-                                childAssetType.SpatialType == (int) SpatialType.Surface) && 
+                                ((childAssetType.SpatialType == (int) AssetTypeSpatialType.Point || 
+                                childAssetType.SpatialType == (int) AssetTypeSpatialType.Polygon) && 
                                 !childAssetType.MustHaveParent)) ||
                             (childAndParents.ParentAssetTypeID.HasValue &&
                                 _allowedContractAssetTypes.Contains(childAndParents.ParentAssetTypeID.GetValueOrDefault())));
@@ -643,7 +643,7 @@ namespace NormeTix.ViewModels
                 AssetTypes.Clear();
                 AssetTypes.AddRange(groupedAssetTypes);
 
-                var companies = await _companyRepository.WhereAsync(c => c.Status == (int) Status.Current);
+                var companies = await _companyRepository.WhereAsync(c => c.Status == (int) Status.Active);
                 Companies = companies;
 
                 ParentAssetTypes = await _assetTypeService.GetAllChildAndParentAssetTypeDetails();
@@ -776,7 +776,7 @@ namespace NormeTix.ViewModels
             else
             {
                 assetTypes = await _assetTypeService.WhereAsync(assetType =>
-                    assetType.Status == (int) Status.Current);
+                    assetType.Status == (int) Status.Active);
             }
 
             // The persistent asset type ids narrow the list further, so both restrictions apply
@@ -801,7 +801,7 @@ namespace NormeTix.ViewModels
             await _filter.LoadFromSettings(_settingsService, assetTypes);
 
             var assetTypeParents = await _assetTypeParentsRepository.WhereAsync(
-                atp => atp.Status == (int) Status.Current);
+                atp => atp.Status == (int) Status.Active);
 
             var assetTypeIdsWithParents = assetTypeParents.Select(atp => atp.ChildAssetTypeID);
 
@@ -836,9 +836,9 @@ namespace NormeTix.ViewModels
             _filter.AssetHierarchyID = await _dbSettingService.GetIntValue("Asset Hierarchy ID");
             // A missing setting maps to mode 0.
             _filter.AssetFilterMode = (AssetFilterMode) (await _dbSettingService.GetIntValue("Asset Filter Mode") ?? 0);
-            var showAssetTypeNodes = await _dbSettingService.GetValueList("Show Asset Type Nodes");
+            var showAssetTypeNodes = await _dbSettingService.GetValueList("Show Asset Type Nodes", null);
             _filter.AssetTypeNodes = showAssetTypeNodes.Select(AssetTypeNode.FromString).ToList();
-            _filter.AssetHierarchyItemIDs = await _dbSettingService.GetIDList("Asset Hierarchy IDs");
+            _filter.AssetHierarchyItemIDs = await _dbSettingService.GetIDList("Asset Hierarchy IDs", null);
             _filter.NotContractIds = await _dbSettingService.GetIDList("Preferred Contracts", "0");
 
             // An exclude list is used only when it is non-empty and shorter than the include list,
@@ -1005,7 +1005,7 @@ namespace NormeTix.ViewModels
             var surveillanceUniqueIDs = new List<string>();
 
             var cancelFlow = false;
-            var createSurveillanceOnJobSave = (SurveillanceOption?)await _dbSettingService.GetIntValue("Prompt Surveillance On Job Save", (int) SurveillanceOption.None);
+            var createSurveillanceOnJobSave = (SurveillanceOption?)await _dbSettingService.GetIntValue("Prompt Surveillance On Job Save", (int) SurveillanceOption.Never);
 
             if (createSurveillanceOnJobSave == SurveillanceOption.BeforeJob)
             {
@@ -1117,7 +1117,7 @@ namespace NormeTix.ViewModels
                     _fullSyncService.Sync(true, true);
                 }
 
-                var createSurveillanceOnJobSave = (SurveillanceOption?) await _dbSettingService.GetIntValue("Prompt Surveillance On Job Save", (int) SurveillanceOption.None);
+                var createSurveillanceOnJobSave = (SurveillanceOption?) await _dbSettingService.GetIntValue("Prompt Surveillance On Job Save", (int) SurveillanceOption.Never);
                 if (createSurveillanceOnJobSave == SurveillanceOption.AfterJob)
                 {
                     var newJob = await _jobRepository.FindAsync(j => j.UniqueID == result.JobUniqueID);
@@ -1151,7 +1151,7 @@ namespace NormeTix.ViewModels
                     }
                 }
 
-                if (_appInfoService.Platform == AppPlatform.iOS && WaitUntilTopmost != null)
+                if (_appInfoService.Platform == Platform.iOS && WaitUntilTopmost != null)
                 {
                     await WaitUntilTopmost();
                 }
@@ -1190,7 +1190,7 @@ namespace NormeTix.ViewModels
                                                                      (assetTypeAllowInspections == null ||
                                                                       at.AllowInspections ==
                                                                       assetTypeAllowInspections) &&
-                                                                     at.Status == (int) Status.Current);
+                                                                     at.Status == (int) Status.Active);
 
             // WhereAsync is given a single id, so this list holds at most one type, and none when
             // the AllowJobs or AllowInspections flag does not match.
@@ -1198,7 +1198,7 @@ namespace NormeTix.ViewModels
             var allAssetTypeIds = allAssetTypes.ConvertAll(at => at._id);
 
             var contractAssetTypes = await _contractAssetTypeRepository.WhereAsync(cat =>
-                allAssetTypeIds.Contains(cat.AssetTypeID) && cat.Status == (int) Status.Current);
+                allAssetTypeIds.Contains(cat.AssetTypeID) && cat.Status == (int) Status.Active);
 
             var key = $"{aclItemName}-{aclItemActionName}";
             var userHasPermission = false;
@@ -1289,7 +1289,7 @@ namespace NormeTix.ViewModels
             // Inspections can be added only when some current inspection type is tied to this
             // asset type, in addition to the permission check.
             var categoryAssetType = await Mvx.IoCProvider.Resolve<IReadableRepositoryAsync<InspectionType>>().WhereAsync(inspectionType => inspectionType.AssetTypeID != null &&
-                                                                  inspectionType.Status == (int) Status.Current);
+                                                                  inspectionType.Status == (int) Status.Active);
 
             canAddInspections &= categoryAssetType.Select(inspectionType => inspectionType.AssetTypeID).Contains(asset.AssetTypeId);
 
@@ -1299,7 +1299,7 @@ namespace NormeTix.ViewModels
                 {
                     optionsList.Add(new ActionSheetOption("Unselect", () =>
                     {
-                        asset.SetSelected(false);
+                        asset.SetSelected(false, false);
                         _selectedAssetIds.Remove(asset.Id.GetValueOrDefault());
                         RaisePropertyChanged(()=>ApplyButtonVisible);
                     }));
@@ -1308,7 +1308,7 @@ namespace NormeTix.ViewModels
                 {
                     optionsList.Add(new ActionSheetOption("Select", () =>
                     {
-                        asset.SetSelected(true);
+                        asset.SetSelected(true, false);
                         _selectedAssetIds.Add(asset.Id.GetValueOrDefault());
                         RaisePropertyChanged(()=>ApplyButtonVisible);
                     }));
@@ -1488,10 +1488,10 @@ namespace NormeTix.ViewModels
             // becomes an excluded stage.
             _listAppliedFilter.NotStages = new List<int>();
             
-            if (!_listAppliedFilter.PlannedStage) _listAppliedFilter.NotStages.Add((int)AssetStageAssetStage.Planned);
-            if (!_listAppliedFilter.ActiveStage) _listAppliedFilter.NotStages.Add((int)AssetStageAssetStage.Active);
-            if (!_listAppliedFilter.DisposedStage) _listAppliedFilter.NotStages.Add((int)AssetStageAssetStage.Disposed);
-            if (!_listAppliedFilter.InactiveStage) _listAppliedFilter.NotStages.Add((int)AssetStageAssetStage.Inactive);
+            if (!_listAppliedFilter.PlannedStage) _listAppliedFilter.NotStages.Add((int)AssetStage.Planned);
+            if (!_listAppliedFilter.ActiveStage) _listAppliedFilter.NotStages.Add((int)AssetStage.Active);
+            if (!_listAppliedFilter.DisposedStage) _listAppliedFilter.NotStages.Add((int)AssetStage.Disposed);
+            if (!_listAppliedFilter.InactiveStage) _listAppliedFilter.NotStages.Add((int)AssetStage.Inactive);
         }
 
         /// <summary>
@@ -1584,9 +1584,9 @@ namespace NormeTix.ViewModels
                             inner join AssetHierarchyItem on AssetHierarchyItemAsset.AssetHierarchyItemID = AssetHierarchyItem._id
                             inner join AssetHierarchyLevel on AssetHierarchyItem.AssetHierarchyLevelID = AssetHierarchyLevel._id
                             where AssetHierarchyItemAsset.AssetID = ? and AssetHierarchyLevel.AssetHierarchyID=?
-                            and AssetHierarchyItemAsset.Status={(int) Status.Current}
-                            and AssetHierarchyItem.Status={(int) Status.Current}
-                            and AssetHierarchyLevel.Status={(int) Status.Current}", viewModel.AssetId, assetHierarchyId.Value);
+                            and AssetHierarchyItemAsset.Status={(int) Status.Active}
+                            and AssetHierarchyItem.Status={(int) Status.Active}
+                            and AssetHierarchyLevel.Status={(int) Status.Active}", viewModel.AssetId, assetHierarchyId.Value);
 
                 var hierarchies = new List<AssetHierarchyItem>();
                 // Walks from the root item down through children, so the path reads root first,
@@ -1617,7 +1617,7 @@ namespace NormeTix.ViewModels
         {
             if (sender is AssetListItemViewModel model)
             {
-                MapViewModel?.SelectAssetItem($"{nameof(Assets)}-{model.AssetTypeId}", model,
+                MapViewModel?.SelectAssetItem($"{MapViewModel.AssetsKey}-{model.AssetTypeId}", model,
                     _selectedAssetIds.Contains(model.Id.GetValueOrDefault()));
             }
         }
@@ -1828,12 +1828,12 @@ namespace NormeTix.ViewModels
             var asset = AssetsList.Find(a => a.MapId == e.SelectedMapItem.MapId);
             if (_selectedAssetIds.Contains(assetId))
             {
-                asset?.SetSelected(false);
+                asset?.SetSelected(false, false);
                 _selectedAssetIds.Remove(assetId);
             }
             else
             {
-                asset?.SetSelected(true);
+                asset?.SetSelected(true, false);
                 _selectedAssetIds.Add(assetId);
             }
             await RaisePropertyChanged(() => ApplyButtonVisible);
@@ -1967,7 +1967,7 @@ namespace NormeTix.ViewModels
 
                 if (PersistentFilter != null)
                 {
-                    searchFilter = _assetService.MergeAssetFilters(searchFilter, PersistentFilter, true);
+                    searchFilter = (AssetFilter)_assetService.MergeAssetFilters(searchFilter, PersistentFilter, true);
                 }
 
                 await LoadAssets(searchFilter, saveFilter:false);
@@ -2213,9 +2213,9 @@ namespace NormeTix.ViewModels
                 arguments.AssetTypeName = assetTypes[0].Name;
             }
 
-            var contractOwnerSettings = await _contractSettingRepository.WhereAsync(cs => cs.Status == (int) Status.Current && cs.Name == "ContractOwner");
+            var contractOwnerSettings = await _contractSettingRepository.WhereAsync(cs => cs.Status == (int) Status.Active && cs.Name == "ContractOwner");
             var contractAssetTypes = await _contractAssetTypeRepository.WhereAsync(
-                    cat => assetTypeIds.Contains(cat.AssetTypeID) && cat.Status == (int) Status.Current);
+                    cat => assetTypeIds.Contains(cat.AssetTypeID) && cat.Status == (int) Status.Active);
             // Adding is allowed when any current contract for the types has no ContractOwner
             // setting or one equal to this company.
             var allowedToAdd = contractAssetTypes.Any(cat =>
@@ -2266,7 +2266,7 @@ namespace NormeTix.ViewModels
             // When no parentless option is left and no type is a Line type, a parentless option is
             // put at the front for each root-capable type.
             var hasRootAsset = parentAssetTypes.Any(pat => !pat.ParentAssetTypeID.HasValue);
-            var validAssetTypes = assetTypes.Any(at => at.SpatialType == (int) SpatialType.Line);
+            var validAssetTypes = assetTypes.Any(at => at.SpatialType == (int) AssetTypeSpatialType.Linear);
             if (!hasRootAsset && !validAssetTypes)
             {
                 foreach (var assetTypeId in assetTypesShown)

@@ -227,7 +227,7 @@ namespace NormeTix.ViewModels
                     PrimaryCompanyId = App.CompanyID,
                     CompanyIds = companyIds,
                     ContractId = contractId,
-                    Display = new List<TimesheetTypeDisplay> {TimesheetTypeDisplay.CapitalWorkTask}
+                    Display = new List<DatabaseValue.TimesheetTypeDisplay> {DatabaseValue.TimesheetTypeDisplay.CapitalWorkTask}
                 });
 
                 _capitalWorkTaskDetailViewModel = new CapitalWorkTaskDetailViewModel();

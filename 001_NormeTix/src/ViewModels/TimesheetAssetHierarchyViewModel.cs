@@ -118,7 +118,7 @@ namespace NormeTix.ViewModels
                 // auto-selected asset without waiting for the user.
                 AssetSelectedEvent?.Invoke(this, new AssetSelectedEventArgs { Asset = SelectedAsset });
 
-                var contractAsset = await _contractAssetRepository.FindAsync(ca => ca.AssetID == SelectedAsset._id && ca.ContractID == ContractID && ca.Status == Json._Status.Enabled);
+                var contractAsset = await _contractAssetRepository.FindAsync(ca => ca.AssetID == SelectedAsset._id && ca.ContractID == ContractID && ca.Status == (int)DatabaseValue.Status.Active);
 
                 List<string> alerts = new List<string>();
                 // Contract-specific notes come first, then the asset's own notes, joined with a
@@ -251,7 +251,7 @@ namespace NormeTix.ViewModels
             // Groups are fetched only once; a list passed in or already loaded is kept.
             if (GroupList == null || GroupList.Count == 0)
             {
-                var ag = await _assetGroupRepository.WhereAsync(a => a.CompanyID == CompanyID && a.AssetTypeID == AssetType._id && a.Status == Json._Status.Enabled);
+                var ag = await _assetGroupRepository.WhereAsync(a => a.CompanyID == CompanyID && a.AssetTypeID == AssetType._id && a.Status == (int)DatabaseValue.Status.Active);
                 GroupList = ag;
             }
         }
@@ -293,22 +293,22 @@ namespace NormeTix.ViewModels
                 var notAssetIds = await _dbSettingService.GetIDList("Preferred Assets", "0");
                 var timesheetTypeIDString = _timesheetType._id.ToString();
                 // Zero-quantity assets are excluded only when an enabled contract setting names
-                // this timesheet type's ID and the type is Job or Service.
-                var excludeZeroQuantity = await _contractSettingRepository.FindAsync(cs => cs.ContractID == ContractID && cs.Name == "ExcludeZeroQuantityResource" && cs.Value == timesheetTypeIDString && cs.Status == Json._Status.Enabled) != null
-                                          && (_timesheetType.Type == (int)TimesheetType._Type.Job ||
-                                              _timesheetType.Type == (int)TimesheetType._Type.Service);
+                // this timesheet type's ID and the type is Quantity or Number.
+                var excludeZeroQuantity = await _contractSettingRepository.FindAsync(cs => cs.ContractID == ContractID && cs.Name == "ExcludeZeroQuantityResource" && cs.Value == timesheetTypeIDString && cs.Status == (int)DatabaseValue.Status.Active) != null
+                                          && (_timesheetType.Type == (int)DatabaseValue.TimesheetTypeType.Quantity ||
+                                              _timesheetType.Type == (int)DatabaseValue.TimesheetTypeType.Number);
 
                 AssetList = await _assetService.GetAssetCores(new AssetFilter
                 {
                     AssetTypeIds = new List<int> { AssetType._id },
                     ContractIds = new List<int> { ContractID },
                     ParentAssetId = isTopLevel ? null : parentAssetID,
-                    NotStages = new List<int> { (int)AssetCore._Stage.Disposed },
+                    NotStages = new List<int> { (int)DatabaseValue.AssetStage.Disposed },
                     AssetGroupId = groupID,
                     NotAssetIds = notAssetIds,
                     ExcludeZeroQuantity = excludeZeroQuantity,
                     AlwaysIncludeAssetIDs = new List<int> { SelectedAsset?._id ?? 0 }
-                }, forceLookUp: true);
+                }, true);
             }
             catch (Exception e)
             {
@@ -355,7 +355,7 @@ namespace NormeTix.ViewModels
 
             AssetSelectedEvent?.Invoke(this, new AssetSelectedEventArgs { Asset = SelectedAsset });
             // Throws if the asset is not in AssetList, because SelectedAsset is then null.
-            var contractAsset = await _contractAssetRepository.FindAsync(ca => ca.AssetID == SelectedAsset._id && ca.ContractID == ContractID && ca.Status == Json._Status.Enabled);
+            var contractAsset = await _contractAssetRepository.FindAsync(ca => ca.AssetID == SelectedAsset._id && ca.ContractID == ContractID && ca.Status == (int)DatabaseValue.Status.Active);
 
             List<string> alerts = new List<string>();
             if (!string.IsNullOrWhiteSpace(contractAsset?.AlertNotes))

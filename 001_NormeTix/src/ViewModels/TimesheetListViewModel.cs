@@ -13,6 +13,7 @@ using MvvmCross;
 using MvvmCross.Commands;
 using MvvmCross.Navigation;
 using MvvmCross.Plugin.Messenger;
+using MvvmCross.ViewModels;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -315,7 +316,7 @@ namespace NormeTix.ViewModels
                     var timesheets = (await _timesheetListService.GetTimesheets(filter, ListPage, _pageSize))
                         .Select(item => new TimesheetListItemViewModel(
                             item,
-                            showSourceTableTitle: Parameter?.SourceTableIds.IsNullOrEmpty() == false,
+                            listIsSingleSource: Parameter?.SourceTableIds.IsNullOrEmpty() == false,
                             showCompanyRate: _showCompanyRates,
                             async ts => { await OpenTimesheetByObject(ts); },
                             () => { ParentObjectChanged(); },
@@ -561,7 +562,7 @@ namespace NormeTix.ViewModels
             {
                 switch (inspectionType.Category)
                 {
-                    case (int)InspectionTypeCategory.InspectionRoute:
+                    case (int)InspectionTypeCategory.Asset:
                         timesheetTypeDisplay.Add(TimesheetTypeDisplay.AssetInspectionPaused);
 
                         // Completed choices are offered only when a status row of value 5 exists
@@ -577,9 +578,9 @@ namespace NormeTix.ViewModels
                             });
                         }
                         break;
-                    case (int)InspectionTypeCategory.FormInspection:
-                    case (int)InspectionTypeCategory.Tower:
-                    case (int)InspectionTypeCategory.TowerLine:
+                    case (int)InspectionTypeCategory.Form:
+                    case (int)InspectionTypeCategory.Container:
+                    case (int)InspectionTypeCategory.ParentedModule:
                         timesheetTypeDisplay.AddRange(new TimesheetTypeDisplay[]
                         {
                             TimesheetTypeDisplay.FormInspectionPaused,
@@ -633,7 +634,7 @@ namespace NormeTix.ViewModels
             // completion state other than NotCompleted.
             var timesheetTypeDisplay = new List<TimesheetTypeDisplay>() { TimesheetTypeDisplay.JobNotComplete };
 
-            if (job.Completed != JobCompleted.NotCompleted)
+            if (job.Completed != (int)JobCompleteStatus.Open)
                 timesheetTypeDisplay.Add(TimesheetTypeDisplay.JobComplete);
 
             return (assetOwnerId, contractId, timesheetTypeDisplay);
@@ -771,22 +772,22 @@ namespace NormeTix.ViewModels
         {
             switch (syncMessage.SyncMessageType)
             {
-                case SyncMessage.MessageType.Progress:
+                case LocalModels.SyncMessage.MessageType.Progress:
                     SyncMessageProgress(syncMessage.ProgressDetails);
                     break;
-                case SyncMessage.MessageType.SubProgress:
+                case LocalModels.SyncMessage.MessageType.SubProgress:
                     SyncMessageSubProgress(syncMessage.SubProgressDetails);
                     break;
-                case SyncMessage.MessageType.Alert:
+                case LocalModels.SyncMessage.MessageType.Alert:
                     SyncMessageAlert(syncMessage.AlertDetails);
                     break;
-                case SyncMessage.MessageType.RecordDownloaded:
+                case LocalModels.SyncMessage.MessageType.RecordDownloaded:
                     SyncMessageRecordDownloaded(syncMessage.RecordDownloadDetails);
                     break;
-                case SyncMessage.MessageType.RecordUploaded:
+                case LocalModels.SyncMessage.MessageType.RecordUploaded:
                     SyncMessageRecordUploaded(syncMessage.RecordUploadDetails);
                     break;
-                case SyncMessage.MessageType.Finished:
+                case LocalModels.SyncMessage.MessageType.Finished:
                     SyncMessageFinished();
                     break;
             }

@@ -6,6 +6,7 @@ using NormeTix.Data;
 using NormeTix.Data.Repository;
 using NormeTix.Extensions;
 using NormeTix.Models;
+using Unit = NormeTix.Models.Unit;
 using NormeTix.Services;
 using MvvmCross.Commands;
 using NormeTix.Data.DataServices.Assets;
@@ -378,7 +379,7 @@ namespace NormeTix.ViewModels
 			if (timesheetType != null && (timesheetType.AssetTypeId != null ||
 				      timesheetType.MultiplierInt == null &&
 				      timesheetType.IsBlank && timesheetType.Changed &&
-				      timesheetType.TimesheetType?.Type == DatabaseValue.TimesheetTypeType.Item)
+				      timesheetType.TimesheetType?.Type == (int)DatabaseValue.TimesheetTypeType.HoursMinutes)
 			   )
 			{
 				await DeleteItemViewModel(timesheetType);

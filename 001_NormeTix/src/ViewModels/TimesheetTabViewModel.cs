@@ -337,7 +337,7 @@ namespace NormeTix.ViewModels
             var timesheetViewModel = Tabs.FirstOrDefault(t => t.ViewModel is TimesheetViewModel)?.ViewModel as TimesheetViewModel;
 
             // Validate the timesheet view model
-            var timesheetValid = await timesheetViewModel.Validate();
+            var timesheetValid = await timesheetViewModel.TimesheetViewModelIsValid();
 
             // Check the itemised value if there is a error we're showing a alert
             if (timesheetValid?.Valid == false)
@@ -485,7 +485,7 @@ namespace NormeTix.ViewModels
                                                                          || !timesheetValid.NumberBlank))
                             || !allResourcesBlank)
                         {
-                            saveResult = await timesheetValid.ViewModel.Save(_sourceTableName, _sourceTableID, _sourceTableUniqueId, _parameter.CommitChanges);
+                            saveResult = await timesheetValid.ViewModel.SaveAsync(_sourceTableName, _sourceTableID, _sourceTableUniqueId, 1, false, false, _parameter.CommitChanges);
                         }
                     }
                     else
@@ -495,7 +495,7 @@ namespace NormeTix.ViewModels
                                                                          || !timesheetValid.NumberBlank))
                             || !allResourcesBlank)
                         {
-                            saveResult = await timesheetValid.ViewModel.Save(_sourceTableName, _sourceTableID, _sourceTableUniqueId, _parameter.CommitChanges);
+                            saveResult = await timesheetValid.ViewModel.SaveAsync(_sourceTableName, _sourceTableID, _sourceTableUniqueId, 1, false, false, _parameter.CommitChanges);
                         }
                         else if ((!timesheetViewModel.HasWorkEffortSection || (timesheetValid.TimeBlank && timesheetValid.QuantityBlank)) && allResourcesBlank)
                         {
@@ -527,7 +527,7 @@ namespace NormeTix.ViewModels
                         {
                             // saveResult keeps only the last save's result. If every inspection
                             // was skipped, it stays null.
-                            saveResult = await timesheetValid.ViewModel.Save(_sourceTableName, sourceRecord._id, sourceRecord.UniqueID, _parameter.CommitChanges, divideItemsValuesBy, !firstCommit, true);
+                            saveResult = await timesheetValid.ViewModel.SaveAsync(_sourceTableName, sourceRecord._id, sourceRecord.UniqueID, divideItemsValuesBy, !firstCommit, true, _parameter.CommitChanges);
                             firstCommit = true;
                         }
                     }

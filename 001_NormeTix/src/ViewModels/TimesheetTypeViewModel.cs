@@ -10,6 +10,7 @@ using NormeTix.Models.Composite;
 using NormeTix.Services;
 using Acr.UserDialogs;
 using static NormeTix.DatabaseValue;
+using Unit = NormeTix.Models.Unit;
 using MvvmCross;
 using MvvmCross.Commands;
 using MvvmCross.Navigation;
@@ -970,10 +971,10 @@ namespace NormeTix.ViewModels
             {
                 var fullSyncService = Mvx.IoCProvider.Resolve<IFullSyncService>();
                 await _logService.AddServerAndLocalLog(level: LogLevel.Critical,
-                      tag: "EditInspectionViewModel",
-                   message: $"Failed to open selected asset {assetID}",
-                ex: ex,
-                host: fullSyncService.LastUsedHost, ignoreCrash: true);
+                      name: "EditInspectionViewModel",
+                   detail: $"Failed to open selected asset {assetID}",
+                exception: ex,
+                host: fullSyncService.LastUsedHost);
                 await _userDialogService.AlertAsync($"Failed to open the {assetName} asset, please report this issue.");
             }
         }

@@ -201,8 +201,8 @@ namespace NormeTix.ViewModels
                 if (_parameter.TimesheetUniqueID.IsNullOrEmpty() && _parameter.TimesheetID == null)
                 {
                     TimesheetDate = DateTime.Now;
-                    await CreateChildViewModels(_parameter.TimesheetTypes, _parameter.QuantityUnit, _parameter.PrefillQuantity, null,
-                        null, true);
+                    await BuildAssetTypes(_parameter.TimesheetTypes, null, null, true, _parameter.PrefillQuantity,
+                        _parameter.QuantityUnit);
                     var timesheetTerminology = Mvx.IoCProvider.Resolve<ITerminologyService>()
                         .GetTerminology(TerminologyKey.Timesheet);
                     if (_parameter.PlannedResource)
@@ -288,17 +288,17 @@ namespace NormeTix.ViewModels
             {
                 DateEditable = await _permissionsService.IsCompanyAndUserAllowed(
                     _ownerCompanyId.GetValueOrDefault(), parameter.ContractID, "Job",
-                    "Device - Edit Timesheet Date");
+                    "Device - Edit Timesheet Date", true, false);
             }
             else if (parameter.CapitalWorkTaskID != null || _sourceTableName == "CapitalWorkTask")
             {
                 DateEditable = await _permissionsService.IsCompanyAndUserAllowed(_ownerCompanyId.GetValueOrDefault(),
-                    parameter.ContractID, "Capital Work", "Device - Edit Timesheet Date");
+                    parameter.ContractID, "Capital Work", "Device - Edit Timesheet Date", true, false);
             }
             else if (parameter.InspectionID != null || _sourceTableName == "Inspection")
             {
                 DateEditable = await _permissionsService.IsCompanyAndUserAllowed(_ownerCompanyId.GetValueOrDefault(),
-                    parameter.ContractID, "Inspection", "Device - Edit Timesheet Date");
+                    parameter.ContractID, "Inspection", "Device - Edit Timesheet Date", true, false);
             }
 
             // A timesheet that has been loaded may only have its date changed by the user who
@@ -419,8 +419,8 @@ namespace NormeTix.ViewModels
                               await _timesheetService.GetOwnerCompanyId(_sourceTableName, _sourceTableID);
             _createdUserId = _timesheets[0].CreatedUserID;
 
-            await CreateChildViewModels(timesheetTypes, quantityUnit, prefillQuantity, _timesheets,
-                timesheetItems, false);
+            await BuildAssetTypes(timesheetTypes, _timesheets, timesheetItems, false, prefillQuantity,
+                quantityUnit);
 
             // The whole timesheet is read only when every section is read only. With no sections,
             // All returns true and Editable is set to false.

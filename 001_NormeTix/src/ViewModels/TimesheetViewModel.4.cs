@@ -32,8 +32,8 @@ namespace NormeTix.ViewModels
     {
         /// <summary>
         /// Builds every timesheet row and section for the contract, then swaps them into
-        /// TimesheetSections in one step. A row whose IObject.Status is 4 goes to the single "Work
-        /// Effort" section. All other rows are grouped by SectionID into sections of their own.
+        /// TimesheetSections in one step. A row without an asset type goes to the single "Work
+        /// Effort" section. All other rows are grouped by timesheet type into sections of their own.
         /// </summary>
         public async Task BuildAssetTypes(List<TimesheetTypeWithCompany> timesheetTypes, List<Timesheet> timesheets,
             List<TimesheetItem> timesheetItems, bool isNewTimesheet, decimal? prefillQuantity, string quantityUnit)
@@ -41,10 +41,10 @@ namespace NormeTix.ViewModels
             List<int> assetTypeIDsInContract = (await _contractAssetTypeRepository
                 .WhereAsync(cat =>
                     cat.ContractID == _parameter.ContractID
-                    && cat.Status == 0)).ConvertAll(cat => cat.AssetTypeID ?? 0).Distinct().ToList();
+                    && cat.Status == 0)).ConvertAll(cat => cat.AssetTypeID).Distinct().ToList();
 
             List<int> resourceAssetTypeIDsInContract = timesheetTypes
-                .Where(tst => tst.Type == (int) DatabaseValue.TimesheetTypeType.Resource)
+                .Where(tst => tst.AssetTypeID != null)
                 .Select(tst => tst.AssetTypeID ?? 0)
                 .ToList();
 
@@ -85,7 +85,7 @@ namespace NormeTix.ViewModels
             {
                 // The shift start time seeds the start of TimeSpan rows, and the current time of
                 // day seeds their end. It can be null, which triggers the alert further down.
-                TimeSpan? previousEndTimeSpan = await GetShiftStartTime();
+                TimeSpan? previousEndTimeSpan = await GetDefaultStartTime();
 
                 List<int> saveResourceAssetTypeIDs = await _dbSettingService.GetIDList("Save Resource Asset Types", "-1");
 
@@ -101,9 +101,9 @@ namespace NormeTix.ViewModels
                     // The zero-quantity filter applies only when the contract setting names this
                     // timesheet type and the type is Resource or WorkEffortResource.
                     bool excludeZeroQuantity = excludeZeroQuantityResource != null &&
-                                               (timesheetType.Type == (int) DatabaseValue.TimesheetTypeType.Resource ||
+                                               (timesheetType.Type == (int) DatabaseValue.TimesheetTypeType.Quantity ||
                                                 timesheetType.Type ==
-                                                (int) DatabaseValue.TimesheetTypeType.WorkEffortResource);
+                                                (int) DatabaseValue.TimesheetTypeType.Number);
                     List<AssetCore> resourceAssetCoresInContract = await _assetService.GetAssetCores(new AssetFilter
                     {
                         AssetTypeIds = new List<int>
@@ -116,7 +116,7 @@ namespace NormeTix.ViewModels
                         },
                         NotStages = new List<int>
                         {
-                            (int) DatabaseValue.StageType.Active
+                            (int) DatabaseValue.AssetStage.Inactive
                         },
                         NotAssetIds = preferredAssetsIDString,
                         ExcludeZeroQuantity = excludeZeroQuantity
@@ -202,9 +202,9 @@ namespace NormeTix.ViewModels
                     }
                 }
 
-                // The alert is shown only when no shift start is set and at least one row has
-                // Status 4. Rows of other statuses do not prompt it.
-                if (previousEndTimeSpan == null && umList.Any(umNew => umNew.IObject.Status == 4))
+                // The alert is shown only when no shift start is set and at least one row is
+                // work effort (no asset type). Resource rows do not prompt it.
+                if (previousEndTimeSpan == null && umList.Any(umNew => umNew.AssetTypeId == null))
                 {
                     await _userDialogService.AlertAsync(
                         "Please set a shift start time in the user preferences section to help pre-fill your timesheets.",
@@ -229,14 +229,14 @@ namespace NormeTix.ViewModels
                         cs => cs.ContractID == _parameter.ContractID && cs.Name == "ExcludeZeroQuantityResource" &&
                               cs.Value == timesheetTypeIDString && cs.Status == 0);
                     bool excludeZeroQuantity = excludeZeroQuantityResource != null &&
-                                               (timesheetType.Type == (int) DatabaseValue.TimesheetTypeType.Resource ||
+                                               (timesheetType.Type == (int) DatabaseValue.TimesheetTypeType.Quantity ||
                                                 timesheetType.Type ==
-                                                (int) DatabaseValue.TimesheetTypeType.WorkEffortResource);
+                                                (int) DatabaseValue.TimesheetTypeType.Number);
 
                     List<TimesheetItem> itemsForTimesheetType = timesheetItems
-                        .Where(ti => ti.TypeID == timesheetType._id).ToList();
-                    List<int> typeItemAssetIDs = itemsForTimesheetType.Where(ti => ti.TypeID != null)
-                        .Select(ti => ti.ReferenceID ?? 0).Distinct().ToList();
+                        .Where(ti => ti.TimesheetTypeID == timesheetType._id).ToList();
+                    List<int> typeItemAssetIDs = itemsForTimesheetType.Where(ti => ti.TimesheetTypeID != null)
+                        .Select(ti => ti.AssetID ?? 0).Distinct().ToList();
 
                     // AlwaysIncludeAssetIDs keeps assets already referenced by saved items, even
                     // if the preferred, stage or zero-quantity filters would drop them. Without
@@ -253,7 +253,7 @@ namespace NormeTix.ViewModels
                         },
                         NotStages = new List<int>
                         {
-                            (int) DatabaseValue.StageType.Active
+                            (int) DatabaseValue.AssetStage.Inactive
                         },
                         NotAssetIds = preferredAssetsIDString,
                         ExcludeZeroQuantity = excludeZeroQuantity,
@@ -301,8 +301,8 @@ namespace NormeTix.ViewModels
 
             // The quantity unit and the prefilled quantity apply only to rows outside the
             // work-effort section. The prefilled quantity goes to the first such row alone.
-            List<TimesheetTypeViewModel> usedTimesheetTypes = umList.Where(um => um.IObject.Status != 4).ToList();
-            usedTimesheetTypes?.AsParallel().ForAll(mm => mm.QuantityUnit = quantityUnit);
+            List<TimesheetTypeViewModel> usedTimesheetTypes = umList.Where(um => um.AssetTypeId != null).ToList();
+            usedTimesheetTypes?.AsParallel().ForAll(mm => mm.Unit = quantityUnit);
             if (prefillQuantity != null)
             {
                 TimesheetTypeViewModel firstTypeViewModel = usedTimesheetTypes.FirstOrDefault();
@@ -310,11 +310,11 @@ namespace NormeTix.ViewModels
             }
 
             List<TimesheetTypeViewModel> updatedTypes =
-                umList.Where(mm => mm.IObject.Status == 4).ToList();
+                umList.Where(mm => mm.AssetTypeId == null).ToList();
 
             List<TimesheetSectionViewModel> timesheetSections = new List<TimesheetSectionViewModel>();
 
-            // The work-effort section is built only when Status 4 rows exist and this is not a
+            // The work-effort section is built only when work-effort rows exist and this is not a
             // planned-resource timesheet.
             if (updatedTypes.Count > 0 && !_isPlannedResource)
             {
@@ -361,10 +361,9 @@ namespace NormeTix.ViewModels
                     };
             }
 
-            // Grouping uses each row's SectionID, so rows of different timesheet types can share
-            // one section.
+            // Resource rows are grouped by timesheet type, one section per type.
             List<IGrouping<int, TimesheetTypeViewModel>> groupedTypes =
-                umList.Where(item => !item.IObject.Status.Equals(4)).GroupBy(item => item.IObject.SectionID).ToList();
+                umList.Where(item => item.AssetTypeId != null).GroupBy(item => item.TimesheetTypeID).ToList();
             foreach (IGrouping<int, TimesheetTypeViewModel> group in groupedTypes)
             {
                 List<TimesheetTypeViewModel> typesList = group.ToList();
@@ -383,7 +382,7 @@ namespace NormeTix.ViewModels
                     _userDialogService, typesList[0].TimesheetTypeID, typesList[0].TimesheetTypeName, typesList[0].AssetTypeId, isNewTimesheet, false, TimesheetDate, _timesheets, _parameter?.ContractID,
                     _ownerCompanyId, _allowedViewAssetTypeIds);
 
-                // A blank entry row is added keyed by the group's SectionID. The work-effort
+                // A blank entry row is added keyed by the group's timesheet type. The work-effort
                 // section instead adds one row per timesheet type ID.
                 await timesheetSectionViewModel.AddNewItemRow(group.Key);
                 timesheetSections.Add(timesheetSectionViewModel);

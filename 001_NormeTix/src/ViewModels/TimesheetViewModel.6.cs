@@ -19,7 +19,7 @@ namespace NormeTix.ViewModels
 		/// the result is still filled. divideValuesBy must not be zero once any hours, minutes or
 		/// quantity are set.
 		/// </summary>
-		private async Task<TimesheetSaveResult> SaveAsync(string sourceTableName, int? sourceTableId, string sourceTableUniqueId, int divideValuesBy, bool addMinutesRemainder, bool newGuidsForNewTimesheetItems, bool commitChanges)
+		public async Task<TimesheetSaveResult> SaveAsync(string sourceTableName, int? sourceTableId, string sourceTableUniqueId, int divideValuesBy, bool addMinutesRemainder, bool newGuidsForNewTimesheetItems, bool commitChanges)
         {
 			// With the work effort section hidden only the app's own company is saved; otherwise
 			// one pass runs per company rate in the first section.
@@ -70,7 +70,7 @@ namespace NormeTix.ViewModels
                     {
                         CreatedUserID = App.UserID,
                         SourceTableName = sourceTableName,
-                        SourceTableID = sourceTableId,
+                        SourceTableID = sourceTableId.GetValueOrDefault(),
                         SourceTableUniqueID = sourceTableUniqueId,
                         Planned = _parameter.PlannedResource,
                         Modified = TimeUtility.UnixTime,
@@ -85,7 +85,7 @@ namespace NormeTix.ViewModels
                 // Asset types are only read for a new timesheet, so on an update no asset ids are
                 // collected and the saved asset settings for it come out empty.
                 var resourceAssetTypes = isNew
-                    ? await _dbSettingService.GetIDList("Save Resource Asset Types")
+                    ? await _dbSettingService.GetIDList("Save Resource Asset Types", "-1")
                     : new List<int>();
                 // Only active items (Status 0) are loaded; the list also gathers every new or
                 // updated item below, so it ends up as the full set to save.
@@ -96,7 +96,7 @@ namespace NormeTix.ViewModels
                     var assetIds = new List<int>();
 
                     foreach (var timesheetType in timesheetSectionViewModel.DisplayedTimesheetTypes.Where(tt =>
-                                 tt.IsValid && tt.IsChecked && tt.PendingDelete != true))
+                                 !tt.IsBlank))
                     {
                         var assetID = timesheetType.ChildLevel?.SelectedAsset?._id;
                         decimal? cost = null;
@@ -172,7 +172,7 @@ namespace NormeTix.ViewModels
                     // Asset settings are only kept for sections that carry a timesheet type id.
                     if (timesheetSectionViewModel.TimesheetTypeId != null)
                         companyRateIdsToSaveSettingIdsFor.AddRange(
-                            assetIds.ConvertAll(aId => new SettingModel { Type = "UseLaborRateForAssetInWorkEffort", Name = companyId.ToString(), Value = aId.ToString() })
+                            assetIds.ConvertAll(aId => new SettingModel { Text = timesheetSectionViewModel.TimesheetTypeId.ToString(), RecordId = aId })
                         );
                 }
                 
@@ -209,8 +209,9 @@ namespace NormeTix.ViewModels
                     // Since we can't delete items anymore in POCO, we move items we don't want anymore to the pending section
                     // to remove them all at some point
                     var existingIds = new List<int>();
-                    _timesheetSections.ToList().ForEach(ts => ts.DisplayedTimesheetTypes.Where(tt => tt.PendingDelete ?? false)
-                        .ToList().ConvertAll(tt => tt.TimesheetTypeID).ForEach(tt => timesheet.MyTimesheetItems?.Where(ti => ti.TimesheetTypeID == tt)?.ToList().ForEach(ti => existingIds.Add((int)ti._id))));
+                    // A saved row that has been cleared is one the user no longer wants.
+                    _timesheetSections.ToList().ForEach(ts => existingIds.AddRange(ts.DisplayedTimesheetTypes
+                        .Where(tt => tt.IsBlank && tt.TimesheetItemID != null).Select(tt => tt.TimesheetItemID.Value)));
                     // Only items already in the working list and still active are flagged; removed
                     // types are marked with Status 1 rather than deleted from the store.
                     var pendingDeleteItems = existingItemIds.Where(i => existingIds.Contains(i._id) && i.Status == 0).ToList();

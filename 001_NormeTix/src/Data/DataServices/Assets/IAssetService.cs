@@ -17,7 +17,7 @@ namespace NormeTix.Data.DataServices.Assets
         /// <summary>
         /// Returns lighter core records instead of full assets.
         /// </summary>
-        Task<List<AssetCore>> GetAssetCores(IAssetFilter filter, bool allowArchivedContractData);
+        Task<List<AssetCore>> GetAssetCores(IAssetFilter filter, bool allowArchivedContractData = false);
         Task<AssetDetails> GetAssetDetails(int assetID, int assetTypeID, List<int> contractIDs);
         
         /// <summary>
