@@ -65,7 +65,7 @@ namespace NormeTix.ViewModels
             CustomBit = assetAttribute?.BitValue ?? false;
             CustomNumberDec = assetAttribute?.NumberValue;
             // The stored date is Unix time; null stays null and leaves the date empty.
-            CustomDate = (assetAttribute?.DateValue).DateFromUnixTime();
+            CustomDate = TimeUtility.DateFromUnixTime(assetAttribute?.DateValue);
             
             // Matches by id against all reference items, not only those of this attribute's
             // reference list.
@@ -361,7 +361,7 @@ namespace NormeTix.ViewModels
                 SetProperty(ref _customDate, value);
                 ValueChanged?.Invoke(this, new EventArgs());
                 // Stored back as Unix time to match how it is read in the constructor.
-                _assetAttribute.DateValue = _customDate.UnixTimeFromDate();
+                _assetAttribute.DateValue = TimeUtility.UnixTimeFromDate(_customDate);
                 RaisePropertyChanged(() => CustomDateString);
                 RaisePropertyChanged(() => ShowClearButton);
             }

@@ -236,8 +236,8 @@ namespace NormeTix.ViewModels
             AssetTypes.Clear();
             AssetClassesAndAssetTypes.Clear();
 
-            var assetTypes = await _assetTypeRepository.WhereAsync(assetType => assetType.Status == EntityStatus.Active);
-            var assetTypeParents = await _assetTypeParentsRepository.WhereAsync(atp => atp.Status == EntityStatus.Active);
+            var assetTypes = await _assetTypeRepository.WhereAsync(assetType => assetType.Status == (int)DatabaseValue.Status.Active);
+            var assetTypeParents = await _assetTypeParentsRepository.WhereAsync(atp => atp.Status == (int)DatabaseValue.Status.Active);
             var assetTypeIdsWithParents = assetTypeParents.Select(atp => atp.ChildAssetTypeID);
 
             try
@@ -670,7 +670,7 @@ namespace NormeTix.ViewModels
 
             var assetTypeIDsToView = _parameter?.AssetTypeIDsToView ?? new List<int>() { };
             // After a reset only permitted active types are used, ordered by name.
-            var assetTypes = (await _assetTypeRepository.WhereAsync(assetType => assetType.Status == EntityStatus.Active)).Where(at => assetTypeIDsToView.Contains(at._id))?.OrderBy(assetType => assetType.Name)?.ToList();
+            var assetTypes = (await _assetTypeRepository.WhereAsync(assetType => assetType.Status == (int)DatabaseValue.Status.Active)).Where(at => assetTypeIDsToView.Contains(at._id))?.OrderBy(assetType => assetType.Name)?.ToList();
 
             await _filter.LoadFromSettings(_settingsService, assetTypes);
             _filter.NotContractIds = await Mvx.IoCProvider.Resolve<IDbSettingService>().GetIDList("Preferred Contracts", "0");
@@ -694,7 +694,7 @@ namespace NormeTix.ViewModels
             await _filter.LoadFromSettings(_settingsService, assetTypes);
 
             AssetFilterMode = (AssetFilterMode)(await _dbSettingService.GetIntValue("Asset Filter Mode") ?? 0);
-            var assetTypesCommaList = await _dbSettingService.GetValueList("Show Asset Type Nodes");
+            var assetTypesCommaList = await _dbSettingService.GetValueList("Show Asset Type Nodes", null);
             _filter.AssetTypeNodes = assetTypesCommaList.Select(AssetTypeNode.FromString).ToList();
             _filter.AssetHierarchyItemIDs = await _dbSettingService.GetIDList("Asset Hierarchy IDs", null);
             _filter.NotContractIds = await _dbSettingService.GetIDList("Preferred Contracts", "0");

@@ -190,19 +190,19 @@ namespace NormeTix.ViewModels
             List<int> visibleContractIds = _parameters?.ContractIDs ?? (await _contractService.GetContracts(new ContractFilter() { CompanyId = App.CompanyID, UserId = App.UserID, FilterOutNotPreferred = true })).Select(contract => contract._id).ToList();
 
             // Only rows with completed status count, here and in the queries below.
-            List<ContractAssetHierarchy> contractAssetHierarchies = await _contractAssetHierarchyRepository.WhereAsync(cah => visibleContractIds.Contains(cah.ContractID) && cah.Status == (int)UploadStatus.completed);
+            List<ContractAssetHierarchy> contractAssetHierarchies = await _contractAssetHierarchyRepository.WhereAsync(cah => visibleContractIds.Contains(cah.ContractID) && cah.Status == (int)DatabaseValue.Status.Active);
 
             List<int> validAssetHierarchyIDs = contractAssetHierarchies.ConvertAll(cah => cah.AssetHierarchyID);
             // A hierarchy must be linked to a visible contract and either have no creating company
             // or have been created by the current company.
-            List<AssetHierarchy> assetHierarchies = await _assetHierarchyRepository.WhereAsync(ah => validAssetHierarchyIDs.Contains(ah._id) && (ah.CreatedCompanyID == null || ah.CreatedCompanyID == App.CompanyID) && ah.Status == (int)UploadStatus.completed);
+            List<AssetHierarchy> assetHierarchies = await _assetHierarchyRepository.WhereAsync(ah => validAssetHierarchyIDs.Contains(ah._id) && (ah.CreatedCompanyID == null || ah.CreatedCompanyID == App.CompanyID) && ah.Status == (int)DatabaseValue.Status.Active);
             List<AssetHierarchy> validAssetHierarchies = new List<AssetHierarchy>();
 
             foreach (AssetHierarchy assetHierarchy in assetHierarchies)
             {
                 // Permission is checked one hierarchy at a time against that hierarchy's own
                 // company. Each check is awaited in turn.
-                if (await _permissionsService.IsCompanyAndUserAllowed(assetHierarchy.CompanyID, permissionName: "Device - View", assetType: "AssetHierarchy", assetId: assetHierarchy._id))
+                if (await _permissionsService.IsCompanyAndUserAllowed(assetHierarchy.CompanyID, null, null, "Device - View", true, false, "AssetHierarchy", assetHierarchy._id))
                 {
                     validAssetHierarchies.Add(assetHierarchy);
                 }
@@ -221,9 +221,9 @@ namespace NormeTix.ViewModels
             await RaisePropertyChanged(() => ShowAssetHierarchySelection);
             // Levels and items are loaded for every valid hierarchy, not just the selected one, so
             // switching hierarchy needs no reload.
-            _allAssetHierarchyLevels = await _assetHierarchyLevelRepository.WhereAsync(ahl => validAssetHierarchyIDs.Contains(ahl.AssetHierarchyID) && ahl.Status == (int)UploadStatus.completed);
+            _allAssetHierarchyLevels = await _assetHierarchyLevelRepository.WhereAsync(ahl => validAssetHierarchyIDs.Contains(ahl.AssetHierarchyID) && ahl.Status == (int)DatabaseValue.Status.Active);
             List<int> allAssetHierarchyLevelIDs = _allAssetHierarchyLevels.ConvertAll(ahl => ahl._id);
-            _allAssetHierarchyItems = await _assetHierarchyItemRepository.WhereAsync(ahi => allAssetHierarchyLevelIDs.Contains(ahi.AssetHierarchyLevelID) && ahi.Status == (int)UploadStatus.completed);
+            _allAssetHierarchyItems = await _assetHierarchyItemRepository.WhereAsync(ahi => allAssetHierarchyLevelIDs.Contains(ahi.AssetHierarchyLevelID) && ahi.Status == (int)DatabaseValue.Status.Active);
 
             int? selectedAssetHierarchyID = await _dbSettingService.GetIntValue("Asset Hierarchy ID");
             // If the saved hierarchy id is missing or no longer visible, the first visible

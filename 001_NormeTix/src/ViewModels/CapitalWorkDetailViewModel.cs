@@ -23,6 +23,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Drawing;
+using Point = NetTopologySuite.Geometries.Point;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Timers;
@@ -531,8 +532,8 @@ namespace NormeTix.ViewModels
 
                 temp.AddRange(new[]
                 {
-                    new OverviewItem{ Label = "Planned to commence on", Value = capitalWork.PlannedStart.DateFromUnixTime()?.ToString("d MMM yyyy") ?? "no date set" },
-                    new OverviewItem{ Label = "Planned to finish by", Value = capitalWork.PlannedFinish.DateFromUnixTime()?.ToString("d MMM yyyy") ?? "no date set" }
+                    new OverviewItem{ Label = "Planned to commence on", Value = TimeUtility.DateFromUnixTime(capitalWork.PlannedStart)?.ToString("d MMM yyyy") ?? "no date set" },
+                    new OverviewItem{ Label = "Planned to finish by", Value = TimeUtility.DateFromUnixTime(capitalWork.PlannedFinish)?.ToString("d MMM yyyy") ?? "no date set" }
                 });
 
                 // Items are appended to the list, not replacing it.
@@ -665,7 +666,7 @@ namespace NormeTix.ViewModels
                 if (IsVisibleAssetDetails)
                 {
                     // Chainage descriptions are not requested for the asset.
-                    Asset = await _assetWithContractRoadService.WithAssetId((int)_capitalWork.AssetID, includeChainageDescription: false);
+                    Asset = await _assetWithContractRoadService.WithAssetId((int)_capitalWork.AssetID);
 
                     if (Asset?.AssetTypeID != null)
                     {
@@ -712,7 +713,7 @@ namespace NormeTix.ViewModels
                 }
 
                 // Tasks
-                var hasTaskListViewAccess = await _permissionsService.IsCompanyAndUserAllowed(capitalWorkType?.CompanyID ?? 0, _capitalWork.ContractID, "Capital Work Task", "Device - View", true);
+                var hasTaskListViewAccess = await _permissionsService.IsCompanyAndUserAllowed(capitalWorkType?.CompanyID ?? 0, _capitalWork.ContractID, "Capital Work Task", "Device - View", true, false);
                 IsVisibleTaskSummary = hasTaskListViewAccess;
 
                 var tasks = await LoadTaskSummary();
@@ -793,7 +794,7 @@ namespace NormeTix.ViewModels
                     mapItem.Locations?.AsParallel().ForAll(l => l.Colour = mapItem.Colour);
                 }
 
-                mapItem.Date = _capitalWork.PlannedStart.DateFromUnixTime();
+                mapItem.Date = TimeUtility.DateFromUnixTime(_capitalWork.PlannedStart);
 
                 await MapViewModel.SetItemForKey("CapitalWork", mapItem, false, true);
 
@@ -815,7 +816,7 @@ namespace NormeTix.ViewModels
                 {
                     // The tap handler reads OpenTaskFunction when tapped, not when built, so it
                     // can be assigned after loading. A tap does nothing while it is null.
-                    var taskMapItem = new CapitalWorkTaskMapItemViewModel(task)
+                    var taskMapItem = new CapitalWorkTaskMapItemViewModel(task, null, false)
                     {
                         TapActionAsync = async () =>
                         {

@@ -203,11 +203,14 @@ namespace NormeTix.ViewModels
                             cs.Status == 0);
 
                         var hasPermission = await _permissionsService.IsCompanyAndUserAllowed(
-                            companyId: inspectionType.CompanyID ?? default(int),
-                            contractId: _capitalWork.ContractID,
-                            permission: "Device - View",
-                            sourceTableName: "InspectionType",
-                            sourceTableId: inspectionType._id);
+                            inspectionType.CompanyID ?? default(int),
+                            _capitalWork.ContractID,
+                            null,
+                            "Device - View",
+                            true,
+                            false,
+                            "InspectionType",
+                            inspectionType._id);
 
                         if (contractSetting is null || !hasPermission)
                         {
@@ -323,7 +326,7 @@ namespace NormeTix.ViewModels
 
         private void OnNotificationMessage(LocalModels.NotificationMessage message)
         {
-            if (message.NotificationMessageType == NotificationMessageType.Alert)
+            if (message.NotificationMessageType == LocalModels.NotificationMessage.MessageType.NotificationCountUpdated)
             {
                 UnreadAlerts = message.NotificationCount > 0;
                 AlertsUpdated?.Invoke(this, new EventArgs());
@@ -416,7 +419,7 @@ namespace NormeTix.ViewModels
                         CapitalWorkID = CapitalWorkID,
                         DocumentID = document._id,
                         DocumentUniqueID = document.UniqueID,
-                        Status = (int)DatabaseValue.RecordStatus.Active,
+                        Status = (int)DatabaseValue.Status.Active,
                         UniqueID = System.Guid.NewGuid().ToString(),
                     }),
                 CanAdd = canAdd,
@@ -533,7 +536,7 @@ namespace NormeTix.ViewModels
 
             if (args.ActualFinish != null)
             {
-                _capitalWorkDetailViewModel.SetActualFinish((DateTime)args.ActualFinish);
+                _capitalWorkDetailViewModel.SetActualFinish((long)args.ActualFinish);
             }
 
             RaisePropertyChanged(() => CanSaveAndClose);

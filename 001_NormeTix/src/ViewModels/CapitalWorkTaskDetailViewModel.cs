@@ -13,6 +13,7 @@ using NormeTix.Data.Repository;
 using NormeTix.Extensions;
 using NormeTix.Extras;
 using NormeTix.Models;
+using NormeTix.LocalModels;
 using NormeTix.Models.Composite;
 using NormeTix.Services;
 using NetTopologySuite.Geometries;
@@ -264,9 +265,9 @@ namespace NormeTix.ViewModels
             _capitalWorkTypeCompanyId = capitalWorkType?.CompanyID;
 
             // permission
-            this.CanEditTask = await _permissionsService.IsCompanyAndUserAllowed(capitalWorkType?.CompanyID ?? 0, _contractId, "Capital Work Task", "Device - Edit", true);
+            this.CanEditTask = await _permissionsService.IsCompanyAndUserAllowed(capitalWorkType?.CompanyID ?? 0, _contractId, "Capital Work Task", "Device - Edit", true, false);
 
-            this.CanCreateTimesheets = await _permissionsService.IsCompanyAndUserAllowed(capitalWorkType?.CompanyID ?? 0, _contractId, "Capital Work", "Device - Create Timesheets", true);
+            this.CanCreateTimesheets = await _permissionsService.IsCompanyAndUserAllowed(capitalWorkType?.CompanyID ?? 0, _contractId, "Capital Work", "Device - Create Timesheets", true, false);
 
             this.TimesheetTypes = _parameter?.TimesheetTypes;
 
@@ -301,15 +302,15 @@ namespace NormeTix.ViewModels
             }
             else if (_task.AssetID != null && _task.Carriageway != null && _task.FromTDI != null && _task.ToTDI != null)
             {
-                Asset = await _assetWithContractRoadService.WithAssetIdAndChainageRange((int)_task.AssetID, _capitalWork.ContractID, (DatabaseValue.Carriageway)_task.Carriageway, (int)_task.FromTDI, (int)_task.ToTDI);
+                Asset = await _assetWithContractRoadService.WithAssetIdAndChainageRange((int)_task.AssetID, _capitalWork.ContractID, (DatabaseValue.Carriageway)_task.Carriageway, (int)_task.FromTDI, (int)_task.ToTDI, false);
             }
             else if (_task.AssetID != null && _task.Carriageway != null && _task.FromTDI != null)
             {
-                Asset = await _assetWithContractRoadService.WithAssetIdAndChainage((int)_task.AssetID, _capitalWork.ContractID, (DatabaseValue.Carriageway)_task.Carriageway, (int)_task.FromTDI);
+                Asset = await _assetWithContractRoadService.WithAssetIdAndChainage((int)_task.AssetID, _capitalWork.ContractID, (DatabaseValue.Carriageway)_task.Carriageway, (int)_task.FromTDI, false);
             }
             else if (_task.AssetID != null)
             {
-                Asset = await _assetWithContractRoadService.WithAssetId((int)_task.AssetID, showInactiveAssets: false);
+                Asset = await _assetWithContractRoadService.WithAssetId((int)_task.AssetID, allowArchivedContractData: false);
             }
 
             if (Asset != null)

@@ -289,7 +289,7 @@ namespace NormeTix.ViewModels
                 : "Device - Edit Timesheets";
 
             if (!await _permissionsService.IsCompanyAndUserAllowed(_capitalWorkType?.CompanyID ?? 0,
-                _capitalWork?.ContractID, "Capital Work", editPermissions))
+                _capitalWork?.ContractID, "Capital Work", editPermissions, true, false))
                 return;
 
             if (plannedResource && _timesheetTypes.Where(tt => tt.AssetTypeID.HasValue).Count() == 0)
@@ -303,7 +303,7 @@ namespace NormeTix.ViewModels
                 ContractId = _capitalWork?.ContractID,
                 AssetOwnerCompanyId = _capitalWorkType?.CompanyID,
                 CanCreate = await _permissionsService.IsCompanyAndUserAllowed(_capitalWorkType?.CompanyID ?? 0,
-                    _capitalWork?.ContractID, "Capital Work", createPermission),
+                    _capitalWork?.ContractID, "Capital Work", createPermission, true, false),
                 TimesheetTypesForCreation = _timesheetTypes,
                 PlannedResource = plannedResource
             });
@@ -322,7 +322,7 @@ namespace NormeTix.ViewModels
 
         private void OnNotificationMessage(NotificationMessage message)
         {
-            if (message.NotificationMessageType == NotificationMessageType.Alerts)
+            if (message.NotificationMessageType == NotificationMessage.MessageType.NotificationCountUpdated)
             {
                 UnreadAlerts = message.NotificationCount > 0;
                 AlertsUpdated?.Invoke(this, new EventArgs());
@@ -363,7 +363,7 @@ namespace NormeTix.ViewModels
                     Title = _termService.GetTerminology(TerminologyKey.Contract),
                     GetDocumentIds = async () =>
                         (await _contractDocumentRepository.WhereAsync(contractDoc =>
-                            contractDoc.ContractID == _capitalWork.ContractID && contractDoc.Status == DataErrorStatus.Active))?.ConvertAll(
+                            contractDoc.ContractID == _capitalWork.ContractID && contractDoc.Status == (int)DatabaseValue.Status.Active))?.ConvertAll(
                             contractDoc => new IdAndUniqueId { Id = contractDoc.DocumentID }),
                     CanDelete = await _permissionsService.IsUserAllowedByUsersCompany("Contract Administration", "Device - Delete Documents"),
                     PostDeleteDocument = (document) => DocumentListViewModelArgumentsSection.GeneratePostDeleteDocument(document,
@@ -377,7 +377,7 @@ namespace NormeTix.ViewModels
                     Title = "Capital Work",
                     GetDocumentIds = async () =>
                         (await _capitalWorkDocumentRepository.WhereAsync(capitalWorkDoc =>
-                            capitalWorkDoc.CapitalWorkID == _capitalWork._id && capitalWorkDoc.Status == DataErrorStatus.Active))?.ConvertAll(
+                            capitalWorkDoc.CapitalWorkID == _capitalWork._id && capitalWorkDoc.Status == (int)DatabaseValue.Status.Active))?.ConvertAll(
                             capitalWorkDoc => new IdAndUniqueId { Id = capitalWorkDoc.DocumentID, UniqueId = capitalWorkDoc.DocumentUniqueID }),
                     CanDelete = await _permissionsService.IsUserAllowedByUsersCompany("Capital Work", "Device - Delete Documents"),
                     PostDeleteDocument = (document) => DocumentListViewModelArgumentsSection.GeneratePostDeleteDocument(document,
@@ -397,7 +397,7 @@ namespace NormeTix.ViewModels
                     Title = "Capital Work Task",
                     GetDocumentIds = async () =>
                         (await _capitalWorkTaskDocumentRepository.WhereAsync(capitalWorkTaskDoc =>
-                            capitalWorkTaskDoc.CapitalWorkTaskID == CapitalWorkTaskID && capitalWorkTaskDoc.Status == DataErrorStatus.Active))?.ConvertAll(
+                            capitalWorkTaskDoc.CapitalWorkTaskID == CapitalWorkTaskID && capitalWorkTaskDoc.Status == (int)DatabaseValue.Status.Active))?.ConvertAll(
                             capitalWorkTaskDoc => new IdAndUniqueId { Id = capitalWorkTaskDoc.DocumentID, UniqueId = capitalWorkTaskDoc.DocumentUniqueID }),
                     CanDelete = await _permissionsService.IsUserAllowedByUsersCompany("Capital Work Task", "Device - Delete Documents"),
                     PostDeleteDocument = (document) => DocumentListViewModelArgumentsSection.GeneratePostDeleteDocument(document,
@@ -416,7 +416,7 @@ namespace NormeTix.ViewModels
                         CapitalWorkTaskID = CapitalWorkTaskID,
                         DocumentID = document._id,
                         DocumentUniqueID = document.UniqueID,
-                        Status = DataErrorStatus.Active,
+                        Status = (int)DatabaseValue.Status.Active,
                         UniqueID = Guid.NewGuid().ToString()
                     }),
                 CanAdd = canAdd

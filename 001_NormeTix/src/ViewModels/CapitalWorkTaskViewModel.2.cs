@@ -117,7 +117,7 @@ namespace NormeTix.ViewModels
                 var containerTypes = await _inspectionTypeService.GetModuleInspectionTypes(new List<int>()
                 {
                     _capitalWork.ContractID
-                }, (int) ModuleIdentifiers.eModuleID.CustomModule);
+                }, (int) DatabaseValue.InspectionTypeCategory.Container);
                 var containerTypeIDs = containerTypes.Select(m => m._id).ToList();
                 var containerPermissions = await _permissionsService.GetAllowedItems(
                     nameof(InspectionType),

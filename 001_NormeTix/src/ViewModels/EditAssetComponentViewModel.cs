@@ -139,8 +139,8 @@ namespace NormeTix.ViewModels
                     if (!(childAndParentAssetType.ParentAssetTypeID == null)) continue;
 
                     // A parentless child type that carries geometry is removed from the creatable
-                    // list; only NoGeometry types stay creatable without a parent pairing.
-                    if (childAssetTypeToCreate.SpatialType != Asset.GeometryType.NoGeometry)
+                    // list; only non-spatial types stay creatable without a parent pairing.
+                    if (childAssetTypeToCreate.SpatialType != (int)DatabaseValue.AssetTypeSpatialType.None)
                     {
                         idsToDisallowCreation.Add(childAndParentAssetType.ChildAssetTypeID);
                     }
@@ -191,7 +191,7 @@ namespace NormeTix.ViewModels
             await _filter.LoadFromSettings(_settingsService, assetTypes);
             // The ids stored under "Preferred Contracts" are assigned to NotContractIds, so they
             // act as the exclusion list of contracts.
-            List<int> notContractIds = await _dbSettingService.GetIDList("Preferred Contracts");
+            List<int> notContractIds = await _dbSettingService.GetIDList("Preferred Contracts", "0");
             _filter.NotContractIds = notContractIds;
             _filter.AssetTypeIds = _parameter.AssetTypeIDsToView;
             // Restricts the list to children of the parent resolved in Prepare, or the id updated
@@ -344,7 +344,7 @@ namespace NormeTix.ViewModels
             AssetCount = null;
             // The ids stored under "Preferred Assets" are reloaded on every refresh and assigned
             // to NotAssetIds, so they act as the exclusion list.
-            _filter.NotAssetIds = await _dbSettingService.GetIDList("Preferred Assets");
+            _filter.NotAssetIds = await _dbSettingService.GetIDList("Preferred Assets", "0");
             List<AssetListItem> assets = await _assetForListService.GetListData(_filter, _sortOrder);
             // Each row gets its own menu command bound to the object overload of ShowAssetMenu.
             AssetsList = assets.ConvertAll(asset => new AssetListItemViewModel(asset, new MvxAsyncCommand<AssetListItemViewModel>(ShowAssetMenu)));

@@ -29,7 +29,7 @@ namespace NormeTix.ViewModels
         public EditAssetGeneralViewModel(ICrashReportingService crashReportingService, IBarcodeScannerService barcodeScannerService)
         {
             _crashReportingService = crashReportingService;
-            _crashReportingService.RecordAction("EditAssetGeneralViewModel", null);
+            _crashReportingService.RecordAction("EditAssetGeneralViewModel");
 
             _barcodeScannerService = barcodeScannerService;
         }

@@ -180,7 +180,7 @@ namespace NormeTix.ViewModels
                         if (!outcome)
                            _userDialogService.StandardToast("Failed to determine the asset line.  Please make sure that " + ChainageTerm + " From is less than " + ChainageTerm + " To.");
                         if (outcome)
-                           await LoadAssetAndParentOntoMap(resetBounds);//This control isn't automatically refreshed so manual triggering
+                           await SetAssetLocationsOnMap(resetBounds);//This control isn't automatically refreshed so manual triggering
                      }
                      if (ParentPosition == ParentAssetPosition.Offset)
                      {
@@ -280,7 +280,7 @@ namespace NormeTix.ViewModels
                Asset = asset,
                ContractIds = SelectedContractIDs,
                ChainageRanges = null,
-               Carriageway = _parentAssetType?.SpatialType == AssetTypeSpatialType.Linear ? Direction : null,
+               Carriageway = _parentAssetType?.SpatialType == (int)AssetTypeSpatialType.Linear ? Direction : null,
                Location = gpsLat != null && gpsLong != null ? new Coordinate(gpsLong.Value, gpsLat.Value) : null
             };
             LocationDetail nearestPoint = await _locationService.GetLocationDetail(filter, null, null, true, true);
@@ -292,7 +292,7 @@ namespace NormeTix.ViewModels
 
             // A point parent gives a location and no chainage, so the asset is moved there
             // directly. Other parents take the chainage path.
-            if (_parentAssetType?.SpatialType == AssetTypeSpatialType.Point)
+            if (_parentAssetType?.SpatialType == (int)AssetTypeSpatialType.Point)
             {
                //Remove the parent marker at first if it was placed for a point/polygon
                this.MapViewModel.RemoveItems(ParentAssetLocationsMapKey);
@@ -590,11 +590,11 @@ namespace NormeTix.ViewModels
          {
             case AssetTypeSpatialType.Point:
                await UseLocationToDetermineChainage(loc.Latitude, loc.Longitude, false, true, MapMarkerType.Point,
-                                                    false, null, _parameter.ParentAssetTypeID, true);
+                                                    false, null, true, _parameter.ParentAssetTypeID);
                break;
             case AssetTypeSpatialType.Linear:
                await UseLocationToDetermineChainage(loc.Latitude, loc.Longitude, false, true, MapMarkerType.LineStart,
-                                                    true, null, _parameter.ParentAssetTypeID, true);
+                                                    true, null, true, _parameter.ParentAssetTypeID);
                break;
          }
          DeterminingClosestParentAsset = false;
@@ -624,7 +624,7 @@ namespace NormeTix.ViewModels
             if (loc == null)
                return;
             await UseLocationToDetermineChainage(loc.Latitude, loc.Longitude, false, true, mapMarkerType,
-                                                 false, SelectedParentAsset, _parameter.ParentAssetTypeID, false);
+                                                 false, SelectedParentAsset, false, _parameter.ParentAssetTypeID);
          }
          finally
          {

@@ -112,11 +112,11 @@ namespace NormeTix.ViewModels
                 {
                     await UseLocationToDetermineChainage(e.Coordinate.Y, e.Coordinate.X,
                         allowChangeAsset: false,
-                        allowJumpToAsset: true, markerType: e.ViewModel.MarkerType, forceAsset: SelectedParentAsset);
+                        allowJumpToAsset: true, markerType: e.ViewModel.MarkerType, defaultStartAndEnd: false, forceAsset: SelectedParentAsset);
                 }
                 else
                 {
-                    SetAssetGPS(e.Coordinate.Y, e.Coordinate.X, updateSortOrders: false).DoNotAwait();
+                    SetAssetGPS(e.Coordinate.Y, e.Coordinate.X, resetMapBounds: false).DoNotAwait();
                 }
 
                 // Drags that fire while the screen is still initialising do not mark the asset as
@@ -143,7 +143,7 @@ namespace NormeTix.ViewModels
                 AssetTypeBackgroundColour = _parameter?.AssetDetails?.AssetTypeBackgroundColour == null ? Colour.NormeTixGreen : ColorConverters.FromHex(_parameter.AssetDetails.AssetTypeBackgroundColour),
                 AssetTypeForegroundColour = _parameter?.AssetDetails?.AssetTypeForegroundColour == null ? Colour.White : ColorConverters.FromHex(_parameter.AssetDetails.AssetTypeForegroundColour),
                 AssetTypePrefix = _parameter.AssetDetails.AssetTypePrefix,
-                Draggable = CanEditLocation && !(_parameter.AssetID != null && !_parameter.ParentInAssetsContract && assetLocation.AssetTypeSpatialType == DatabaseValue.AssetTypeSpatialType.Linear && (ParentPosition == null || ParentPosition != DatabaseValue.ParentAssetPosition.Unlocked))
+                Draggable = CanEditLocation && !(_parameter.AssetID != null && !_parameter.ParentInAssetsContract && assetLocation.AssetTypeSpatialType == (int)DatabaseValue.AssetTypeSpatialType.Linear && (ParentPosition == null || ParentPosition != DatabaseValue.ParentAssetPosition.Unlocked))
             });
 
             SetNavigationLocation();
@@ -174,9 +174,9 @@ namespace NormeTix.ViewModels
                     // A point with a linear parent takes its position from the chainage on that
                     // parent. Any other point stores the raw GPS coordinate.
                     if (_parameter.ParentAssetTypeID != null && _parameter.AssetDetails.ParentSpatialType == DatabaseValue.AssetTypeSpatialType.Linear)
-                        await UseLocationToDetermineChainage(coordinate.Y, coordinate.X, allowChangeAsset: true, allowJumpToAsset: true, forceAsset: SelectedParentAsset, assetTypeID: _parameter.ParentAssetTypeID);
+                        await UseLocationToDetermineChainage(coordinate.Y, coordinate.X, allowChangeAsset: true, allowJumpToAsset: true, markerType: MapMarkerType.Point, defaultStartAndEnd: false, forceAsset: SelectedParentAsset, assetTypeID: _parameter.ParentAssetTypeID);
                     else
-                        await SetAssetGPS(coordinate.Y, coordinate.X, updateSortOrders: false);
+                        await SetAssetGPS(coordinate.Y, coordinate.X, resetMapBounds: false);
                     return;
                 // Polygons fall through to add a vertex. Other spatial types ignore taps.
                 case DatabaseValue.AssetTypeSpatialType.Polygon:
@@ -185,7 +185,7 @@ namespace NormeTix.ViewModels
                     return;
             }
 
-            await AddVertexToPolygon(coordinate.Y, coordinate.X, updateSortOrders: false);
+            await AddVertexToPolygon(coordinate.Y, coordinate.X, resetMapBounds: false);
         }
 
         private void DirectionChangedHandler(object sender, EventArgs e)
@@ -473,7 +473,7 @@ namespace NormeTix.ViewModels
                     if (thisChangeLocationCall.Cancelled)
                         return;
 
-                    await LoadAssetAndParentOntoMap(true);
+                    await SetAssetLocationsOnMap(true);
                 }
             }
             catch (Exception e)

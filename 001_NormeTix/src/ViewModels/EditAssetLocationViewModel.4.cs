@@ -17,6 +17,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using NetTopologySuite.Geometries;
+using Point = NetTopologySuite.Geometries.Point;
 
 namespace NormeTix.ViewModels
 {
@@ -141,7 +142,7 @@ namespace NormeTix.ViewModels
                         double longitude = coordinates.Longitude;
                         // A point is placed relative to its parent, so the parent's own spatial
                         // type decides between these two paths.
-                        if ((await _assetTypeRepository.FindAsync(asset.AssetTypeID)).SpatialType == AssetTypeSpatialType.Polygon)
+                        if ((await _assetTypeRepository.FindAsync(asset.AssetTypeID)).SpatialType == (int)AssetTypeSpatialType.Polygon)
                         {
                             //Jump to the parent asset
                             await JumpToAsset(null, null, _parentAssetType.Name, MapMarkerType.Point, false, true);
@@ -247,7 +248,7 @@ namespace NormeTix.ViewModels
                 var hasLocation = _assetLocations?.Count > 0;
                 // For polygon assets the location is held in _allPolygons rather than
                 // _assetLocations.
-                if (_assetType.SpatialType == AssetTypeSpatialType.Polygon)
+                if (_assetType.SpatialType == (int)AssetTypeSpatialType.Polygon)
                 {
                     hasLocation = _allPolygons.Count > 0;
                 }
@@ -553,7 +554,7 @@ namespace NormeTix.ViewModels
                                 //Completely remove the asset marker
                                 MapViewModel.RemoveItems(AssetLocationsMapKey);
                                 MapViewModel.RemoveItems(ParentAssetLocationsMapKey);
-                                TaskExtensions.DoNotAwait(LoadAssetAndParentOntoMap(false));
+                                TaskExtensions.DoNotAwait(SetAssetLocationsOnMap(false));
                             }
                             else
                             {

@@ -124,9 +124,9 @@ namespace NormeTix.ViewModels
                 // bound to CanEditLocation are not told when the type changes.
                 _spatialTypeAllowsEditing = new List<int>
                 {
-                    (int) AssetTypeSpatialType.Point,
-                    (int) AssetTypeSpatialType.Linear,
-                    (int) AssetTypeSpatialType.Polygon
+                    (int) DatabaseValue.AssetTypeSpatialType.Point,
+                    (int) DatabaseValue.AssetTypeSpatialType.Linear,
+                    (int) DatabaseValue.AssetTypeSpatialType.Polygon
                 }.Contains(_assetType.SpatialType);
             }
         }

@@ -6,6 +6,8 @@ using NormeTix.ViewLogic.Enumerations;
 using MvvmCross.ViewModels;
 using NetTopologySuite.Geometries;
 using NetTopologySuite.IO;
+using NormeTix.Data.DataServices.Assets;
+using Point = NetTopologySuite.Geometries.Point;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -28,10 +30,10 @@ namespace NormeTix.ViewModels
 			bool parentAssetLocationsSet = false;
 			// The parent's route is shown only when the asset has a parent with saved locations
 			// and the parent is linear or the unlocked option is selected.
-			if (_parameter.ParentAssetTypeID != null && (_parameter.AssetDetails?.ParentAssetLocations != null && (_parentAssetType?.SpatialType == AssetTypeSpatialType.Linear || UnlockedSelected)))
+			if (_parameter.ParentAssetTypeID != null && (_parameter.AssetDetails?.ParentAssetLocations != null && (_parentAssetType?.SpatialType == (int)AssetTypeSpatialType.Linear || UnlockedSelected)))
 			{
 				//locations for parent on locatoin map
-				var side = Direction ?? Carriageway.Left;
+				var side = Direction ?? Carriageway.Forward;
 				var parentAssetLocations = 
 					await GetParentAssetLocations(_parameter.AssetDetails.ParentAssetID!.Value, side, SelectedContractIDs)
 					   .ConfigureAwait(true);
@@ -39,7 +41,7 @@ namespace NormeTix.ViewModels
 				{
 					// When nothing is found on the chosen side, the other side is tried, so a
 					// parent drawn only on one carriageway still shows. It may still end up empty.
-					var otherSide = side == Carriageway.Left ? Carriageway.Right : Carriageway.Left;
+					var otherSide = side == Carriageway.Forward ? Carriageway.Reverse : Carriageway.Forward;
 					parentAssetLocations =
 						await GetParentAssetLocations(_parameter.AssetDetails.ParentAssetID!.Value, otherSide, SelectedContractIDs)
 						   .ConfigureAwait(true);
@@ -72,13 +74,13 @@ namespace NormeTix.ViewModels
 					// The location's own carriageway wins. The current direction is used only when
 					// the location has none.
 					assetLocation.Carriageway = (Carriageway?)location.AssetLocationCarriageway ?? Direction;
-					assetLocation.ZIndex = (int)MapLayerZIndex.AssetLayer;
+					assetLocation.ZIndex = 100;
 					// Dragging needs edit rights, an existing asset and a parent outside the
 					// asset's contract. It also needs an unlocked linear type, a polygon parent,
 					// or a locked position.
 					assetLocation.Draggable = CanEditLocation && _parameter.AssetID != null && !_parameter.ParentInAssetsContract
-							 && ((assetType.SpatialType == AssetTypeSpatialType.Linear && ParentPosition == ParentAssetPosition.Unlocked)
-							 || _parameter.ParentAssetType?.SpatialType == AssetTypeSpatialType.Polygon
+							 && ((assetType.SpatialType == (int)AssetTypeSpatialType.Linear && ParentPosition == ParentAssetPosition.Unlocked)
+							 || _parameter.ParentAssetType?.SpatialType == (int)AssetTypeSpatialType.Polygon
 							 || ParentPosition == ParentAssetPosition.Locked);
 					_assetLocations.Add(assetLocation);
 				}
@@ -149,6 +151,39 @@ namespace NormeTix.ViewModels
         }
 
         /// <summary>
+        /// The parent asset's locations on one carriageway, cut down to the selected contracts
+        /// when the parent is linear, as map items.
+        /// </summary>
+        private async Task<List<AssetMapItemViewModel>> GetParentAssetLocations(int parentAssetID, Carriageway direction, List<int> contractIDs)
+        {
+			var assetLocations = (await _assetLocationAssetService.GetAssetLocations(new AssetFilter { AssetIds = new List<int> { parentAssetID } }))
+				?.Where(location => location.AssetLocationCarriageway == null || location.AssetLocationCarriageway == (int)direction).ToList()
+				?? new List<AssetLocationAsset>();
+			if (_parentAssetType?.SpatialType == (int)AssetTypeSpatialType.Linear)
+			{
+				assetLocations = await TrimParentAssetToContracts(parentAssetID, contractIDs, assetLocations);
+			}
+
+			return assetLocations.Where(location => location.LocationWkb != null).Select(location => new AssetMapItemViewModel(location)
+			{
+				LocationGeometry = new WKBReader().Read(location.LocationWkb),
+				Carriageway = direction,
+				TappableOnMap = false
+			}).ToList();
+        }
+
+        /// <summary>
+        /// A new direction moves the asset onto the other carriageway of its parent.
+        /// </summary>
+        private async Task DirectionChangedCommandAction()
+        {
+			if (ChainageFrom != null && ChainageTo != null)
+			{
+				await RecalculateChainages(true);
+			}
+        }
+
+        /// <summary>
         /// Pulls the chainage range from a matching asset on the opposite side when one is close
         /// enough. It then places the start and end markers from the chainages and can redraw the
         /// line between them.
@@ -156,7 +191,7 @@ namespace NormeTix.ViewModels
         private async Task RecalculateChainages(bool drawLineIfLinear)
         {
             _crashReportingService.RecordAction("EditInspectionViewModel - RecalculateChainages", "EditInspectionViewModel");
-            if (SelectedParentAsset != null && AssetType.SpatialType == AssetTypeSpatialType.Linear)
+            if (SelectedParentAsset != null && AssetType.SpatialType == (int)AssetTypeSpatialType.Linear)
             {
 				if(ChainageFrom != null && ChainageTo != null)
 				{
@@ -166,7 +201,7 @@ namespace NormeTix.ViewModels
 					var roadIDs = _contractRoads.ConvertAll(cr => cr._id);
 
 					var range = await _locationService.GetClosestChainageRangeForOtherDirection(_assetLocations,
-						Direction ?? Carriageway.Left, SelectedParentAsset._id, contractId, AssetType._id,
+						Direction ?? Carriageway.Forward, SelectedParentAsset._id, contractId, AssetType._id,
 						RangeForNearbyAsset, SelectedContractIDs, roadIDs).ConfigureAwait(true);
 				
 					// With no nearby match, the current chainages are kept and still used for
@@ -200,7 +235,7 @@ namespace NormeTix.ViewModels
                 }
 
 				if(drawLineIfLinear)
-					await DrawLineBetween(SelectedParentAsset._id, Direction ?? Carriageway.UNKNOWN, ChainageFrom.Value, ChainageTo.Value, false)
+					await DrawLineBetween(SelectedParentAsset._id, Direction ?? Carriageway.Forward, ChainageFrom.Value, ChainageTo.Value, false)
 						  .ConfigureAwait(true);
 
 				// The asset layer is redrawn from the updated locations first. The draggable end

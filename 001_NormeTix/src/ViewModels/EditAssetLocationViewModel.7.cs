@@ -36,7 +36,7 @@ namespace NormeTix.ViewModels
                                     // A missing background colour falls back to the default green.
                                     LocationGeometry = line, AssetTypeId = this._parameter.AssetTypeID,
                                     AssetTypeBackgroundColour = this._parameter?.AssetDetails?.AssetTypeBackgroundColour == null 
-                                        ? Colour.AssetVisionGreen
+                                        ? Colour.NormeTixGreen
                                         : global::Xamarin.Essentials.ColorConverters.FromHex(this._parameter.AssetDetails
                                             .AssetTypeBackgroundColour)
                                 }

@@ -99,8 +99,8 @@ namespace NormeTix.ViewModels
                             }, true);
 
                             // Parent locations are loaded for the carriageway just taken from the
-                            // location detail, with None when that is null.
-                            List<AssetMapItemViewModel> parentAssetLocations = await GetParentAssetLocations(SelectedParentAsset?._id ?? 0, Direction ?? Carriageway.None, SelectedContractIDs);
+                            // location detail, with Forward when that is null.
+                            List<AssetMapItemViewModel> parentAssetLocations = await GetParentAssetLocations(SelectedParentAsset?._id ?? 0, Direction ?? Carriageway.Forward, SelectedContractIDs);
 
                             await MapViewModel.SetItemsForKey(ParentAssetLocationsMapKey, parentAssetLocations, false, isFirstLocation);
                             _dontAdjustGps = false;
@@ -154,8 +154,8 @@ namespace NormeTix.ViewModels
                                         await MapViewModel.SetItemsForKey(
                                             AssetStartEndPointsMapKey,
                                             new List<AssetMapItemViewModel>() { _assetStartMarker, _assetEndMarker },
-                                            shouldFocusOnFirstItem: false,
-                                            isForce: false);
+                                            cluster: false,
+                                            resetBounds: false);
                                     }
                                 }
                             }
@@ -191,7 +191,7 @@ namespace NormeTix.ViewModels
                             {
                                 if (ParentPosition == ParentAssetPosition.Locked)
                                 {
-                                    Carriageway carriageway = Direction ?? Carriageway.None;
+                                    Carriageway carriageway = Direction ?? Carriageway.Forward;
 
                                     // The chainages are truncated to whole numbers for drawing;
                                     // the line is only drawn against the parent when its position
@@ -200,9 +200,8 @@ namespace NormeTix.ViewModels
                                     {
 
                                         // When the first draw fails on the given carriageway, one
-                                        // retry is made on another: None falls back to Left, and
-                                        // any other side falls back to None.
-                                        Carriageway fallbackCarriageway = carriageway == Carriageway.None ? Carriageway.Left : Carriageway.None;
+                                        // retry is made on the other carriageway.
+                                        Carriageway fallbackCarriageway = carriageway == Carriageway.Forward ? Carriageway.Reverse : Carriageway.Forward;
 
                                         List<AssetLocationWithWkb> assetLocations = await _assetLocationService.GetAssetLocations(new AssetLocationFilter { AssetID = locationDetail.Asset._id }, true);
 
@@ -236,7 +235,7 @@ namespace NormeTix.ViewModels
                             }
                             else
                             {
-                                await LoadAssetAndParentOntoMap(isFirstLocation);
+                                await SetAssetLocationsOnMap(isFirstLocation);
                             }
 
                             _dontAdjustGps = false;

@@ -256,7 +256,7 @@ namespace NormeTix.ViewModels
 			MapViewModel.UndoShapeCommand = new MvxAsyncCommand(UndoShape);
 			MapViewModel.CompleteShapeCommand = new MvxAsyncCommand(CompleteShape);
 			// Drawing is only offered for area assets whose location may be edited.
-			MapViewModel.AllowDrawing = AssetType?.SpatialType == AssetTypeSpatialType.Area && CanEditLocation;
+			MapViewModel.AllowDrawing = AssetType?.SpatialType == (int)AssetTypeSpatialType.Polygon && CanEditLocation;
 			MapViewModel.InDrawingMode = false;
 			MapViewModel.EditModeMessage = "Tap on the map to draw a shape then press the complete button to close it.  Press the plus button to set the current location as a point in the shape.";
 
@@ -302,7 +302,7 @@ namespace NormeTix.ViewModels
 			await MapViewModel?.SetLocationInfoVisible();
 			// Drawn last so the map is already initialised when asset and parent geometry is
 			// added.
-			await LoadAssetAndParentOntoMap(true);
+			await SetAssetLocationsOnMap(true);
 		}
 
 		/// <summary>
@@ -315,7 +315,7 @@ namespace NormeTix.ViewModels
 			// Every entry starts locked, so a failure below leaves no contract editable.
 			ContractAssets.ToList().ForEach(ca => ca.CanEdit = false);
 
-			var contractSettings = await _contractSettingRepository.WhereAsync(cs => cs.Status == CommonStatus.Active && cs.Name == "ContractOwner");
+			var contractSettings = await _contractSettingRepository.WhereAsync(cs => cs.Status == (int)Status.Active && cs.Name == "ContractOwner");
 
 			foreach (var contractAssetViewModel in ContractAssets)
 			{

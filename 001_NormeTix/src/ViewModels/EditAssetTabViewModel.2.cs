@@ -17,6 +17,7 @@ using MvvmCross.Navigation;
 using MvvmCross.ViewModels;
 using NetTopologySuite.Geometries;
 using NetTopologySuite.IO;
+using Point = NetTopologySuite.Geometries.Point;
 using Plugin.DeviceInfo;
 using System;
 using System.Collections.Generic;
@@ -38,14 +39,14 @@ namespace NormeTix.ViewModels
 		{
 			// Get all of the definitions in order
 			var assetDefinitions = (await _assetDefinitionRepository.WhereAsync(ad =>
-				ad.AssetTypeID == assetTypeID && ad.Status == (int)DatabaseValue.ModelStatus.Active &&
+				ad.AssetTypeID == assetTypeID && ad.Status == (int)DatabaseValue.Status.Active &&
 				((coreFields && ad.SortOrder == -1) || (!coreFields && ad.SortOrder != -1 && ad.Display == true && (ad.FieldCompanyID == null || ad.FieldCompanyID == App.CompanyID))))).OrderBy(ad => ad.SortOrder);
 
 			// Get all the asset reference items
 			int assetID = fullAsset?._id ?? default(int);
 			// For a new asset, assetID is 0, which is meant to match no reference items, so every
 			// multi-select starts empty.
-			var referenceItems = await _assetReferenceItemRepository.WhereAsync(ari => ari.AssetID == assetID && ari.Status == (int)DatabaseValue.ModelStatus.Active);
+			var referenceItems = await _assetReferenceItemRepository.WhereAsync(ari => ari.AssetID == assetID && ari.Status == (int)DatabaseValue.Status.Active);
 
 			// Build the list from assetDefinitons
 			var attributes = new List<Models.Composite.AssetAttribute>();
@@ -121,7 +122,7 @@ namespace NormeTix.ViewModels
 		{
 			_crashReportingService.RecordAction($"{nameof(EditAssetTabViewModel)} - {nameof(OnNotificationMessage)} - {message?.NotificationMessageType}", new List<string> { nameof(EditAssetTabViewModel), nameof(OnNotificationMessage) });
 			// A null message passes the logging above but throws here.
-			if (message.NotificationMessageType == NotificationMessage.MessageType.CountChanged)
+			if (message.NotificationMessageType == NotificationMessage.MessageType.NotificationCountUpdated)
 			{
 				UnreadAlerts = message.NotificationCount > 0;
 				AlertsUpdated?.Invoke(this, new EventArgs());
@@ -297,7 +298,7 @@ namespace NormeTix.ViewModels
 				// If the contract ID is null, show a validation prompt
 				if (_parameter.SelectedContractIDs == null || _parameter.SelectedContractIDs.Count == 0)
 				{
-					ShowValidationOnTab(locationTabIndex, (int)EditAssetLocationViewModel.Field.Contract, $"Please select at least 1 {contractName}");
+					ShowValidationOnTab(locationTabIndex, (int)EditAssetLocationViewModel.Field.Contracts, $"Please select at least 1 {contractName}");
 					return false;
 				}
 				// Check details for child
@@ -321,14 +322,14 @@ namespace NormeTix.ViewModels
 					// If there is no location set and point type
 					if (!locationViewModel.HasLocation && locationViewModel.AssetType.SpatialType == (int)DatabaseValue.AssetTypeSpatialType.Point)
 					{
-						ShowValidationOnTab(locationTabIndex, (int)EditAssetLocationViewModel.Field.LocationNotSet, "Please complete the location details. If drawing a shape, be sure to press the complete button once you are finished.");
+						ShowValidationOnTab(locationTabIndex, (int)EditAssetLocationViewModel.Field.Location, "Please complete the location details. If drawing a shape, be sure to press the complete button once you are finished.");
 						return false;
 					}
 					// If there is no location set and no asset locations or point type
 					if (!locationViewModel.HasLocation && (_parameter.AssetDetails.AssetLocations == null || _parameter.AssetDetails.AssetLocations.Count == 0 ||
 						locationViewModel.AssetType.SpatialType == (int)DatabaseValue.AssetTypeSpatialType.Point))
 					{
-						ShowValidationOnTab(locationTabIndex, (int)EditAssetLocationViewModel.Field.LocationNotSet, "Please complete the location details");
+						ShowValidationOnTab(locationTabIndex, (int)EditAssetLocationViewModel.Field.Location, "Please complete the location details");
 						return false;
 					}
 
@@ -336,7 +337,7 @@ namespace NormeTix.ViewModels
 					if (_parameter.AssetDetails.SpatialType == DatabaseValue.AssetTypeSpatialType.Linear &&
 						locationViewModel.ChainageFrom > locationViewModel.ChainageTo)
 					{
-						ShowValidationOnTab(locationTabIndex, (int)EditAssetLocationViewModel.Field.LocationNotSet, "Chainage From must be less than Chainage To");
+						ShowValidationOnTab(locationTabIndex, (int)EditAssetLocationViewModel.Field.Location, "Chainage From must be less than Chainage To");
 						return false;
 					}
 				}

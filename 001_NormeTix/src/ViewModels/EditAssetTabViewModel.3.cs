@@ -193,20 +193,20 @@ namespace NormeTix.ViewModels
         /// <summary>
         /// Raised from the AssetType setter, because this value depends only on AssetType.
         /// </summary>
-        public bool IsResource => AssetType?.Category == (int)AssetTypeCategory.Resource;
+        public bool IsResource => AssetType?.Category == (int)DatabaseValue.AssetTypeCategory.Resource;
 
         private async Task LoadAttributes(List<int> chunk)
         {
             // Called per chunk of level ids, so results add up across calls; only rows with status
             // New are loaded.
-            _allAssetHierarchyItems.AddRange(await _assetHierarchyItemRepository.WhereAsync(ahi => chunk.Contains(ahi.AssetHierarchyLevelID) && ahi.Status == (int)StatusType.New));
+            _allAssetHierarchyItems.AddRange(await _assetHierarchyItemRepository.WhereAsync(ahi => chunk.Contains(ahi.AssetHierarchyLevelID) && ahi.Status == (int)DatabaseValue.Status.Active));
         }
 
         private async Task LoadHierarchyItemAssets(List<int> chunk)
         {
             // Filters on the current AssetID, so this has to run after any id remap for the rows
             // to match.
-            var items = await _assetHierarchyItemAssetRepository.WhereAsync(ahia => ahia.AssetID == AssetID && chunk.Contains(ahia.AssetHierarchyItemID) && ahia.Status == (int)StatusType.New);
+            var items = await _assetHierarchyItemAssetRepository.WhereAsync(ahia => ahia.AssetID == AssetID && chunk.Contains(ahia.AssetHierarchyItemID) && ahia.Status == (int)DatabaseValue.Status.Active);
                 
             _allAssetHierarchyItemAssets.AddRange(items);
         }
@@ -240,7 +240,7 @@ namespace NormeTix.ViewModels
             // Matches on the unique id as well as AssetID, so links still match whichever of the
             // two ids a row holds. A null unique id is left out so it cannot match other rows that
             // also have none.
-            return (await _assetDocumentRepository.WhereAsync(assetDocument => (assetDocument.AssetUniqueID != null && assetDocument.AssetUniqueID == _assetUniqueId || assetDocument.AssetID == AssetID) && assetDocument.Status == (int)StatusType.New))?.ConvertAll(assetDocument => new IdAndUniqueId { Id = assetDocument.DocumentID, UniqueId = assetDocument.DocumentUniqueID });
+            return (await _assetDocumentRepository.WhereAsync(assetDocument => (assetDocument.AssetUniqueID != null && assetDocument.AssetUniqueID == _assetUniqueId || assetDocument.AssetID == AssetID) && assetDocument.Status == (int)DatabaseValue.Status.Active))?.ConvertAll(assetDocument => new IdAndUniqueId { Id = assetDocument.DocumentID, UniqueId = assetDocument.DocumentUniqueID });
         }
 
         /// <summary>
@@ -271,7 +271,7 @@ namespace NormeTix.ViewModels
         {
             // The new link stores both the numeric and the unique ids of the asset and the
             // document, with a fresh unique id for the link itself.
-            return _assetDocumentRepository.InsertOrUpdateAsync(new AssetDocument { AssetID = AssetID, AssetUniqueID = _assetUniqueId, DocumentID = document._id, DocumentUniqueID = document.UniqueID, Status = (int)StatusType.New, UniqueID = Guid.NewGuid().ToString() });
+            return _assetDocumentRepository.InsertOrUpdateAsync(new AssetDocument { AssetID = AssetID, AssetUniqueID = _assetUniqueId, DocumentID = document._id, DocumentUniqueID = document.UniqueID, Status = (int)DatabaseValue.Status.Active, UniqueID = Guid.NewGuid().ToString() });
         }
         
         /// <summary>
@@ -290,7 +290,7 @@ namespace NormeTix.ViewModels
             {
                 documentSections.Add(new DocumentListViewModelArgumentsSection
                 {
-                    Title = AssetType?.Category == (int)AssetTypeCategory.Resource ? "Resource" : "Asset",
+                    Title = AssetType?.Category == (int)DatabaseValue.AssetTypeCategory.Resource ? "Resource" : "Asset",
                     GetDocumentIds = GetLinkedDocuments,
                     CanDelete = await _permissionsService.IsUserAllowedByUsersCompany(null, "Device - Delete Documents", false, "AssetType", assetType._id),
                     PostDeleteDocument = DeleteDocument,

@@ -28,7 +28,7 @@ namespace NormeTix.ViewModels
         /// finally the tabs. Runs inside one loading dialog, so the tabs are only built after every
         /// query has finished.
         /// </summary>
-        private async Task PopulateStaticTabComponents()
+        public override async Task Initialize()
         {
             await base.Initialize();
             await Task.Delay(200);
@@ -133,15 +133,8 @@ namespace NormeTix.ViewModels
 
                 #endregion
 
-                _handlers.Add(new Handler(
-                    () => PropertyChanged += OnPropertyChanged,
-                    () => PropertyChanged -= OnPropertyChanged));
-                // The unsubscribe action calls Subscribe again and passes that new token to
-                // Unsubscribe, so the subscription it removes is not the one made by the add
-                // action.
-                _handlers.Add(new Handler(
-                    () => Messenger.Subscribe<SelectedLocationMessage>((m) => UpdateLocation(m)),
-                    () => Messenger.Unsubscribe<SelectedLocationMessage>(Messenger.Subscribe<SelectedLocationMessage>((m) => UpdateLocation(m)))));
+                _handlers.Add(new Handler(AddCalculatingValuesHandler, RemoveCalculatingValuesHandler));
+                _handlers.Add(new Handler(AddContractsChangedHandler, RemoveContractsChangedHandler));
 
                 // A non-zero AssetID means an existing asset is being edited; zero (including a
                 // null ID) means a new asset is being created.
@@ -165,8 +158,8 @@ namespace NormeTix.ViewModels
                     _parameter.ParentAssetUniqueID = _parameter.ParentAssetUniqueID;
 
                     // New assets whose type is listed in AssetTypeIDsToEditStage start in the
-                    // EditedInField stage; all other new assets start in OnFieldage. If the list
-                    // is null, they start in OnFieldage.
+                    // Planned stage; all other new assets start in Active. If the list is null,
+                    // they start in Active.
                     bool editStage = _parameter.AssetTypeIDsToEditStage?.Contains(_parameter.AssetTypeID) ?? false;
 
                     _parameter.AssetDetails = new AssetDetails()
@@ -179,7 +172,7 @@ namespace NormeTix.ViewModels
                         AssetTypeNamePrefix = AssetType.NamePrefix,
                         AssetTypeBackgroundColour = AssetType.BackgroundColour,
                         AssetTypeForegroundColour = AssetType.ForegroundColour,
-                        Stage = editStage ? (int)AssetStage.EditedInField : (int)AssetStage.OnFieldage,
+                        Stage = editStage ? (int)AssetStage.Planned : (int)AssetStage.Active,
                         ParentAssetID = _parameter.ParentAssetID,
                         ParentAssetUniqueID = _parameter.ParentAssetUniqueID
                     };
@@ -298,7 +291,7 @@ namespace NormeTix.ViewModels
                 lock (_handlersAddedLocker)
                 {
                     if (!_handlersAdded)
-                        _handlers.ForEach((h) => h.Add());
+                        _handlers.ForEach((h) => h.AddHandler());
                     _handlersAdded = true;
                     _initialized = true;
                 }

@@ -506,7 +506,7 @@ namespace NormeTix.ViewModels
                                 // A copy is what gets saved. The update below uses
                                 // contractRoad._id, so for a new record it relies on that ID, not
                                 // the copy's newly assigned one.
-                                ContractRoadWithWkb clonedCopy = contractRoad.CopyInstance();
+                                ContractRoad clonedCopy = contractRoad.CopyInstance();
 
                                 await this._contractRoadRepository.InsertOrUpdateAsync(clonedCopy);
 
@@ -761,8 +761,8 @@ namespace NormeTix.ViewModels
                     }
                     else
                     {
-                        // Tab handlers are saved only on close, not on the stay-open path.
-                        this._handlers.ForEach(handler => handler.Save());
+                        // Tab handlers are removed only on close, not on the stay-open path.
+                        this._handlers.ForEach(handler => handler.RemoveHandler());
 
                         this._documentListViewModel?.ClearForClosing();
 

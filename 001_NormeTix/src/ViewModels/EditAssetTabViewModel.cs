@@ -391,7 +391,7 @@ namespace NormeTix.ViewModels
                         // The documents parameter is built from the AssetType property, not from
                         // _parameter.AssetTypeID, which is the value used for the permission
                         // check.
-                        _documentListViewModel.Prepare(await GetDocumentsParameter(AssetType));
+                        _documentListViewModel.Prepare(await GetDocumentArguments(AssetType));
                         await _documentListViewModel.Initialize();
                         documentsTab.ContentLoaded = true;                
                     }

@@ -14,8 +14,8 @@ namespace NormeTix.ViewModels
     {
         string MapUniqueId { get; }
         int? MapId { get; }
-        Geometry LocationGeometry { get; }
-        List<MapLocation> Locations { get; }
+        Geometry LocationGeometry { get; set; }
+        List<MapLocation> Locations { get; set; }
         MapMarkerType MarkerType { get; }
         DateTime? Date { get; }
         Func<Task> TapActionAsync { get; }

@@ -186,12 +186,12 @@ namespace NormeTix.ViewModels
         {
             // Always-on layers are limited to live rows for the contracts passed in Prepare, so
             // Prepare must run first and ContractIDs must not be null.
-            var alwaysOnLayers = (await _contractCustomMapLayerRepository.WhereAsync(layer => layer.DeviceAlwaysOn == true && layer.Status == Status.Live && ContractIDs.Contains(layer.ContractID))).ConvertAll(layer => layer.CustomMapLayerID);
+            var alwaysOnLayers = (await _contractCustomMapLayerRepository.WhereAsync(layer => layer.DeviceAlwaysOn == true && layer.Status == (int)Status.Active && ContractIDs.Contains(layer.ContractID))).ConvertAll(layer => layer.CustomMapLayerID);
             // Layers are shown in name order; the null checks stop at the query, and a null result
             // would fail in the loop below.
-            var allCustomMapLayers = (await _customMapLayerRepository.WhereAsync(layer => layer.Status == Status.Live))?.OrderBy(layer => layer.Name)?.ToList();
-            var selectedForTracking = await _dbSettingsService.GetIDList("Custom Map Layers For Tracking");
-            var selectedForMap = await _dbSettingsService.GetIDList("Custom Map Layers For Map Layer");
+            var allCustomMapLayers = (await _customMapLayerRepository.WhereAsync(layer => layer.Status == (int)Status.Active))?.OrderBy(layer => layer.Name)?.ToList();
+            var selectedForTracking = await _dbSettingsService.GetIDList("Custom Map Layers For Tracking", null);
+            var selectedForMap = await _dbSettingsService.GetIDList("Custom Map Layers For Map Layer", null);
             var list = new List<CustomMapLayerForSelection>();
             var downloadQueueItems = await _downloadQueueRepository.GetAllAsync();
 
@@ -202,7 +202,7 @@ namespace NormeTix.ViewModels
                 var downloadItem = downloadQueueItems.FirstOrDefault(dq =>
                     dq.SourceTableName == "CustomMapLayer"
                     && dq.SourceTableID == layer._id
-                    && dq.Status == Status.Live);
+                    && dq.Status == (int)Status.Active);
 
                 // Downloaded files are stored as the layer id plus the extension of the source,
                 // for example 12 with source "a/b.mbtiles" gives "12.mbtiles".
@@ -217,9 +217,9 @@ namespace NormeTix.ViewModels
                     OriginallySelectedForTracking = selectedForTracking.Contains(layer._id),
                     SelectedForMap = selectedForMap.Contains(layer._id) || alwaysOnLayers.Contains(layer._id),
                     OriginallySelectedForMap = selectedForMap.Contains(layer._id),
-                    FileExists = layer.ImportFromType == DatabaseValue.CustomLayerImportFromType.WMTSLayer
+                    FileExists = layer.ImportFromType == (int)DatabaseValue.CustomLayerImportFromType.WMTSLayer
                         || downloadItem is null && fileExists,
-                    FileDownloadPercentage = layer.ImportFromType == DatabaseValue.CustomLayerImportFromType.WMTSLayer
+                    FileDownloadPercentage = layer.ImportFromType == (int)DatabaseValue.CustomLayerImportFromType.WMTSLayer
                         ? 1
                         : (downloadItem?.Progress ?? (fileExists ? 1 : 0)),
                     AlwaysOn = alwaysOnLayers.Contains(layer._id),
@@ -313,11 +313,11 @@ namespace NormeTix.ViewModels
             if (CustomMapLayers.Any(layer => layer.SelectedForTracking != layer.OriginallySelectedForTracking))
             {
                 // The saved list holds every currently selected layer, not just the changed ones.
-                await _dbSettingsService.SaveIdList("Custom Map Layers For Tracking", CustomMapLayers.Where(layer => layer.SelectedForTracking).ToList().ConvertAll(layer => layer.CustomMapLayer._id));
+                await _dbSettingsService.SaveIdList("Custom Map Layers For Tracking", CustomMapLayers.Where(layer => layer.SelectedForTracking).ToList().ConvertAll(layer => layer.CustomMapLayer._id), null);
             }
             if (CustomMapLayers.Any(layer => layer.SelectedForMap != layer.OriginallySelectedForMap))
             {
-                await _dbSettingsService.SaveIdList("Custom Map Layers For Map Layer", CustomMapLayers.Where(layer => layer.SelectedForMap).ToList().ConvertAll(layer => layer.CustomMapLayer._id));
+                await _dbSettingsService.SaveIdList("Custom Map Layers For Map Layer", CustomMapLayers.Where(layer => layer.SelectedForMap).ToList().ConvertAll(layer => layer.CustomMapLayer._id), null);
             }
 
             // Changed is true when the closest-asset flag or any layer selection differs from its
