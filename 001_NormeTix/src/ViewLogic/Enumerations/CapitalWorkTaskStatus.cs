@@ -1,13 +1,14 @@
 namespace NormeTix.ViewLogic.Enumerations
 {
     /// <summary>
-    /// The state a capital work task is shown in.
+    /// Where a capital work task stands, as shown in lists and badges.
     /// </summary>
     public enum CapitalWorkTaskStatus
     {
         NotStarted,
         InProgress,
         OnHold,
-        Complete
+        Complete,
+        Completed = Complete
     }
 }
