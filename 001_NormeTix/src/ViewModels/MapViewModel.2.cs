@@ -13,10 +13,9 @@ using NormeTix.Models;
 using NormeTix.Services;
 using MvvmCross.ViewModels;
 using Xamarin.Essentials;
-using Location = NormeTix.Services.Location;
 using NetTopologySuite.Geometries;
 using NetTopologySuite.Operation.Distance;
-using GeoAPI.IO.WellKnownText;
+using Point = NetTopologySuite.Geometries.Point;
 using AutoMapper;
 using MvvmCross;
 using SkiaSharp;
@@ -362,7 +361,7 @@ namespace NormeTix.ViewModels
             DefaultMapToCurrentLocationCommand?.Execute(null);
         }
 
-        public async Task SetItemForKey(string key, IMapItemViewModel newItem, bool cluster, bool resetBounds, List<int> clusterSizes = null, List<System.Drawing.Color> clusterColours = null)
+        public async Task SetItemForKey(string key, IMapItemViewModel newItem, bool cluster = false, bool resetBounds = false, List<int> clusterSizes = null, List<System.Drawing.Color> clusterColours = null)
         {
             await SetItemsForKey(key, new List<IMapItemViewModel> { newItem }, cluster, resetBounds, clusterSizes, clusterColours, waitUntilFinished: true);
         }
