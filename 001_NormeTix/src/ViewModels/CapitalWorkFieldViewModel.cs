@@ -4,7 +4,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using NormeTix.Models;
 using AutoMapper;
-using DatabaseValue = NormeTix.Constants;
+using DatabaseValue = NormeTix.DatabaseValue;
 using NormeTix.Extensions;
 using NormeTix.Extras;
 using MvvmCross;
@@ -155,13 +155,13 @@ namespace NormeTix.ViewModels
         public override async Task<IEnumerable<IActionReferenceItem>> GetActionReferenceItemsForOwner(int ownerID)
         {
             // Only actions with Normal status for this owner and this field are considered.
-            var allActions = await _capitalWorkActionRepository.WhereAsync(a => a.CapitalWorkID == ownerID && a.CapitalWorkFieldID == TaskID && a.Status == Database.Values.Constants.Status.Normal);
+            var allActions = await _capitalWorkActionRepository.WhereAsync(a => a.CapitalWorkID == ownerID && a.CapitalWorkFieldID == TaskID && a.Status == (int)DatabaseValue.Status.Active);
 
             var allActionIDs = allActions.ConvertAll(a => a._id);
 
             // Reference items are matched by the action's local _id, so items whose action has not
             // been saved yet are not returned.
-            return await _capitalWorkActionReferenceItemRepository.WhereAsync(ari => allActionIDs.Contains(ari.CapitalWorkActionID) && ari.Status == Database.Values.Constants.Status.Normal);
+            return await _capitalWorkActionReferenceItemRepository.WhereAsync(ari => allActionIDs.Contains(ari.CapitalWorkActionID) && ari.Status == (int)DatabaseValue.Status.Active);
         }
 
         public override async Task<bool> SaveActionReferenceItems(List<IActionReferenceItem> actionReferenceItems)
@@ -205,7 +205,7 @@ namespace NormeTix.ViewModels
                 ActualModified = TimeUtility.UnixTime,
                 Modified = TimeUtility.UnixTime,
                 ModifiedUserID = App.UserID,
-                Status = DatabaseValue.Status.Normal,
+                Status = (int)DatabaseValue.Status.Active,
                 UniqueID = Guid.NewGuid().ToString()
             };
         }

@@ -32,7 +32,7 @@ namespace NormeTix.ViewModels
 
 
         /// <summary>
-        /// For a VerticalPipeline field the task name holds "name|text": "Main|Left" gives Name
+        /// For a Hyperlink field the task name holds "name|text": "Main|Left" gives Name
         /// "Main" and CustomText "Left"; "Main" alone leaves CustomText null. Other field types
         /// keep the whole name.
         /// </summary>
@@ -40,7 +40,7 @@ namespace NormeTix.ViewModels
         {
             string name = _task.Name;
             string customText = null;
-            if (_task.FieldType == (int)DatabaseValue.TaskFieldType.VerticalPipeline)
+            if (_task.FieldType == (int)DatabaseValue.TaskFieldType.Hyperlink)
             {
                 string[] splitName = _task.Name.Split('|');
                 // Split always returns at least one element, so this branch is always taken.
@@ -119,7 +119,7 @@ namespace NormeTix.ViewModels
 
             // The ReadOnly flag and the read-only expression are combined with XOR, so the field
             // is enabled when exactly one of them is true.
-            return ((_task.ReadOnly.HasValue && _task.ReadOnly != (int)DatabaseValue.Enable.No) ^ EvaluateReadOnlyExpression()
+            return ((_task.ReadOnly.HasValue && _task.ReadOnly != (int)DatabaseValue.TaskReadOnlyMode.ReadWrite) ^ EvaluateReadOnlyExpression()
 				&& CanEdit
 				&& !((FieldType == DatabaseValue.TaskFieldType.SingleSelectDropDown ||
                 FieldType == DatabaseValue.TaskFieldType.SingleSelectDropdownWithText ||

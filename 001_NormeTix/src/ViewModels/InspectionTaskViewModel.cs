@@ -45,10 +45,10 @@ namespace NormeTix.ViewModels
         {
             string name = _task.Name;
             string customText = null;
-            // Stencil input tasks keep the name and custom text in one field split by '|':
+            // Hyperlink tasks keep the name and custom text in one field split by '|':
             // "Crack|Left side" gives Name "Crack" and CustomText "Left side"; with no '|' the
             // whole name is used and CustomText stays null.
-            if (_task.FieldType == (long)DatabaseValue.TaskFieldType.StencilInput)
+            if (_task.FieldType == (long)DatabaseValue.TaskFieldType.Hyperlink)
             {
                 string[] split = _task.Name.Split('|');
                 if (split.Length > 0) name = split[0];

@@ -36,10 +36,10 @@ namespace NormeTix.ViewModels
             string actionName = _task.Name;
             string customText = null;
 
-            // Financial task names carry the action name and the custom text split by '|'. For
-            // example "Cost|rate*qty" gives the name "Cost" and the custom text "rate*qty". A name
+            // Hyperlink task names carry the action name and the custom text split by '|'. For
+            // example "Manual|http://site/manual" gives the name "Manual" and the custom text the URL. A name
             // with no '|' keeps the whole name and leaves the custom text null.
-            if (_task.FieldType == (int)TaskFieldType.Financial)
+            if (_task.FieldType == (int)TaskFieldType.Hyperlink)
             {
                 String[] elements = _task.Name.Split('|');
                 // Split always returns at least one element, so this check always passes.

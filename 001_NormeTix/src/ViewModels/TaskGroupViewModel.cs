@@ -185,13 +185,13 @@ namespace NormeTix.ViewModels
                 SetEventHandlersForTask(taskViewModel, false);
 
                 // Retrieve the signature data for signature tasks
-                if (task.FieldType == (int)TaskTypes.Signature)
+                if (task.FieldType == (int)DatabaseValue.TaskFieldType.Signature)
                 {
                     await taskViewModel.DownloadSignature();
                 }
 
                 // Download thumbnail for assets
-                else if (task.FieldType == (int)TaskTypes.Thumbnail)
+                else if (task.FieldType == (int)DatabaseValue.TaskFieldType.Image)
                 {
                     await taskViewModel.DownloadThumbnail();
                 }
@@ -342,10 +342,10 @@ namespace NormeTix.ViewModels
             RaiseGroupVisibleChanged();
             Tasks.ForEach((t) =>
             {
-                t.EvaluateValueExpression();
+                t.EvaluateValueExpression(null, true);
                 t.ChildTasks?.ForEach((child) =>
                 {
-                    child.EvaluateValueExpression();
+                    child.EvaluateValueExpression(null, true);
                 });
             });
         }

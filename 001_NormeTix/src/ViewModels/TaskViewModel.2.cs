@@ -113,7 +113,7 @@ namespace NormeTix.ViewModels
                     }
 
                     // Task handles updating the files so don't need progress and completion handlers.
-                    await photoService.DownloadPhoto(photo._id, imageFilename);
+                    await photoService.DownloadPhoto(photo._id, imageFilename, null, null);
                 }
             }
         }
@@ -141,7 +141,7 @@ namespace NormeTix.ViewModels
                     }
                     else
                     {
-                        photo.Status = PhotoStatus.Deleted;
+                        photo.Status = (int)DatabaseValue.Status.Deleted;
                         await photoRepository.InsertOrUpdateAsync(photo);
                     }
                 }
@@ -581,7 +581,7 @@ namespace NormeTix.ViewModels
         
         public async Task AddNewJobForAssetType(AssetTypeGroupedByName selectedAssetType)
         {
-            var result = await AddLinkedJob(selectedAssetType.IDs);
+            var result = await AddLinkedJob(selectedAssetType.AssetTypes.ConvertAll(at => at._id));
             await HandleAddEditJobResult(result);
         }
     }

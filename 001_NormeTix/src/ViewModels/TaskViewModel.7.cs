@@ -20,7 +20,7 @@ namespace NormeTix.ViewModels{
 			DatabaseValue . DefinitionFieldType . MultiSelectDropDown
 		}
 		;
-		public async Task<List<AssetUpdateDetails>> NeedsUpdating(List<TaskGroupViewModel> taskGroups , int assetID){
+		public static async Task<List<AssetUpdateDetails>> GetChangedAssetFields(int assetID , List<TaskGroupViewModel> taskGroups){
 			IReadableRepositoryAsync<AssetDefinition> definitionRepository = Mvx . IoCProvider . Resolve<IReadableRepositoryAsync<AssetDefinition>>();
 			IWritableRepositoryAsync<AssetReferenceItem> assetReferenceItemRepository = Mvx . IoCProvider . Resolve<IWritableRepositoryAsync<AssetReferenceItem>>();
 			IReadableRepositoryAsync<ReferenceItem> referenceItemRepository = Mvx . IoCProvider . Resolve<IReadableRepositoryAsync<ReferenceItem>>();
@@ -172,59 +172,8 @@ namespace NormeTix.ViewModels{
 			}
 			return updates;
 		}
-		public async Task<List<TaskGroupViewModel>> LoadTaskGroupViewModels<TTaskGroup>(int assetTypeId , int? parentAssetTypeId ,
-				IEnumerable<ITask> allTasks , IEnumerable<IAction> actions , bool populateTasksFromActions ,
-				ThreadSafeObservableCollection<TaskGroupViewModel> oldTaskGroups , IEnumerable<IActionReferenceItem> actionReferenceItems ,
-				ITasksHandler viewModelParent , int ownerID , string ownerUniqueID , List<AssetTypeGroupedByName> jobAssetTypes ,
-				bool canEditOwner , bool canEditPhotos , bool commitPhotosImmediately , bool saveImmediately) where TTaskGroup : TaskGroupViewModel, new(){
-			List<TaskGroupViewModel> taskGroupViewModels = new List<TaskGroupViewModel>();
-			// An asset type of 0 yields no sections.
-			if(assetTypeId == 0){
-				return taskGroupViewModels;
-			}
-			List<int> assetTypeIds = new List<int>{
-				assetTypeId }
-			;
-			if(parentAssetTypeId != null){
-				assetTypeIds . Add(parentAssetTypeId . Value);
-			}
-			IEnumerable<ITask> allTasksOfTypes = allTasks;
-			// When populating from actions, tasks are inner-joined to actions, so a task with no
-			// action is dropped. No asset type filter is applied in that case. Each pass over the
-			// sequence overwrites the task's Value with the action's Value again, because the
-			// query is lazy.
-			allTasksOfTypes = populateTasksFromActions ?
-				allTasks . Join(actions , t =>t . TaskID , a =>a . TaskID , (t , a) =>(t , a)) . Select(taskAndAction =>{
-					taskAndAction . t . Value = taskAndAction . a . Value;
-					return taskAndAction . t;
-				}
-				) :
-				from task in allTasks
-				where assetTypeIds . Contains(task . AssetTypeID)
-				select task;
-			//Break tasks up into section, break those into groups
-			//and load tasks in those groups
-			IEnumerable<IGrouping<string , ITask>> sectionGroupings = allTasksOfTypes . GroupBy(task =>task . Section);
-			foreach(IGrouping<string , ITask> sectionGrouping in sectionGroupings){
-				IEnumerable<IGrouping<string , ITask>> groupings = sectionGrouping . GroupBy(task =>task . Group);
-				//Create new list of TaskGroupViewModels
-				var oldTaskGroupSubset = new ThreadSafeObservableCollection<TaskGroupViewModel>(oldTaskGroups . Where(tg =>tg . SectionName == sectionGrouping . Key));
-				List<TaskGroupViewModel> newTaskGroups = await viewModelParent . LoadTaskGroups<TTaskGroup>(groupings , oldTaskGroupSubset , ownerID , ownerUniqueID ,
-						jobAssetTypes , actionReferenceItems . ToList() , canEditOwner , canEditPhotos , commitPhotosImmediately , saveImmediately);
-				//Create and add section view model to list
-				if(viewModelParent is JobViewModel){
-					// A section is inserted at a position taken from a task's SortIndex. For jobs
-					// this is the first task of the first group. Otherwise it is the first task of
-					// the section.
-					int index = groupings . First() . First() . SortIndex;
-					taskGroupViewModels . Insert(index , new SectionGroupViewModel(sectionGrouping . First() . Section , newTaskGroups , sectionGrouping . First() . Section));
-				}
-				else{
-					int index = sectionGrouping . First() . SortIndex;
-					taskGroupViewModels . Insert(index , new SectionGroupViewModel(sectionGrouping . First() . Section , newTaskGroups , sectionGrouping . First() . Section));
-				}
-			}
-			return taskGroupViewModels;
+		private static ReferenceItem ToReferenceItem(ICheckableViewModel item , List<ReferenceItem> allReferenceItems){
+			return allReferenceItems . Find(ri =>ri . _id == item . ID);
 		}
 	}
 }

@@ -18,12 +18,12 @@ namespace NormeTix.ViewModels
 {
     public abstract partial class TaskViewModel : MvxViewModel
     {
-        public static async Task<List<TaskGroupViewModel>> CreateTaskGroups<TTaskGroup>
-        (int assetTypeId, int? parentAssetTypeId,
-            IEnumerable<ITask> allTasks, IEnumerable<IAction> actions, bool populateTasksFromActions,
-            ThreadSafeObservableCollection<TaskGroupViewModel> oldTaskGroups, IEnumerable<IActionReferenceItem> actionReferenceItems,
-            ITasksHandler viewModelParent, int ownerID, string ownerUniqueID, List<AssetTypeGroupedByName> jobAssetTypes,
-            bool canEditOwner, bool canEditPhotos, bool commitPhotosImmediately, bool saveImmediately)
+        public static async Task<List<TaskGroupViewModel>> LoadTasksAndActions<TTaskGroup>
+        (int ownerID, string ownerUniqueID, bool canEditOwner, bool canEditPhotos, ITasksHandler viewModelParent,
+            IEnumerable<ITask> allTasks, IEnumerable<IAction> actions, IEnumerable<IActionReferenceItem> actionReferenceItems,
+            bool populateTasksFromActions, ThreadSafeObservableCollection<TaskGroupViewModel> oldTaskGroups,
+            int assetTypeId, int? parentAssetTypeId, bool commitPhotosImmediately, bool saveImmediately,
+            List<AssetTypeGroupedByName> jobAssetTypes)
             where TTaskGroup : TaskGroupViewModel, new()
         {
             // With no task definitions there is nothing to group, so callers must handle a null
@@ -52,15 +52,20 @@ namespace NormeTix.ViewModels
             // results are appended as each chunk finishes.
             await assetDefinitionIds.ActionPerChunk(async idChunk =>
             {
-                var records = await assetDefinitionRepository.WhereAsync(d => idChunk.Contains(d.ServerID));
+                var records = await assetDefinitionRepository.WhereAsync(d => idChunk.Contains(d._id));
 
                 assetDefinitions.AddRange(records);
             });
 
+            // A task belongs to the asset type (or its parent's) through its asset definition; a task
+            // whose definition is unknown is kept.
+            bool OfAssetType(ITask t) => assetDefinitions.Find(ad => ad._id == t.AssetDefinitionID) is not AssetDefinition ad
+                                         || ad.AssetTypeID == assetTypeId || ad.AssetTypeID == parentAssetTypeId;
+
             if (!populateTasksFromActions)
             {
-                allTasks.OrderByDescending(t => t.Modified).ToList().ForEach(t => { tasks.RemoveAll(t2 => t2.TaskID == t.TaskID); }); //Remove Duplicate Tasks (prioritize newest)
-                tasks = tasks.Where(t => t.AssetTypeID == assetTypeId).OrderBy(t => t.SortOrder).ToList();
+                allTasks.OrderByDescending(t => t.Modified).ToList().ForEach(t => { if (!tasks.Any(t2 => t2.TaskID == t.TaskID)) tasks.Add(t); }); //Remove Duplicate Tasks (prioritize newest)
+                tasks = tasks.Where(OfAssetType).OrderBy(t => t.SortOrder).ToList();
                 foreach (var task in tasks)
                 {
                     TaskViewModel.BuildTaskIDPath(tasks, task);
@@ -135,7 +140,7 @@ namespace NormeTix.ViewModels
 
                 // Only tasks of this asset type are kept here, although actions may point at tasks
                 // of other asset types.
-                tasks = tasks.Where(t => t.AssetTypeID == assetTypeId).OrderBy(t => t.SortOrder)
+                tasks = tasks.Where(OfAssetType).OrderBy(t => t.SortOrder)
                     .ToList(); // may not be visible in this jobAssetType but want to account for cross-AssetType actions
 
                 var createdDate = actions.FirstOrDefault().CreatedDate;
@@ -183,23 +188,23 @@ namespace NormeTix.ViewModels
             var actionPhotos = new List<Photo>();
             var taskPhotos = new List<Photo>();
             // Only pending jobs linked to the collected actions are loaded.
-            var activeJobs = await jobRepo.WhereAsync(job => allActionJobIds.Contains(job._id) && job.Status == (int)JobStatusType.Pending);
+            var activeJobs = await jobRepo.WhereAsync(job => allActionJobIds.Contains(job._id) && job.Status == (int)Status.Active);
             // Loads every reference with Status 0, whatever the task.
             var referencesCollection = await refRepo.WhereAsync(r => r.Status == 0);
 
-            // Action photos and task photos are both keyed by RecordID, so SubModel tells them
-            // apart.
+            // Action photos and task photos are both keyed by SourceTableID, so SourceTableName tells
+            // them apart.
             await allActionIds.ActionPerChunk(async (actionIdChunk) =>
             {
-                var photos = await photoRepository.WhereAsync(p => actionIdChunk.Contains(p.RecordID) && p.SubModel == (int)Constants.PhotoSubmodel.Action &&
-                                                                   p.Status == Constants.ACTIVE_STATUS);
+                var photos = await photoRepository.WhereAsync(p => actionIdChunk.Contains(p.SourceTableID) && p.SourceTableName == actionTableName &&
+                                                                   p.Status == (int)Status.Active);
                 actionPhotos.AddRange(photos);
             });
 
             await allTasksIds.ActionPerChunk(async (taskIdChunk) =>
             {
-                var photos = await photoRepository.WhereAsync(p => taskIdChunk.Contains(p.RecordID) && p.SubModel == (int)Constants.PhotoSubmodel.Task &&
-                                                                   p.Status == Constants.ACTIVE_STATUS);
+                var photos = await photoRepository.WhereAsync(p => taskIdChunk.Contains(p.SourceTableID) && p.SourceTableName == taskTableName &&
+                                                                   p.Status == (int)Status.Active);
                 taskPhotos.AddRange(photos);
             });
 
@@ -216,7 +221,7 @@ namespace NormeTix.ViewModels
             var oldTasks = new List<TaskViewModel>(oldTaskGroups?.SelectMany(tg => tg.Tasks) ?? new List<TaskViewModel>());
             // Old child tasks are added once, to one level deep, so unsaved children can also be
             // matched by TaskID.
-            oldTasks.AddRange(oldTasks.SelectMany(t => t.ChildTasks));
+            oldTasks.AddRange(oldTasks.SelectMany(t => t.ChildTasks).ToList());
 
             foreach (var tg in sortedTasks)
             {
@@ -225,7 +230,7 @@ namespace NormeTix.ViewModels
                     referencesCollection, actionPhotos, taskPhotos, activeJobs,
                     allActionReferenceItemsForTaskGroup, assetTypeId, jobAssetTypes);
                 var newTasksAndChildren = new List<TaskViewModel>(group.Tasks);
-                newTasksAndChildren.AddRange(newTasksAndChildren.SelectMany(t => t.ChildTasks));
+                newTasksAndChildren.AddRange(newTasksAndChildren.SelectMany(t => t.ChildTasks).ToList());
                 //Restore Unsaved Tasks
                 oldTasks.ForEach(oldTask =>
                 {
@@ -248,14 +253,13 @@ namespace NormeTix.ViewModels
                         if (newTask == null)
                             return;
 
-                        // Matched tasks keep the user's reference selections and server image path
-                        // from before the rebuild.
-                        newTask.SelectedReferenceItemIds = oldTask.SelectedReferenceItemIds;
-                        newTask.ServerImageFilePath = oldTask.ServerImageFilePath;
+                        // Matched tasks keep the user's reference selections and image from before
+                        // the rebuild.
+                        CopySelection(oldTask, newTask);
 
                         // Child selections are copied only when the old task had both children and
                         // child reference selections.
-                        if (oldTask.ChildTasks.Count <= 0 || oldTask.ChildSelectedReferenceItems.Count <= 0)
+                        if (oldTask.ChildTasks.Count <= 0 || !oldTask.ChildTasks.Any(t => t.SelectedReferenceItems.Count > 0))
                             return;
 
                         foreach (var childTask in newTask.ChildTasks)
@@ -264,8 +268,7 @@ namespace NormeTix.ViewModels
 
                             if (oldChildTask != null)
                             {
-                                childTask.SelectedReferenceItemIds = oldChildTask.SelectedReferenceItemIds;
-                                childTask.ServerImageFilePath = oldChildTask.ServerImageFilePath;
+                                CopySelection(oldChildTask, childTask);
                             }
                         }
                     }
@@ -305,6 +308,11 @@ namespace NormeTix.ViewModels
 
             return result;
 
+            static void CopySelection(TaskViewModel from, TaskViewModel to)
+            {
+                to.ReferenceItems.ToList().ForEach(ri => ri.Checked = from.SelectedReferenceItems.Any(o => o.ID == ri.ID));
+                to.ImageFilename = from.ImageFilename;
+            }
         }
     }
 }

@@ -17,7 +17,7 @@ namespace NormeTix.ViewModels
         /// Prefills each task's answer from the asset or its parent asset. Tasks with no matching
         /// definition, field type or stored value keep whatever they already hold.
         /// </summary>
-        public static async Task MergeAssetValuesToTasksAsync(List<TaskGroupViewModel> taskGroups, int assetID)
+        public static async Task PopulateTaskValuesFromAsset(int assetID, List<TaskGroupViewModel> taskGroups)
         {
             // With no task groups nothing is looked up, so an empty or null list costs no
             // repository calls.
@@ -135,7 +135,7 @@ namespace NormeTix.ViewModels
                                 // value is not read for this field type.
                                 task.ReferenceItems.ToList().ForEach((ref_item) =>
                                 {
-                                    ref_item.IsChecked = true;
+                                    ref_item.Checked = true;
                                 });
                                 break;
                         }
