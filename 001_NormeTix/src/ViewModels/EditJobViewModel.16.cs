@@ -144,28 +144,6 @@ namespace NormeTix.ViewModels
             }
         }
 
-        /// <summary>
-        /// When _useAllAssetTypes is set, only location and distance narrow the search; every
-        /// intervention and works-order criterion is left null.
-        /// </summary>
-        private async Task<JobAndCapitalWorkFilter> GetSimilarJobsFilter() =>
-            new JobAndCapitalWorkFilter
-            {
-                CompletedJob = false,
-                SourceType = !_useAllAssetTypes ? SelectedIntervention?.SourceTable : null,
-                SourceID = !_useAllAssetTypes ? SelectedIntervention?.Source_id : null,
-                JobType = !_useAllAssetTypes && SelectedIntervention?.JobTypeID != null ? (await _jobTypeInterventionDataService.GetByValue(SelectedIntervention?.JobTypeID))?.Name : null,
-                Months = !_useAllAssetTypes ? SelectedIntervention?.Months : null,
-                Ignore = !_useAllAssetTypes ? SelectedIntervention?.Ignore : null,
-                WorksOrderJobCardRef = !_useAllAssetTypes ? Job?.WorksOrderJobCardRef : null,
-                WorksOrder = !_useAllAssetTypes ? Job?.WorksOrder : null,
-                MaxDate = !_useAllAssetTypes ? Max((int)(Job?.PeriodYear ?? 0), SelectedIntervention?.DefectLastDateRaised) : null,
-                MinDate = !_useAllAssetTypes ? Min((int)(Job?.PeriodYear ?? 0), SelectedIntervention?.DefectLastDateRaised) : null,
-                LatitudeStart = Job?.LocLatitude,
-                LongitudeStart = Job?.LocLongitude,
-                Distance = SimilarJobsRange,
-            };
-
         private int? Min(int? intA, int? intB)
         {
             // Returns the smaller value, ignoring a null side; null only when both are null.
@@ -185,19 +163,6 @@ namespace NormeTix.ViewModels
         }
         
         public ICommand ShowSimilarJobsCommand => new MvxAsyncCommand(ShowSimilarJobsCommandAction);
-
-        private async Task ShowSimilarJobsCommandAction()
-        {
-             var filter = await GetSimilarJobsFilter();
-            // The shown list sets CompletedJob to true, while the badge count uses the filter with
-            // CompletedJob false.
-            filter.CompletedJob = true;
-            await this.NavigateTo<SimpleJobListViewModel, SimpleJobListArguments>(new SimpleJobListArguments
-            {
-                Type = SimpleJobListArguments.ListType.Filter,
-                Filter = filter,
-            });
-        }
         
         public bool ShowingSimilarJobsList
         {

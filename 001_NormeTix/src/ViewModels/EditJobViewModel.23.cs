@@ -281,11 +281,6 @@ public partial class EditJobViewModel : MvxViewModel<EditJobViewArguments?, Edit
             RaisePropertyChanged(() => ShowingSaveButtons);
         }
     }
-    private class ChangeDate
-    {
-        public bool Assigned { get; set; }
-        public bool Due { get; set; }
-    }
     public class OverviewItem
     {
         public string Label { get; set; }
@@ -294,13 +289,6 @@ public partial class EditJobViewModel : MvxViewModel<EditJobViewArguments?, Edit
 
     public List<TimesheetTypeWithCompany> TimesheetTypes { get; private set; }
 
-    private class InterventionQuantityValidity
-    {
-        public bool Valid { get; set; }
-
-        public decimal? ValueAfterRounding { get; set; }
-        public string? Message { get; set; }
-    }
     /// <summary>
     /// Wraps a SaveMode for display in a picker; modes other than Complete and NoAction show as an
     /// empty string.

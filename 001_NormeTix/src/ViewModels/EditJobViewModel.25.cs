@@ -12,7 +12,7 @@ namespace NormeTix.ViewModels
         /// Runs when a map location is picked: point assets take the picked coordinate as job GPS,
         /// other types try to fill asset details from it first.
         /// </summary>
-        private async Task tryGetAssetTypeAndTryDetermineIntervention(MapMarkerEventArgs e)
+        private async Task tryGetAssetTypeAndTryDetermineIntervention(MapViewModelMarkerDraggedCommandEventArgs e)
         {
             using (_userDialogService.LoadingWithCatch("Determining location..."))
             {
@@ -32,7 +32,7 @@ namespace NormeTix.ViewModels
                 }
                 else
                 {
-                    var locationUsed = await UseLocationToFillAssetDetails(e.Coordinate.Y, e.Coordinate.X, setInterventionGps: true, updateMap: false, markerType: e.ViewModel.MarkerType, originalAsset: asset);
+                    var locationUsed = await UseLocationToFillAssetDetails(e.Coordinate.Y, e.Coordinate.X, true, forceAsset: asset, mapMarkerType: e.ViewModel.MarkerType);
                     // Lowered only after the details lookup, so that lookup runs with the flag
                     // still set.
                     _dontAdjustJobGps = false;
@@ -43,7 +43,7 @@ namespace NormeTix.ViewModels
             }
         }
 
-        private async Task UpdateJobAssignedAndDueDatesFromDetails()
+        private async Task AdjustAssignedDateAndDueDate()
         {
             var changeDate = await ShouldJobChangeAssignedAndDueDates();
 

@@ -30,7 +30,7 @@ namespace NormeTix.ViewModels
         /// exactly "true". A missing setting, an inactive one or any other value means no child
         /// job.
         /// </summary>
-        private async Task<bool> IsRequiresChildJob()
+        private async Task<bool> DoesMadeSafeRequireAChildJob()
         {
             //Check Response is valid for Child Job
             if (this.DeterminedResponse?.HazardResponseID != null && this.HazardJobType != null)
@@ -65,7 +65,7 @@ namespace NormeTix.ViewModels
         /// <summary>
         /// Determines whether or not this instance can edit job.
         /// </summary>
-        private async Task SetWritePermissions()
+        private async Task DetermineInterCompanyPermissions()
         {
             // Cross-company checks run only when the asset belongs to a known company and a
             // contract is selected; otherwise every flag keeps its current value.

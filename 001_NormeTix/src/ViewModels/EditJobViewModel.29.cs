@@ -29,7 +29,7 @@ namespace NormeTix.ViewModels
         /// Returns true only when the location details count as fully entered. The location passed
         /// in may have its carriageway and chainage rewritten.
         /// </summary>
-        private async Task<bool> TryMarkerSelected(LocationDetail location, bool assetUpdatedAlready, MapMarkerType markerType)
+        private async Task<bool> FillAssetDetailsWithFoundLocation(LocationDetail location, bool assetUpdatedAlready, MapMarkerType markerType)
         {
             var locationEntered = false;
 
@@ -183,7 +183,7 @@ namespace NormeTix.ViewModels
             return false;
         }
 
-        private async Task<AssetWithContractRoad> AssetSelectedParent()
+        private async Task<AssetWithContractRoad> FindParentAssetForSelectedAsset()
         {
             if (SelectedAsset?.AssetParentAssetID == null)
                 return null;

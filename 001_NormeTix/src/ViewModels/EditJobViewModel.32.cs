@@ -123,7 +123,7 @@ namespace NormeTix.ViewModels
                         // exists, since there is no job ID to give it yet.
                         this.WorkflowViewModel.Prepare(new WorkflowViewModelArguments());
 
-                        await this.PrepareNewJob(this._parameter.JobUniqueIDLinkedJob, this._parameter.JobIDLinkedJob, this._parameter.CopyFromJobUniqueID, this._parameter.AddToInspectionUniqueID, this._parameter.AddToInspectionActionUniqueID, this._parameter.AssetUniqueID, this._parameter.AssetID, this._parameter.AddToInspectionID, this._parameter.AddToInspectionActionID, this._parameter.CopyInspectionCarriageway, this._parameter.InspectionContractRoadIds);
+                        await this.PrepareNewJob(this._parameter.JobIDLinkedJob, this._parameter.JobUniqueIDLinkedJob, this._parameter.CopyFromJobUniqueID, this._parameter.AddToInspectionID, this._parameter.AddToInspectionUniqueID, this._parameter.AddToInspectionActionID, this._parameter.AddToInspectionActionUniqueID, this._parameter.AssetUniqueID, this._parameter.AssetID, this._parameter.CopyInspectionCarriageway, this._parameter.InspectionContractRoadIds);
                         // The hierarchy stays disabled until a contract is chosen, because its
                         // items are filtered by contract.
                         this.AssetHierarchyViewModel.Disabled = this.SelectedContract == null;

@@ -19,7 +19,7 @@ namespace NormeTix.ViewModels
     /// distances past, and when too far re-derives chainage from the given position and marks the
     /// job as not near the asset.
     /// </summary>
-    public async Task ModifyJobLocationAsNecessary(bool tooFar, double longitude, double latitude)
+    public async Task JobLocationIsTooFarFromLinearAsset(bool tooFar, double latitude, double longitude)
     {
       // Compared before the field is overwritten, so it reflects whether the too-far state flipped
       // on this call.
@@ -190,7 +190,7 @@ namespace NormeTix.ViewModels
 
           // Coordinate Y is latitude and X is longitude, matching how the coordinates were built
           // from gpsLong and gpsLat.
-          await UseLocationToFillAssetDetails(coordinates.Y, coordinates.X, markerType: markerType, useLocation: asset,
+          await UseLocationToFillAssetDetails(coordinates.Y, coordinates.X, false, forceAsset: asset, mapMarkerType: markerType,
             promptExcessJobAssets: promptExcessJobAssets);
         }
         catch (Exception e)

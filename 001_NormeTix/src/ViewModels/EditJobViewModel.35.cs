@@ -39,11 +39,11 @@ namespace NormeTix.ViewModels
     public partial class EditJobViewModel : MvxViewModel<EditJobViewArguments, EditJobViewResult>, ITasksHandler
     {
         /// <summary>
-        /// Loads a saved job into the editor; returns false, after logging and alerting, when the
-        /// asset or its asset-with-road record cannot be found. The council filter is gated on
+        /// Loads the asset card (council, asset, carriageway, points, chainages) from the given values;
+        /// returns false, after logging and alerting, when the asset or its asset-with-road record cannot be found. The council filter is gated on
         /// Job.FilterCouncilID but looked up by the filterCouncilId argument.
         /// </summary>
-        private async Task<bool> LoadJob(int jobId, int assetId, Guid? assetUniqueId, int? contractRoadId, DatabaseValue.Carriageway? carriageway, int? chainageFrom, int? chainageTo, bool? bothDirections, int inspectionType, int urgency, int? startPointId, int? endPointId, int? assetSnapId, int? assetMaintenanceConditionHealthSectionId, int? vehicleGreenFleetId, int? assetMaintenanceFaultCodeId, int workMethodId, bool? wmIsDefault, int? faultCodeId, int? filterCouncilId, int? contractId)
+        private async Task<bool> LoadAssetCardFromValues(int? filterCouncilId, string assetUniqueId, int assetId, int? contractRoadId = null, DatabaseValue.Carriageway? carriageway = null, int? startPointId = null, int? chainageFrom = null, int? endPointId = null, int? chainageTo = null, bool bothDirections = false)
         {
             SetupAssetCard();
 
@@ -152,7 +152,7 @@ namespace NormeTix.ViewModels
             await SetInheritedSpatialType();
 
             await PopulateCouncilChainageRanges();
-            await LoadAssetLocationsOntoMap(clearMap: true);
+            await LoadAssetLocationsOntoMap(true);
 
             AssetWithContractRoad parentAsset = await FindParentAssetForSelectedAsset();
             SelectAndProcessParentAsset(parentAsset, false, false);

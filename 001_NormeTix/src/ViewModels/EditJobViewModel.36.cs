@@ -32,7 +32,7 @@ namespace NormeTix.ViewModels
         /// replaces any earlier markers under MapAssetMarkerKey. A newer call cancels any run still
         /// in progress, so only the latest request can write to the map.
         /// </summary>
-        private async Task PopulateAssetMarkerOnMap(bool resetBounds = true)
+        private async Task LoadAssetLocationsOntoMap(bool resetBounds = true)
         {
             // Every pending run is cancelled before this one registers its own token; each await
             // below is followed by a check so a stale run returns before touching the map.

@@ -26,7 +26,7 @@ namespace NormeTix.ViewModels
         /// repositories, then raises LinkedAssetCountString so the count label follows the new
         /// list.
         /// </summary>
-        private async Task RefreshLinkedAssets()
+        private async Task LoadLinkedAssetsCard()
         {
             var linkedJobAssets = await _jobAssetRepository.WhereAsync(jobAsset => jobAsset.JobID == Job._id && jobAsset.Status == (int) JobAssetStatus.Active);
     

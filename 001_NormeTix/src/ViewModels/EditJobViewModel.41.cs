@@ -16,7 +16,7 @@ namespace NormeTix.ViewModels
 {
   public partial class EditJobViewModel : MvxViewModel<EditJobViewArguments, EditJobViewResult>, ITasksHandler
   {
-    private async Task LoadTasksAndActions(bool newJob, bool prefillJobTasks)
+    private async Task LoadTasksAndActionsForJob(bool newJob, bool prefillJobTasks)
     {
       // A new job takes the job-task service's active tasks; an existing job queries stored tasks
       // with Status 0 for this contract whose InterventionID is null or equals the job's.

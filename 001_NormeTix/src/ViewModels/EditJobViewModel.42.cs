@@ -23,7 +23,7 @@ namespace NormeTix.ViewModels
         /// A null id leaves the job unchanged; an id with no matching job logs, alerts, and returns
         /// before any value is copied.
         /// </summary>
-        public async Task DuplicateJobValues(string uniqueId, bool linkingJob)
+        public async Task LoadValuesByCopyingJobWithUniqueId(string uniqueId, bool linkingJob)
         {
             if (uniqueId != null)
             {

@@ -23,7 +23,7 @@ namespace NormeTix.ViewModels
 {
     public partial class EditJobViewModel : MvxViewModel<EditJobViewArguments, EditJobViewResult>, ITasksHandler
     {
-        private async Task LoadActivities(bool reload = false)
+        private async Task PopulateActivity(bool reload = false)
         {
             // Loads once unless reload is set; an empty list also counts as not loaded, so an
             // empty result is queried again next time.
@@ -92,7 +92,7 @@ namespace NormeTix.ViewModels
             }
         }
         
-        private async Task LoadActivityCategories(bool reload = false)
+        private async Task PopulateActivityCategory(bool reload = false)
         {
             if (reload || ActivityCategories.Count == 0)
             {

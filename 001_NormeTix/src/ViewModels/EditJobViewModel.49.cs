@@ -25,7 +25,7 @@ namespace NormeTix.ViewModels
 {    
     public partial class EditJobViewModel : MvxViewModel<EditJobViewArguments, EditJobViewResult>, ITasksHandler
     {
-        private async Task CheckBarcodeForSelectedContract(Func<AssetWithContractRoad, Task> actionWhenFound)
+        private async Task ScanBarcode(Func<AssetWithContractRoad, Task> actionWhenFound)
         {
             var barcode = await _barcodeScannerService.ScanBarcode();
             // An empty scan or a contract with no id does nothing, and no dialog is shown.
@@ -60,7 +60,7 @@ namespace NormeTix.ViewModels
                 }
             }
         }
-        private async Task DetermineSelectedAssetParent()
+        private async Task SetInheritedSpatialType()
         {
             if ((AssetType?.SpatialType == (int)AssetTypeSpatialType.Road) && SelectedAsset?.AssetParentAssetID != null)
             {
@@ -87,7 +87,7 @@ namespace NormeTix.ViewModels
                 _inheritedSpatialType = (AssetTypeSpatialType?)parentAssetType?.SpatialType;
             }
         }
-        private async Task DeterminePermissionsToEditPhoto()
+        private async Task SetPhotoPermissions()
         {
             _canEditPhotos = await _permissionsService.IsUserAllowedByUsersCompany(JobLocationKey, "Device - Edit Photos");
             // The second check runs only when the user's company already allows photo editing and
@@ -98,7 +98,7 @@ namespace NormeTix.ViewModels
                 _canEditPhotos = await _permissionsService.IsUsersCompanyAllowedByCompany((SelectedAsset?.AssetCompanyID).GetValueOrDefault(), SelectedContract?._id, JobLocationKey, "Device - Edit Photos");
             }
         }
-        private async Task DetermineResponseAsync()
+        private async Task SetResponseAndDueDate()
         {
             // Because RoadClass must be non-null, the RoadwayA fallback on the next line never
             // applies.

@@ -89,7 +89,7 @@ namespace NormeTix.ViewModels
         /// For a saved job, compares the stored copy with the edited Job to decide which dates to
         /// reset; a new job always resets the assigned date.
         /// </summary>
-        private async Task<ChangeDate> ShouldDueDateChange()
+        private async Task<ChangeDate> ShouldJobChangeAssignedAndDueDates()
         {
             ChangeDate changeDate = new ChangeDate();
             if (Job._id != 0)
@@ -155,7 +155,7 @@ namespace NormeTix.ViewModels
             }
             return changeDate;
         }
-        private async Task ShowSimilarJobs()
+        private async Task ShowJobAssetsCommandAction()
         {
             _crashReportingService.RecordAction("EditJobViewModel - ShowSimilarJobsCommandAction", "EditJobViewModel");
             // A null list means linking is not allowed; an empty list means any asset type of the

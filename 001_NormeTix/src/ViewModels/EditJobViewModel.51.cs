@@ -151,7 +151,7 @@ namespace NormeTix.ViewModels
             if (_locationTrackingService.CurrentLocation == null ||
                 !await UseLocationToFillAssetDetails(_locationTrackingService.CurrentLocation.Coordinates.Latitude,
                     _locationTrackingService.CurrentLocation.Coordinates.Longitude, false, true,
-                    newEndMarkerType, promptExcessJobAssets: promptExcessJobAssets))
+                    mapMarkerType: newEndMarkerType, promptExcessJobAssets: promptExcessJobAssets))
             {
                 // Reached when there is no current location or UseLocationToFillAssetDetails
                 // returns false.

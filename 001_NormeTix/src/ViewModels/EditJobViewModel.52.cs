@@ -30,7 +30,7 @@ namespace NormeTix.ViewModels
 			double longitude,
 			bool allowChangeAsset,
 			bool allowJumpToAsset = false,
-			AssetWithContractRoad forceAsset = null,
+			Asset forceAsset = null,
 			List<int> forceContractRoadIds = null,
 			List<int> forceAssetIds = null,
 			MapMarkerType mapMarkerType = MapMarkerType.Job,

@@ -488,7 +488,7 @@ namespace NormeTix.ViewModels
                 // When an end chainage already exists, the location is used with the AssetEnd
                 // marker type. Otherwise it is used with AssetStart.
                 var mapMarkerType = ChainageTo.HasValue ? MapMarkerType.AssetEnd : MapMarkerType.AssetStart;
-                await UseLocationToFillAssetDetails(coordinates.Latitude, coordinates.Longitude, false, true, mapMarkerType, null, null, new List<int> {SelectedAsset?.AssetID ?? 0}, true);
+                await UseLocationToFillAssetDetails(coordinates.Latitude, coordinates.Longitude, false, true, null, null, new List<int> {SelectedAsset?.AssetID ?? 0}, mapMarkerType, true);
             } finally {
                 DeterminingClosestChainageFrom = false;
             }

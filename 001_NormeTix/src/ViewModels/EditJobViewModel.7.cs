@@ -58,8 +58,7 @@ namespace NormeTix.ViewModels
                 // Only the selected asset is searched, so the end chainage is taken from the
                 // current position on that asset. An unselected asset passes 0.
                 await UseLocationToFillAssetDetails(gpsLocation.Latitude, gpsLocation.Longitude,
-                    onlyUseCoordinates: false, updateChainageTo: true, flowMarker: MapMarkerType.LineEnd,
-                    locationTrackingService: null, closestAssetIds: new List<int> { SelectedAsset?.AssetID ?? 0 });
+                    false, true, forceAssetIds: new List<int> { SelectedAsset?.AssetID ?? 0 }, mapMarkerType: MapMarkerType.LineEnd);
             }
             finally
             {
@@ -197,16 +196,6 @@ namespace NormeTix.ViewModels
             }
 
             await RaisePropertyChanged(() => BothDirectionsVisible);
-        }
-
-        private async Task PopulateCouncilChainageRanges()
-        {
-            // Without a council filter the previous allowed ranges are kept, so no range shifting
-            // applies unless ranges were loaded earlier.
-            if (Job.FilterCouncilID == null)
-                return;
-
-            _allowedChainageRanges = _councilService.GetChainageRangesFromCouncil(Job.FilterCouncilID);
         }
 
         private void SetJobDeviceGpsToCurrentLocation()

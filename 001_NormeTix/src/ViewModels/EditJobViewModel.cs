@@ -401,10 +401,6 @@ namespace NormeTix.ViewModels
 
         #region User Permission Properties
 
-        private bool _canEditJob;
-        private bool _canCompleteJob;
-        private bool _canApproveJob;
-        private bool _canEditPriority;
         private bool _canEditLocationDetails;
 
         #endregion
