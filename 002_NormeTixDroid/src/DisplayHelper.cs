@@ -4,14 +4,12 @@ using Android.Content.PM;
 using Android.Content.Res;
 using Android.Graphics;
 using Android.Graphics.Drawables;
-using Android.Graphics.Pdf;
 using Android.OS;
 using Android.Runtime;
 using Android.Views;
 using AndroidX.Core.Graphics.Drawable;
 using Java.IO;
 using Java.Lang;
-using Plugin.FirebasePushNotification;
 
 namespace NormeTix.Droid
 {

@@ -38,7 +38,7 @@ using NormeTix.Maps;
 using MvvmCross.Base;
 using Android.Gms.Maps;
 using Android.Gms.Maps.Model;
-using Android.Gms.Common;
+using Marker = Android.Gms.Maps.Model.Marker;
 using AndroidX.Fragment.App;
 using NormeTix.Droid.Maps;
 using Android.Graphics.Drawables;
@@ -1342,7 +1342,7 @@ namespace NormeTix.Droid.Views
                     // not read here.
                     if (jobItem.CapitalWorkBackColour is System.Drawing.Color colour)
                     {
-                        var pointerWithText = new PointerWithText(DisplayHelper.DpiMultiplier * 24, DisplayHelper.DpiMultiplier * 34, colour.ToAndroidColor(), Android.Graphics.Color.White);
+                        var pointerWithText = new PointerWithText(DisplayHelper.DpiMultiplier * 24, DisplayHelper.DpiMultiplier * 34, colour.ToAndroidColor(), Android.Graphics.Color.White, text: null);
                         var drawable = DrawableToBitmapDescriptor(pointerWithText, 24, 34);
                         var backgroundKey = "CapitalWork/" + colour.ToHexString();
                         _jobMarkerImages[backgroundKey] = drawable;
