@@ -8,13 +8,14 @@ using NormeTix.Services;
 using NormeTix.ViewLogic.Enumerations;
 using static NormeTix.DatabaseValue;
 using NetTopologySuite.Geometries;
+using JobType = NormeTix.Models.JobType;
 
 namespace NormeTix.ViewModels
 {
     /// <summary>
     /// Map item for a job drawn on the map as a linear item.
     /// </summary>
-    public class EditJobMapItemViewModel : ILinearMapItemViewModel
+    public class EditJobMapItemViewModel : IMapItemViewModel, ILinearMapItemViewModel
     {
         public string MapUniqueId { get; set; }
         public int? MapId { get; set; }

@@ -14,6 +14,7 @@ using System.Linq;
 using System.Windows.Input;
 using MvvmCross.Navigation;
 using NormeTix.LocalModels;
+using static NormeTix.DatabaseValue;
 
 namespace NormeTix.ViewModels
 {
@@ -243,7 +244,7 @@ namespace NormeTix.ViewModels
                 sections.Add(new DocumentListViewModelArgumentsSection
                 {
                     Title = _termService.GetTerminology(TerminologyKey.Contract),
-                    GetDocumentIds = async () => (await _contractDocumentRepository.WhereAsync(contractDoc => contractDoc.ContractID == contractId && contractDoc.Status == SyncStatus.Clean))?.ConvertAll(contractDoc => new IdAndUniqueId {Id = contractDoc.DocumentID}),
+                    GetDocumentIds = async () => (await _contractDocumentRepository.WhereAsync(contractDoc => contractDoc.ContractID == contractId && contractDoc.Status == (int)DatabaseValue.Status.Active))?.ConvertAll(contractDoc => new IdAndUniqueId {Id = contractDoc.DocumentID}),
                     CanDelete = await _permissionsService.IsUserAllowedByUsersCompany("Contract Administration", "Device - Delete Documents"),
                     PostDeleteDocument = document => DocumentListViewModelArgumentsSection.GeneratePostDeleteDocument(document, _contractDocumentRepository, cd => cd.DocumentID == document._id && cd.ContractID == contractId),
                     CanEdit = false
@@ -262,7 +263,7 @@ namespace NormeTix.ViewModels
                 sections.Add(new DocumentListViewModelArgumentsSection
                 {
                     Title = "Job",
-                    GetDocumentIds = async () => (await _jobDocumentRepository.WhereAsync(jobDoc => jobDoc.JobID == jobId && jobDoc.Status == SyncStatus.Clean))?.ConvertAll(capitalWorkDoc => new IdAndUniqueId {Id = capitalWorkDoc.DocumentID, UniqueId = capitalWorkDoc.DocumentUniqueID}),
+                    GetDocumentIds = async () => (await _jobDocumentRepository.WhereAsync(jobDoc => jobDoc.JobID == jobId && jobDoc.Status == (int)DatabaseValue.Status.Active))?.ConvertAll(capitalWorkDoc => new IdAndUniqueId {Id = capitalWorkDoc.DocumentID, UniqueId = capitalWorkDoc.DocumentUniqueID}),
                     CanDelete = await _permissionsService.IsUserAllowedByUsersCompany("Job", "Device - Delete Documents"),
                     PostDeleteDocument = document => DocumentListViewModelArgumentsSection.GeneratePostDeleteDocument(document, _jobDocumentRepository, jd => jd.DocumentID == document._id && jd.JobID == jobId),
                     EmptyListMessage = "There are currently no documents attached. Add new Documents from your Device or Cloud storage providers by tapping the plus button below" + fromContractString + "."
@@ -281,7 +282,7 @@ namespace NormeTix.ViewModels
                     JobUniqueID = _jobQuickViewModel.Job.UniqueID,
                     DocumentID = document._id,
                     DocumentUniqueID = document.UniqueID,
-                    Status = SyncStatus.Clean,
+                    Status = (int)DatabaseValue.Status.Active,
                     UniqueID = Guid.NewGuid().ToString()
                 }, true),
                 CanAdd = canAdd

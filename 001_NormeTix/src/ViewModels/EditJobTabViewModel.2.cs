@@ -22,6 +22,7 @@ using Acr.UserDialogs;
 using MvvmCross.Navigation;
 using Pluralize.NET;
 using NormeTix.Models.Composite;
+using static NormeTix.DatabaseValue;
 
 namespace NormeTix.ViewModels
 {
@@ -290,7 +291,7 @@ namespace NormeTix.ViewModels
                 tabsList.AddRange(timesheetTabs);
             }
 
-            List<InspectionType> moduleTabsToDisplay = await _inspectionTypeRepository.WhereAsync(cmp => cmp.Category == DatabaseValue.InspectionTypeCategory.ParentedModule && cmp.Status == Status.Current);
+            List<InspectionType> moduleTabsToDisplay = await _inspectionTypeRepository.WhereAsync(cmp => cmp.Category == DatabaseValue.InspectionTypeCategory.ParentedModule && cmp.Status == (int)DatabaseValue.Status.Active);
             
             List<InspectionViewModel> inspectionTypesForModuleTabs = new List<InspectionViewModel>();
 
@@ -299,7 +300,7 @@ namespace NormeTix.ViewModels
                     // The per-contract setting is named after the inspection type id. For example,
                     // type 42 reads "CustomModuleParentsForInspectionType_42".
                     var settingName = $"CustomModuleParentsForInspectionType_{childModuleInspectionType._id}";
-                    var contractSetting = await _contractSettingRepository.FindAsync(cs => cs.ContractID == contractID && cs.Name == settingName && cs.Status == Status.Current);
+                    var contractSetting = await _contractSettingRepository.FindAsync(cs => cs.ContractID == contractID && cs.Name == settingName && cs.Status == (int)DatabaseValue.Status.Active);
                     int childModuleCmpId = childModuleInspectionType.CompanyID ?? 0;
                     bool userHasPermissionToViewModuleTab = await _permissionsService.IsCompanyAndUserAllowed(childModuleCmpId, contractID, null, "Device - View", false, false, "InspectionType", childModuleInspectionType._id);
                     // The setting value is a bit-flag integer. A tab is shown only if the value
@@ -394,7 +395,7 @@ namespace NormeTix.ViewModels
                     SourceTableName = "Job",
                     ContractId = (int)contractId,
                     AssetOwnerCompanyId = (int)EditJobViewModel.SelectedAsset.AssetCompanyID,
-                    CanCreate = await _permissionsService.IsCompanyAndUserAllowed((int)EditJobViewModel.SelectedAsset.AssetCompanyID, contractId: (int)contractId, restrictedByType: "Job", permission: "Device - Create Timesheets", viewItem: false),
+                    CanCreate = await _permissionsService.IsCompanyAndUserAllowed((int)EditJobViewModel.SelectedAsset.AssetCompanyID, (int)contractId, "Job", "Device - Create Timesheets", true, false),
                     TimesheetTypesForCreation = EditJobViewModel.TimesheetTypes?.Where(tt => (tt.ContractSettingDisplay & (int) ContractSettingDisplay.Job) != 0).ToList(),
                     PlannedResource = false,
                     CommitTimesheetChanges = _parameter.JobID.GetValueOrDefault() != 0
@@ -423,7 +424,7 @@ namespace NormeTix.ViewModels
                         SourceTableName = "Job",
                         ContractId = (int)contractId,
                         AssetOwnerCompanyId = (int)EditJobViewModel.SelectedAsset.AssetCompanyID,
-                        CanCreate = await _permissionsService.IsCompanyAndUserAllowed((int)EditJobViewModel.SelectedAsset.AssetCompanyID, contractId: (int)contractId, restrictedByType: "Job", permission: "Device - Create Planned Resources", viewItem: false),
+                        CanCreate = await _permissionsService.IsCompanyAndUserAllowed((int)EditJobViewModel.SelectedAsset.AssetCompanyID, (int)contractId, "Job", "Device - Create Planned Resources", true, false),
                         TimesheetTypesForCreation = EditJobViewModel.TimesheetTypes,
                         PlannedResource = true,
                         CommitTimesheetChanges = _parameter.JobID.GetValueOrDefault() != 0
@@ -473,7 +474,7 @@ namespace NormeTix.ViewModels
         /// permitted tab is re-initialised so that it picks up the arguments just prepared.
         /// </summary>
         private async Task<(bool, TabViewModel)> AddTimesheetRelatedTab(int assetOwnerId, int contractId, string permission, string title, TabViewModel tabViewModel, IMvxViewModel viewModel, bool updateTabsList, int preferredIndexForTab) {
-            if (await _permissionsService.IsCompanyAndUserAllowed(assetOwnerId: assetOwnerId, contractId: contractId, restrictedByType: "Job", permission: permission)) {
+            if (await _permissionsService.IsCompanyAndUserAllowed(assetOwnerId, contractId, "Job", permission, true, false)) {
                 if (tabViewModel == null) {
                     tabViewModel = new TabViewModel { Title = title, ViewModel = viewModel };
                     if (updateTabsList) {
@@ -503,8 +504,8 @@ namespace NormeTix.ViewModels
         /// is shown exactly when at least one section can exist.
         /// </summary>
         private async Task<bool> CanViewDocuments() {
-            if (await _permissionsService.IsUserAllowedByUsersCompany("Contract Administration", permission: "Device - View Documents")) {return true;}
-            if (await _permissionsService.IsUserAllowedByUsersCompany(restrictedByType: "Job", permission: "Device - Manage Documents")) {return true;}
+            if (await _permissionsService.IsUserAllowedByUsersCompany("Contract Administration", "Device - View Documents")) {return true;}
+            if (await _permissionsService.IsUserAllowedByUsersCompany("Job", "Device - Manage Documents")) {return true;}
             return false;
         }
 
@@ -589,18 +590,18 @@ namespace NormeTix.ViewModels
             var jobId = EditJobViewModel.Job?._id;
             var sections = new List<DocumentListViewModelArgumentsSection>();
             var canAdd = false;
-            if (await _permissionsService.IsUserAllowedByUsersCompany("Contract Administration", permission: "Device - View Documents")) {
+            if (await _permissionsService.IsUserAllowedByUsersCompany("Contract Administration", "Device - View Documents")) {
                 var sectionsList = sections;
                 var sectionContractDocument = new DocumentListViewModelArgumentsSection();
                 sectionContractDocument.Title = _termService.GetTerminology(TerminologyKey.Contract);
-                sectionContractDocument.GetDocumentIds = async () => (await _contractDocumentRepository.WhereAsync(contractDoc => contractDoc.ContractID == contractId && contractDoc.Status == Status.Current))?.ConvertAll(contractDoc => new IdAndUniqueId { Id = contractDoc.DocumentID });
-                sectionContractDocument.CanDelete = await _permissionsService.IsUserAllowedByUsersCompany("Contract Administration", permission: "Device - Delete Documents");
+                sectionContractDocument.GetDocumentIds = async () => (await _contractDocumentRepository.WhereAsync(contractDoc => contractDoc.ContractID == contractId && contractDoc.Status == (int)DatabaseValue.Status.Active))?.ConvertAll(contractDoc => new IdAndUniqueId { Id = contractDoc.DocumentID });
+                sectionContractDocument.CanDelete = await _permissionsService.IsUserAllowedByUsersCompany("Contract Administration", "Device - Delete Documents");
                 sectionContractDocument.PostDeleteDocument = document => DocumentListViewModelArgumentsSection.GeneratePostDeleteDocument(document, _contractDocumentRepository, cd => cd.DocumentID == document._id && cd.ContractID == contractId);
                 sectionContractDocument.CanEdit = false;
                 sectionsList.Add(sectionContractDocument);
             }
 
-            if (await _permissionsService.IsUserAllowedByUsersCompany(restrictedByType: "Job", permission: "Device - Manage Documents")) {
+            if (await _permissionsService.IsUserAllowedByUsersCompany("Job", "Device - Manage Documents")) {
                 sections.ForEach(getDoc => getDoc.CanCopy = true);
                 // This hint is added only when a contract section sits above the job section.
                 var addJobDocumentString = sections.Count > 0 ? ", or duplicate Contract Documents from the list above" : "";
@@ -608,8 +609,8 @@ namespace NormeTix.ViewModels
                 var sectionsList = sections;
                 var sectionJobDocument = new DocumentListViewModelArgumentsSection();
                 sectionJobDocument.Title = "Job";
-                sectionJobDocument.GetDocumentIds = async () => (await _jobDocumentRepository.WhereAsync(jobDoc => jobDoc.JobID == jobId && jobDoc.Status == Status.Current))?.ConvertAll(jobDoc => new IdAndUniqueId { Id = jobDoc.DocumentID, UniqueId = jobDoc.DocumentUniqueID });
-                sectionJobDocument.CanDelete = await _permissionsService.IsUserAllowedByUsersCompany("Job", permission: "Device - Delete Documents");
+                sectionJobDocument.GetDocumentIds = async () => (await _jobDocumentRepository.WhereAsync(jobDoc => jobDoc.JobID == jobId && jobDoc.Status == (int)DatabaseValue.Status.Active))?.ConvertAll(jobDoc => new IdAndUniqueId { Id = jobDoc.DocumentID, UniqueId = jobDoc.DocumentUniqueID });
+                sectionJobDocument.CanDelete = await _permissionsService.IsUserAllowedByUsersCompany("Job", "Device - Delete Documents");
                 sectionJobDocument.PostDeleteDocument = document => DocumentListViewModelArgumentsSection.GeneratePostDeleteDocument(document, _jobDocumentRepository, jd => jd.DocumentID == document._id && jd.JobID == jobId);
                 sectionJobDocument.EmptyListMessage = $"There are currently no documents attached. Add new Documents from your Device or Cloud storage providers by tapping the plus button below{addJobDocumentString}.";
                 sectionsList.Add(sectionJobDocument);
@@ -631,7 +632,7 @@ namespace NormeTix.ViewModels
                             JobUniqueID = EditJobViewModel.Job.UniqueID,
                             DocumentID = document._id,
                             DocumentUniqueID = document.UniqueID,
-                            Status = Status.Current,
+                            Status = (int)DatabaseValue.Status.Active,
                             UniqueID = Guid.NewGuid().ToString()
                         }
                     ),
@@ -693,7 +694,7 @@ namespace NormeTix.ViewModels
                     DocumentID = unlinkedDocument._id,
                     DocumentUniqueID = unlinkedDocument.UniqueID,
                     UniqueID = Guid.NewGuid().ToString(),
-                    Status = Status.Current
+                    Status = (int)DatabaseValue.Status.Active
                 });
             }
             await SaveAllParentedModuleTabs(EditJobViewModel.Job);

@@ -206,9 +206,9 @@ public partial class EditJobViewModel : MvxViewModel<EditJobViewArguments, EditJ
             SetProperty(ref _childJobSelectedUnit, value);
             // Unit.Type is a set of bit flags, so a unit can show any combination of length, width
             // and depth fields.
-            ChildJobShowLength = (_childJobSelectedUnit.Type & NeededMeasurements.Length) > 0;
-            ChildJobShowWidth = (_childJobSelectedUnit.Type & NeededMeasurements.Width) > 0;
-            ChildJobShowDepth = (_childJobSelectedUnit.Type & NeededMeasurements.Depth) > 0;
+            ChildJobShowLength = (_childJobSelectedUnit.Type & (int)DatabaseValue.Unit.Length) > 0;
+            ChildJobShowWidth = (_childJobSelectedUnit.Type & (int)DatabaseValue.Unit.Width) > 0;
+            ChildJobShowDepth = (_childJobSelectedUnit.Type & (int)DatabaseValue.Unit.Depth) > 0;
             RaisePropertyChanged(() => ChildJobSelectedUnitName);
         }
     }
@@ -462,7 +462,7 @@ public partial class EditJobViewModel : MvxViewModel<EditJobViewArguments, EditJ
             List<AssetType> assetTypes;
             if (_allowedAssetTypeIds == null)
             {
-                assetTypes = await _assetTypeService.Repository.WhereAsync(at => at.Status == AssetTypeStatus.Available);
+                assetTypes = await _assetTypeService.Repository.WhereAsync(at => at.Status == (int)DatabaseValue.Status.Active);
             }
             else
             {
@@ -530,7 +530,7 @@ public partial class EditJobViewModel : MvxViewModel<EditJobViewArguments, EditJ
             List<AssetType> assetTypes;
             if (_allowedAssetTypeIds == null)
             {
-                assetTypes = await _assetTypeService.Repository.WhereAsync(at => at.Status == AssetTypeStatus.Available);
+                assetTypes = await _assetTypeService.Repository.WhereAsync(at => at.Status == (int)DatabaseValue.Status.Active);
             }
             else
             {
@@ -581,7 +581,7 @@ public partial class EditJobViewModel : MvxViewModel<EditJobViewArguments, EditJ
     private async Task DetermineShowInterventionsWithoutPriorities(int contractID)
     {
         // Only an available setting with this exact name counts.
-        var contractSetting = await _contractSettingRepository.FindAsync(cs => cs.ContractID == contractID && cs.Status == GeneralStatus.Available && cs.Name == "ShowInterventionsWithPrioritiesOnly");
+        var contractSetting = await _contractSettingRepository.FindAsync(cs => cs.ContractID == contractID && cs.Status == (int)DatabaseValue.Status.Active && cs.Name == "ShowInterventionsWithPrioritiesOnly");
         // The value is compared case-insensitively with "true". A missing setting or a missing
         // value means false.
         ShowInterventionsWithPrioritiesOnly = contractSetting?.Value?.ToLower() == "true";

@@ -313,7 +313,7 @@ namespace NormeTix.ViewModels
         private async Task LoadFlags()
         {
             LoadingFlags = true;
-            Flags = await _flagRepository.WhereAsync(flag => flag.JobID == Job._id && flag.Status == EntityStatus.Active);
+            Flags = await _flagRepository.WhereAsync(flag => flag.JobID == Job._id && flag.Status == (int)DatabaseValue.Status.Active);
             LoadingFlags = false;
         }
 
@@ -338,7 +338,7 @@ namespace NormeTix.ViewModels
 
                 // Only active flags are counted, because flags edited in the list may have changed
                 // status since loading.
-                var count = Flags?.Where(flag => flag.Status == EntityStatus.Active).Count() ?? 0;
+                var count = Flags?.Where(flag => flag.Status == (int)DatabaseValue.Status.Active).Count() ?? 0;
                 var user = StringUtility.WordsForNumber(count, "user", "s");
                 // For example, 0 gives "This job is flagged to no users" and 1 gives "...to 1
                 // user".
@@ -434,7 +434,7 @@ namespace NormeTix.ViewModels
                 _allowedLinkedAssetTypes = null;
                 return;
             }
-            var interventionAssetTypes = await _interventionAssetTypeRepository.WhereAsync(iat => iat.InterventionID == interventionId && iat.Status == EntityStatus.Active);
+            var interventionAssetTypes = await _interventionAssetTypeRepository.WhereAsync(iat => iat.InterventionID == interventionId && iat.Status == (int)DatabaseValue.Status.Active);
             var assetTypeIds = interventionAssetTypes.Select(iat => iat.AssetTypeID);
             _allowedLinkedAssetTypes = (await _assetTypeService.Repository.WhereAsync(at => assetTypeIds.Contains(at._id))).ToList();
         }
@@ -484,7 +484,7 @@ namespace NormeTix.ViewModels
             set { this.SetProperty(ref _showingJobAssetsList, value); }
         }
 
-        private async Task CreateAutomaticJobAssets(int assetId, bool showAlerts, int delayToShowAlerts = 0)
+        private async Task CreateAutomaticJobAssets(int assetId, bool showAlerts = false, int delayToShowAlerts = 0)
         {
             // Cancelling the previous source stops any automatic link generation that is still
             // running, so only the newest request can finish and write links. Each run keeps its
@@ -553,7 +553,7 @@ namespace NormeTix.ViewModels
 
             // Only an Active job asset counts as already linked. An inactive or disposed link for
             // the same asset leads to a new job asset being created.
-            var linkedAsset = LinkedAssets.FirstOrDefault(linked => linked.Asset._id == asset._id && linked.JobAsset.Status == EntityStatus.Active);
+            var linkedAsset = LinkedAssets.FirstOrDefault(linked => linked.Asset._id == asset._id && linked.JobAsset.Status == (int)DatabaseValue.Status.Active);
 
             if (cancellationToken.IsCancellationRequested) return;
 
@@ -620,7 +620,7 @@ namespace NormeTix.ViewModels
                 {
                     // The rule is looked up by parent type and child type together. The same
                     // parent type can auto add for one child type and not for another.
-                    addParentToJobAssets = await _assetTypeParentRepository.AsQueryable().Any(link => link.ParentAssetTypeID == parentAsset.AssetTypeID && link.ChildAssetTypeID == linkedAsset.Asset.AssetTypeID && link.AutoAddParentToJob == true && link.Status == EntityStatus.Active);
+                    addParentToJobAssets = await _assetTypeParentRepository.AsQueryable().Any(link => link.ParentAssetTypeID == parentAsset.AssetTypeID && link.ChildAssetTypeID == linkedAsset.Asset.AssetTypeID && link.AutoAddParentToJob == true && link.Status == (int)DatabaseValue.Status.Active);
                 }
 
                 if (addParentToJobAssets)

@@ -42,7 +42,7 @@ namespace NormeTix.ViewModels
             if (spatialType == DatabaseValue.AssetTypeSpatialType.Linear)
             {
                 var assetLocations = await _assetLocationService.Repository.WhereAsync(al =>
-                    al.Status == DatabaseValue.General.Current &&
+                    al.Status == (int)DatabaseValue.Status.Active &&
                     al.AssetID == assetID);
 
                 // A linear asset with no location on the requested carriageway is treated as
@@ -61,7 +61,7 @@ namespace NormeTix.ViewModels
                         MinChainage = maxChainage - (chainageTo ?? chainageFrom),
                         MaxChainage = maxChainage - chainageFrom,
                         Carriageway = carriageway == DatabaseValue.Carriageway.Forward
-                            ? DatabaseValue.Carriageway.Reversed
+                            ? DatabaseValue.Carriageway.Reverse
                             : DatabaseValue.Carriageway.Forward
                     });
                 }
@@ -79,7 +79,7 @@ namespace NormeTix.ViewModels
             if (bothDirections && chainageFrom.HasValue && chainageTo.HasValue)
             {
                 var otherCarriageway = carriageway == DatabaseValue.Carriageway.Forward
-                    ? DatabaseValue.Carriageway.Reversed
+                    ? DatabaseValue.Carriageway.Reverse
                     : DatabaseValue.Carriageway.Forward;
                 var pointAndChainageService = Mvx.IoCProvider.Resolve<IPointAndChainageService>();
                 var roadService = Mvx.IoCProvider.Resolve<IRoadService>();
@@ -110,7 +110,7 @@ namespace NormeTix.ViewModels
             // Callers that already loaded the parent rules pass them in to avoid a second query;
             // only current rules flagged to auto-add children are used.
             assetTypeParents ??= await _assetTypeParentRepository.WhereAsync(parent =>
-                parent.ParentAssetTypeID == assetTypeID && parent.AutoAddChildToJob && parent.Status == DatabaseValue.General.Current);
+                parent.ParentAssetTypeID == assetTypeID && parent.AutoAddChildToJob && parent.Status == (int)DatabaseValue.Status.Active);
             var assetFilter = new AssetFilter
             {
                 ParentAssetId = assetID,
@@ -136,7 +136,7 @@ namespace NormeTix.ViewModels
                 return true;
             }
             var assetTypeParents = await _assetTypeParentRepository.WhereAsync(parent =>
-                parent.ParentAssetTypeID == SelectedAsset.AssetTypeID && parent.AutoAddChildToJob && parent.Status == DatabaseValue.General.Current);
+                parent.ParentAssetTypeID == SelectedAsset.AssetTypeID && parent.AutoAddChildToJob && parent.Status == (int)DatabaseValue.Status.Active);
             if (assetTypeParents == null || assetTypeParents.Count == 0)
             {
                 return true;
@@ -176,7 +176,7 @@ namespace NormeTix.ViewModels
                 return;
             }
             var assetTypeParents = await _assetTypeParentRepository.WhereAsync(parent =>
-                    parent.ParentAssetTypeID == linkedAsset.Asset.AssetTypeID && parent.AutoAddChildToJob && parent.Status == DatabaseValue.General.Current);
+                    parent.ParentAssetTypeID == linkedAsset.Asset.AssetTypeID && parent.AutoAddChildToJob && parent.Status == (int)DatabaseValue.Status.Active);
             if (assetTypeParents == null || assetTypeParents.Count == 0)
             {
                 return;
@@ -186,7 +186,7 @@ namespace NormeTix.ViewModels
             if (assetType.SpatialType == (int)DatabaseValue.AssetTypeSpatialType.Linear)
             {
                 var assetLocations = await _assetLocationService.Repository.WhereAsync(al =>
-                    al.Status == DatabaseValue.General.Current &&
+                    al.Status == (int)DatabaseValue.Status.Active &&
                     al.AssetID == linkedAsset.JobAsset.AssetID);
                 // Mirrors the check in GetChildAssetsForTagging so the children found on the
                 // mirrored range can be told apart below.
@@ -266,7 +266,7 @@ namespace NormeTix.ViewModels
                 {
                     // A previously removed link is revived by resetting its status rather than
                     // creating a duplicate job asset.
-                    linkedAsset.JobAsset.Status = DatabaseValue.General.Current;
+                    linkedAsset.JobAsset.Status = (int)DatabaseValue.Status.Active;
                     if (!DisplayedLinkedAssets.Contains(linkedAsset))
                     {
                         DisplayedLinkedAssets.Add(linkedAsset);
@@ -325,7 +325,7 @@ namespace NormeTix.ViewModels
                 if (SelectedContract != null)
                 {
                     var linkedContractAsset = await _contractAssetRepository.WhereAsync(ca =>
-                        ca.AssetID == asset._id && ca.ContractID == SelectedContract._id && ca.Status == DatabaseValue.General.Current);
+                        ca.AssetID == asset._id && ca.ContractID == SelectedContract._id && ca.Status == (int)DatabaseValue.Status.Active);
                     LinkedContractAssets.AddRange(linkedContractAsset);
                 }
                 return linkedAsset;

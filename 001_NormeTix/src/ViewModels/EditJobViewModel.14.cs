@@ -47,12 +47,12 @@ namespace NormeTix.ViewModels
                     await _logService.AddServerAndLocalLog(LogLevel.Critical, nameof(EditJobViewModel), $"There are no linked assets for Job ID: {Job._id}", fullSyncService.LastUsedHost);
                 }
 
-                List<JobAsset> existingJobAssets = await _jobAssetRepository.WhereAsync(ja => ja.JobID == Job._id && ja.Status == RecordStatus.Active);
+                List<JobAsset> existingJobAssets = await _jobAssetRepository.WhereAsync(ja => ja.JobID == Job._id && ja.Status == (int)DatabaseValue.Status.Active);
                 
                 // This only changes the objects in memory. Nothing reaches the database until the
                 // write loop at the end, so a row removed from this list keeps its stored Active
                 // status.
-                existingJobAssets.ForEach(ja => ja.Status = RecordStatus.Deleted);
+                existingJobAssets.ForEach(ja => ja.Status = (int)DatabaseValue.Status.Deleted);
 
                 Carriageway? requestedCarriageway = SelectedCarriageway;
                 // When no carriageway is selected, requestedCarriageway is null and the "other"
@@ -82,7 +82,7 @@ namespace NormeTix.ViewModels
                             // The chainage changed, so the existing row is reused: it is
                             // reactivated and its range is overwritten, instead of inserting a
                             // duplicate.
-                            currentJobAsset.Status = RecordStatus.Active;
+                            currentJobAsset.Status = (int)DatabaseValue.Status.Active;
                             currentJobAsset.ChainageFrom = currentLinkedAsset.JobAsset.ChainageFrom;
                             currentJobAsset.ChainageTo = currentLinkedAsset.JobAsset.ChainageTo;
                         }
@@ -109,7 +109,7 @@ namespace NormeTix.ViewModels
                             }
                             else
                             {
-                                matchingJobAssetInOtherDirection.Status = RecordStatus.Active;
+                                matchingJobAssetInOtherDirection.Status = (int)DatabaseValue.Status.Active;
                                 matchingJobAssetInOtherDirection.ChainageFrom = currentLinkedAsset.OtherDirectionJobAsset.ChainageFrom;
                                 matchingJobAssetInOtherDirection.ChainageTo = currentLinkedAsset.OtherDirectionJobAsset.ChainageTo;
                             }

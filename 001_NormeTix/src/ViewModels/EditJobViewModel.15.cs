@@ -20,6 +20,7 @@
  using System.Windows.Input;
  using System.IO;
  using NormeTix.ViewLogic.Enumerations;
+ using static NormeTix.DatabaseValue;
  
  namespace NormeTix.ViewModels
  {
@@ -131,97 +132,6 @@
              await this.MapViewModel.SetItemsForKey(JobLocationKey, _jobLocations, resetBounds: resetBounds);
          }
  
-         private void MapViewModel_MapViewModelItemDraggedCommandAction(object sender, MapViewModelMarkerDraggedCommandEventArgs e)
-         {
-             _crashReportingService.RecordAction($"EditJobViewModel - MapViewModel_MapViewModelItemDraggedCommandAction - {e?.Coordinate?.Y}, {e?.Coordinate?.X}", nameof(EditJobViewModel));
- 
-             // The handler returns at once and the work continues on a background task, so any
-             // exception is caught and shown here instead of reaching the map event.
-             Task.Run(async () =>
-             {
-                 try
-                 {
-                     if (SelectedAsset == null)
-                     {
-                         _logService.CriticalLog(nameof(EditJobViewModel), "MapViewModel_MapViewModelItemDraggedCommandAction - SelectedAsset is null.");
-                         return;
-                     }
- 
-                     // While DistancePastLocked is set, dragging only moves the marker and leaves
-                     // the distance-past values as they are.
-                     if (!DistancePastLocked)
-                     {
-                         var selectedAssetLineString = SelectedAsset?.LocationGeometry as LineString;
-                         var midpointLatLong = selectedAssetLineString.GuessAtMidpoint();
- 
-                         var markerLineString = e.MarkerItem?.LocationGeometry as LineString;
-                         if (Length.HasValue && Length.Value != 0 && markerLineString != null && midpointLatLong != null)
-                         {
-                             var midpoint = new NetTopologySuite.Geometries.Point(midpointLatLong.Longitude, midpointLatLong.Latitude);
- 
-                             var calculationWindowStart = markerLineString.Centroid;
- 
-                             var calculationWindowEnd = markerLineString.EndPoint;
-                             if (Length.Value < 0)
-                             {
-                                 calculationWindowEnd = markerLineString.StartPoint;
-                             }
-                             var line = new LineString(new[] { calculationWindowStart.Coordinate, calculationWindowEnd.Coordinate });
- 
- 
-                             // The distance past is measured along the segment from the dragged
-                             // line's centroid towards its end point, or towards its start point
-                             // when Length is negative, relative to the midpoint of the selected
-                             // asset's line. For example, 12.6 rounds to 13.
-                             var distancePast = line.CalculateDistancePast(midpoint, Length.Value);
- 
-                             int? newDistancePast = null;
-                             if (distancePast != null)
-                             {
-                                 newDistancePast = (int?)Math.Round(distancePast.Value);
-                             }
- 
-                             startDistancePast = newDistancePast;
-                         }
-                         else
-                         {
-                             // A Length of zero puts both the start and end distances at 0; any
-                             // other case where the distance cannot be worked out clears both to
-                             // null.
-                             if (Length.HasValue && Length.Value == 0)
-                             {
-                                 startDistancePast = 0;
-                                 endDistancePast = 0;
-                             }
-                             else
-                             {
-                                 _logService.CriticalLog(nameof(EditJobViewModel), "MapViewModel_MapViewModelItemDraggedCommandAction - Unable to calculate distance past / length null.");
-                                 startDistancePast = null;
-                                 endDistancePast = null;
-                             }
-                         }
- 
- 
-                     }
-                     double latitude = e.Coordinate.Coordinate.Y;
-                     double longitude = e.Coordinate.Coordinate.X;
-                     await CreateAutomaticJobAssets(SelectedAsset.AssetID, true);
- 
-                     // AddJobMarkerToMap replaces every job location with a single point marker,
-                     // so a dragged line becomes a point once it is dropped.
-                     await AddJobMarkerToMap(latitude, longitude);
- 
-                     await SetGpsAddress();
- 
-                     await MapViewModel.CentreMap(new Core.ValueObjects.Location(latitude, longitude), zoomToLocation: false);
-                 }
-                 catch (Exception exception)
-                 {
-                     _logService.CriticalLog(nameof(EditJobViewModel), "MapViewModel_MapViewModelItemDraggedCommandAction failed", exception);
-                     _userDialogService.Alert(exception.UserMessage(), "Unable to save map point");
-                 }
-             });
-         }
          public string DistancePastPoint
          {
              get
@@ -354,7 +264,7 @@
              {
                  idList.AddRange(_childSimilarJobs.ConvertAll(job => job._id));
              }
-             var combinedPhotos = await _photoService.Repository.WhereAsync(p => idList.Contains(p.SourceTableID) && p.SourceTableName == JobLocationKey && p.Status == (int)ModelStatus.Live);
+             var combinedPhotos = await _photoService.Repository.WhereAsync(p => idList.Contains(p.SourceTableID) && p.SourceTableName == JobLocationKey && p.Status == (int)Status.Active);
  
              _photosBefore.Clear();
              _photosBefore.AddRange(combinedPhotos.Where(photo => photo.ImageType == (int)PhotoType.Before));
@@ -381,12 +291,12 @@
  
              var parentIdList = new List<int> { Job.LinkedJobID.Value };
              var childParentJobs = await _jobRepository
-                     .WhereAsync(job => job.ParentJobID == Job.LinkedJobID && job.Status == (int)ModelStatus.Live);
+                     .WhereAsync(job => job.ParentJobID == Job.LinkedJobID && job.Status == (int)Status.Active);
              if (!childParentJobs.IsNullOrEmpty())
              {
                  parentIdList.AddRange(childParentJobs.ConvertAll(job => job._id));
              }
-             var combinedPhotos = await _photoService.Repository.WhereAsync(p => parentIdList.Contains(p.SourceTableID) && p.SourceTableName == JobLocationKey && p.Status == (int)ModelStatus.Live);
+             var combinedPhotos = await _photoService.Repository.WhereAsync(p => parentIdList.Contains(p.SourceTableID) && p.SourceTableName == JobLocationKey && p.Status == (int)Status.Active);
  
              _photosBeforeFromParent.Clear();
              _photosBeforeFromParent.AddRange(combinedPhotos.Where(photo => photo.ImageType == (int)PhotoType.Before));

@@ -18,6 +18,7 @@ using MvvmCross.Base;
 using MvvmCross.Commands;
 using MvvmCross.ViewModels;
 using NetTopologySuite.Geometries;
+using static NormeTix.DatabaseValue;
 
 namespace NormeTix.ViewModels
 {
@@ -296,7 +297,7 @@ namespace NormeTix.ViewModels
                 default: //Not Complete
                 {
                     //New Job, self created and was originally in a state for approval
-                    if (NewJob && (JobType?.ActivityType == (int)ActivityType.Defect || JobType?.ActivityType == (int)ActivityType.Order) && (Job.ApprovedDate == null))
+                    if (NewJob && JobType?.ActivityType == (int)ActivityType.Provisional && (Job.ApprovedDate == null))
                     {
                         JobStatus = "Submit for Approval";
                         JobStatusColour = Colour.Orange;
@@ -313,7 +314,7 @@ namespace NormeTix.ViewModels
                         StatusTimeSpent = null;
                     }
                     //Not Complete, in awaiting approval
-                    else if ((JobType?.ActivityType == (int) ActivityType.Defect || JobType?.ActivityType == (int) ActivityType.Order) && Job.ApprovedDate == null)
+                    else if (JobType?.ActivityType == (int)ActivityType.Provisional && Job.ApprovedDate == null)
                     {
                         JobStatus = "Awaiting Approval";
                         JobStatusColour = Colour.ColourBad;
@@ -322,7 +323,7 @@ namespace NormeTix.ViewModels
                         StatusTimeSpent = null;
                     }
                     //Not Complete, has approval number
-                    else if ((JobType?.ActivityType == (int) ActivityType.Defect || JobType?.ActivityType == (int) ActivityType.Order) && Job.ApprovedDate != null)
+                    else if (JobType?.ActivityType == (int)ActivityType.Provisional && Job.ApprovedDate != null)
                     {
                         JobStatus = "Approved";
                         JobStatusColour = Colour.ColourGood;
@@ -431,7 +432,7 @@ namespace NormeTix.ViewModels
                 // If already approved, then don't allow if we haven't changed the intervention
                 return !(_originalIntervention?._id == SelectedIntervention?._id &&
                          !string.IsNullOrWhiteSpace(_originalApprovedNumber)) &&
-                       (CanApproveJob && JobType?.ActivityType == (int)ActivityType.Defect && Job?.Completed == 0);
+                       (CanApproveJob && JobType?.ActivityType == (int)ActivityType.Provisional && Job?.Completed == 0);
             }
         }
         

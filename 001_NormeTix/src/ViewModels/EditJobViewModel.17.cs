@@ -52,6 +52,8 @@ using MvvmCross.Commands;
 using MvvmCross.Navigation;
 using MvvmCross.Plugin.Messenger;
 using MvvmCross.ViewModels;
+using JobType = NormeTix.Models.JobType;
+using Unit = NormeTix.Models.Unit;
 
 namespace NormeTix.ViewModels {
     public partial class EditJobViewModel : MvxViewModel<EditJobViewArguments, EditJobViewResult>, ITasksHandler {
@@ -243,7 +245,7 @@ namespace NormeTix.ViewModels {
             MapViewModel.MapName = "JobDetailMiniMap";
             // Dragging a map item is routed back here so the job location can follow the dragged
             // marker.
-            MapViewModel.ItemDragged += MapViewModel_MapViewModelItemDraggedCommandAction;
+            MapViewModel.ItemDragged += (sender, e) => tryGetAssetTypeAndTryDetermineIntervention(e).DoNotAwait();
 
             // Built directly from the injected repositories. Passing useProposedPermissions: false
             // makes it check the user's current permissions rather than proposed ones.

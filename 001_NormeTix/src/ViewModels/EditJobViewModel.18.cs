@@ -21,6 +21,7 @@ using MvvmCross.IoC;
 using MvvmCross.ViewModels;
 using NetTopologySuite.Geometries;
 using static NormeTix.DatabaseValue;
+using JobType = NormeTix.Models.JobType;
 
 namespace NormeTix.ViewModels
 {
@@ -102,12 +103,12 @@ namespace NormeTix.ViewModels
             if (contract != null && NewJob)
             {
                 var contractJobTypes = await _contractJobTypeRepository.WhereAsync(cjt =>
-                    cjt.Status == (int) Status.Alive &&
+                    cjt.Status == (int)DatabaseValue.Status.Active &&
                     cjt.ContractID == contract._id);
                 var jobTypeIds = contractJobTypes.Select(cjt => cjt.JobTypeID).ToList();
 
                 var contractSettings =
-                    await _contractSettingRepository.WhereAsync(cs => cs.Status == (int) Status.Alive
+                    await _contractSettingRepository.WhereAsync(cs => cs.Status == (int)DatabaseValue.Status.Active
                                                                       && cs.ContractID == contract._id &&
                                                                       (cs.Name.StartsWith(
                                                                            WorkflowViewModel.WorkflowContractSetting
@@ -353,7 +354,7 @@ namespace NormeTix.ViewModels
             var addDaysToDueDateSettingName = $"MadeSafeDueDateAddDays_{jobTypeId}";
             if (int.TryParse(
                 (await _contractSettingRepository.FindAsync(cs =>
-                    cs.Status == (int) Status.Alive &&
+                    cs.Status == (int)DatabaseValue.Status.Active &&
                     cs.Name == addDaysToDueDateSettingName &&
                     cs.ContractID == SelectedContract._id))?.Value ?? "0", out var numberOfDaysToAdd))
                 return date.AddDays(numberOfDaysToAdd);
@@ -420,7 +421,7 @@ namespace NormeTix.ViewModels
                 }
                 else
                     assetTypes = await _assetTypeService.Repository.WhereAsync(at =>
-                        at.Status == (int) Status.Alive);
+                        at.Status == (int)DatabaseValue.Status.Active);
 
                 var distinctCompanyIds = assetTypes.Where(at => at.CompanyID != null).Select(at => (int) at.CompanyID)
                     .Distinct()

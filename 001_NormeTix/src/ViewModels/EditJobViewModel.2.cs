@@ -138,11 +138,11 @@ namespace NormeTix.ViewModels
                 {
                     ContractJobType = await _contractJobTypeRepository.FindAsync(cjt =>
                         cjt.ContractID == SelectedContract._id && cjt.JobTypeID == JobType._id &&
-                        cjt.Status != (int)ContractJobType.EntityStatus.Deleted);
+                        cjt.Status != (int)DatabaseValue.Status.Deleted);
 
                     ContractJobTypeForHazard = await _contractJobTypeRepository.FindAsync(cjt =>
                         cjt.ContractID == SelectedContract._id && cjt.JobTypeID == hazardJobTypeID &&
-                        cjt.Status != (int)ContractJobType.EntityStatus.Deleted);
+                        cjt.Status != (int)DatabaseValue.Status.Deleted);
                 }
 
                 await RaisePropertyChanged(() => CompleteDisplayed);
@@ -255,7 +255,7 @@ namespace NormeTix.ViewModels
                 // An inactive intervention already on the job is not returned by the filter, so it
                 // is put back and the list re-sorted by code and name to keep it selectable on
                 // edit.
-                if (SelectedIntervention != null && SelectedIntervention.Status == (int)Intervention.EntityStatus.Inactive && SelectedIntervention.ActivityID == SelectedActivity._id)
+                if (SelectedIntervention != null && SelectedIntervention.Status != (int)DatabaseValue.Status.Active && SelectedIntervention.ActivityID == SelectedActivity._id)
                 {
                     interventions.Insert(0,SelectedIntervention);
                     interventions = interventions.OrderBy(i => i.Code).ThenBy(i => i.Name).ToList();
@@ -426,7 +426,7 @@ namespace NormeTix.ViewModels
             {
                 var selectedContractId = SelectedContract?._id;
                 var resetDueDateWhenInterventionChanges = await _contractSettingRepository.FindAsync(cs =>
-                    (cs.Status == (int)ContractSetting.EntityStatus.Active) && cs.Name == "ResetDueDateWhenInterventionChanges" && cs.ContractID == selectedContractId);
+                    (cs.Status == (int)DatabaseValue.Status.Active) && cs.Name == "ResetDueDateWhenInterventionChanges" && cs.ContractID == selectedContractId);
 
                 // Only a stored value of "true", in any case, turns the reset on; a missing
                 // setting or any other value leaves it off.
@@ -463,7 +463,7 @@ namespace NormeTix.ViewModels
             {
                 var selectedContractId = SelectedContract?._id;
                 var resetDueDateWhenInterventionChanges = await _contractSettingRepository.FindAsync(cs =>
-                    (cs.Status == (int)ContractSetting.EntityStatus.Active) && cs.Name == "ResetDueDateWhenInterventionChanges" && cs.ContractID == selectedContractId);
+                    (cs.Status == (int)DatabaseValue.Status.Active) && cs.Name == "ResetDueDateWhenInterventionChanges" && cs.ContractID == selectedContractId);
 
                 _resetDueDateWhenInterventionChanges = resetDueDateWhenInterventionChanges?.Value?.ToLower() == "true";
             }
@@ -589,7 +589,7 @@ namespace NormeTix.ViewModels
         private async Task<Response> GetResponse(int roadClass, int interventionId, int? priority)
         {
             var responses = await _responseRepository.WhereAsync(r =>
-                r.Status == (int)Response.EntityStatus.Active && r.InterventionID == interventionId &&
+                r.Status == (int)DatabaseValue.Status.Active && r.InterventionID == interventionId &&
                 r.RoadClass == roadClass && (r.Priority == null || r.Priority == priority));
 
             // Prefer a response tied to this exact priority; only when none exists fall back to

@@ -106,7 +106,7 @@ namespace NormeTix.ViewModels
             Changed = true;
         }
 
-        private void ShowAlert(string title, string message, bool closeAfter)
+        private void ShowAlert(string title, string message, bool closeAfter = false)
         {
             var config = new AlertConfig
             {
@@ -158,7 +158,7 @@ namespace NormeTix.ViewModels
 
             // Assets are matched by the parent's UniqueID when it has one, or by its local _id,
             // and only active links are copied.
-            var jobAssets = await _jobAssetRepository.WhereAsync(ja => ((Job.UniqueID != null && ja.JobUniqueID == Job.UniqueID) || ja.JobID == Job._id) && ja.Status == (int)StatusType.Active);
+            var jobAssets = await _jobAssetRepository.WhereAsync(ja => ((Job.UniqueID != null && ja.JobUniqueID == Job.UniqueID) || ja.JobID == Job._id) && ja.Status == (int)DatabaseValue.Status.Active);
             foreach (var jobAsset in jobAssets)
             {
                 var newJobAsset = jobAsset.ShallowCopy();
@@ -264,7 +264,7 @@ namespace NormeTix.ViewModels
 
                     var jobActionReferenceItems =
                         await _jobActionReferenceItemRepository.WhereAsync(ari =>
-                            allActionIDs.Contains(ari.JobActionID) && ari.Status == (int)StatusType.Active);
+                            allActionIDs.Contains(ari.JobActionID) && ari.Status == (int)DatabaseValue.Status.Active);
 
                     // Reference items are keyed by the action's _id. The new actions are not
                     // stored yet, so their _id is still 0 and only items whose ActionID matches
@@ -379,7 +379,7 @@ namespace NormeTix.ViewModels
                 $"{WorkflowViewModel.WorkflowContractSetting.WorkflowIDForJobType}_{jobTypeId}";
             var contractSetting =
                 await _contractSettingRepository.FindAsync(cs =>
-                    cs.Name == settingName && cs.ContractID == job.ContractID && cs.Status == (int)StatusType.Active);
+                    cs.Name == settingName && cs.ContractID == job.ContractID && cs.Status == (int)DatabaseValue.Status.Active);
 
             int workflowId;
             // When the job type has no workflow set up, or the value is not an integer, no default
@@ -398,7 +398,7 @@ namespace NormeTix.ViewModels
 
             contractSetting =
                 await _contractSettingRepository.FindAsync(cs =>
-                    cs.Name == settingName && cs.Status == (int) StatusType.Active && cs.ContractID == job.ContractID);
+                    cs.Name == settingName && cs.Status == (int)DatabaseValue.Status.Active && cs.ContractID == job.ContractID);
 
             int? workflowItemId = null;
             // The default step is optional. Without it, no history is written and the completion
@@ -409,7 +409,7 @@ namespace NormeTix.ViewModels
 
                 await _workflowItemHistoryService.Repository.InsertOrUpdateAsync(new WorkflowItemHistory()
                 {
-                    Status = (int) StatusType.Active, UniqueID = Guid.NewGuid().ToString(),
+                    Status = (int)DatabaseValue.Status.Active, UniqueID = Guid.NewGuid().ToString(),
                     WorkflowItemID = defaultItemId, SourceTableName = EditJobViewModel.JobLocationKey,SourceTableID = job._id,
                     StatusDate = DateTime.Now.ToLong(),
                     SourceTableUniqueID =  job.UniqueID
@@ -463,7 +463,7 @@ namespace NormeTix.ViewModels
                 TimesheetTypeID = timesheetTypeId,
                 TimesheetUniqueID = timesheetUniqueId,
                 Quantity = quantity,
-                Status = (int)StatusType.Active,
+                Status = (int)DatabaseValue.Status.Active,
                 UniqueID = Guid.NewGuid().ToString()
             };
 

@@ -14,6 +14,8 @@ using NormeTix.Services;
 using MvvmCross;
 using MvvmCross.ViewModels;
 using NetTopologySuite.Geometries;
+using static NormeTix.DatabaseValue;
+using JobType = NormeTix.Models.JobType;
 
 namespace NormeTix.ViewModels
 {
@@ -41,7 +43,7 @@ namespace NormeTix.ViewModels
                 List<WorkflowItemHistory> workflowItemHistories = await _workflowItemHistoryService.Repository.WhereAsync(wih =>
                         wih.SourceTableName == JobLocationKey &&
                         (childJob.UniqueID != null && wih.SourceTableUniqueID == childJob.UniqueID || wih.SourceTableID == childJob._id) &&
-                        wih.Status == (int)DatabaseValue.WorkflowStatus.Current,
+                        wih.Status == (int)DatabaseValue.Status.Active,
                     wih => wih.StatusDate);
                 WorkflowItemHistory latestWorkflowItemHistory = workflowItemHistories?.FirstOrDefault();
 
@@ -66,7 +68,7 @@ namespace NormeTix.ViewModels
                 // selected rate's company, or are tied to that exact child company rate, qualify.
                 List<TimesheetTypeWithCompany> quantityTypes = TimesheetTypes.Where(tt =>
                     (tt.ContractSettingDisplay & (int)DatabaseValue.TimesheetTypeDisplay.QuantityTypes) > 0 &&
-                    tt.Type == (int)QuantityTypes.Quantity &&
+                    tt.Type == (int)DatabaseValue.TimesheetTypeType.Quantity &&
                     (tt.CompanyID == childJobToComplete.SelectedCompanyRate?.CompanyID ||
                      (tt.ChildCompanyRateID != null && tt.ChildCompanyRateID == childJobToComplete.SelectedCompanyRate?._id))
                 ).ToList();
@@ -229,7 +231,7 @@ namespace NormeTix.ViewModels
         {
             List<TimesheetTypeWithCompany> quantityTypes = TimesheetTypes.Where(tt =>
                 (tt.ContractSettingDisplay & (int) DatabaseValue.TimesheetTypeDisplay.QuantityTypes) > 0 &&
-                tt.Type == (int) QuantityTypes.Quantity
+                tt.Type == (int)DatabaseValue.TimesheetTypeType.Quantity
             ).ToList();
             if (quantityTypes.Count == 0)
             {
@@ -242,7 +244,7 @@ namespace NormeTix.ViewModels
             List<int> quantityTypeChildCompanyRateIds = quantityTypes.Where(tt => tt.ChildCompanyRateID.HasValue).Select(tt => tt.ChildCompanyRateID.Value).ToList();
 
             List<CompanyRate> companyRates = await _companyRateRepository.WhereAsync(cr =>
-                cr.Status == (int)DatabaseValue.CompanyRateStatus.Active &&
+                cr.Status == (int)DatabaseValue.Status.Active &&
                 (
                     (cr.CompanyID == App.CompanyID && quantityTypeCompanyIds.Contains(cr.CompanyID)) ||
                     quantityTypeChildCompanyRateIds.Contains(cr._id)
@@ -301,7 +303,7 @@ namespace NormeTix.ViewModels
                 JobType jobType = jobTypes.FirstOrDefault(jt => jt._id == intervention?.JobTypeID);
                 // Preapproved activity types can only be completed once the child job has been
                 // approved.
-                if (jobType?.ActivityType == (int)ActivityType.Preapproved)
+                if (jobType?.ActivityType == (int)ActivityType.PreApproved)
                 {
                     if (childJob.ApprovedDate == null)
                     {

@@ -58,11 +58,11 @@ namespace NormeTix.ViewModels
                 !(_originalIntervention?._id == SelectedIntervention?._id &&
                  !string.IsNullOrWhiteSpace(_originalApprovedNumber)))
             {
-                await CheckRequirementsAndGoToConfirm(SaveMode.Approved);
+                await CheckRequirementsAndGoToConfirm(SaveMode.Approve);
             }
             else
             {
-                await CheckRequirementsAndGoToConfirm(SaveMode.Save);
+                await CheckRequirementsAndGoToConfirm(SaveMode.Incomplete);
             }
         });
 
@@ -73,10 +73,10 @@ namespace NormeTix.ViewModels
 
         public ICommand ConfirmSaveCommand => new MvxAsyncCommand(async () =>
         {
-            // Any confirm mode other than Save, including Complete, Approved and NoAction, offers
+            // Any confirm mode other than Incomplete, including Complete, Approve and NoAction, offers
             // the job-complete timesheet types.
-            await ConfirmSave(ConfirmMode == SaveMode.Save
-                    ? TimesheetTypeDisplay.OpenJobOrReinspection
+            await ConfirmSave(ConfirmMode == SaveMode.Incomplete
+                    ? TimesheetTypeDisplay.JobNotComplete
                     : TimesheetTypeDisplay.JobComplete);
         });
 
@@ -250,7 +250,7 @@ namespace NormeTix.ViewModels
         private bool ValidateChildJobQuantity(InterventionAndActivity intervention, decimal? quantity)
         {
             // check if it is valid for the intervention
-            if (intervention?.EnforceQuantityRules == (int)EnforceQuantityRules.Yes)
+            if (intervention?.EnforceQuantityRules == (int)DatabaseValue.InterventionEnforceQuantityRules.Required)
             {
                 var quantityValid =
                     CheckInterventionQuantity(intervention, quantity,

@@ -25,7 +25,7 @@ namespace NormeTix.ViewModels
                     asset = await _assetService.Repository.FindAsync(SelectedAsset.AssetID);
                 }
 
-                if (AssetType?.SpatialType == SpatialType.Point)
+                if (AssetType?.SpatialType == (int)DatabaseValue.AssetTypeSpatialType.Point)
                 {
                     await LoadAssetLocationsOntoMap();
                     SetJobGps(e.Coordinate.Y, e.Coordinate.X);

@@ -35,13 +35,13 @@ namespace NormeTix.ViewModels
             //Check Response is valid for Child Job
             if (this.DeterminedResponse?.HazardResponseID != null && this.HazardJobType != null)
             {
-                // Hazard responses are keyed by the hazard job type, e.g. RequiresChildJob plus
-                // "_" plus a hazard type id of 12 gives RequiresChildJob_12.
-                string requiresChildJobSettingName = $"{ContractSettingConstants.RequiresChildJob}_{this.HazardJobType._id}";
+                // Hazard responses are keyed by the hazard job type, e.g. MadeSafeRequiresChildJob
+                // plus "_" plus a hazard type id of 12 gives MadeSafeRequiresChildJob_12.
+                string requiresChildJobSettingName = $"{ContractSettingName.MadeSafeRequiresChildJob}_{this.HazardJobType._id}";
                 // The setting is looked up for the selected contract only, so SelectedContract
                 // must be set before this is called.
                 var requiresChildJob = (await this._contractSettingRepository.FindAsync(cs =>
-                       cs.Status == true &&
+                       cs.Status == (int)DatabaseValue.Status.Active &&
                        cs.Name == requiresChildJobSettingName &&
                        cs.ContractID == this.SelectedContract._id))?.Value == "true";
 
@@ -52,9 +52,9 @@ namespace NormeTix.ViewModels
                 // Made-safe responses fall back from JobType to the intervention's JobTypeID, then
                 // to 0. With neither, the name ends in "_0" and only a setting with that exact
                 // name can switch it on.
-                string requiresChildJobSettingName = $"{ContractSettingConstants.MadeSafeRequiresChildJob}_{this.JobType?._id ?? this.SelectedIntervention?.JobTypeID ?? 0}";
+                string requiresChildJobSettingName = $"{ContractSettingName.MadeSafeRequiresChildJob}_{this.JobType?._id ?? this.SelectedIntervention?.JobTypeID ?? 0}";
                 var requiresChildJob = (await this._contractSettingRepository.FindAsync(cs =>
-                        cs.Status == true &&
+                        cs.Status == (int)DatabaseValue.Status.Active &&
                         cs.Name == requiresChildJobSettingName &&
                         cs.ContractID == this.SelectedContract._id))?.Value == "true";
 
@@ -78,7 +78,7 @@ namespace NormeTix.ViewModels
                 // company's assets are left as they are.
                 if (!this.NewJob && this._canEditJobUserPermission && this.SelectedAsset?.AssetCompanyID != App.CompanyID)
                 {
-                    CanEditJob = await this._permissionsService.IsUsersCompanyAllowedByCompany((int)this.SelectedAsset?.AssetCompanyID, this.Job.ContractID, JobLocationKey, Permission.Edit);
+                    CanEditJob = await this._permissionsService.IsUsersCompanyAllowedByCompany((int)this.SelectedAsset?.AssetCompanyID, this.Job.ContractID, JobLocationKey, "Device - Edit");
                     // Adding photos counts as editing, so it is hidden whenever the company grant
                     // for edit is refused.
                     this.ShowingAddPhoto = this.ShowingAddPhoto && this.CanEditJob;
@@ -86,7 +86,7 @@ namespace NormeTix.ViewModels
 
                 if (_canCreateTimesheetsUserPermission && this.SelectedAsset?.AssetCompanyID != App.CompanyID)
                 {
-                    this.CanCreateTimesheets = await this._permissionsService.IsUsersCompanyAllowedByCompany((int)this.SelectedAsset?.AssetCompanyID, this.Job.ContractID, JobLocationKey, Permission.CreateTimesheets);
+                    this.CanCreateTimesheets = await this._permissionsService.IsUsersCompanyAllowedByCompany((int)this.SelectedAsset?.AssetCompanyID, this.Job.ContractID, JobLocationKey, "Device - Create Timesheets");
                 }
 
                 if (_canCompleteJobUserPermission && this.SelectedAsset?.AssetCompanyID != App.CompanyID)
@@ -94,29 +94,29 @@ namespace NormeTix.ViewModels
                     // Completion and priority checks pass SelectedContract._id, while the others
                     // pass Job.ContractID. Editing the contract on one without the other lets the
                     // checks disagree.
-                    this.CanCompleteJob = await this._permissionsService.IsUsersCompanyAllowedByCompany((int)this.SelectedAsset?.AssetCompanyID, this.SelectedContract?._id, JobLocationKey, Permission.CompleteJob);
+                    this.CanCompleteJob = await this._permissionsService.IsUsersCompanyAllowedByCompany((int)this.SelectedAsset?.AssetCompanyID, this.SelectedContract?._id, JobLocationKey, "Device - Complete Job");
                 }
 
                 // Priority, like edit, is only re-checked for existing jobs. A new job keeps its
                 // current CanEditPriority value.
                 if (!this.NewJob && this._canEditPriorityUserPermission && this.SelectedAsset?.AssetCompanyID != App.CompanyID)
                 {
-                    this.CanEditPriority = await this._permissionsService.IsUsersCompanyAllowedByCompany((int)this.SelectedAsset?.AssetCompanyID, this.SelectedContract?._id, JobLocationKey, Permission.EditPriority);
+                    this.CanEditPriority = await this._permissionsService.IsUsersCompanyAllowedByCompany((int)this.SelectedAsset?.AssetCompanyID, this.SelectedContract?._id, JobLocationKey, "Device - Edit Priority");
                 }
 
                 if (_assignUserAllowedUserPermission && this.SelectedAsset?.AssetCompanyID != App.CompanyID)
                 {
-                    this.AssignUserAllowed = await this._permissionsService.IsUsersCompanyAllowedByCompany((int)this.SelectedAsset?.AssetCompanyID, this.Job.ContractID, JobLocationKey, Permission.EditAssigment);
+                    this.AssignUserAllowed = await this._permissionsService.IsUsersCompanyAllowedByCompany((int)this.SelectedAsset?.AssetCompanyID, this.Job.ContractID, JobLocationKey, "Device - Edit Assignment");
                 }
 
                 if (_schedulingAllowedUserPermission && this.SelectedAsset?.AssetCompanyID != App.CompanyID)
                 {
-                    this.SchedulingAllowed = await this._permissionsService.IsUsersCompanyAllowedByCompany((int)this.SelectedAsset?.AssetCompanyID, this.Job.ContractID, JobLocationKey, Permission.EditSchedule);
+                    this.SchedulingAllowed = await this._permissionsService.IsUsersCompanyAllowedByCompany((int)this.SelectedAsset?.AssetCompanyID, this.Job.ContractID, JobLocationKey, "Device - Edit Schedule");
                 }
 
                 if (_canApproveJobUserPermission && this.SelectedAsset?.AssetCompanyID != App.CompanyID)
                 {
-                    this.CanApproveJob = await this._permissionsService.IsUsersCompanyAllowedByCompany((int)this.SelectedAsset?.AssetCompanyID, this.Job.ContractID, JobLocationKey, Permission.Approval);
+                    this.CanApproveJob = await this._permissionsService.IsUsersCompanyAllowedByCompany((int)this.SelectedAsset?.AssetCompanyID, this.Job.ContractID, JobLocationKey, "Device - Approval");
                 }
             }
         }

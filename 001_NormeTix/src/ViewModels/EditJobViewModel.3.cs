@@ -17,6 +17,8 @@ using MvvmCross.Plugin.Messenger;
 using Newtonsoft.Json;
 using static NormeTix.Services.LocationTrackingService;
 using Activity = NormeTix.Models.Activity;
+using JobType = NormeTix.Models.JobType;
+using Unit = NormeTix.Models.Unit;
 
 namespace NormeTix.ViewModels
 {

@@ -176,7 +176,7 @@ namespace NormeTix.ViewModels
                         }
 
                         // Used to always show location in inspections, now handled in AssetType.
-                        this.UseCurrentLocationDisplayed = this.AssetType?.SpatialType == (int)SpatialType.NoSpatial ? false : true;
+                        this.UseCurrentLocationDisplayed = this.AssetType?.SpatialType == (int)DatabaseValue.AssetTypeSpatialType.None ? false : true;
                         // Run after the default contract step so the permissions reflect the
                         // contract in use.
                         await this.DetermineInterCompanyPermissions();
@@ -199,7 +199,7 @@ namespace NormeTix.ViewModels
 
                     // A missing asset company is checked as 0, and a missing contract is passed as
                     // null.
-                    var hasMapWorkflows = await this._permissionsService.IsCompanyAndUserAllowed(this.SelectedAsset?.AssetCompanyID ?? 0, this.SelectedContract?._id, JobLocationKey, "Device - Edit Workflow", true);
+                    var hasMapWorkflows = await this._permissionsService.IsCompanyAndUserAllowed(this.SelectedAsset?.AssetCompanyID ?? 0, this.SelectedContract?._id, JobLocationKey, "Device - Edit Workflow", true, false);
 
                     // The workflow shows only when the contract uses workflows and the permission
                     // check passes. Both values are bool, so & gives the same result as &&.

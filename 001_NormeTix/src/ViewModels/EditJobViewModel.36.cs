@@ -83,7 +83,7 @@ namespace NormeTix.ViewModels
                         // A range with no carriageway falls back to the enum default, and its
                         // opposite is then A unless that default is A.
                         var carriagewayValue = range.Carriageway.GetValueOrDefault();
-                        var oppositeCarriageway = carriagewayValue == Carriageway.A ? Carriageway.B : Carriageway.A;
+                        var oppositeCarriageway = carriagewayValue == Carriageway.Forward ? Carriageway.Reverse : Carriageway.Forward;
 
                         var minOpposite = await pointAndChainageService.GetOppositeCarriagewayChainage(
                             SelectedAsset.RoadID.GetValueOrDefault(), carriagewayValue, range.MinChainage.Value);

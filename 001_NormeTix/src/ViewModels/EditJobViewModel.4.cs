@@ -28,6 +28,7 @@ using Polygon = NetTopologySuite.Geometries.Polygon;
 using Plugin.Permissions.Abstractions;
 using MvvmCross.Plugin.Messenger;
 using NormeTix.ViewLogic.Enumerations;
+using static NormeTix.DatabaseValue;
 
 namespace NormeTix.ViewModels
 {

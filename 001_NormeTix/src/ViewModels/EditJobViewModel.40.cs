@@ -28,7 +28,7 @@ namespace NormeTix.ViewModels
         /// </summary>
         private async Task LoadLinkedAssetsCard()
         {
-            var linkedJobAssets = await _jobAssetRepository.WhereAsync(jobAsset => jobAsset.JobID == Job._id && jobAsset.Status == (int) JobAssetStatus.Active);
+            var linkedJobAssets = await _jobAssetRepository.WhereAsync(jobAsset => jobAsset.JobID == Job._id && jobAsset.Status == (int)DatabaseValue.Status.Active);
     
             // assetIds is a deferred query over linkedJobAssets, so it is enumerated again by each
             // Contains check here and in the contract asset lookup below.
@@ -108,13 +108,13 @@ namespace NormeTix.ViewModels
             LinkedAssets.AddRange(linkedLinkedAssetViewModels);
     
             LinkedContractAssets.Clear();
-            var linkedContractAssets = await _contractAssetRepository.WhereAsync(ca => assetIds.Contains(ca.AssetID) && ca.ContractID == SelectedContract._id && ca.Status == (int)JobAssetStatus.Active);
+            var linkedContractAssets = await _contractAssetRepository.WhereAsync(ca => assetIds.Contains(ca.AssetID) && ca.ContractID == SelectedContract._id && ca.Status == (int)DatabaseValue.Status.Active);
             LinkedContractAssets.AddRange(linkedContractAssets);
     
             // Only entries with an active link in at least one direction are displayed. An entry
             // created from the other direction alone is shown through OtherDirectionJobAsset.
             DisplayedLinkedAssets.Clear();
-            DisplayedLinkedAssets.AddRange(LinkedAssets.Where(linked => linked.JobAsset?.Status == (int) JobAssetStatus.Active || linked.OtherDirectionJobAsset?.Status == (int) JobAssetStatus.Active));
+            DisplayedLinkedAssets.AddRange(LinkedAssets.Where(linked => linked.JobAsset?.Status == (int)DatabaseValue.Status.Active || linked.OtherDirectionJobAsset?.Status == (int)DatabaseValue.Status.Active));
     
             await RaisePropertyChanged(() => LinkedAssetCountString);
         }

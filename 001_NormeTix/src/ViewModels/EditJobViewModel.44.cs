@@ -18,6 +18,7 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using Statements;
+using static NormeTix.DatabaseValue;
 
 namespace NormeTix.ViewModels
 {

@@ -18,9 +18,9 @@ namespace NormeTix.ViewModels
     {
         /// <summary>
         /// Saves the edited job and its related rows, then returns the job as the table to upload.
-        /// On any exception it logs, alerts the user and returns null. MobileID is not read here.
+        /// On any exception it logs, alerts the user and returns null.
         /// </summary>
-        public async Task<List<ITableUploadable>> GetTablesForSyncV2_1(int MobileID)
+        private async Task<List<ITableUploadable>> Save(SystemUser currentUser)
         {
             try
             {

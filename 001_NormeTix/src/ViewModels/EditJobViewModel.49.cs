@@ -62,7 +62,7 @@ namespace NormeTix.ViewModels
         }
         private async Task SetInheritedSpatialType()
         {
-            if ((AssetType?.SpatialType == (int)AssetTypeSpatialType.Road) && SelectedAsset?.AssetParentAssetID != null)
+            if ((AssetType?.SpatialType == (int)AssetTypeSpatialType.Inherited) && SelectedAsset?.AssetParentAssetID != null)
             {
                 var parentAssetId = SelectedAsset.AssetParentAssetID;
 
@@ -71,7 +71,7 @@ namespace NormeTix.ViewModels
                 // Walks up the parent chain until it reaches a parent whose type is not Road, or
                 // until the chain ends. If every ancestor is a road, the last type found is kept,
                 // so the inherited spatial type can still be Road.
-                while (parentAssetId != null && ((parentAssetType == null) || (parentAssetType.SpatialType == (int)AssetTypeSpatialType.Road)))
+                while (parentAssetId != null && ((parentAssetType == null) || (parentAssetType.SpatialType == (int)AssetTypeSpatialType.Inherited)))
                 {
                     var parentAsset = await _assetService.Repository.FindAsync(asset => asset._id == parentAssetId);
                     parentAssetId = parentAsset?.ParentAssetID;
@@ -113,7 +113,7 @@ namespace NormeTix.ViewModels
                     // becomes null even when the response names one.
                     DeterminedHazardResponse = DeterminedResponse.HazardResponseID == null
                                                    ? null
-                                                   : (await _hazardResponseRepository.WhereAsync(hazardResponse => hazardResponse.Status == (int)HazardResponse.Statuses.Selected && hazardResponse._id == DeterminedResponse.HazardResponseID))?.FirstOrDefault();
+                                                   : (await _hazardResponseRepository.WhereAsync(hazardResponse => hazardResponse.Status == (int)DatabaseValue.Status.Active && hazardResponse._id == DeterminedResponse.HazardResponseID))?.FirstOrDefault();
                     // A due date inherited from a parent job is never overwritten or cleared by
                     // the response.
                     if (!_dueDateSetFromParentJob)
@@ -145,36 +145,6 @@ namespace NormeTix.ViewModels
                 DeterminedResponse = null;
                 DeterminedHazardResponse = null;
             }
-        }
-        private async Task<List<ITableUploadable>> GetAddedDataToUploadAsync()
-        {
-            var result = new List<ITableUploadable>();
-            result.AddRange(new List<ITableUploadable>
-                            {
-                                Address, AssetMaterial, GeoAsset, HistoryRecord,
-                                HistoryRecordDependentLists, Inspection, Job,
-                                UserJob
-                            });
-            foreach (var photo in JobPhotos)
-            {
-                result.Add(photo);
-                result.Add(photo.HistoryRecord);
-            }
-
-            // Original photos that are no longer in JobPhotos are still uploaded, together with
-            // their history records. Photos that are still present were already added by the loop
-            // above.
-            foreach (var originalPhoto in _originalPhotos)
-            {
-                var photo = JobPhotos.FirstOrDefault(currentPhoto => currentPhoto._id == originalPhoto._id);
-                if (photo != null)
-                {
-                    continue;
-                }
-                result.Add(originalPhoto);
-                result.Add(originalPhoto.HistoryRecord);
-            }
-            return result;
         }
     }
 }

@@ -301,7 +301,7 @@ namespace NormeTix.ViewModels
 
                         // AssetType is dereferenced without a null check, so it must be set by
                         // this point.
-                        if (AssetType.SpatialType == SpatialType.Point)
+                        if (AssetType.SpatialType == (int)DatabaseValue.AssetTypeSpatialType.Point)
                             await AddJobMarkerToMap(JobGpsLat, JobGpsLong, false);
 
                         await SetTaskValuesFromAsset();
@@ -322,7 +322,7 @@ namespace NormeTix.ViewModels
                 {
                     // Line assets do not get an extra location added to their automatic job
                     // assets.
-                    bool allowAddLocation = AssetType.SpatialType != SpatialType.Line;
+                    bool allowAddLocation = AssetType.SpatialType != (int)DatabaseValue.AssetTypeSpatialType.Linear;
                     // This dereferences SelectedAsset, so selecting null after a real asset makes
                     // it throw. The exception is logged by the catch below.
                     await CreateAutomaticJobAssets(SelectedAsset.AssetID, allowAddLocation);
@@ -342,7 +342,7 @@ namespace NormeTix.ViewModels
                 await ApplyContractReferenceValues();
 
                 // Only hierarchy links with Current status are applied to the hierarchy picker.
-                var selectedAssetHierarchyItems = (await _assetHierarchyItemAssetRepository.WhereAsync(ahia => ahia.AssetID == asset.AssetID && ahia.Status == Status.Current)).ConvertAll(ahia => ahia.AssetHierarchyItemID);
+                var selectedAssetHierarchyItems = (await _assetHierarchyItemAssetRepository.WhereAsync(ahia => ahia.AssetID == asset.AssetID && ahia.Status == (int)DatabaseValue.Status.Active)).ConvertAll(ahia => ahia.AssetHierarchyItemID);
                 await this.AssetHierarchyViewModel.SetSelectedAssetHierarchyItems(selectedAssetHierarchyItems);
             }
             catch (Exception e)

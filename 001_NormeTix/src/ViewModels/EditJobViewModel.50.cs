@@ -32,7 +32,7 @@ namespace NormeTix.ViewModels
                 {
                     switch (contractJobType.DefaultAssignmentCompany)
                     {
-                        case (int)DefaultAssignmentTypeOptions.AutoAssign:
+                        case (int)JobDefaultAssignment.CurrentUser:
                             if (NewJob)
                                 await SetSelectedUserToCurrentUser();
                             else
@@ -49,7 +49,7 @@ namespace NormeTix.ViewModels
                                     await SetSelectedUserByCompanyId(companyOrUser.SystemUser.CompanyID);
                             }
                             break;
-                        case (int)DefaultAssignmentTypeOptions.AssetOwner:
+                        case (int)JobDefaultAssignment.CurrentOrganisation:
                             if (NewJob)
                                 await SetSelectedUserByCompanyId(App.CompanyID);
                             else
@@ -94,19 +94,12 @@ namespace NormeTix.ViewModels
             ChangeDate changeDate = new ChangeDate();
             if (Job._id != 0)
             {
-                bool inspDateFlag = false;
-                // An inspection job without an approved number never has its due date reset by
-                // reassignment or intervention change.
-                if (JobType?.ActivityType == (int)JobTypeOptions.INSP_ActivityType && Job.ApprovedNumber == null)
-                {
-                    inspDateFlag = true;
-                }
                 Job job = await _jobRepository.FindAsync(Job._id);
                 SystemUser previousSystemUser = await _systemUserRepository.FindAsync(job.AssignedUserID);
                 SystemUser currentSystemUser = await _systemUserRepository.FindAsync(Job.AssignedUserID);
                 switch (_dueDateReassignmentMode)
                 {
-                    case DueDateReassignmentMode.ValueChanged:
+                    case DueDateReassignmentMode.OnFirstAssignment:
                         // Resets only when the job moves to a company that has never held it
                         // before, judged by the distinct assignees in its log; returning to an
                         // earlier company keeps both dates.
@@ -125,7 +118,7 @@ namespace NormeTix.ViewModels
                             if (!found)
                             {
                                 changeDate.Assigned = true;
-                                changeDate.Due = !inspDateFlag;
+                                changeDate.Due = true;
                             }
                         }
                         break;
@@ -135,23 +128,21 @@ namespace NormeTix.ViewModels
                         if (AssetType?.CompanyID == App.CompanyID && currentSystemUser.CompanyID != previousSystemUser.CompanyID)
                         {
                             changeDate.Assigned = true;
-                            changeDate.Due = !inspDateFlag;
+                            changeDate.Due = true;
                         }
                         break;
-                    case DueDateReassignmentMode.AssignedUserChanged:
+                    case DueDateReassignmentMode.Never:
                     default:
                         break;
                 }
-                // A changed intervention resets the due date in every mode, subject to the
-                // inspection exception.
-                changeDate.Due |= job.InterventionID != Job.InterventionID && !inspDateFlag;
+                // A changed intervention resets the due date in every mode.
+                changeDate.Due |= job.InterventionID != Job.InterventionID;
             }
             else
             {
                 changeDate.Assigned = true;
-                // A due date inherited from a parent job, or an inspection job type, keeps its due
-                // date.
-                changeDate.Due = !_dueDateSetFromParentJob && JobType?.ActivityType != (int)JobTypeOptions.INSP_ActivityType;
+                // A due date inherited from a parent job keeps its due date.
+                changeDate.Due = !_dueDateSetFromParentJob;
             }
             return changeDate;
         }
@@ -170,7 +161,7 @@ namespace NormeTix.ViewModels
                 int? distanceFromFilterLocation;
                 // The 2000 distance filter is applied only if some asset type is spatial;
                 // non-spatial assets have no location to filter by.
-                if (assetTypes == null || !assetTypes.Any(at => at.SpatialType != (int)AssetTypeSpatialOptions.NonSpatial))
+                if (assetTypes == null || !assetTypes.Any(at => at.SpatialType != (int)AssetTypeSpatialType.None))
                 {
                     distanceFromFilterLocation = null;
                 }

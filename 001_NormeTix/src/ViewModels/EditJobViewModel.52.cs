@@ -66,8 +66,8 @@ namespace NormeTix.ViewModels
 						AssetIds = forceAssetIds,
 						NotAssetIds = notAssetIds,
 						NotStages = new List<int>() { 3, 4, 1 },
-						AllowArchived = SelectedAsset?.ContractAssetStatus == (int)DatabaseValue.ContractAssetStatus.Archived
-																  || SelectedAsset?.ContractRoadStatus == (int)DatabaseValue.ContractAssetStatus.Archived,
+						AllowArchived = SelectedAsset?.ContractAssetStatus == (int)DatabaseValue.Status.Archived
+																  || SelectedAsset?.ContractRoadStatus == (int)DatabaseValue.Status.Archived,
 						Location = new Coordinate(longitude, latitude),
 						LocationWithinRange = 100
 					};
@@ -302,7 +302,7 @@ namespace NormeTix.ViewModels
 					{
 						// PointInLinear behaves as the spatial type it inherits.
 						var spatialType = (int?)AssetType?.SpatialType;
-						if (spatialType == (int)DatabaseValue.AssetTypeSpatialType.PointInLinear)
+						if (spatialType == (int)DatabaseValue.AssetTypeSpatialType.Inherited)
 							spatialType = (int?)_inheritedSpatialType;
 
 						switch (spatialType)
@@ -341,9 +341,7 @@ namespace NormeTix.ViewModels
 
 									await PopulateCouncilChainageRanges();
 
-									await this.UpdateStartPointAndDistancePast(
-											showHudPopup: false,
-											forceDistancePast: true);
+									await this.UpdateStartPointAndDistancePast(false, false);
 
 									await this.LoadAssetLocationsOntoMap();
 
@@ -370,7 +368,7 @@ namespace NormeTix.ViewModels
 								await SetClassificationResponseAndDueDate();
 
 								break;
-							case (int)DatabaseValue.AssetTypeSpatialType.NoSpatial:
+							case (int)DatabaseValue.AssetTypeSpatialType.None:
 								// NoSpatial jobs take the matched location's GPS, not the pick.
 								SetJobGps(locationDetail.Coordinate.Y, locationDetail.Coordinate.X);
 
@@ -420,13 +418,13 @@ namespace NormeTix.ViewModels
 			{
 
 				var spatialType = (int?)AssetType?.SpatialType;
-				if (spatialType == (int?)DatabaseValue.AssetTypeSpatialType.PointInLinear)
+				if (spatialType == (int?)DatabaseValue.AssetTypeSpatialType.Inherited)
 					spatialType = (int?)_inheritedSpatialType;
 
 				// Without jump permission, or for NoSpatial types, the user is not asked and the
 				// job stays at the picked location.
 				if (allowJumpToAsset
-					&& spatialType != (int?)DatabaseValue.AssetTypeSpatialType.NoSpatial
+					&& spatialType != (int?)DatabaseValue.AssetTypeSpatialType.None
 					&& await _userDialogService.ConfirmAsync($"Your location does not appear to be close to {SelectedAsset}, would you like to jump to its nearest point?"))
 				{
 					await _logService.AddLog(LogLevel.Debug, nameof(EditJobViewModel), $"{nameof(UseLocationToFillAssetDetails)}, user jumping to {SelectedAsset.AssetID}", LogKeyList);
@@ -453,7 +451,7 @@ namespace NormeTix.ViewModels
 								await this.AddJobMarkerToMap(latitude, longitude, recenterMap: false);
 							}
 							return true;
-						case (int?)DatabaseValue.AssetTypeSpatialType.NoSpatial:
+						case (int?)DatabaseValue.AssetTypeSpatialType.None:
 							return false;
 						case (int?)DatabaseValue.AssetTypeSpatialType.Point:
 						case (int?)DatabaseValue.AssetTypeSpatialType.Polygon:

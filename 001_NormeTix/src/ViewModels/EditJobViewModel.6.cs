@@ -37,8 +37,8 @@ namespace NormeTix.ViewModels
                     // field equals that entry's custom value. Values are cached per field name, so
                     // several entries on the same field share one read of the asset.
                     foreach (var interventionAssetType in allPossibleInterventionAssetTypes.Where(iat => iat.AssetDefinitionID.HasValue)) {
-                        switch ((AssetDefinitionFieldTypes?) interventionAssetType.AssetDefinitionFieldType) {
-                            case AssetDefinitionFieldTypes.Text:
+                        switch ((DatabaseValue.DefinitionFieldType?) interventionAssetType.AssetDefinitionFieldType) {
+                            case DatabaseValue.DefinitionFieldType.String:
                                 // A null from the cache, or a value of another type, compares
                                 // unequal to a set custom value. An entry whose custom value is
                                 // also null still matches.
@@ -49,7 +49,7 @@ namespace NormeTix.ViewModels
 
                                 assetValues[interventionAssetType.AssetDefinitionFieldName] = textValue;
                                 break;
-                            case AssetDefinitionFieldTypes.Number:
+                            case DatabaseValue.DefinitionFieldType.Number:
                                 var numberValue = assetValues.ContainsKey(interventionAssetType.AssetDefinitionFieldName) ? assetValues[interventionAssetType.AssetDefinitionFieldName] as decimal? : asset.GetValueForField<decimal?>(interventionAssetType.AssetDefinitionFieldName);
                                 if (numberValue == interventionAssetType.AssetCustomNumber) {
                                     applicable.Add(interventionAssetType);
@@ -57,7 +57,7 @@ namespace NormeTix.ViewModels
 
                                 assetValues[interventionAssetType.AssetDefinitionFieldName] = numberValue;
                                 break;
-                            case AssetDefinitionFieldTypes.Bit:
+                            case DatabaseValue.DefinitionFieldType.Bit:
                                 var bitValue = assetValues.ContainsKey(interventionAssetType.AssetDefinitionFieldName) ? assetValues[interventionAssetType.AssetDefinitionFieldName] as bool? : asset.GetValueForField<bool?>(interventionAssetType.AssetDefinitionFieldName);
                                 if (bitValue == interventionAssetType.AssetCustomBit) {
                                     applicable.Add(interventionAssetType);
@@ -65,7 +65,7 @@ namespace NormeTix.ViewModels
 
                                 assetValues[interventionAssetType.AssetDefinitionFieldName] = bitValue;
                                 break;
-                            case AssetDefinitionFieldTypes.Date:
+                            case DatabaseValue.DefinitionFieldType.Datetime:
                                 var longDateValue = assetValues.ContainsKey(interventionAssetType.AssetDefinitionFieldName) ? assetValues[interventionAssetType.AssetDefinitionFieldName] as long? : asset.GetValueForField<long?>(interventionAssetType.AssetDefinitionFieldName);
                                 if (longDateValue == interventionAssetType.AssetCustomDate) {
                                     applicable.Add(interventionAssetType);
@@ -73,7 +73,7 @@ namespace NormeTix.ViewModels
 
                                 assetValues[interventionAssetType.AssetDefinitionFieldName] = longDateValue;
                                 break;
-                            case AssetDefinitionFieldTypes.SingleSelect:
+                            case DatabaseValue.DefinitionFieldType.SingleSelectDropDown:
                                 var integerValue = assetValues.ContainsKey(interventionAssetType.AssetDefinitionFieldName) ? assetValues[interventionAssetType.AssetDefinitionFieldName] as int? : asset.GetValueForField<int?>(interventionAssetType.AssetDefinitionFieldName);
                                 if (integerValue == interventionAssetType.AssetCustomReferenceItemID) {
                                     applicable.Add(interventionAssetType);
@@ -81,12 +81,12 @@ namespace NormeTix.ViewModels
 
                                 assetValues[interventionAssetType.AssetDefinitionFieldName] = integerValue;
                                 break;
-                            case AssetDefinitionFieldTypes.MultiSelect:
+                            case DatabaseValue.DefinitionFieldType.MultiSelectDropDown:
                                 // Multi-select values are held in their own cache because they
                                 // come from active asset reference item rows for this asset and
                                 // definition, not from a field on the asset. An entry matches when
                                 // its reference item is among them.
-                                var referenceItemIds = multiSelectValues.ContainsKey(interventionAssetType.AssetDefinitionFieldName) ? multiSelectValues[interventionAssetType.AssetDefinitionFieldName] : (await _assetReferenceItemRepository.WhereAsync(ari => ari.AssetID == assetId && ari.Status == DatabaseRowStatus.Active && ari.AssetDefinitionID == interventionAssetType.AssetDefinitionID)).ConvertAll(ari => ari.ReferenceItemID);
+                                var referenceItemIds = multiSelectValues.ContainsKey(interventionAssetType.AssetDefinitionFieldName) ? multiSelectValues[interventionAssetType.AssetDefinitionFieldName] : (await _assetReferenceItemRepository.WhereAsync(ari => ari.AssetID == assetId && ari.Status == (int)DatabaseValue.Status.Active && ari.AssetDefinitionID == interventionAssetType.AssetDefinitionID)).ConvertAll(ari => ari.ReferenceItemID);
                                 if (referenceItemIds == null) {
                                     referenceItemIds = new List<int>();
                                 }

@@ -54,7 +54,7 @@ namespace NormeTix.ViewModels
                 RaisePropertyChanged(nameof(CarriagewayDisplayed));
                 // For a linear asset on a road with a single direction, the carriageway is forced
                 // to that direction, so the user cannot pick one the road lacks.
-                if (AssetType?.SpatialType == (int)AssetSpatialType.Linear)
+                if (AssetType?.SpatialType == (int)DatabaseValue.AssetTypeSpatialType.Linear)
                 {
                     if (_selectedAsset?.ChainageFromForward != null && _selectedAsset?.ChainageFromReverse == null && SelectedCarriageway != Carriageway.Forward)
                     {
@@ -165,7 +165,7 @@ namespace NormeTix.ViewModels
             set => SelectedCarriageway = (Carriageway?)value.Value;
         }
 
-        public bool CarriagewayDisplayed => AssetType?.SpatialType == (int)AssetSpatialType.Linear && _contractRoadHasBothDirections && !_jobLocationNotNearLinearAsset;
+        public bool CarriagewayDisplayed => AssetType?.SpatialType == (int)DatabaseValue.AssetTypeSpatialType.Linear && _contractRoadHasBothDirections && !_jobLocationNotNearLinearAsset;
 
         #endregion
 
@@ -289,7 +289,7 @@ namespace NormeTix.ViewModels
         public string SelectedStartPointNameOrPlaceholder => _selectedStartPoint?.Name ?? PointPlaceholder;
         public string SelectedEndPointNameOrPlaceholder => _selectedEndPoint?.Name ?? PointPlaceholder;
 
-        public bool PointDisplayed => AssetType?.SpatialType == (int)AssetSpatialType.Linear && !_jobLocationNotNearLinearAsset;
+        public bool PointDisplayed => AssetType?.SpatialType == (int)DatabaseValue.AssetTypeSpatialType.Linear && !_jobLocationNotNearLinearAsset;
 
         private async Task UpdateStartPointAndDistancePast(bool determineLocationAndJobAssets = true, bool promptForExcessiveJobAssets = true)
         {

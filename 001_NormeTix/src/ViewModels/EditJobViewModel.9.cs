@@ -547,7 +547,7 @@ namespace NormeTix.ViewModels
 
                 // Update user fields
                 await RaisePropertyChanged(() => CanEditScheduling);
-                ConfirmResponseTimeDescriptionDisplayed = ConfirmMode == SaveMode.Save &&
+                ConfirmResponseTimeDescriptionDisplayed = ConfirmMode == SaveMode.Incomplete &&
                                                           Job.DueDate.HasValue;
                 ConfirmResponseTimeDisplayed = Job.DueDate.HasValue;
 

@@ -37,6 +37,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using JobType = NormeTix.Models.JobType;
+using Unit = NormeTix.Models.Unit;
 
 namespace NormeTix.ViewModels
 {

@@ -96,10 +96,10 @@ namespace NormeTix.ViewModels
                     // With no flags passed in, this loads only the job's active flags. Inactive
                     // flags for the job are never loaded, so flagging a user again adds a new flag
                     // instead of reviving the old one.
-                    _flags = await _flagRepository.WhereAsync(flag => flag.JobID == _parameter.JobId && flag.Status == (int)FlagStatus.Active) ?? new List<Flag>();
+                    _flags = await _flagRepository.WhereAsync(flag => flag.JobID == _parameter.JobId && flag.Status == (int)DatabaseValue.Status.Active) ?? new List<Flag>();
                 }
 
-                List<int> flaggedUserIds = _flags.Where(flag => flag.Status == (int)FlagStatus.Active).Select(flag => flag.SystemUserID).ToList();
+                List<int> flaggedUserIds = _flags.Where(flag => flag.Status == (int)DatabaseValue.Status.Active).Select(flag => flag.SystemUserID).ToList();
                 bool loadedFromSettings = false;
                 // Remembered users are used only when nothing is actively flagged yet. They apply
                 // per contract, and a missing contract id uses key suffix 0.
@@ -218,7 +218,7 @@ namespace NormeTix.ViewModels
                 {
                     // The job id here can be 0 when no JobId was passed. Save sets the real job id
                     // on every flag before writing.
-                    Flag userFlagged = new Flag() { JobID = _jobId, Status = (int)FlagStatus.Active, SystemUserID = user.UserId, UniqueID = Guid.NewGuid().ToString() };
+                    Flag userFlagged = new Flag() { JobID = _jobId, Status = (int)DatabaseValue.Status.Active, SystemUserID = user.UserId, UniqueID = Guid.NewGuid().ToString() };
                     _flags.Add(userFlagged);
                 }
             }
@@ -228,13 +228,13 @@ namespace NormeTix.ViewModels
                 {
                     // Only the first matching flag is set active again. Any other flags for the
                     // same user keep their current status.
-                    existingFlags[0].Status = (int)FlagStatus.Active;
+                    existingFlags[0].Status = (int)DatabaseValue.Status.Active;
                 }
                 else
                 {
                     // Unflagging sets every flag for the user to inactive instead of removing it,
                     // so the inactive state is saved and returned.
-                    existingFlags.AsParallel().ForAll(flag => flag.Status = (int)FlagStatus.Inactive);
+                    existingFlags.AsParallel().ForAll(flag => flag.Status = (int)DatabaseValue.Status.Deleted);
                 }
             }
 

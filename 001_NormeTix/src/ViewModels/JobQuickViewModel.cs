@@ -43,6 +43,9 @@ using MvvmCross.Commands;
 using MvvmCross.Base;
 using NetTopologySuite.Geometries;
 using NetTopologySuite.IO;
+using static NormeTix.DatabaseValue;
+using JobType = NormeTix.Models.JobType;
+using Unit = NormeTix.Models.Unit;
 
 namespace NormeTix.ViewModels
 {

@@ -44,12 +44,12 @@ namespace NormeTix.ViewModels
             _capitalWorksTasksAllowedToViewOtherCompaniesInterCompany = await _permissionsService.GetInterCompanyPermissionsForAction(App.CompanyID, null, "Capital Work Task", "Device - View Capital Work Tasks Assigned To Other Companies");
 
             //Init Job Types
-            var contractJobTypes = await _contractJobTypeRepository.WhereAsync(cjt => !_notContractIds.Contains(cjt.ContractID) && cjt.Status == (int)DatabaseValue.StatusType.Current);
+            var contractJobTypes = await _contractJobTypeRepository.WhereAsync(cjt => !_notContractIds.Contains(cjt.ContractID) && cjt.Status == (int)DatabaseValue.Status.Active);
             // Several contract job types can point at the same job type, so IDs are de-duplicated
             // before they are used as the lookup set for job types.
             var jobTypeIDs = contractJobTypes.ConvertAll(cjt => cjt.JobTypeID).Distinct().ToList();
-            var jobTypes = await _jobTypeRepository.WhereAsync(cjt => cjt.Status == (int)DatabaseValue.StatusType.Current && jobTypeIDs.Contains(cjt._id));
-            var companies = await _companyRepository.WhereAsync(c => c.Status == (int)DatabaseValue.StatusType.Current);
+            var jobTypes = await _jobTypeRepository.WhereAsync(cjt => cjt.Status == (int)DatabaseValue.Status.Active && jobTypeIDs.Contains(cjt._id));
+            var companies = await _companyRepository.WhereAsync(c => c.Status == (int)DatabaseValue.Status.Active);
 
             _jobTypeFilters = new List<JobTypeSubFilter>();
 
@@ -206,7 +206,7 @@ namespace NormeTix.ViewModels
         private async Task SetMaximumJobCount()
         {
             // Every job whose status is not NoAction is counted.
-            var unsubmittedCount = await _jobRepository.CountAsync(a => a.Status != (int)DatabaseValue.StatusType.NoAction);
+            var unsubmittedCount = await _jobRepository.CountAsync(a => a.Status != (int)DatabaseValue.JobStatus.NoActionRequired);
             // The load cap shrinks as the store grows: under 10,000 there is no limit, from 10,000
             // to 99,999 the cap is 10,000, and at 100,000 or more the cap is 1,000.
             if (unsubmittedCount < 10000)

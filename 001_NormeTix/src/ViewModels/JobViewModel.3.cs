@@ -134,7 +134,7 @@ namespace NormeTix.ViewModels
                 if((outsideTaskCancel?.Cancelled ?? false) || (taskCancel?.Cancelled ?? false)) return;
 
                 var pointAssetTypes = await _assetTypeService.WhereAsync(at =>
-                    at.Status == AssetTypeStatus.Live && at.SpatialType == SpatialType.Point);
+                    at.Status == (int)DatabaseValue.Status.Active && at.SpatialType == (int)DatabaseValue.AssetTypeSpatialType.Point);
                 var pointAssetTypeIDs = pointAssetTypes.ConvertAll(at => at._id);
                 jobViewModels = jobs.ConvertAll(j => new JobListItemViewModel(j, _locationTrackingService,
                     _showPriorityForContract.ContainsKey(j.ContractID ?? default)

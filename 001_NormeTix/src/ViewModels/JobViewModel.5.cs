@@ -95,7 +95,7 @@ namespace NormeTix.ViewModels
             // Get Contract Settings for Priority
             var contactSettingNames = new List<string> { "ShowHazard", "ShowDefect", "ShowProvisional", "ShowProgrammed", "ShowETS", "ShowPriority" };  // the settings we care about
             // Only settings belonging to active contracts are offered to the filter.
-            var activeContracts = await _contractService.WhereAsync(c => c.Status == ContractStatus.Active);
+            var activeContracts = await _contractService.WhereAsync(c => c.Status == (int)DatabaseValue.Status.Active);
             List<int> contractIDs = activeContracts.ConvertAll(c => c._id); // convert to a list of just ids
             return await _contractSettingRepository.WhereAsync(s => contactSettingNames.Contains(s.Name) && contractIDs.Contains(s.ContractID));
         }

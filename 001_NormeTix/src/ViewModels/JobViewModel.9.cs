@@ -91,7 +91,7 @@ namespace NormeTix.ViewModels
                             // range 800 to 1200.
                             secondaryRange = new ChainageRange()
                             {
-                                Carriageway = primaryRange.Carriageway == DatabaseValue.Carriageway.Forward ? DatabaseValue.Carriageway.Backward : DatabaseValue.Carriageway.Forward,
+                                Carriageway = primaryRange.Carriageway == DatabaseValue.Carriageway.Forward ? DatabaseValue.Carriageway.Reverse : DatabaseValue.Carriageway.Forward,
                                 MinChainage = Math.Min(chainages.StartPointAndChainage.Chainage.Value, chainages.EndPointAndChainage.Chainage.Value),
                                 MaxChainage = Math.Max(chainages.StartPointAndChainage.Chainage.Value, chainages.EndPointAndChainage.Chainage.Value)
                             };

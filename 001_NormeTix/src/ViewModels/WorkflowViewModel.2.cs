@@ -16,6 +16,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Input;
+using static NormeTix.DatabaseValue;
 
 namespace NormeTix.ViewModels
 {
@@ -180,7 +181,7 @@ namespace NormeTix.ViewModels
                     cs =>
                     cs.Name == _parameter.ContractSetting
                     && cs.ContractID == _parameter.ContractId
-                    && cs.Status == Status.Live);
+                    && cs.Status == (int)DatabaseValue.Status.Active);
 
             this.ContractUsesWorkflows = workflowIdContractSetting != null
                 && !_parameter.HideWorkflow;
@@ -209,7 +210,7 @@ namespace NormeTix.ViewModels
 
             // Workflow Items
             this._workflowItems = await _workflowItemRepository.WhereAsync(
-                wi => wi.Status == Status.Live
+                wi => wi.Status == (int)DatabaseValue.Status.Active
                     && wi.WorkflowID == newWorkflowId);
 
             // Movements are selected by their target item. Moves into items that are not live, or
@@ -218,7 +219,7 @@ namespace NormeTix.ViewModels
 
             // Item movements (restricted to transitions)
             _workflowItemMovements = await _workflowItemMovementRepository.WhereAsync(
-                wim => wim.Status == Status.Live
+                wim => wim.Status == (int)DatabaseValue.Status.Active
                     && itemIds.Contains(wim.WorkflowItemToID)
                     && (wim.MovementType == null || (wim.MovementType & (int)DatabaseValue.WorkflowItemMovementType.Transition) != 0));
         }
@@ -228,7 +229,7 @@ namespace NormeTix.ViewModels
             // The null-conditional gives null when no movements are loaded, and the empty check
             // below covers that case before userPermissions is built.
             IEnumerable<WorkflowItemMovement> movementsRequiringPermission = _workflowItemMovements?.Where(
-                    wim => (wim.MovementType & (int)DatabaseValue.WorkflowItemMovementType.PermissionRequired) != 0);
+                    wim => (wim.MovementType & (int)DatabaseValue.WorkflowItemMovementType.PermissionControlled) != 0);
 
             if (movementsRequiringPermission.IsNullOrEmpty())
             {
@@ -250,7 +251,7 @@ namespace NormeTix.ViewModels
                     App.CompanyID,
                     _parameter.ContractId,
                     null,
-                    (itemIds) => action => itemIds.Contains(action.AclItemID) && userPermissions.Contains(action.Value) && action.Name.StartsWith("Device") && action.Status == Status.Live,
+                    (itemIds) => action => itemIds.Contains(action.AclItemID) && userPermissions.Contains(action.Value) && action.Name.StartsWith("Device") && action.Status == (int)DatabaseValue.Status.Active,
                     false,
 									nameof(Workflow),
                                     WorkflowId))
@@ -277,7 +278,7 @@ namespace NormeTix.ViewModels
             {
                 // Load the saved history for this record
                 _savedItemHistories = await _workflowItemHistoryService.Repository.WhereAsync(
-                    wih => wih.Status == Status.Live
+                    wih => wih.Status == (int)DatabaseValue.Status.Active
                         && wih.SourceTableName == this._parameter.SourceTable
                         && ((wih.SourceTableUniqueID != null && wih.SourceTableUniqueID == _parameter.SourceTableUniqueId)
                             || wih.SourceTableID == _parameter.SourceTableId));
@@ -394,7 +395,7 @@ namespace NormeTix.ViewModels
                 ContractSetting defaultItemIdSetting = await _contractSettingRepository.FindAsync(
                         cs =>
                         cs.Name == this._parameter.DefaultItemSetting
-                        && cs.Status == Status.Live
+                        && cs.Status == (int)DatabaseValue.Status.Active
                         && cs.ContractID == this._parameter.ContractId);
 
                 if (defaultItemIdSetting?.Value != null && int.TryParse(defaultItemIdSetting.Value, out int defaultItemId))
@@ -520,7 +521,7 @@ namespace NormeTix.ViewModels
                     // Get reference item
                     IEnumerable<ReferenceItem> referenceItems = await _referenceItemRepository.WhereAsync(
                         ri => ri.ReferenceID == workflowItem.ReferenceID
-                                && ri.Status == Status.Live);
+                                && ri.Status == (int)DatabaseValue.Status.Active);
 
                     IOrderedEnumerable<ReferenceItem> orderedEnumerableReferenceItem = referenceItems
                         ?.OrderBy(ri => ri.SortOrder)
@@ -572,7 +573,7 @@ namespace NormeTix.ViewModels
             this._unsavedItemHistories.Add(new WorkflowItemHistory
             {
                 _id = 0,
-                Status = Status.Live,
+                Status = (int)DatabaseValue.Status.Active,
                 UniqueID = Guid.NewGuid().ToString(),
                 WorkflowItemID = workflowItemId,
                 SourceTableName = _parameter.SourceTable,
@@ -670,7 +671,7 @@ namespace NormeTix.ViewModels
                 // NOTE: If we delete or change active RefTables e.g. WorkflowItems
                 //       or other EnumTableSetting.WorkflowItemID, then future history
                 //       queries may fail if they load deleted or inactive items
-                foreach (WorkflowItemHistory history in this._savedItemHistories.Where(wih => wih.Status == Status.Live))
+                foreach (WorkflowItemHistory history in this._savedItemHistories.Where(wih => wih.Status == (int)DatabaseValue.Status.Active))
                 {
                     // Live history that points at an item no longer live in this workflow is
                     // retired, so later loads do not stop on it.
@@ -739,12 +740,12 @@ namespace NormeTix.ViewModels
         {
             // With no current status, the null-conditional gives null, which is not equal to 0, so
             // completion is reported as not allowed. The same applies to NoActionAllowed.
-            get => (_fromWorkflowItem?.Behaviour.GetValueOrDefault() & (int)DatabaseValue.WorkflowItemBehaviour.DisallowCompletion) == 0;
+            get => (_fromWorkflowItem?.Behaviour.GetValueOrDefault() & (int)DatabaseValue.WorkflowItemBehaviour.CompleteDenied) == 0;
         }
 
         public bool NoActionAllowed
         {
-            get => (_fromWorkflowItem?.Behaviour.GetValueOrDefault() & (int)DatabaseValue.WorkflowItemBehaviour.DisallowNoAction) == 0;
+            get => (_fromWorkflowItem?.Behaviour.GetValueOrDefault() & (int)DatabaseValue.WorkflowItemBehaviour.NoActionRequiredDenied) == 0;
         }
 
         public bool UndoVisible
