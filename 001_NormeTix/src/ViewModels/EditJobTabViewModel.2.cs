@@ -291,7 +291,7 @@ namespace NormeTix.ViewModels
                 tabsList.AddRange(timesheetTabs);
             }
 
-            List<InspectionType> moduleTabsToDisplay = await _inspectionTypeRepository.WhereAsync(cmp => cmp.Category == DatabaseValue.InspectionTypeCategory.ParentedModule && cmp.Status == (int)DatabaseValue.Status.Active);
+            List<InspectionType> moduleTabsToDisplay = await _inspectionTypeRepository.WhereAsync(cmp => cmp.Category == (int)DatabaseValue.InspectionTypeCategory.ParentedModule && cmp.Status == (int)DatabaseValue.Status.Active);
             
             List<InspectionViewModel> inspectionTypesForModuleTabs = new List<InspectionViewModel>();
 
@@ -304,9 +304,9 @@ namespace NormeTix.ViewModels
                     int childModuleCmpId = childModuleInspectionType.CompanyID ?? 0;
                     bool userHasPermissionToViewModuleTab = await _permissionsService.IsCompanyAndUserAllowed(childModuleCmpId, contractID, null, "Device - View", false, false, "InspectionType", childModuleInspectionType._id);
                     // The setting value is a bit-flag integer. A tab is shown only if the value
-                    // parses, the Job bit is set and the user has view permission; a missing or
+                    // parses, the Job bit (1) is set and the user has view permission; a missing or
                     // non-numeric value hides the tab.
-                    if (int.TryParse(contractSetting?.Value, out int flags) && userHasPermissionToViewModuleTab && (flags & ((int) ContractSettingDisplay.Job)) > 0) {
+                    if (int.TryParse(contractSetting?.Value, out int flags) && userHasPermissionToViewModuleTab && (flags & 1) > 0) {
                         var customModuleListViewModel = Mvx.IoCProvider.IoCConstruct<InspectionViewModel>();
                         // The tab host supplies the navigation buttons, so the embedded list must
                         // not add its own.
@@ -396,7 +396,7 @@ namespace NormeTix.ViewModels
                     ContractId = (int)contractId,
                     AssetOwnerCompanyId = (int)EditJobViewModel.SelectedAsset.AssetCompanyID,
                     CanCreate = await _permissionsService.IsCompanyAndUserAllowed((int)EditJobViewModel.SelectedAsset.AssetCompanyID, (int)contractId, "Job", "Device - Create Timesheets", true, false),
-                    TimesheetTypesForCreation = EditJobViewModel.TimesheetTypes?.Where(tt => (tt.ContractSettingDisplay & (int) ContractSettingDisplay.Job) != 0).ToList(),
+                    TimesheetTypesForCreation = EditJobViewModel.TimesheetTypes?.Where(tt => (tt.ContractSettingDisplay & (int)DatabaseValue.TimesheetTypeDisplay.JobNotComplete) != 0).ToList(),
                     PlannedResource = false,
                     CommitTimesheetChanges = _parameter.JobID.GetValueOrDefault() != 0
                 });
@@ -741,7 +741,7 @@ namespace NormeTix.ViewModels
                 foreach (var surveillanceUniqueID in _parameter.CreatedSurveillanceUniqueIDs) {
                     var surveillanceInspection = await _inspectionRepository.FindAsync(i => i.UniqueID == surveillanceUniqueID);
                     if (surveillanceInspection != null) {
-                        surveillanceInspection.Status = Status.Deleted;
+                        surveillanceInspection.Status = (int)Status.Deleted;
                         await _inspectionRepository.InsertOrUpdateAsync(surveillanceInspection);
                     }
                 }
@@ -819,7 +819,7 @@ namespace NormeTix.ViewModels
         #region Utilities
         private void OnNotificationMessage(NotificationMessage message) {
             _crashReportingService.RecordAction($"{nameof(EditJobTabViewModel)} - {nameof(OnNotificationMessage)} - {message?.NotificationMessageType}", new List<string> { nameof(EditJobTabViewModel), nameof(OnNotificationMessage) });
-            if (message.NotificationMessageType == NotificationMessage.MessageType.NumberOfUnreadMessagesUpdated) {
+            if (message.NotificationMessageType == NotificationMessage.MessageType.NotificationCountUpdated) {
                 UnreadAlerts = message.NotificationCount > 0;
                 AlertsUpdated?.Invoke(this, new EventArgs());
             }

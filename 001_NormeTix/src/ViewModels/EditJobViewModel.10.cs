@@ -483,6 +483,26 @@ namespace NormeTix.ViewModels
 				: ((_childJobDefaultWorkflowStatus?.Behaviour ?? 0) & 1) != 0 ? $"The linked job cannot be immediately completed as the default {_termService.GetTerminology(TerminologyKey.WorkflowStatus)?.ToLower()} does not allow it" : "";
 		}
 
+		public async Task ChildJobInterventionSelected(InterventionAndActivity intervention)
+		{
+			_crashReportingService.RecordAction($"{nameof(EditJobViewModel)} - {nameof(ChildJobInterventionSelected)} - {intervention}", nameof(EditJobViewModel));
+
+			SelectedChildJobIntervention = intervention;
+
+			var unit = await _unitRepository.FindAsync(intervention?.UnitID ?? 0);
+			if (unit != null)
+				ChildJobSelectedUnit = unit;
+
+			var jobType = await _jobTypeRepository.FindAsync(intervention?.JobTypeID ?? 0);
+			if (jobType != null)
+			{
+				await LoadChildJobDefaultWorkflowStatus(SelectedContract._id, jobType._id);
+				SetCannotCompleteChildJobText(jobType);
+			}
+
+			SetConfirmSaveEnabled();
+		}
+
 		public async Task ChildJobCompanyRateSelected(CompanyRate companyRate)
 		{
 			_crashReportingService.RecordAction($"{nameof(EditJobViewModel)} - {nameof(ChildJobCompanyRateSelected)} - {companyRate}", nameof(EditJobViewModel));

@@ -231,7 +231,7 @@ namespace NormeTix.ViewModels
                 if (AssetHierarchyViewModel.AssetHierarchies.Count == 1)
                 {
                     var hierarchyID = AssetHierarchyViewModel.AssetHierarchies[0]._id;
-                    await AssetHierarchyViewModel.AddNextLevel(hierarchyID);
+                    await AssetHierarchyViewModel.AddNextLevel(hierarchyID, null, null);
                 }
 
                 if (UseAllAssetTypes)
@@ -559,13 +559,13 @@ namespace NormeTix.ViewModels
 
             if (linkedAsset == null)
             {
-                linkedAsset = await CreateJobAsset(asset, BothDirections, true, cancellationToken: cancellationToken);
+                linkedAsset = await CreateJobAsset(asset, BothDirections, true, null, null, null, cancellationToken);
             }
             else
             {
                 // If the asset is already linked, it is kept and only its chainages are
                 // recalculated for the job and BothDirections.
-                await linkedAsset.SetChainages(Job, assetService: _assetService.Repository, bothDirections: BothDirections);
+                await linkedAsset.SetChainages(Job, null, null, null, _assetService.Repository, BothDirections);
             }
 
             if (cancellationToken.IsCancellationRequested) return;
@@ -612,9 +612,9 @@ namespace NormeTix.ViewModels
 
                 if (cancellationToken.IsCancellationRequested) return;
 
-                // Planned and Unregistered parents are excluded, so only parents that are
-                // registered and past planning are linked automatically.
-                var addParentToJobAssets = parentAsset != null && new Asset.AssetStage[] { Asset.AssetStage.Planned, Asset.AssetStage.Unregistered }.Contains(parentAsset.Stage) == false;
+                // Planned parents are excluded, so only parents that are past planning are linked
+                // automatically.
+                var addParentToJobAssets = parentAsset != null && parentAsset.Stage != (int)DatabaseValue.AssetStage.Planned;
 
                 if (addParentToJobAssets)
                 {

@@ -117,7 +117,7 @@ namespace NormeTix.ViewModels
                 AssetTypeIds = assetTypeParents.Select(parents => parents.ChildAssetTypeID).ToList(),
                 ContractIds = SelectedContract != null ? new List<int>{SelectedContract._id} : null,
                 AssetChainageRanges = chainageRanges,
-                NotStages = new List<int>{DatabaseValue.StatementStage.NoWorksRequired, DatabaseValue.StatementStage.WorksRecorded},
+                NotStages = new List<int>{(int)DatabaseValue.AssetStage.Disposed, (int)DatabaseValue.AssetStage.Inactive},
             };
 
             return await _assetService.GetAssetCores(assetFilter);
@@ -274,8 +274,8 @@ namespace NormeTix.ViewModels
                     // Chainages are recalculated because the parent or range may have changed
                     // since the link was made.
                     await linkedAsset.SetChainages(Job, parentJobAsset, parentOtherDirectionJobAsset, 
-                        childJobAsset, _assetService.Repository, useCachedParentJobAsset: false, 
-                        parentJobAssetLocationMaxChainage: parentJobAssetLocationMaxChainage, useAssetDirectionNotParent: useAssetDirectionNotParent);
+                        childJobAsset, _assetService.Repository, BothDirections,
+                        parentJobAssetLocationMaxChainage, useAssetDirectionNotParent);
                 }
                 if (cancellationToken.IsCancellationRequested)
                 {

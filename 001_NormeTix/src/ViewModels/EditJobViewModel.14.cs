@@ -326,7 +326,7 @@ namespace NormeTix.ViewModels
                             ContractIds = SelectedContract != null ? new List<int> {SelectedContract._id} : null,
                             Asset = selectedAsset,
                         };
-                        LocationDetail locationDetail = await _locationService.GetLocationDetail(filter, existingDetail: null);
+                        LocationDetail locationDetail = await _locationService.GetLocationDetail(filter);
                         // The chainage and carriageway found from the job's GPS point replace
                         // whatever SelectLinkedAsset put on the JobAsset.
                         foundLinkedAsset.JobAsset.ChainageFrom = locationDetail.Chainage;
@@ -517,7 +517,7 @@ namespace NormeTix.ViewModels
 
                     int jobMarkersCount = _jobLocations.Count;
 
-                    var locationDetail = await _locationService.GetLocationDetail(locationFilterCartesian, existingDetail: null, overrideSpatialReferenceForInput: null, true);
+                    var locationDetail = await _locationService.GetLocationDetail(locationFilterCartesian, snapToContractRoadChainageRange: true);
 
                     // Checked again after the lookup, because a newer call may have started while
                     // this one was awaiting.
@@ -615,7 +615,7 @@ namespace NormeTix.ViewModels
                 
                 // A missing min or max chainage is treated as 0. "R" is passed only for geometry
                 // that was flipped.
-                List<Geometry> outputGeometries = await _assetLocationService.GetSubstringsForChainage(assetLocationsInDirection, range.MinChainage.GetValueOrDefault(), range.MaxChainage.GetValueOrDefault(), flippedAssetLocations ? "R" : null);
+                var outputGeometries = await _assetLocationService.GetSubstringsForChainage(assetLocationsInDirection, range.MinChainage.GetValueOrDefault(), range.MaxChainage.GetValueOrDefault(), flippedAssetLocations ? "R" : null);
 
                 foreach (Geometry geometry in outputGeometries)
                 {

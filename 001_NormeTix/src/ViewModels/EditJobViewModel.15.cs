@@ -501,7 +501,7 @@
                          break;
                  }
              },
-             isNewJob: _newJob);
+             saveToTemp: _newJob);
  
              UpdatePhotoCounts();
  

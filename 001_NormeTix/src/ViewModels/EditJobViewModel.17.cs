@@ -247,11 +247,10 @@ namespace NormeTix.ViewModels {
             // marker.
             MapViewModel.ItemDragged += (sender, e) => tryGetAssetTypeAndTryDetermineIntervention(e).DoNotAwait();
 
-            // Built directly from the injected repositories. Passing useProposedPermissions: false
-            // makes it check the user's current permissions rather than proposed ones.
+            // Built directly from the injected repositories, single-select and collapsible.
             AssetHierarchyViewModel = new AssetHierarchyViewModel(assetHierarchyRepository, contractAssetHierarchyRepository,
                 assetHierarchyLevelRepository, assetHierarchyItemService.Repository,
-                dbSettingService, contractService, permissionsService, useProposedPermissions: false);
+                dbSettingService, contractService, permissionsService, false, true);
             // Picking a different hierarchy item makes the asset list stale, so the handler clears
             // it.
             AssetHierarchyViewModel.HierarchyItemSelected += AssetHierarchyViewModel_HierarchyItemSelected;

@@ -449,45 +449,6 @@ namespace NormeTix.ViewModels
             return null;
         }
 
-        private async Task<string> GetParentJobDetails()
-        {
-            string parentJobsString = "";
-            if (Job.ReducingJobID != null)
-            {
-                try
-                {
-                    var currentJob = await _jobRepository.FirstOrDefaultAsync(j => j._id == Job.ReducingJobID);
-                    // Follows the ReducingJobID chain upwards and puts each earlier job's response
-                    // on top, one job per line, so the oldest job comes first.
-                    while (currentJob != null)
-                    {
-                        if (parentJobsString == "")
-                        {
-                            // A job with an empty response name is joined with a space instead of
-                            // " - ".
-                            parentJobsString = currentJob.Response.Name +
-                                               (string.IsNullOrEmpty(currentJob.Response.Name) ? " " : " - ") +
-                                               currentJob.Response.DueWithin;
-                        }
-                        else
-                        {
-                            parentJobsString = currentJob.Response.Name +
-                                               (string.IsNullOrEmpty(currentJob.Response.Name) ? " " : " - ") +
-                                               currentJob.Response.DueWithin + "\n" + parentJobsString;
-                        }
-                        currentJob = await _jobRepository.FirstOrDefaultAsync(j => j._id == currentJob.ReducingJobID);
-                    }
-                }
-                catch (NullReferenceException nre)
-                {
-                    var fullSyncService = Mvx.IoCProvider.Resolve<IFullSyncService>();
-                    await _logService.AddServerAndLocalLog(LogLevel.Critical, "EditJobViewModel", $"Null reference exception chasing job chain for {Job}", nre, fullSyncService.LastUsedHost);
-                    return parentJobsString;
-                }
-            }
-            return parentJobsString;
-        }
-
         /// <summary>
         /// The hierarchy is shown only when hierarchies exist and the user can either edit them or
         /// already has items selected.

@@ -60,7 +60,7 @@ namespace NormeTix.ViewModels
                     new OverviewItem
                     {
                         Label = "Created on",
-                        Value = $"{createdDate.ToString(Constants.Constants.LongDateOnlyFormat)} at " +
+                        Value = $"{createdDate.ToString(Constants.LongDateOnlyFormat)} at " +
                                 $"{createdDate.ToString(CompanySettings.TimeFormat)}"
                     },
                     new OverviewItem
@@ -171,7 +171,7 @@ namespace NormeTix.ViewModels
                     var log = jobLogs[i];
 
                     priority = await CheckForPriorityChange(log, priority, priorityChanges, usersOrCompanies);
-                    quantityAndUnit = await CheckForQuantityChange(log, quantityAndUnit, quantityChanges, interventions, units, usersOrCompanies);
+                    quantityAndUnit = await HandleLog(log, quantityAndUnit, usersOrCompanies, interventions, units, quantityChanges);
                     interventionId = await CheckForInterventionChange(log, interventionId, interventionChanges, interventions, usersOrCompanies);
                     assignedUserId = await CheckForAssignmentChange(log, assignedUserId, jobHistoryChanges, usersOrCompanies);
                     auditPass = await CheckForAuditPassChange(log, auditPass, jobHistoryChanges, usersOrCompanies);
@@ -328,59 +328,6 @@ namespace NormeTix.ViewModels
             }
 
             return priority;
-        }
-
-        private async Task<QuantityAndUnit> CheckForQuantityChange(JobLog log, QuantityAndUnit quantityAndUnit, List<EditJobViewHistoricalItemViewModel> quantityChanges, List<Intervention> interventions, List<Unit> units, List<CompanyOrSystemUser> usersOrCompanies)
-        {
-            // The check compares quantityAndUnit.Unit and Quantity without a null check. Because
-            // the compared values are nullable, a null quantityAndUnit makes the first comparison
-            // true whenever InterventionID is not null. The || then stops before reaching the
-            // unguarded members.
-            if (log.InterventionID != quantityAndUnit?.Intervention || log.UnitID != quantityAndUnit.Unit ||
-                log.Quantity != quantityAndUnit.Quantity)
-            {
-                var intervention = await GetFromListOrDatabase(log.InterventionID.GetValueOrDefault(), interventions,
-                    (inter, id) => inter._id == id,
-                    id => _interventionService.WhereAsync(interv => interv._id == id));
-
-                var unit = await GetFromListOrDatabase(log.UnitID, units,
-                    (u, id) => u._id == id,
-                    id => _unitService.WhereAsync(un => un._id == id));
-
-                quantityAndUnit = new QuantityAndUnit
-                {
-                    Intervention = log.InterventionID,
-                    Unit = log.UnitID,
-                    Quantity = log.Quantity ?? 0
-                };
-
-                string userName = await GetCompanyOrUserName(usersOrCompanies, log.ModifiedUserID);
-
-                string newHeader = $"{userName} - {TimeUtility.GetTimeSpanStringSingleUnit(TimeUtility.UnixTime - log.ActualModified.GetValueOrDefault(), false)}";
-
-                string newValue = "";
-
-                newValue += Formatting.GetFormattedQuantity(log.Quantity ?? 0, unit?.Name, false, false);
-
-                if (intervention != null)
-                {
-                    newValue += $" of \"({intervention?.Code}) {intervention?.Name}\"";
-
-                    if (unit is null)
-                        newValue += $" with an unkown unit";
-                }
-                else
-                {
-                    newValue += $" of an unknown intervention";
-
-                    if (unit is null)
-                        newValue += $" with an unkown unit";
-                }
-
-                quantityChanges.Add(new EditJobViewHistoricalItemViewModel { Header = newHeader, Value = newValue });
-            }
-
-            return quantityAndUnit;
         }
 
         private async Task<int?> CheckForInterventionChange(JobLog log, int? interventionId, List<EditJobViewHistoricalItemViewModel> interventionChanges, List<Intervention> interventions, List<CompanyOrSystemUser> usersOrCompanies)
@@ -551,17 +498,5 @@ namespace NormeTix.ViewModels
             TimesheetTypes = await _timesheetTypeService.GetList(filter);
         }
 
-        private async Task ApplyContractReferenceValues(int delay = 0)
-        {
-            // An optional pause before applying the values, in milliseconds. Zero or a negative
-            // value applies them immediately.
-            if (delay > 0)
-                await Task.Delay(delay);
-
-            // The contract's id is used for lookups only when the selected contract's principal
-            // owns the asset type. Otherwise the existing lookup id is left unchanged.
-            if (!(SelectedContract is null) && AssetType?.CompanyID == SelectedContract.PrincipalID)
-                SelectedContractIdForLookup = SelectedContract._id;
-        }
     }
 }

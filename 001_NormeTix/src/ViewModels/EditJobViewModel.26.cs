@@ -24,7 +24,7 @@ namespace NormeTix.ViewModels
         /// </summary>
         /// <param name="delay">How many milliseconds to delay before applying the values.</param>
         /// <returns>A task that represents the asynchronous operation.</returns>
-        public async Task ApplyContractReferenceValuesToJobAsync(int delay)
+        public async Task ApplyContractReferenceValues(int delay = 0)
         {
             // Each call gets its own token source and cancels the previous one under the lock, so
             // a burst of calls within the delay leaves only the newest one running. With no delay,

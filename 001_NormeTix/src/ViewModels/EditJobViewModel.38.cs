@@ -184,8 +184,6 @@ namespace NormeTix.ViewModels
 
                     await LoadStatusCardFromJob();
 
-                    var parentJobDetails = await GetParentJobDetails();
-
 
                     // Comments from the linked job are shown in one history with this job's,
                     // ordered by ActualModified, oldest first.
@@ -196,9 +194,14 @@ namespace NormeTix.ViewModels
 
                     // If WhereAsync returned null, orderedComments is null and the Select throws,
                     // which lands in the catch below.
-                    CommentHistory?.AddRange(orderedComments.Select(comment => new EditJobViewHistoricalItemViewModel(
-                        parentJobDetails,
-                        comment)));
+                    CommentHistory?.AddRange(orderedComments.Select(comment => new EditJobViewHistoricalItemViewModel
+                    {
+                        Id = comment._id,
+                        UniqueId = comment.UniqueID,
+                        Header = $"{comment.CreatedFirstName} {comment.CreatedLastName} - {TimeUtility.GetTimeSpanStringSingleUnit(TimeUtility.UnixTime - comment.ActualModified, false)}",
+                        Value = comment.Comment,
+                        EditAction = EditComment
+                    }));
 
                     await RaisePropertyChanged(() => CommentHistoryHasItems);
 

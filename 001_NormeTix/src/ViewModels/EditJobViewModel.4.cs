@@ -91,7 +91,7 @@ namespace NormeTix.ViewModels
 
                 if (validationSucceeded)
                 {
-                    if (AssetType?.SpatialType == AssetTypeSpatialType.Linear)
+                    if (AssetType?.SpatialType == (int)DatabaseValue.AssetTypeSpatialType.Linear)
                     {
                         if (SelectedAsset != null && DistancePastDisplayed)
                         {
@@ -131,7 +131,7 @@ namespace NormeTix.ViewModels
                 if (validationSucceeded &&
                     !_applicableCouncilChainageRanges.IsNullOrEmpty())
                 {
-                    if (AssetType?.SpatialType == AssetTypeSpatialType.Linear &&
+                    if (AssetType?.SpatialType == (int)DatabaseValue.AssetTypeSpatialType.Linear &&
                         DistancePastDisplayed)
                     {
                         var inRange = false;
@@ -203,7 +203,7 @@ namespace NormeTix.ViewModels
 
                         if (forceContractRoadIds?.Any() == true && forceContractRoadIds.Count == 1)
                         {
-                            var assetAndRoad = await _assetWithContractRoadService.WithAssetIdAndContractRoadId(assetId, forceContractRoadIds[0]);
+                            var assetAndRoad = await _assetWithContractRoadService.WithAssetIdAndContractRoadId(assetId, forceContractRoadIds[0], false);
 
                             SelectedAsset = assetAndRoad;
                         }
@@ -219,7 +219,7 @@ namespace NormeTix.ViewModels
 
                         if (SelectedAsset != null)
                         {
-                            await JumpToAsset(null, null);
+                            await JumpToAsset(null, null, MapMarkerType.Point, false);
 
                             await SetClassificationResponseAndDueDate(null, null, null, null);
 
@@ -325,28 +325,6 @@ namespace NormeTix.ViewModels
             }
         }
 
-        private async Task UseCurrentLocationForAssetDetailsAndClassification(bool promptExcessJobAssets = true)
-        {
-            // The emulating tablet restores the last real GPS position. Other devices store the
-            // current job GPS for later use.
-            if (UsingAndroidTablet && _tabletCanEmulateCameraGps)
-            {
-                JobGpsLat = _lastGpsLat;
-                JobGpsLong = _lastGpsLong;
-            }
-            else
-            {
-                _lastGpsLat = JobGpsLat;
-                _lastGpsLong = JobGpsLong;
-            }
-
-            // The cached marker position is set to -1, a value no stored marker will match.
-            _markerLatitude = -1;
-            _markerLongitude = -1;
-
-            await JumpToAsset(JobGpsLat, JobGpsLong, MapMarkerType.Point, promptExcessJobAssets);
-        }
-
         private void OnLocationMessage(LocationTrackingService.LocationMessage locationMessage)
         {
             // A fix is rejected when its accuracy is worse than 100, or when its timestamp lies
@@ -389,7 +367,7 @@ namespace NormeTix.ViewModels
                     return;
                 }
 
-                var linearAsset = AssetType?.SpatialType == AssetTypeSpatialType.Linear;
+                var linearAsset = AssetType?.SpatialType == (int)DatabaseValue.AssetTypeSpatialType.Linear;
 
                 // A linear asset needs carriageway, start point and chainage before a GPS point
                 // can be worked out. Without them, the job GPS is cleared.

@@ -43,7 +43,7 @@ namespace NormeTix.ViewModels
                                 CompanyOrSystemUser companyOrUser = await _companyOrSystemUserService.GetCompanyOrUser(Job.AssignedUserID, Job.ContractID);
                                 if (companyOrUser.Company != null)
                                     await SetSelectedUserFromJobAssignedUser();
-                                else if (CompaniesAndUsers.Any(cu => cu.SystemUser?.SystemUserID == companyOrUser.SystemUser.SystemUserID))
+                                else if (CompaniesAndUsers.Any(cu => cu.SystemUser?._id == companyOrUser.SystemUser._id))
                                     await SetSelectedUserFromJobAssignedUser();
                                 else
                                     await SetSelectedUserByCompanyId(companyOrUser.SystemUser.CompanyID);

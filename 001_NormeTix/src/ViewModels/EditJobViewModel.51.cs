@@ -70,7 +70,7 @@ namespace NormeTix.ViewModels
                             // Snapshots taken before reloading: LoadJob repopulates the photo
                             // lists from the parent job, so the current job's photos would be lost
                             // without these copies.
-                            await LoadJob((int) result.SimilarJobsParentId);
+                            await LoadJob((int) result.SimilarJobsParentId, null);
 
                             var photoIds = new
                             {
@@ -98,7 +98,7 @@ namespace NormeTix.ViewModels
                             // Kept to active jobs whose ParentJobID is this job, so the children
                             // merged in the list just closed are included.
                             _childSimilarJobs = await _jobRepository.WhereAsync(job => job.ParentJobID == Job._id &&
-                                                                                       job.Status == (int) JobStatus.Active);
+                                                                                       job.Status == (int)DatabaseValue.Status.Active);
 
                             //sync local job model with any jobs ETS changes from server
                             Job serverState = await _jobRepository.FindByUniqueIdOrId<Job>(Job.UniqueID, Job._id);
@@ -142,7 +142,7 @@ namespace NormeTix.ViewModels
             }
         }
 
-        private async Task UseSimilarAssetPositionChanges(bool promptExcessJobAssets = true)
+        private async Task UseCurrentLocationForAssetDetailsAndClassification(bool promptExcessJobAssets = true)
         {
             // The end marker is only requested when ChainageTo is set.
             MapMarkerType newEndMarkerType = ChainageTo != null ? MapMarkerType.End : MapMarkerType.None;

@@ -102,9 +102,8 @@ namespace NormeTix.ViewModels
 
 					var locationDetail = await _locationService.GetLocationDetail(
 						filter: locationFilter,
-						excludeAsset: null,
-						assetPoint: assetPoint,
-						getOthers: true);
+						nearbyPoint: assetPoint,
+						allowCheckOtherDirection: true);
 
 					if (locationDetail != null
 						&& promptExcessJobAssets)
@@ -173,8 +172,7 @@ namespace NormeTix.ViewModels
 								}
 							}
 
-							// Fallback through the contract road records: first find the road
-							// whose territorial authority matches the location.
+							// Fallback through the contract road records: first find the road.
 							if (SelectedAsset == null && !forceContractRoadIds.IsNullOrEmpty())
 							{
 								int? closestRoadId = null;
@@ -188,14 +186,13 @@ namespace NormeTix.ViewModels
 								//Grab the first Road from one of the CRs that match the jobs settlement
 								if (!contractRoads.IsNullOrEmpty())
 								{
-									// If no road matches the location's authority, selectRoadId is
-									// null. The contract road list then ends up empty and no id is
-									// chosen.
+									// With no road, selectRoadId is null. The contract road list then
+									// ends up empty and no id is chosen.
 									var roadIds = contractRoads.ConvertAll(cr => cr.RoadID);
 									var roads = await _roadRepository.WhereAsync(r => roadIds.Contains(r._id));
 									if (!roads.IsNullOrEmpty())
 									{
-										var selectedLocationRoad = roads.FirstOrDefault(road => road.TerritorialAuthorityNameFk == locationDetail?.TerritorialAuthorityName);
+										var selectedLocationRoad = roads.FirstOrDefault();
 										int? selectRoadId = selectedLocationRoad?._id;
 
 										var selectedLocationRoadContractRoads = contractRoads.Where(cr => cr.RoadID == selectRoadId).ToList();
@@ -205,15 +202,15 @@ namespace NormeTix.ViewModels
 										// the found chainage wins.
 										if (locationDetail.Carriageway == DatabaseValue.Carriageway.Forward
 											&& selectedLocationRoadContractRoads != null
-											&& selectedLocationRoadContractRoads.Count(x => x.IsForwardDirection()) == 1)
+											&& selectedLocationRoadContractRoads.Count(x => x.ChainageFromForward != null) == 1)
 										{
-											closestRoadId = selectedLocationRoadContractRoads?.FirstOrDefault(x => x.IsForwardDirection())?._id;
+											closestRoadId = selectedLocationRoadContractRoads?.FirstOrDefault(x => x.ChainageFromForward != null)?._id;
 										}
 										else if (locationDetail.Carriageway == DatabaseValue.Carriageway.Reverse
 											&& selectedLocationRoadContractRoads != null
-											&& selectedLocationRoadContractRoads.Count(x => x.IsReverseDirection()) == 1)
+											&& selectedLocationRoadContractRoads.Count(x => x.ChainageFromReverse != null) == 1)
 										{
-											closestRoadId = selectedLocationRoadContractRoads?.FirstOrDefault(x => x.IsReverseDirection())?._id;
+											closestRoadId = selectedLocationRoadContractRoads?.FirstOrDefault(x => x.ChainageFromReverse != null)?._id;
 										}
 
 										if (!closestRoadId.HasValue)
@@ -240,7 +237,8 @@ namespace NormeTix.ViewModels
 									locationDetail.Asset._id,
 									SelectedContract?._id ?? 0,
 									locationDetail?.Carriageway ?? DatabaseValue.Carriageway.Forward,
-									locationDetail?.Chainage ?? 0);
+									locationDetail?.Chainage ?? 0,
+									locationFilter.AllowArchived);
 								SelectedAsset = selectedAsset;
 							}
 
@@ -262,7 +260,7 @@ namespace NormeTix.ViewModels
 						var parentAsset = await FindParentAssetForSelectedAsset();
 
 						//Populate and update the job UI
-						SelectAndProcessParentAsset(parentAsset);
+						SelectAndProcessParentAsset(parentAsset, false, false);
 
 						//Expand on parent asset ... load children
 						if (SelectedParentAsset != null)
@@ -323,7 +321,7 @@ namespace NormeTix.ViewModels
 										}, true);
 									// On a match, the distance check runs without forcing, and the
 									// carriageway is filled from the location if it was empty.
-									if (assetLocations.Any(a => a.Wkb == locationDetail.AssetLocation.Wkb)
+									if (assetLocations.Any(a => a.LocationWkb == locationDetail.AssetLocation.LocationWkb)
 										|| locationDetail?.Carriageway == SelectedCarriageway
 										|| ChainageTo == null)
 									{
@@ -345,7 +343,7 @@ namespace NormeTix.ViewModels
 
 									await this.LoadAssetLocationsOntoMap();
 
-									await this.AddJobMarkerToMap(latitude, longitude, recenterMap: false);
+									await this.AddJobMarkerToMap(latitude, longitude);
 								}
 								else
 								{
@@ -364,13 +362,6 @@ namespace NormeTix.ViewModels
 
 									await this.LoadJobLinesOnMap(false);
 								}
-
-								await SetClassificationResponseAndDueDate();
-
-								break;
-							case (int)DatabaseValue.AssetTypeSpatialType.None:
-								// NoSpatial jobs take the matched location's GPS, not the pick.
-								SetJobGps(locationDetail.Coordinate.Y, locationDetail.Coordinate.X);
 
 								await SetClassificationResponseAndDueDate();
 
@@ -401,7 +392,7 @@ namespace NormeTix.ViewModels
 				{
 					// Every failure returns false, so the jump prompt and the "not found" toast
 					// are skipped.
-					await _logService.AddLog(LogLevel.Error, nameof(EditJobViewModel), $"{nameof(UseLocationToFillAssetDetails)}. Lat {latitude}, Long {longitude}. Allow change asset {allowChangeAsset}. Allow jump to asset {allowJumpToAsset}. Force asset {forceAsset?._id}.", ex);
+					await _logService.AddLog(LogLevel.Critical, nameof(EditJobViewModel), $"{nameof(UseLocationToFillAssetDetails)}. Lat {latitude}, Long {longitude}. Allow change asset {allowChangeAsset}. Allow jump to asset {allowJumpToAsset}. Force asset {forceAsset?._id}.", ex);
 
 					return false;
 				}
@@ -448,7 +439,7 @@ namespace NormeTix.ViewModels
 							{
 								await JobLocationIsTooFarFromLinearAsset(true, latitude, longitude);
 
-								await this.AddJobMarkerToMap(latitude, longitude, recenterMap: false);
+								await this.AddJobMarkerToMap(latitude, longitude);
 							}
 							return true;
 						case (int?)DatabaseValue.AssetTypeSpatialType.None:

@@ -255,7 +255,7 @@ namespace NormeTix.ViewModels
                 return;
             }
             
-            RoadCarriageways = await _roadCarriagewayRepository.WhereAsync(rc => rc.RoadID == roadID && rc.Status == DatabaseValue.Status.Active);
+            RoadCarriageways = await _roadCarriagewayRepository.WhereAsync(rc => rc.RoadID == roadID && rc.Status == (int)DatabaseValue.Status.Active);
             await RaisePropertyChanged(() => BothDirectionsVisible);
         }
 
@@ -378,7 +378,7 @@ namespace NormeTix.ViewModels
             }
             
             // Get allowed asset type ids
-            var contractAssetType = await _contractAssetTypeRepository.FindAsync(cat => cat.AssetTypeID == assetTypeId && cat.Status == DatabaseValue.Status.Active);
+            var contractAssetType = await _contractAssetTypeRepository.FindAsync(cat => cat.AssetTypeID == assetTypeId && cat.Status == (int)DatabaseValue.Status.Active);
 
             // Viewing needs an active contract link to the asset type and the company and user
             // "Device - View" permission on that asset type. A null company id is passed as 0.
@@ -402,7 +402,7 @@ namespace NormeTix.ViewModels
                 if (SelectedContract != null)
                 {
                     // Return the top level company
-                    companyContracts = await _companyContractService.Repository.WhereAsync(companyContract => companyContract.Status == DatabaseValue.Status.Active && companyContract.ContractID == SelectedContract._id && companyContract.ParentCompanyID == null);
+                    companyContracts = await _companyContractService.Repository.WhereAsync(companyContract => companyContract.Status == (int)DatabaseValue.Status.Active && companyContract.ContractID == SelectedContract._id && companyContract.ParentCompanyID == null);
                 }
                 else
                 {

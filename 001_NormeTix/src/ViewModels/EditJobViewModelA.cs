@@ -59,9 +59,9 @@ namespace NormeTix.ViewModels
 	            }
 
 	            // Child jobs are those whose link points at this job, across all job types,
-	            // ordered by job number.
+	            // ordered by creation date.
 	            var jobFilter = new JobAndCapitalWorkFilter { ShowAllJobTypes = true, LinkedJobId = Job._id };
-	            _childJobs = await jobRepository.GetListData(jobFilter, JobForListSortOrder.JobNumber);
+	            _childJobs = await jobRepository.GetListData(jobFilter, JobForListSortOrder.CreatedDate);
 
 	            LinkedJobs.ReplaceWith(_childJobs);
 	            await RaisePropertyChanged(() => ShowLinkedJobs);
@@ -71,7 +71,7 @@ namespace NormeTix.ViewModels
 	        catch (Exception ex)
 	        {
 	            var fullSyncService = Mvx.IoCProvider.Resolve<IFullSyncService>();
-	            await _logService.AddServerAndLocalLog(LogLevel.Error, nameof(EditJobViewModel), $"Failed to load links card, job {Job?._id} / {Job?.UniqueID}", ex, fullSyncService.LastUsedHost);
+	            await _logService.AddServerAndLocalLog(LogLevel.Critical, nameof(EditJobViewModel), $"Failed to load links card, job {Job?._id} / {Job?.UniqueID}", ex, fullSyncService.LastUsedHost);
 	        }
 	    }
     }

@@ -450,7 +450,7 @@ namespace NormeTix.ViewModels
 
             //PriorityNumbers
             var priorityDisplays = await _contractSettingRepository.WhereAsync(setting =>
-                setting.Name == "ShowPriority" && setting.Status == Status.Active);
+                setting.Name == "ShowPriority" && setting.Status == (int)Status.Active);
 
             foreach (var contractId in contractIds)
             {

@@ -677,7 +677,7 @@ namespace NormeTix.ViewModels
                     // retired, so later loads do not stop on it.
                     if (!this._workflowItems.Select(wi => wi._id).Contains(history.WorkflowItemID))
                     {
-                        history.Status = Status.Deleted;
+                        history.Status = (int)Status.Deleted;
                         await this._workflowItemHistoryService.Repository.InsertOrUpdateAsync(history);
                     }
                 }
