@@ -45,7 +45,7 @@ namespace NormeTix.ViewModels
 
             // A null rule set or any state other than Enforce only softens the wording to
             // "should"; Valid is still set false either way.
-            var enforce = interventionWithQuantityRules?.EnforceQuantityRules == (int)Intervention.EnforcementState.Enforce ? "must" : "should";
+            var enforce = interventionWithQuantityRules?.EnforceQuantityRules == (int)DatabaseValue.InterventionEnforceQuantityRules.Required ? "must" : "should";
 
             if (interventionWithQuantityRules != null && quantity.HasValue)
             {
@@ -338,7 +338,7 @@ namespace NormeTix.ViewModels
                 }
 
                 // hazard intervention selected
-                if (DisplayedJobType.ActivityType == (int)JobType.ActivityTypeEnum.Hazard)
+                if (DisplayedJobType.ActivityType == (int)DatabaseValue.ActivityType.Hazard)
                 {
                     var oldPriority = SelectedPriority;
                     SelectedPriority = Priority.Urgent;
@@ -524,7 +524,7 @@ namespace NormeTix.ViewModels
                     return;
                 }
 
-                if (AssetType.SpatialType == (int)AssetType.AssetTypeEnum.Linear)
+                if (AssetType.SpatialType == (int)DatabaseValue.AssetTypeSpatialType.Linear)
                 {
                     // A linear asset needs a start point and a chainage before it can be
                     // classified; until then the inputs stay open and nothing changes.

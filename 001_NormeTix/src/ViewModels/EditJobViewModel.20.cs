@@ -10,6 +10,7 @@ using NormeTix.Data.DataServices.Settings;
 using NormeTix.Data.DataServices.TimesheetItems;
 using NormeTix.Data.Repository;
 using NormeTix.Extensions;
+using NormeTix.Extras;
 using NormeTix.LocalModels;
 using NormeTix.Models;
 using NormeTix.Models.Composite;
@@ -206,8 +207,8 @@ namespace NormeTix.ViewModels
                 // company-rate bit, it is a plain timesheet, and it belongs to the rate's company
                 // or names this rate directly. Only the first match is used.
                 var childJobTimesheetTypes = TimesheetTypes.Where(tt =>
-                        ((tt.ContractSettingDisplay & (int)ContractSettingValue.TimesheetChildCompanyRateAppearOnChildJob) > 0) &&
-                        tt.Type == (int)Extras.TimesheetType.Timesheet &&
+                        ((tt.ContractSettingDisplay & (int)DatabaseValue.TimesheetTypeDisplay.JobComplete) > 0) &&
+                        tt.Type == (int)DatabaseValue.TimesheetTypeType.HoursMinutes &&
                         (tt.CompanyID == SelectedChildJobCompanyRate.CompanyID || (tt.ChildCompanyRateID == SelectedChildJobCompanyRate._id)))
                     .ToList();
 
@@ -220,6 +221,38 @@ namespace NormeTix.ViewModels
             }
 
             return true;
+        }
+
+        /// <summary>
+        /// The linked job starts as a copy of this job with the child intervention, unit and
+        /// quantities, and is stored straight away.
+        /// </summary>
+        private async Task<Job> CreateChildJob(SystemUser currentUser)
+        {
+            var childJob = Job.ShallowCopy();
+            childJob._id = 0;
+            childJob.UniqueID = Guid.NewGuid().ToString();
+            childJob.LinkedJobID = Job._id;
+            childJob.LinkedJobUniqueID = Job.UniqueID;
+            childJob.InterventionID = SelectedChildJobIntervention?.InterventionID ?? 0;
+            childJob.UnitID = SelectedChildJobIntervention?.UnitID;
+            childJob.Quantity = ChildJobQuantity;
+            childJob.Length = ChildJobLength;
+            childJob.Width = ChildJobWidth;
+            childJob.Depth = ChildJobDepth;
+            childJob.Completed = 0;
+            childJob.MadeSafe = null;
+            childJob.ApprovedNumber = null;
+            childJob.ApprovedDate = null;
+            childJob.CreatedDate = childJob.AssignedDate = TimeUtility.UnixTimeLocal;
+            childJob.ActualModified = TimeUtility.UnixTime;
+            childJob.Modified = childJob.ActualModified;
+            childJob.CreatedUserID = childJob.ModifiedUserID = App.UserID;
+            childJob.CreatedFirstName = currentUser?.Firstname ?? "";
+            childJob.CreatedLastName = currentUser?.Lastname ?? "";
+            childJob.LastSync = null;
+            await _jobRepository.InsertOrUpdateAsync(childJob);
+            return childJob;
         }
 
         private async Task<(List<JobTaskLog>, List<JobAction>)> CreateAndPrefillChildJobActions(Job parentJob, Job childJob)
@@ -338,11 +371,11 @@ namespace NormeTix.ViewModels
             var name = task.Name;
             string customText = null;
 
-            if (task.FieldType == (int) BasicFieldTypeID.CompleteText)
+            if (task.FieldType == (int)DatabaseValue.TaskFieldType.Hyperlink)
             {
-                // A complete-text task name is split on '|' into the action name and its custom
-                // text. For example, "Seal|Left lane" gives the name "Seal" and the text "Left
-                // lane"; any further parts are dropped.
+                // A hyperlink task name is split on '|' into the action name and its custom
+                // text. For example, "Manual|http://site/manual" gives the name "Manual" and the
+                // URL as text; any further parts are dropped.
                 var nameParts = task.Name.Split('|');
                 if (nameParts.Length > 0)
                 {
@@ -424,7 +457,7 @@ namespace NormeTix.ViewModels
                     await _workflowItemHistoryService.GetDefaultWorkflowItemHistories(
                         EditJobViewModel.JobLocationKey,
                         job._id, job.UniqueID,
-                        workflowId, workflowItemId.GetValueOrDefault(), forDefaultFor: DatabaseValue.WorkflowDefaultFor.JobComplete, location: _locationTrackingService?.CurrentLocation);
+                        workflowId, workflowItemId.GetValueOrDefault(), null, DatabaseValue.WorkflowDefaultFor.JobComplete, _locationTrackingService?.CurrentLocation);
 
                 foreach (var workflowItemHistory in defaultItemHistories)
                 {

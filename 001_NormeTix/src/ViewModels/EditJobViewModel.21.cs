@@ -67,7 +67,7 @@ namespace NormeTix.ViewModels
                 // Only quantity timesheet types shown for quantity entry that belong to the
                 // selected rate's company, or are tied to that exact child company rate, qualify.
                 List<TimesheetTypeWithCompany> quantityTypes = TimesheetTypes.Where(tt =>
-                    (tt.ContractSettingDisplay & (int)DatabaseValue.TimesheetTypeDisplay.QuantityTypes) > 0 &&
+                    (tt.ContractSettingDisplay & (int)DatabaseValue.TimesheetTypeDisplay.JobComplete) > 0 &&
                     tt.Type == (int)DatabaseValue.TimesheetTypeType.Quantity &&
                     (tt.CompanyID == childJobToComplete.SelectedCompanyRate?.CompanyID ||
                      (tt.ChildCompanyRateID != null && tt.ChildCompanyRateID == childJobToComplete.SelectedCompanyRate?._id))
@@ -108,7 +108,7 @@ namespace NormeTix.ViewModels
             valid = valid && ValidateActivityCard();
             if (valid)
             {
-                TaskValidation taskValidation = _taskService.ValidateTasks(_taskGroups);
+                TaskValidation taskValidation = _taskService.ValidateTasks(_taskGroups, false);
                 if (taskValidation?.Valid == false)
                 {
                     InvalidField = Field.Tasks;
@@ -230,7 +230,7 @@ namespace NormeTix.ViewModels
         private async Task<List<CompanyRate>> GetCompanyRatesForCompletingChildJob()
         {
             List<TimesheetTypeWithCompany> quantityTypes = TimesheetTypes.Where(tt =>
-                (tt.ContractSettingDisplay & (int) DatabaseValue.TimesheetTypeDisplay.QuantityTypes) > 0 &&
+                (tt.ContractSettingDisplay & (int)DatabaseValue.TimesheetTypeDisplay.JobComplete) > 0 &&
                 tt.Type == (int)DatabaseValue.TimesheetTypeType.Quantity
             ).ToList();
             if (quantityTypes.Count == 0)
@@ -274,7 +274,7 @@ namespace NormeTix.ViewModels
             List<InterventionAndActivity> childJobInterventions = await _interventionService.GetInterventionAndActivities(new InterventionFilter
             {
                 InterventionIds = childJobInterventionIds,
-                ExcludeWhereNoPriorityForRoadClass = !ShowInterventionsWithPrioritiesOnly ? (int?)null : DeterminedClassification?.RoadClass ?? (int)RoadClassType.NoClass
+                ExcludeWhereNoPriorityForRoadClass = !ShowInterventionsWithPrioritiesOnly ? (int?)null : DeterminedClassification?.RoadClass ?? 0
             }, true);
 
             List<int?> jobTypeIds = childJobInterventions.Select(i => i.JobTypeID).Distinct().ToList();
@@ -294,7 +294,7 @@ namespace NormeTix.ViewModels
                 // Jobs whose latest workflow item blocks progress are left out of the completion
                 // list.
                 if (childWorkflowItemHistory != null &&
-                    (childWorkflowItemHistory.WorkflowItemBehaviour.GetValueOrDefault() & (int)DatabaseValue.WorkflowBehaviour.NoProgressOn) != 0)
+                    (childWorkflowItemHistory.WorkflowItemBehaviour.GetValueOrDefault() & (int)DatabaseValue.WorkflowItemBehaviour.CompleteDenied) != 0)
                 {
                     continue;
                 }
@@ -378,7 +378,7 @@ namespace NormeTix.ViewModels
             }
             else if (WorkflowViewModel.IsEditable() && WorkflowVisible && Job != null)
             {
-                await WorkflowViewModel.SaveChangesWithDefaults(Job._id);
+                await WorkflowViewModel.SaveChangesWithDefaults(Job._id, null);
                 await PerformClose();
             }
         }
@@ -404,7 +404,7 @@ namespace NormeTix.ViewModels
                         {
                             if (await _dbSettingService.GetBooleanValue("Sync When Data Updated", true))
                             {
-                                _uploadSyncService.Upload(allowRebuildPrompt: _allowRebuildPrompt);
+                                _uploadSyncService.Upload(allowRebuild: _allowRebuildPrompt);
                             }
                         }
 
@@ -419,7 +419,7 @@ namespace NormeTix.ViewModels
                         {
                             List<TaskViewModel.AssetUpdateDetails> possibleAssetUpdates =
                                 await TaskViewModel.GetChangedAssetFields(SelectedAsset.AssetID, TaskGroups.ToList());
-                            await TaskViewModel.PushTaskValuesToAsset(SelectedAsset.AssetID, possibleAssetUpdates, contractId: SelectedContract?._id ?? 0);
+                            await TaskViewModel.PushTaskValuesToAsset(SelectedAsset.AssetID, possibleAssetUpdates, true, SelectedContract?._id ?? 0);
                         }
 
                         return result;

@@ -288,8 +288,8 @@ namespace NormeTix.ViewModels
             if (_newJob)
                 SelectedAssignedCompanyOrUser = null;
             SchedulingJob = Job.ScheduledUserID != null;
-            ScheduledFrom = Job.PlannedStart.DateFromUnixTime();
-            ScheduledTo = Job.PlannedCompletion.DateFromUnixTime();
+            ScheduledFrom = TimeUtility.DateFromUnixTime(Job.PlannedStart);
+            ScheduledTo = TimeUtility.DateFromUnixTime(Job.PlannedCompletion);
             MadeSafe = false;
 
             CreateLinkedJob = false;

@@ -38,7 +38,7 @@ namespace NormeTix.ViewModels
                     _dontAdjustJobGps = false;
                     // When the location was not used, GPS falls back to the asset details.
                     if (!locationUsed)
-                        await SetJobGpsFromAssetDetails();
+                        await SetJobGpsFromAssetDetails(0);
                 }
             }
         }

@@ -71,7 +71,7 @@ namespace NormeTix.ViewModels
                     .ResponseTimeFromDate(
                         response,
                         approvedGood,
-                        PublicHolidays);
+                        PublicHolidays, true);
 
                 // A duration is an offset added to the start date, for example 1000 + 3600 = 4600
                 // in the same units. A fixed response date is used as it stands. The duration is
@@ -93,7 +93,7 @@ namespace NormeTix.ViewModels
                     .ResponseTimeFromDate(
                         response,
                         jobAssignedDate,
-                        PublicHolidays);
+                        PublicHolidays, true);
 
                 if (responseDuration != null)
                 {

@@ -1,6 +1,7 @@
 using MvvmCross;
 using MvvmCross.Commands;
 using MvvmCross.ViewModels;
+using NormeTix.Data.DataServices;
 using NormeTix.Data.DataServices.JobList;
 using NormeTix.Data.DataServices.Permissions;
 using NormeTix.LocalModels;
@@ -85,7 +86,7 @@ namespace NormeTix.ViewModels
                     else
                     {
                         var syncService = Mvx.IoCProvider.Resolve<IFullSyncService>();
-                        await _logService.AddServerAndLocalLog(LogLevel.Critical, "GetSimilarJobsFilter", $"Failed to find a JobAsset for the main asset of Forward Job: {Job._id}", syncService.LastUsedHost, false, localCredentials: null);
+                        await _logService.AddServerAndLocalLog(LogLevel.Critical, "GetSimilarJobsFilter", $"Failed to find a JobAsset for the main asset of Forward Job: {Job._id}", syncService.LastUsedHost, false, credentials: null);
                         // With no linked asset row, the range is inverted (min int.MaxValue, max
                         // int.MinValue), so no chainage can fall inside it and the forward search
                         // matches nothing instead of matching every chainage.
@@ -115,7 +116,7 @@ namespace NormeTix.ViewModels
                     else
                     {
                         var syncService = Mvx.IoCProvider.Resolve<IFullSyncService>();
-                        await _logService.AddServerAndLocalLog(LogLevel.Critical, "GetSimilarJobsFilter", $"Failed to find a JobAsset for the main asset of Reverse Job: {Job._id}", syncService.LastUsedHost, false, localCredentials: null);
+                        await _logService.AddServerAndLocalLog(LogLevel.Critical, "GetSimilarJobsFilter", $"Failed to find a JobAsset for the main asset of Reverse Job: {Job._id}", syncService.LastUsedHost, false, credentials: null);
                         // Same inverted range as the forward case: with no linked asset row, the
                         // reverse search matches no chainage.
                         filter.ReverseChainageRange.MinChainage = int.MaxValue;

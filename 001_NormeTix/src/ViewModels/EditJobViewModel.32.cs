@@ -153,7 +153,7 @@ namespace NormeTix.ViewModels
                                     // default contract's region is selected first and the contract
                                     // is then looked up in the refreshed list. If that region is
                                     // not in the user's list, no default is applied.
-                                    var regionToUse = this.Regions.FirstOrDefault((region) => region.UnderlyingId == defaultContract.RegionID);
+                                    var regionToUse = this.Regions.FirstOrDefault((region) => region._id == defaultContract.RegionID);
 
                                     if (regionToUse != null)
                                     {

@@ -36,16 +36,16 @@ namespace NormeTix.ViewModels
 {
     public partial class EditJobViewModel : MvxViewModel<EditJobViewArguments, EditJobViewResult>, ITasksHandler
     {
-        private async Task PopulateVariablesWithJobValues(EditJobViewArguments parameters)
+        private async Task LoadActivityCardFromJob()
         {
             // Only the intervention and road category are passed. Activity and category are
             // resolved from the intervention.
             await LoadActivityCardFromValues(
+                                    activityCategoryId: null,
                                     activityId: null,
-                                    categoryId: null,
                                     interventionId: Job.InterventionID,
                                     roadCategory: Job.RoadCategory,
-                                    initialLoad: false);
+                                    useInterventionUnit: false);
 
             await PopulateAllowedLinkedAssetTypeIds();
 

@@ -193,7 +193,7 @@ namespace NormeTix.ViewModels
                 if (cancel.Cancelled)
                     return;
 
-                await MapViewModel.SetItemsForKey(key: MapAssetMarkerKey, items: mapItems, resetBounds: resetBounds);
+                await MapViewModel.SetItemsForKey(key: MapAssetMarkerKey, newItems: mapItems, resetBounds: resetBounds);
             }
         }
     }

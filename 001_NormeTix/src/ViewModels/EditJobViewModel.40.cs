@@ -62,7 +62,7 @@ namespace NormeTix.ViewModels
                     Asset = asset,
                     JobAsset = jobAsset,
                     AssetCode = asset.Code,
-                    AssetTypeBackground = (assetType?.BackgroundColour == null) ? Colour.AssetVisionGreen : ColorConverters.FromHex(assetType.BackgroundColour),
+                    AssetTypeBackground = (assetType?.BackgroundColour == null) ? Colour.NormeTixGreen : ColorConverters.FromHex(assetType.BackgroundColour),
                     AssetTypeForeground = assetType?.ForegroundColour == null ? Colour.White : ColorConverters.FromHex(assetType.ForegroundColour),
                     AssetTypePrefix = assetType?.Prefix,
                     AssetTypeName = assetType?.Name,

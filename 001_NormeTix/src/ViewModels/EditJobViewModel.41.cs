@@ -28,8 +28,6 @@ namespace NormeTix.ViewModels
       var activeActionReferenceItems = await _jobActionReferenceItemRepository.WhereAsync(
           aih => allActionIDs.Contains(aih.JobActionID) && aih.Status == 0);
 
-      activeActionReferenceItems.ForEach(t => t.PrepareJobActionReferenceItemForLoading());
-
       int? assetTypeId = null;
 
       // The asset type passed on comes from the parent asset, not the selected asset; it stays
@@ -45,7 +43,6 @@ namespace NormeTix.ViewModels
       var groups = await TaskViewModel.LoadTasksAndActions<JobTaskGroupViewModel>(Job._id, Job.UniqueID, CanEditJob, _canEditPhotos, this,
          activeTasks, activeActions, activeActionReferenceItems, !newJob, TaskGroups, AssetType?._id ?? 0, assetTypeId,
          false, !NewJob, new List<AssetTypeGroupedByName>());
-      groups?.ForEach(g => g.PrepareTaskGroupForLoading());
 
       // TaskGroups is cleared only after the new groups are built, because the load call receives
       // the current TaskGroups.

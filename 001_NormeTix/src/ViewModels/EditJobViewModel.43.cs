@@ -68,7 +68,7 @@ namespace NormeTix.ViewModels
 
                 // Multi-inspections contribute only contract and region. Asset, carriageway and
                 // location are copied only for other categories, or when the type cannot be found.
-                if (inspectionType == null || inspectionType.Category != InspectionType.InspectionCategory.MultiInspection)
+                if (inspectionType == null || inspectionType.Category != (int)DatabaseValue.InspectionTypeCategory.Container)
                 {
                     if (inspection.AssetID != null && inspection.Carriageway != null && copyInspectionCarriageway)
                     {

@@ -53,10 +53,10 @@ namespace NormeTix.ViewModels
                     ExcludeWhereNoPriorityForRoadClass = ShowInterventionsWithPrioritiesOnly ? ((int?)DeterminedClassification?.RoadClass ?? 0) : (int?)null
                 });
 
-                // A provisional activity is not returned by the query, so the current selection is
+                // An inactive activity is not returned by the query, so the current selection is
                 // added back when it belongs to the selected category; re-sorting by Code then
                 // Name keeps it in list order rather than at the top.
-                if ((SelectedActivity != null) && (SelectedActivity.Status == Status.Provisional) && (SelectedActivity.ActivityCategoryID == SelectedActivityCategory._id))
+                if ((SelectedActivity != null) && (SelectedActivity.Status != (int)Status.Active) && (SelectedActivity.ActivityCategoryID == SelectedActivityCategory._id))
                 {
                     activities.Insert(0, SelectedActivity);
 
@@ -118,11 +118,11 @@ namespace NormeTix.ViewModels
                     ExcludeWhereNoPriorityForRoadClass = ShowInterventionsWithPrioritiesOnly ? ((int?)DeterminedClassification?.RoadClass ?? 0) : (int?)null
                 });
 
-                // A provisional category is added back only when it matches the selected
+                // An inactive category is added back only when it matches the selected
                 // contract's specification. SelectedContract is dereferenced here without a null
-                // check, so this branch expects a contract whenever a provisional category is
+                // check, so this branch expects a contract whenever an inactive category is
                 // selected.
-                if ((SelectedActivityCategory != null) && (SelectedActivityCategory.Status == Status.Provisional) && (SelectedActivityCategory.SpecificationID == SelectedContract.SpecificationID))
+                if ((SelectedActivityCategory != null) && (SelectedActivityCategory.Status != (int)Status.Active) && (SelectedActivityCategory.SpecificationID == SelectedContract.SpecificationID))
                 {
                     activityCategories.Insert(0, SelectedActivityCategory);
 

@@ -99,7 +99,7 @@ namespace NormeTix.ViewModels
 
                 if (!_useAllAssetTypes)
                 {
-                    SelectedAssetTypeGroup = AssetTypes.Where(at => at.AssetTypeName == _parameter.AssetTypeName).FirstOrDefault();
+                    SelectedAssetTypeGroup = AssetTypes.FirstOrDefault(at => at.AssetTypes.Any(t => _parameter.AssetTypeIDs?.Contains(t._id) == true));
                 }
 
                 AssetTypeName = SelectedAssetTypeGroup?.AssetTypeName ?? MapAssetMarkerKey;

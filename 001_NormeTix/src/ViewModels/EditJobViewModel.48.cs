@@ -20,6 +20,22 @@ namespace NormeTix.ViewModels
         /// Saves the edited job and its related rows, then returns the job as the table to upload.
         /// On any exception it logs, alerts the user and returns null.
         /// </summary>
+        /// <summary>
+        /// Similar jobs merged into this job follow its completion.
+        /// </summary>
+        private async Task UpdateSimilarJobs(List<Job> similarJobs)
+        {
+            foreach (var similarJob in similarJobs)
+            {
+                similarJob.Completed = Job.Completed;
+                similarJob.CompletedDate = Job.CompletedDate;
+                similarJob.CompletedUserID = Job.CompletedUserID;
+                similarJob.Modified = TimeUtility.UnixTime;
+                similarJob.ModifiedUserID = App.UserID;
+                await _jobRepository.UpdateAsync(similarJob);
+            }
+        }
+
         private async Task<List<ITableUploadable>> Save(SystemUser currentUser)
         {
             try

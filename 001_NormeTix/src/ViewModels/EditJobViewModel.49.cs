@@ -100,11 +100,9 @@ namespace NormeTix.ViewModels
         }
         private async Task SetResponseAndDueDate()
         {
-            // Because RoadClass must be non-null, the RoadwayA fallback on the next line never
-            // applies.
             if ((SelectedAsset != null) && DeterminedClassification?.RoadClass != null && SelectedIntervention != null && DeterminedClassification != null)
             {
-                var roadClass = DeterminedClassification?.RoadClass ?? (int)RoadClass.RoadwayA;
+                var roadClass = DeterminedClassification.RoadClass;
 
                 DeterminedResponse = await GetResponse(roadClass, SelectedIntervention._id, (int?)SelectedPriority);
                 if (DeterminedResponse != null)

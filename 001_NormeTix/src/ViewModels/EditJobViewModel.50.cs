@@ -19,7 +19,7 @@ namespace NormeTix.ViewModels
         /// Picks the initial assignee from the contract's active (Status 0) job-type rule; with no
         /// rule, or a rule with no company, the current user is selected.
         /// </summary>
-        private async Task BuildJobTypeOption()
+        private async Task SetSelectedUserUsingContractSetting()
         {
             if (DisplayedJobType == null)
                 return;

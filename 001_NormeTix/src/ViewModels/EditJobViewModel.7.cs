@@ -275,7 +275,7 @@ namespace NormeTix.ViewModels
                     AssetUniqueID = assetUniqueID,
                     AssetTypeID = assetTypeID,
                     CompanyID = assetType.CompanyID ?? App.CompanyID,
-                    NotAssetIDs = await _dbSettingService.GetIDList("Preferred Assets"),
+                    NotAssetIDs = await _dbSettingService.GetIDList("Preferred Assets", "0"),
                     ParentAssetTypeID = parentAssetType?._id,
                     AssetTypeIDsToView = assetTypePermissions.AllowedViewAssetTypeIds,
                     AssetTypeIDsToCreate = assetTypePermissions.AllowedCreateAssetTypeIds,

@@ -349,7 +349,7 @@ namespace NormeTix.ViewModels
             {
                 return;
             }
-            Point pointAtChainage = await _pointService.GetUsablePoint((int)_selectedAsset.RoadID, chainageFrom, SelectedCarriageway.Value, true, true, null, true, SelectedContract?._id, assetTypeID: null);
+            Point pointAtChainage = await _pointService.GetUsablePoint((int)_selectedAsset.RoadID, chainageFrom, SelectedCarriageway.Value, true, true, null, true, SelectedContract?._id);
             await StartPointSelected(pointAtChainage, false, determineLocationAndJobAssets, promptForExcessiveJobAssets);
             if (SelectedStartPoint != null)
             {
@@ -366,7 +366,7 @@ namespace NormeTix.ViewModels
             {
                 return;
             }
-            Point pointAtChainage = await _pointService.GetUsablePoint((int)_selectedAsset.RoadID, chainageTo, SelectedCarriageway.Value, true, true, null, true, SelectedContract?._id, assetTypeID: null);
+            Point pointAtChainage = await _pointService.GetUsablePoint((int)_selectedAsset.RoadID, chainageTo, SelectedCarriageway.Value, true, true, null, true, SelectedContract?._id);
             await EndPointSelected(pointAtChainage, false, determineLocationAndJobAssets, promptForExcessiveJobAssets);
             if (SelectedEndPoint != null)
             {

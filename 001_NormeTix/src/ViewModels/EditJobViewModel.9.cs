@@ -330,7 +330,7 @@ namespace NormeTix.ViewModels
             set => SetProperty(ref _distancePastTitle, value);
         }
 
-        public bool DistancePastDisplayed => AssetType?.SpatialType == ViewLogic.Services.Constants.SpatialType.Linear && !_jobLocationNotNearLinearAsset;
+        public bool DistancePastDisplayed => AssetType?.SpatialType == (int)DatabaseValue.AssetTypeSpatialType.Linear && !_jobLocationNotNearLinearAsset;
 
         /// <summary>
         /// While this is locked, both distance past inputs are disabled. The chainage methods use

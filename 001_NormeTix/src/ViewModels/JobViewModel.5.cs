@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
 
+using NormeTix.Data.DataServices;
 using NormeTix.ViewLogic.Enumerations;
 using NormeTix.Data.DataServices.JobList;
 using NormeTix.Data.DataServices.Permissions;

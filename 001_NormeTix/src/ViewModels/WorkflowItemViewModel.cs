@@ -37,7 +37,7 @@ namespace NormeTix.ViewModels
             try
             {
                 BackgroundColour = string.IsNullOrWhiteSpace(workflowItem?.BackColour)
-                    ? Colour.AssetVisionGreen
+                    ? Colour.NormeTixGreen
                     : Xamarin.Essentials.ColorConverters.FromHex(workflowItem.BackColour);
                 ForegroundColour = string.IsNullOrWhiteSpace(workflowItem?.ForeColour)
                     ? Colour.White
@@ -46,7 +46,7 @@ namespace NormeTix.ViewModels
             catch (Exception)
             {
                 //Ignore error - colours are not applicable on iOS, use defaults instead
-                BackgroundColour = Colour.AssetVisionGreen;
+                BackgroundColour = Colour.NormeTixGreen;
                 ForegroundColour = Colour.White;
             }
         }
