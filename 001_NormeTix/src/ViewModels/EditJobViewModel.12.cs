@@ -205,35 +205,6 @@ namespace NormeTix.ViewModels
             }
         }
 
-        /// <summary>
-        /// Settings are loaded from the web for the current job. Nullable flags become false when
-        /// missing. If nothing comes back, the previous values are kept.
-        /// </summary>
-        private async Task LoadContractSettings()
-        {
-            if (Job != null)
-            {
-                var contractsettings = await LoadJobContractSettings.LoadSettingsFromWeb(Job._id, _userDialogService, true);
-                if (contractsettings != null )
-                {
-                    BackdateAllowed = contractsettings.BackdateAllowed == true;
-                    FutureDateAllowed = contractsettings.FutureDateAllowed == true;
-                    SelectPlannedDates = contractsettings.SelectPlannedDates == true;
-                    HideInspectionDateAndTimeWhenAutomatic = contractsettings.HideInspectionDateAndTimeWhenAutomatic == true;
-                    InspectionDateAndTimeAutomatic = contractsettings.InspectionDateAndTimeAutomatic == true;
-                    InspectionDurationVisibleAndAutomatic = contractsettings.InspectionDurationVisibleAndAutomatic == true;
-                    InspectionDurationAutomatic = contractsettings.InspectionDurationAutomatic == true;
-                    InspectionTeamSizeVisibleAndAutomatic = contractsettings.InspectionTeamSizeVisibleAndAutomatic == true;
-                    InspectionTeamSizeAutomatic = contractsettings.InspectionTeamSizeAutomatic == true;
-                    InspectionTeamSizeDefault = contractsettings.InspectionTeamSizeDefault;
-                    InspectionTeamSizeMin = contractsettings.InspectionTeamSizeMin;
-                    InspectionTeamSizeMax = contractsettings.InspectionTeamSizeMax;
-                    ShowDefaultAssetDetails = contractsettings.ShowDefaultAssetDetails == true;
-                    AutomaticallyAddLinkedAsset = contractsettings.AutomaticallyAddLinkedAsset == true;
-                }
-            }
-        }
-
         public Func<Task> PopulateContractFunction => async () => await PopulateContract(false, true);
         public ICommand ContractSelectedCommand => new MvxAsyncCommand<Contract>(async (contract) => await ContractSelected(contract));
         /// <summary>
@@ -260,7 +231,7 @@ namespace NormeTix.ViewModels
                 if (AssetHierarchyViewModel.AssetHierarchies.Count == 1)
                 {
                     var hierarchyID = AssetHierarchyViewModel.AssetHierarchies[0]._id;
-                    await AssetHierarchyViewModel.AddNextLevel(hierarchyID);
+                    await AssetHierarchyViewModel.AddNextLevel(hierarchyID, null, null);
                 }
 
                 if (UseAllAssetTypes)
@@ -342,7 +313,7 @@ namespace NormeTix.ViewModels
         private async Task LoadFlags()
         {
             LoadingFlags = true;
-            Flags = await _flagRepository.WhereAsync(flag => flag.JobID == Job._id && flag.Status == EntityStatus.Active);
+            Flags = await _flagRepository.WhereAsync(flag => flag.JobID == Job._id && flag.Status == (int)DatabaseValue.Status.Active);
             LoadingFlags = false;
         }
 
@@ -367,7 +338,7 @@ namespace NormeTix.ViewModels
 
                 // Only active flags are counted, because flags edited in the list may have changed
                 // status since loading.
-                var count = Flags?.Where(flag => flag.Status == EntityStatus.Active).Count() ?? 0;
+                var count = Flags?.Where(flag => flag.Status == (int)DatabaseValue.Status.Active).Count() ?? 0;
                 var user = StringUtility.WordsForNumber(count, "user", "s");
                 // For example, 0 gives "This job is flagged to no users" and 1 gives "...to 1
                 // user".
@@ -452,217 +423,6 @@ namespace NormeTix.ViewModels
         }
 
         /// <summary>
-        /// Builds the linked asset card. Editing rows, warnings and validation colours appear only
-        /// while the job is not complete. A completed job shows read only rows.
-        /// </summary>
-        private async Task LoadLinkedAssetsCard()
-        {
-            var linkedAssetCard = new ExpandableItemViewModel
-            {
-                Title = "Linked Asset Details",
-                InfoText = $" - {LinkedAssets.Count} link{(LinkedAssets.Count == 1 ? "" : "s")}",
-                TappedCommand = ShowJobAssetsCommand,
-                Expanded = false,
-                InfoVisible = false,
-                ForegroundColor = Color.White,
-                BackgroundColor = ApplicationColours.CoolGray
-            };
-
-            var linkedAssetRows = new List<ExpandableItemViewModel>();
-            if (Job.ingComplete == false)
-            {
-                linkedAssetRows.Add(new SimpleOptionViewModel
-                {
-                    Title = "Manage Linked Assets",
-                    DetailsText = "Manage the linked assets used during this inspeciton",
-                    SelectedCommand = ShowJobAssetsCommand
-                });
-
-                var automaticLinkedAssetWarning = "";
-                var linkedAssetCountWarning = "";
-                if (AutomaticallyAddLinkedAsset)
-                {
-                    automaticLinkedAssetWarning = "Automatically Added linked assets will be updated if the base asset is changed.\n" +
-                                                  "These links cannot be removed.\n";
-                }
-
-                var noChangesWarning = "";
-                if (LinkedAssets.Count == 0)
-                {
-                    noChangesWarning = "\nAdding linked assets is optional";
-                }
-
-                if (LinkedAssets.Any(la => la.Asset.Stage == Asset.AssetStage.Disposed))
-                {
-                    automaticLinkedAssetWarning += "Cannot create linked assets for assets that are disposed All disposed assets have been removed.\n";
-                }
-                var changesAddedWarning = $"{automaticLinkedAssetWarning}{linkedAssetCountWarning}{noChangesWarning}";
-                // A single row means only the manage option exists. The information row is then
-                // added even without warnings and placed above everything else.
-                if (changesAddedWarning != "" || linkedAssetRows.Count == 1)
-                {
-                    linkedAssetRows.Insert(0, new SimpleOptionViewModel
-                    {
-                        ForegroundColor = Color.White,
-                        Title = "Information and Restrictions",
-                        DetailsText = changesAddedWarning,
-                        BackgroundColor = Color.DarkOrange
-                    });
-                }
-            }
-
-            if (Job.ingComplete == false && AutomaticallyAddLinkedAsset)
-            {
-                // Index 1 puts the regenerate option just after the information row, which is
-                // always first when the job is not complete.
-                linkedAssetRows.Insert(1, new SimpleOptionViewModel
-                {
-                    Title = "Regenerate Linked Assets",
-                    DetailsText = "Removes the assets that are automatically added, then adds them again based on the current base asset",
-                    SelectedCommand = new MvxAsyncCommand(async() =>
-                    {
-                        _crashReportingService.RecordAction($"{"EditJobViewModel"} - {"Regenerate Linked Assets"}");
-                        var createLinks = await _userDialogService.ConfirmAsync("This process cannot be undone, are you sure?", "Are You Sure?", okText: "Yes", cancelText: "No");
-                        if (createLinks)
-                        {
-                            // Regeneration starts from the current base asset with alerts off.
-                            // SelectedAsset must be set for this to work.
-                            await CreateAutomaticJobAssets(SelectedAsset.AssetID, false, 250);
-                        }
-                    })
-                });
-            }
-
-            foreach (var linkedAsset in LinkedAssets)
-            {
-                var expandedText = new ExpandableTextViewModel(linkedAsset.Asset.GetLocationDescription(_assetTypeService));
-
-                var showChainageInformation = await _assetService.GetAssetTypeLocationCategory(linkedAsset.Asset)
-                                            is AssetType.LocationCategory.Relative or AssetType.LocationCategory.Precise;
-
-                if (showChainageInformation)
-                {
-                    expandedText.Text += linkedAsset.Asset.HasChainages ? linkedAsset.Asset.GetChainageDescription() : "\nNo chainages have been set";
-                }
-
-                var automaticWarning = "";
-                if (Job.ingComplete == false && linkedAsset.JobAsset.AutomaticallyCreated)
-                {
-                    automaticWarning = $"\n{WarningString} - Automatically created";
-                }
-                expandedText.Text += $"{automaticWarning}";
-
-                Color headerColor = ApplicationColours.Dark;
-                Color footerColor = ApplicationColours.Dark;
-                Color backgroundColor = ApplicationColours.Light;
-
-                var validationColors = linkedAsset.Validation.GetColors();
-                Color? validationBackgroundColor = validationColors.BackgroundColor;
-
-                if (validationColors.ForegroundColor != null && Job.ingComplete == false)
-                {
-                    headerColor = (Color)validationColors.ForegroundColor;
-                }
-
-                if (validationColors.BackgroundColor != null && Job.ingComplete == false)
-                {
-                    footerColor = (Color)validationColors.BackgroundColor;
-                }
-
-                // The full distance view is generated only on the main thread. Elsewhere, only
-                // text is appended.
-                if (Implements.IsOnMainThread)
-                {
-                    await expandedText.GenerateDistanceDescription(_crashReportingService, _userDialogService, GPSService, mapPointIconsService, _assetService, linkedAsset.Asset);
-                }
-                else
-                {
-                    var distanceString = await expandedText.GenerateDistanceDescriptionString(_crashReportingService, _userDialogService, GPSService, mapPointIconsService, _assetService, linkedAsset.Asset);
-                    expandedText.Text += $"\n{distanceString}";
-                }
-
-                if (Job.ingComplete == false)
-                {
-                    var expandableHeaders = new List<ExpandableTextViewModel>();
-                    var headerNotes = linkedAsset.Validation.GetHeaderNotes(linkedAsset.Asset.Description);
-                    if (headerNotes != null)
-                    {
-                        expandableHeaders.Add(new ExpandableTextViewModel(headerNotes));
-                    }
-
-                    var expandableFooters = new List<ExpandableTextViewModel>();
-                    var footerNotes = linkedAsset.Validation.GetFooterNotes();
-
-                    if (footerNotes != null)
-                    {
-                        // Each footer line becomes its own note row.
-                        var footerTexts = footerNotes.Split('\n').Select(ft => new ExpandableTextViewModel(ft)).ToList();
-                        expandableFooters.AddRange(footerTexts);
-                    }
-
-                    var linkedAssetItem = new ExpandableItemViewModel
-                    {
-                        Title = $"{linkedAsset.Asset.Description}",
-                        InfoText = $" - ID:{linkedAsset.Asset._id}",
-                        CanDelete = AutomaticallyAddLinkedAsset == false,
-                        DeleteCommand = new MvxAsyncCommand(() => RemoveLinkedAsset(linkedAsset)),
-                        ExpandedText = expandedText,
-                        HeaderNotes = expandableHeaders,
-                        FooterNotes = expandableFooters,
-                        BorderColour = linkedAsset.Validation.CurrentState == ValidationState.Valid ? Color.DarkOrange : Color.Red,
-                        ForegroundColor = headerColor,
-                        BackgroundColor = backgroundColor,
-                        FooterColor = footerColor,
-                        ValidationColor = validationBackgroundColor
-                    };
-
-                    linkedAssetRows.Add(linkedAssetItem);
-                }
-                else
-                {
-                    var linkedAssetItem = new ExpandableItemViewModel
-                    {
-                        Title = $"{linkedAsset.Asset.Description}",
-                        InfoText = $" - ID:{linkedAsset.Asset._id}",
-                        ExpandedText = expandedText,
-                        ForegroundColor = headerColor,
-                        BackgroundColor = backgroundColor
-                    };
-
-                    linkedAssetRows.Add(linkedAssetItem);
-                }
-            }
-
-            linkedAssetCard.Rows = linkedAssetRows;
-
-            if (SelectedAsset != null)
-            {
-                AssetDetailsCard.InfoText = $" - {GetAssetCardText()}";
-                AssetDetailsCard.InfoVisible = true;
-            }
-            else
-            {
-                AssetDetailsCard.InfoVisible = false;
-            }
-
-            var footerValidationAssets = LinkedAssets.Select(la => la.Validation).ToList();
-            var footerValidationBase = new ValidationFooter("Base Asset", SelectedAsset, Job, ValidationAssetType.BaseAsset);
-            var footerValidationContinued = new ValidationFooter("Linked Asset", SelectedAsset, Job, ValidationAssetType.LinkedAsset, null, _assetService);
-            // The base asset validation is placed first and then merged with every link's
-            // validation into one footer.
-            var footerValidations = footerValidationAssets.Prepend(footerValidationBase);
-
-            var footerValidation = ValidationViewModel.MergeValidations(footerValidations);
-            footerValidationContinued.UpdateValidationFromList(footerValidation);
-
-            linkedAssetCard.FooterConfirmationVisible = true;
-            linkedAssetCard.FooterConfirmationEnabled = Job.ingComplete == false;
-            // A completed job turns the footer read only, and the text and colour change to match.
-            linkedAssetCard.FooterConfirmationText = footerValidationContinued.GetFooterConfirmation(linkedAssetCard.FooterConfirmationEnabled != true);
-            linkedAssetCard.FooterConfirmationColor = footerValidationContinued.GetValidationBackgorundColor(linkedAssetCard.FooterConfirmationEnabled != true);
-        }
-
-        /// <summary>
         /// Allowed linked asset types come from the active intervention asset type rows for the
         /// selected intervention. With no intervention the list is null rather than empty.
         /// </summary>
@@ -674,7 +434,7 @@ namespace NormeTix.ViewModels
                 _allowedLinkedAssetTypes = null;
                 return;
             }
-            var interventionAssetTypes = await _interventionAssetTypeRepository.WhereAsync(iat => iat.InterventionID == interventionId && iat.Status == EntityStatus.Active);
+            var interventionAssetTypes = await _interventionAssetTypeRepository.WhereAsync(iat => iat.InterventionID == interventionId && iat.Status == (int)DatabaseValue.Status.Active);
             var assetTypeIds = interventionAssetTypes.Select(iat => iat.AssetTypeID);
             _allowedLinkedAssetTypes = (await _assetTypeService.Repository.WhereAsync(at => assetTypeIds.Contains(at._id))).ToList();
         }
@@ -717,154 +477,6 @@ namespace NormeTix.ViewModels
         }
 
         public ICommand ShowJobAssetsCommand => new MvxAsyncCommand(ShowJobAssetsCommandAction);
-        private async Task ShowJobAssetsCommandAction()
-        {
-            _crashReportingService.RecordAction($"{"EditJobViewModel"} - {"ShowJobAssetsCommandAction"}");
-            using (_userDialogService.LoadingWithCatch("Selecting", maskType: MaskType.Black))
-            {
-                ShowingJobAssetsList = true;
-                var filter = GetJobAssetFilter();
-
-                var allowLinkedAssetRemoval = AutomaticallyAddLinkedAsset == false;
-
-                // Each existing link is turned into a selector row. The row's stage comes from the
-                // job asset's status, not from the asset's own stage. Any status not listed stays
-                // Planned.
-                var linkedAssetJobs = (await Task.WhenAll(LinkedAssets.ConvertAll(async la =>
-                {
-                    var status = la.JobAsset.Status;
-
-                    var stage = Asset.AssetStage.Planned;
-
-                    switch (status)
-                    {
-                        case EntityStatus.Active:
-                            stage = Asset.AssetStage.Active;
-                            break;
-                        case EntityStatus.Disposed:
-                            stage = Asset.AssetStage.Disposed;
-                            break;
-                        case EntityStatus.Inactive:
-                            stage = Asset.AssetStage.Inactive;
-                            break;
-                    }
-                    return new AssetVisionJobCore(await _assetService.FindAssetCore(la.JobAsset.AssetID), stage)
-                    {
-                        Asset = la.Asset,
-                    };
-                }))).ToList();
-
-                // Distances stay empty when the job has no coordinates and GPS is off or not
-                // allowed.
-                var distances = new AssetFilterDistances(null, null);
-                if (JobGpsLat != null && JobGpsLong != null)
-                {
-                    distances = await GetClosestAssetsDistancesFromPoint(JobGpsLat.GetValueOrDefault(), JobGpsLong.GetValueOrDefault(), linkedAssetJobs);
-                }
-                else if (await GPSService.IsEnabledAndAllowed(_userDialogService) == true)
-                {
-                    distances = await GetClosestAssetDistancesFromMe(linkedAssetJobs);
-                }
-
-                // With automatic linking, the selector shows only the current links and lets the
-                // user pick from them. Without it, the selector searches freely and the existing
-                // links are offered for removal.
-                if (AutomaticallyAddLinkedAsset)
-                {
-                    AssetSelectorViewModel.Prepare(new AssetSelectorViewModelArguments
-                    {
-                        ShowOnlyAssetsIDs = LinkedAssets.Select(la => la.Asset._id).ToList(),
-                        AssetTypeIDs = _allowedLinkedAssetTypes.ConvertAll(at => at._id),
-                        ShowCurrentLocationOption = await GPSService.IsEnabledAndAllowed(_userDialogService) == true,
-                        ShowSpecifyLocationOption = JobGpsLat != null && JobGpsLong != null,
-                        DefaultFilter = filter,
-                        Distances = distances,
-                        AllowFiltering = false
-                    });
-                }
-                else
-                {
-                    AssetSelectorViewModel.Prepare(new AssetSelectorViewModelArguments
-                    {
-                        AssetTypeIDs = _allowedLinkedAssetTypes.ConvertAll(at => at._id),
-                        ShowCurrentLocationOption = await GPSService.IsEnabledAndAllowed(_userDialogService) == true,
-                        ShowSpecifyLocationOption = JobGpsLat != null && JobGpsLong != null,
-                        DefaultFilter = filter,
-                        Distances = distances,
-                        AllowFiltering = false
-                    });
-                }
-
-                await AssetSelectorViewModel.Initialize();
-
-                if (AutomaticallyAddLinkedAsset)
-                {
-                    AssetSelectorViewModel.SelectableAssetJobs = linkedAssetJobs;
-                }
-                else
-                {
-                    AssetSelectorViewModel.SetRemovableAssetJobs(allowLinkedAssetRemoval ? linkedAssetJobs : null);
-                }
-
-                var selectedAssetId = await this.NavigateTo<AssetSelectorViewModel, AssetSelectorViewModelArguments, AssetSelectorViewModelResult>(AssetSelectorViewModel.LastArguments);
-
-                // The method returns without changes when the user backs out, or when the result
-                // has no asset, no clear and no manual entry.
-                if (selectedAssetId?.Selected != true || (selectedAssetId.AssetId == null && selectedAssetId.ClearedAsset == false && selectedAssetId.ManuallySelectedAsset == false))
-                {
-                    ShowingJobAssetsList = false;
-                    return;
-                }
-
-                if (selectedAssetId.ManuallySelectedAsset)
-                {
-                    var result = await this.NavigateTo<AssetIdentifierViewModel, EditAssetIdentifierViewModelArguments, EditAssetIdentifierViewModelResult>(new EditAssetIdentifierViewModelArguments { ContractId = SelectedContract._id });
-
-                    // An OriginalId of 0 means no asset was identified, so the manual flow is
-                    // treated as cancelled.
-                    if (result.Changed && result.OriginalId != 0)
-                    {
-                        var asset = await _assetService.FindAssetCore(result.OriginalId);
-
-                        linkedAssetJobs.Add(new AssetVisionJobCore(asset, Asset.AssetStage.Planned) { Asset = asset });
-
-                        selectedAssetId = new AssetSelectorViewModelResult(null)
-                        {
-                            AssetId = result.OriginalId,
-                        };
-                    }
-                    else
-                    {
-                        ShowingJobAssetsList = false;
-
-                        return;
-                    }
-                }
-
-                // This return skips CountSimilarJobs and leaves ShowingJobAssetsList true, unlike
-                // the other exits.
-                if (selectedAssetId.ClearedAsset)
-                {
-                    return;
-                }
-
-                var selectedAsset = await _assetService.FindAssetCore(selectedAssetId.AssetId.GetValueOrDefault());
-
-                // With automatic linking, the chosen asset becomes the base for regenerating all
-                // automatic links. Without it, only the chosen asset is linked.
-                if (AutomaticallyAddLinkedAsset)
-                {
-                    await CreateAutomaticJobAssets(selectedAsset, CancellationToken.None);
-                }
-                else
-                {
-                    await CreateJobAsset(selectedAsset, isAutomatic: false);
-                }
-            }
-
-            await CountSimilarJobs();
-            ShowingJobAssetsList = false;
-        }
 
         public bool ShowingJobAssetsList
         {
@@ -872,7 +484,7 @@ namespace NormeTix.ViewModels
             set { this.SetProperty(ref _showingJobAssetsList, value); }
         }
 
-        private async Task CreateAutomaticJobAssets(int assetId, bool showAlerts, int delayToShowAlerts = 0)
+        private async Task CreateAutomaticJobAssets(int assetId, bool showAlerts = false, int delayToShowAlerts = 0)
         {
             // Cancelling the previous source stops any automatic link generation that is still
             // running, so only the newest request can finish and write links. Each run keeps its
@@ -941,19 +553,19 @@ namespace NormeTix.ViewModels
 
             // Only an Active job asset counts as already linked. An inactive or disposed link for
             // the same asset leads to a new job asset being created.
-            var linkedAsset = LinkedAssets.FirstOrDefault(linked => linked.Asset._id == asset._id && linked.JobAsset.Status == EntityStatus.Active);
+            var linkedAsset = LinkedAssets.FirstOrDefault(linked => linked.Asset._id == asset._id && linked.JobAsset.Status == (int)DatabaseValue.Status.Active);
 
             if (cancellationToken.IsCancellationRequested) return;
 
             if (linkedAsset == null)
             {
-                linkedAsset = await CreateJobAsset(asset, BothDirections, true, cancellationToken: cancellationToken);
+                linkedAsset = await CreateJobAsset(asset, BothDirections, true, null, null, null, cancellationToken);
             }
             else
             {
                 // If the asset is already linked, it is kept and only its chainages are
                 // recalculated for the job and BothDirections.
-                await linkedAsset.SetChainages(Job, assetService: _assetService.Repository, bothDirections: BothDirections);
+                await linkedAsset.SetChainages(Job, null, null, null, _assetService.Repository, BothDirections);
             }
 
             if (cancellationToken.IsCancellationRequested) return;
@@ -1000,15 +612,15 @@ namespace NormeTix.ViewModels
 
                 if (cancellationToken.IsCancellationRequested) return;
 
-                // Planned and Unregistered parents are excluded, so only parents that are
-                // registered and past planning are linked automatically.
-                var addParentToJobAssets = parentAsset != null && new Asset.AssetStage[] { Asset.AssetStage.Planned, Asset.AssetStage.Unregistered }.Contains(parentAsset.Stage) == false;
+                // Planned parents are excluded, so only parents that are past planning are linked
+                // automatically.
+                var addParentToJobAssets = parentAsset != null && parentAsset.Stage != (int)DatabaseValue.AssetStage.Planned;
 
                 if (addParentToJobAssets)
                 {
                     // The rule is looked up by parent type and child type together. The same
                     // parent type can auto add for one child type and not for another.
-                    addParentToJobAssets = await _assetTypeParentRepository.AsQueryable().Any(link => link.ParentAssetTypeID == parentAsset.AssetTypeID && link.ChildAssetTypeID == linkedAsset.Asset.AssetTypeID && link.AutoAddParentToJob == true && link.Status == EntityStatus.Active);
+                    addParentToJobAssets = await _assetTypeParentRepository.AsQueryable().Any(link => link.ParentAssetTypeID == parentAsset.AssetTypeID && link.ChildAssetTypeID == linkedAsset.Asset.AssetTypeID && link.AutoAddParentToJob == true && link.Status == (int)DatabaseValue.Status.Active);
                 }
 
                 if (addParentToJobAssets)

@@ -18,6 +18,7 @@ using MvvmCross.Base;
 using MvvmCross.Commands;
 using MvvmCross.ViewModels;
 using NetTopologySuite.Geometries;
+using static NormeTix.DatabaseValue;
 
 namespace NormeTix.ViewModels
 {
@@ -144,28 +145,6 @@ namespace NormeTix.ViewModels
             }
         }
 
-        /// <summary>
-        /// When _useAllAssetTypes is set, only location and distance narrow the search; every
-        /// intervention and works-order criterion is left null.
-        /// </summary>
-        private async Task<JobAndCapitalWorkFilter> GetSimilarJobsFilter() =>
-            new JobAndCapitalWorkFilter
-            {
-                CompletedJob = false,
-                SourceType = !_useAllAssetTypes ? SelectedIntervention?.SourceTable : null,
-                SourceID = !_useAllAssetTypes ? SelectedIntervention?.Source_id : null,
-                JobType = !_useAllAssetTypes && SelectedIntervention?.JobTypeID != null ? (await _jobTypeInterventionDataService.GetByValue(SelectedIntervention?.JobTypeID))?.Name : null,
-                Months = !_useAllAssetTypes ? SelectedIntervention?.Months : null,
-                Ignore = !_useAllAssetTypes ? SelectedIntervention?.Ignore : null,
-                WorksOrderJobCardRef = !_useAllAssetTypes ? Job?.WorksOrderJobCardRef : null,
-                WorksOrder = !_useAllAssetTypes ? Job?.WorksOrder : null,
-                MaxDate = !_useAllAssetTypes ? Max((int)(Job?.PeriodYear ?? 0), SelectedIntervention?.DefectLastDateRaised) : null,
-                MinDate = !_useAllAssetTypes ? Min((int)(Job?.PeriodYear ?? 0), SelectedIntervention?.DefectLastDateRaised) : null,
-                LatitudeStart = Job?.LocLatitude,
-                LongitudeStart = Job?.LocLongitude,
-                Distance = SimilarJobsRange,
-            };
-
         private int? Min(int? intA, int? intB)
         {
             // Returns the smaller value, ignoring a null side; null only when both are null.
@@ -185,19 +164,6 @@ namespace NormeTix.ViewModels
         }
         
         public ICommand ShowSimilarJobsCommand => new MvxAsyncCommand(ShowSimilarJobsCommandAction);
-
-        private async Task ShowSimilarJobsCommandAction()
-        {
-             var filter = await GetSimilarJobsFilter();
-            // The shown list sets CompletedJob to true, while the badge count uses the filter with
-            // CompletedJob false.
-            filter.CompletedJob = true;
-            await this.NavigateTo<SimpleJobListViewModel, SimpleJobListArguments>(new SimpleJobListArguments
-            {
-                Type = SimpleJobListArguments.ListType.Filter,
-                Filter = filter,
-            });
-        }
         
         public bool ShowingSimilarJobsList
         {
@@ -331,7 +297,7 @@ namespace NormeTix.ViewModels
                 default: //Not Complete
                 {
                     //New Job, self created and was originally in a state for approval
-                    if (NewJob && (JobType?.ActivityType == (int)ActivityType.Defect || JobType?.ActivityType == (int)ActivityType.Order) && (Job.ApprovedDate == null))
+                    if (NewJob && JobType?.ActivityType == (int)ActivityType.Provisional && (Job.ApprovedDate == null))
                     {
                         JobStatus = "Submit for Approval";
                         JobStatusColour = Colour.Orange;
@@ -348,7 +314,7 @@ namespace NormeTix.ViewModels
                         StatusTimeSpent = null;
                     }
                     //Not Complete, in awaiting approval
-                    else if ((JobType?.ActivityType == (int) ActivityType.Defect || JobType?.ActivityType == (int) ActivityType.Order) && Job.ApprovedDate == null)
+                    else if (JobType?.ActivityType == (int)ActivityType.Provisional && Job.ApprovedDate == null)
                     {
                         JobStatus = "Awaiting Approval";
                         JobStatusColour = Colour.ColourBad;
@@ -357,7 +323,7 @@ namespace NormeTix.ViewModels
                         StatusTimeSpent = null;
                     }
                     //Not Complete, has approval number
-                    else if ((JobType?.ActivityType == (int) ActivityType.Defect || JobType?.ActivityType == (int) ActivityType.Order) && Job.ApprovedDate != null)
+                    else if (JobType?.ActivityType == (int)ActivityType.Provisional && Job.ApprovedDate != null)
                     {
                         JobStatus = "Approved";
                         JobStatusColour = Colour.ColourGood;
@@ -466,7 +432,7 @@ namespace NormeTix.ViewModels
                 // If already approved, then don't allow if we haven't changed the intervention
                 return !(_originalIntervention?._id == SelectedIntervention?._id &&
                          !string.IsNullOrWhiteSpace(_originalApprovedNumber)) &&
-                       (CanApproveJob && JobType?.ActivityType == (int)ActivityType.Defect && Job?.Completed == 0);
+                       (CanApproveJob && JobType?.ActivityType == (int)ActivityType.Provisional && Job?.Completed == 0);
             }
         }
         

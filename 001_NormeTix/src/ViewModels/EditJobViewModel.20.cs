@@ -10,6 +10,7 @@ using NormeTix.Data.DataServices.Settings;
 using NormeTix.Data.DataServices.TimesheetItems;
 using NormeTix.Data.Repository;
 using NormeTix.Extensions;
+using NormeTix.Extras;
 using NormeTix.LocalModels;
 using NormeTix.Models;
 using NormeTix.Models.Composite;
@@ -106,7 +107,7 @@ namespace NormeTix.ViewModels
             Changed = true;
         }
 
-        private void ShowAlert(string title, string message, bool closeAfter)
+        private void ShowAlert(string title, string message, bool closeAfter = false)
         {
             var config = new AlertConfig
             {
@@ -158,7 +159,7 @@ namespace NormeTix.ViewModels
 
             // Assets are matched by the parent's UniqueID when it has one, or by its local _id,
             // and only active links are copied.
-            var jobAssets = await _jobAssetRepository.WhereAsync(ja => ((Job.UniqueID != null && ja.JobUniqueID == Job.UniqueID) || ja.JobID == Job._id) && ja.Status == (int)StatusType.Active);
+            var jobAssets = await _jobAssetRepository.WhereAsync(ja => ((Job.UniqueID != null && ja.JobUniqueID == Job.UniqueID) || ja.JobID == Job._id) && ja.Status == (int)DatabaseValue.Status.Active);
             foreach (var jobAsset in jobAssets)
             {
                 var newJobAsset = jobAsset.ShallowCopy();
@@ -206,8 +207,8 @@ namespace NormeTix.ViewModels
                 // company-rate bit, it is a plain timesheet, and it belongs to the rate's company
                 // or names this rate directly. Only the first match is used.
                 var childJobTimesheetTypes = TimesheetTypes.Where(tt =>
-                        ((tt.ContractSettingDisplay & (int)ContractSettingValue.TimesheetChildCompanyRateAppearOnChildJob) > 0) &&
-                        tt.Type == (int)Extras.TimesheetType.Timesheet &&
+                        ((tt.ContractSettingDisplay & (int)DatabaseValue.TimesheetTypeDisplay.JobComplete) > 0) &&
+                        tt.Type == (int)DatabaseValue.TimesheetTypeType.HoursMinutes &&
                         (tt.CompanyID == SelectedChildJobCompanyRate.CompanyID || (tt.ChildCompanyRateID == SelectedChildJobCompanyRate._id)))
                     .ToList();
 
@@ -220,6 +221,38 @@ namespace NormeTix.ViewModels
             }
 
             return true;
+        }
+
+        /// <summary>
+        /// The linked job starts as a copy of this job with the child intervention, unit and
+        /// quantities, and is stored straight away.
+        /// </summary>
+        private async Task<Job> CreateChildJob(SystemUser currentUser)
+        {
+            var childJob = Job.ShallowCopy();
+            childJob._id = 0;
+            childJob.UniqueID = Guid.NewGuid().ToString();
+            childJob.LinkedJobID = Job._id;
+            childJob.LinkedJobUniqueID = Job.UniqueID;
+            childJob.InterventionID = SelectedChildJobIntervention?.InterventionID ?? 0;
+            childJob.UnitID = SelectedChildJobIntervention?.UnitID;
+            childJob.Quantity = ChildJobQuantity;
+            childJob.Length = ChildJobLength;
+            childJob.Width = ChildJobWidth;
+            childJob.Depth = ChildJobDepth;
+            childJob.Completed = 0;
+            childJob.MadeSafe = null;
+            childJob.ApprovedNumber = null;
+            childJob.ApprovedDate = null;
+            childJob.CreatedDate = childJob.AssignedDate = TimeUtility.UnixTimeLocal;
+            childJob.ActualModified = TimeUtility.UnixTime;
+            childJob.Modified = childJob.ActualModified;
+            childJob.CreatedUserID = childJob.ModifiedUserID = App.UserID;
+            childJob.CreatedFirstName = currentUser?.Firstname ?? "";
+            childJob.CreatedLastName = currentUser?.Lastname ?? "";
+            childJob.LastSync = null;
+            await _jobRepository.InsertOrUpdateAsync(childJob);
+            return childJob;
         }
 
         private async Task<(List<JobTaskLog>, List<JobAction>)> CreateAndPrefillChildJobActions(Job parentJob, Job childJob)
@@ -264,7 +297,7 @@ namespace NormeTix.ViewModels
 
                     var jobActionReferenceItems =
                         await _jobActionReferenceItemRepository.WhereAsync(ari =>
-                            allActionIDs.Contains(ari.JobActionID) && ari.Status == (int)StatusType.Active);
+                            allActionIDs.Contains(ari.JobActionID) && ari.Status == (int)DatabaseValue.Status.Active);
 
                     // Reference items are keyed by the action's _id. The new actions are not
                     // stored yet, so their _id is still 0 and only items whose ActionID matches
@@ -338,11 +371,11 @@ namespace NormeTix.ViewModels
             var name = task.Name;
             string customText = null;
 
-            if (task.FieldType == (int) BasicFieldTypeID.CompleteText)
+            if (task.FieldType == (int)DatabaseValue.TaskFieldType.Hyperlink)
             {
-                // A complete-text task name is split on '|' into the action name and its custom
-                // text. For example, "Seal|Left lane" gives the name "Seal" and the text "Left
-                // lane"; any further parts are dropped.
+                // A hyperlink task name is split on '|' into the action name and its custom
+                // text. For example, "Manual|http://site/manual" gives the name "Manual" and the
+                // URL as text; any further parts are dropped.
                 var nameParts = task.Name.Split('|');
                 if (nameParts.Length > 0)
                 {
@@ -379,7 +412,7 @@ namespace NormeTix.ViewModels
                 $"{WorkflowViewModel.WorkflowContractSetting.WorkflowIDForJobType}_{jobTypeId}";
             var contractSetting =
                 await _contractSettingRepository.FindAsync(cs =>
-                    cs.Name == settingName && cs.ContractID == job.ContractID && cs.Status == (int)StatusType.Active);
+                    cs.Name == settingName && cs.ContractID == job.ContractID && cs.Status == (int)DatabaseValue.Status.Active);
 
             int workflowId;
             // When the job type has no workflow set up, or the value is not an integer, no default
@@ -398,7 +431,7 @@ namespace NormeTix.ViewModels
 
             contractSetting =
                 await _contractSettingRepository.FindAsync(cs =>
-                    cs.Name == settingName && cs.Status == (int) StatusType.Active && cs.ContractID == job.ContractID);
+                    cs.Name == settingName && cs.Status == (int)DatabaseValue.Status.Active && cs.ContractID == job.ContractID);
 
             int? workflowItemId = null;
             // The default step is optional. Without it, no history is written and the completion
@@ -409,7 +442,7 @@ namespace NormeTix.ViewModels
 
                 await _workflowItemHistoryService.Repository.InsertOrUpdateAsync(new WorkflowItemHistory()
                 {
-                    Status = (int) StatusType.Active, UniqueID = Guid.NewGuid().ToString(),
+                    Status = (int)DatabaseValue.Status.Active, UniqueID = Guid.NewGuid().ToString(),
                     WorkflowItemID = defaultItemId, SourceTableName = EditJobViewModel.JobLocationKey,SourceTableID = job._id,
                     StatusDate = DateTime.Now.ToLong(),
                     SourceTableUniqueID =  job.UniqueID
@@ -424,7 +457,7 @@ namespace NormeTix.ViewModels
                     await _workflowItemHistoryService.GetDefaultWorkflowItemHistories(
                         EditJobViewModel.JobLocationKey,
                         job._id, job.UniqueID,
-                        workflowId, workflowItemId.GetValueOrDefault(), forDefaultFor: DatabaseValue.WorkflowDefaultFor.JobComplete, location: _locationTrackingService?.CurrentLocation);
+                        workflowId, workflowItemId.GetValueOrDefault(), null, DatabaseValue.WorkflowDefaultFor.JobComplete, _locationTrackingService?.CurrentLocation);
 
                 foreach (var workflowItemHistory in defaultItemHistories)
                 {
@@ -463,7 +496,7 @@ namespace NormeTix.ViewModels
                 TimesheetTypeID = timesheetTypeId,
                 TimesheetUniqueID = timesheetUniqueId,
                 Quantity = quantity,
-                Status = (int)StatusType.Active,
+                Status = (int)DatabaseValue.Status.Active,
                 UniqueID = Guid.NewGuid().ToString()
             };
 

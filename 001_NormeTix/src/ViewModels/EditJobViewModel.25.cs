@@ -12,7 +12,7 @@ namespace NormeTix.ViewModels
         /// Runs when a map location is picked: point assets take the picked coordinate as job GPS,
         /// other types try to fill asset details from it first.
         /// </summary>
-        private async Task tryGetAssetTypeAndTryDetermineIntervention(MapMarkerEventArgs e)
+        private async Task tryGetAssetTypeAndTryDetermineIntervention(MapViewModelMarkerDraggedCommandEventArgs e)
         {
             using (_userDialogService.LoadingWithCatch("Determining location..."))
             {
@@ -25,25 +25,25 @@ namespace NormeTix.ViewModels
                     asset = await _assetService.Repository.FindAsync(SelectedAsset.AssetID);
                 }
 
-                if (AssetType?.SpatialType == SpatialType.Point)
+                if (AssetType?.SpatialType == (int)DatabaseValue.AssetTypeSpatialType.Point)
                 {
                     await LoadAssetLocationsOntoMap();
                     SetJobGps(e.Coordinate.Y, e.Coordinate.X);
                 }
                 else
                 {
-                    var locationUsed = await UseLocationToFillAssetDetails(e.Coordinate.Y, e.Coordinate.X, setInterventionGps: true, updateMap: false, markerType: e.ViewModel.MarkerType, originalAsset: asset);
+                    var locationUsed = await UseLocationToFillAssetDetails(e.Coordinate.Y, e.Coordinate.X, true, forceAsset: asset, mapMarkerType: e.ViewModel.MarkerType);
                     // Lowered only after the details lookup, so that lookup runs with the flag
                     // still set.
                     _dontAdjustJobGps = false;
                     // When the location was not used, GPS falls back to the asset details.
                     if (!locationUsed)
-                        await SetJobGpsFromAssetDetails();
+                        await SetJobGpsFromAssetDetails(0);
                 }
             }
         }
 
-        private async Task UpdateJobAssignedAndDueDatesFromDetails()
+        private async Task AdjustAssignedDateAndDueDate()
         {
             var changeDate = await ShouldJobChangeAssignedAndDueDates();
 

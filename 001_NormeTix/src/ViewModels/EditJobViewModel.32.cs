@@ -123,7 +123,7 @@ namespace NormeTix.ViewModels
                         // exists, since there is no job ID to give it yet.
                         this.WorkflowViewModel.Prepare(new WorkflowViewModelArguments());
 
-                        await this.PrepareNewJob(this._parameter.JobUniqueIDLinkedJob, this._parameter.JobIDLinkedJob, this._parameter.CopyFromJobUniqueID, this._parameter.AddToInspectionUniqueID, this._parameter.AddToInspectionActionUniqueID, this._parameter.AssetUniqueID, this._parameter.AssetID, this._parameter.AddToInspectionID, this._parameter.AddToInspectionActionID, this._parameter.CopyInspectionCarriageway, this._parameter.InspectionContractRoadIds);
+                        await this.PrepareNewJob(this._parameter.JobIDLinkedJob, this._parameter.JobUniqueIDLinkedJob, this._parameter.CopyFromJobUniqueID, this._parameter.AddToInspectionID, this._parameter.AddToInspectionUniqueID, this._parameter.AddToInspectionActionID, this._parameter.AddToInspectionActionUniqueID, this._parameter.AssetUniqueID, this._parameter.AssetID, this._parameter.CopyInspectionCarriageway, this._parameter.InspectionContractRoadIds);
                         // The hierarchy stays disabled until a contract is chosen, because its
                         // items are filtered by contract.
                         this.AssetHierarchyViewModel.Disabled = this.SelectedContract == null;
@@ -153,7 +153,7 @@ namespace NormeTix.ViewModels
                                     // default contract's region is selected first and the contract
                                     // is then looked up in the refreshed list. If that region is
                                     // not in the user's list, no default is applied.
-                                    var regionToUse = this.Regions.FirstOrDefault((region) => region.UnderlyingId == defaultContract.RegionID);
+                                    var regionToUse = this.Regions.FirstOrDefault((region) => region._id == defaultContract.RegionID);
 
                                     if (regionToUse != null)
                                     {
@@ -176,7 +176,7 @@ namespace NormeTix.ViewModels
                         }
 
                         // Used to always show location in inspections, now handled in AssetType.
-                        this.UseCurrentLocationDisplayed = this.AssetType?.SpatialType == (int)SpatialType.NoSpatial ? false : true;
+                        this.UseCurrentLocationDisplayed = this.AssetType?.SpatialType == (int)DatabaseValue.AssetTypeSpatialType.None ? false : true;
                         // Run after the default contract step so the permissions reflect the
                         // contract in use.
                         await this.DetermineInterCompanyPermissions();
@@ -199,7 +199,7 @@ namespace NormeTix.ViewModels
 
                     // A missing asset company is checked as 0, and a missing contract is passed as
                     // null.
-                    var hasMapWorkflows = await this._permissionsService.IsCompanyAndUserAllowed(this.SelectedAsset?.AssetCompanyID ?? 0, this.SelectedContract?._id, JobLocationKey, "Device - Edit Workflow", true);
+                    var hasMapWorkflows = await this._permissionsService.IsCompanyAndUserAllowed(this.SelectedAsset?.AssetCompanyID ?? 0, this.SelectedContract?._id, JobLocationKey, "Device - Edit Workflow", true, false);
 
                     // The workflow shows only when the contract uses workflows and the permission
                     // check passes. Both values are bool, so & gives the same result as &&.

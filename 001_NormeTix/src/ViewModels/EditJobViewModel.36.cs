@@ -31,7 +31,7 @@ namespace NormeTix.ViewModels
         /// replaces any earlier markers under MapAssetMarkerKey. A newer call cancels any run still
         /// in progress, so only the latest request can write to the map.
         /// </summary>
-        private async Task PopulateAssetMarkerOnMap(bool resetBounds = true)
+        private async Task LoadAssetLocationsOntoMap(bool resetBounds = true)
         {
             // Every pending run is cancelled before this one registers its own token; each await
             // below is followed by a check so a stale run returns before touching the map.
@@ -83,7 +83,7 @@ namespace NormeTix.ViewModels
                         // A range with no carriageway falls back to the enum default, and its
                         // opposite is then A unless that default is A.
                         var carriagewayValue = range.Carriageway.GetValueOrDefault();
-                        var oppositeCarriageway = carriagewayValue == Carriageway.A ? Carriageway.B : Carriageway.A;
+                        var oppositeCarriageway = carriagewayValue == Carriageway.Forward ? Carriageway.Reverse : Carriageway.Forward;
 
                         var minOpposite = await pointAndChainageService.GetOppositeCarriagewayChainage(
                             SelectedAsset.RoadID.GetValueOrDefault(), carriagewayValue, range.MinChainage.Value);
@@ -193,7 +193,7 @@ namespace NormeTix.ViewModels
                 if (cancel.Cancelled)
                     return;
 
-                await MapViewModel.SetItemsForKey(key: MapAssetMarkerKey, items: mapItems, resetBounds: resetBounds);
+                await MapViewModel.SetItemsForKey(key: MapAssetMarkerKey, newItems: mapItems, resetBounds: resetBounds);
             }
         }
     }

@@ -31,6 +31,8 @@ using System.Collections.Generic;
 using System.IO.Abstractions;
 using System.Linq;
 using System.Threading.Tasks;
+using JobType = NormeTix.Models.JobType;
+using Unit = NormeTix.Models.Unit;
 
 namespace NormeTix.ViewModels
 {
@@ -448,7 +450,7 @@ namespace NormeTix.ViewModels
 
             //PriorityNumbers
             var priorityDisplays = await _contractSettingRepository.WhereAsync(setting =>
-                setting.Name == "ShowPriority" && setting.Status == Status.Active);
+                setting.Name == "ShowPriority" && setting.Status == (int)Status.Active);
 
             foreach (var contractId in contractIds)
             {
