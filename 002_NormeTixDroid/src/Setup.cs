@@ -97,6 +97,18 @@ namespace NormeTix.Droid
 			// local models.
 			Mapper.Initialize(cfg =>
 			{
+				cfg.AddProfile<AssetConditionalStylingProfile>();
+				cfg.AddProfile<InterventionChildFromWsProfile>();
+				cfg.AddProfile<PlannerFromWsProfile>();
+				cfg.AddProfile<ACLItemActionPermissionCompanyFromWsProfile>();
+				cfg.AddProfile<AssetGroupFromWsProfile>();
+				cfg.AddProfile<CompanyTerminologyFromWsProfile>();
+				cfg.AddProfile<CompanyTimesheetTypeFromWsProfile>();
+				cfg.AddProfile<ContractCustomJobFilterFromWsProfile>();
+				cfg.AddProfile<CustomJobFilterFromWsProfile>();
+				cfg.AddProfile<PublicHolidayFromWsProfile>();
+				cfg.AddProfile<PublicHolidayContractFromWsProfile>();
+				cfg.AddProfile<TerminologyFromWsProfile>();
 				cfg.AddProfile<ACLItemFromWsProfile>();
 				cfg.AddProfile<ACLItemActionFromWsProfile>();
 				cfg.AddProfile<ACLItemActionCompanyFromWsProfile>();

@@ -94,7 +94,7 @@ namespace NormeTix.Droid.Services
                 {
                     // Null credentials make the log fall back to stored values, because none are
                     // passed into this method.
-                    await Mvx.IoCProvider.Resolve<ILogService>().AddServerAndLocalLog(LogLevel.Error, "DiagnosticsService", $"Failed to send diagnostics.", exception, host, true, credentials: null);
+                    await Mvx.IoCProvider.Resolve<ILogService>().AddServerAndLocalLog(LogLevel.Critical, "DiagnosticsService", $"Failed to send diagnostics.", exception, host, true, credentials: null);
 
                     await Mvx.IoCProvider.Resolve<IUserDialogs>().AlertAsync("We were unable to send in your diagnostic information, please check your Internet connection and try again.", "Failed to send information");
                 }

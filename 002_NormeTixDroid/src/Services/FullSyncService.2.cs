@@ -104,7 +104,7 @@ namespace NormeTix.Droid.Services
 				// including any later pages.
 				if (insertOrUpdateResult == 0)
 				{
-					await _logService.AddServerAndLocalLog(LogLevel.FatalError, ServerLogErrorName, $"Error writing downloaded {modifiedParameters.TableName}", host, true);
+					await _logService.AddServerAndLocalLog(LogLevel.Critical, ServerLogErrorName, $"Error writing downloaded {modifiedParameters.TableName}", host, true);
 
 					return null;
 				}
@@ -122,7 +122,7 @@ namespace NormeTix.Droid.Services
 
 				_messenger.Publish(new SyncMessage(this)
 				{
-					SyncMessageType = SyncMessage.MessageType.ItemDownloaded,
+					SyncMessageType = SyncMessage.MessageType.RecordDownloaded,
 					RecordDownloadDetails = new SyncMessage.SyncRecordDownload
 					{
 						Item = dataItem
@@ -168,7 +168,7 @@ namespace NormeTix.Droid.Services
 				modifiedParameters.MaximumReturnCount = 100000;
 			}
 
-			await _logService.AddServerLog(LogLevel.Information, ServerLogName, $"Downloaded {serviceItems.Length} from {modifiedParameters.TableName}", host, true, credentials);
+			await _logService.AddServerLog(LogLevel.Info, ServerLogName, $"Downloaded {serviceItems.Length} from {modifiedParameters.TableName}", host, true, credentials);
 			// A full page means more rows may remain. A shorter page, including an empty one, ends
 			// the paging.
 			if (serviceItems.Count() == maxReturnCountForThisCall)
@@ -220,7 +220,7 @@ namespace NormeTix.Droid.Services
 
 			if (conflicted)
 			{
-				await _logService.AddServerAndLocalLog(LogLevel.Information, ServerLogName, $"Download conflict, {tableName} ID: {dataItem._id}, device wins conflict", host, true);
+				await _logService.AddServerAndLocalLog(LogLevel.Info, ServerLogName, $"Download conflict, {tableName} ID: {dataItem._id}, device wins conflict", host, true);
 			}
 
 			return conflicted;
@@ -260,7 +260,7 @@ namespace NormeTix.Droid.Services
 			var result = new List<ModifiedParametersWithInfo>();
 			foreach (var table in tableNames)
 			{
-				result.Add(await GetModifiedParametersForTable(table, contractIds, councilIds));
+				result.Add(await GetModifiedParametersWithInfo(table, contractIds, councilIds));
 			}
 
 			return result;
@@ -528,7 +528,7 @@ namespace NormeTix.Droid.Services
 		{
 			var credentials = GetCredentials();
 			LastHost = await GetUrlAndHandleVersionInformation(credentials);
-			var sync = new Synchronisation(Url.GetUrl(LastHost, Url.EndPoint.Synchronisation))
+			var sync = new Synchronisation(Url.GetUrl(LastHost, Url.EndPoint.Sync))
 			{
 				Timeout = Constants.WebServiceTimeout
 			};

@@ -30,7 +30,7 @@ namespace NormeTix.Droid.Services
         /// </summary>
         private async Task DeviceActionExecuted(SynchronisationCredentials credentials, NormeTix.Models.DeviceAction action)
         {
-            await _webApiService.DeviceActionExecuted(credentials, LastHost, action);
+            await DeviceActionExecuted(credentials, LastHost, action);
         }
 
         #endregion
@@ -51,10 +51,10 @@ namespace NormeTix.Droid.Services
                 var wsFieldValue = Mapper.Map<SynchronisationWS.FieldValue>(fv);
                 // FilterOperator is set after the AutoMapper map, so this assignment wins over
                 // whatever the mapping produced.
-                wsFieldValue.FilterOperator = fv.FilterOperator;
+                wsFieldValue.FilterOperator = (SynchronisationWS.FilterOperator)fv.FilterOperator;
                 // Only Or is carried over explicitly. Every other local conjunction value is sent
                 // to the service as And.
-                wsFieldValue.FieldValueConjunction = fv.FieldValueConjunction == DatabaseValue.FilterConjunction.Or ? SynchronisationWS.FilterConjunction.Or : SynchronisationWS.FilterConjunction.And;
+                wsFieldValue.FieldValueConjunction = fv.FieldValueConjunction == DatabaseValue.FilterConjunction.OrConjunction ? SynchronisationWS.FilterConjunction.OrConjunction : SynchronisationWS.FilterConjunction.AndConjunction;
                 // Recursion converts nested clause groups to any depth. A null NestedClauses list
                 // yields an empty array rather than null, because the method always returns a
                 // list.
@@ -506,15 +506,15 @@ namespace NormeTix.Droid.Services
                 // applied to it. The stored integer is compared with the CustomMapLayerUploadType
                 // values. Uploaded layers have their screenshot in cloud storage, keyed by the
                 // layer ID.
-                if (importFromType == (int)CustomMapLayerUploadType.Upload)
+                if (importFromType == (int)CustomLayerImportFromType.File)
                 {
-                    _cloudService.DownloadFromCloud(DocumentType.CustomMapLayerScreenshot, remote.ID, LastUsedHost);
+                    _cloudService.DownloadFromCloud(NormeTix.Services.DocumentType.Layer, remote.ID, LastUsedHost);
                 }
-                else if (importFromType == (int)CustomMapLayerUploadType.LinkKml || importFromType == (int)CustomMapLayerUploadType.LinkKmz)
+                else if (importFromType == (int)CustomLayerImportFromType.Url || importFromType == (int)CustomLayerImportFromType.UrlViaServer)
                 {
                     // Linked KML/KMZ layers take their screenshot from the layer's own Source URL.
                     // Any other import type gets no screenshot download at all.
-                    _cloudService.DownloadFromUrl(DocumentType.CustomMapLayerScreenshot, remote.ID, local.Source, LastUsedHost, false);
+                    _cloudService.DownloadFromUrl(NormeTix.Services.DocumentType.Layer, remote.ID, local.Source, LastUsedHost, false);
                 }
             });
         }
@@ -525,31 +525,6 @@ namespace NormeTix.Droid.Services
         private async Task DownloadCustomMapLayerConditionalStylings(Synchronisation sync, SynchronisationCredentials credentials)
         {
             await DownloadCustomMapLayerConditionalStylings(modParams => sync.GetModifiedCustomMapLayerConditionalStylings(credentials.GetWebserviceCredentials(), modParams));
-        }
-
-        #endregion
-
-        #region Document
-
-        private async Task DownloadDocuments(Synchronisation sync, SynchronisationCredentials credentials)
-        {
-            // The callback is async, so each document's cloud download is awaited inside it.
-            await DownloadDocuments(modParams => sync.GetModifiedDocuments(credentials.GetWebserviceCredentials(), modParams), DownloadCallback: async (local, remote) =>
-            {
-                // A document with a Source is not fetched here; only documents without one are
-                // pulled from the cloud.
-                if (String.IsNullOrEmpty(remote.Source))
-                {
-                    DocumentType documentType = (DocumentType)local.DocumentTypeID;
-                    // Capital work and capital work task documents are skipped here even when they
-                    // have no Source. DocumentTypeID is cast straight to DocumentType, so its
-                    // stored integer must match the enum values.
-                    if (documentType != DocumentType.CapitalWorkDocument && documentType != DocumentType.CapitalWorkTaskDocument)
-                    {
-                        await _cloudService.DownloadFromCloud((DocumentType)local.DocumentTypeID, remote.ID, LastUsedHost);
-                    }
-                }
-            });
         }
 
         #endregion
@@ -576,6 +551,89 @@ namespace NormeTix.Droid.Services
             await DownloadHazardResponses(modParams => sync.GetModifiedHazardResponses(credentials.GetWebserviceCredentials(), modParams));
         }
         #endregion
+        #endregion
+
+        #region Download overloads
+
+        /// <summary>
+        /// Downloads the table of the running session (_session) through the given web call.
+        /// </summary>
+        private async Task Download<TData, TService, TResponse>(Func<ModifiedParameters, TResponse> webService, Func<TResponse, TService[]> getListFromResponse,
+            Func<TResponse, Credentials> getCredentialsFromResponse, Action<TData, TService> itemProcessing = null)
+            where TData : class, ITable, new()
+            where TService : BaseDataObject
+        {
+            _session.downloaded = await DownloadAndWrite(_session.credentials, _session.parameters, webService, getListFromResponse, getCredentialsFromResponse,
+                Mvx.IoCProvider.Resolve<IWritableRepositoryAsync<TData>>(), _session.host, _session.thisTask, itemProcessing, true, _session.serverAlwaysWinsConflict);
+        }
+
+        private Task DownloadACLGroups(Func<ModifiedParameters, GetModifiedResponseOfACLGroup> webService) => Download<NormeTix.Models.ACLGroup, SynchronisationWS.ACLGroup, GetModifiedResponseOfACLGroup>(webService, response => response.Modified, response => response.Credentials);
+        private Task DownloadACLGroupMemberships(Func<ModifiedParameters, GetModifiedResponseOfACLGroupMembership> webService) => Download<NormeTix.Models.ACLGroupMembership, SynchronisationWS.ACLGroupMembership, GetModifiedResponseOfACLGroupMembership>(webService, response => response.Modified, response => response.Credentials);
+        private Task DownloadAclItems(Func<ModifiedParameters, GetModifiedResponseOfACLItem> webService) => Download<NormeTix.Models.ACLItem, SynchronisationWS.ACLItem, GetModifiedResponseOfACLItem>(webService, response => response.Modified, response => response.Credentials);
+        private Task DownloadAclItemActions(Func<ModifiedParameters, GetModifiedResponseOfACLItemAction> webService) => Download<NormeTix.Models.ACLItemAction, SynchronisationWS.ACLItemAction, GetModifiedResponseOfACLItemAction>(webService, response => response.Modified, response => response.Credentials);
+        private Task DownloadAclItemActionCompanies(Func<ModifiedParameters, GetModifiedResponseOfAclItemActionCompany> webService) => Download<NormeTix.Models.ACLItemActionCompany, SynchronisationWS.AclItemActionCompany, GetModifiedResponseOfAclItemActionCompany>(webService, response => response.Modified, response => response.Credentials);
+        private Task DownloadAclItemActionPermissions(Func<ModifiedParameters, GetModifiedResponseOfACLItemActionPermission> webService) => Download<NormeTix.Models.ACLItemActionPermission, SynchronisationWS.ACLItemActionPermission, GetModifiedResponseOfACLItemActionPermission>(webService, response => response.Modified, response => response.Credentials);
+        private Task DownloadAclItemActionPermissionCompanies(Func<ModifiedParameters, GetModifiedResponseOfACLItemActionPermissionCompany> webService) => Download<NormeTix.Models.ACLItemActionPermissionCompany, SynchronisationWS.ACLItemActionPermissionCompany, GetModifiedResponseOfACLItemActionPermissionCompany>(webService, response => response.Modified, response => response.Credentials);
+        private Task DownloadActivities(Func<ModifiedParameters, GetModifiedResponseOfActivity> webService) => Download<NormeTix.Models.Activity, SynchronisationWS.Activity, GetModifiedResponseOfActivity>(webService, response => response.Modified, response => response.Credentials);
+        private Task DownloadActivityCategories(Func<ModifiedParameters, GetModifiedResponseOfActivityCategory> webService) => Download<NormeTix.Models.ActivityCategory, SynchronisationWS.ActivityCategory, GetModifiedResponseOfActivityCategory>(webService, response => response.Modified, response => response.Credentials);
+        private Task DownloadAssets(Func<ModifiedParameters, GetModifiedResponseOfAsset> webService, Action<NormeTix.Models.Asset, SynchronisationWS.Asset> ModifyLocalAsset = null) => Download<NormeTix.Models.Asset, SynchronisationWS.Asset, GetModifiedResponseOfAsset>(webService, response => response.Modified, response => response.Credentials, ModifyLocalAsset);
+        private Task DownloadAssetClasses(Func<ModifiedParameters, GetModifiedResponseOfAssetClass> webService) => Download<NormeTix.Models.AssetClass, SynchronisationWS.AssetClass, GetModifiedResponseOfAssetClass>(webService, response => response.Modified, response => response.Credentials);
+        private Task DownloadAssetConditions(Func<ModifiedParameters, GetModifiedResponseOfAssetCondition> webService) => Download<NormeTix.Models.AssetCondition, SynchronisationWS.AssetCondition, GetModifiedResponseOfAssetCondition>(webService, response => response.Modified, response => response.Credentials);
+        private Task DownloadAssetConditionalStylings(Func<ModifiedParameters, GetModifiedResponseOfAssetConditionalStyling> webService) => Download<NormeTix.Models.AssetConditionalStyling, SynchronisationWS.AssetConditionalStyling, GetModifiedResponseOfAssetConditionalStyling>(webService, response => response.Modified, response => response.Credentials);
+        private Task DownloadAssetCriticalities(Func<ModifiedParameters, GetModifiedResponseOfAssetCriticality> webService) => Download<NormeTix.Models.AssetCriticality, SynchronisationWS.AssetCriticality, GetModifiedResponseOfAssetCriticality>(webService, response => response.Modified, response => response.Credentials);
+        private Task DownloadAssetDefinitions(Func<ModifiedParameters, GetModifiedResponseOfAssetDefinition> webService) => Download<NormeTix.Models.AssetDefinition, SynchronisationWS.AssetDefinition, GetModifiedResponseOfAssetDefinition>(webService, response => response.Modified, response => response.Credentials);
+        private Task DownloadAssetDocuments(Func<ModifiedParameters, GetModifiedResponseOfAssetDocument> webService) => Download<NormeTix.Models.AssetDocument, SynchronisationWS.AssetDocument, GetModifiedResponseOfAssetDocument>(webService, response => response.Modified, response => response.Credentials);
+        private Task DownloadAssetGroups(Func<ModifiedParameters, GetModifiedResponseOfAssetGroup> webService) => Download<NormeTix.Models.AssetGroup, SynchronisationWS.AssetGroup, GetModifiedResponseOfAssetGroup>(webService, response => response.Modified, response => response.Credentials);
+        private Task DownloadAssetHierarchies(Func<ModifiedParameters, GetModifiedResponseOfAssetHierarchy> webService) => Download<NormeTix.Models.AssetHierarchy, SynchronisationWS.AssetHierarchy, GetModifiedResponseOfAssetHierarchy>(webService, response => response.Modified, response => response.Credentials);
+        private Task DownloadAssetHierarchyItems(Func<ModifiedParameters, GetModifiedResponseOfAssetHierarchyItem> webService) => Download<NormeTix.Models.AssetHierarchyItem, SynchronisationWS.AssetHierarchyItem, GetModifiedResponseOfAssetHierarchyItem>(webService, response => response.Modified, response => response.Credentials);
+        private Task DownloadAssetHierarchyItemAssets(Func<ModifiedParameters, GetModifiedResponseOfAssetHierarchyItemAsset> webService) => Download<NormeTix.Models.AssetHierarchyItemAsset, SynchronisationWS.AssetHierarchyItemAsset, GetModifiedResponseOfAssetHierarchyItemAsset>(webService, response => response.Modified, response => response.Credentials);
+        private Task DownloadAssetHierarchyLevels(Func<ModifiedParameters, GetModifiedResponseOfAssetHierarchyLevel> webService) => Download<NormeTix.Models.AssetHierarchyLevel, SynchronisationWS.AssetHierarchyLevel, GetModifiedResponseOfAssetHierarchyLevel>(webService, response => response.Modified, response => response.Credentials);
+        private Task DownloadAssetLocations(Func<ModifiedParameters, GetModifiedResponseOfAssetLocation> webService, Action<NormeTix.Models.AssetLocation, SynchronisationWS.AssetLocation> ModifyLocalAssetLocation = null) => Download<NormeTix.Models.AssetLocation, SynchronisationWS.AssetLocation, GetModifiedResponseOfAssetLocation>(webService, response => response.Modified, response => response.Credentials, ModifyLocalAssetLocation);
+        private Task DownloadAssetReferenceItems(Func<ModifiedParameters, GetModifiedResponseOfAssetReferenceItem> webService) => Download<NormeTix.Models.AssetReferenceItem, SynchronisationWS.AssetReferenceItem, GetModifiedResponseOfAssetReferenceItem>(webService, response => response.Modified, response => response.Credentials);
+        private Task DownloadAssetRisks(Func<ModifiedParameters, GetModifiedResponseOfAssetRisk> webService) => Download<NormeTix.Models.AssetRisk, SynchronisationWS.AssetRisk, GetModifiedResponseOfAssetRisk>(webService, response => response.Modified, response => response.Credentials);
+        private Task DownloadAssetTypes(Func<ModifiedParameters, GetModifiedResponseOfAssetType> webService) => Download<NormeTix.Models.AssetType, SynchronisationWS.AssetType, GetModifiedResponseOfAssetType>(webService, response => response.Modified, response => response.Credentials);
+        private Task DownloadAssetTypeParents(Func<ModifiedParameters, GetModifiedResponseOfAssetTypeParent> webService) => Download<NormeTix.Models.AssetTypeParent, SynchronisationWS.AssetTypeParent, GetModifiedResponseOfAssetTypeParent>(webService, response => response.Modified, response => response.Credentials);
+        private Task DownloadCapitalWorks(Func<ModifiedParameters, GetModifiedResponseOfCapitalWork> webService) => Download<NormeTix.Models.CapitalWork, SynchronisationWS.CapitalWork, GetModifiedResponseOfCapitalWork>(webService, response => response.Modified, response => response.Credentials);
+        private Task DownloadCapitalWorkActions(Func<ModifiedParameters, GetModifiedResponseOfCapitalWorkAction> webService) => Download<NormeTix.Models.CapitalWorkAction, SynchronisationWS.CapitalWorkAction, GetModifiedResponseOfCapitalWorkAction>(webService, response => response.Modified, response => response.Credentials);
+        private Task DownloadCapitalWorkActionReferenceItems(Func<ModifiedParameters, GetModifiedResponseOfCapitalWorkActionReferenceItem> webService) => Download<NormeTix.Models.CapitalWorkActionReferenceItem, SynchronisationWS.CapitalWorkActionReferenceItem, GetModifiedResponseOfCapitalWorkActionReferenceItem>(webService, response => response.Modified, response => response.Credentials);
+        private Task DownloadCapitalWorkDocuments(Func<ModifiedParameters, GetModifiedResponseOfCapitalWorkDocument> webService) => Download<NormeTix.Models.CapitalWorkDocument, SynchronisationWS.CapitalWorkDocument, GetModifiedResponseOfCapitalWorkDocument>(webService, response => response.Modified, response => response.Credentials);
+        private Task DownloadCapitalWorkFieldLogs(Func<ModifiedParameters, GetModifiedResponseOfCapitalWorkFieldLog> webService) => Download<NormeTix.Models.CapitalWorkFieldLog, SynchronisationWS.CapitalWorkFieldLog, GetModifiedResponseOfCapitalWorkFieldLog>(webService, response => response.Modified, response => response.Credentials);
+        private Task DownloadCapitalWorkTasks(Func<ModifiedParameters, GetModifiedResponseOfCapitalWorkTask> webService) => Download<NormeTix.Models.CapitalWorkTask, SynchronisationWS.CapitalWorkTask, GetModifiedResponseOfCapitalWorkTask>(webService, response => response.Modified, response => response.Credentials);
+        private Task DownloadCapitalWorkTaskActions(Func<ModifiedParameters, GetModifiedResponseOfCapitalWorkTaskAction> webService) => Download<NormeTix.Models.CapitalWorkTaskAction, SynchronisationWS.CapitalWorkTaskAction, GetModifiedResponseOfCapitalWorkTaskAction>(webService, response => response.Modified, response => response.Credentials);
+        private Task DownloadCapitalWorkTaskActionReferenceItems(Func<ModifiedParameters, GetModifiedResponseOfCapitalWorkTaskActionReferenceItem> webService) => Download<NormeTix.Models.CapitalWorkTaskActionReferenceItem, SynchronisationWS.CapitalWorkTaskActionReferenceItem, GetModifiedResponseOfCapitalWorkTaskActionReferenceItem>(webService, response => response.Modified, response => response.Credentials);
+        private Task DownloadCapitalWorkTaskDocuments(Func<ModifiedParameters, GetModifiedResponseOfCapitalWorkTaskDocument> webService) => Download<NormeTix.Models.CapitalWorkTaskDocument, SynchronisationWS.CapitalWorkTaskDocument, GetModifiedResponseOfCapitalWorkTaskDocument>(webService, response => response.Modified, response => response.Credentials);
+        private Task DownloadCapitalWorkTaskFieldLogs(Func<ModifiedParameters, GetModifiedResponseOfCapitalWorkTaskFieldLog> webService) => Download<NormeTix.Models.CapitalWorkTaskFieldLog, SynchronisationWS.CapitalWorkTaskFieldLog, GetModifiedResponseOfCapitalWorkTaskFieldLog>(webService, response => response.Modified, response => response.Credentials);
+        private Task DownloadCapitalWorkTypes(Func<ModifiedParameters, GetModifiedResponseOfCapitalWorkType> webService) => Download<NormeTix.Models.CapitalWorkType, SynchronisationWS.CapitalWorkType, GetModifiedResponseOfCapitalWorkType>(webService, response => response.Modified, response => response.Credentials);
+        private Task DownloadClassifications(Func<ModifiedParameters, GetModifiedResponseOfClassification> webService) => Download<NormeTix.Models.Classification, SynchronisationWS.Classification, GetModifiedResponseOfClassification>(webService, response => response.Modified, response => response.Credentials);
+        private Task DownloadClients(Func<ModifiedParameters, GetModifiedResponseOfClient> webService) => Download<NormeTix.Models.Client, SynchronisationWS.Client, GetModifiedResponseOfClient>(webService, response => response.Modified, response => response.Credentials);
+        private Task DownloadCompanies(Func<ModifiedParameters, GetModifiedResponseOfCompany> webService) => Download<NormeTix.Models.Company, SynchronisationWS.Company, GetModifiedResponseOfCompany>(webService, response => response.Modified, response => response.Credentials);
+        private Task DownloadCompanyContracts(Func<ModifiedParameters, GetModifiedResponseOfCompanyContract> webService) => Download<NormeTix.Models.CompanyContract, SynchronisationWS.CompanyContract, GetModifiedResponseOfCompanyContract>(webService, response => response.Modified, response => response.Credentials);
+        private Task DownloadCompanyRates(Func<ModifiedParameters, GetModifiedResponseOfCompanyRate> webService) => Download<NormeTix.Models.CompanyRate, SynchronisationWS.CompanyRate, GetModifiedResponseOfCompanyRate>(webService, response => response.Modified, response => response.Credentials);
+        private Task DownloadCompanyRelationships(Func<ModifiedParameters, GetModifiedResponseOfCompanyRelationship> webService) => Download<NormeTix.Models.CompanyRelationship, SynchronisationWS.CompanyRelationship, GetModifiedResponseOfCompanyRelationship>(webService, response => response.Modified, response => response.Credentials);
+        private Task DownloadCompanyTerminologies(Func<ModifiedParameters, GetModifiedResponseOfCompanyTerminology> webService) => Download<NormeTix.Models.CompanyTerminology, SynchronisationWS.CompanyTerminology, GetModifiedResponseOfCompanyTerminology>(webService, response => response.Modified, response => response.Credentials);
+        private Task DownloadCompanyTimesheetTypes(Func<ModifiedParameters, GetModifiedResponseOfCompanyTimesheetType> webService) => Download<NormeTix.Models.CompanyTimesheetType, SynchronisationWS.CompanyTimesheetType, GetModifiedResponseOfCompanyTimesheetType>(webService, response => response.Modified, response => response.Credentials);
+        private Task DownloadContracts(Func<ModifiedParameters, GetModifiedResponseOfContract> webService) => Download<NormeTix.Models.Contract, SynchronisationWS.Contract, GetModifiedResponseOfContract>(webService, response => response.Modified, response => response.Credentials);
+        private Task DownloadContractAdministrators(Func<ModifiedParameters, GetModifiedResponseOfContractAdministrator> webService) => Download<NormeTix.Models.ContractAdministrator, SynchronisationWS.ContractAdministrator, GetModifiedResponseOfContractAdministrator>(webService, response => response.Modified, response => response.Credentials);
+        private Task DownloadContractAssets(Func<ModifiedParameters, GetModifiedResponseOfContractAsset> webService) => Download<NormeTix.Models.ContractAsset, SynchronisationWS.ContractAsset, GetModifiedResponseOfContractAsset>(webService, response => response.Modified, response => response.Credentials);
+        private Task DownloadContractAssetHierarchies(Func<ModifiedParameters, GetModifiedResponseOfContractAssetHierarchy> webService) => Download<NormeTix.Models.ContractAssetHierarchy, SynchronisationWS.ContractAssetHierarchy, GetModifiedResponseOfContractAssetHierarchy>(webService, response => response.Modified, response => response.Credentials);
+        private Task DownloadContractAssetTypes(Func<ModifiedParameters, GetModifiedResponseOfContractAssetType> webService) => Download<NormeTix.Models.ContractAssetType, SynchronisationWS.ContractAssetType, GetModifiedResponseOfContractAssetType>(webService, response => response.Modified, response => response.Credentials);
+        private Task DownloadContractCustomJobFilters(Func<ModifiedParameters, GetModifiedResponseOfContractCustomJobFilter> webService) => Download<NormeTix.Models.ContractCustomJobFilter, SynchronisationWS.ContractCustomJobFilter, GetModifiedResponseOfContractCustomJobFilter>(webService, response => response.Modified, response => response.Credentials);
+        private Task DownloadContractCustomMapLayers(Func<ModifiedParameters, GetModifiedResponseOfContractCustomMapLayer> webService) => Download<NormeTix.Models.ContractCustomMapLayer, SynchronisationWS.ContractCustomMapLayer, GetModifiedResponseOfContractCustomMapLayer>(webService, response => response.Modified, response => response.Credentials);
+        private Task DownloadContractDocuments(Func<ModifiedParameters, GetModifiedResponseOfContractDocument> webService) => Download<NormeTix.Models.ContractDocument, SynchronisationWS.ContractDocument, GetModifiedResponseOfContractDocument>(webService, response => response.Modified, response => response.Credentials);
+        private Task DownloadContractInspectionTypes(Func<ModifiedParameters, GetModifiedResponseOfContractInspectionType> webService) => Download<NormeTix.Models.ContractInspectionType, SynchronisationWS.ContractInspectionType, GetModifiedResponseOfContractInspectionType>(webService, response => response.Modified, response => response.Credentials);
+        private Task DownloadContractJobTypes(Func<ModifiedParameters, GetModifiedResponseOfContractJobType> webService) => Download<NormeTix.Models.ContractJobType, SynchronisationWS.ContractJobType, GetModifiedResponseOfContractJobType>(webService, response => response.Modified, response => response.Credentials);
+        private Task DownloadContractReferences(Func<ModifiedParameters, GetModifiedResponseOfContractReference> webService) => Download<NormeTix.Models.ContractReference, SynchronisationWS.ContractReference, GetModifiedResponseOfContractReference>(webService, response => response.Modified, response => response.Credentials);
+        private Task DownloadContractRoads(Func<ModifiedParameters, GetModifiedResponseOfContractRoad> webService, Action<NormeTix.Models.ContractRoad, SynchronisationWS.ContractRoad> ModifyLocalContractRoad = null) => Download<NormeTix.Models.ContractRoad, SynchronisationWS.ContractRoad, GetModifiedResponseOfContractRoad>(webService, response => response.Modified, response => response.Credentials, ModifyLocalContractRoad);
+        private Task DownloadContractSettings(Func<ModifiedParameters, GetModifiedResponseOfContractSetting> webService) => Download<NormeTix.Models.ContractSetting, SynchronisationWS.ContractSetting, GetModifiedResponseOfContractSetting>(webService, response => response.Modified, response => response.Credentials);
+        private Task DownloadCouncils(Func<ModifiedParameters, GetModifiedResponseOfCouncil> webService) => Download<NormeTix.Models.Council, SynchronisationWS.Council, GetModifiedResponseOfCouncil>(webService, response => response.Modified, response => response.Credentials);
+        private Task DownloadCouncilRoads(Func<ModifiedParameters, GetModifiedResponseOfCouncilRoad> webService) => Download<NormeTix.Models.CouncilRoad, SynchronisationWS.CouncilRoad, GetModifiedResponseOfCouncilRoad>(webService, response => response.Modified, response => response.Credentials);
+        private Task DownloadCustomJobFilters(Func<ModifiedParameters, GetModifiedResponseOfCustomJobFilter> webService) => Download<NormeTix.Models.CustomJobFilter, SynchronisationWS.CustomJobFilter, GetModifiedResponseOfCustomJobFilter>(webService, response => response.Modified, response => response.Credentials);
+        private Task DownloadCustomMapLayers(Func<ModifiedParameters, GetModifiedResponseOfCustomMapLayer> webService, Action<NormeTix.Models.CustomMapLayer, SynchronisationWS.CustomMapLayer> DownloadCallback = null) => Download<NormeTix.Models.CustomMapLayer, SynchronisationWS.CustomMapLayer, GetModifiedResponseOfCustomMapLayer>(webService, response => response.Modified, response => response.Credentials, DownloadCallback);
+        private Task DownloadCustomMapLayerConditionalStylings(Func<ModifiedParameters, GetModifiedResponseOfCustomMapLayerConditionalStyling> webService) => Download<NormeTix.Models.CustomMapLayerConditionalStyling, SynchronisationWS.CustomMapLayerConditionalStyling, GetModifiedResponseOfCustomMapLayerConditionalStyling>(webService, response => response.Modified, response => response.Credentials);
+        private Task DownloadDocuments(Func<ModifiedParameters, GetModifiedResponseOfDocument> webService, Action<NormeTix.Models.Document, SynchronisationWS.Document> DownloadCallback = null) => Download<NormeTix.Models.Document, SynchronisationWS.Document, GetModifiedResponseOfDocument>(webService, response => response.Modified, response => response.Credentials, DownloadCallback);
+        private Task DownloadFlags(Func<ModifiedParameters, GetModifiedResponseOfFlag> webService) => Download<NormeTix.Models.Flag, SynchronisationWS.Flag, GetModifiedResponseOfFlag>(webService, response => response.Modified, response => response.Credentials);
+        private Task DownloadHazardResponses(Func<ModifiedParameters, GetModifiedResponseOfHazardResponse> webService) => Download<NormeTix.Models.HazardResponse, SynchronisationWS.HazardResponse, GetModifiedResponseOfHazardResponse>(webService, response => response.Modified, response => response.Credentials);
+
         #endregion
     }
 }

@@ -24,8 +24,22 @@ namespace NormeTix.Droid.Services
 {
 		public partial class FullSyncService : IFullSyncService
 			{
+				/// <summary>
+				/// The table being downloaded now; DownloadTable sets it.
+				/// </summary>
+				private SyncSession _session;
+
 				private sealed partial class SyncSession
 				{
+				internal Synchronisation sync;
+				internal SynchronisationCredentials credentials;
+				internal FullSyncService chq;
+				internal ModifiedParametersWithInfo parameters;
+				internal string host;
+				internal TaskCancel thisTask;
+				internal bool serverAlwaysWinsConflict;
+				internal int? downloaded;
+
 				/// <summary>
 				/// Each wrapper asks for the web service credentials on every call rather than
 				/// holding them. A change of credentials during a session is picked up by the next
@@ -74,7 +88,7 @@ namespace NormeTix.Droid.Services
 					{
 						var pservice = Mvx.IoCProvider.Resolve<NormeTix.Services.IPhotoService>();
 						var iservice = Mvx.IoCProvider.Resolve<NormeTix.Services.IImageService>();
-						pservice.DownloadPhoto(dataItem);
+						pservice.DownloadPhoto(dataItem, null, null);
 						App.Locator.DashboardViewModel.SetProfilePicturePath(dataItem);
 					}
 					else
@@ -83,8 +97,8 @@ namespace NormeTix.Droid.Services
 						// plus the extension. For example, _id 42 with ".jpg" gives "42.jpg" in
 						// both the thumb and picture folders. Both must be removed, or a stale
 						// copy stays visible.
-						File.Delete(chq._fileService.GetImagePath(ImageType.Thumb, string.Format("{0}{1}", dataItem._id, dataItem.FileExtension)));
-						File.Delete(chq._fileService.GetImagePath(ImageType.Picture, string.Format("{0}{1}", dataItem._id, dataItem.FileExtension)));
+						File.Delete(chq._fileService.GetImagePath(ImageType.Thumbnails, string.Format("{0}{1}", dataItem._id, dataItem.FileExtension)));
+						File.Delete(chq._fileService.GetImagePath(ImageType.FullSize, string.Format("{0}{1}", dataItem._id, dataItem.FileExtension)));
 					}
 
 					// Location is written with a separate SQL command rather than through the
@@ -213,17 +227,17 @@ namespace NormeTix.Droid.Services
 				// The download is started without waiting, so the sync goes on while the file
 				// transfers.
 				chq._cloudService
-					.DownloadFromCloud(DocumentType.Document, remote.ID, chq.LastUsedHost)
+					.DownloadFromCloud(NormeTix.Services.DocumentType.Document, remote.ID, chq.LastUsedHost)
 					.DoNotAwait();
 			}
 			else
 			{
 				// deleting downloaded documents
-				chq._fileService.DeleteDocument(DocumentFolder.Documents, chq._cloudService.GetFileName(local));
+				chq._fileService.DeleteDocument(DocumentFolder.Document, chq._cloudService.GetFileName(local));
 				// All three folders are cleared under the same file name, so no old copy,
 				// thumbnail or part-finished temp file of the changed document is left behind.
-				chq._fileService.DeleteDocument(DocumentFolder.ThumbDocuments, chq._cloudService.GetFileName(local));
-				chq._fileService.DeleteDocument(DocumentFolder.Temp, chq._cloudService.GetFileName(local));
+				chq._fileService.DeleteDocument(DocumentFolder.Thumbnail, chq._cloudService.GetFileName(local));
+				chq._fileService.DeleteDocument(DocumentFolder.Upload, chq._cloudService.GetFileName(local));
 			}
 		}
 				}

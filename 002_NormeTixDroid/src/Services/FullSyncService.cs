@@ -19,6 +19,7 @@ using MvvmCross;
 using MvvmCross.Plugin.Messenger;
 using MvvmCross.Plugin.WebBrowser;
 using Xamarin.Essentials;
+using DeviceAction = NormeTix.Models.DeviceAction;
 using SynchronisationCredentials =
     NormeTix.LocalModels.SynchronisationCredentials;
 
@@ -130,7 +131,7 @@ namespace NormeTix.Droid.Services
                     GetRunningTask = () => _syncTask,
                     RunningTaskLock = _syncTaskLock,
                     SetRunningTask = (TaskCancel taskCancel) => _syncTask = taskCancel,
-                    WaitTimeElapsed = () => _logService.AddServerAndLocalLog(LogLevel.Error, "FullSyncService", "Download sync has been locked for too long, I give up.",
+                    WaitTimeElapsed = () => _logService.AddServerAndLocalLog(LogLevel.Critical, "FullSyncService", "Download sync has been locked for too long, I give up.",
                         LastHost)
                 });
             }
@@ -166,7 +167,7 @@ namespace NormeTix.Droid.Services
                 // When a sync exists and a restart is not wanted, this request is dropped.
                 if (_syncTask != null && !restartIfAlreadyRunning)
                 {
-                    await _logService.AddLog(LogLevel.Error, ServerLogName, "Sync task already not running.");
+                    await _logService.AddLog(LogLevel.Critical, ServerLogName, "Sync task already not running.");
                     return;
                 };
 
@@ -182,7 +183,7 @@ namespace NormeTix.Droid.Services
                     GetRunningTask = () => _syncTask,
                     RunningTaskLock = _syncTaskLock,
                     SetRunningTask = (TaskCancel taskCancel) => _syncTask = taskCancel,
-                    WaitTimeElapsed = () => _logService.AddServerAndLocalLog(LogLevel.Error, "FullSyncService", "Sync has been locked for too long, I give up.",
+                    WaitTimeElapsed = () => _logService.AddServerAndLocalLog(LogLevel.Critical, "FullSyncService", "Sync has been locked for too long, I give up.",
                         LastHost)
                 });
 
@@ -227,7 +228,7 @@ namespace NormeTix.Droid.Services
 
             if (LastHost == null)
             {
-                await _logService.AddLog(LogLevel.Error, "FullSyncService", "Bailing from SetLastHost as LastHost is null " + LastHost);
+                await _logService.AddLog(LogLevel.Critical, "FullSyncService", "Bailing from SetLastHost as LastHost is null " + LastHost);
 
                 ClearSyncFlags(thisTask);
                 return false;
@@ -247,7 +248,7 @@ namespace NormeTix.Droid.Services
             switch (versionInfo?.VersionStatus)
             {
                 case VersionStatus.MustUpdate:
-                    await _logService.AddServerAndLocalLog(LogLevel.Error, ServerLogName, $"Sync stopped as user is not on most recent version.", versionInfo?.Url);
+                    await _logService.AddServerAndLocalLog(LogLevel.Critical, ServerLogName, $"Sync stopped as user is not on most recent version.", versionInfo?.Url);
 
                     if (await _userDialogService.ConfirmAsync(versionInfo?.Message ?? VersionInformationService.DefaultMustUpdateMessage,
                     VersionInformationService.DefaultMustUpdateTitle, "Open App Store", "Cancel"))
@@ -274,7 +275,7 @@ namespace NormeTix.Droid.Services
 
                     return null;
 
-                case VersionStatus.DownForMaintenance:
+                case VersionStatus.OnlyActiveForAllowedUsers:
                     var inAllowedUsers = false;
 
                     // Allowed users are a semicolon-separated list; spaces are stripped and names
@@ -337,27 +338,7 @@ namespace NormeTix.Droid.Services
                 ProgressDetails = syncProgress
             });
 
-            _messenger.Publish(new SyncMessage(this) { SyncMessageType = SyncMessage.MessageType.Done});
-        }
-
-        private List<SynchronisationWS.FieldValue> PopulateWSFieldValues(List<Models.FieldValue> fieldValues)
-        {
-            if (fieldValues == null)
-                return null;
-
-            var wsFieldValues = new List<SynchronisationWS.FieldValue>();
-
-            fieldValues.ForEach(item =>
-                wsFieldValues.Add(new SynchronisationWS.FieldValue
-                {
-                    TableName = item.TableName,
-                    Swimlane = item.Swimlane,
-                    RecordId = item.RecordId,
-                    FieldInfoId = item.FieldInfoId,
-                    Value = item.Value
-                })
-            );
-            return wsFieldValues;
+            _messenger.Publish(new SyncMessage(this) { SyncMessageType = SyncMessage.MessageType.Finished});
         }
 
         public void DownloadSingleTable(string table, bool downloadAll = false, bool includeRowsModifiedByThisDevice = false)
@@ -391,7 +372,7 @@ namespace NormeTix.Droid.Services
                     GetRunningTask = () => _syncTask,
                     RunningTaskLock = _syncTaskLock,
                     SetRunningTask = (TaskCancel taskCancel) => _syncTask = taskCancel,
-                    WaitTimeElapsed = () => _logService.AddServerAndLocalLog(LogLevel.Error, "FullSyncService", "Download sync has been locked for too long before doing single table download, I give up.",
+                    WaitTimeElapsed = () => _logService.AddServerAndLocalLog(LogLevel.Critical, "FullSyncService", "Download sync has been locked for too long before doing single table download, I give up.",
                         LastHost)
                 }))
                 {
@@ -477,7 +458,7 @@ namespace NormeTix.Droid.Services
                     var contractCouncilIds = await ContractCouncilIds.GetIds();
 
                     var syncTable =
-                        await GetModifiedParametersForTable(table, contractCouncilIds.ContractIds,
+                        await GetModifiedParametersWithInfo(table, contractCouncilIds.ContractIds,
                             contractCouncilIds.CouncilIds);
 
                     if (downloadAll)
@@ -557,7 +538,7 @@ namespace NormeTix.Droid.Services
                 // straight away.
                 _syncTask = null;
 
-                _messenger.Publish(new SyncMessage(this) { SyncMessageType = SyncMessage.MessageType.Done });
+                _messenger.Publish(new SyncMessage(this) { SyncMessageType = SyncMessage.MessageType.Finished });
 
                 syncProgress.TotalSteps = 0;
                 _messenger.Publish(new SyncMessage(this)
@@ -579,7 +560,7 @@ namespace NormeTix.Droid.Services
                 {
                     var credentials = GetCredentials();
 
-                    await _logService.AddServerAndLocalLog(LogLevel.Error, ServerLogErrorName,
+                    await _logService.AddServerAndLocalLog(LogLevel.Critical, ServerLogErrorName,
                         $"Exception during download", e, LastHost, true, credentials);
 
                     _messenger.Publish(new SyncMessage(this)
@@ -618,6 +599,266 @@ namespace NormeTix.Droid.Services
             };
 
             PendingDeviceActions.Remove(action);
+        }
+
+        /// <summary>
+        /// Downloads one table through its GetModified web call; false when it failed or was
+        /// cancelled. A table with no web call has nothing to download.
+        /// </summary>
+        private async Task<bool> DownloadTable(Synchronisation sync, ModifiedParametersWithInfo syncTable, SynchronisationCredentials credentials, string host, TaskCancel thisTask, bool serverAlwaysWinsConflict = false)
+        {
+            _session = new SyncSession
+            {
+                sync = sync, credentials = credentials, chq = this, parameters = syncTable, host = host, thisTask = thisTask,
+                serverAlwaysWinsConflict = serverAlwaysWinsConflict
+            };
+
+            switch (syncTable.TableName)
+            {
+                case "ACLGroup": await DownloadACLGroups(sync, credentials); break;
+                case "ACLGroupMembership": await DownloadACLGroupMemberships(sync, credentials); break;
+                case "ACLItem": await DownloadAclItems(sync, credentials); break;
+                case "ACLItemAction": await DownloadAclItemActions(sync, credentials); break;
+                case "ACLItemActionCompany": await DownloadAclItemActionCompanies(sync, credentials); break;
+                case "ACLItemActionPermission": await DownloadAclItemActionPermissions(sync, credentials); break;
+                case "ACLItemActionPermissionCompany": await DownloadAclItemActionPermissionCompanies(sync, credentials); break;
+                case "Activity": await DownloadActivities(sync, credentials); break;
+                case "ActivityCategory": await DownloadActivityCategories(sync, credentials); break;
+                case "Asset": await DownloadAssets(sync, credentials); break;
+                case "AssetClass": await DownloadAssetClasses(sync, credentials); break;
+                case "AssetCondition": await DownloadAssetConditions(sync, credentials); break;
+                case "AssetConditionalStyling": await DownloadAssetConditionalStylings(sync, credentials); break;
+                case "AssetCriticality": await DownloadAssetCriticalities(sync, credentials); break;
+                case "AssetDefinition": await DownloadAssetDefinitions(sync, credentials); break;
+                case "AssetDocument": await DownloadAssetDocuments(sync, credentials); break;
+                case "AssetGroup": await DownloadAssetGroups(sync, credentials); break;
+                case "AssetHierarchy": await DownloadAssetHierarchies(sync, credentials); break;
+                case "AssetHierarchyItem": await DownloadAssetHierarchyItems(sync, credentials); break;
+                case "AssetHierarchyItemAsset": await DownloadAssetHierarchyItemAssets(sync, credentials); break;
+                case "AssetHierarchyLevel": await DownloadAssetHierarchyLevels(sync, credentials); break;
+                case "AssetLocation": await DownloadAssetLocations(sync, credentials); break;
+                case "AssetReferenceItem": await DownloadAssetReferenceItems(sync, credentials); break;
+                case "AssetRisk": await DownloadAssetRisks(sync, credentials); break;
+                case "AssetType": await DownloadAssetTypes(sync, credentials); break;
+                case "AssetTypeParent": await DownloadAssetTypeParents(sync, credentials); break;
+                case "CapitalWork": await DownloadCapitalWorks(sync, credentials); break;
+                case "CapitalWorkAction": await DownloadCapitalWorkActions(sync, credentials); break;
+                case "CapitalWorkActionReferenceItem": await DownloadCapitalWorkActionReferenceItems(sync, credentials); break;
+                case "CapitalWorkDocument": await DownloadCapitalWorkDocuments(sync, credentials); break;
+                case "CapitalWorkFieldLog": await DownloadCapitalWorkFieldLogs(sync, credentials); break;
+                case "CapitalWorkTask": await DownloadCapitalWorkTasks(sync, credentials); break;
+                case "CapitalWorkTaskAction": await DownloadCapitalWorkTaskActions(sync, credentials); break;
+                case "CapitalWorkTaskActionReferenceItem": await DownloadCapitalWorkTaskActionReferenceItems(sync, credentials); break;
+                case "CapitalWorkTaskDocument": await DownloadCapitalWorkTaskDocuments(sync, credentials); break;
+                case "CapitalWorkTaskFieldLog": await DownloadCapitalWorkTaskFieldLogs(sync, credentials); break;
+                case "CapitalWorkType": await DownloadCapitalWorkTypes(sync, credentials); break;
+                case "Classification": await DownloadClassifications(sync, credentials); break;
+                case "Client": await DownloadClients(sync, credentials); break;
+                case "Company": await DownloadCompanies(sync, credentials); break;
+                case "CompanyContract": await DownloadCompanyContracts(sync, credentials); break;
+                case "CompanyRate": await DownloadCompanyRates(sync, credentials); break;
+                case "CompanyRelationship": await DownloadCompanyRelationships(sync, credentials); break;
+                case "CompanyTerminology": await DownloadCompanyTerminologies(sync, credentials); break;
+                case "CompanyTimesheetType": await DownloadCompanyTimesheetTypes(sync, credentials); break;
+                case "Contract": await DownloadContracts(sync, credentials); break;
+                case "ContractAdministrator": await DownloadContractAdministrators(sync, credentials); break;
+                case "ContractAsset": await DownloadContractAssets(sync, credentials); break;
+                case "ContractAssetHierarchy": await DownloadContractAssetHierarchies(sync, credentials); break;
+                case "ContractAssetType": await DownloadContractAssetTypes(sync, credentials); break;
+                case "ContractCustomJobFilter": await DownloadContractCustomJobFilters(sync, credentials); break;
+                case "ContractCustomMapLayer": await DownloadContractCustomMapLayers(sync, credentials); break;
+                case "ContractDocument": await DownloadContractDocuments(sync, credentials); break;
+                case "ContractInspectionType": await DownloadContractInspectionTypes(sync, credentials); break;
+                case "ContractJobType": await DownloadContractJobTypes(sync, credentials); break;
+                case "ContractReference": await DownloadContractReferences(sync, credentials); break;
+                case "ContractRoad": await DownloadContractRoads(sync, credentials); break;
+                case "ContractSetting": await DownloadContractSettings(sync, credentials); break;
+                case "Council": await DownloadCouncils(sync, credentials); break;
+                case "CouncilRoad": await DownloadCouncilRoads(sync, credentials); break;
+                case "CustomJobFilter": await DownloadCustomJobFilters(sync, credentials); break;
+                case "CustomMapLayer": await DownloadCustomMapLayers(sync, credentials); break;
+                case "CustomMapLayerConditionalStyling": await DownloadCustomMapLayerConditionalStylings(sync, credentials); break;
+                case "CustomModuleLink": await Download<Models.CustomModuleLink, SynchronisationWS.CustomModuleLink, GetModifiedResponseOfCustomModuleLink>(_session.GetModifiedCustomModuleLink, response => response.Modified, response => response.Credentials); break;
+                case "CustomModuleParent": await Download<Models.CustomModuleParent, SynchronisationWS.CustomModuleParent, GetModifiedResponseOfCustomModuleParent>(_session.GetModifiedCustomModuleParent, response => response.Modified, response => response.Credentials); break;
+                case "Document": await DownloadDocuments(modParams => sync.GetModifiedDocuments(credentials.GetWebserviceCredentials(), modParams), _session.PostActionOnModifiedDocumentSyncCompletion); break;
+                case "Flag": await DownloadFlags(sync, credentials); break;
+                case "HazardResponse": await DownloadHazardResponses(sync, credentials); break;
+                case "Inspection": await Download<Models.Inspection, SynchronisationWS.Inspection, GetModifiedResponseOfInspection>(_session.GetModifiedInspections, response => response.Modified, response => response.Credentials); break;
+                case "InspectionAction": await Download<Models.InspectionAction, SynchronisationWS.InspectionAction, GetModifiedResponseOfInspectionAction>(_session.GetModifiedInspectionActions, response => response.Modified, response => response.Credentials); break;
+                case "InspectionActionReferenceItem": await Download<Models.InspectionActionReferenceItem, SynchronisationWS.InspectionActionReferenceItem, GetModifiedResponseOfInspectionActionReferenceItem>(_session.GetModifiedInspectionActionReferenceItems, response => response.Modified, response => response.Credentials); break;
+                case "InspectionDocument": await Download<Models.InspectionDocument, SynchronisationWS.InspectionDocument, GetModifiedResponseOfInspectionDocument>(_session.GetModifiedInspectionDocuments, response => response.Modified, response => response.Credentials); break;
+                case "InspectionGroup": await Download<Models.InspectionGroup, SynchronisationWS.InspectionGroup, GetModifiedResponseOfInspectionGroup>(_session.GetModifiedInspectionGroups, response => response.Modified, response => response.Credentials); break;
+                case "InspectionRoute": await Download<Models.InspectionRoute, SynchronisationWS.InspectionRoute, GetModifiedResponseOfInspectionRoute>(_session.GetModifiedInspectionRoutes, response => response.Modified, response => response.Credentials); break;
+                case "InspectionRouteRoad": await Download<Models.InspectionRouteRoad, SynchronisationWS.InspectionRouteRoad, GetModifiedResponseOfInspectionRouteRoad>(_session.GetModifiedInspectionRouteRoads, response => response.Modified, response => response.Credentials); break;
+                case "InspectionRouteRoadInspectionType": await Download<Models.InspectionRouteRoadInspectionType, SynchronisationWS.InspectionRouteRoadInspectionType, GetModifiedResponseOfInspectionRouteRoadInspectionType>(_session.GetModifiedInspectionRouteRoadInspectionTypes, response => response.Modified, response => response.Credentials); break;
+                case "InspectionStatus": await Download<Models.InspectionStatus_, SynchronisationWS.InspectionStatus, GetModifiedResponseOfInspectionStatus>(_session.GetModifiedInspectionStatuses, response => response.Modified, response => response.Credentials); break;
+                case "InspectionTask": await Download<Models.InspectionTask, SynchronisationWS.InspectionTask, GetModifiedResponseOfInspectionTask>(_session.GetModifiedInspectionTasks, response => response.Modified, response => response.Credentials); break;
+                case "InspectionTaskLog": await Download<Models.InspectionTaskLog, SynchronisationWS.InspectionTaskLog, GetModifiedResponseOfInspectionTaskLog>(_session.GetModifiedInspectionTaskLogs, response => response.Modified, response => response.Credentials); break;
+                case "InspectionTracking": await Download<Models.InspectionTracking, SynchronisationWS.InspectionTracking, GetModifiedResponseOfInspectionTracking>(_session.GetModifiedInspectionTracking, response => response.Modified, response => response.Credentials); break;
+                case "InspectionType": await Download<Models.InspectionType, SynchronisationWS.InspectionType, GetModifiedResponseOfInspectionType>(_session.GetModifiedInspectionTypes, response => response.Modified, response => response.Credentials); break;
+                case "InspectionTypeLink": await Download<Models.InspectionTypeLink, SynchronisationWS.InspectionTypeLink, GetModifiedResponseOfInspectionTypeLink>(_session.GetModifiedInspectionTypeLink, response => response.Modified, response => response.Credentials); break;
+                case "Intervention": await Download<Models.Intervention, SynchronisationWS.Intervention, GetModifiedResponseOfIntervention>(_session.GetModifiedInterventions, response => response.Modified, response => response.Credentials); break;
+                case "InterventionAssetType": await Download<Models.InterventionAssetType, SynchronisationWS.InterventionAssetType, GetModifiedResponseOfInterventionAssetType>(_session.GetModifiedInterventionAssetTypes, response => response.Modified, response => response.Credentials); break;
+                case "InterventionChild": await Download<Models.InterventionChild, SynchronisationWS.InterventionChild, GetModifiedResponseOfInterventionChild>(_session.GetModifiedInterventionChilds, response => response.Modified, response => response.Credentials); break;
+                case "Job": await Download<Models.Job, SynchronisationWS.Job, GetModifiedResponseOfJob>(_session.GetModifiedJobs, response => response.Modified, response => response.Credentials); break;
+                case "JobAction": await Download<Models.JobAction, SynchronisationWS.JobAction, GetModifiedResponseOfJobAction>(_session.GetModifiedJobActions, response => response.Modified, response => response.Credentials); break;
+                case "JobActionReferenceItem": await Download<Models.JobActionReferenceItem, SynchronisationWS.JobActionReferenceItem, GetModifiedResponseOfJobActionReferenceItem>(_session.GetModifiedJobActionReferenceItems, response => response.Modified, response => response.Credentials); break;
+                case "JobAsset": await Download<Models.JobAsset, SynchronisationWS.JobAsset, GetModifiedResponseOfJobAsset>(_session.GetModifiedJobAssets, response => response.Modified, response => response.Credentials); break;
+                case "JobComment": await Download<Models.JobComment, SynchronisationWS.JobComment, GetModifiedResponseOfJobComment>(_session.GetModifiedJobComments, response => response.Modified, response => response.Credentials); break;
+                case "JobDocument": await Download<Models.JobDocument, SynchronisationWS.JobDocument, GetModifiedResponseOfJobDocument>(_session.GetModifiedJobDocuments, response => response.Modified, response => response.Credentials); break;
+                case "JobLog": await Download<Models.JobLog, SynchronisationWS.JobLog, GetModifiedResponseOfJobLog>(_session.GetModifiedJobLogs, response => response.Modified, response => response.Credentials); break;
+                case "JobTaskLog": await Download<Models.JobTaskLog, SynchronisationWS.JobTaskLog, GetModifiedResponseOfJobTaskLog>(_session.GetModifiedJobTaskLogs, response => response.Modified, response => response.Credentials); break;
+                case "JobType": await Download<Models.JobType, SynchronisationWS.JobType, GetModifiedResponseOfJobType>(_session.GetModifiedJobTypes, response => response.Modified, response => response.Credentials); break;
+                case "Marker": await Download<Models.Marker, SynchronisationWS.Marker, GetModifiedResponseOfMarker>(_session.GetModifiedMarkers, response => response.Modified, response => response.Credentials); break;
+                case "Notification": await Download<Models.Notification, SynchronisationWS.Notification, GetModifiedResponseOfNotification>(_session.GetModifiedNotifications, response => response.Modified, response => response.Credentials); break;
+                case "Photo": await Download<Models.Photo, SynchronisationWS.Photo, GetModifiedResponseOfPhoto>(_session.GetModifiedPhotosWithoutThumbnails, response => response.Modified, response => response.Credentials, _session.PostActionOnModifiedPhotoSyncCompletion); break;
+                case "Planner": await Download<Models.Planner, SynchronisationWS.Planner, GetModifiedResponseOfPlanner>(_session.GetModifiedPlanners, response => response.Modified, response => response.Credentials); break;
+                case "Point": await Download<Models.Point, SynchronisationWS.Point, GetModifiedResponseOfPoint>(_session.GetModifiedPoints, response => response.Modified, response => response.Credentials); break;
+                case "PointType": await Download<Models.PointType, SynchronisationWS.PointType, GetModifiedResponseOfPointType>(_session.GetModifiedPointTypes, response => response.Modified, response => response.Credentials); break;
+                case "PublicHoliday": await Download<Models.PublicHoliday, SynchronisationWS.PublicHoliday, GetModifiedResponseOfPublicHoliday>(_session.GetModifiedPublicHolidays, response => response.Modified, response => response.Credentials); break;
+                case "PublicHolidayContract": await Download<Models.PublicHolidayContract, SynchronisationWS.PublicHolidayContract, GetModifiedResponseOfPublicHolidayContract>(_session.GetModifiedPublicHolidayContracts, response => response.Modified, response => response.Credentials); break;
+                case "Ramp": await Download<Models.Ramp, SynchronisationWS.Ramp, GetModifiedResponseOfRamp>(_session.GetModifiedRamps, response => response.Modified, response => response.Credentials); break;
+                case "Reference": await Download<Models.Reference, SynchronisationWS.Reference, GetModifiedResponseOfReference>(_session.GetModifiedReferences, response => response.Modified, response => response.Credentials); break;
+                case "ReferenceItem": await Download<Models.ReferenceItem, SynchronisationWS.ReferenceItem, GetModifiedResponseOfReferenceItem>(_session.GetModifiedReferenceItems, response => response.Modified, response => response.Credentials); break;
+                case "Region": await Download<Models.Region, SynchronisationWS.Region, GetModifiedResponseOfRegion>(_session.GetModifiedRegions, response => response.Modified, response => response.Credentials); break;
+                case "Response": await Download<Models.Response, SynchronisationWS.Response, GetModifiedResponseOfResponse>(_session.GetModifiedResponses, response => response.Modified, response => response.Credentials); break;
+                case "Road": await Download<Models.Road, SynchronisationWS.Road, GetModifiedResponseOfRoad>(_session.GetModifiedRoads, response => response.Modified, response => response.Credentials, _session.PostActionOnModifiedRoadSyncCompletion); break;
+                case "RoadCarriageway": await Download<Models.RoadCarriageway, SynchronisationWS.RoadCarriageway, GetModifiedResponseOfRoadCarriageway>(_session.GetModifiedRoadCarriageways, response => response.Modified, response => response.Credentials); break;
+                case "RoadClass": await Download<Models.RoadClass, SynchronisationWS.RoadClass, GetModifiedResponseOfRoadClass>(_session.GetModifiedRoadClasses, response => response.Modified, response => response.Credentials); break;
+                case "Setting": await Download<Models.Setting, SynchronisationWS.Setting, GetModifiedResponseOfSetting>(_session.GetModifiedSettings, response => response.Modified, response => response.Credentials, _session.PostActionOnModifiedSettingSyncCompletion); break;
+                case "SettingList": await Download<Models.SettingList, SynchronisationWS.SettingList, GetModifiedResponseOfSettingList>(_session.GetModifiedSettingLists, response => response.Modified, response => response.Credentials); break;
+                case "Specification": await Download<Models.Specification, SynchronisationWS.Specification, GetModifiedResponseOfSpecification>(_session.GetModifiedSpecifications, response => response.Modified, response => response.Credentials); break;
+                case "SystemUser": await Download<Models.SystemUser, SynchronisationWS.SystemUser, GetModifiedResponseOfSystemUser>(_session.GetModifiedSystemUsers, response => response.Modified, response => response.Credentials); break;
+                case "SystemUserContract": await Download<Models.SystemUserContract, SynchronisationWS.SystemUserContract, GetModifiedResponseOfSystemUserContract>(_session.GetModifiedSystemUserContracts, response => response.Modified, response => response.Credentials); break;
+                case "SystemUserCouncil": await Download<Models.SystemUserCouncil, SynchronisationWS.SystemUserCouncil, GetModifiedResponseOfSystemUserCouncil>(_session.GetModifiedSystemUserCouncils, response => response.Modified, response => response.Credentials); break;
+                case "Terminology": await Download<Models.Terminology, SynchronisationWS.Terminology, GetModifiedResponseOfTerminology>(_session.GetModifiedTerminologies, response => response.Modified, response => response.Credentials); break;
+                case "Timesheet": await Download<Models.Timesheet, SynchronisationWS.Timesheet, GetModifiedResponseOfTimesheet>(_session.GetModifiedTimesheets, response => response.Modified, response => response.Credentials); break;
+                case "TimesheetItem": await Download<Models.TimesheetItem, SynchronisationWS.TimesheetItem, GetModifiedResponseOfTimesheetItem>(_session.GetModifiedTimesheetItems, response => response.Modified, response => response.Credentials); break;
+                case "TimesheetType": await Download<Models.TimesheetType, SynchronisationWS.TimesheetType, GetModifiedResponseOfTimesheetType>(_session.GetModifiedTimesheetTypes, response => response.Modified, response => response.Credentials); break;
+                case "Unit": await Download<Models.Unit, SynchronisationWS.Unit, GetModifiedResponseOfUnit>(_session.GetModifiedUnits, response => response.Modified, response => response.Credentials); break;
+                case "Workflow": await Download<Models.Workflow, SynchronisationWS.Workflow, GetModifiedResponseOfWorkflow>(_session.GetModifiedWorkflows, response => response.Modified, response => response.Credentials); break;
+                case "WorkflowDefault": await Download<Models.WorkflowDefault, SynchronisationWS.WorkflowDefault, GetModifiedResponseOfWorkflowDefault>(_session.GetModifiedWorkflowDefaults, response => response.Modified, response => response.Credentials); break;
+                case "WorkflowItem": await Download<Models.WorkflowItem, SynchronisationWS.WorkflowItem, GetModifiedResponseOfWorkflowItem>(_session.GetModifiedWorkflowItems, response => response.Modified, response => response.Credentials); break;
+                case "WorkflowItemDefaultMovement": await Download<Models.WorkflowItemDefaultMovement, SynchronisationWS.WorkflowItemDefaultMovement, GetModifiedResponseOfWorkflowItemDefaultMovement>(_session.GetModifiedWorkflowItemDefaultMovements, response => response.Modified, response => response.Credentials); break;
+                case "WorkflowItemHistory": await Download<Models.WorkflowItemHistory, SynchronisationWS.WorkflowItemHistory, GetModifiedResponseOfWorkflowItemHistory>(_session.GetModifiedWorkflowItemHistories, response => response.Modified, response => response.Credentials); break;
+                case "WorkflowItemMovement": await Download<Models.WorkflowItemMovement, SynchronisationWS.WorkflowItemMovement, GetModifiedResponseOfWorkflowItemMovement>(_session.GetModifiedWorkflowItemMovements, response => response.Modified, response => response.Credentials); break;
+                default: return true;
+            }
+
+            return _session.downloaded != null;
+        }
+
+        /// <summary>
+        /// The sync Sync starts on _syncTask: uploads the device's changes, then downloads every
+        /// table changed since its last sync, the user's own tables first, since the contracts
+        /// and councils the rest are asked for come from them.
+        /// </summary>
+        private async Task RunFullSync()
+        {
+            var thisTask = _syncTask;
+            var credentials = GetCredentials();
+
+            try
+            {
+                if (!await _connectivityService.IsInternetAvailable())
+                {
+                    SyncStoppedForNoInternet = true;
+                    ClearSyncFlags(thisTask);
+                    _syncTask = null;
+                    return;
+                }
+
+                SyncStoppedForNoInternet = false;
+
+                var syncProgress = new SyncMessage.SyncMessageProgress { CurrentStep = 0, TotalSteps = 1, IncludesUpload = true };
+                _messenger.Publish(new SyncMessage(this) { SyncMessageType = SyncMessage.MessageType.Progress, ProgressDetails = syncProgress });
+
+                if (!await SetLastHost(credentials, thisTask))
+                {
+                    _syncTask = null;
+                    return;
+                }
+
+                await _synchronisationService.WriteInfoLog(credentials, "Sync", LastHost, _uploadSyncService);
+
+                var uploadResult = await _uploadSyncService.UploadAsync(this, syncProgress, null, credentials);
+
+                if (!uploadResult.Success || thisTask.Cancelled)
+                {
+                    ClearSyncFlags(thisTask);
+                    _syncTask = null;
+                    return;
+                }
+
+                using (var sync = new Synchronisation(Url.GetUrl(LastHost, Url.EndPoint.Sync)))
+                {
+                    sync.Timeout = Constants.WebServiceTimeout;
+
+                    var serverTime = sync.AuthenticateAndGetTime(credentials.GetWebserviceCredentials()).ServerTime.ToLong();
+
+                    var contractCouncilIds = await ContractCouncilIds.GetIds();
+                    var tables = await GetCriticalTableList(contractCouncilIds.ContractIds, contractCouncilIds.CouncilIds);
+                    syncProgress.TotalSteps += tables.Count;
+
+                    for (var i = 0; i < tables.Count; i++)
+                    {
+                        if (thisTask.Cancelled || !await DownloadTable(sync, tables[i], credentials, LastHost, thisTask))
+                        {
+                            ClearSyncFlags(thisTask);
+                            _syncTask = null;
+                            return;
+                        }
+
+                        await _synchronisationService.SetLastSync(tables[i].TableName, serverTime);
+
+                        syncProgress.CurrentStep += 1;
+                        _messenger.Publish(new SyncMessage(this) { SyncMessageType = SyncMessage.MessageType.Progress, ProgressDetails = syncProgress });
+
+                        // The user's contracts and councils are known once the critical tables are in.
+                        if (i == 4)
+                        {
+                            contractCouncilIds = await ContractCouncilIds.GetIds();
+                            foreach (var list in new[] { GetJobsAndInspectionsTableList, GetAclTableList, GetNotificationTableList, GetInspectionReferenceTableList, GetAssetsTableList,
+                                GetSpecificationTableList, GetSystemTableList, GetMapLayersTableList, GetWorkflowTableList })
+                            {
+                                var listTables = await list(contractCouncilIds.ContractIds, contractCouncilIds.CouncilIds);
+                                tables.AddRange(listTables);
+                                syncProgress.TotalSteps += listTables.Count;
+                            }
+                        }
+                    }
+                }
+
+                await Mvx.IoCProvider.Resolve<ITerminologyService>().LoadTerminology(App.CompanyID);
+
+                await _logService.AddServerLog(LogLevel.Info, ServerLogName, "Sync complete", LastHost, true, credentials);
+
+                _syncTask = null;
+
+                _messenger.Publish(new SyncMessage(this) { SyncMessageType = SyncMessage.MessageType.Finished });
+
+                syncProgress.TotalSteps = 0;
+                _messenger.Publish(new SyncMessage(this) { SyncMessageType = SyncMessage.MessageType.Progress, ProgressDetails = syncProgress });
+            }
+            catch (SoapException e) when (_credentialFailureService.ExceptionMessageIsCredentialFailure(e.Message))
+            {
+                ClearSyncFlags(thisTask);
+                _syncTask = null;
+                await _credentialFailureService.HandleCredentialFailure(e.Message);
+            }
+            catch (Exception e)
+            {
+                await _logService.AddServerAndLocalLog(LogLevel.Critical, ServerLogErrorName, "Exception during sync", e, LastHost, true, credentials);
+
+                _messenger.Publish(new SyncMessage(this)
+                {
+                    SyncMessageType = SyncMessage.MessageType.Alert,
+                    AlertDetails = new SyncMessage.SyncAlert { Error = true, HumanMessage = "Data was unable to be downloaded from the server." }
+                });
+
+                ClearSyncFlags(thisTask);
+                _syncTask = null;
+            }
         }
 
         /// <summary>
@@ -667,7 +908,7 @@ namespace NormeTix.Droid.Services
             {
                 // Errors are logged and turned into null so one table's failure does not throw out
                 // of the caller.
-                await _logService.AddServerAndLocalLog(LogLevel.Error, ServerLogName,
+                await _logService.AddServerAndLocalLog(LogLevel.Critical, ServerLogName,
                     $"Failed to download from {modifiedParameters.TableName}", e, host, true, credentials);
 
                 return null;

@@ -71,7 +71,7 @@ namespace NormeTix.Droid.Services
 
             if (originalImage == null)
             {
-                await _logService.AddServerAndLocalLog(LogLevel.ERROR, "ImageService",
+                await _logService.AddServerAndLocalLog(LogLevel.Critical, "ImageService",
                     $"Unable to resize image {imagePath}, resized image is null",
                     _fullSyncService.LastUsedHost);
 
@@ -105,7 +105,7 @@ namespace NormeTix.Droid.Services
             }
             catch (Exception exc)
             {
-                await _logService.AddServerAndLocalLog(LogLevel.ERROR, "ImageService",
+                await _logService.AddServerAndLocalLog(LogLevel.Critical, "ImageService",
                     $"Unable to create Bitmap from file {imagePath}",
                     exc,
                     _fullSyncService.LastUsedHost);
@@ -158,7 +158,7 @@ namespace NormeTix.Droid.Services
             }
             catch (Exception exc)
             {
-                await _logService.AddServerAndLocalLog(LogLevel.ERROR, "ImageService",
+                await _logService.AddServerAndLocalLog(LogLevel.Critical, "ImageService",
                     $"Failed in SaveImageAndThumbnail (stream version) {imagePath}",
                     exc,
                     _fullSyncService.LastUsedHost);
@@ -196,7 +196,7 @@ namespace NormeTix.Droid.Services
             }
             catch (Exception exc)
             {
-                await _logService.AddServerAndLocalLog(LogLevel.ERROR, "ImageService",
+                await _logService.AddServerAndLocalLog(LogLevel.Critical, "ImageService",
                     $"Failed in SaveImageAndThumbnail (byte array version) {imagePath}",
                     exc,
                     _fullSyncService.LastUsedHost);
@@ -218,7 +218,7 @@ namespace NormeTix.Droid.Services
             }
             catch (Exception exc)
             {
-                await _logService.AddServerAndLocalLog(LogLevel.ERROR, "ImageService",
+                await _logService.AddServerAndLocalLog(LogLevel.Critical, "ImageService",
                     $"Failed in SaveImageAndThumbnail (byte array version) {imagePath}",
                     exc,
                     _fullSyncService.LastUsedHost);

@@ -29,7 +29,7 @@ namespace NormeTix.Droid.Services
 			// are unresolved, so only those are cleared.
 			orphans = orphans.Where(d => d.SourceDocumentID.HasValue && d.SourceDocumentID < 0 && !idsForUpload.Contains(d.SourceDocumentID)).ToList();
 			foreach (Document d in orphans) {
-				await _logService.AddServerAndLocalLog(LogLevel.Fatal, nameof(UploadSyncService), $"Clearing SourceDocumentID {d.SourceDocumentID}/{d.SourceDocumentUniqueID} from document {d._id}/{d.UniqueID} as the source document couldn't be found", FullSyncService.LastHost, true, null, null);
+				await _logService.AddServerAndLocalLog(LogLevel.Critical, nameof(UploadSyncService), $"Clearing SourceDocumentID {d.SourceDocumentID}/{d.SourceDocumentUniqueID} from document {d._id}/{d.UniqueID} as the source document couldn't be found", FullSyncService.LastHost, true, null, null);
 
 				// Both the ID and the unique ID are cleared so the document uploads with no source
 				// link rather than one the server cannot resolve.

@@ -34,7 +34,7 @@ namespace NormeTix.Droid.Services
             // so no half link is left. The change is logged and then saved.
             foreach (Document doc in orphans)
             {
-                await _logService.AddServerAndLocalLog(LogLevel.Error, "UploadSyncService", $"Clearing SourceDocumentID {doc.SourceDocumentID}/{doc.SourceDocumentUniqueID} from document {doc._id}/{doc.UniqueID} as the source document couldn't be found", FullSyncService.LastHost);
+                await _logService.AddServerAndLocalLog(LogLevel.Critical, "UploadSyncService", $"Clearing SourceDocumentID {doc.SourceDocumentID}/{doc.SourceDocumentUniqueID} from document {doc._id}/{doc.UniqueID} as the source document couldn't be found", FullSyncService.LastHost);
                 doc.SourceDocumentID = null;
                 doc.SourceDocumentUniqueID = null;
                 await documentRepository.UpdateAsync(doc, true);

@@ -11,6 +11,8 @@ using NormeTix.Services;
 using NormeTix.WebServices;
 using MvvmCross;
 using Xamarin.Essentials;
+using Credentials = NormeTix.Droid.NotificationsWS.Credentials;
+using Inspection = NormeTix.Models.Inspection;
 
 namespace NormeTix.Droid.Services
 {
@@ -25,7 +27,7 @@ namespace NormeTix.Droid.Services
             await _logService.AddServerLog(LogLevel.Info, "Upload", $"Sending notifications for {newInspections.Count} inspections",
                 host, credentials: credentials);
 
-            var notificationsService = new GoogleCloudMessaging(Url.GetUrl(host, Url.EndPoint.Notifications)) { Timeout = Constants.WebServiceTimeout };
+            var notificationsService = new GoogleCloudMessaging(Url.GetUrl(host, Url.EndPoint.Notification)) { Timeout = Constants.WebServiceTimeout };
             var credentialsWS = new Credentials
             {
                 userId = credentials.UserId,
@@ -58,7 +60,7 @@ namespace NormeTix.Droid.Services
                 }
                 catch (Exception e)
                 {
-                    await _logService.AddServerAndLocalLog(LogLevel.Error, ServerLogErrorName, "Failed to send form inspection notification", e, host, credentials: credentials);
+                    await _logService.AddServerAndLocalLog(LogLevel.Critical, ServerLogErrorName, "Failed to send form inspection notification", e, host, credentials: credentials);
                 }
 
                 // Set even after a failed send, so each inspection is tried once and a failure is

@@ -49,7 +49,7 @@ namespace NormeTix.Droid.Services
             if (syncProgress != null)
             {
                 syncProgress.CurrentStep += 1;
-                _messenger.Publish(new LocalModels.SyncMessage(this) { SyncMessageType = LocalModels.SyncMessage.MessageType.UpdateProgress, ProgressDetails = syncProgress });
+                _messenger.Publish(new LocalModels.SyncMessage(this) { SyncMessageType = LocalModels.SyncMessage.MessageType.Progress, ProgressDetails = syncProgress });
             }
 
             // A record counts as unsynced when it has never been synced (LastSync is null) or was
@@ -90,7 +90,7 @@ namespace NormeTix.Droid.Services
             if (syncProgress != null)
             {
                 syncProgress.CurrentStep += 1;
-                _messenger.Publish(new LocalModels.SyncMessage(this) { SyncMessageType = LocalModels.SyncMessage.MessageType.UpdateProgress, ProgressDetails = syncProgress });
+                _messenger.Publish(new LocalModels.SyncMessage(this) { SyncMessageType = LocalModels.SyncMessage.MessageType.Progress, ProgressDetails = syncProgress });
             }
 
             //Capital Work Task Actions
@@ -115,7 +115,7 @@ namespace NormeTix.Droid.Services
             if (syncProgress != null)
             {
                 syncProgress.CurrentStep += 1;
-                _messenger.Publish(new LocalModels.SyncMessage(this) { SyncMessageType = LocalModels.SyncMessage.MessageType.UpdateProgress, ProgressDetails = syncProgress });
+                _messenger.Publish(new LocalModels.SyncMessage(this) { SyncMessageType = LocalModels.SyncMessage.MessageType.Progress, ProgressDetails = syncProgress });
             }
 
             // Uses the same unsynced rule as the actions count, LastSync missing or older than
@@ -156,7 +156,7 @@ namespace NormeTix.Droid.Services
             if (syncProgress != null)
             {
                 syncProgress.CurrentStep += 1;
-                _messenger.Publish(new LocalModels.SyncMessage(this) { SyncMessageType = LocalModels.SyncMessage.MessageType.UpdateProgress, ProgressDetails = syncProgress });
+                _messenger.Publish(new LocalModels.SyncMessage(this) { SyncMessageType = LocalModels.SyncMessage.MessageType.Progress, ProgressDetails = syncProgress });
             }
 
             // The last table is followed by both the inline step and the helper step, so a full
@@ -196,7 +196,7 @@ namespace NormeTix.Droid.Services
                 if (syncProgress != null)
                 {
                     syncProgress.CurrentStep += 1;
-                    _messenger.Publish(new LocalModels.SyncMessage(this) { SyncMessageType = LocalModels.SyncMessage.MessageType.UpdateProgress, ProgressDetails = syncProgress });
+                    _messenger.Publish(new LocalModels.SyncMessage(this) { SyncMessageType = LocalModels.SyncMessage.MessageType.Progress, ProgressDetails = syncProgress });
                 }
                 return new UploadTableResult { Success = true };
             }

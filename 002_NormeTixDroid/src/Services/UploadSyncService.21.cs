@@ -62,7 +62,7 @@ namespace NormeTix.Droid.Services
             // A zero count writes no server log, so a fully synced table leaves no entry.
             if (unsynced > 0)
             {
-                await _logService.AddServerLog(LogLevel.INFO, "Upload", $"Unsync'd Local Inspection Actions: {unsynced}", 
+                await _logService.AddServerLog(LogLevel.Info, "Upload", $"Unsync'd Local Inspection Actions: {unsynced}", 
                     host, true, credentials);
             }
 
@@ -96,7 +96,7 @@ namespace NormeTix.Droid.Services
                 .CountAsync(referenceItem => referenceItem.LastSync == null || referenceItem.Modified > referenceItem.LastSync);
             if (unsynced > 0)
             {
-                await _logService.AddServerLog(LogLevel.INFO, "Upload", $"Unsync'd Local Inspection Action Reference Items: {unsynced}",
+                await _logService.AddServerLog(LogLevel.Info, "Upload", $"Unsync'd Local Inspection Action Reference Items: {unsynced}",
                     host, true, credentials);
             }
 
@@ -129,7 +129,7 @@ namespace NormeTix.Droid.Services
                 .CountAsync(cml => cml.LastSync == null || cml.Modified > cml.LastSync);
             if (unsynced > 0)
             {
-                await _logService.AddServerLog(LogLevel.INFO, "Upload", $"Unsync'd Local Custom Module Links: {unsynced}",
+                await _logService.AddServerLog(LogLevel.Info, "Upload", $"Unsync'd Local Custom Module Links: {unsynced}",
                     host, true, credentials);
             }
 
@@ -176,7 +176,7 @@ namespace NormeTix.Droid.Services
                 .CountAsync(location => location.LastSync == null || location.Modified > location.LastSync);
             if (unsynced > 0)
             {
-                await _logService.AddServerLog(LogLevel.INFO, "Upload", $"Unsync'd Local Job Assets: {unsynced}",
+                await _logService.AddServerLog(LogLevel.Info, "Upload", $"Unsync'd Local Job Assets: {unsynced}",
                     host, true, credentials);
             }
 
@@ -207,7 +207,7 @@ namespace NormeTix.Droid.Services
                 .CountAsync(comment => comment.LastSync == null || comment.Modified > comment.LastSync);
             if (unsynced > 0)
             {
-                await _logService.AddServerLog(LogLevel.INFO, "Upload", $"Unsync'd Local Job Comments: {unsynced}",
+                await _logService.AddServerLog(LogLevel.Info, "Upload", $"Unsync'd Local Job Comments: {unsynced}",
                     host, true, credentials);
             }
 
@@ -238,7 +238,7 @@ namespace NormeTix.Droid.Services
                 .CountAsync(flag => flag.LastSync == null || flag.Modified > flag.LastSync);
             if (unsynced > 0)
             {
-                await _logService.AddServerLog(LogLevel.INFO, "Upload", $"Unsync'd Local Flags: {unsynced}",
+                await _logService.AddServerLog(LogLevel.Info, "Upload", $"Unsync'd Local Flags: {unsynced}",
                     host, true, credentials);
             }
 

@@ -193,8 +193,8 @@ namespace NormeTix.Droid.Services
             var unsyncdJobs = await jobRepository.CountAsync(job => job.LastSync == null || job.Modified > job.LastSync);
             var unsyncdInspections = await inspectionRepository.CountAsync(inspection => inspection.LastSync == null || inspection.Modified > inspection.LastSync);
 
-            await _logService.AddServerLog(LogLevel.Finer, "Upload", $"Unsync'd Local Jobs: {unsyncdJobs}", host, true, credentials);
-            await _logService.AddServerLog(LogLevel.Finer, "Upload", $"Unsync'd Local Inspections: {unsyncdInspections}", host, true, credentials);
+            await _logService.AddServerLog(LogLevel.Verbose, "Upload", $"Unsync'd Local Jobs: {unsyncdJobs}", host, true, credentials);
+            await _logService.AddServerLog(LogLevel.Verbose, "Upload", $"Unsync'd Local Inspections: {unsyncdInspections}", host, true, credentials);
 
             // Success is reported even when the counts above are non-zero, as leftover records are
             // only logged here, not treated as an error.

@@ -200,7 +200,7 @@ namespace NormeTix.Droid.Services
                     }
                     catch (Exception ex)
                     {
-                        await AddLog(LogLevel.Warning, nameof(UploadEntity), $"Cannot upload {nameof(TData)} {item.PrimaryUniqueId}", ex, host, true, credentials);
+                        await AddLog(LogLevel.Important, nameof(UploadEntity), $"Cannot upload {nameof(TData)} {item.PrimaryUniqueId}", ex, host, true, credentials);
                         item.SetPendingUpload(PendingUploadType.Error);
                         item.ErrorDescription = $"{ex.Message} {ex.StackTrace}";
                     }

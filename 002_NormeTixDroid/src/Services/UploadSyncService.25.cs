@@ -79,7 +79,7 @@ namespace NormeTix.Droid.Services
             {
                 _messenger.Publish(new SyncMessage(this)
                 {
-                    SyncMessageType = MessageType.SubProgressUpdated,
+                    SyncMessageType = MessageType.SubProgress,
                     SubProgressDetails = new SyncMessageSubProgress
                     {
                         Description = $"Checking {humanReadableName}"
@@ -90,7 +90,7 @@ namespace NormeTix.Droid.Services
             {
                 _messenger.Publish(new SyncMessage(this)
                 {
-                    SyncMessageType = MessageType.SubProgressUpdated,
+                    SyncMessageType = MessageType.SubProgress,
                     SubProgressDetails = new SyncMessageSubProgress()
                 });
             }
@@ -131,7 +131,7 @@ namespace NormeTix.Droid.Services
                 {
                     _messenger.Publish(new SyncMessage(this)
                     {
-                        SyncMessageType = MessageType.SubProgressUpdated,
+                        SyncMessageType = MessageType.SubProgress,
                         SubProgressDetails = new SyncMessageSubProgress
                         {
                             CurrentStep = i,
@@ -242,7 +242,7 @@ namespace NormeTix.Droid.Services
 
                     _messenger.Publish(new SyncMessage(this)
                     {
-                        SyncMessageType = MessageType.UploadRecord,
+                        SyncMessageType = MessageType.RecordUploaded,
                         RecordUploadDetails = new SyncMessage.SyncRecordUpload
                         {
                             Item = dataItem,
@@ -271,7 +271,7 @@ namespace NormeTix.Droid.Services
                 {
                     // Any failure ends the whole table: later records are not tried and the
                     // table's last upload time is not set.
-                    await _logService.AddServerAndLocalLog(LogLevel.Error, "UploadSyncService", $"Failed to upload record from {item?.TableName ?? ""}, {item?._id}", e, host, true, credentials: credentials);
+                    await _logService.AddServerAndLocalLog(LogLevel.Critical, "UploadSyncService", $"Failed to upload record from {item?.TableName ?? ""}, {item?._id}", e, host, true, credentials: credentials);
 
                     ClearUploadStatusFlags(thisTask);
 

@@ -218,14 +218,14 @@ namespace NormeTix.Droid.Services
                     if (foreignKey._id > 0)
                     {
                         foreignKeyIdSet(orphan, foreignKey._id);
-                        await _logService.AddServerAndLocalLog(LogLevel.Log,
+                        await _logService.AddServerAndLocalLog(LogLevel.Info,
                                                                "Upload",
                                                                $"Fixing orphan {orphan}, {orphan._id}, setting {typeof(TParent)} id to {foreignKey._id} / {foreignKeyUniqueId}",
                                                                FullSyncService.LastHost, true);
                     }
                     else
                     {
-                        await _logService.AddServerAndLocalLog(LogLevel.Log,
+                        await _logService.AddServerAndLocalLog(LogLevel.Info,
                                                                "Upload",
                                                                $"{orphan} {orphan._id} - foreign key {typeof(TParent)} ({foreignKey._id} / {foreignKeyUniqueId}) hasn't been sync'd yet", 
                                                                FullSyncService.LastHost, false);
@@ -234,7 +234,7 @@ namespace NormeTix.Droid.Services
                 else
                 {
                     var debugMessage = $"Failed to fix orphan {orphan}, {orphan._id} for {typeof(TParent)} id, can't find {foreignKeyUniqueId}";
-                    await _logService.AddServerAndLocalLog(LogLevel.Log,
+                    await _logService.AddServerAndLocalLog(LogLevel.Info,
                                                            "Upload",
                                                            debugMessage, FullSyncService.LastHost, true);
                 }
@@ -354,14 +354,14 @@ namespace NormeTix.Droid.Services
             {
                 _messenger.Publish(new SyncMessage(this)
                 {
-                    SyncMessageType = SyncMessage.MessageType.Processing,
+                    SyncMessageType = SyncMessage.MessageType.SubProgress,
                     SubProgressDetails = new SyncMessageSubProgress
                     {
                         Description = "Uploading - Location"
                     }
                 });
 
-                await _logService.AddServerLog(LogLevel.Information, "Upload",
+                await _logService.AddServerLog(LogLevel.Info, "Upload",
                                                "Uploading most recent device location", host, true, credentials);
 
                 var deviceLocation = new DeviceLocation
@@ -388,13 +388,13 @@ namespace NormeTix.Droid.Services
                 }
                 catch (Exception e)
                 {
-                    await _logService.AddServerLog(LogLevel.Information, "Upload",
+                    await _logService.AddServerLog(LogLevel.Info, "Upload",
                                                    "Failed to upload device location", e, host, true, credentials);
                 }
             }
             else
             {
-                await _logService.AddServerLog(LogLevel.Information, "Upload",
+                await _logService.AddServerLog(LogLevel.Info, "Upload",
                                                "No device location present on the device", host, true, credentials);
             }
 

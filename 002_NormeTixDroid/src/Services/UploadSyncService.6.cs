@@ -957,7 +957,7 @@ namespace NormeTix.Droid.Services
                 }
 
                 // The sync endpoint of each webservice is married to the InspectionService.Endpoint
-                var sync = new SynchronisationWS.Synchronisation(Url.GetUrl(host, Url.EndPoint.InspectionService));
+                var sync = new SynchronisationWS.Synchronisation(Url.GetUrl(host, Url.EndPoint.Sync));
                 sync.Timeout = Constants.WebServiceTimeout;
 
                 var inspectionStatusRepository = Mvx.IoCProvider.Resolve<IWritableRepositoryAsync<Model.InspectionStatus_>>();
@@ -1044,7 +1044,7 @@ namespace NormeTix.Droid.Services
                 }
 
                 // The sync endpoint of each webservice is married to the InspectionService.Endpoint
-                var sync = new SynchronisationWS.Synchronisation(Url.GetUrl(host, Url.EndPoint.InspectionService));
+                var sync = new SynchronisationWS.Synchronisation(Url.GetUrl(host, Url.EndPoint.Sync));
                 sync.Timeout = Constants.WebServiceTimeout;
 
                 var inspectionTrackingRepository = Mvx.IoCProvider.Resolve<IWritableRepositoryAsync<Model.InspectionTracking>>();
@@ -1121,7 +1121,7 @@ namespace NormeTix.Droid.Services
             }
 
             // The sync endpoint of each webservice is married to the InspectionService.Endpoint
-            var sync = new SynchronisationWS.Synchronisation(Url.GetUrl(host, Url.EndPoint.InspectionService));
+            var sync = new SynchronisationWS.Synchronisation(Url.GetUrl(host, Url.EndPoint.Sync));
             sync.Timeout = Constants.WebServiceTimeout;
 
             var documentRepository = Mvx.IoCProvider.Resolve<IWritableRepositoryAsync<Model.Document>>();
@@ -1287,7 +1287,7 @@ namespace NormeTix.Droid.Services
 
             if (host == null) return;
 
-            var sync = new SynchronisationWS.Synchronisation(Url.GetUrl(host, Url.EndPoint.InspectionService));
+            var sync = new SynchronisationWS.Synchronisation(Url.GetUrl(host, Url.EndPoint.Sync));
             sync.Timeout = Constants.WebServiceTimeout;
             var infosToSend = infos.ConvertAll((info) =>
             {
@@ -1329,7 +1329,7 @@ namespace NormeTix.Droid.Services
             if (host == null)
                 return false;
 
-            var sync = new SynchronisationWS.Synchronisation(Url.GetUrl(host, Url.EndPoint.InspectionService));
+            var sync = new SynchronisationWS.Synchronisation(Url.GetUrl(host, Url.EndPoint.Sync));
             sync.Timeout = Constants.WebServiceTimeout;
             bool onlyTheseInspections = pdfType == JobPDFType.IndividualSelection || pdfType == JobPDFType.IndividualAndPartDocSelection;
             bool isPartDoc = pdfType == JobPDFType.PartDocSelection || pdfType == JobPDFType.IndividualAndPartDocSelection;
@@ -1344,7 +1344,7 @@ namespace NormeTix.Droid.Services
             if (host == null)
                 return false;
 
-            var sync = new SynchronisationWS.Synchronisation(Url.GetUrl(host, Url.EndPoint.InspectionService));
+            var sync = new SynchronisationWS.Synchronisation(Url.GetUrl(host, Url.EndPoint.Sync));
             sync.Timeout = Constants.WebServiceTimeout;
             return sync.SendInspectionPDFToEmail(credentials.GetWebserviceCredentials(), inspectionID, inspectionGroupID, timezoneID, emailAddress);
         }
@@ -1357,7 +1357,7 @@ namespace NormeTix.Droid.Services
             if (host == null)
                 return new List<AutoPilotImage>();
 
-            var sync = new SynchronisationWS.Synchronisation(Url.GetUrl(host, Url.EndPoint.InspectionService));
+            var sync = new SynchronisationWS.Synchronisation(Url.GetUrl(host, Url.EndPoint.Sync));
             sync.Timeout = Constants.WebServiceTimeout;
             ProcessAutoPilotPhotosResponse response = sync.ProcessAutoPilotPhotos(credentials.GetWebserviceCredentials(), new ProcessAutoPilotPhotosRequest() { PhotoFileNames = images.Select(api => Path.Combine(api.InspectionUniqueId ?? $"Orphan-{api.InspectionId}", api.Name)).ToArray() });
 

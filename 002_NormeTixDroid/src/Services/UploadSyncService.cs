@@ -109,7 +109,7 @@ namespace NormeTix.Droid.Services
                     GetRunningTask = () => _syncTask,
                     RunningTaskLock = _syncTaskLock,
                     SetRunningTask = taskCancel => { _syncTask = null; },
-                    WaitTimeElapsed = () => _logService.AddLog(NormeTix.Services.LogLevel.Warning, "UploadSyncService", "Upload sync has been locked for too long, I give up.")
+                    WaitTimeElapsed = () => _logService.AddLog(NormeTix.Services.LogLevel.Important, "UploadSyncService", "Upload sync has been locked for too long, I give up.")
                 }
                 );
             }
@@ -150,7 +150,7 @@ namespace NormeTix.Droid.Services
                     GetRunningTask = () => _syncTask,
                     RunningTaskLock = _syncTaskLock,
                     SetRunningTask = taskCancel => { _syncTask = taskCancel; },
-                    WaitTimeElapsed = () => _logService.AddLog(NormeTix.Services.LogLevel.Warning, "UploadSyncService", "Upload sync has been locked for too long, I give up.")
+                    WaitTimeElapsed = () => _logService.AddLog(NormeTix.Services.LogLevel.Important, "UploadSyncService", "Upload sync has been locked for too long, I give up.")
                 }
                 ) == false)
                 {
@@ -172,11 +172,11 @@ namespace NormeTix.Droid.Services
                     // only written locally.
                     if (NormeTix.Services.Synchronisation.FullSyncService.LastHost != null)
                     {
-                        await _logService.AddServerAndLocalLog(NormeTix.Services.LogLevel.Warning, ServerLogName, "Waiting until condition is true to sync, but it didn't come true", NormeTix.Services.Synchronisation.FullSyncService.LastHost, credentials: credentials);
+                        await _logService.AddServerAndLocalLog(NormeTix.Services.LogLevel.Important, ServerLogName, "Waiting until condition is true to sync, but it didn't come true", NormeTix.Services.Synchronisation.FullSyncService.LastHost, credentials: credentials);
                     }
                     else
                     {
-                        await _logService.AddLog(NormeTix.Services.LogLevel.Warning, LogKey, "Waiting until condition is true to sync, but it didn't come true");
+                        await _logService.AddLog(NormeTix.Services.LogLevel.Important, LogKey, "Waiting until condition is true to sync, but it didn't come true");
                     }
                     return new NormeTix.Services.UploadResult { Success = false };
                 }
@@ -221,7 +221,7 @@ namespace NormeTix.Droid.Services
                 // Get any new Third Party info that is available since we last downloaded it
                 await _thirdPartyInfoService.RefreshThirdPartyInfo(host);
 
-                var sync = new NormeTix.Droid.SynchronisationWS.Synchronisation(NormeTix.WebServices.Url.GetUrl(host, WebServices.Url.EndPoint.Synchronisation)) { Timeout = Constants.WebServiceTimeout };
+                var sync = new NormeTix.Droid.SynchronisationWS.Synchronisation(NormeTix.WebServices.Url.GetUrl(host, WebServices.Url.EndPoint.Sync)) { Timeout = Constants.WebServiceTimeout };
 
                 // The location goes before the cancellation check, so it is sent even if the
                 // upload is cancelled here.
@@ -245,7 +245,7 @@ namespace NormeTix.Droid.Services
                     syncProgress.TotalSteps += 36;
                     _messenger.Publish(new NormeTix.LocalModels.SyncMessage(this)
                     {
-                        SyncMessageType = NormeTix.LocalModels.SyncMessage.MessageType.SyncProgress,
+                        SyncMessageType = NormeTix.LocalModels.SyncMessage.MessageType.Progress,
                         ProgressDetails = syncProgress
                     }
                     );
@@ -434,7 +434,7 @@ namespace NormeTix.Droid.Services
 
                 _messenger.Publish(new LocalModels.SyncMessage(this)
                 {
-                    SyncMessageType = LocalModels.SyncMessage.MessageType.SyncFinished
+                    SyncMessageType = LocalModels.SyncMessage.MessageType.Finished
                 });
 
                 return new NormeTix.Services.UploadResult { Success = true, Uploaded = uploadedTables };
@@ -445,12 +445,12 @@ namespace NormeTix.Droid.Services
                 // the flags are still cleared and a result is still returned.
                 try
                 {
-                    await _logService.AddLog(NormeTix.Services.LogLevel.Warning, "UploadSyncService", "Exception during upload", ex);
-                    await _logService.AddServerLog(NormeTix.Services.LogLevel.Warning, ServerLogErrorName, "Exception during upload", ex, host);
+                    await _logService.AddLog(NormeTix.Services.LogLevel.Important, "UploadSyncService", "Exception during upload", ex);
+                    await _logService.AddServerLog(NormeTix.Services.LogLevel.Important, ServerLogErrorName, "Exception during upload", ex, host);
 
                     _messenger.Publish(new LocalModels.SyncMessage(this)
                     {
-                        SyncMessageType = LocalModels.SyncMessage.MessageType.SyncMessage,
+                        SyncMessageType = LocalModels.SyncMessage.MessageType.Alert,
                         AlertDetails = new LocalModels.SyncMessage.SyncAlert
                         {
                             HumanMessage = "Data was unable to be sent to the server.",
@@ -502,7 +502,7 @@ namespace NormeTix.Droid.Services
                 syncProgress.CurrentStep += progressSteps;
                 _messenger.Publish(new LocalModels.SyncMessage(this)
                 {
-                    SyncMessageType = LocalModels.SyncMessage.MessageType.SyncProgress,
+                    SyncMessageType = LocalModels.SyncMessage.MessageType.Progress,
                     ProgressDetails = syncProgress
                 });
             }

@@ -51,13 +51,13 @@ namespace NormeTix.Droid.WebServices
                         VersionStatus = DatabaseValue.VersionStatus.MustUpdate;
                         break;
                     case VersionStatuses.NoSuchVersion:
-                        VersionStatus = DatabaseValue.VersionStatus.NotFound;
+                        VersionStatus = DatabaseValue.VersionStatus.NoSuchVersion;
                         break;
                     case VersionStatuses.OnlyActiveForAllowedUsers:
-                        VersionStatus = DatabaseValue.VersionStatus.MaintenanceMode;
+                        VersionStatus = DatabaseValue.VersionStatus.OnlyActiveForAllowedUsers;
                         break;
                     case VersionStatuses.OptionalUpdate:
-                        VersionStatus = DatabaseValue.VersionStatus.CanUpdate;
+                        VersionStatus = DatabaseValue.VersionStatus.OptionalUpdate;
                         break;
                     default:
                         break;
@@ -83,7 +83,7 @@ namespace NormeTix.Droid.WebServices
                 }
                 catch (Exception e)
                 {
-                    _logService.AddLog(LogLevel.Error, nameof(VersionInformationService), "Unable to get environments list", e);
+                    _logService.AddLog(LogLevel.Critical, nameof(VersionInformationService), "Unable to get environments list", e);
                     return null;
                 }
             });
@@ -115,7 +115,7 @@ namespace NormeTix.Droid.WebServices
                 }
                 catch (Exception e)
                 {
-                    _logService.AddLog(LogLevel.Error, nameof(VersionInformationService), "Unable to get version information.", e);
+                    _logService.AddLog(LogLevel.Critical, nameof(VersionInformationService), "Unable to get version information.", e);
                     return null;
                 }
             });
@@ -140,7 +140,7 @@ namespace NormeTix.Droid.WebServices
                 }
                 catch (Exception e)
                 {
-                    _logService.AddLog(LogLevel.Error, nameof(VersionInformationService), "Unable to get environment info", e);
+                    _logService.AddLog(LogLevel.Critical, nameof(VersionInformationService), "Unable to get environment info", e);
                     return null;
                 }
             });

@@ -7,6 +7,7 @@ namespace Plugin.CurrentActivity
 
         private class CurrentActivityImplementation : ICurrentActivity
         {
+            public Android.App.Activity Activity { get; set; }
         }
     }
 }

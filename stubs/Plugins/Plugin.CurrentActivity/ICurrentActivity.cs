@@ -1,8 +1,8 @@
-// Stand-in for Plugin.CurrentActivity: the activity on top (its Activity member waits for the
-// Android stand-in).
+// Stand-in for Plugin.CurrentActivity: the activity on top.
 namespace Plugin.CurrentActivity
 {
     public interface ICurrentActivity
     {
+        Android.App.Activity Activity { get; set; }
     }
 }

@@ -1,0 +1,6 @@
+namespace NormeTix.Droid.Mapping
+{
+    public class ACLItemActionPermissionCompanyFromWsProfile : BaseFromWsProfile<SynchronisationWS.ACLItemActionPermissionCompany, Models.ACLItemActionPermissionCompany>
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace NormeTix.Droid.Mapping
+{
+    public class AssetGroupFromWsProfile : BaseFromWsProfile<SynchronisationWS.AssetGroup, Models.AssetGroup>
+    {
+    }
+}

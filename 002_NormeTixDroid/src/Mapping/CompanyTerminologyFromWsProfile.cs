@@ -1,0 +1,6 @@
+namespace NormeTix.Droid.Mapping
+{
+    public class CompanyTerminologyFromWsProfile : BaseFromWsProfile<SynchronisationWS.CompanyTerminology, Models.CompanyTerminology>
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace NormeTix.Droid.Mapping
+{
+    public class CompanyTimesheetTypeFromWsProfile : BaseFromWsProfile<SynchronisationWS.CompanyTimesheetType, Models.CompanyTimesheetType>
+    {
+    }
+}

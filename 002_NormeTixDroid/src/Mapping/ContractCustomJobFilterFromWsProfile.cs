@@ -1,0 +1,6 @@
+namespace NormeTix.Droid.Mapping
+{
+    public class ContractCustomJobFilterFromWsProfile : BaseFromWsProfile<SynchronisationWS.ContractCustomJobFilter, Models.ContractCustomJobFilter>
+    {
+    }
+}

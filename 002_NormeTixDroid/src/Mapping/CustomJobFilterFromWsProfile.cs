@@ -1,0 +1,6 @@
+namespace NormeTix.Droid.Mapping
+{
+    public class CustomJobFilterFromWsProfile : BaseFromWsProfile<SynchronisationWS.CustomJobFilter, Models.CustomJobFilter>
+    {
+    }
+}

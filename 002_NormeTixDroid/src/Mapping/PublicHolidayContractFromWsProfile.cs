@@ -1,0 +1,6 @@
+namespace NormeTix.Droid.Mapping
+{
+    public class PublicHolidayContractFromWsProfile : BaseFromWsProfile<SynchronisationWS.PublicHolidayContract, Models.PublicHolidayContract>
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace NormeTix.Droid.Mapping
+{
+    public class TerminologyFromWsProfile : BaseFromWsProfile<SynchronisationWS.Terminology, Models.Terminology>
+    {
+    }
+}
