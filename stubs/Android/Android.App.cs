@@ -141,6 +141,12 @@ namespace Android.App
         public LaunchMode LaunchMode { get; set; }
         public bool NoHistory { get; set; }
         public bool Exported { get; set; }
+        public bool MainLauncher { get; set; }
+    }
+
+    [AttributeUsage(AttributeTargets.Class)]
+    public sealed class ApplicationAttribute : Attribute
+    {
     }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]

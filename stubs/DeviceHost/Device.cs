@@ -1,0 +1,349 @@
+// Stands in for the Android device and MvvmCross's presenter side of it. It starts the app's launcher
+// activity, makes the activities the app asks for (the presenter's intents), runs their lifecycle and
+// keeps them in a stack; a finished activity is destroyed and the one below resumes. It prints the top
+// screen and reads lines, one at a time, as a person would type them:
+//   set Property value | run Command [argument] | show Collection | answer [text] | location lat lon | back | quit
+// An argument or value may be Collection[i], an item of a collection property of the screen.
+// App code runs off the reading thread, so that a dialog it puts up waits for an `answer` line.
+using System;
+using System.Collections;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text.RegularExpressions;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Windows.Input;
+using Android.App;
+using Android.Content;
+using AndroidX.Fragment.App;
+using MvvmCross;
+using MvvmCross.Platforms.Android.Views;
+using MvvmCross.Plugin.Location;
+using MvvmCross.ViewModels;
+
+namespace DeviceHost
+{
+    public class Device
+    {
+        readonly TextReader _input;
+        readonly TextWriter _output;
+        readonly bool _echo;
+        readonly Instrumentation _instrumentation = new Instrumentation();
+        readonly ConcurrentQueue<TaskCompletionSource<string>> _questions = new ConcurrentQueue<TaskCompletionSource<string>>();
+
+        /// <summary>The activities, the top one last.</summary>
+        public List<Activity> Stack { get; } = new List<Activity>();
+
+        public Device(TextReader input, TextWriter output, bool echo)
+        {
+            _input = input;
+            _output = TextWriter.Synchronized(output);
+            _echo = echo;
+        }
+
+        Activity Top => Stack.LastOrDefault();
+
+        /// <summary>Starts the launcher, then takes lines until quit, the end of the input or the last activity closing.</summary>
+        public void Run()
+        {
+            Plugins.Device.Ask = Ask;
+            Plugins.Device.Tell = _output.WriteLine;
+            var launcher = typeof(NormeTix.Droid.Application).Assembly.GetTypes()
+                .Single(type => type.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true);
+            Application.Context.StartActivity(new Intent(Application.Context, launcher));
+            Settle();
+            PrintScreen();
+            string line;
+            while (Stack.Count > 0 && (line = ReadLine()) != null && line != "quit")
+            {
+                try
+                {
+                    if (Handle(line))
+                    {
+                        Settle();
+                        PrintScreen();
+                    }
+                }
+                catch (Exception ex)
+                {
+                    _output.WriteLine("[exception] " + ex);
+                }
+            }
+        }
+
+        string ReadLine()
+        {
+            if (!_echo)
+                _output.Write("> ");
+            var line = _input.ReadLine();
+            if (_echo && line != null)
+                _output.WriteLine("> " + line);
+            return line?.Trim();
+        }
+
+        /// <summary>Acts on one line; true when the screen is to be printed again.</summary>
+        bool Handle(string line)
+        {
+            var words = line.Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
+            var rest = words.Length > 1 ? line.Substring(line.IndexOf(' ') + 1).Trim() : "";
+            switch (words.FirstOrDefault())
+            {
+                case null:
+                    return false;
+                case "set" when words.Length > 1:
+                    var property = Member(words[1]) as PropertyInfo ?? throw new ArgumentException("no property " + words[1]);
+                    var value = Value(words.Length > 2 ? words[2] : "", property.PropertyType);
+                    Do(() => property.SetValue(Owner(property), value));
+                    _output.WriteLine($"{property.Name} = {Show(property.GetValue(Owner(property)))}");
+                    return false;
+                case "run" when words.Length > 1:
+                    Run(words[1], words.Length > 2 ? words[2] : null);
+                    return true;
+                case "show" when words.Length > 1:
+                    var items = Member(words[1]) is PropertyInfo list ? list.GetValue(Owner(list)) as IEnumerable : null;
+                    var i = 0;
+                    foreach (var item in items ?? throw new ArgumentException("no collection " + words[1]))
+                        _output.WriteLine($"  [{i++}] {Describe(item)}");
+                    return false;
+                case "answer":
+                    if (!_questions.TryDequeue(out var question))
+                        _output.WriteLine("No question is waiting.");
+                    question?.SetResult(rest);
+                    return question != null;
+                case "location" when words.Length > 2:
+                    var location = new MvxGeoLocation
+                    {
+                        Coordinates = new MvxCoordinates { Latitude = double.Parse(words[1], CultureInfo.InvariantCulture), Longitude = double.Parse(words[2], CultureInfo.InvariantCulture), Accuracy = 5 },
+                        Timestamp = DateTimeOffset.Now
+                    };
+                    Do(() => ((MvxLocationWatcher)Mvx.IoCProvider.Resolve<IMvxLocationWatcher>()).SendLocation(location));
+                    return true;
+                case "back":
+                    Do(Top.OnBackPressed);
+                    return true;
+                default:
+                    _output.WriteLine("set Property value | run Command [argument] | show Collection | answer [text] | location lat lon | back | quit");
+                    return false;
+            }
+        }
+
+        void Run(string name, string argument)
+        {
+            var property = Member(name) as PropertyInfo;
+            if (!(property?.GetValue(Owner(property)) is ICommand command))
+                throw new ArgumentException("no command " + name);
+            var type = command.GetType();
+            while (type.BaseType != null && !type.IsGenericType)
+                type = type.BaseType;
+            var parameter = argument == null ? null : Value(argument, type.IsGenericType ? type.GetGenericArguments()[0] : typeof(string));
+            if (!command.CanExecute(parameter))
+                _output.WriteLine(name + " can't run now.");
+            else
+                Do(() => command.GetType().GetMethod("ExecuteAsync") is MethodInfo execute ? (Task)execute.Invoke(command, new[] { parameter }) : Task.Run(() => command.Execute(parameter)));
+        }
+
+        /// <summary>The screens shown: the top activity's view model, then its fragments' ones.</summary>
+        IEnumerable<(object View, IMvxViewModel ViewModel)> Screens()
+        {
+            if (Top == null)
+                yield break;
+            yield return (Top, (Top as MvxActivity)?.ViewModel);
+            foreach (var fragment in (Top as FragmentActivity)?.SupportFragmentManager.Fragments ?? new List<Fragment>())
+                yield return (fragment, (fragment as MvvmCross.Platforms.Android.Views.Fragments.MvxFragment)?.ViewModel);
+        }
+
+        /// <summary>The app's own public properties of a view model (commands among them).</summary>
+        static IEnumerable<PropertyInfo> Properties(object viewModel) => viewModel == null ? Enumerable.Empty<PropertyInfo>() :
+            viewModel.GetType().GetProperties().Where(p => p.GetIndexParameters().Length == 0 && p.DeclaringType.Assembly != typeof(MvxViewModel).Assembly).OrderBy(p => p.Name);
+
+        MemberInfo Member(string name) => Screens().SelectMany(screen => Properties(screen.ViewModel)).FirstOrDefault(p => p.Name == name);
+
+        object Owner(PropertyInfo property) => Screens().Select(screen => screen.ViewModel).First(vm => vm != null && property.DeclaringType.IsInstanceOfType(vm));
+
+        /// <summary>The text typed, as the given type; Collection[i] is an item of a collection of the screen.</summary>
+        object Value(string text, Type type)
+        {
+            var item = Regex.Match(text, @"^(\w+)\[(\d+)\]$");
+            if (item.Success && Member(item.Groups[1].Value) is PropertyInfo list && list.GetValue(Owner(list)) is IEnumerable items)
+                return items.Cast<object>().ElementAt(int.Parse(item.Groups[2].Value));
+            if (text == "null")
+                return null;
+            return TypeDescriptor.GetConverter(Nullable.GetUnderlyingType(type) ?? type).ConvertFromInvariantString(text);
+        }
+
+        void PrintScreen()
+        {
+            if (Top == null)
+                _output.WriteLine("The app has closed.");
+            foreach (var (view, viewModel) in Screens())
+            {
+                _output.WriteLine($"== {view?.GetType().Name}{(viewModel == null ? "" : " (" + viewModel.GetType().Name + ")")}");
+                var properties = Properties(viewModel).ToList();
+                foreach (var property in properties.Where(p => !typeof(ICommand).IsAssignableFrom(p.PropertyType)))
+                    _output.WriteLine($"  {property.Name} = {Show(Get(property, viewModel))}");
+                var commands = properties.Where(p => typeof(ICommand).IsAssignableFrom(p.PropertyType)).Select(p => p.Name).ToList();
+                if (commands.Count > 0)
+                    _output.WriteLine("  commands: " + string.Join(", ", commands));
+            }
+        }
+
+        static object Get(PropertyInfo property, object owner)
+        {
+            try
+            {
+                return property.GetValue(owner);
+            }
+            catch (TargetInvocationException ex)
+            {
+                return "<" + ex.InnerException?.GetType().Name + ">";
+            }
+        }
+
+        static string Show(object value) => value switch
+        {
+            null => "null",
+            string text => "\"" + text + "\"",
+            IEnumerable items => items.Cast<object>().Count() + " items",
+            _ => Convert.ToString(value, CultureInfo.InvariantCulture)
+        };
+
+        /// <summary>An item's own text, else its plain properties.</summary>
+        static string Describe(object item)
+        {
+            var text = item?.ToString();
+            if (item == null || text != item.GetType().ToString())
+                return text ?? "null";
+            return string.Join(", ", item.GetType().GetProperties()
+                .Where(p => p.GetIndexParameters().Length == 0 && (p.PropertyType.IsPrimitive || p.PropertyType.IsEnum || p.PropertyType == typeof(string) || p.PropertyType == typeof(DateTime) || Nullable.GetUnderlyingType(p.PropertyType) != null))
+                .Select(p => p.Name + "=" + Show(Get(p, item))));
+        }
+
+        /// <summary>Runs the app's code off this thread and waits for it, taking answers to its questions meanwhile.</summary>
+        void Do(Action action) => Do(() => Task.Run(action));
+
+        void Do(Func<Task> action)
+        {
+            var task = Task.Run(action);
+            Wait(task);
+            task.GetAwaiter().GetResult();
+        }
+
+        void Wait(Task task)
+        {
+            while (Task.WaitAny(new[] { task }, 50) < 0)
+            {
+                if (_questions.IsEmpty)
+                    continue;
+                var line = ReadLine();
+                if (line == null || line.StartsWith("answer"))
+                    Handle(line ?? "answer");
+                else
+                    _output.WriteLine("A question is waiting: answer [text]");
+            }
+        }
+
+        string Ask(string question)
+        {
+            var answer = new TaskCompletionSource<string>(TaskCreationOptions.RunContinuationsAsynchronously);
+            _questions.Enqueue(answer);
+            _output.WriteLine("? " + question);
+            var text = answer.Task.Result;
+            return text == "" ? null : text;
+        }
+
+        /// <summary>
+        /// Acts on what the app asked for until it is quiet: the activities it started are made and
+        /// shown, the finished ones destroyed, and the top view model's Initialize is waited for.
+        /// </summary>
+        void Settle()
+        {
+            for (var quiet = 0; quiet < 4;)
+            {
+                var changed = false;
+                while (Context.Sent.Count > 0)
+                {
+                    var intent = Context.Sent[0];
+                    Context.Sent.RemoveAt(0);
+                    if (intent.ActivityType == null)
+                        _output.WriteLine($"[intent] {intent.Action} {intent.Data}");
+                    else
+                        Open(intent);
+                    changed = true;
+                }
+                foreach (var finished in Stack.Where(activity => activity.IsFinishing).ToList())
+                {
+                    Close(finished);
+                    changed = true;
+                }
+                var initialize = Screens().Select(screen => screen.ViewModel?.InitializeTask?.Task).FirstOrDefault(task => task != null && !task.IsCompleted);
+                if (initialize != null)
+                {
+                    Wait(initialize);
+                    changed = true;
+                }
+                quiet = changed ? 0 : quiet + 1;
+                if (!changed)
+                    Thread.Sleep(50);
+            }
+        }
+
+        void Open(Intent intent)
+        {
+            var below = Top;
+            var activity = (Activity)Activator.CreateInstance(intent.ActivityType);
+            activity.Intent = intent;
+            Lifecycle(() =>
+            {
+                if (below != null)
+                {
+                    _instrumentation.CallActivityOnPause(below);
+                    _instrumentation.CallActivityOnStop(below);
+                }
+                Stack.Add(activity);
+                _instrumentation.CallActivityOnCreate(activity, null);
+                _instrumentation.CallActivityOnStart(activity);
+                _instrumentation.CallActivityOnResume(activity);
+                if (below?.GetType().GetCustomAttribute<ActivityAttribute>()?.NoHistory == true)
+                    below.Finish();
+            });
+        }
+
+        void Close(Activity activity)
+        {
+            var top = activity == Top;
+            Lifecycle(() =>
+            {
+                if (top)
+                {
+                    _instrumentation.CallActivityOnPause(activity);
+                    _instrumentation.CallActivityOnStop(activity);
+                }
+                _instrumentation.CallActivityOnDestroy(activity);
+                Stack.Remove(activity);
+                if (top && Top != null)
+                {
+                    _instrumentation.CallActivityOnStart(Top);
+                    _instrumentation.CallActivityOnResume(Top);
+                }
+            });
+        }
+
+        /// <summary>A lifecycle step that fails is reported; the activity stays as far as it got.</summary>
+        void Lifecycle(Action step)
+        {
+            try
+            {
+                Do(step);
+            }
+            catch (Exception ex)
+            {
+                _output.WriteLine("[exception] " + ex);
+            }
+        }
+    }
+}
