@@ -333,7 +333,10 @@ namespace DeviceHost
             });
         }
 
-        /// <summary>A lifecycle step that fails is reported; the activity stays as far as it got.</summary>
+        /// <summary>
+        /// A lifecycle step that fails is reported; the activity stays as far as it got. The
+        /// current-activity plugin then follows the top activity, as its lifecycle callbacks would.
+        /// </summary>
         void Lifecycle(Action step)
         {
             try
@@ -344,6 +347,7 @@ namespace DeviceHost
             {
                 _output.WriteLine("[exception] " + ex);
             }
+            Plugin.CurrentActivity.CrossCurrentActivity.Current.Activity = Top;
         }
     }
 }
