@@ -1479,7 +1479,7 @@ namespace NormeTix.ViewModels
 				{
 					var containerTypes = await inspectionTypeService.GetModuleInspectionTypes(new List<int>() { (int)ContractID }, 3);
 					var inspectionTypeIDs = containerTypes.Select(m => m._id).ToList();
-					var permissions = await permissionsService.GetAllowedItems(PermissionTableName.InspectionType, inspectionTypeIDs, new List<string>() { PermissionDescription.DeviceAddItems });
+					var permissions = await permissionsService.GetAllowedItems("InspectionType", inspectionTypeIDs, new List<string>() { "Device - Add Items" });
 					var allowedInspectionTypeIDs = permissions.Where(m => m.Allowed).Select(m => m.SourceTableID).ToList();
 					containerTypes = containerTypes.Where(m => allowedInspectionTypeIDs.Contains(m._id)).ToList();
 					// Offered only for custom-module types on which the user may add items, and
@@ -1495,7 +1495,7 @@ namespace NormeTix.ViewModels
 					var containerInspection = await inspectionService.Repository.FindAsync(_containerInspectionID);
 					// A missing container inspection passes a null type ID to the permission
 					// check.
-					if (await permissionsService.IsUserAllowedByUsersCompany(null, PermissionDescription.DeviceRemoveItems, false, PermissionTableName.InspectionType, containerInspection?.InspectionTypeID))
+					if (await permissionsService.IsUserAllowedByUsersCompany(null, "Device - Remove Items", false, "InspectionType", containerInspection?.InspectionTypeID))
 					{
 						jobMenuItems.Add(RemoveFromCustomModule);
 					}
@@ -1541,7 +1541,8 @@ namespace NormeTix.ViewModels
 					ContractID,
 					"Inspection",
 					"Device - View",
-					non_visit: true
+					true,
+					false
 				) && _allowViewInspectionsOnAsset
 				)
 				{
@@ -1626,7 +1627,8 @@ namespace NormeTix.ViewModels
 						ContractID, 
 						"Job", 
 						"Device - Create Planned Resources", 
-						non_visit: true
+						true,
+						false
 					) && ItemType == ListItemType.Job && !timesheetTypesForNewTimesheetPrimary.IsNullOrEmpty()
 				)
 				{
@@ -1719,7 +1721,7 @@ namespace NormeTix.ViewModels
 					{
 						// After a changed inspection, only an upload sync runs, and only when the
 						// caller enables syncing on data changes.
-						fullSyncService.Sync(userInitiated: true, forceSync: true, cancelTask: null, uploadOnly: true);
+						fullSyncService.Sync(true, true, null, true);
 					}
 					break;
 				case AddToCustomModule:
@@ -1755,7 +1757,7 @@ namespace NormeTix.ViewModels
 						await ViewSurveillanceInspections();
 					}
 					else if (jobMenuAction == addPlannedResourceItemName)
-						await AddPlannedResource(ContractID, timesheetCompanyIds, Completed != DatabaseValue.JobCompleteStatus.Failed, UnitName);
+						await AddPlannedResource(ContractID, timesheetCompanyIds, Completed != DatabaseValue.JobCompleteStatus.Open, UnitName);
 
 					break;
 			}
@@ -1774,7 +1776,7 @@ namespace NormeTix.ViewModels
 				var addContainerItemResult = await navigationService.Navigate<AddContainerItemViewModel, AddContainerItemViewModelArguments, AddContainerItemViewModelResult>(
 					new AddContainerItemViewModelArguments
 					{
-						ChildItemType = ItemType == ListItemType.CapitalWork ? (int)DatabaseValue.CustomModuleLinkSourceTableID.CapitalWork : (int)DatabaseValue.CustomModuleLinkSourceTableID.Job,
+						ChildItemType = ItemType == ListItemType.CapitalWork ? -2 : 0,
 						ChildID = ID,
 						ChildUniqueID = UniqueID,
 						RegionID = (int)RegionID,
@@ -1805,7 +1807,7 @@ namespace NormeTix.ViewModels
 							{
 								InspectionID = (int)container.InspectionID,
 								InspectionUniqueID = container.UniqueID,
-								SourceTableName = ItemType == ListItemType.CapitalWork ? DatabaseValue.TABLE_CAPITALWORK : DatabaseValue.TABLE_JOB,
+								SourceTableName = ItemType == ListItemType.CapitalWork ? CapitalWork.TableNameConst : Job.TableNameConst,
 								SourceTableID = ID,
 								SortOrder = maxSortOrder + 1,
 								SourceTableUniqueID = UniqueID,

@@ -290,7 +290,7 @@ namespace NormeTix.ViewModels
                 LoadFromTemp = photoViewModel.LoadFromTemp
             };
 
-            string path = _pathService.GetImagePath(photoViewModel.LoadFromTemp ? ImageType.Temp : ImageType.Full, arguments.FileName);
+            string path = _pathService.GetImagePath(photoViewModel.LoadFromTemp ? ImageType.FullSizeTemp : ImageType.FullSize, arguments.FileName);
             if (File.Exists(path))
             {
                 await _navigationService.Navigate<PhotoSingleViewModel, PhotoSingleViewModelArguments>(arguments);
@@ -1490,7 +1490,7 @@ namespace NormeTix.ViewModels
 
                 // Any state other than incomplete counts as complete; an incomplete job with an
                 // approved date shows as approved.
-                string jobStatus = Job.Completed != (int)InspectionStatus.Incomplete
+                string jobStatus = Job.Completed != (int)JobStatus.Incomplete
                     ? "Complete"
                     : (Job.ApprovedDate.HasValue ? "Approved" : "Incomplete");
                 DateTime createdDate = Job.CreatedDate.AsUnixTime();

@@ -60,10 +60,10 @@ namespace NormeTix.ViewModels
                 if (jobType.ParentJobTypeID is null)
                 {
                     var subIds = new List<int> { jobType._id };
-                    if (jobType.ActivityType == (int)DatabaseValue.ActivityType.JHA)
+                    if (jobType.ActivityType == (int)DatabaseValue.ActivityType.Hazard)
                     {
-                        // For JHA types the filter covers the job types that name this one as
-                        // their hazard type, and the JHA type's own ID is left out of JobTypeIDs.
+                        // For hazard types the filter covers the job types that name this one as
+                        // their hazard type, and the hazard type's own ID is left out of JobTypeIDs.
                         subIds = jobTypes
                             .Where(jt => jt.HazardJobTypeID == jobType._id)
                             .ToList()
@@ -94,9 +94,8 @@ namespace NormeTix.ViewModels
                         .Abbreviation;
 
                     // The activity type must be a key in _activityTypeSortOrder, or the indexer
-                    // throws, so LoadSortOrder has to run before this method. Submitted, approved
-                    // and future flags apply only to Job types and stay null otherwise; the open
-                    // flag applies only to non-Job types.
+                    // throws. Submitted, approved and future flags apply only to provisional types
+                    // and stay null otherwise; the open flag applies only to the other types.
                     _jobTypeFilters.Add(new JobTypeSubFilter
                     {
                         DisplayedJobTypeID = jobType._id,
@@ -105,13 +104,13 @@ namespace NormeTix.ViewModels
                         Colour = jobType.Colour,
                         SortOrder = _activityTypeSortOrder[(DatabaseValue.ActivityType)jobType.ActivityType],
                         ActivityType = (DatabaseValue.ActivityType)jobType.ActivityType,
-                        ShowSubmitted = jobType.ActivityType == (int)DatabaseValue.ActivityType.Job ?
+                        ShowSubmitted = jobType.ActivityType == (int)DatabaseValue.ActivityType.Provisional ?
                             _settingsService.GetShowSubmittedJobsForJobTypeID(jobType._id, _settingsService.GetDefaultSubmittedSetting()) : default(bool?),
-                        ShowApproved = jobType.ActivityType == (int)DatabaseValue.ActivityType.Job ?
+                        ShowApproved = jobType.ActivityType == (int)DatabaseValue.ActivityType.Provisional ?
                             _settingsService.GetShowApprovedJobsForJobTypeID(jobType._id, _settingsService.GetDefaultApprovedSetting()) : default(bool?),
-                        ShowFuture = jobType.ActivityType == (int)DatabaseValue.ActivityType.Job ?
+                        ShowFuture = jobType.ActivityType == (int)DatabaseValue.ActivityType.Provisional ?
                             _settingsService.GetShowFutureJobsForJobTypeID(jobType._id, _settingsService.GetDefaultFutureSetting()) : default(bool?),
-                        ShowOpen = jobType.ActivityType != (int)DatabaseValue.ActivityType.Job ?
+                        ShowOpen = jobType.ActivityType != (int)DatabaseValue.ActivityType.Provisional ?
                             _settingsService.GetShowOpenJobsForJobTypeID(jobType._id, _settingsService.GetDefaultOpenSettingForActivityType((DatabaseValue.ActivityType)jobType.ActivityType)) : default(bool?),
                         ShowCompleted = _settingsService.GetShowCompletedJobsForJobTypeID(jobType._id, _settingsService.GetDefaultCompletedSettingForActivityType((DatabaseValue.ActivityType)jobType.ActivityType)),
                         ShowNoAction = _settingsService.GetShowNoActionJobsForJobTypeID(jobType._id, _settingsService.GetDefaultNoActionSettingForActivityType((DatabaseValue.ActivityType)jobType.ActivityType)),
@@ -151,21 +150,6 @@ namespace NormeTix.ViewModels
                 // The field is assigned only once the filter is fully built, so readers never see
                 // a half-filled filter.
                 _filter = filter;
-            });
-        }
-
-        private async Task LoadSortOrder()
-        {
-            await Task.Run(() =>
-            {
-                _activityTypeSortOrder = new Dictionary<DatabaseValue.ActivityType, int>
-            {
-                { DatabaseValue.ActivityType.Job, _settingsService.GetSortOrderForJobType() },
-                { DatabaseValue.ActivityType.JSA, _settingsService.GetSortOrderForTaskType() },
-                { DatabaseValue.ActivityType.JHA, _settingsService.GetSortOrderForHazardType() },
-                { DatabaseValue.ActivityType.PTW, _settingsService.GetSortOrderForPermitType() },
-                { DatabaseValue.ActivityType.Project, _settingsService.GetSortOrderForProjectType() },
-            };
             });
         }
 

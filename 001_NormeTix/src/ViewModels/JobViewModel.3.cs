@@ -143,7 +143,7 @@ namespace NormeTix.ViewModels
                     listItem => ShowJobMenu(listItem),
                     _allowViewInspectionsOnAsset,
                     _allowViewJobsOnAsset,
-                    showMarkerOnMap: true,
+                    allowContainerAdd: true,
                     isTablet: IsTablet) { ShowMarkerOnMap = true })
                     .ToList();
 
@@ -311,7 +311,7 @@ namespace NormeTix.ViewModels
                         listItem => ShowJobMenu(listItem),
                         _allowViewInspectionsOnAsset,
                         _allowViewJobsOnAsset,
-                        showMarkerOnMap: true,
+                        allowContainerAdd: true,
                         isTablet: IsTablet) { ShowMarkerOnMap = true });
                 // An empty page leaves the current list untouched.
                 if (jobListData.Count == 0) return;
@@ -379,7 +379,7 @@ namespace NormeTix.ViewModels
                         listItem => ShowJobMenu(listItem),
                         _allowViewInspectionsOnAsset,
                         _allowViewJobsOnAsset,
-                        showMarkerOnMap: true,
+                        allowContainerAdd: true,
                         isTablet: IsTablet));
                 if (thisLoadJobsCall.Cancelled) return;
                 var jobCountResult = await _jobForListService.GetCount(filter);

@@ -33,7 +33,7 @@ namespace NormeTix.ViewModels
             // it was enabled before and at least one grouped asset type is left after filtering.
             var tempEnabled = AddNewJobEnabled;
             AddNewJobEnabled = false;
-            var assetTypesForJobs = await _assetTypeService.AssetTypesForCreatingJobs();
+            var assetTypesForJobs = await _assetTypeService.AssetTypesForCreatingJobs(null);
             // Asset types are grouped by Name. Display fields such as prefix and colours are taken
             // from the first entry of each group, so entries sharing a name are assumed to share
             // those values.
@@ -132,12 +132,12 @@ namespace NormeTix.ViewModels
                         // this task are not caught by the surrounding catch block.
                         Task.Run(async () =>
                         {
-                            await _fullSyncService.DownloadThumbnail(viewModel.ThumbnailFileName, photoID, index,
-                                survey =>
-                                {
-                                    _downloadingThumbnailIndexes.LockingRemove(index, _downloadThumbnailIndexLocker);
-                                    RaisePropertyChanged(() => JobsList);
-                                });
+                            Action<int> downloaded = _ =>
+                            {
+                                _downloadingThumbnailIndexes.LockingRemove(index, _downloadThumbnailIndexLocker);
+                                RaisePropertyChanged(() => JobsList);
+                            };
+                            await _photoService.DownloadThumbnails(new List<int> { photoID }, downloaded, downloaded);
                         });
                     }
                 }
@@ -294,7 +294,7 @@ namespace NormeTix.ViewModels
             // The map is cleared but its assets are kept while the child screen is open, and it is
             // shown again when the child screen returns.
             if (clearMap)
-                MapViewModel.ClearMap(clearAssets: false);
+                MapViewModel.ClearMap(false);
             
             var result = await _navigationService.Navigate<TViewModel, TParameter, TResult>(arguments);    
 
@@ -309,7 +309,7 @@ namespace NormeTix.ViewModels
             where TViewModel : IMvxViewModel<TParameter>
         {
             if (clearMap)
-                MapViewModel.ClearMap(clearAssets: false);
+                MapViewModel.ClearMap(false);
             
             await _navigationService.Navigate<TViewModel, TParameter>(arguments);
             

@@ -131,7 +131,7 @@ namespace NormeTix.ViewModels
         private void MapViewModel_CurrentBoundsUpdated(Object sender, EventArgs e)
         {
             // Map reloads use the search filter when one is set so the map matches the list.
-            TaskExtensions.DoNotAwait(LoadJobsForMap(_searchFilter ?? _filter, false, filterByCurrentBounds: false));
+            TaskExtensions.DoNotAwait(LoadJobsForMap(_searchFilter ?? _filter, false, false));
         }
 
         private async Task HandleEditCapitalWorkResult(CapitalWorkViewResult result, CapitalWorkViewArguments arguments)
@@ -148,7 +148,7 @@ namespace NormeTix.ViewModels
                 JobListItem jobForUpdating = await this._jobForListService.GetCapitalWork(updatedCapitalWork.ID);
                 if (jobForUpdating != null)
                 {
-                    updatedCapitalWork.LoadFromJobListItem(jobForUpdating);
+                    updatedCapitalWork.LoadFromJobListItem(jobForUpdating, true);
                     refreshedItem = true;
                 }
             }
@@ -251,32 +251,32 @@ namespace NormeTix.ViewModels
         {
             switch (syncMessage.SyncMessageType)
             {
-                case SyncMessage.MessageType.Progress:
+                case LocalModels.SyncMessage.MessageType.Progress:
                     {
                         SyncMessageProgress(syncMessage.ProgressDetails);
                     }
                     break;
-                case SyncMessage.MessageType.SubProgress:
+                case LocalModels.SyncMessage.MessageType.SubProgress:
                     {
                         SyncMessageSubProgress(syncMessage.SubProgressDetails);
                     }
                     break;
-                case SyncMessage.MessageType.Alert:
+                case LocalModels.SyncMessage.MessageType.Alert:
                     {
                         SyncMessageAlert(syncMessage.AlertDetails);
                     }
                     break;
-                case SyncMessage.MessageType.RecordDownloaded:
+                case LocalModels.SyncMessage.MessageType.RecordDownloaded:
                     {
                         SyncMessageRecordDownloaded(syncMessage.RecordDownloadDetails);
                     }
                     break;
-                case SyncMessage.MessageType.RecordUploaded:
+                case LocalModels.SyncMessage.MessageType.RecordUploaded:
                     {
                         SyncMessageRecordUploaded(syncMessage.RecordUploadDetails);
                     }
                     break;
-                case SyncMessage.MessageType.Finished:
+                case LocalModels.SyncMessage.MessageType.Finished:
                     {
                         SyncMessageFinished();
                     }

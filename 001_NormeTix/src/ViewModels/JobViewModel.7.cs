@@ -30,9 +30,9 @@ namespace NormeTix.ViewModels
         /// intersects the visible bounds. A location with neither JobID nor CapitalWorkID, no WKB,
         /// or no matching item is ignored.
         /// </summary>
-        async Task AddInspectionLocationToList(List<JobListItemViewModel> jobViewModelList,
+        async Task AddJobLocationToList(List<JobListItemViewModel> jobViewModelList,
             JobLocation jobLocation,
-            Polygon locationBounds, List<NormeTix.Models.Point> allPoints)
+            List<NormeTix.Models.Point> allPoints, Polygon locationBounds)
         {
             try
             {
@@ -89,7 +89,7 @@ namespace NormeTix.ViewModels
             {
                 // Any failure for one location is logged and swallowed, so the rest of the list
                 // keeps loading.
-                await _logService.AddServerAndLocalLog(LogLevel.Critical, "InspectionViewModel", "Exception in AddInspectionLocationToList", ex, _fullSyncService.LastUsedHost);
+                await _logService.AddServerAndLocalLog(LogLevel.Critical, "InspectionViewModel", "Exception in AddJobLocationToList", ex, _fullSyncService.LastUsedHost);
             }
         }
 
@@ -124,7 +124,7 @@ namespace NormeTix.ViewModels
                 return newJobResult;
             }
 
-            await ReloadCellsOrList(result);
+            await RefreshJobs(result);
 
             // Reopening recurses with the new arguments, so its own result drives the remaining
             // prompts. When it changed something, this call's sync and prompts are skipped.
@@ -211,7 +211,7 @@ namespace NormeTix.ViewModels
             }
 
             // Android needs a second wait here, as the inspection screens may still be closing.
-            if (_appInfoService.Platform == TargetPlatform.Android && WaitUntilTopmost != null)
+            if (_appInfoService.Platform == Platform.Android && WaitUntilTopmost != null)
             {
                 await WaitUntilTopmost();
             }

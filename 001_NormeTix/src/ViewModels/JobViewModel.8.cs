@@ -233,8 +233,8 @@ namespace NormeTix.ViewModels
                     }
                     else
                     {
-                        // Each job type is copied so the per-search WorkflowWorkLoadUpdates flag
-                        // below never writes into the shared _jobTypeFilters list.
+                        // Each job type is copied so the search never writes into the shared
+                        // _jobTypeFilters list.
                         _searchFilter.JobTypeFilters = _jobTypeFilters.ConvertAll(jt => jt.Copy());
                     }
 
@@ -244,11 +244,6 @@ namespace NormeTix.ViewModels
                     _searchFilter.ShowCapitalWorksInProgress = (showOpen || noneChecked) & showOnlyCapitalWorks;
                     _searchFilter.ShowCapitalWorksCompleted = (showCompleted || noneChecked) & showOnlyCapitalWorks;
                 }
-
-                // WorkflowWorkLoadUpdates is true only when Open (or nothing) is picked and
-                // Approved, Completed and No Action are all off. Example: Open+Completed gives
-                // false; Open alone gives true.
-                _searchFilter.JobTypeFilters?.ForEach(jt => jt.WorkflowWorkLoadUpdates = (showOpen || noneChecked) && !(showApproved || showCompleted || showNoAction));
 
                 // SearchApplied is set only after the load completes, so a failed load leaves the
                 // old search state in place.

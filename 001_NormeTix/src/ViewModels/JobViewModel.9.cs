@@ -35,7 +35,7 @@ namespace NormeTix.ViewModels
         /// places its asset's markers on the job map under MapInspectionMarkersKey. Failures are
         /// logged rather than thrown, so the caller is never interrupted.
         /// </summary>
-        private async Task ShowInspectionOnJobMap(string inspectionUniqueId, int? inspectionId)
+        private async Task ShowInspectionOnMap(string inspectionUniqueId, int? inspectionId)
         {
             try
             {
@@ -82,7 +82,7 @@ namespace NormeTix.ViewModels
                     if (inspection.BothDirections)
                     {
                         // Get end chainage
-                        var chainages = await _inspectionService.GetPointsAndTdisForOtherDirection(inspection);
+                        var chainages = await _inspectionService.GetPointsAndTdisForOtherDirection(inspection, null, null, null, null);
                         if (chainages != null && chainages?.StartPointAndChainage?.Chainage != null && chainages?.EndPointAndChainage?.Chainage != null)
                         {
                             // The opposite carriageway is Backward only when the primary is
@@ -108,7 +108,7 @@ namespace NormeTix.ViewModels
                     }
                     // AssetID is read with .Value, so an inspection without an asset throws here
                     // and lands in the catch below.
-                    var items = await _locationService.GetMapItemsForRanges<AssetMapItemViewModel>(inspection.AssetID.Value, chainageRanges);
+                    var items = await _locationService.GetMapItemsForRanges<AssetMapItemViewModel>(inspection.AssetID.Value, chainageRanges, false);
 
                     // The items are set under a single key, replacing whatever inspection markers
                     // that key held before.

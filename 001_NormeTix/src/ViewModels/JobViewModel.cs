@@ -140,8 +140,8 @@ namespace NormeTix.ViewModels
         private bool _loadingJobsForMap;
         private Polygon _jobsLoadedForBounds;
         private Polygon _pendingLoadForBounds;
-        private GeoAPI.CoordinateSystems.Transformations.ICoordinateTransformation _transformToUtm;
-        private GeoAPI.CoordinateSystems.Transformations.ICoordinateTransformation _transformFromUtm;
+        private ProjNet.CoordinateSystems.Transformations.ICoordinateTransformation _transformToUtm;
+        private ProjNet.CoordinateSystems.Transformations.ICoordinateTransformation _transformFromUtm;
         private TaskCancel _loadJobsCancel;
         private object _loadJobsCancelLocker = new object();
         private int? _lastSuccessfulJobCount;
@@ -394,7 +394,7 @@ namespace NormeTix.ViewModels
                 // Asset types and sort order load before any jobs, because the first LoadJobs call
                 // relies on them.
                 await LoadAssetTypes();
-                await LoadSortOrder();
+                SetSortOrderOptions();
                 if (cancelPrepare.Cancelled) return;
 
                 // A filter passed in the arguments is used as it is. Filtering from settings and

@@ -221,7 +221,7 @@ namespace NormeTix.ViewModels
             _workflowItemMovements = await _workflowItemMovementRepository.WhereAsync(
                 wim => wim.Status == (int)DatabaseValue.Status.Active
                     && itemIds.Contains(wim.WorkflowItemToID)
-                    && (wim.MovementType == null || (wim.MovementType & (int)DatabaseValue.WorkflowItemMovementType.Transition) != 0));
+                    && (wim.MovementType == null || (wim.MovementType & (int)DatabaseValue.WorkflowItemMovementType.User) != 0));
         }
 
         async Task LoadMovementPermissions()
