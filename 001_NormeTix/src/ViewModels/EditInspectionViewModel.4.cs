@@ -41,7 +41,7 @@ namespace NormeTix.ViewModels
         /// inspections and redraw the map. For example, three edits 100 ms apart with a delay of
         /// 500 ms run the reload once, 500 ms after the third edit.
         /// </summary>
-        private async Task ReloadPointsAndMapAfterChainageChange(MapMarkerType markerType, int delay)
+        private async Task ReloadPointsAndMapAfterChainageChange(MapMarkerType markerType, int delay = 0)
         {
             _crashReportingService.RecordAction("EditInspectionViewModel - ReloadPointsAndMapAfterChainageChange",
                 nameof(EditInspectionViewModel));
@@ -194,7 +194,7 @@ namespace NormeTix.ViewModels
                     ? Colour.White
                     : ColorConverters.FromHex(AssetType.ForegroundColour),
                 AssetTypePrefix = AssetType.Prefix,
-                AssetTypeSpatialType = (DatabaseValue.AssetTypeSpatialType) (AssetType.SpatialType ?? (byte) 0),
+                AssetTypeSpatialType = (DatabaseValue.AssetTypeSpatialType) AssetType.SpatialType,
                 AssetName = assetName,
                 Draggable = false
             });
@@ -354,7 +354,7 @@ namespace NormeTix.ViewModels
 
                 // The cleared list is replaced by a new one, so the map key is refreshed with only
                 // this asset's items.
-                _inspectionLocations = await GetNonLinearMapItemsForInspection(SelectedAsset.AssetID, UIInspectionStatus);
+                _inspectionLocations = await CreateInspectionMapItemViewModels(SelectedAsset.AssetID, UIInspectionStatus);
                 await MapViewModel.SetItemsForKey(InspectionLocationsMapKey, _inspectionLocations, false, true);
 
                 /*

@@ -44,6 +44,7 @@ using Newtonsoft.Json;
 using Plugin.DeviceInfo;
 using Plugin.Media.Abstractions;
 using Statements;
+using Point = NormeTix.Models.Point;
 
 namespace NormeTix.ViewModels
 {
@@ -260,26 +261,22 @@ namespace NormeTix.ViewModels
 
         #region Inspection Properties
 
-        private AssetType _assetType;
         private string _headerText;
 
         #region Asset
         private MvxObservableCollection<AssetTypeGroupedByName> _jobAssetTypes = new MvxObservableCollection<AssetTypeGroupedByName>();
 
-        private bool _assetLoading;
         private List<RoadCarriageway> _roadCarriageways = new List<RoadCarriageway>();
         /// <summary>
         /// Public mutable list of the underlying asset records.
         /// </summary>
         public List<AssetWithContractRoad> assetsUnderlying = new List<AssetWithContractRoad>();
 
-        private AssetWithContractRoad _selectedAsset;
 
         #endregion
 
 
         #region Road
-        private Carriageway? _direction;
         private bool _bothDirections;
         private bool _entireRoad;
 
@@ -290,6 +287,7 @@ namespace NormeTix.ViewModels
         private bool _canViewAssetDetails;
         private bool _pointsLoading;
         private List<Point> _points = new List<Point>();
+        private List<Point> _roadPoints;
         private Point _selectedStartPoint;
         private Point _selectedEndPoint;
         /// <summary>
@@ -768,7 +766,7 @@ namespace NormeTix.ViewModels
             // view model already received, so both read the same data sources; it takes the item
             // service's Repository rather than the service itself.
             AssetHierarchyViewModel = new AssetHierarchyViewModel(assetHierarchyRepository, contractAssetHierarchyRepository, assetHierarchyLevelRepository, 
-                assetHierarchyItemService.Repository, dbSettingService, contractService, permissionsService);
+                assetHierarchyItemService.Repository, dbSettingService, contractService, permissionsService, false, true);
             // Choosing a different hierarchy item makes the loaded asset list and the current
             // selection stale, so the handler clears both.
             AssetHierarchyViewModel.HierarchyItemSelected += AssetHierarchyViewModel_HierarchyItemSelected;

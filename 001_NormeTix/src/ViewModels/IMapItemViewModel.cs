@@ -13,13 +13,14 @@ namespace NormeTix.ViewModels
     public interface IMapItemViewModel
     {
         string MapUniqueId { get; }
-        int? MapId { get; }
-        Geometry LocationGeometry { get; }
-        List<MapLocation> Locations { get; }
+        int? MapId { get; set; }
+        Geometry LocationGeometry { get; set; }
+        List<MapLocation> Locations { get; set; }
         MapMarkerType MarkerType { get; }
         DateTime? Date { get; }
-        Func<Task> TapActionAsync { get; }
-        bool ShowMarkerOnMap { get; }
+        Func<Task> TapActionAsync { get; set; }
+        bool ShowMarkerOnMap { get; set; }
         bool TappableOnMap { get; }
+        float ZIndex { get; }
     }
 }

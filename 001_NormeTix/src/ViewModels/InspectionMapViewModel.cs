@@ -114,16 +114,6 @@ namespace NormeTix.ViewModels {
 
 		private MvxObservableCollection<AssetTypeGroupedByName> _assetTypes = new MvxObservableCollection<AssetTypeGroupedByName>();
 
-		public MapViewModel MapViewModel { get; }
-		public List<Inspection> Inspections { get; set; }
-		public Inspection InspectionForJobs { get; }
-		public MvxObservableCollection<AssetTypeGroupedByName> AssetTypes {
-			get => _assetTypes;
-			set => _assetTypes = value;
-		}
-
-		public List<InspectionMapItemViewModel> InspectionViewModelList { get; set; }
-
 		private ConcurrentBag<JobListItemViewModel> _inspectionJobs = new ConcurrentBag<JobListItemViewModel>();
 		private List<JobListItemViewModel> _nonInspectionJobs = new List<JobListItemViewModel>();
 		private List<JobListItemViewModel> _assignedJobsOutsideAssets = new List<JobListItemViewModel>();
@@ -303,7 +293,7 @@ namespace NormeTix.ViewModels {
 			};
 			// Both names are fetched but only "ShowPriority" is applied. A contract with no active
 			// row gets no entry in the dictionary.
-			foreach (var setting in (await _contractSettingRepository.WhereAsync(setting => settingsToRead.Contains(setting.Name) && setting.Status == EntityStatus.Active)).Where(setting => setting.Name == "ShowPriority")) {
+			foreach (var setting in (await _contractSettingRepository.WhereAsync(setting => settingsToRead.Contains(setting.Name) && setting.Status == (int)DatabaseValue.Status.Active)).Where(setting => setting.Name == "ShowPriority")) {
 				// A null value counts as "true". A value that is not a valid boolean also ends up
 				// true, so priority is hidden only by an explicit "false" (case-insensitive, per
 				// bool.TryParse).

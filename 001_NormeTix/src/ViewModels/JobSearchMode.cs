@@ -1,7 +1,7 @@
 namespace NormeTix.ViewModels
 {
     /// <summary>
-    /// What the job search looks for.
+    /// What the job search screen looks for.
     /// </summary>
     public enum JobSearchMode
     {
