@@ -24,19 +24,6 @@ namespace NormeTix.Extensions
             }
         }
 
-        /// <summary>
-        /// An action sheet of objects, each shown as its ToString; gives back the object chosen, or
-        /// cancel when none is.
-        /// </summary>
-        public static async Task<T> ActionSheetAsync<T>(this IUserDialogs userDialogs, string title, T cancel, T destructive = null, CancellationToken? cancelToken = null, params T[] actions) where T : class
-        {
-            var chosen = await userDialogs.ActionSheetAsync(title, cancel?.ToString(), destructive?.ToString(), cancelToken, actions.Select(action => action.ToString()).ToArray());
-            if (destructive != null && chosen == destructive.ToString())
-                return destructive;
-
-            return actions.FirstOrDefault(action => action.ToString() == chosen) ?? cancel;
-        }
-
         public static void ClearLoadingStack(this IUserDialogs dialogs)
         {
             dialogs.HideLoading();
