@@ -42,7 +42,7 @@ namespace NormeTix.ViewModels
 
             await _logService.AddLog(LogLevel.Debug, nameof(EditJobViewModel), $"{nameof(LoadJob)} {jobId}/{uniqueID}", LogKeyList);
 
-            using (_userDialogService.LoadingWithCatch("Loading...", showBackground: true))
+            using (_userDialogService.LoadingWithCatch("Loading...", maskType: MaskType.Black))
             {
                 try
                 {
