@@ -176,20 +176,38 @@ namespace DeviceHost
             return TypeDescriptor.GetConverter(Nullable.GetUnderlyingType(type) ?? type).ConvertFromInvariantString(text);
         }
 
-        void PrintScreen()
+        /// <summary>The top screen as text: each view with its view model, properties and commands.</summary>
+        List<string> Lines()
         {
+            var lines = new List<string>();
             if (Top == null)
-                _output.WriteLine("The app has closed.");
+                lines.Add("The app has closed.");
             foreach (var (view, viewModel) in Screens())
             {
-                _output.WriteLine($"== {view?.GetType().Name}{(viewModel == null ? "" : " (" + viewModel.GetType().Name + ")")}");
+                lines.Add($"== {view?.GetType().Name}{(viewModel == null ? "" : " (" + viewModel.GetType().Name + ")")}");
                 var properties = Properties(viewModel).ToList();
-                foreach (var property in properties.Where(p => !typeof(ICommand).IsAssignableFrom(p.PropertyType)))
-                    _output.WriteLine($"  {property.Name} = {Show(Get(property, viewModel))}");
+                lines.AddRange(properties.Where(p => !typeof(ICommand).IsAssignableFrom(p.PropertyType)).Select(p => $"  {p.Name} = {Show(Get(p, viewModel))}"));
                 var commands = properties.Where(p => typeof(ICommand).IsAssignableFrom(p.PropertyType)).Select(p => p.Name).ToList();
                 if (commands.Count > 0)
-                    _output.WriteLine("  commands: " + string.Join(", ", commands));
+                    lines.Add("  commands: " + string.Join(", ", commands));
             }
+            return lines;
+        }
+
+        List<string> _printed = new List<string>();
+
+        void PrintScreen()
+        {
+            _printed = Lines();
+            _printed.ForEach(_output.WriteLine);
+        }
+
+        /// <summary>While the app is busy, what changed on the screen since it was printed.</summary>
+        void PrintChanges()
+        {
+            var lines = Lines();
+            lines.Except(_printed).ToList().ForEach(_output.WriteLine);
+            _printed = lines;
         }
 
         static object Get(PropertyInfo property, object owner)
@@ -258,11 +276,12 @@ namespace DeviceHost
 
         /// <summary>
         /// Acts on what the app asked for until it is quiet: the activities it started are made and
-        /// shown, the finished ones destroyed, and the top view model's Initialize is waited for.
+        /// shown, the finished ones destroyed, and the top view model's Initialize is waited for, as
+        /// is a screen whose view model says IsBusy.
         /// </summary>
         void Settle()
         {
-            for (var quiet = 0; quiet < 4;)
+            for (var quiet = 0; quiet < 10;)
             {
                 var changed = false;
                 while (Context.Sent.Count > 0)
@@ -284,6 +303,12 @@ namespace DeviceHost
                 if (initialize != null)
                 {
                     Wait(initialize);
+                    changed = true;
+                }
+                else if (Screens().Any(screen => screen.ViewModel?.GetType().GetProperty("IsBusy")?.GetValue(screen.ViewModel) is true))
+                {
+                    Wait(Task.Delay(250));
+                    PrintChanges();
                     changed = true;
                 }
                 quiet = changed ? 0 : quiet + 1;
