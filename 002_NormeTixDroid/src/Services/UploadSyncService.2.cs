@@ -15,6 +15,8 @@ using static NormeTix.LocalModels.SyncMessage;
 using static NormeTix.LocalModels.SyncMessage.SyncMessageProgress;
 using AndroidX.Fragment.App;
 using NormeTix.Droid.SynchronisationWS;
+using CapitalWork = NormeTix.Models.CapitalWork;
+using CapitalWorkTask = NormeTix.Models.CapitalWorkTask;
 
 namespace NormeTix.Droid.Services
 {

@@ -28,16 +28,15 @@ namespace NormeTix.Droid.Services
 
             //Capital Work Actions
 
-            var capitalWorkActionResult = await UploadTable(thisTask,
+            var capitalWorkActionResult = await UploadTable<CapitalWorkAction, NormeTix.Droid.SynchronisationWS.CapitalWorkAction, NormeTix.Droid.SynchronisationWS.InsertUpdateResponseOfCapitalWorkAction>(thisTask,
                                                             credentials,
                                                             capitalWorkActionRepository,
-                                                            (remote, local) => sync.SaveCapitalWorkAction(local.GetCapitalWorkActionRemote()),
+                                                            (remote, local) => sync.InsertUpdateCapitalWorkAction(credentials.GetWebserviceCredentials(), local),
                                                             response => response.Inserted,
                                                             response => response.Credentials.GetSynchronisationCredentials(),
                                                             "CapitalWorkAction",
                                                             host,
                                                             uploadedTables,
-                                                            new List<Func<int, NormeTix.Droid.SynchronisationWS.CapitalWorkAction, Task>> { (id, capitalWorkAction) => _capitalWorkActionRemotePhotoStore.EnsureRemotePhotoExists(host, id, capitalWorkAction.RemotePhoto), (id, capitalWorkAction) => _capitalWorkActionLocalPhotoStore.EnsureLocalPhotoExists(id, capitalWorkAction.LocalPhoto) },
                                                             fullSyncService: fullSyncService);
 
             // Stops at the first failing table and hands its result back unchanged to the caller.
@@ -60,7 +59,7 @@ namespace NormeTix.Droid.Services
             {
                 // The log is only sent when the count is above zero, so a clean upload adds no
                 // server log entry.
-                await _logService.AddServerLog(NormeTix.Services.LogLevel.Debug, "Upload", $"Unsync'd Local Capital Work Actions: {unsyncCACount}", host, isBackground: true, credentials);
+                await _logService.AddServerLog(NormeTix.Services.LogLevel.Debug, "Upload", $"Unsync'd Local Capital Work Actions: {unsyncCACount}", host, true, credentials);
             }
 
             // The progress step is advanced a second time here, once inline above and once through
@@ -70,16 +69,15 @@ namespace NormeTix.Droid.Services
 
             //Capital Work Action Resource Items
 
-            var capitalWorkActionReferenceItemResult = await UploadTable(thisTask,
+            var capitalWorkActionReferenceItemResult = await UploadTable<CapitalWorkActionReferenceItem, NormeTix.Droid.SynchronisationWS.CapitalWorkActionReferenceItem, NormeTix.Droid.SynchronisationWS.InsertUpdateResponseOfCapitalWorkActionReferenceItem>(thisTask,
                                                                          credentials,
                                                                          capitalWorkActionReferenceItemRepository,
-                                                                         (remote, local) => sync.SaveCapitalWorkActionReferenceItem(local.GetCapitalWorkActionReferenceItemRemote()),
+                                                                         (remote, local) => sync.InsertUpdateCapitalWorkActionReferenceItem(credentials.GetWebserviceCredentials(), local),
                                                                          response => response.Inserted,
                                                                          response => response.Credentials.GetSynchronisationCredentials(),
                                                                          "CapitalWorkActionReferenceItem",
                                                                          host,
                                                                          uploadedTables,
-                                                                         postAction: items => RemovePurchaseOrdersFromCapitalWorkTaskReferenceItems(items, host, credentials),
                                                                          fullSyncService: fullSyncService);
 
             if (!capitalWorkActionReferenceItemResult.Success)
@@ -95,16 +93,15 @@ namespace NormeTix.Droid.Services
 
             //Capital Work Task Actions
 
-            var capitalWorkTaskActionResult = await UploadTable(thisTask,
+            var capitalWorkTaskActionResult = await UploadTable<CapitalWorkTaskAction, NormeTix.Droid.SynchronisationWS.CapitalWorkTaskAction, NormeTix.Droid.SynchronisationWS.InsertUpdateResponseOfCapitalWorkTaskAction>(thisTask,
                                                                 credentials,
                                                                 capitalWorkTaskActionRepository,
-                                                                (remote, local) => sync.SaveCapitalWorkTaskAction(local.GetCapitalWorkTaskActionRemote()),
+                                                                (remote, local) => sync.InsertUpdateCapitalWorkTaskAction(credentials.GetWebserviceCredentials(), local),
                                                                 response => response.Inserted,
                                                                 response => response.Credentials.GetSynchronisationCredentials(),
                                                                 "CapitalWorkTaskAction",
                                                                 host,
                                                                 uploadedTables,
-                                                                new List<Func<int, NormeTix.Droid.SynchronisationWS.CapitalWorkTaskAction, Task>> { (id, capitalWorkTaskAction) => _capitalWorkTaskActionRemotePhotoStore.EnsureRemotePhotoExists(host, id, capitalWorkTaskAction.RemotePhoto), (id, capitalWorkTaskAction) => _capitalWorkTaskActionLocalPhotoStore.EnsureLocalPhotoExists(id, capitalWorkTaskAction.LocalPhoto) },
                                                                 fullSyncService: fullSyncService);
 
             if (!capitalWorkTaskActionResult.Success)
@@ -125,7 +122,7 @@ namespace NormeTix.Droid.Services
             {
                 // This count is for task actions, although the message text is the same as the one
                 // for actions.
-                await _logService.AddServerLog(NormeTix.Services.LogLevel.Debug, "Upload", $"Unsync'd Local Capital Work Actions: {unsyncCPCount}", host, isBackground: true, credentials);
+                await _logService.AddServerLog(NormeTix.Services.LogLevel.Debug, "Upload", $"Unsync'd Local Capital Work Actions: {unsyncCPCount}", host, true, credentials);
             }
 
             // As with the actions, this adds a second step for this table, on top of the inline
@@ -134,16 +131,15 @@ namespace NormeTix.Droid.Services
 
             //Capital Work Task Resource Items
 
-            var capitalWorkTaskActionReferenceItemResult = await UploadTable(thisTask,
+            var capitalWorkTaskActionReferenceItemResult = await UploadTable<CapitalWorkTaskActionReferenceItem, NormeTix.Droid.SynchronisationWS.CapitalWorkTaskActionReferenceItem, NormeTix.Droid.SynchronisationWS.InsertUpdateResponseOfCapitalWorkTaskActionReferenceItem>(thisTask,
                                                                              credentials,
                                                                              capitalWorkTaskActionReferenceItemRepository,
-                                                                             (remote, local) => sync.SaveCapitalWorkTaskActionReferenceItem(local.GetCapitalWorkTaskActionReferenceItemRemote()),
+                                                                             (remote, local) => sync.InsertUpdateCapitalWorkTaskActionReferenceItem(credentials.GetWebserviceCredentials(), local),
                                                                              response => response.Inserted,
                                                                              response => response.Credentials.GetSynchronisationCredentials(),
                                                                              "CapitalWorkTaskActionReferenceItem",
                                                                              host,
                                                                              uploadedTables,
-                                                                             postAction: items => RemovePurchaseOrdersFromCapitalWorkTaskReferenceItems(items, host, credentials),
                                                                              fullSyncService: fullSyncService);
 
             if (!capitalWorkTaskActionReferenceItemResult.Success)
@@ -176,10 +172,10 @@ namespace NormeTix.Droid.Services
             {
                 var customModuleLinkRepository = GetWritableRepository<Models.CustomModuleLink>(repositories);
                 // Unlike the capital work tables, no unsynced count is logged after this upload.
-                UploadTableResult customModuleLinkResult = await UploadTable(thisTask,
+                UploadTableResult customModuleLinkResult = await UploadTable<CustomModuleLink, NormeTix.Droid.SynchronisationWS.CustomModuleLink, NormeTix.Droid.SynchronisationWS.InsertUpdateResponseOfCustomModuleLink>(thisTask,
                                                                              credentials,
                                                                              customModuleLinkRepository,
-                                                                             (remote, local) => sync.SaveCustomModuleLink(local.GetCustomModuleLinkRemote()),
+                                                                             (remote, local) => sync.InsertUpdateCustomModuleLink(credentials.GetWebserviceCredentials(), local),
                                                                              response => response.Inserted,
                                                                              response => response.Credentials.GetSynchronisationCredentials(),
                                                                              "CustomModuleLink",

@@ -19,7 +19,7 @@ namespace NormeTix.Droid.Services
 		/// comments, job assets, flags. Stops at the first table whose upload fails and returns
 		/// that table's result. Success comes back only after all five tables have uploaded.
 		/// </summary>
-		public async Task<UploadTableResult> UploadSync(
+		private async Task<UploadTableResult> UploadSync(
 			SynchronisationWS.Synchronisation sync,
 			SynchronisationCredentials credentials,
 			string host,
@@ -46,11 +46,11 @@ namespace NormeTix.Droid.Services
 			{
 				// The list after uploadedTables holds callbacks taking a count and a web-service
 				// job action. UploadTable decides when and how often they run.
-				UploadTableResult result = await UploadTable(
+				UploadTableResult result = await UploadTable<JobAction, NormeTix.Droid.SynchronisationWS.JobAction, NormeTix.Droid.SynchronisationWS.InsertUpdateResponseOfJobAction>(
 					thisTask,
 					credentials,
 					jobActionRepository,
-					(job, action) => sync.JobAction(action, job),
+					(job, action) => sync.InsertUpdateJobAction(credentials.GetWebserviceCredentials(), action),
 					response => response.Inserted,
 					response => response.Credentials.GetSynchronisationCredentials(),
 					nameof(JobAction),
@@ -63,14 +63,11 @@ namespace NormeTix.Droid.Services
 						{
 							if (syncProgress != null)
 							{
-								// Adds the callback's count to the running total. If this runs
-								// more than once, the total grows each time.
-								syncProgress.TotalItems += current;
 								syncProgress.CurrentStep++;
 
 								_messenger.Publish(new SyncMessage(this)
 								{
-									SyncMessageType = SyncMessage.MessageType.Info,
+									SyncMessageType = SyncMessage.MessageType.Progress,
 									ProgressDetails = syncProgress
 								});
 							}
@@ -87,11 +84,10 @@ namespace NormeTix.Droid.Services
 							{
 								// Only logs the count. The upload result does not change when
 								// unsynced rows remain.
-								await _logService.AddServerLog(LogLevel.AssetVision, "Upload", $"Unsync'd Local Job Actions: {unsyncedLocalCount}", host, credentials: credentials);
+								await _logService.AddServerLog(LogLevel.Debug, "Upload", $"Unsync'd Local Job Actions: {unsyncedLocalCount}", host, credentials: credentials);
 							}
 						}
 					},
-					uploadedObjectProcessor: jobActions => Task.CompletedTask,
 					fullSyncService: fullSyncService
 				);
 				// Returning here skips every later table, so a failed job action upload stops
@@ -111,7 +107,7 @@ namespace NormeTix.Droid.Services
 					// Notify user of changes
 					_messenger.Publish(new SyncMessage(this)
 					{
-						SyncMessageType = SyncMessage.MessageType.Info,
+						SyncMessageType = SyncMessage.MessageType.Progress,
 						ProgressDetails = syncProgress
 					});
 				}
@@ -122,23 +118,22 @@ namespace NormeTix.Droid.Services
 				{
 					// Runs the same unsynced check again after the whole table upload has
 					// finished. This call passes true where the callback's log call does not.
-					await _logService.AddServerLog(LogLevel.AssetVision, "Upload", $"Unsync'd Local Job Actions: {unsyncedCount}", host, true, credentials);
+					await _logService.AddServerLog(LogLevel.Debug, "Upload", $"Unsync'd Local Job Actions: {unsyncedCount}", host, true, credentials);
 				}
 			}
 
 			// Upload JobActionReferenceItem
 			{
-				UploadTableResult result = await UploadTable(
+				UploadTableResult result = await UploadTable<JobActionReferenceItem, NormeTix.Droid.SynchronisationWS.JobActionReferenceItem, NormeTix.Droid.SynchronisationWS.InsertUpdateResponseOfJobActionReferenceItem>(
 					thisTask,
 					credentials,
 					jobActionReferenceItemRepository,
-					(job, item) => sync.JobActionReferenceItem(item, job),
+					(job, item) => sync.InsertUpdateJobActionReferenceItem(credentials.GetWebserviceCredentials(), item),
 					response => response.Inserted,
 					response => response.Credentials.GetSynchronisationCredentials(),
 					nameof(JobActionReferenceItem),
 					host,
 					uploadedTables,
-					uploadedObjectProcessor: references => Task.CompletedTask,
 					fullSyncService: fullSyncService);
 			
 				if (!result.Success)
@@ -154,7 +149,7 @@ namespace NormeTix.Droid.Services
 					// Notify user of changes
 					_messenger.Publish(new SyncMessage(this)
 					{
-						SyncMessageType = SyncMessage.MessageType.Info,
+						SyncMessageType = SyncMessage.MessageType.Progress,
 						ProgressDetails = syncProgress
 					});
 				}
@@ -162,35 +157,19 @@ namespace NormeTix.Droid.Services
 
 			// Upload JobComment
 			{
-				// This upload passes null for the two parameters before the processor, then gives
-				// a progress callback. Only its total grows here. The step advances after a
-				// successful return.
-				UploadTableResult result = await UploadTable(
+				// The step advances after a successful return.
+				UploadTableResult result = await UploadTable<JobComment, NormeTix.Droid.SynchronisationWS.JobComment, NormeTix.Droid.SynchronisationWS.InsertUpdateResponseOfJobComment>(
 					thisTask,
 					credentials,
 					jobCommentRepository,
-					(job, comment) => sync.JobComment(comment, job),
+					(job, comment) => sync.InsertUpdateJobComment(credentials.GetWebserviceCredentials(), comment),
 					response => response.Inserted,
 					response => response.Credentials.GetSynchronisationCredentials(),
 					nameof(JobComment),
 					host,
 					uploadedTables,
-					null,
-					null,
-					jobActions => Task.CompletedTask,
-					(current, locallyModifiedObject) =>
-					{
-						if (syncProgress != null)
-						{
-							// Skipped when syncProgress is null, the same as the other progress
-							// updates.
-							syncProgress.TotalItems += current;
-						}
-
-						return Task.CompletedTask;
-					},
 					fullSyncService: fullSyncService,
-					itemName: "Job Comment");
+					humanReadableName: "Job Comment");
 				
 				if (!result.Success)
 				{
@@ -203,19 +182,18 @@ namespace NormeTix.Droid.Services
 			
 			// Upload JobAsset
 			{
-				UploadTableResult result = await UploadTable(
+				UploadTableResult result = await UploadTable<JobAsset, NormeTix.Droid.SynchronisationWS.JobAsset, NormeTix.Droid.SynchronisationWS.InsertUpdateResponseOfJobAsset>(
 					thisTask,
 					credentials,
 					jobAssetRepository,
-					(job, jobAsset) => sync.JobAsset(jobAsset, job),
+					(job, jobAsset) => sync.InsertUpdateJobAsset(credentials.GetWebserviceCredentials(), jobAsset),
 					response => response.Inserted,
 					response => response.Credentials.GetSynchronisationCredentials(),
 					nameof(JobAsset),
 					host,
 					uploadedTables,
-					uploadedObjectProcessor: jobActions => Task.CompletedTask,
 					fullSyncService: fullSyncService,
-					itemName: "Job Asset");
+					humanReadableName: "Job Asset");
 
 				if (!result.Success)
 				{
@@ -228,11 +206,11 @@ namespace NormeTix.Droid.Services
 			
 			// Upload Flag
 			{
-				UploadTableResult result = await UploadTable(
+				UploadTableResult result = await UploadTable<Flag, NormeTix.Droid.SynchronisationWS.Flag, NormeTix.Droid.SynchronisationWS.InsertUpdateResponseOfFlag>(
 					thisTask,
 					credentials,
 					flagRepository,
-					(job, flag) => sync.Flag(flag),
+					(job, flag) => sync.InsertUpdateFlag(credentials.GetWebserviceCredentials(), flag),
 					response => response.Inserted,
 					response => response.Credentials.GetSynchronisationCredentials(),
 					nameof(Flag),

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using NormeTix.Data.Repository;
 using NormeTix.Droid.Extensions;
+using NormeTix.Extensions;
 using NormeTix.LocalModels;
 using NormeTix.Models;
 using NormeTix.Services;
@@ -14,7 +15,7 @@ namespace NormeTix.Droid.Services
 {
     public partial class UploadSyncService : IUploadSyncService
     {
-        public async Task<UploadTableResult> UploadAll(FullSyncService fullSyncService, TaskCancel thisTask, FullSyncService.SyncProgress syncProgress, List<string> uploadedTables, SynchronisationWS.Synchronisation sync, SynchronisationCredentials credentials, string host, string session, bool isTablet, IEnumerable<string> repositories = null)
+        private async Task<UploadTableResult> UploadAll(IFullSyncService fullSyncService, TaskCancel thisTask, SyncMessage.SyncMessageProgress syncProgress, List<string> uploadedTables, SynchronisationWS.Synchronisation sync, SynchronisationCredentials credentials, string host, List<IWritableRepositoryAsync> repositories)
         {
             var assetRepository = GetWritableRepository<Asset>(repositories);
             var autoPilotImageRepository = GetWritableRepository<AutoPilotImage>(repositories);
@@ -68,30 +69,21 @@ namespace NormeTix.Droid.Services
 
                 // ORDER MATTERS!  - this is the order in which the tables will be uploaded (parents before child tables).
 
-                var inspectionUploadResult = await UploadTable<Inspection, SynchronisationWS.Inspection, SynchronisationWS.InsertUpdateResponseOfInspection>(thisTask, credentials, inspectionRepository, (localItem, remoteItem) => sync.InsertUpdateInspection(credentials.ToWSCredentials(), remoteItem), response => response.Inserted, response => response.Credentials.GetSynchronisationCredentials(), "Inspection", host, uploadedTables, 
+                var inspectionUploadResult = await UploadTable<Inspection, SynchronisationWS.Inspection, SynchronisationWS.InsertUpdateResponseOfInspection>(thisTask, credentials, inspectionRepository, (localItem, remoteItem) => sync.InsertUpdateInspection(credentials.GetWebserviceCredentials(), remoteItem), response => response.Inserted, response => response.Credentials.GetSynchronisationCredentials(), "Inspection", host, uploadedTables, 
                     new List<Func<int, SynchronisationWS.Inspection, Task>>
                     { 
-                        inspectionRepository.UpdateLastSyncForModifiedInstances, 
-                        inspectionActionRepository.UpdateLinkedInspectionIdAndLastSyncForModifiedInstances, 
-                        contractRoadRepository.UpdateLinkedInspectionIdAndLastSyncForModifiedInstances, 
-                        flagRepository.UpdateLinkedInspectionIdAndLastSyncForModifiedInstances,
-                        jobRepository.UpdateLinkedInspectionIdAndLastSyncForModifiedInstances,
-                        jobActionRepository.UpdateLinkedInspectionIdAndLastSyncForModifiedInstances,
-                        jobCommentRepository.UpdateLinkedInspectionIdAndLastSyncForModifiedInstances,
-                        jobDocumentRepository.UpdateLinkedInspectionIdAndLastSyncForModifiedInstances,
-                        inspectionDocumentRepository.UpdateLinkedInspectionIdAndLastSyncForModifiedInstances,
-                        notificationRepository.UpdateLinkedInspectionIdAndLastSyncForModifiedInstances,
-                        photoRepository.UpdateLinkedInspectionIdAndLastSyncForModifiedInstances,
-                        pointRepository.UpdateLinkedInspectionIdAndLastSyncForModifiedInstances,
-                        roadRepository.UpdateLinkedInspectionIdAndLastSyncForModifiedInstances,
-                        timesheetRepository.UpdateLinkedInspectionIdAndLastSyncForModifiedInstances,
-                        workflowItemHistoryRepository.UpdateLinkedInspectionIdAndLastSyncForModifiedInstances,
-                        inspectionStatusRepository.UpdateLinkedInspectionIdAndLastSyncForModifiedInstances,
-                        inspectionTrackingRepository.UpdateLinkedInspectionIdAndLastSyncForModifiedInstances,
-                        customModuleLinkRepository.UpdateLinkedInspectionIdAndLastSyncForModifiedInstances,
-                        assetRepository.UpdateLinkedInspectionIdAndLastSyncForModifiedInstances
-                    }, SortInspections, async items => await inspectionRepository.UpdateLastSyncForInstances(items),
-                    async (localId, remoteItem) => await inspectionRepository.UpdateInspectionStatusIds(localId, remoteItem),
+                        (oldId, newData) => UpdateChildren(inspectionActionRepository, "InspectionAction", $"InspectionID={oldId}", child => child.InspectionID = newData.ID),
+                        (oldId, newData) => UpdateChildren(inspectionStatusRepository, "InspectionStatus", $"InspectionID={oldId}", child => child.InspectionID = newData.ID),
+                        (oldId, newData) => UpdateChildren(inspectionTrackingRepository, "InspectionTracking", $"InspectionID={oldId}", child => child.InspectionID = newData.ID),
+                        (oldId, newData) => UpdateChildren(inspectionDocumentRepository, "InspectionDocument", $"InspectionID={oldId}", child => child.InspectionID = newData.ID),
+                        (oldId, newData) => UpdateChildren(customModuleLinkRepository, "CustomModuleLink", $"InspectionID={oldId}", child => child.InspectionID = newData.ID),
+                        (oldId, newData) => UpdateChildren(customModuleParentRepository, "CustomModuleParent", $"InspectionID={oldId}", child => child.InspectionID = newData.ID),
+                        (oldId, newData) => UpdateChildren(jobRepository, "Job", $"InspectionID={oldId}", child => child.InspectionID = newData.ID),
+                        (oldId, newData) => UpdateChildren(notificationRepository, "Notification", $"InspectionID={oldId}", child => child.InspectionID = newData.ID),
+                        (oldId, newData) => UpdateChildren(photoRepository, "Photo", $"SourceTableName='Inspection' and SourceTableID={oldId}", child => child.SourceTableID = newData.ID),
+                        (oldId, newData) => UpdateChildren(timesheetRepository, "Timesheet", $"SourceTableName='Inspection' and SourceTableID={oldId}", child => child.SourceTableID = newData.ID),
+                        (oldId, newData) => UpdateChildren(workflowItemHistoryRepository, "WorkflowItemHistory", $"SourceTableName='Inspection' and SourceTableID={oldId}", child => child.SourceTableID = newData.ID)
+                    }, SortInspections, null, null,
                     UpdateInMemoryInspectionIds, null, null, null, fullSyncService, "Inspection");
                 // Any table failing stops the whole upload at once and hands its result back
                 // unchanged, so later tables are not uploaded against a parent whose server ID may
@@ -103,9 +95,9 @@ namespace NormeTix.Droid.Services
 
                 // ORDER MATTERS!  - this is the order in which the tables will be uploaded (parents before child tables).
 
-                var inspectionStatusUploadResult = await UploadTable<InspectionStatus_, SynchronisationWS.InspectionStatus, SynchronisationWS.InsertUpdateResponseOfInspectionStatus>(thisTask, credentials, inspectionStatusRepository, (localItem, remoteItem) => sync.InsertUpdateInspectionStatus(credentials.ToWSCredentials(), remoteItem), response => response.Inserted, response => response.Credentials.GetSynchronisationCredentials(), "InspectionStatus", host, uploadedTables, 
+                var inspectionStatusUploadResult = await UploadTable<InspectionStatus_, SynchronisationWS.InspectionStatus, SynchronisationWS.InsertUpdateResponseOfInspectionStatus>(thisTask, credentials, inspectionStatusRepository, (localItem, remoteItem) => sync.InsertUpdateInspectionStatus(credentials.GetWebserviceCredentials(), remoteItem), response => response.Inserted, response => response.Credentials.GetSynchronisationCredentials(), "InspectionStatus", host, uploadedTables, 
                     null, null, 
-                    async items => await inspectionStatusRepository.UpdateLastSyncForInstances(items), null, null,
+                    null, null, null,
                     "select InspectionStatus.* from InspectionStatus left outer join Inspection on InspectionStatus.InspectionID=Inspection._id where (InspectionStatus.LastSync is null or InspectionStatus.Modified > InspectionStatus.LastSync) and (Inspection.JobID is null or Inspection.JobID > 0) and (Inspection._id is null or InspectionStatus.InspectionID > 0)",
                     null, null, fullSyncService: fullSyncService);
                 if (!inspectionStatusUploadResult.Success)
@@ -115,9 +107,9 @@ namespace NormeTix.Droid.Services
 
                 // ORDER MATTERS!  - this is the order in which the tables will be uploaded (parents before child tables).
 
-                var inspectionTrackingUploadResult = await UploadTable<InspectionTracking, SynchronisationWS.InspectionTracking, SynchronisationWS.InsertUpdateResponseOfInspectionTracking>(thisTask, credentials, inspectionTrackingRepository, (localItem, remoteItem) => sync.InsertUpdateInspectionTracking(credentials.ToWSCredentials(), remoteItem), response => response.Inserted, response => response.Credentials.GetSynchronisationCredentials(), "InspectionTracking", host, uploadedTables, 
+                var inspectionTrackingUploadResult = await UploadTable<InspectionTracking, SynchronisationWS.InspectionTracking, SynchronisationWS.InsertUpdateResponseOfInspectionTracking>(thisTask, credentials, inspectionTrackingRepository, (localItem, remoteItem) => sync.InsertUpdateInspectionTracking(credentials.GetWebserviceCredentials(), remoteItem), response => response.Inserted, response => response.Credentials.GetSynchronisationCredentials(), "InspectionTracking", host, uploadedTables, 
                     null, null, 
-                    async items => await inspectionTrackingRepository.UpdateLastSyncForInstances(items), null, null,
+                    null, null, null,
                     "select InspectionTracking.* from InspectionTracking inner join Inspection on InspectionTracking.InspectionID=Inspection._id where (InspectionTracking.LastSync is null or InspectionTracking.Modified > InspectionTracking.LastSync) and (Inspection.JobID is null or Inspection.JobID > 0) and (Inspection._id is null or InspectionTracking.InspectionID > 0)",
                     null, null, fullSyncService: fullSyncService);
                 if (!inspectionTrackingUploadResult.Success)
@@ -127,33 +119,25 @@ namespace NormeTix.Droid.Services
 
                 AddSyncProgressStepAndPublish(syncProgress, 2);
 
-                // Jobs upload after inspections, but inspections also link to jobs
-                // (UpdateLinkedJobIdAndLastSyncForModifiedInstances on the inspection repository),
-                // so an inspection waiting on a new job's ID can only go up on a later pass.
-                var jobUploadResult = await UploadTable<Job, SynchronisationWS.Job, SynchronisationWS.InsertUpdateResponseOfJob>(thisTask, credentials, jobRepository, (localItem, remoteItem) => sync.InsertUpdateJob(credentials.ToWSCredentials(), remoteItem), response => response.Inserted, response => response.Credentials.GetSynchronisationCredentials(), "Job", host, uploadedTables,
+                // Jobs upload after inspections, but inspections also link to jobs (the Inspection
+                // child update below), so an inspection waiting on a new job's ID can only go up on a
+                // later pass.
+                var jobUploadResult = await UploadTable<Job, SynchronisationWS.Job, SynchronisationWS.InsertUpdateResponseOfJob>(thisTask, credentials, jobRepository, (localItem, remoteItem) => sync.InsertUpdateJob(credentials.GetWebserviceCredentials(), remoteItem, localItem.LastSync.GetValueOrDefault().AsUnixTime()), response => response.Inserted, response => response.Credentials.GetSynchronisationCredentials(), "Job", host, uploadedTables,
                     new List<Func<int, SynchronisationWS.Job, Task>>
                     {
-                        jobRepository.UpdateLastSyncForModifiedInstances,
-                        jobActionRepository.UpdateLinkedJobIdAndLastSyncForModifiedInstances,
-                        jobAssetRepository.UpdateLinkedJobIdAndLastSyncForModifiedInstances,
-                        jobCommentRepository.UpdateLinkedJobIdAndLastSyncForModifiedInstances,
-                        jobDocumentRepository.UpdateLinkedJobIdAndLastSyncForModifiedInstances,
-                        inspectionRepository.UpdateLinkedJobIdAndLastSyncForModifiedInstances,
-                        contractRoadRepository.UpdateLinkedJobIdAndLastSyncForModifiedInstances,
-                        autoPilotImageRepository.UpdateLinkedJobIdAndLastSyncForModifiedInstances,
-                        flagRepository.UpdateLinkedJobIdAndLastSyncForModifiedInstances,
-                        notificationRepository.UpdateLinkedJobIdAndLastSyncForModifiedInstances,
-                        photoRepository.UpdateLinkedJobIdAndLastSyncForModifiedInstances,
-                        pointRepository.UpdateLinkedJobIdAndLastSyncForModifiedInstances,
-                        roadRepository.UpdateLinkedJobIdAndLastSyncForModifiedInstances,
-                        timesheetRepository.UpdateLinkedJobIdAndLastSyncForModifiedInstances,
-                        workflowItemHistoryRepository.UpdateLinkedJobIdAndLastSyncForModifiedInstances,
-                        inspectionActionRepository.UpdateLinkedJobIdAndLastSyncForModifiedInstances,
-                        customModuleLinkRepository.UpdateLinkedJobIdAndLastSyncForModifiedInstances
+                        (oldId, newData) => UpdateChildren(jobActionRepository, "JobAction", $"JobID={oldId}", child => child.JobID = newData.ID),
+                        (oldId, newData) => UpdateChildren(jobAssetRepository, "JobAsset", $"JobID={oldId}", child => child.JobID = newData.ID),
+                        (oldId, newData) => UpdateChildren(jobCommentRepository, "JobComment", $"JobID={oldId}", child => child.JobID = newData.ID),
+                        (oldId, newData) => UpdateChildren(jobDocumentRepository, "JobDocument", $"JobID={oldId}", child => child.JobID = newData.ID),
+                        (oldId, newData) => UpdateChildren(flagRepository, "Flag", $"JobID={oldId}", child => child.JobID = newData.ID),
+                        (oldId, newData) => UpdateChildren(inspectionRepository, "Inspection", $"JobID={oldId}", child => child.JobID = newData.ID),
+                        (oldId, newData) => UpdateChildren(inspectionActionRepository, "InspectionAction", $"JobID={oldId}", child => child.JobID = newData.ID),
+                        (oldId, newData) => UpdateChildren(notificationRepository, "Notification", $"JobID={oldId}", child => child.JobID = newData.ID),
+                        (oldId, newData) => UpdateChildren(photoRepository, "Photo", $"SourceTableName='Job' and SourceTableID={oldId}", child => child.SourceTableID = newData.ID),
+                        (oldId, newData) => UpdateChildren(timesheetRepository, "Timesheet", $"SourceTableName='Job' and SourceTableID={oldId}", child => child.SourceTableID = newData.ID),
+                        (oldId, newData) => UpdateChildren(workflowItemHistoryRepository, "WorkflowItemHistory", $"SourceTableName='Job' and SourceTableID={oldId}", child => child.SourceTableID = newData.ID)
                     },
-                    SortJobs, 
-                    async items => await jobRepository.UpdateLastSyncForInstances(items),
-                    ((localId, remoteItem) => jobRepository.UpdateJobCommentIds(localId, remoteItem)),
+                    SortJobs, null, null,
                     UpdateInMemoryJobIds, null, null, null, fullSyncService, "Job");
                 if (!jobUploadResult.Success)
                 {
@@ -162,11 +146,10 @@ namespace NormeTix.Droid.Services
 
                 AddSyncProgressStepAndPublish(syncProgress, 1);
 
-                // Custom module parents have no linked-ID callbacks or custom query, so only their
-                // LastSync is updated after upload.
-                var customModuleParentUploadResult = await UploadTable<CustomModuleParent, SynchronisationWS.CustomModuleParent, SynchronisationWS.InsertUpdateResponseOfCustomModuleParent>(thisTask, credentials, customModuleParentRepository, (localItem, remoteItem) => sync.InsertUpdateCustomModuleParent(credentials.ToWSCredentials(), remoteItem), response => response.Inserted, response => response.Credentials.GetSynchronisationCredentials(), "CustomModuleParent", host, uploadedTables,
+                // Custom module parents have no linked-ID callbacks or custom query.
+                var customModuleParentUploadResult = await UploadTable<CustomModuleParent, SynchronisationWS.CustomModuleParent, SynchronisationWS.InsertUpdateResponseOfCustomModuleParent>(thisTask, credentials, customModuleParentRepository, (localItem, remoteItem) => sync.InsertUpdateCustomModuleParent(credentials.GetWebserviceCredentials(), remoteItem), response => response.Inserted, response => response.Credentials.GetSynchronisationCredentials(), "CustomModuleParent", host, uploadedTables,
                     null, null,
-                    async items => await customModuleParentRepository.UpdateLastSyncForInstances(items),
+                    null,
                     null, null, null, null, null, fullSyncService: fullSyncService);
                 if (!customModuleParentUploadResult.Success)
                 {

@@ -41,24 +41,11 @@ namespace NormeTix.Droid.Services
         /// <param name="postUploadActionAsync">Action to perform after each entity is uploaded, async</param>
         /// <param name="uploadedTables">List in which to track tables uploaded</param>
         /// <returns>Whether the operation was a success</returns>
-        public async Task<UploadTableResult> UploadTable<TData, TService, TResponse>(TaskCancel thisTask,
-                                                                   string humanReadableName,
-                                                                   string selectStatement,
-                                                                   IWritableRepositoryAsync<TData> repository,
-                                                                   Action<List<TData>> preLoopAction,
-                                                                   Func<List<TData>, Task> preLoopActionAsync,
-                                                                   string tableName,
-                                                                   string host,
-                                                                   SynchronisationCredentials credentials,
-                                                                   Action<TData, TService> additionalFieldSetting,
-                                                                   Func<TData, TService, TResponse> insertUpdateFunction,
-                                                                   Func<TResponse, TService> getObjectFromResponse,
-                                                                   Func<TResponse, SynchronisationCredentials> getCredentialsFromResponse,
-                                                                   List<Func<int, TService, Task>> foreignKeyActions = null,
-                                                                   Action<List<TData>, int, int> idChanged = null,
-                                                                   Action<TData> alternateUpdate = null,
-                                                                   Func<int, TService, Task> postUploadActionAsync = null,
-                                                                   List<string> uploadedTables = null)
+        private async Task<UploadTableResult> UploadTable<TData, TService, TResponse>(TaskCancel thisTask, SynchronisationCredentials credentials, IWritableRepositoryAsync<TData> repository,
+            Func<TData, TService, TResponse> insertUpdateFunction, Func<TResponse, TService> getObjectFromResponse, Func<TResponse, SynchronisationCredentials> getCredentialsFromResponse, string tableName,
+            string host, List<string> uploadedTables, List<Func<int, TService, Task>> foreignKeyActions = null, Action<List<TData>> preLoopAction = null, Func<List<TData>, Task> preLoopActionAsync = null,
+            Func<int, TService, Task> postUploadActionAsync = null, Action<List<TData>, int, int> idChanged = null, string selectStatement = null, Action<TData> alternateUpdate = null, Action<TData, TService> additionalFieldSetting = null,
+            IFullSyncService fullSyncService = null, string humanReadableName = null)
             where TData : class, ITableUploadable, new()
             where TService : UploadableObject
         {
@@ -180,7 +167,7 @@ namespace NormeTix.Droid.Services
                     // The local id is kept before remapping, because the progress message, the
                     // id-change hook and the post-upload action all need the old value.
                     int originalId = dataItem._id;
-                    dataItem = await UpdateId(dataItem, serviceItem, tableName, repository, foreignKeyActions, host: host);
+                    dataItem = await PreventDuplicateByIdInsert(dataItem, serviceItem, repository, tableName, host, foreignKeyActions);
 
                     // Other queued records can still point at the old id, so the hook lets them be
                     // rewritten before their own upload.

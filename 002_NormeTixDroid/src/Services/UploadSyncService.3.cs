@@ -57,7 +57,7 @@ namespace NormeTix.Droid.Services
             // SortAssets sets the order in which rows are uploaded. Each delegate in the list
             // sends one detail collection of the uploaded asset under the issueId it was given.
             var uploadTableResult = await UploadTable(thisTask, credentials, assetRepository,
-                (localModel, wsModel) => sync.InsertOrUpdateAssetMultiple(localModel.DefaultId, null, wsModel),
+                (localModel, wsModel) => sync.InsertUpdateAsset(credentials.GetWebserviceCredentials(), wsModel),
                 response => response.Inserted,
                 response => response.Credentials.GetSynchronisationCredentials(),
                 "Asset",
@@ -65,21 +65,19 @@ namespace NormeTix.Droid.Services
                 uploadedTables,
                 new List<Func<int, WS.Asset, Task>>
                 {
-                    (issueId, wsModel) => sync.InsertOrUpdateAssetDescriptionItemMultipleAsync(wsModel.Detail.DescriptionItem, issueId),
-                    (issueId, wsModel) => sync.InsertOrUpdateAssetMaterialItemMultipleAsync(wsModel.Detail.MaterialItem, issueId),
-                    (issueId, wsModel) => sync.InsertOrUpdateAssetSecondaryDescriptionMultipleAsync(wsModel.Detail.SecondaryDescribableItem, issueId),
-                    (issueId, wsModel) => sync.InsertOrUpdateAssetBooleanAttributeMultipleAsync(wsModel.Detail.BooleanAttributeItem, issueId),
-                    (issueId, wsModel) => sync.InsertOrUpdateAssetIntegerAttributeMultipleAsync(wsModel.Detail.IntegerAttributeItem, issueId),
-                    (issueId, wsModel) => sync.InsertOrUpdateAssetListItemAttributeMultipleAsync(wsModel.Detail.ListItemAttributeItem, issueId),
-                    (issueId, wsModel) => sync.InsertOrUpdateAssetNumberAttributeMultipleAsync(wsModel.Detail.NumberAttributeItem, issueId),
-                    (issueId, wsModel) => sync.InsertOrUpdateAssetStringAttributeMultipleAsync(wsModel.Detail.StringAttributeItem, issueId),
-                    (issueId, wsModel) => sync.InsertOrUpdateSurfaceAttributeMultipleAsync(wsModel.Detail.SurfaceAttributeItem, issueId),
-                    (issueId, wsModel) => sync.InsertOrUpdateJobAssetMultipleAsync(wsModel.UpdateJobAsset, issueId),
-                    (issueId, wsModel) => sync.InsertOrUpdateAssetSizeMultipleAsync(wsModel.UpdateAssetSize, issueId)
+                    (oldId, newData) => UpdateChildren(assetLocationRepository, "AssetLocation", $"AssetID={oldId}", child => child.AssetID = newData.ID),
+                    (oldId, newData) => UpdateChildren(contractAssetRepository, "ContractAsset", $"AssetID={oldId}", child => child.AssetID = newData.ID),
+                    (oldId, newData) => UpdateChildren(assetReferenceItemRepository, "AssetReferenceItem", $"AssetID={oldId}", child => child.AssetID = newData.ID),
+                    (oldId, newData) => UpdateChildren(assetDocumentRepository, "AssetDocument", $"AssetID={oldId}", child => child.AssetID = newData.ID),
+                    (oldId, newData) => UpdateChildren(assetHierarchyItemAssetRepository, "AssetHierarchyItemAsset", $"AssetID={oldId}", child => child.AssetID = newData.ID),
+                    (oldId, newData) => UpdateChildren(jobAssetRepository, "JobAsset", $"AssetID={oldId}", child => child.AssetID = newData.ID),
+                    (oldId, newData) => UpdateChildren(jobRepository, "Job", $"AssetID={oldId}", child => child.AssetID = newData.ID),
+                    (oldId, newData) => UpdateChildren(inspectionRepository, "Inspection", $"AssetID={oldId}", child => child.AssetID = newData.ID),
+                    (oldId, newData) => UpdateChildren(photoRepository, "Photo", $"SourceTableName='Asset' and SourceTableID={oldId}", child => child.SourceTableID = newData.ID)
                 },
                 models => SortAssets(models),
                 null,
-                (issueId, wsModel) => sync.InsertOrUpdateAssetMetadataMultipleAsync(wsModel.AssetMetadata, issueId),
+                null,
                 UpdateInMemoryAssetIds,
                 null, null, null,
                 fullSyncService, "Asset");
@@ -93,8 +91,8 @@ namespace NormeTix.Droid.Services
             // This is the only table sent through the synchronous
             // InsertOrUpdateAssetReferenceItem. That call is wrapped in StartNew and .Result, so
             // this delegate blocks a pool thread until the call returns.
-            uploadTableResult = await UploadTable(thisTask, credentials, assetReferenceItemRepository,
-                (localModel, wsModel) => Task.Factory.StartNew(() => sync.InsertOrUpdateAssetReferenceItem(localModel.DefaultId, null, wsModel)).Result,
+            uploadTableResult = await UploadTable<AssetReferenceItem, WS.AssetReferenceItem, WS.InsertUpdateResponseOfAssetReferenceItem>(thisTask, credentials, assetReferenceItemRepository,
+                (localModel, wsModel) => sync.InsertUpdateAssetReferenceItem(credentials.GetWebserviceCredentials(), wsModel),
                 response => response.Inserted,
                 response => response.Credentials.GetSynchronisationCredentials(),
                 "AssetReferenceItem",
@@ -108,8 +106,8 @@ namespace NormeTix.Droid.Services
             AddSyncProgressStepAndPublish(syncProgress, 1);
 
             //InsertOrUpdateContractAsset
-            uploadTableResult = await UploadTable(thisTask, credentials, contractAssetRepository,
-                (localModel, wsModel) => sync.InsertOrUpdateContractAssetMultiple(localModel.DefaultId, null, wsModel),
+            uploadTableResult = await UploadTable<ContractAsset, WS.ContractAsset, WS.InsertUpdateResponseOfContractAsset>(thisTask, credentials, contractAssetRepository,
+                (localModel, wsModel) => sync.InsertUpdateContractAsset(credentials.GetWebserviceCredentials(), wsModel),
                 response => response.Inserted,
                 response => response.Credentials.GetSynchronisationCredentials(),
                 "ContractAsset",
@@ -128,64 +126,47 @@ namespace NormeTix.Droid.Services
             var roadClassRepository = Mvx.IoCProvider.Resolve<IWritableRepositoryAsync<RoadClass>>();
 
             // InsertOrUpdateRoad
-            uploadTableResult = await UploadTable(thisTask, credentials, roadRepository,
-                (localModel, wsModel) => sync.InsertOrUpdateRoadMultiple(localModel.DefaultId, null, wsModel),
+            uploadTableResult = await UploadTable<Road, WS.Road, WS.InsertUpdateResponseOfRoad>(thisTask, credentials, roadRepository,
+                (localModel, wsModel) => sync.InsertUpdateRoad(credentials.GetWebserviceCredentials(), wsModel),
                 response => response.Inserted,
                 response => response.Credentials.GetSynchronisationCredentials(),
                 "Road",
                 host,
                 uploadedTables,
-                new List<Func<int, WS.Road, Task>>
-                {
-                    (issueId, wsModel) => sync.InsertOrUpdateRoadCentrelineMultipleAsync(wsModel.Centreline, issueId),
-                    (issueId, wsModel) => sync.InsertOrUpdateRoadHeightMultipleAsync(wsModel.Height, issueId),
-                    (issueId, wsModel) => sync.InsertOrUpdateRoadMaterialMultipleAsync(wsModel.Material, issueId),
-                    (issueId, wsModel) => sync.InsertOrUpdateRoadSpeedLimitMultipleAsync(wsModel.SpeedLimit, issueId),
-                    (issueId, wsModel) => sync.InsertOrUpdateRoadWidthMultipleAsync(wsModel.Width, issueId),
-                    (issueId, wsModel) => sync.InsertOrUpdateRoadAdjacentLandUseMultipleAsync(wsModel.AdjacentLandUse, issueId),
-                }, null, null, null, null, null, null, null, fullSyncService);
+                null, null, null, null, null, null, null, null, fullSyncService);
             if (!uploadTableResult.Success) return uploadTableResult;
             AddSyncProgressStepAndPublish(syncProgress, 1);
 
             // Points reuse InsertOrUpdateSurfaceAttributeMultipleAsync, the same call assets use
             // for their surface attributes, this time given the point's SurfaceAttributeItem.
-            uploadTableResult = await UploadTable(thisTask, credentials, pointRepository,
-                (localModel, wsModel) => sync.InsertOrUpdatePointMultiple(localModel.DefaultId, null, wsModel),
+            uploadTableResult = await UploadTable<Point, WS.Point, WS.InsertUpdateResponseOfPoint>(thisTask, credentials, pointRepository,
+                (localModel, wsModel) => sync.InsertUpdatePoint(credentials.GetWebserviceCredentials(), wsModel),
                 response => response.Inserted,
                 response => response.Credentials.GetSynchronisationCredentials(),
                 "Point",
                 host,
                 uploadedTables,
-                new List<Func<int, WS.Point, Task>>
-                {
-                    (issueId, wsModel) => sync.InsertOrUpdatePointProcessMultipleAsync(wsModel.Process, issueId),
-                    (issueId, wsModel) => sync.InsertOrUpdatePointBooleanAttributeMultipleAsync(wsModel.BooleanAttributeItem, issueId),
-                    (issueId, wsModel) => sync.InsertOrUpdateSurfaceAttributeMultipleAsync(wsModel.SurfaceAttributeItem, issueId)
-                }, null, null, null, null, null, null, null, fullSyncService);
+                null, null, null, null, null, null, null, null, fullSyncService);
             if (!uploadTableResult.Success) return uploadTableResult;
             AddSyncProgressStepAndPublish(syncProgress, 1);
 
             // InsertOrUpdateContractRoad
-            uploadTableResult = await UploadTable(thisTask, credentials, contractRoadWithWktRepository,
-                (localModel, wsModel) => sync.InsertOrUpdateContractRoadMultiple(localModel.DefaultId, null, wsModel),
+            uploadTableResult = await UploadTable<ContractRoadWithWkt, WS.ContractRoad, WS.InsertUpdateResponseOfContractRoad>(thisTask, credentials, contractRoadWithWktRepository,
+                (localModel, wsModel) => sync.InsertUpdateContractRoad(credentials.GetWebserviceCredentials(), wsModel),
                 response => response.Inserted,
                 response => response.Credentials.GetSynchronisationCredentials(),
                 "ContractRoad",
                 host,
                 uploadedTables,
-                new List<Func<int, WS.ContractRoad, Task>>
-                {
-                    (issueId, wsModel) => sync.InsertOrUpdateContractRoadProcessMultipleAsync(wsModel.Process, issueId),
-                    (issueId, wsModel) => sync.InsertOrUpdateContractRoadCarriagewayMultipleAsync(wsModel.Carriageway.ToList(), issueId)
-                }, null, null, null, null,
+                null, null, null, null, null,
                 "select *, AsText(ForwardLocation) as ForwardLocationWkt, AsText(ReverseLocation) as ReverseLocationWkt from ContractRoad where LastSync is null or Modified > LastSync",
-                models => { SortRoads(models); },
+                null,
                 null, fullSyncService);
             if (!uploadTableResult.Success) return uploadTableResult;
             AddSyncProgressStepAndPublish(syncProgress, 1);
 
-            uploadTableResult = await UploadTable(thisTask, credentials, roadCarriagewayRepository,
-                (localModel, wsModel) => sync.InsertOrUpdateRoadCarriagewayMultiple(localModel.DefaultId, null, wsModel),
+            uploadTableResult = await UploadTable<RoadCarriageway, WS.RoadCarriageway, WS.InsertUpdateResponseOfRoadCarriageway>(thisTask, credentials, roadCarriagewayRepository,
+                (localModel, wsModel) => sync.InsertUpdateRoadCarriageway(credentials.GetWebserviceCredentials(), wsModel),
                 response => response.Inserted,
                 response => response.Credentials.GetSynchronisationCredentials(),
                 "RoadCarriageway",
@@ -197,12 +178,12 @@ namespace NormeTix.Droid.Services
             if (syncProgress != null)
             {
                 syncProgress.CurrentStep++;
-                _messenger.Publish(new SyncMessage(this) { SyncMessageType = SyncMessage.MessageType.DatabaseSyncProgressDetails, ProgressDetails = syncProgress });
+                _messenger.Publish(new SyncMessage(this) { SyncMessageType = SyncMessage.MessageType.Progress, ProgressDetails = syncProgress });
             }
 
             // InsertOrUpdateRoadClass
-            uploadTableResult = await UploadTable(thisTask, credentials, roadClassRepository,
-                (localModel, wsModel) => sync.InsertOrUpdateRoadClassMultiple(localModel.DefaultId, null, wsModel),
+            uploadTableResult = await UploadTable<RoadClass, WS.RoadClass, WS.InsertUpdateResponseOfRoadClass>(thisTask, credentials, roadClassRepository,
+                (localModel, wsModel) => sync.InsertUpdateRoadClass(credentials.GetWebserviceCredentials(), wsModel),
                 response => response.Inserted,
                 response => response.Credentials.GetSynchronisationCredentials(),
                 "RoadClass",
@@ -215,28 +196,28 @@ namespace NormeTix.Droid.Services
             // Asset locations are read with the same kind of pending-rows query as contract roads,
             // with Location converted to WKT text. friendlyNameForError is the name used for this
             // table when an error is reported.
-            uploadTableResult = await UploadTable(thisTask, credentials, assetLocationWithWKTRepository,
-                (localModel, wsModel) => sync.InsertOrUpdateAssetLocationMultiple(localModel.DefaultId, null, wsModel),
+            uploadTableResult = await UploadTable<AssetLocationWithWkt, WS.AssetLocation, WS.InsertUpdateResponseOfAssetLocation>(thisTask, credentials, assetLocationWithWKTRepository,
+                (localModel, wsModel) => sync.InsertUpdateAssetLocation(credentials.GetWebserviceCredentials(), wsModel),
                 response => response.Inserted,
                 response => response.Credentials.GetSynchronisationCredentials(),
                 "AssetLocation",
                 host,
                 uploadedTables, null, null, null, null, null,
                 "select *, AsText(Location) as LocationWkt from AssetLocation where LastSync is null or Modified > LastSync",
-                SortAssetLocations,
-                null, fullSyncService, friendlyNameForError: "Asset Location");
+                null,
+                null, fullSyncService, humanReadableName: "Asset Location");
             if (!uploadTableResult.Success) return uploadTableResult;
             AddSyncProgressStepAndPublish(syncProgress, 1);
 
             // InsertOrUpdateAssetHierarchyItemAsset
-            uploadTableResult = await UploadTable(thisTask, credentials, assetHierarchyItemAssetRepository,
-                (localModel, wsModel) => sync.InsertOrUpdateAssetHierarchyItemAssetMultiple(localModel.DefaultId, null, wsModel),
+            uploadTableResult = await UploadTable<AssetHierarchyItemAsset, WS.AssetHierarchyItemAsset, WS.InsertUpdateResponseOfAssetHierarchyItemAsset>(thisTask, credentials, assetHierarchyItemAssetRepository,
+                (localModel, wsModel) => sync.InsertUpdateAssetHierarchyItemAsset(credentials.GetWebserviceCredentials(), wsModel),
                 response => response.Inserted,
                 response => response.Credentials.GetSynchronisationCredentials(),
                 "AssetHierarchyItemAsset",
                 host,
                 uploadedTables, null, null,
-                (wsModels) => sync.InsertOrUpdateAssetHierarchyItemAssetsDeletedMultipleAsync(wsModels),
+                null,
                 null, null, null, null, null, fullSyncService);
             if (!uploadTableResult.Success) return uploadTableResult;
             AddSyncProgressStepAndPublish(syncProgress, 1);

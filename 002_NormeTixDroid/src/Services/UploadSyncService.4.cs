@@ -34,7 +34,7 @@ namespace NormeTix.Droid.Services
 			var capitalWorkTaskRepository = GetWritableRepository<CapitalWorkTask>( repositories );
 
 			//Insert/Update WorkflowItemHistory
-			var result = await UploadTable( thisTask,
+			var result = await UploadTable<WorkflowItemHistory, SynchronisationWS.WorkflowItemHistory, SynchronisationWS.InsertUpdateResponseOfWorkflowItemHistory>( thisTask,
 						 credentials,
 						 workflowItemHistoryRepository,
 						 ( dataItem, serviceItem ) => sync.InsertUpdateWorkflowItemHistory( credentials.GetWebserviceCredentials(), serviceItem ),
@@ -46,7 +46,7 @@ namespace NormeTix.Droid.Services
 						 null,
 						 list => list = list.OrderByDescending( l => l._id ).OrderBy( l => l.Modified ).ToList(),
 						 fullSyncService: fullSyncService,
-						 friendlyName: "Workflow status" );
+						 humanReadableName: "Workflow status" );
 
 			// Any failed table stops the sequence and returns that table's result unchanged, so
 			// later steps and the progress step are skipped.
@@ -80,7 +80,7 @@ namespace NormeTix.Droid.Services
 			var inspectionRepository = GetWritableRepository<Inspection>( repositories );
 
 			//Insert/Update Document - needs to be first, the Document child tables are dependent on it
-			var result = await UploadTable( thisTask,
+			var result = await UploadTable<Document, SynchronisationWS.Document, SynchronisationWS.InsertUpdateResponseOfDocument>( thisTask,
 						 credentials,
 						 documentRepository,
 						 ( dataItem, serviceItem ) => sync.InsertUpdateDocument( credentials.GetWebserviceCredentials(), serviceItem ),
@@ -92,86 +92,24 @@ namespace NormeTix.Droid.Services
 						 new List<Func<int, SynchronisationWS.Document, Task>>
 						 {
 							 //update any InspectionDocument's inspection to have the new id
-							 ( id, document ) =>
-								 inspectionDocumentRepository.UpdateMatching(
-									 Restrictions.Equals( nameof( InspectionDocument.Document ), id ),
-									 new Dictionary<string, object>
-									 {
-										{ nameof( InspectionDocument.Document ), document.ID } }
-								 ),
+							 ( id, document ) => UpdateChildren( inspectionDocumentRepository, "InspectionDocument", $"DocumentID={id}", child => child.DocumentID = document.ID ),
 
 							 //update any JobDocument's Job to have the new id
-							 ( id, document ) =>
-								 jobDocumentRepository.UpdateMatching(
-									 Restrictions.Equals( nameof( JobDocument.Document ), id ),
-									 new Dictionary<string, object>
-									 {
-										{ nameof( JobDocument.Document ), document.ID } }
-								 ),
+							 ( id, document ) => UpdateChildren( jobDocumentRepository, "JobDocument", $"DocumentID={id}", child => child.DocumentID = document.ID ),
 
 							 //update any AssetDocument's asset to have the new id
-							 ( id, document ) =>
-								 assetDocumentRepository.UpdateMatching(
-									 Restrictions.Equals( nameof( AssetDocument.Document ), id ),
-									 new Dictionary<string, object>
-									 {
-										{ nameof( AssetDocument.Document ), document.ID } }
-								 ),
+							 ( id, document ) => UpdateChildren( assetDocumentRepository, "AssetDocument", $"DocumentID={id}", child => child.DocumentID = document.ID ),
 
 							 //update any ContractDocument's Contract to have the new id
-							 ( id, document ) =>
-								 contractDocumentRepository.UpdateMatching(
-									 Restrictions.Equals( nameof( ContractDocument.Document ), id ),
-									 new Dictionary<string, object>
-									 {
-										{ nameof( ContractDocument.Document ), document.ID } }
-								 ),
+							 ( id, document ) => UpdateChildren( contractDocumentRepository, "ContractDocument", $"DocumentID={id}", child => child.DocumentID = document.ID ),
 
 							 //update any CapitalWorkDocument's capital work to have the new id
-							 ( id, document ) =>
-								 capitalWorkDocumentRepository.UpdateMatching(
-									 Restrictions.Equals( nameof( CapitalWorkDocument.Document ), id ),
-									 new Dictionary<string, object>
-									 {
-										{ nameof( CapitalWorkDocument.Document ), document.ID } }
-								 ),
+							 ( id, document ) => UpdateChildren( capitalWorkDocumentRepository, "CapitalWorkDocument", $"DocumentID={id}", child => child.DocumentID = document.ID ),
 
 							 //update any CapitalWorkTaskDocument's capital work task to have the new id
-							 ( id, document ) =>
-								 capitalWorkTaskDocumentRepository.UpdateMatching(
-									 Restrictions.Equals( nameof( CapitalWorkTaskDocument.Document ), id ),
-									 new Dictionary<string, object>
-									 {
-										{ nameof( CapitalWorkTaskDocument.Document ), document.ID }
-									 }
-								 )
+							 ( id, document ) => UpdateChildren( capitalWorkTaskDocumentRepository, "CapitalWorkTaskDocument", $"DocumentID={id}", child => child.DocumentID = document.ID )
 						 },
-						 list => list = list.OrderByDescending( l => l._id ).OrderBy( l => l.Modified ).ToList(),
-						 fileUpload: ( documents, up, total ) =>
-						 {
-							 SyncMessageProgress progress = new SyncMessageProgress();
-
-							 // A non-zero up means the callback is reporting an upload; zero is
-							 // treated as a download, so the same callback serves both directions.
-							 if ( up != 0 )
-							 {
-								 progress.Description = "Uploading Documents";
-							 }
-							 else
-							 {
-								 progress.Description = "Downloading Documents";
-							 }
-
-							 // Total counts only files that exist on disk and are non-empty, so a
-							 // document whose file is missing or zero-length adds nothing to the
-							 // bar's total. ProgressCount is the running count passed in by the
-							 // caller, so the bar can only reach its total when every counted file
-							 // is actually sent.
-							 progress.ProgressTotal = documents.Where( x => File.Exists( x.GetFilename() ) && new FileInfo( x.GetFilename() ).Length > 0 ).Sum( x => x.GetFilesize() );
-							 progress.ProgressCount = total;
-
-							 SyncProgressChanged?.Invoke( this, progress );
-						 } );
+						 list => list = list.OrderByDescending( l => l._id ).OrderBy( l => l.Modified ).ToList() );
 
 			// Every child document table below is uploaded only after the Document remapping above
 			// has rewritten their Document ids. If this order is reversed, the child rows go to
@@ -181,7 +119,7 @@ namespace NormeTix.Droid.Services
 			AddSyncProgressStepAndPublish( syncProgress, 1 );
 
 			//Insert/Update ContractDocument
-			result = await UploadTable( thisTask,
+			result = await UploadTable<ContractDocument, SynchronisationWS.ContractDocument, SynchronisationWS.InsertUpdateResponseOfContractDocument>( thisTask,
 						 credentials,
 						 contractDocumentRepository,
 						 ( dataItem, serviceItem ) => sync.InsertUpdateContractDocument( credentials.GetWebserviceCredentials(), serviceItem ),
@@ -194,7 +132,7 @@ namespace NormeTix.Droid.Services
 
 			AddSyncProgressStepAndPublish( syncProgress, 1 );
 			//Insert/Update CapitalWorkDocument
-			result = await UploadTable( thisTask,
+			result = await UploadTable<CapitalWorkDocument, SynchronisationWS.CapitalWorkDocument, SynchronisationWS.InsertUpdateResponseOfCapitalWorkDocument>( thisTask,
 						 credentials,
 						 capitalWorkDocumentRepository,
 						 ( dataItem, serviceItem ) => sync.InsertUpdateCapitalWorkDocument( credentials.GetWebserviceCredentials(), serviceItem ),
@@ -207,7 +145,7 @@ namespace NormeTix.Droid.Services
 
 			AddSyncProgressStepAndPublish( syncProgress, 1 );
 			//Insert/Update CapitalWorkTaskDocument
-			result = await UploadTable( thisTask,
+			result = await UploadTable<CapitalWorkTaskDocument, SynchronisationWS.CapitalWorkTaskDocument, SynchronisationWS.InsertUpdateResponseOfCapitalWorkTaskDocument>( thisTask,
 						 credentials,
 						 capitalWorkTaskDocumentRepository,
 						 ( dataItem, serviceItem ) => sync.InsertUpdateCapitalWorkTaskDocument( credentials.GetWebserviceCredentials(), serviceItem ),
@@ -220,7 +158,7 @@ namespace NormeTix.Droid.Services
 
 			AddSyncProgressStepAndPublish( syncProgress, 1 );
 			//Insert/Update AssetDocument
-			result = await UploadTable( thisTask,
+			result = await UploadTable<AssetDocument, SynchronisationWS.AssetDocument, SynchronisationWS.InsertUpdateResponseOfAssetDocument>( thisTask,
 						 credentials,
 						 assetDocumentRepository,
 						 ( dataItem, serviceItem ) => sync.InsertUpdateAssetDocument( credentials.GetWebserviceCredentials(), serviceItem ),
@@ -229,14 +167,14 @@ namespace NormeTix.Droid.Services
 						 "AssetDocument",
 						 host,
 						 uploadedTables,
-						 fileDownload: async list =>
+						 preLoopActionAsync: async list =>
 							{
 								foreach ( AssetDocument dataItem in list )
 								{
-									// GetItemAsync is looked up by AssetID; the result is
+									// The asset is looked up by AssetID; the result is
 									// dereferenced straight away, so every uploaded AssetDocument
 									// is expected to have its asset stored locally.
-									var asset = await assetRepository.GetItemAsync( dataItem.AssetID );
+									var asset = await assetRepository.FindAsync( dataItem.AssetID );
 
 									// When the asset's Modified stamp matches the uploaded link
 									// row, the asset is left alone. Otherwise its Modified is
@@ -259,7 +197,7 @@ namespace NormeTix.Droid.Services
 			AddSyncProgressStepAndPublish( syncProgress, 1 );
 
 			//Insert/Update JobDocument
-			result = await UploadTable( thisTask,
+			result = await UploadTable<JobDocument, SynchronisationWS.JobDocument, SynchronisationWS.InsertUpdateResponseOfJobDocument>( thisTask,
 						 credentials,
 						 jobDocumentRepository,
 						 ( dataItem, serviceItem ) => sync.InsertUpdateJobDocument( credentials.GetWebserviceCredentials(), serviceItem ),
@@ -268,11 +206,11 @@ namespace NormeTix.Droid.Services
 						 "JobDocument",
 						 host,
 						 uploadedTables,
-						 fileDownload: async list =>
+						 preLoopActionAsync: async list =>
 							{
 								foreach ( JobDocument dataItem in list )
 								{
-									var job = await jobRepository.GetItemAsync( dataItem.JobID );
+									var job = await jobRepository.FindAsync( dataItem.JobID );
 
 									// Same rule as for assets: a job whose Modified differs from
 									// the uploaded JobDocument gets Modified = 0 so the next
@@ -291,7 +229,7 @@ namespace NormeTix.Droid.Services
 			AddSyncProgressStepAndPublish( syncProgress, 1 );
 
 			//Insert/Update InspectionDocument
-			result = await UploadTable( thisTask,
+			result = await UploadTable<InspectionDocument, SynchronisationWS.InspectionDocument, SynchronisationWS.InsertUpdateResponseOfInspectionDocument>( thisTask,
 						 credentials,
 						 inspectionDocumentRepository,
 						 ( dataItem, serviceItem ) => sync.InsertUpdateInspectionDocument( credentials.GetWebserviceCredentials(), serviceItem ),
@@ -300,11 +238,11 @@ namespace NormeTix.Droid.Services
 						 "InspectionDocument",
 						 host,
 						 uploadedTables,
-						 fileDownload: async list =>
+						 preLoopActionAsync: async list =>
 							{
 								foreach ( InspectionDocument dataItem in list )
 								{
-									var inspection = await inspectionRepository.GetItemAsync( dataItem.InspectionID );
+									var inspection = await inspectionRepository.FindAsync( dataItem.InspectionID );
 
 									// Same rule as for assets and jobs: an inspection whose
 									// Modified differs from the uploaded InspectionDocument gets
@@ -346,7 +284,7 @@ namespace NormeTix.Droid.Services
 			var settingListRepository = Mvx.IoCProvider.Resolve<IWritableRepositoryAsync<SettingList>>();
 
 			//Insert/Update Setting - needs to be first, SettingList depends on it
-			var result = await UploadTable( thisTask,
+			var result = await UploadTable<Setting, SynchronisationWS.Setting, SynchronisationWS.InsertUpdateResponseOfSetting>( thisTask,
 						 credentials,
 						 settingRepository,
 						 ( dataItem, serviceItem ) => sync.InsertUpdateSetting( credentials.GetWebserviceCredentials(), serviceItem ),
@@ -372,7 +310,7 @@ namespace NormeTix.Droid.Services
 			AddSyncProgressStepAndPublish( syncProgress, 1 );
 
 			//Insert/Update SettingList
-			result = await UploadTable( thisTask,
+			result = await UploadTable<SettingList, SynchronisationWS.SettingList, SynchronisationWS.InsertUpdateResponseOfSettingList>( thisTask,
 						 credentials,
 						 settingListRepository,
 						 ( dataItem, serviceItem ) => sync.InsertUpdateSettingList( credentials.GetWebserviceCredentials(), serviceItem ),
@@ -408,7 +346,7 @@ namespace NormeTix.Droid.Services
 			var timesheetItemRepository = GetWritableRepository<TimesheetItem>( repositories );
 
 			//Insert/Update Timesheet - needs to be first, TimesheetItem is a child of it
-			var result = await UploadTable( thisTask,
+			var result = await UploadTable<Timesheet, SynchronisationWS.Timesheet, SynchronisationWS.InsertUpdateResponseOfTimesheet>( thisTask,
 						 credentials,
 						 timesheetRepository,
 						 ( dataItem, serviceItem ) => sync.InsertUpdateTimesheet( credentials.GetWebserviceCredentials(), serviceItem ),
@@ -420,29 +358,8 @@ namespace NormeTix.Droid.Services
 						 new List<Func<int, SynchronisationWS.Timesheet, Task>>
 						 {
 							//update any TimesheetItem's timesheet to have the new id
-							(oldId, newData) =>
-								timesheetItemRepository.UpdateMatching(
-									Restrictions.Equals( nameof( TimesheetItem.Timesheet ), oldId ),
-									new Dictionary<string, object> { { nameof( TimesheetItem.Timesheet ), newData.ID } }
-								)
+							(oldId, newData) => UpdateChildren( timesheetItemRepository, "TimesheetItem", $"TimesheetID={oldId}", child => child.TimesheetID = newData.ID )
 						 },
-						 fileDownload: async list =>
-							{
-								foreach ( Timesheet dataItem in list )
-								{
-									// The timesheet is reloaded by its own ID, not by the id of a
-									// parent. The cast to int assumes the ID fits in an int.
-									var timesheet = await timesheetRepository.GetItemAsync( ( int ) dataItem.ID );
-
-									// A timesheet that is unchanged since this row keeps its
-									// stamp; any other is reset to 0 so it is downloaded again.
-									if ( timesheet.Modified == dataItem.Modified ) continue;
-
-									//Force download
-									timesheet.Modified = 0;
-									await timesheetRepository.InsertOrUpdateAsync( timesheet );
-								}
-							},
 						 fullSyncService: fullSyncService );
 			// TimesheetItem rows get their Timesheet id remapped during the Timesheet upload, so
 			// this step must finish before the items are sent.
@@ -451,7 +368,7 @@ namespace NormeTix.Droid.Services
 			AddSyncProgressStepAndPublish( syncProgress, 1 );
 
 			//Insert/Update TimesheetItem
-			result = await UploadTable( thisTask,
+			result = await UploadTable<TimesheetItem, SynchronisationWS.TimesheetItem, SynchronisationWS.InsertUpdateResponseOfTimesheetItem>( thisTask,
 						 credentials,
 						 timesheetItemRepository,
 						 ( dataItem, serviceItem ) => sync.InsertUpdateTimesheetItem( credentials.GetWebserviceCredentials(), serviceItem ),
@@ -460,22 +377,6 @@ namespace NormeTix.Droid.Services
 						 "TimesheetItem",
 						 host,
 						 uploadedTables,
-						 fileDownload: async list =>
-							{
-								foreach ( TimesheetItem dataItem in list )
-								{
-									var timesheetItem = await timesheetItemRepository.GetItemAsync( ( int ) dataItem.ID );
-
-									// As with timesheets, an item whose stored Modified differs
-									// from the uploaded row is reset to 0 and written back so it
-									// is downloaded again.
-									if ( timesheetItem.Modified == dataItem.Modified ) continue;
-
-									//Force download
-									timesheetItem.Modified = 0;
-									await timesheetItemRepository.InsertOrUpdateAsync( timesheetItem );
-								}
-							},
 						 fullSyncService: fullSyncService );
 			if ( !result.Success ) return result;
 

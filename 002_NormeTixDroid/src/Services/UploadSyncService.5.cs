@@ -65,106 +65,28 @@ namespace NormeTix.Droid.Services
             var uploadResult = await UploadTable<PhotoWithWkt, SynchronisationWS.Photo, InsertUpdateResponseOfPhoto>(thisTask: thisTask,
                                                                                                    credentials: credentials,
                                                                                                    repository: photoWithWktRepository,
-                                                                                                   insertUpdateFunc: (_, p) => sync.InsertUpdatePhoto(credentials?.GetWebserviceCredentials(), p),
-                                                                                                   getTypedResponse: response => response.Inserted,
-                                                                                                   getResponseCredentials: response => response.Credentials.GetSynchronisationCredentials(),
+                                                                                                   insertUpdateFunction: (_, p) => sync.InsertUpdatePhoto(credentials?.GetWebserviceCredentials(), p),
+                                                                                                   getObjectFromResponse: response => response.Inserted,
+                                                                                                   getCredentialsFromResponse: response => response.Credentials.GetSynchronisationCredentials(),
                                                                                                    tableName: photoTableName,
                                                                                                    host: host,
                                                                                                    uploadedTables: uploadedTables,
-                                                                                                   orphanFindAndFix: async (photosList) =>
+                                                                                                   idChanged: (localItems, oldId, newId) => RenamePhoto(localItems, oldId, newId),
+                                                                                                   selectStatement: $"select *, AsText(Location) as LocationWkt from {photoTableName} where LastSync is null or Modified > LastSync",
+                                                                                                   additionalFieldSetting: (photoWithWkt, photo) =>
                                                                                                    {
-                                                                                                       // A photo's AssetID and its generic EntityID are
-                                                                                                       // repaired separately. Every parent type below is
-                                                                                                       // tried against the same EntityID and
-                                                                                                       // EntityUniqueID, so the first table holding a
-                                                                                                       // synced record with that unique id supplies the new
-                                                                                                       // EntityID. Later checks skip the photo once its key
-                                                                                                       // is no longer negative.
-                                                                                                       await OrphanCheck<PhotoWithWkt, Asset>(list: photosList,
-                                                                                                                                              foreignKeyIdGet: photo => photo.AssetID,
-                                                                                                                                              foreignKeyIdSet: (photo, id) => photo.AssetID = id,
-                                                                                                                                              foreignKeyUniqueIdGet: photo => photo.AssetUniqueID,
-                                                                                                                                              findParent: (photo, uniqueId) => assetRepository.FindAsync(a => a.UniqueID == uniqueId,
-                                                                                                                                                                                                                                          cancellationToken: default));
-                                                                                                       await OrphanCheck<PhotoWithWkt, CapitalWork>(list: photosList,
-                                                                                                                                                    foreignKeyIdGet: photo => photo.EntityID,
-                                                                                                                                                    foreignKeyIdSet: (photo, id) => photo.EntityID = id,
-                                                                                                                                                    foreignKeyUniqueIdGet: photo => photo.EntityUniqueID,
-                                                                                                                                                    findParent: (photo, uniqueId) => capitalWorkRepository.FindAsync(cw => cw.UniqueID == uniqueId, cancellationToken: default));
-                                                                                                       await OrphanCheck<PhotoWithWkt, CapitalWorkAction>(list: photosList,
-                                                                                                                                                          foreignKeyIdGet: photo => photo.EntityID,
-                                                                                                                                                          foreignKeyIdSet: (photo, id) => photo.EntityID = id,
-                                                                                                                                                          foreignKeyUniqueIdGet: photo => photo.EntityUniqueID,
-                                                                                                                                                          findParent: (photo, uniqueId) => capitalWorkActionRepository.FindAsync(cwa => cwa.UniqueID == uniqueId, cancellationToken: default));
-                                                                                                       await OrphanCheck<PhotoWithWkt, CapitalWorkTask>(list: photosList,
-                                                                                                                                                        foreignKeyIdGet: photo => photo.EntityID,
-                                                                                                                                                        foreignKeyIdSet: (photo, id) => photo.EntityID = id,
-                                                                                                                                                        foreignKeyUniqueIdGet: photo => photo.EntityUniqueID,
-                                                                                                                                                        findParent: (photo, uniqueId) => capitalWorkTaskRepository.FindAsync(cwt => cwt.UniqueID == uniqueId, cancellationToken: default));
-                                                                                                       await OrphanCheck<PhotoWithWkt, CapitalWorkTaskAction>(list: photosList,
-                                                                                                                                                              foreignKeyIdGet: photo => photo.EntityID,
-                                                                                                                                                              foreignKeyIdSet: (photo, id) => photo.EntityID = id,
-                                                                                                                                                              foreignKeyUniqueIdGet: photo => photo.EntityUniqueID,
-                                                                                                                                                              findParent: (photo, uniqueId) => capitalWorkTaskActionRepository.FindAsync(cwta => cwta.UniqueID == uniqueId, cancellationToken: default));
-                                                                                                       await OrphanCheck<PhotoWithWkt, Inspection>(list: photosList,
-                                                                                                                                                   foreignKeyIdGet: photo => photo.EntityID,
-                                                                                                                                                   foreignKeyIdSet: (photo, id) => photo.EntityID = id,
-                                                                                                                                                   foreignKeyUniqueIdGet: photo => photo.EntityUniqueID,
-                                                                                                                                                   findParent: (photo, uniqueId) => inspectionRepository.FindAsync(i => i.UniqueID == uniqueId, cancellationToken: default));
-                                                                                                       await OrphanCheck<PhotoWithWkt, InspectionAction>(list: photosList,
-                                                                                                                                                         foreignKeyIdGet: photo => photo.EntityID,
-                                                                                                                                                         foreignKeyIdSet: (photo, id) => photo.EntityID = id,
-                                                                                                                                                         foreignKeyUniqueIdGet: photo => photo.EntityUniqueID,
-                                                                                                                                                         findParent: (photo, uniqueId) => inspectionActionRepository.FindAsync(cwta => cwta.UniqueID == uniqueId, cancellationToken: default));
-                                                                                                       await OrphanCheck<PhotoWithWkt, Job>(list: photosList,
-                                                                                                                                            foreignKeyIdGet: photo => photo.EntityID,
-                                                                                                                                            foreignKeyIdSet: (photo, id) => photo.EntityID = id,
-                                                                                                                                            foreignKeyUniqueIdGet: photo => photo.EntityUniqueID,
-                                                                                                                                            findParent: (photo, uniqueId) => jobRepository.FindAsync(j => j.UniqueID == uniqueId, cancellationToken: default));
-                                                                                                       await OrphanCheck<PhotoWithWkt, JobAction>(list: photosList,
-                                                                                                                                                  foreignKeyIdGet: photo => photo.EntityID,
-                                                                                                                                                  foreignKeyIdSet: (photo, id) => photo.EntityID = id,
-                                                                                                                                                  foreignKeyUniqueIdGet: photo => photo.EntityUniqueID,
-                                                                                                                                                  findParent: (photo, uniqueId) => jobActionRepository.FindAsync(ja => ja.UniqueID == uniqueId, cancellationToken: default));
-                                                                                                   },
-                                                                                                   afterUploadChunk: null,
-                                                                                                   renameFunction: (localItems, oldId, newId) => RenamePhoto(localItems, oldId, newId),
-                                                                                                   getItemsQuery: $"select *, AsText(Location) as LocationWkt from {photoTableName} where LastSync is null or Modified > LastSync",
-                                                                                                   localDbItemModifier: photo =>
-                                                                                                   {
-                                                                                                       photo.LocationByteArray = null;
-                                                                                                       photo.PhotoBlobByteArray = null;
-                                                                                                       photo.ThumbnailBlobByteArray = null;
-                                                                                                   },
-                                                                                                   serverItemModifier: (photoWithWkt, photo) =>
-                                                                                                   {
-                                                                                                       // If the WKT is missing or cannot be parsed, the
-                                                                                                       // location is null and both coordinates are sent as
-                                                                                                       // null.
-                                                                                                       var photoWithWktLocation = Geometries.LocationFromWkt(photoWithWkt.LocationWkt);
-                                                                                                       photo.Longitude = photoWithWktLocation?.Longitude;
-                                                                                                       photo.Latitude = photoWithWktLocation?.Latitude;
-
-                                                                                                       // A photo with no stored extension is assumed to be
-                                                                                                       // ".jpg". For example, local id -12 then reads the
-                                                                                                       // file "-12.jpg" from both the Original and
-                                                                                                       // Thumbnail folders.
                                                                                                        var fileExtension = photo.FileExtension ?? ".jpg";
-                                                                                                       // Image files are named after the local _id, which
-                                                                                                       // is negative before the first upload. RenamePhoto
-                                                                                                       // moves them to the server id afterwards.
-                                                                                                       photo.PhotoBlobByteArray = _pathService.GetImageFileBytes(ImageType.Original, $"{photoWithWkt._id}{fileExtension}");
-                                                                                                       photo.ThumbnailBlobByteArray = _pathService.GetImageFileBytes(ImageType.Thumbnail, $"{photoWithWkt._id}{fileExtension}");
+                                                                                                       photo.Image = _pathService.GetImageBase64(ImageType.FullSize, $"{photoWithWkt._id}{fileExtension}");
+                                                                                                       photo.Thumbnail = _pathService.GetImageBase64(ImageType.Thumbnails, $"{photoWithWkt._id}{fileExtension}");
                                                                                                    },
-                                                                                                   fullSyncService: fullSyncService,
-                                                                                                   syncTableName: photoTableName);
+                                                                                                   fullSyncService: fullSyncService);
 
             // On failure the upload result is passed back as it is, and no progress step is added.
             if (!uploadResult.Success)
                 return uploadResult;
 
             // One progress step is counted for the whole photo table.
-            AddSyncProgressStepAndPublish(syncProgress, progressPercent: 1);
+            AddSyncProgressStepAndPublish(syncProgress, 1);
 
             return new UploadTableResult
             {
@@ -252,7 +174,7 @@ namespace NormeTix.Droid.Services
             {
                 case nameof(Job):
                     var jobRepository = GetWritableRepository<Job>(repositories);
-                    var jobContractId = (await jobRepository.ScalarAsync(selector: j => j.ContractID,
+                    var jobContractId = (await jobRepository.ScalarAsync(scalar: j => j.ContractID,
                                                                          predicate: j => j._id == sourceTableId))?.FirstOrDefault();
                     contractId = jobContractId;
 
@@ -260,14 +182,14 @@ namespace NormeTix.Droid.Services
                     break;
                 case nameof(Inspection):
                     var inspectionRepository = GetWritableRepository<Inspection>(repositories);
-                    var inspectionContractId = (await inspectionRepository.ScalarAsync(selector: i => i.ContractID,
+                    var inspectionContractId = (await inspectionRepository.ScalarAsync(scalar: i => i.ContractID,
                                                                                        predicate: j => j._id == sourceTableId))?.FirstOrDefault();
                     contractId = inspectionContractId;
 
                     break;
                 case nameof(CapitalWorkTask):
                     var capitalWorkTaskRepository = GetWritableRepository<CapitalWorkTask>(repositories);
-                    var capitalWorkId = (await capitalWorkTaskRepository.ScalarAsync(selector: cwt => cwt.CapitalWorkID,
+                    var capitalWorkId = (await capitalWorkTaskRepository.ScalarAsync(scalar: cwt => cwt.CapitalWorkID,
                                                                                      predicate: cwt => cwt._id == sourceTableId))?.FirstOrDefault();
 
                     // A capital work task has no contract of its own. Its contract comes from the
@@ -275,7 +197,7 @@ namespace NormeTix.Droid.Services
                     if (capitalWorkId != null)
                     {
                         var capitalWorkRepository = GetWritableRepository<CapitalWork>(repositories);
-                        var capitalWorkContractId = (await capitalWorkRepository.ScalarAsync(selector: ct => ct.ContractID,
+                        var capitalWorkContractId = (await capitalWorkRepository.ScalarAsync(scalar: ct => ct.ContractID,
                                                                                              predicate: ct => ct._id == capitalWorkId))?.FirstOrDefault();
                         contractId = capitalWorkContractId;
                     }
@@ -532,8 +454,8 @@ namespace NormeTix.Droid.Services
 
             // The thumbnail and the original are both stored under the id-based name, so both must
             // follow the new id. Otherwise the next upload would read no bytes for this photo.
-            _pathService.MoveImage(ImageType.Thumbnail, oldFileName, newFileName);
-            _pathService.MoveImage(ImageType.Original, oldFileName, newFileName);
+            _pathService.MoveImage(ImageType.Thumbnails, oldFileName, newFileName);
+            _pathService.MoveImage(ImageType.FullSize, oldFileName, newFileName);
         }
 
         /// <summary>
@@ -550,9 +472,9 @@ namespace NormeTix.Droid.Services
             var oldFileName = $"{oldId}{document.FileExtension}";
             var newFileName = $"{newId}{document.FileExtension}";
 
-            _pathService.MoveDocument(DocumentFolder.Caches, oldFileName, newFileName);
-            _pathService.MoveDocument(DocumentFolder.Documents, oldFileName, newFileName);
-            _pathService.MoveDocument(DocumentFolder.Maps, oldFileName, newFileName);
+            _pathService.MoveDocument(DocumentFolder.Upload, oldFileName, newFileName);
+            _pathService.MoveDocument(DocumentFolder.Document, oldFileName, newFileName);
+            _pathService.MoveDocument(DocumentFolder.Thumbnail, oldFileName, newFileName);
         }
     }
 }

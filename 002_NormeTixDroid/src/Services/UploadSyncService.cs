@@ -80,7 +80,7 @@ namespace NormeTix.Droid.Services
         {
             var credentials = new NormeTix.LocalModels.SynchronisationCredentials
             {
-                UserId = Droid.App.UserID,
+                UserId = App.UserID,
                 User = Plugin.SecureStorage.CrossSecureStorage.Current.GetValue("Username"),
                 PasswordHash = Plugin.SecureStorage.CrossSecureStorage.Current.GetValue("Password"),
                 RefreshToken = Plugin.SecureStorage.CrossSecureStorage.Current.GetValue("RefreshToken"),
@@ -170,9 +170,9 @@ namespace NormeTix.Droid.Services
                 {
                     // With no known host there is nowhere to send a server log, so the warning is
                     // only written locally.
-                    if (NormeTix.Services.Synchronisation.FullSyncService.LastHost != null)
+                    if (FullSyncService.LastHost != null)
                     {
-                        await _logService.AddServerAndLocalLog(NormeTix.Services.LogLevel.Important, ServerLogName, "Waiting until condition is true to sync, but it didn't come true", NormeTix.Services.Synchronisation.FullSyncService.LastHost, credentials: credentials);
+                        await _logService.AddServerAndLocalLog(NormeTix.Services.LogLevel.Important, ServerLogName, "Waiting until condition is true to sync, but it didn't come true", FullSyncService.LastHost, credentials: credentials);
                     }
                     else
                     {
@@ -195,7 +195,7 @@ namespace NormeTix.Droid.Services
                 {
                     // An injected full sync service has already logged in, so its last host is
                     // reused rather than resolving the URL again.
-                    host = NormeTix.Services.Synchronisation.FullSyncService.LastHost;
+                    host = FullSyncService.LastHost;
                 }
                 else
                 {
@@ -221,7 +221,7 @@ namespace NormeTix.Droid.Services
                 // Get any new Third Party info that is available since we last downloaded it
                 await _thirdPartyInfoService.RefreshThirdPartyInfo(host);
 
-                var sync = new NormeTix.Droid.SynchronisationWS.Synchronisation(NormeTix.WebServices.Url.GetUrl(host, WebServices.Url.EndPoint.Sync)) { Timeout = Constants.WebServiceTimeout };
+                var sync = new NormeTix.Droid.SynchronisationWS.Synchronisation(NormeTix.WebServices.Url.GetUrl(host, NormeTix.WebServices.Url.EndPoint.Sync)) { Timeout = Constants.WebServiceTimeout };
 
                 // The location goes before the cancellation check, so it is sent even if the
                 // upload is cancelled here.
@@ -263,7 +263,7 @@ namespace NormeTix.Droid.Services
 
                 // Send the new asset message(s) the user saved to the server now they have been uploaded
                 // The messages will be saved locally for later upload from the device when another full sync happens
-                await UploadMessageRequests(sync, credentials, host, repositories, new System.Collections.Generic.List<string> { "Asset" });
+                await UploadCloudMessageRequests(repositories, sync, credentials, host, new System.Collections.Generic.List<string> { "Asset" });
 
                 // Capital Works
                 uploadTableResult = await UploadCapitalWorks(sync, thisTask, credentials, host, syncProgress, fullSyncService, repositories, uploadedTables);
@@ -273,7 +273,7 @@ namespace NormeTix.Droid.Services
                 }
 
                 // Capital Works Extras
-                uploadTableResult = await UploadCapitalWorkExtras(sync, thisTask, credentials, host, syncProgress, fullSyncService, repositories, uploadedTables);
+                uploadTableResult = await UploadTables(thisTask, sync, credentials, repositories, host, uploadedTables, fullSyncService, syncProgress);
                 if (!uploadTableResult.Success)
                 {
                     return new NormeTix.Services.UploadResult { Success = false, Uploaded = uploadedTables, ShowErrorMessage = uploadTableResult.ShowErrorMessage };
@@ -311,28 +311,28 @@ namespace NormeTix.Droid.Services
                 AddSyncProgressStepAndPublish(syncProgress);
 
                 // Job/Inspection
-                uploadTableResult = await UploadJobsAndInspections(sync, thisTask, credentials, host, syncProgress, fullSyncService, repositories, uploadedTables);
+                uploadTableResult = await UploadAll(fullSyncService, thisTask, syncProgress, uploadedTables, sync, credentials, host, repositories);
                 if (!uploadTableResult.Success)
                 {
                     return new NormeTix.Services.UploadResult { Success = false, Uploaded = uploadedTables, ShowErrorMessage = uploadTableResult.ShowErrorMessage };
                 }
 
                 // Job/Inspection Extras
-                uploadTableResult = await UploadJobExtras(sync, thisTask, credentials, host, syncProgress, fullSyncService, repositories, uploadedTables);
+                uploadTableResult = await UploadSync(sync, credentials, host, thisTask, repositories, uploadedTables, fullSyncService, syncProgress);
                 if (!uploadTableResult.Success)
                 {
                     return new NormeTix.Services.UploadResult { Success = false, Uploaded = uploadedTables, ShowErrorMessage = uploadTableResult.ShowErrorMessage };
                 }
 
                 // Inspection Extras
-                uploadTableResult = await UploadInspectionExtras(sync, thisTask, credentials, host, syncProgress, fullSyncService, repositories, uploadedTables);
+                uploadTableResult = await UploadInspectionActions(repositories, thisTask, sync, credentials, host, uploadedTables, fullSyncService, syncProgress);
                 if (!uploadTableResult.Success)
                 {
                     return new NormeTix.Services.UploadResult { Success = false, Uploaded = uploadedTables, ShowErrorMessage = uploadTableResult.ShowErrorMessage };
                 }
 
                 // Send a notification to say that an Inspection Form was updated for a job
-                await SendInspectionFormNotifications(thisTask, credentials, host);
+                await UploadInspections(host, credentials, thisTask);
 
                 // Workflow
                 uploadTableResult = await UploadWorkflows(sync, thisTask, credentials, host, syncProgress, fullSyncService, repositories, uploadedTables);
@@ -343,7 +343,7 @@ namespace NormeTix.Droid.Services
 
                 // Send the new message(s) the user saved to the server now they have been uploaded
                 // The messages will be saved locally for later upload from the device when another full sync happens
-                await UploadMessageRequests(sync, credentials, host, repositories);
+                await UploadCloudMessageRequests(repositories, sync, credentials, host);
 
                 // Timesheets
                 uploadTableResult = await UploadTimesheets(sync, thisTask, credentials, host, syncProgress, fullSyncService, repositories, uploadedTables);
@@ -387,7 +387,7 @@ namespace NormeTix.Droid.Services
 
                 // Send the message(s) the user saved to the server now they have been uploaded
                 // The messages will be saved locally for later upload from the device when another full sync happens
-                await UploadMessageRequests(sync, credentials, host, repositories);
+                await UploadCloudMessageRequests(repositories, sync, credentials, host);
 
                 await _logService.AddServerLog(NormeTix.Services.LogLevel.Info, LogKey, "Finished Upload Sync", host, credentials: credentials);
 
@@ -397,19 +397,19 @@ namespace NormeTix.Droid.Services
                 }
                 // These are the device actions marked to run after a sync. Each executed action is
                 // reported back through the full sync service.
-                await _synchronisationService.RunDeviceActions(credentials, fullSyncService.PendingDeviceActions, DatabaseValue.WhenToExecute.AfterSync, host, async action => await fullSyncService.DeviceActionExecuted(credentials, host, action));
+                await _synchronisationService.RunDeviceActions(credentials, fullSyncService.PendingDeviceActions, DatabaseValue.WhenToExecute.AfterUploads, host, async action => await fullSyncService.DeviceActionExecuted(credentials, host, action));
 
                 // A rebuild was requested during the upload. The result is Success = false even
                 // though every table was sent, so callers do not treat this as a normal finish.
                 // The rebuild itself runs only when allowRebuild is true, but the flags are
                 // cleared either way.
-                if (NormeTix.Services.Synchronisation.FullSyncService.PendingRebuildAfterUpload)
+                if (FullSyncService.PendingRebuildAfterUpload)
                 {
                     if (allowRebuild)
                     {
                         // The first callback drops the pending device actions and the second
                         // clears the pending-rebuild flag. Both are left to Rebuild to invoke.
-                        await _synchronisationService.Rebuild(credentials, host, () => { fullSyncService.PendingDeviceActions = null; }, () => { NormeTix.Services.Synchronisation.FullSyncService.PendingRebuildAfterUpload = false; });
+                        await _synchronisationService.Rebuild(credentials, host, () => { fullSyncService.PendingDeviceActions = null; }, () => { FullSyncService.PendingRebuildAfterUpload = false; });
                     }
                     ClearUploadStatusFlags(thisTask);
                     return new NormeTix.Services.UploadResult { Success = false, Uploaded = uploadedTables };
