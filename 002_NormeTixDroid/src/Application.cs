@@ -1,11 +1,14 @@
+using Android.App;
+
 namespace NormeTix.Droid
 {
     /// <summary>
-    /// The app's own Application; its name is the notification channel and the application the
-    /// version service is asked about.
+    /// The app's Android application. Its name is the one the app gives the version service and
+    /// its notification channel.
     /// </summary>
+    [Application]
     public class Application : Android.App.Application
     {
-        public const string ApplicationName = "NormeTix";
+        public static string ApplicationName => "NormeTix";
     }
 }

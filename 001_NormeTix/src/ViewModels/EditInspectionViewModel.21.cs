@@ -32,95 +32,11 @@ namespace NormeTix.ViewModels
 
         #region Presentation-related
 
-        private async Task LoadInspectionGeometryOntoMap(bool resetBounds)
-        {
-            // With no road ID on the selected asset, nothing is cleared or reloaded and the map
-            // keeps its earlier contents.
-            if (SelectedAsset?.RoadID != null)
-            {
-                // Cleared before loading so that the count check below reflects only what this
-                // call loaded.
-                _inspectionLocations.Clear();
-
-                try
-                {
-                    await LoadInspectionGeometry(SelectedAsset.RoadID, Inspection, SelectedAsset);
-
-                    // If no location was loaded, the map is centred on the device instead of being
-                    // left empty.
-                    if (_inspectionLocations.Count == 0) //Fall back on using the current location
-                        MapViewModel.DefaultMapToCurrentLocation();
-                }
-                catch (Exception e)
-                {
-                    await _userDialogService.AlertAsync("We were unable to reload the inspection and job details onto the map. Please send in a diagnostic report with as much information as possible if this problem persists");
-                    var syncService = Mvx.IoCProvider.Resolve<IFullSyncService>();
-                    // The asset ID and location count are read null-safely so that building the
-                    // log message cannot throw inside the catch block.
-                    await _logService.AddServerAndLocalLog(LogLevel.Critical, "EditInspectionViewModel", $"Failed to load inspection and asset onto map.  Asset {SelectedAsset?.AssetID}; Inspection locations: {_inspectionLocations?.Count}", e, syncService.LastUsedHost, true, null);
-                }
-            }
-        }
-
         #endregion
 
         #region Map and Location
 
         #region Tracking
-
-        /// <summary>
-        /// Draws the tracking trail for a single inspection, and only when tracking is on and the
-        /// inspection has both a road and an inspection group. The result is pushed through the
-        /// map's tracking layer key.
-        /// </summary>
-        private async Task RedrawInspectionsForTracking(Inspection inspection, List<InspectionLocation> allInspectionLocations, List<Point> allPointsInRoute)
-        {
-            //Only fetch tracking data if it could possibly exist
-            if (TrackingEnabled && inspection?.RoadID != null && inspection?.InspectionGroupID != null)
-            {
-                var inspectionTrackingViewModelList = new List<InspectionMapItemViewModel>
-                {
-                    new InspectionMapItemViewModel
-                    {
-                        Inspection = inspection,
-                        InspectionID = inspection._id,
-                        InspectionUniqueID = inspection.UniqueID,
-                        OtherDirectionInspectionID = inspection.OtherDirectionInspectionID,
-                        OtherDirectionInspectionUniqueID = inspection.OtherDirectionInspectionUniqueID,
-                        AssetTypePrefix = AssetType.Prefix,
-                        AssetTypeSpatialType = (AssetTypeSpatialType?) AssetType.SpatialType,
-                        MapId = inspection._id,
-                        AssetTypeId = AssetType._id,
-                        InspectionStatus = GetUIStatus(CurrentInspectionStatus),
-                        AssetName = SelectedAsset.ToString(),
-                        ZIndex = 100
-                    }
-                };
-
-                // Inspections without a unique ID are filtered out so that a null never appears in
-                // the repository query's Contains.
-                var inspectionUniqueIDs = inspectionTrackingViewModelList.Where(i => i.InspectionUniqueID != null).Select(i => i.InspectionUniqueID).ToList();
-                var inspectionTrackingLogs = await _inspectionTrackingRepository.WhereAsync(it => inspectionUniqueIDs.Contains(it.InspectionUniqueID));
-
-                if (!inspectionTrackingLogs.IsNullOrEmpty())
-                {
-                    // The trail is matched only against points on the inspection's own road chain,
-                    // which keeps other chains' locations out of it.
-                    var inspectionLocations = allInspectionLocations.Where(il => il.RoadChainID == inspection.RoadChainID).ToList(); //Only location points for this chain are relevant
-                    var allPoints = allPointsInRoute.Where(p => p.ChainID == inspection.RoadChainID).ToList(); //Only location points for this chain are relevant
-
-                    // Execute tasks in parallel
-                    await Task.WhenAll(inspectionTrackingLogs.Select(itl => itl.PopulateForMap(inspectionLocations, allPoints, false)));
-                }
-
-                foreach (var inspectionMapItemViewModel in inspectionTrackingViewModelList)
-                {
-                    // This runs even when no tracking logs were found, so the map item is always
-                    // reloaded.
-                    MapViewModel.ReloadItem(InspectionTrackingMapKey, inspectionMapItemViewModel);
-                }
-            }
-        }
 
         #endregion
 

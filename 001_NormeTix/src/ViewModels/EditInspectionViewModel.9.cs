@@ -227,7 +227,7 @@ namespace NormeTix.ViewModels
 
 				// Custom values are forced only for new inspections; the unsaved case with
 				// IsNewInspection false reaches here without forcing.
-				await _contractReferenceService.FillInActionsWithinTasks(taskReferences, _taskGroups, forceCustomValue: IsNewInspection);
+				await _contractReferenceService.FillInActionsWithinTasks(taskReferences, _taskGroups, IsNewInspection);
 			}
 		}
 
@@ -247,7 +247,7 @@ namespace NormeTix.ViewModels
 		};
 
 		public Func<Task> PopulateAssetNoProximityFunction => async () => {
-			await PopulateAssetNoProximity();
+			await PopulateAssetNoProximity(false);
 		};
 
 		public Func<Task> PopulateStartPointFunction => async () => {
@@ -298,7 +298,7 @@ namespace NormeTix.ViewModels
 		public ICommand ReverseSelectedCommand => new MvxAsyncCommand(ReverseSelectedCommandAction);
 		public ICommand DetermineClosestChainageFromOnSelectedAssetCommand => new MvxAsyncCommand(DetermineClosestChainageFromOnSelectedAsset);
 		public ICommand DetermineClosestChainageToOnSelectedAssetCommand => new MvxAsyncCommand(DetermineClosestChainageToOnSelectedAsset);
-		public ICommand ScanAssetBarcodeCommand => new MvxAsyncCommand(ScanAssetBarcode);
+		public ICommand ScanAssetBarcodeCommand => new MvxAsyncCommand(AskForNewAssetWhenAssetSelectedIsNull);
 		public ICommand OpenParentItemCommand => new MvxAsyncCommand(OpenParentItem);
 
 		private bool _assetLoading = true;
@@ -317,7 +317,6 @@ namespace NormeTix.ViewModels
 			}
 		}
 
-		private List<AssetWithContractRoad> assetsUnderlying = new List<AssetWithContractRoad>();
 		public List<AssetWithContractRoad> Assets
 		{
 			get => assetsUnderlying;
@@ -416,8 +415,6 @@ namespace NormeTix.ViewModels
 				UpdateMapButtonVisibility?.Invoke(this, new EventArgs());
 			}
 		}
-
-		private List<RoadCarriageway> _roadCarriageways;
 
 		public List<RoadCarriageway> RoadCarriageways
 		{

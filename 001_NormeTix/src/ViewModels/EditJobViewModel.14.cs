@@ -47,12 +47,12 @@ namespace NormeTix.ViewModels
                     await _logService.AddServerAndLocalLog(LogLevel.Critical, nameof(EditJobViewModel), $"There are no linked assets for Job ID: {Job._id}", fullSyncService.LastUsedHost);
                 }
 
-                List<JobAsset> existingJobAssets = await _jobAssetRepository.WhereAsync(ja => ja.JobID == Job._id && ja.Status == RecordStatus.Active);
+                List<JobAsset> existingJobAssets = await _jobAssetRepository.WhereAsync(ja => ja.JobID == Job._id && ja.Status == (int)DatabaseValue.Status.Active);
                 
                 // This only changes the objects in memory. Nothing reaches the database until the
                 // write loop at the end, so a row removed from this list keeps its stored Active
                 // status.
-                existingJobAssets.ForEach(ja => ja.Status = RecordStatus.Deleted);
+                existingJobAssets.ForEach(ja => ja.Status = (int)DatabaseValue.Status.Deleted);
 
                 Carriageway? requestedCarriageway = SelectedCarriageway;
                 // When no carriageway is selected, requestedCarriageway is null and the "other"
@@ -82,7 +82,7 @@ namespace NormeTix.ViewModels
                             // The chainage changed, so the existing row is reused: it is
                             // reactivated and its range is overwritten, instead of inserting a
                             // duplicate.
-                            currentJobAsset.Status = RecordStatus.Active;
+                            currentJobAsset.Status = (int)DatabaseValue.Status.Active;
                             currentJobAsset.ChainageFrom = currentLinkedAsset.JobAsset.ChainageFrom;
                             currentJobAsset.ChainageTo = currentLinkedAsset.JobAsset.ChainageTo;
                         }
@@ -109,7 +109,7 @@ namespace NormeTix.ViewModels
                             }
                             else
                             {
-                                matchingJobAssetInOtherDirection.Status = RecordStatus.Active;
+                                matchingJobAssetInOtherDirection.Status = (int)DatabaseValue.Status.Active;
                                 matchingJobAssetInOtherDirection.ChainageFrom = currentLinkedAsset.OtherDirectionJobAsset.ChainageFrom;
                                 matchingJobAssetInOtherDirection.ChainageTo = currentLinkedAsset.OtherDirectionJobAsset.ChainageTo;
                             }
@@ -326,7 +326,7 @@ namespace NormeTix.ViewModels
                             ContractIds = SelectedContract != null ? new List<int> {SelectedContract._id} : null,
                             Asset = selectedAsset,
                         };
-                        LocationDetail locationDetail = await _locationService.GetLocationDetail(filter, existingDetail: null);
+                        LocationDetail locationDetail = await _locationService.GetLocationDetail(filter);
                         // The chainage and carriageway found from the job's GPS point replace
                         // whatever SelectLinkedAsset put on the JobAsset.
                         foundLinkedAsset.JobAsset.ChainageFrom = locationDetail.Chainage;
@@ -517,7 +517,7 @@ namespace NormeTix.ViewModels
 
                     int jobMarkersCount = _jobLocations.Count;
 
-                    var locationDetail = await _locationService.GetLocationDetail(locationFilterCartesian, existingDetail: null, overrideSpatialReferenceForInput: null, true);
+                    var locationDetail = await _locationService.GetLocationDetail(locationFilterCartesian, snapToContractRoadChainageRange: true);
 
                     // Checked again after the lookup, because a newer call may have started while
                     // this one was awaiting.
@@ -615,7 +615,7 @@ namespace NormeTix.ViewModels
                 
                 // A missing min or max chainage is treated as 0. "R" is passed only for geometry
                 // that was flipped.
-                List<Geometry> outputGeometries = await _assetLocationService.GetSubstringsForChainage(assetLocationsInDirection, range.MinChainage.GetValueOrDefault(), range.MaxChainage.GetValueOrDefault(), flippedAssetLocations ? "R" : null);
+                var outputGeometries = await _assetLocationService.GetSubstringsForChainage(assetLocationsInDirection, range.MinChainage.GetValueOrDefault(), range.MaxChainage.GetValueOrDefault(), flippedAssetLocations ? "R" : null);
 
                 foreach (Geometry geometry in outputGeometries)
                 {

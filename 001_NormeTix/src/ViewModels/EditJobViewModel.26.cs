@@ -24,7 +24,7 @@ namespace NormeTix.ViewModels
         /// </summary>
         /// <param name="delay">How many milliseconds to delay before applying the values.</param>
         /// <returns>A task that represents the asynchronous operation.</returns>
-        public async Task ApplyContractReferenceValuesToJobAsync(int delay)
+        public async Task ApplyContractReferenceValues(int delay = 0)
         {
             // Each call gets its own token source and cancels the previous one under the lock, so
             // a burst of calls within the delay leaves only the newest one running. With no delay,
@@ -191,105 +191,5 @@ namespace NormeTix.ViewModels
             return quantityAndUnit;
         }
 
-        /// <summary>
-        /// Asynchronously performs Jobs Save Process.
-        /// </summary>
-        /// <param name="saveMode">Determines what is happening with the save, such as navigation and what pre save validation is required.</param>
-        /// <returns>A task that represents the asynchronous operation.</returns>
-        public async Task Save(SaveMode saveMode)
-        {
-            // The validity is captured before it is reset, because the reset and re-trigger below
-            // overwrite it while this save is still deciding.
-            var tempInvalidInterventionQuantityMode = InvalidInterventionQuantity;
-
-            InvalidInterventionQuantity = InterventionQuantityValidity.Undecided;
-            // The re-check is started without being awaited, so it runs alongside the save rather
-            // than blocking it.
-            _ = TriggerInvalidInterventionQuantity();
-
-            // Only a regular save with a quantity not known to be valid gets the minimum and
-            // maximum prompts. Other save modes go straight to saving.
-            if ((saveMode == SaveMode.RegularSave) && tempInvalidInterventionQuantityMode != InterventionQuantityValidity.Valid)
-            {
-                bool hasEnoughRates = true;
-
-                //the quantity must have been below the minimum, but check as it is possible to save an edit when it would now be too low due to changes in rates, so we still want to give them the option to save in that case (especially a valid one) as well as for an overdone
-                if (!NewJob && ((tempInvalidInterventionQuantityMode == InterventionQuantityValidity.UnderDone) || (tempInvalidInterventionQuantityMode == InterventionQuantityValidity.Valid)))
-                {
-                    var contractSetting = await _contractSettingService.AllForContract(TaskDataService.Current.SelectedContractId ?? 0).ConfigureAwait(false);
-
-                    if (contractSetting.RateOption == (int)ContractSetting.RateOptionEnum.MandatoryForConfigurateInterventions)
-                    {
-                        var rates = await _companyRateService.ForJob(Job.AssetID ?? 0, Job.JobID, _configurationService.LocalSettings.SelectedContractId ?? 0, Job.InterventionID, Job.CompanyID ?? 0, EstimatedQuantity, GetActionsFromTaskGroups(), true).ConfigureAwait(false);
-
-                        // With no matching rate, no quantity prompt is shown and the save goes
-                        // ahead.
-                        hasEnoughRates = rates.Count > 0;
-
-                        //only now, when the rates are valid, do we match it back with compressed valid
-                        if (hasEnoughRates && tempInvalidInterventionQuantityMode == InterventionQuantityValidity.Valid)
-                        {
-                            // Valid_Compressed matches no case below, so it saves without a
-                            // prompt, just like Valid.
-                            tempInvalidInterventionQuantityMode = InterventionQuantityValidity.Valid_Compressed;
-                        }
-                    }
-                }
-
-                if (hasEnoughRates)
-                {
-                    switch (tempInvalidInterventionQuantityMode)
-                    {
-                        case InterventionQuantityValidity.UnderDone:
-                        {
-                            _crashReportingService.RecordAction("Message displayed for intervention quantity below minimum", nameof(EditJobViewModel));
-                            var choice = await _dialogService.ShowOptionsMessageAsync(_userDialogs, _localizationService.AJobToBeDoneHasQuantityBelowMinimum + ' ' + _localizationService.AreYouSureWouldYouLikeToCleanse, _localizationService.FurtherDetailsOfWhyThisIsImportant, _ => _navigationService.Navigate<WhyIsIncorrectQuantityIssueMportantViewModel>(), _localizationService.ConfirmationCommandNo, true, new DialogOption(_localizationService.ConfirmationCommandYes, () => _messenger.Publish(new InterventionQuantityBelowMinimumMessage(this))), new DialogOption(_localizationService.ConfirmationCommandYes + " " + _localizationService.And + " " + _localizationService.ContinueFinishingThisJob, () =>
-                            {
-                                // Both "yes" options publish the same message. The second one also
-                                // finishes the job and goes back to the jobs list.
-                                _messenger.Publish(new InterventionQuantityBelowMinimumMessage(this));
-                                EditJobTask = EditJobTaskEnum.FinishingAndContinuing;
-                                FinishJobCommand?.Execute(null);
-                                _navigationService.Navigate<JobsViewModel>();
-                            })).ConfigureAwait(false);
-
-                            // For a choice of 4, the under-minimum state is put back and nothing
-                            // is saved.
-                            if (choice == 4)
-                            {
-                                InvalidInterventionQuantity = InterventionQuantityValidity.UnderDone;
-                                return;
-                            }
-                        }
-                        break;
-                        case InterventionQuantityValidity.OverDone:
-                        {
-                            _crashReportingService.RecordAction("Message displayed for intervention quantity above maximum", nameof(EditJobViewModel));
-                            var choice = await _dialogService.ShowOptionsMessageAsync(_userDialogs, _localizationService.AJobToBeDoneHasQuantityAboveMaximum + " " + _localizationService.IsThisCorrectAndWouldYouLikeToContinue, _localizationService.FurtherDetailsOfWhyThisIsImportant, _ => _navigationService.Navigate<WhyIsIncorrectQuantityIssueMportantViewModel>(), _localizationService.ConfirmationCommandNo, true, new DialogOption(_localizationService.ConfirmationCommandYes, () => _messenger.Publish(new InterventionQuantityAboveMaximumMaximumMessage(this))), new DialogOption(_localizationService.ConfirmationCommandYes + " " + _localizationService.And + " " + _localizationService.ContinueFinishingThisJob, () =>
-                            {
-                                _messenger.Publish(new InterventionQuantityAboveMaximumMaximumMessage(this));
-                                EditJobTask = EditJobTaskEnum.FinishingAndContinuing;
-                                FinishJobCommand?.Execute(null);
-                                _navigationService.Navigate<JobsViewModel>();
-                            })).ConfigureAwait(false);
-
-                            // For a choice of 4, the over-maximum state is put back and nothing is
-                            // saved.
-                            if (choice == 4)
-                            {
-                                InvalidInterventionQuantity = InterventionQuantityValidity.OverDone;
-                                return;
-                            }
-                        }
-
-                        break;
-                    }
-                }
-            }
-
-            // It is reached for every path except the early returns above, including when the
-            // rates check found no rate.
-            await SaveInternal(saveMode).ConfigureAwait(false);
-        }
     }
 }

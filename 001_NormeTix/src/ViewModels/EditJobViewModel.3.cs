@@ -17,6 +17,8 @@ using MvvmCross.Plugin.Messenger;
 using Newtonsoft.Json;
 using static NormeTix.Services.LocationTrackingService;
 using Activity = NormeTix.Models.Activity;
+using JobType = NormeTix.Models.JobType;
+using Unit = NormeTix.Models.Unit;
 
 namespace NormeTix.ViewModels
 {
@@ -69,7 +71,7 @@ namespace NormeTix.ViewModels
                     .ResponseTimeFromDate(
                         response,
                         approvedGood,
-                        PublicHolidays);
+                        PublicHolidays, true);
 
                 // A duration is an offset added to the start date, for example 1000 + 3600 = 4600
                 // in the same units. A fixed response date is used as it stands. The duration is
@@ -91,7 +93,7 @@ namespace NormeTix.ViewModels
                     .ResponseTimeFromDate(
                         response,
                         jobAssignedDate,
-                        PublicHolidays);
+                        PublicHolidays, true);
 
                 if (responseDuration != null)
                 {

@@ -16,7 +16,7 @@ namespace NormeTix.ViewModels
 {
   public partial class EditJobViewModel : MvxViewModel<EditJobViewArguments, EditJobViewResult>, ITasksHandler
   {
-    private async Task LoadTasksAndActions(bool newJob, bool prefillJobTasks)
+    private async Task LoadTasksAndActionsForJob(bool newJob, bool prefillJobTasks)
     {
       // A new job takes the job-task service's active tasks; an existing job queries stored tasks
       // with Status 0 for this contract whose InterventionID is null or equals the job's.
@@ -27,8 +27,6 @@ namespace NormeTix.ViewModels
       var allActionIDs = activeActions.Select(ia => ia._id).ToList();
       var activeActionReferenceItems = await _jobActionReferenceItemRepository.WhereAsync(
           aih => allActionIDs.Contains(aih.JobActionID) && aih.Status == 0);
-
-      activeActionReferenceItems.ForEach(t => t.PrepareJobActionReferenceItemForLoading());
 
       int? assetTypeId = null;
 
@@ -45,7 +43,6 @@ namespace NormeTix.ViewModels
       var groups = await TaskViewModel.LoadTasksAndActions<JobTaskGroupViewModel>(Job._id, Job.UniqueID, CanEditJob, _canEditPhotos, this,
          activeTasks, activeActions, activeActionReferenceItems, !newJob, TaskGroups, AssetType?._id ?? 0, assetTypeId,
          false, !NewJob, new List<AssetTypeGroupedByName>());
-      groups?.ForEach(g => g.PrepareTaskGroupForLoading());
 
       // TaskGroups is cleared only after the new groups are built, because the load call receives
       // the current TaskGroups.
