@@ -798,6 +798,7 @@ namespace NormeTix.Droid.Services
 
                     var contractCouncilIds = await ContractCouncilIds.GetIds();
                     var tables = await GetCriticalTableList(contractCouncilIds.ContractIds, contractCouncilIds.CouncilIds);
+                    var criticalTableCount = tables.Count;
                     syncProgress.TotalSteps += tables.Count;
 
                     for (var i = 0; i < tables.Count; i++)
@@ -815,7 +816,7 @@ namespace NormeTix.Droid.Services
                         _messenger.Publish(new SyncMessage(this) { SyncMessageType = SyncMessage.MessageType.Progress, ProgressDetails = syncProgress });
 
                         // The user's contracts and councils are known once the critical tables are in.
-                        if (i == 4)
+                        if (i == criticalTableCount - 1)
                         {
                             contractCouncilIds = await ContractCouncilIds.GetIds();
                             foreach (var list in new[] { GetJobsAndInspectionsTableList, GetAclTableList, GetNotificationTableList, GetInspectionReferenceTableList, GetAssetsTableList,
