@@ -109,6 +109,7 @@ namespace NormeTix.Droid
 				cfg.AddProfile<PublicHolidayFromWsProfile>();
 				cfg.AddProfile<PublicHolidayContractFromWsProfile>();
 				cfg.AddProfile<TerminologyFromWsProfile>();
+				cfg.AddProfile<FieldValueToWsProfile>();
 				cfg.AddProfile<ACLItemFromWsProfile>();
 				cfg.AddProfile<ACLItemActionFromWsProfile>();
 				cfg.AddProfile<ACLItemActionCompanyFromWsProfile>();
