@@ -97,6 +97,10 @@ namespace NormeTix.Droid
 			// local models.
 			Mapper.Initialize(cfg =>
 			{
+				// AutoMapper 8 tries Enumerable's extension methods on every mapped type, which
+				// throws on this runtime (Enumerable.MaxFloat's constraints); no member is mapped
+				// from an extension method, so the list is emptied.
+				((List<System.Reflection.MethodInfo>)((AutoMapper.Configuration.IProfileConfiguration)cfg).SourceExtensionMethods).Clear();
 				cfg.AddProfile<AssetConditionalStylingProfile>();
 				cfg.AddProfile<InterventionChildFromWsProfile>();
 				cfg.AddProfile<PlannerFromWsProfile>();
