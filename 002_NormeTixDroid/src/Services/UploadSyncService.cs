@@ -234,15 +234,15 @@ namespace NormeTix.Droid.Services
                     return new NormeTix.Services.UploadResult { Success = false };
                 }
 
-                // Note that 36 has been added to this below.  If adding or removing any items ensure that keeps updated so the progress bar gets to 100%
+                // Note that 46 has been added to this below.  If adding or removing any items ensure that keeps updated so the progress bar gets to 100%
                 // and screen closes.
                 if (fullSyncService != null && syncProgress != null)
                 {
                     // Each call to AddSyncProgressStepAndPublish below, plus whatever steps the
-                    // helper uploads add, must total exactly 36, or the bar stops short of 100% or
+                    // helper uploads add, must total exactly 46, or the bar stops short of 100% or
                     // runs past it. Example: with TotalSteps at 10 before this line, it becomes
-                    // 46.
-                    syncProgress.TotalSteps += 36;
+                    // 56.
+                    syncProgress.TotalSteps += 46;
                     _messenger.Publish(new NormeTix.LocalModels.SyncMessage(this)
                     {
                         SyncMessageType = NormeTix.LocalModels.SyncMessage.MessageType.Progress,
