@@ -1,7 +1,7 @@
 namespace NormeTix.ViewModels
 {
     /// <summary>
-    /// An item of a multi-select list.
+    /// An item a user can tick in a list.
     /// </summary>
     public interface ICheckableViewModel
     {
