@@ -255,7 +255,7 @@ namespace NormeTix.ViewModels
                 return;
             }
             
-            RoadCarriageways = await _roadCarriagewayRepository.WhereAsync(rc => rc.RoadID == roadID && rc.Status == DatabaseValue.Status.Active);
+            RoadCarriageways = await _roadCarriagewayRepository.WhereAsync(rc => rc.RoadID == roadID && rc.Status == (int)DatabaseValue.Status.Active);
             await RaisePropertyChanged(() => BothDirectionsVisible);
         }
 
@@ -330,7 +330,7 @@ namespace NormeTix.ViewModels
             set => SetProperty(ref _distancePastTitle, value);
         }
 
-        public bool DistancePastDisplayed => AssetType?.SpatialType == ViewLogic.Services.Constants.SpatialType.Linear && !_jobLocationNotNearLinearAsset;
+        public bool DistancePastDisplayed => AssetType?.SpatialType == (int)DatabaseValue.AssetTypeSpatialType.Linear && !_jobLocationNotNearLinearAsset;
 
         /// <summary>
         /// While this is locked, both distance past inputs are disabled. The chainage methods use
@@ -378,7 +378,7 @@ namespace NormeTix.ViewModels
             }
             
             // Get allowed asset type ids
-            var contractAssetType = await _contractAssetTypeRepository.FindAsync(cat => cat.AssetTypeID == assetTypeId && cat.Status == DatabaseValue.Status.Active);
+            var contractAssetType = await _contractAssetTypeRepository.FindAsync(cat => cat.AssetTypeID == assetTypeId && cat.Status == (int)DatabaseValue.Status.Active);
 
             // Viewing needs an active contract link to the asset type and the company and user
             // "Device - View" permission on that asset type. A null company id is passed as 0.
@@ -402,7 +402,7 @@ namespace NormeTix.ViewModels
                 if (SelectedContract != null)
                 {
                     // Return the top level company
-                    companyContracts = await _companyContractService.Repository.WhereAsync(companyContract => companyContract.Status == DatabaseValue.Status.Active && companyContract.ContractID == SelectedContract._id && companyContract.ParentCompanyID == null);
+                    companyContracts = await _companyContractService.Repository.WhereAsync(companyContract => companyContract.Status == (int)DatabaseValue.Status.Active && companyContract.ContractID == SelectedContract._id && companyContract.ParentCompanyID == null);
                 }
                 else
                 {
@@ -547,7 +547,7 @@ namespace NormeTix.ViewModels
 
                 // Update user fields
                 await RaisePropertyChanged(() => CanEditScheduling);
-                ConfirmResponseTimeDescriptionDisplayed = ConfirmMode == SaveMode.Save &&
+                ConfirmResponseTimeDescriptionDisplayed = ConfirmMode == SaveMode.Incomplete &&
                                                           Job.DueDate.HasValue;
                 ConfirmResponseTimeDisplayed = Job.DueDate.HasValue;
 

@@ -37,6 +37,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using JobType = NormeTix.Models.JobType;
+using Unit = NormeTix.Models.Unit;
 
 namespace NormeTix.ViewModels
 {
@@ -401,10 +403,6 @@ namespace NormeTix.ViewModels
 
         #region User Permission Properties
 
-        private bool _canEditJob;
-        private bool _canCompleteJob;
-        private bool _canApproveJob;
-        private bool _canEditPriority;
         private bool _canEditLocationDetails;
 
         #endregion
