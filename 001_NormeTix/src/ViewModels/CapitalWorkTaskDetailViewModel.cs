@@ -298,7 +298,7 @@ namespace NormeTix.ViewModels
             if (_task.AssetID != null && _task.ContractRoadID != null)
             {
                 int assetId = (int)_task.AssetID, contractRoadId = (int)_task.ContractRoadID;
-                Asset = await _assetWithContractRoadService.WithAssetIdAndContractRoadId(assetId, contractRoadId, false);
+                Asset = await _assetWithContractRoadService.WithAssetIdAndContractRoadId(assetId, contractRoadId);
             }
             else if (_task.AssetID != null && _task.Carriageway != null && _task.FromTDI != null && _task.ToTDI != null)
             {
