@@ -76,7 +76,7 @@ namespace NormeTix.ViewModels {
 			CompanyOrUserAllowed = _inspectionAssignToUserIdLocked.HasValue == false && _roleId.HasValue == false;
 
 			if (_parameter != null) {
-				using (IProgressDialog progress = _userDialogService.LoadingWithCatch("Loading...", cancelTitle: null, onCanceled: null, noUserInteraction: true)) {
+				using (IProgressDialog progress = _userDialogService.LoadingWithCatch("Loading...")) {
 					// A null InspectionID becomes an empty string, and the setter then parses that
 					// empty string to null.
 					InspectionIDString = _parameter.InspectionID.ToString();
