@@ -247,6 +247,12 @@ namespace SyncServer
             var user = User(c);
             var type = c.Method.ReturnType;
             var dtoType = MemberType(type, "Inserted");
+            if (dtoType == null)
+            {
+                // InsertUpdateDeviceLicenseInfo answers with the records it was sent, not a wrapper.
+                Keep(c);
+                return c.Args.Last();
+            }
             var dto = c.Args.FirstOrDefault(a => a != null && dtoType.IsInstanceOfType(a));
             var map = _store.Table(dtoType.Name);
             if (map == null || dto == null)
