@@ -101,8 +101,9 @@ namespace NormeTix.ViewModels
         }
 
         /// <summary>
-        /// Brings each table of the local database to this version's models and keeps its rows;
-        /// a table the database lacks is created. If that fails, the database is rebuilt instead.
+        /// Gives each table of the local database the columns of this version's models and keeps
+        /// its rows; a table the database lacks is created. If that fails, the database is rebuilt
+        /// instead.
         /// </summary>
         private async Task Patch()
         {
@@ -133,11 +134,9 @@ namespace NormeTix.ViewModels
             Finished();
         }
 
-        private static async Task PatchTable<T>() where T : class, ITable, new()
+        private static Task PatchTable<T>() where T : class, ITable, new()
         {
-            var repository = Mvx.IoCProvider.Resolve<IWritableRepositoryAsync<T>>();
-            if (!await repository.CreateRepositoryAsync())
-                await repository.RefreshSchemaAsync();
+            return Mvx.IoCProvider.Resolve<IWritableRepositoryAsync<T>>().CreateRepositoryAsync();
         }
 
         public string Title
