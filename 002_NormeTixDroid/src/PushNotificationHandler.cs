@@ -16,7 +16,7 @@ namespace NormeTix.Droid
             // Blocks on the async version lookup; the URL passed on may be null when no version
             // information is returned.
             var versionInformation = Mvx.IoCProvider.Resolve<IVersionInformationService>().GetVersionInformation().Result;
-            log.AddServerAndLocalLog(LogLevel.Error, "Push Notification Error", "Unable to create notification: " + error, versionInformation?.Url, true);
+            log.AddServerAndLocalLog(LogLevel.Critical, "Push Notification Error", "Unable to create notification: " + error, versionInformation?.Url, true);
         }
 
         public void OnOpened(NotificationResponse response)

@@ -51,6 +51,14 @@ namespace Google.Android.Material.Tabs
 
             public int Position { get; }
 
+            public string Text { get; private set; }
+
+            public Tab SetText(string text)
+            {
+                Text = text;
+                return this;
+            }
+
             /// <summary>Selects the tab, raising TabSelected on its layout and moving the pager to it.</summary>
             public void Select()
             {

@@ -22,5 +22,6 @@ namespace NormeTix.ViewModels
         bool ShowMarkerOnMap { get; set; }
         bool TappableOnMap { get; }
         float ZIndex { get; }
+        bool Hidden { get; set; }
     }
 }

@@ -8,7 +8,7 @@ using MvvmCross.Binding.Bindings.Target;
 namespace NormeTix.Droid.Binding
 {
     /// <summary>
-    /// Aligns the buttons by save mode: centred in Panel mode, left-aligned in every other mode.
+    /// Aligns the buttons by save mode: centred in NoAction mode, left-aligned in every other mode.
     /// </summary>
     public class ConfirmModeToAlignmentBinding : MvxTargetBinding
     {
@@ -26,7 +26,7 @@ namespace NormeTix.Droid.Binding
             // A value that is not a SaveMode leaves the current gravity unchanged.
             if (value is EditJobViewModel.SaveMode mode)
             {
-                if (mode == EditJobViewModel.SaveMode.Panel)
+                if (mode == EditJobViewModel.SaveMode.NoAction)
                 {
                     View.SetHorizontalGravity(GravityFlags.CenterHorizontal);
                 }

@@ -33,8 +33,8 @@ namespace NormeTix.Droid.Binding
             if(value is DatabaseValue.CapitalWorkTaskHoldPointStatus)
             {
                 var status = (DatabaseValue.CapitalWorkTaskHoldPointStatus) value;
-                // Only Hold maps to ColourGood; every other status maps to ColourBad.
-                View.SetBackgroundColor(status == DatabaseValue.CapitalWorkTaskHoldPointStatus.Hold ? Colour.ColourGood.ToAndroidColor() : Colour.ColourBad.ToAndroidColor());
+                // Only Passed maps to ColourGood; every other status maps to ColourBad.
+                View.SetBackgroundColor(status == DatabaseValue.CapitalWorkTaskHoldPointStatus.Passed ? Colour.ColourGood.ToAndroidColor() : Colour.ColourBad.ToAndroidColor());
             }
             else
             {

@@ -25,7 +25,7 @@ namespace NormeTix.Droid.Converters
             // A file service passed as the binding parameter takes precedence over the one
             // registered in the IoC container.
             var fileService = (parameter as IFileService) ?? Mvx.IoCProvider.Resolve<IFileService>();
-            var drawable = fileService == null ? null : Drawable.CreateFromPath(fileService.GetImagePath(ImageType.Thumbnail, value));
+            var drawable = fileService == null ? null : Drawable.CreateFromPath(fileService.GetImagePath(ImageType.Thumbnails, value));
 
             // CreateFromPath yields null when the thumbnail file is missing or cannot be decoded,
             // which drops through to the default icon.

@@ -7,7 +7,6 @@ using MvvmCross.Converters;
 using System;
 using System.Globalization;
 using Color = Android.Graphics.Color;
-using ActivityType = NormeTix.DatabaseValue.ActivityType;
 
 namespace NormeTix.Droid.Converters
 {
@@ -24,26 +23,8 @@ namespace NormeTix.Droid.Converters
                 return ContextCompat.GetDrawable(Application.Context, Resource.Drawable.icon_other_inspection);
             }
 
-            // Default for activity types not listed below. It is still tinted.
+            // One icon for every activity type of this app, tinted below.
             var drawable = ContextCompat.GetDrawable(Application.Context, Resource.Drawable.marker_other);
-
-            // Both vehicle restraint inspection kinds share one icon.
-            switch ((ActivityType)jobType.ActivityType)
-            {
-                case ActivityType.DrainageMaintenance:
-                    drawable = ContextCompat.GetDrawable(Application.Context, Resource.Drawable.icon_drainage);
-                    break;
-                case ActivityType.HighwayInspection:
-                    drawable = ContextCompat.GetDrawable(Application.Context, Resource.Drawable.icon_highway);
-                    break;
-                case ActivityType.VehicleRestraintQualityControlInspection:
-                case ActivityType.VehicleRestraintGeneralInspection:
-                    drawable = ContextCompat.GetDrawable(Application.Context, Resource.Drawable.icon_vehicle_restraint);
-                    break;
-                case ActivityType.BridgeInspection:
-                    drawable = ContextCompat.GetDrawable(Application.Context, Resource.Drawable.icon_bridge);
-                    break;
-            }
 
             // Mutate is called so the tint does not leak into other users of the same drawable
             // resource. The colour may come with or without a leading '#'; "#ff0000" and "ff0000"

@@ -7,7 +7,6 @@ using MvvmCross.Converters;
 using System;
 using System.Globalization;
 using Color = Android.Graphics.Color;
-using ActivityType = NormeTix.DatabaseValue.ActivityType;
 
 namespace NormeTix.Droid.Converters
 {
@@ -24,27 +23,8 @@ namespace NormeTix.Droid.Converters
                 return null;
             }
 
-            // Marker used for activity types not listed below.
+            // One marker for every activity type of this app, tinted below.
             var drawable = ContextCompat.GetDrawable(Application.Context, Resource.Drawable.marker_other);
-
-            // Highway inspections use the inventory marker, and both vehicle restraint kinds use
-            // the safety fence marker.
-            switch ((ActivityType)jobType.ActivityType)
-            {
-                case ActivityType.DrainageMaintenance:
-                    drawable = ContextCompat.GetDrawable(Application.Context, Resource.Drawable.marker_drainage);
-                    break;
-                case ActivityType.HighwayInspection:
-                    drawable = ContextCompat.GetDrawable(Application.Context, Resource.Drawable.marker_inventory);
-                    break;
-                case ActivityType.VehicleRestraintQualityControlInspection:
-                case ActivityType.VehicleRestraintGeneralInspection:
-                    drawable = ContextCompat.GetDrawable(Application.Context, Resource.Drawable.marker_safety_fence);
-                    break;
-                case ActivityType.BridgeInspection:
-                    drawable = ContextCompat.GetDrawable(Application.Context, Resource.Drawable.marker_structure);
-                    break;
-            }
 
             // Mutate stops the tint from spreading to other uses of the shared marker drawable.
             // The leading '#' is optional in the stored colour.

@@ -7,7 +7,6 @@ using MvvmCross.Converters;
 using System;
 using System.Globalization;
 using Color = Android.Graphics.Color;
-using ActivityType = NormeTix.DatabaseValue.ActivityType;
 
 namespace NormeTix.Droid.Converters
 {
@@ -24,25 +23,8 @@ namespace NormeTix.Droid.Converters
                 return ContextCompat.GetDrawable(Application.Context, Resource.Drawable.flag_other);
             }
 
-            // Used for activity types not listed below.
+            // One icon for every activity type of this app, tinted below.
             var drawable = ContextCompat.GetDrawable(Application.Context, Resource.Drawable.marker_other);
-
-            switch ((ActivityType)jobType.ActivityType)
-            {
-                case ActivityType.DrainageMaintenance:
-                    drawable = ContextCompat.GetDrawable(Application.Context, Resource.Drawable.icon_drainage);
-                    break;
-                case ActivityType.HighwayInspection:
-                    drawable = ContextCompat.GetDrawable(Application.Context, Resource.Drawable.icon_highway);
-                    break;
-                case ActivityType.VehicleRestraintQualityControlInspection:
-                case ActivityType.VehicleRestraintGeneralInspection:
-                    drawable = ContextCompat.GetDrawable(Application.Context, Resource.Drawable.icon_vehicle_restraint);
-                    break;
-                case ActivityType.BridgeInspection:
-                    drawable = ContextCompat.GetDrawable(Application.Context, Resource.Drawable.icon_bridge);
-                    break;
-            }
 
             // The drawable is mutated before tinting so other copies of the icon keep their
             // colour. A '#' in the stored colour is optional.

@@ -35,21 +35,20 @@ namespace NormeTix.Droid.Converters
                     return (fileService == null) ? ContextCompat.GetDrawable(Android.App.Application.Context, NormeTix.Droid.Resource.Drawable.deficiency_photo) : Drawable.CreateFromPath(filePath);
                 }
 
-                // Next is the asset image, then the completion full-size and completion small-size
-                // files.
-                filePath = fileService.GetImagePath(ImageType.AssetImage, value);
+                // Next is the thumbnail, then the not yet saved full-size and thumbnail files.
+                filePath = fileService.GetImagePath(ImageType.Thumbnails, value);
                 if (System.IO.File.Exists(filePath))
                 {
                     return (fileService == null) ? ContextCompat.GetDrawable(Android.App.Application.Context, NormeTix.Droid.Resource.Drawable.deficiency_photo) : Drawable.CreateFromPath(filePath);
                 }
 
-                filePath = fileService.GetImagePath(ImageType.CompletionFullSize, value);
+                filePath = fileService.GetImagePath(ImageType.FullSizeTemp, value);
                 if (System.IO.File.Exists(filePath))
                 {
                     return (fileService == null) ? ContextCompat.GetDrawable(Android.App.Application.Context, NormeTix.Droid.Resource.Drawable.deficiency_photo) : Drawable.CreateFromPath(filePath);
                 }
                 
-                filePath = fileService.GetImagePath(ImageType.CompletionSmallSize, value);
+                filePath = fileService.GetImagePath(ImageType.ThumbnailsTemp, value);
                 if (System.IO.File.Exists(filePath))
                 {
                     return (fileService == null) ? ContextCompat.GetDrawable(Android.App.Application.Context, NormeTix.Droid.Resource.Drawable.deficiency_photo) : Drawable.CreateFromPath(filePath);

@@ -32,7 +32,7 @@ namespace NormeTix.Droid.Converters
 
             // CreateFromPath gives null when the file cannot be decoded, so the placeholder below
             // also covers missing files.
-            var drawable = fileService == null ? null : Drawable.CreateFromPath(fileService.GetImagePath(ImageType.AssetImage, value));
+            var drawable = fileService == null ? null : Drawable.CreateFromPath(fileService.GetImagePath(ImageType.Thumbnails, value));
 
             if (drawable == null)
             {

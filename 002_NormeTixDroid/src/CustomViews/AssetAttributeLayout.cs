@@ -48,23 +48,17 @@ namespace NormeTix.Droid.CustomViews
             {
                 switch (model.FieldType)
                 {
-                    case DefinitionFieldType.Boolean:
+                    case DefinitionFieldType.Bit:
                         templateId = Resource.Layout.adapter_asset_attribute_boolean;
                         break;
-                    case DefinitionFieldType.Text:
+                    case DefinitionFieldType.String:
                         templateId = Resource.Layout.adapter_asset_attribute_text;
                         break;
                     case DefinitionFieldType.Number:
                         templateId = Resource.Layout.adapter_asset_attribute_number;
                         break;
-                    case DefinitionFieldType.Date:
+                    case DefinitionFieldType.Datetime:
                         templateId = Resource.Layout.adapter_asset_attribute_date;
-                        break;
-                    case DefinitionFieldType.Time:
-                        templateId = Resource.Layout.adapter_asset_attribute_time;
-                        break;
-                    case DefinitionFieldType.Signature:
-                        templateId = Resource.Layout.adapter_asset_attribute_signature;
                         break;
                 }
 

@@ -67,7 +67,7 @@ namespace NormeTix.Droid.CustomViews
                 {
                     // Just log, catch to prevent map crash
                     if (Mvx.IoCProvider.TryResolve<ILogService>(out var logService))
-                        logService.AddServerAndLocalLog(LogLevel.Error, nameof(MapClusterRenderer),
+                        logService.AddServerAndLocalLog(LogLevel.Critical, nameof(MapClusterRenderer),
                             $"{nameof(OnBeforeClusterItemRendered)} - marker options {markerOptions}, position {markerOptions?.Position}.", ex, Services.FullSyncService.LastHost);
                 }
                 catch (Exception) { }

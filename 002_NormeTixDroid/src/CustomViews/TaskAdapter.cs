@@ -51,13 +51,13 @@ namespace NormeTix.Droid.CustomViews
             {
                 switch (model.FieldType)
                 {
-                    case DatabaseValue.TaskFieldType.Boolean:
+                    case DatabaseValue.TaskFieldType.Bit:
                         if (model.IsChildOfAnotherTask)
                             templateId = Resource.Layout.adapter_task_boolean_child;
                         else
                             templateId = Resource.Layout.adapter_task_boolean;
                         break;
-                    case DatabaseValue.TaskFieldType.Photo:
+                    case DatabaseValue.TaskFieldType.Image:
                         if (model.IsChildOfAnotherTask)
                             templateId = Resource.Layout.adapter_task_picture_child;
                         else
@@ -78,46 +78,29 @@ namespace NormeTix.Droid.CustomViews
                         else
                             templateId = Resource.Layout.adapter_task_number;
                         break;
-                    case DatabaseValue.TaskFieldType.Text:
+                    case DatabaseValue.TaskFieldType.String:
                         if (model.IsChildOfAnotherTask)
                             templateId = Resource.Layout.adapter_task_text_child;
                         else
                             templateId = Resource.Layout.adapter_task_text;
                         break;
-                    case DatabaseValue.TaskFieldType.List:
+                    case DatabaseValue.TaskFieldType.SingleSelectDropDown:
                         if (model.IsChildOfAnotherTask)
                             templateId = Resource.Layout.adapter_task_list_child;
                         else
                             templateId = Resource.Layout.adapter_task_list;
                         break;
-                    case DatabaseValue.TaskFieldType.DateTime:
+                    case DatabaseValue.TaskFieldType.Datetime:
                         if (model.IsChildOfAnotherTask)
                             templateId = Resource.Layout.adapter_task_datetime_child;
                         else
                             templateId = Resource.Layout.adapter_task_datetime;
                         break;
-                    case DatabaseValue.TaskFieldType.Time:
-                        if (model.IsChildOfAnotherTask)
-                            templateId = Resource.Layout.adapter_task_time_child;
-                        else
-                            templateId = Resource.Layout.adapter_task_time;
-                        break;
-                    case DatabaseValue.TaskFieldType.MultiselectList:
+                    case DatabaseValue.TaskFieldType.MultiSelectDropDown:
                         if (model.IsChildOfAnotherTask)
                             templateId = Resource.Layout.adapter_task_multiselectlist_child;
                         else
                             templateId = Resource.Layout.adapter_task_multiselectlist;
-                        break;
-                    // Date and time ranges share one layout and have no child variant.
-                    case DatabaseValue.TaskFieldType.DateRange:
-                    case DatabaseValue.TaskFieldType.TimeRange:
-                        templateId = Resource.Layout.adapter_task_daterangetime_range;
-                        break;
-                    case DatabaseValue.TaskFieldType.QrCode:
-                        if (model.IsChildOfAnotherTask)
-                            templateId = Resource.Layout.adapter_task_qrcode_child;
-                        else
-                            templateId = Resource.Layout.adapter_task_qrcode;
                         break;
                 }
             }

@@ -44,7 +44,7 @@ namespace NormeTix.Droid.Views
 
         private void Toolbar_NavigationClick(object sender, Toolbar.NavigationClickEventArgs e)
         {
-            ViewModel.CloseCommand.Execute();
+            ViewModel.CloseCommand.Execute(null);
         }
 
         public override bool OnCreateOptionsMenu(Android.Views.IMenu menu)
@@ -89,7 +89,7 @@ namespace NormeTix.Droid.Views
 
                 case Resource.Id.action_mark_read:
                     // Marks every alert as read.
-                    ViewModel.ReadAllCommand.Execute();
+                    ViewModel.ReadAllCommand.Execute(null);
                     break;
             }
         }

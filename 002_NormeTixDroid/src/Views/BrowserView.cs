@@ -9,6 +9,7 @@ using Android.Webkit;
 using AndroidX.AppCompat.Widget;
 using static NormeTix.DatabaseValue;
 using NormeTix.Extensions;
+using NormeTix.Droid.Extensions;
 using MvvmCross.Commands;
 using Android.Views;
 

@@ -11,6 +11,7 @@ using NormeTix.Droid.Services;
 using NormeTix.Extensions;
 using NormeTix.Services;
 using NormeTix.ViewModels;
+using NormeTix.Droid.Extensions;
 using AndroidX.Core.Widget;
 using AndroidX.Fragment.App;
 using MvvmCross;
@@ -217,7 +218,7 @@ namespace NormeTix.Droid.Views
             }
             catch (Exception ex)
             {
-                Mvx.IoCProvider.Resolve<ILogService>().AddServerAndLocalLog(LogLevel.Error, nameof(CapitalWorkDetailView), "Failed to setup overview items, capital work "+ViewModel?.Title, ex, FullSyncService.LastHost);
+                Mvx.IoCProvider.Resolve<ILogService>().AddServerAndLocalLog(LogLevel.Critical, nameof(CapitalWorkDetailView), "Failed to setup overview items, capital work "+ViewModel?.Title, ex, FullSyncService.LastHost);
             }
         }
 

@@ -181,7 +181,7 @@ namespace NormeTix.Droid.Views
 
         private void Toolbar_NavigationClick(object sender, Toolbar.NavigationClickEventArgs e)
         {
-            ViewModel.CloseCommand.Execute();
+            ViewModel.CloseCommand.Execute(null);
         }
 
         public override bool OnCreateOptionsMenu(Android.Views.IMenu menu)
@@ -216,11 +216,11 @@ namespace NormeTix.Droid.Views
                 case Resource.Id.menu_item_saveAndClose:
                     try
                     {
-                        ViewModel?.SaveAndCloseCommand?.Execute();
+                        ViewModel?.SaveAndCloseCommand?.Execute(null);
                     }
                     catch (Exception ex)
                     {
-                        Mvx.IoCProvider.Resolve<NormeTix.Services.ILogService>()?.AddServerAndLocalLog(NormeTix.Services.LogLevel.Error, "EditJobTabView", $"Toolbar_MenuItemClick - failed to save capital work.", ex, FullSyncService.LastHost);
+                        Mvx.IoCProvider.Resolve<NormeTix.Services.ILogService>()?.AddServerAndLocalLog(NormeTix.Services.LogLevel.Critical, "EditJobTabView", $"Toolbar_MenuItemClick - failed to save capital work.", ex, FullSyncService.LastHost);
                     }
                     break;
                 case Resource.Id.menu_item_showAlerts:
@@ -228,11 +228,11 @@ namespace NormeTix.Droid.Views
                 case Resource.Id.menu_item_showAlerts_unreadAlerts:
                     try
                     {
-                        ViewModel?.ShowAlertsCommand?.Execute();
+                        ViewModel?.ShowAlertsCommand?.Execute(null);
                     }
                     catch (Exception ex)
                     {
-                        Mvx.IoCProvider.Resolve<NormeTix.Services.ILogService>()?.AddServerAndLocalLog(NormeTix.Services.LogLevel.Error, "EditJobTabView", $"Toolbar_MenuItemClick - failed to open alerts.", ex, FullSyncService.LastHost);
+                        Mvx.IoCProvider.Resolve<NormeTix.Services.ILogService>()?.AddServerAndLocalLog(NormeTix.Services.LogLevel.Critical, "EditJobTabView", $"Toolbar_MenuItemClick - failed to open alerts.", ex, FullSyncService.LastHost);
                     }
                     break;
                 default:

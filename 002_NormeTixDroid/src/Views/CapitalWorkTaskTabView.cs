@@ -123,7 +123,7 @@ namespace NormeTix.Droid.Views
 
         private void Toolbar_NavigationClick(object sender, Toolbar.NavigationClickEventArgs e)
         {
-            ViewModel.CloseCommand.Execute();
+            ViewModel.CloseCommand.Execute(null);
         }
 
         private void SetupBinding()
@@ -167,7 +167,7 @@ namespace NormeTix.Droid.Views
             {
                 case Resource.Id.action_alerts:
                 case Resource.Id.action_alerts_with_notification:
-                    ViewModel.ShowAlertsCommand.Execute();
+                    ViewModel.ShowAlertsCommand.Execute(null);
                     break;
             }
         }

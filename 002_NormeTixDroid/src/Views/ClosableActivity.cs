@@ -4,6 +4,7 @@ using NormeTix.ViewModels;
 using MvvmCross.Platforms.Android.Presenters.Attributes;
 using MvvmCross.Platforms.Android.Views;
 using MvvmCross.Platforms.Android.Views.Fragments;
+using MvvmCross.ViewModels;
 
 namespace NormeTix.Droid.Views
 {
@@ -17,7 +18,7 @@ namespace NormeTix.Droid.Views
 	}
 
 	public class ClosableFragment<TViewModel> : MvxFragment<TViewModel>, IClosableFragment<TViewModel>
-		where TViewModel : class, IClosableViewModel
+		where TViewModel : class, IClosableViewModel, IMvxViewModel
 	{
 		/// <summary>
 		/// By default back runs the close command and reports it as handled.
@@ -36,7 +37,7 @@ namespace NormeTix.Droid.Views
 	}
 
 	public class ClosableActivity<TViewModel> : MvxActivity<TViewModel>, IClosableActivity<TViewModel>
-		where TViewModel : class, IClosableViewModel
+		where TViewModel : class, IClosableViewModel, IMvxViewModel
 	{
 		public bool BackDisabled { get; set; }
 

@@ -32,7 +32,7 @@ namespace NormeTix.Droid.Views
         private void Toolbar_NavigationOnClick(object sender, EventArgs e)
         {
             // Null-conditional, so a missing command makes back do nothing.
-            ViewModel.CloseCommand?.Execute();
+            ViewModel.CloseCommand?.Execute(null);
         }
     }
 }

@@ -362,17 +362,10 @@ namespace NormeTix.Droid.Views
             Drawable drawable = ContextCompat.GetDrawable(Context, Resource.Drawable.job);
             switch (jobType.ActivityType)
             {
-                case ActivityType.Asset:
-                    drawable = ContextCompat.GetDrawable(Context, Resource.Drawable.asset_selector);
-                    break;
-                case ActivityType.MOT:
-                    drawable = ContextCompat.GetDrawable(Context, Resource.Drawable.barrier);
-                    break;
                 case ActivityType.Routine:
-                case ActivityType.Survey:
                     drawable = ContextCompat.GetDrawable(Context, Resource.Drawable.booking);
                     break;
-                case ActivityType.Safety:
+                case ActivityType.Hazard:
                     drawable = ContextCompat.GetDrawable(Context, Resource.Drawable.incident);
                     break;
             }
@@ -550,8 +543,8 @@ namespace NormeTix.Droid.Views
         }
 
         /// <summary>
-        /// Shows the circular profile picture, trying the profile-picture path and then the general
-        /// image path. Without forceReload, an unchanged path is skipped to avoid decoding it
+        /// Shows the circular profile picture, trying the full-size photo and then its thumbnail.
+        /// Without forceReload, an unchanged path is skipped to avoid decoding it
         /// again.
         /// </summary>
         private void SetUserProfileImage(bool forceReload)
@@ -559,7 +552,7 @@ namespace NormeTix.Droid.Views
             if (!String.IsNullOrEmpty(ViewModel.UserProfilePictureFilename))
             {
                 IFileService fileService = Mvx.IoCProvider.Resolve<IFileService>();
-                var path = fileService.GetImagePath(ImageType.ProfilePicture, ViewModel.UserProfilePictureFilename);
+                var path = fileService.GetImagePath(ImageType.FullSize, ViewModel.UserProfilePictureFilename);
                 if (!forceReload && _profileImagePath == path)
                 {
                     return;
@@ -573,11 +566,10 @@ namespace NormeTix.Droid.Views
                     defaultProfilePicture = GetCircledBitmap(_profileImagePath);
                 }
 
-                // When no file exists at the profile path, the same filename is tried as a general
-                // image.
+                // When the full-size photo is not there, its thumbnail is tried.
                 if (defaultProfilePicture == null)
                 {
-                    path = fileService.GetImagePath(ImageType.General, ViewModel.UserProfilePictureFilename);
+                    path = fileService.GetImagePath(ImageType.Thumbnails, ViewModel.UserProfilePictureFilename);
                     if (!forceReload && _profileImagePath == path)
                     {
                         return;

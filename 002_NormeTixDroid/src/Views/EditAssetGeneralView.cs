@@ -83,19 +83,17 @@ namespace NormeTix.Droid.Views
         }
 
         /// <summary>
-        /// Only type, status and name map to views; any other field returns null and no marker is
-        /// shown.
+        /// Only classification and stage map to views; any other field returns null and no marker
+        /// is shown.
         /// </summary>
         private View GetInvalidFieldView(Field? field)
         {
             switch (field)
             {
-                case Field.Type:
+                case Field.Classification:
                     return _view.FindViewById<ExtendedSpinner>(Resource.Id.extSpinnerType);
-                case Field.Status:
+                case Field.Stage:
                     return _view.FindViewById<ExtendedSpinner>(Resource.Id.extSpinnerStatus);
-                case Field.Name:
-                    return _view.FindViewById<Google.Android.Material.TextField.TextInputLayout>(Resource.Id.tilName);
                 default:
                     return null;
             }

@@ -133,20 +133,16 @@ namespace NormeTix.Droid.Views
         }
 
         /// <summary>
-        /// Maps a validation field to the view the info box should point at. TrackMe shares the
+        /// Maps a validation field to the view the info box should point at. Location points at the
         /// asset id frame, and an unmapped field returns null.
         /// </summary>
         private View GetInvalidFieldView(Field? field)
         {
             switch (field)
             {
-                case Field.AssetId:
-                    return _view.FindViewById<MvxLinearLayout>(Resource.Id.frame_asset_id);
                 case Field.ParentAsset:
                     return _view.FindViewById<ExtendedSpinner>(Resource.Id.spin_parent_asset);
-                case Field.NavTitle:
-                    return _view.FindViewById<LinearLayout>(Resource.Id.frame_nav_title_parent);
-                case Field.TrackMe:
+                case Field.Location:
                     return _view.FindViewById<MvxLinearLayout>(Resource.Id.frame_asset_id);
             }
 

@@ -273,7 +273,7 @@ namespace NormeTix.Droid.Views
             catch (Exception ex)
             {
                 var logger = Mvx.IoCProvider.Resolve<ILogService>();
-                logger?.AddServerAndLocalLog(LogLevel.Error, nameof(EditAssetTabView), 
+                logger?.AddServerAndLocalLog(LogLevel.Critical, nameof(EditAssetTabView), 
                     "Toolbar_MenuItemClick - failed to close.", ex, Services.FullSyncService.LastHost);
             }
         }

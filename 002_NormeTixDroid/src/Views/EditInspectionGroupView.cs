@@ -84,7 +84,7 @@ namespace NormeTix.Droid.Views
                 try
                 {
                     Mvx.IoCProvider.TryResolve(out ILogService logService);
-                    logService?.AddServerAndLocalLog(LogLevel.Error, nameof(EditInspectionGroupView),
+                    logService?.AddServerAndLocalLog(LogLevel.Critical, nameof(EditInspectionGroupView),
                         $"Unable to create view. ViewModel = {ViewModel}; inspection group id = {ViewModel?.Arguments?.InspectionGroupID}; inspection id = {ViewModel?.Arguments?.InspectionID}", 
                         ex, FullSyncService.LastHost);
 

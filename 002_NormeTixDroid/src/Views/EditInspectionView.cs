@@ -570,7 +570,7 @@ namespace NormeTix.Droid.Views
             {
                 switch (ViewModel.InvalidField.Value)
                 {
-                    case EditInspectionViewModel.Field.Duration:
+                    case EditInspectionViewModel.Field.Tasks:
                     {
                         // The indices default to 0 when they are null. A group index beyond the
                         // rendered children returns null.
@@ -595,21 +595,15 @@ namespace NormeTix.Droid.Views
                     }
                     case EditInspectionViewModel.Field.Asset:
                         return _rootView.FindViewById<ExtendedSpinner>(Resource.Id.spinnerInspectionAsset);
-                    case EditInspectionViewModel.Field.Location:
-                        return _rootView.FindViewById<MaterialButton>(Resource.Id.locationButton);
                     case EditInspectionViewModel.Field.StartPoint:
                         return _rootView.FindViewById<ExtendedSpinner>(Resource.Id.spinnerStartPoint);
-                    case EditInspectionViewModel.Field.StartPointComment:
+                    case EditInspectionViewModel.Field.StartDistancePast:
                         return _rootView.FindViewById<EditText>(Resource.Id.txtStartPointComment);
                     case EditInspectionViewModel.Field.EndPoint:
                         return _rootView.FindViewById<ExtendedSpinner>(Resource.Id.spinnerEndPoint);
-                    case EditInspectionViewModel.Field.EndPointComment:
+                    case EditInspectionViewModel.Field.EndDistancePast:
                         return _rootView.FindViewById<EditText>(Resource.Id.txtEndPointComment);
-                    case EditInspectionViewModel.Field.Confidence:
-                        return _rootView.FindViewById<EditText>(Resource.Id.txtConfidence);
-                    case EditInspectionViewModel.Field.Description:
-                        return _rootView.FindViewById<EditText>(Resource.Id.txtDescription);
-                    case EditInspectionViewModel.Field.QuickInspection:
+                    case EditInspectionViewModel.Field.QuickInspections:
                     {
                         // When the invalid quick inspection is not rendered, the fallback is the
                         // quick inspection's own row, or else the whole list.

@@ -10,6 +10,7 @@ namespace NormeTix.Droid.Views
     using MvvmCross.ViewModels;
     using NormeTix.Extensions;
     using NormeTix.ViewModels;
+    using NormeTix.Droid.Extensions;
     using System;
     using AndroidX.Fragment.App;
     using AndroidX.AppCompat.Widget;
@@ -127,7 +128,7 @@ namespace NormeTix.Droid.Views
         {
             if (ViewModel.EditJobViewModel != null && ViewModel.ShowingSimilarJobsList) return;
 
-            ViewModel.CloseCommand.Execute();
+            ViewModel.CloseCommand.Execute(null);
         }
 
         private void ViewModel_TabsUpdated(object sender, EventArgs e)
@@ -212,11 +213,11 @@ namespace NormeTix.Droid.Views
                 {
                     try
                     {
-                        ViewModel?.SaveAndCloseCommand?.Execute();
+                        ViewModel?.SaveAndCloseCommand?.Execute(null);
                     }
                     catch (Exception exception)
                     {
-                        MvvmCross.Mvx.IoCProvider.Resolve<NormeTix.Services.ILogService>()?.AddServerAndLocalLog(NormeTix.Services.LogLevel.FATAL, "EditJobTabView", $"Toolbar_MenuItemClick - failed to save and close.", exception, NormeTix.Droid.Services.FullSyncService.LastHost);
+                        MvvmCross.Mvx.IoCProvider.Resolve<NormeTix.Services.ILogService>()?.AddServerAndLocalLog(NormeTix.Services.LogLevel.Critical, "EditJobTabView", $"Toolbar_MenuItemClick - failed to save and close.", exception, NormeTix.Droid.Services.FullSyncService.LastHost);
                     }
                 }
                 break;
@@ -225,11 +226,11 @@ namespace NormeTix.Droid.Views
                 {
                     try
                     {
-                        ViewModel?.ShowAlertsCommand?.Execute();
+                        ViewModel?.ShowAlertsCommand?.Execute(null);
                     }
                     catch (Exception exception)
                     {
-                        MvvmCross.Mvx.IoCProvider.Resolve<NormeTix.Services.ILogService>()?.AddServerAndLocalLog(NormeTix.Services.LogLevel.FATAL, "EditJobTabView", $"Toolbar_MenuItemClick - failed to open alerts.", exception, NormeTix.Droid.Services.FullSyncService.LastHost);
+                        MvvmCross.Mvx.IoCProvider.Resolve<NormeTix.Services.ILogService>()?.AddServerAndLocalLog(NormeTix.Services.LogLevel.Critical, "EditJobTabView", $"Toolbar_MenuItemClick - failed to open alerts.", exception, NormeTix.Droid.Services.FullSyncService.LastHost);
                     }
                 }
                 break;

@@ -176,12 +176,12 @@ namespace NormeTix.Droid.Views
             if (ViewModel.OverviewItems.Count > 0) OverviewItems_CollectionChanged(null, null);
             if (ViewModel.DisplayedLinkedAssets.Count > 0) DisplayedLinkedAssets_CollectionChanged(null, null);
 
-            ViewModel.PopulateParentAssetRequest += async () => await _spinJobParentAsset.ApplyFiltersAndReload(isUiThread: true);
+            ViewModel.PopulateParentAssetRequest += async () => await _spinJobParentAsset.ApplyFiltersAndReload(null, true);
             // Keeps the view model's copy of the underlying asset list current whenever the
             // spinner's source is reloaded.
             _spinJobParentAsset.DataSourceChanged += (sender, e) => ViewModel.ParentAssetsUnderlying = _spinJobParentAsset.ItemsSource as List<AssetWithContractRoad>;
 
-            ViewModel.PopulateAssetRequest += async () => await _spinJobAsset.ApplyFiltersAndReload(isUiThread: true);
+            ViewModel.PopulateAssetRequest += async () => await _spinJobAsset.ApplyFiltersAndReload(null, true);
             _spinJobAsset.DataSourceChanged += (sender, e) => ViewModel.AssetsUnderlying = _spinJobAsset.ItemsSource as List<AssetWithContractRoad>;
         }
 
@@ -339,9 +339,7 @@ namespace NormeTix.Droid.Views
             if (ViewModel.InvalidField == null)
                 return;
 
-            // Lane fields live in their own nested scroll view, so the info box has to be anchored
-            // to that one instead of the main scroll view.
-            var scrollView = ViewModel.InvalidField is Field.LaneNumber || ViewModel.InvalidField is Field.LaneEndNumber ? _view.FindViewById<AndroidX.Core.Widget.NestedScrollView>(Resource.Id.scrollView_editJob_lanes) : _view.FindViewById<AndroidX.Core.Widget.NestedScrollView>(Resource.Id.scrollView_editJob);
+            var scrollView = _view.FindViewById<AndroidX.Core.Widget.NestedScrollView>(Resource.Id.scrollView_editJob);
 
             var infoBox = _view.FindViewById<InfoBox>(Resource.Id.infoBox_EditJob);
             infoBox.ParentView = scrollView;
@@ -377,40 +375,18 @@ namespace NormeTix.Droid.Views
             {
                 switch (field)
                 {
-                    case Field.FormId:
-                        return _view.FindViewById<ExtendedSpinner>(Resource.Id.spinJobType);
-                    case Field.EmployeeIndex:
-                        return _view.FindViewById<ExtendedSpinner>(Resource.Id.spinJobOperative);
-                    case Field.AssetID:
-                        return _view.FindViewById<ExtendedSpinner>(Resource.Id.spinJobAsset);
-                    case Field.ResultID:
-                        return _view.FindViewById<ExtendedSpinner>(Resource.Id.spinJobResult);
-                    case Field.District:
-                        return _view.FindViewById<ExtendedSpinner>(Resource.Id.spinLocationDistrict);
-                    case Field.StartPointName:
-                        return _view.FindViewById<ExtendedSpinner>(Resource.Id.spinner_FromLatLong);
-                    case Field.StartLatLong:
-                        return _view.FindViewById<EditText>(Resource.Id.textJobLatLong);
-                    case Field.EndPointName:
-                        return _view.FindViewById<ExtendedSpinner>(Resource.Id.spinner_ToLatLong);
-                    case Field.EndLatLong:
-                        return _view.FindViewById<EditText>(Resource.Id.textJobLatLongEnd);
-                    case Field.Workflow:
-                        return _view.FindViewById<ExtendedSpinner>(Resource.Id.spinJobWorkflow);
-                    case Field.LaneNumber:
-                        return _view.FindViewById<ExtendedSpinner>(Resource.Id.spinLocationLaneNumberType);
-                    case Field.LaneEndNumber:
-                        return _view.FindViewById<ExtendedSpinner>(Resource.Id.spinLocationLaneEndNumberType);
-                    case Field.StartNumber:
-                        return _view.FindViewById<ExtendedSpinner>(Resource.Id.spinJobParentAsset);
-                    case Field.AHDate:
-                        return _view.FindViewById<EditQuantity>(Resource.Id.editQuantityStartNumber);
-                    case Field.EndNumber:
+                    case Field.AssignedUser:
                         return _view.FindViewById<ExtendedSpinner>(Resource.Id.spinner_Employees);
-                    case Field.LocalQuantity:
+                    case Field.Asset:
+                        return _view.FindViewById<ExtendedSpinner>(Resource.Id.spinJobAsset);
+                    case Field.StartPoint:
+                        return _view.FindViewById<ExtendedSpinner>(Resource.Id.spinner_FromLatLong);
+                    case Field.EndPoint:
+                        return _view.FindViewById<ExtendedSpinner>(Resource.Id.spinner_ToLatLong);
+                    case Field.Quantity:
                         return _view.FindViewById<EditQuantity>(Resource.Id.editQuantityJob);
                     default:
-                        if (field == Field.Task)
+                        if (field == Field.Tasks)
                         {
                             // The invalid indices default to 0 when unset. Child counts are
                             // checked first so GetChildAt is never asked for a missing group or
@@ -466,7 +442,7 @@ namespace NormeTix.Droid.Views
                     Text = item.AssetCode,
                     ChipIconVisible = true
                 };
-                chip.ChipIcon = new CircledText(50, item.AssetTypeBackground?.ToAndroidColor() ?? Colour.AssetVisionGreen.ToAndroidColor(), item.AssetTypeForeground?.ToAndroidColor() ?? Colour.White.ToAndroidColor(), item.AssetTypePrefix, true);
+                chip.ChipIcon = new CircledText(50, item.AssetTypeBackground?.ToAndroidColor() ?? Colour.NormeTixGreen.ToAndroidColor(), item.AssetTypeForeground?.ToAndroidColor() ?? Colour.White.ToAndroidColor(), item.AssetTypePrefix, true);
                 chip.ChipIconSize = 100;
                 chip.ChipStartPadding = 0;
                 // The asset id is stored as the tag so the click handler can find the matching

@@ -140,7 +140,7 @@ namespace NormeTix.Droid.Views
             // so Tabs is populated before the pager builds fragments.
             ViewModel.RunOnInitializeTaskCompleted(() =>
             {
-                ViewModel.ShowInitialViewModelsCommand.Execute();
+                ViewModel.ShowInitialViewModelsCommand.Execute(null);
             }, true);
         }
 
@@ -338,7 +338,7 @@ namespace NormeTix.Droid.Views
             // Navigation is ignored while the view model has disabled going back.
             if (BackDisabled) return;
 
-            ViewModel.CloseCommand.Execute();
+            ViewModel.CloseCommand.Execute(null);
         }
 
         private void Toolbar_MenuItemClick(object sender, MenuItemClickEventArgs e)
@@ -357,11 +357,11 @@ namespace NormeTix.Droid.Views
                     {
                         try
                         {
-                            ViewModel?.ShowAlertsCommand?.Execute();
+                            ViewModel?.ShowAlertsCommand?.Execute(null);
                         }
                         catch (Exception ex)
                         {
-                            Mvx.IoCProvider.Resolve<ILogService>()?.AddServerAndLocalLog(LogLevel.Error, nameof(EditJobTabView), "Toolbar_MenuItemClick - failed to open alerts.", ex, FullSyncService.LastHost, showMessageBox: true);
+                            Mvx.IoCProvider.Resolve<ILogService>()?.AddServerAndLocalLog(LogLevel.Critical, nameof(EditJobTabView), "Toolbar_MenuItemClick - failed to open alerts.", ex, FullSyncService.LastHost);
                         }
                         break;
                     }

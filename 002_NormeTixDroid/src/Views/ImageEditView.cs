@@ -23,6 +23,7 @@ using System.Linq.Expressions;
 using NormeTix.LocalModels;
 using NormeTix.ViewModels;
 using NormeTix.Extensions;
+using NormeTix.Droid.Extensions;
 
 namespace NormeTix.Droid.Views
 {
@@ -307,17 +308,17 @@ namespace NormeTix.Droid.Views
 			switch(e.Item.ItemId)
 			{
 				case menuEditId:
-					ViewModel.EditCommand.Execute();
+					ViewModel.EditCommand.Execute(null);
 					break;
 				case Resource.Id.miConfirm:
-					ViewModel.SaveCommand.Execute();
+					ViewModel.SaveCommand.Execute(null);
 					break;
 			}
 		}
 
 		private void Toolbar_NavigationClick(object sender, Toolbar.NavigationClickEventArgs e)
 		{
-			ViewModel.CloseCommand.Execute();
+			ViewModel.CloseCommand.Execute(null);
 		}
 
 		private void SetSaveEnabled()

@@ -89,8 +89,7 @@ namespace NormeTix.Droid.Views
                 menu.FindItem(Resource.Id.menuSearchFilter)?.SetVisible(ViewModel.FilterSearchEnabled && !ViewModel.SearchApplied);
                 menu.FindItem(Resource.Id.menuSearchReset)?.SetVisible(ViewModel.FilterSearchEnabled);
                 menu.FindItem(Resource.Id.action_clear_search)?.SetVisible(ViewModel.FilterSearchEnabled && ViewModel.SearchApplied);
-                // Sort options are hidden for the combined controller category.
-                menu.FindItem(Resource.Id.menuOptions)?.SetVisible(ViewModel.InspectionTypeCategory != InspectionTypeCategory.CombinedInspController);
+                menu.FindItem(Resource.Id.menuOptions)?.SetVisible(true);
             }
 
             return true;

@@ -74,11 +74,11 @@ namespace NormeTix.Droid.Views
 			var tabs = FindViewById<TabLayout>(Resource.Id.tabs_inspectionMap);
 			if (e.Tab == tabs.GetTabAt(0))
             {
-				ViewModel.ShowListView.Execute();
+				ViewModel.ShowListView.Execute(null);
 			}
             else
             {
-				ViewModel.ShowMapView.Execute();
+				ViewModel.ShowMapView.Execute(null);
 			}
 			SetupUIForSelectedTab();
 		}
@@ -152,7 +152,7 @@ namespace NormeTix.Droid.Views
 
 		private void Toolbar_NavigationOnClick(object sender, Toolbar.NavigationClickEventArgs e)
 		{
-			ViewModel.CloseCommand?.Execute();
+			ViewModel.CloseCommand?.Execute(null);
 		}
 
 

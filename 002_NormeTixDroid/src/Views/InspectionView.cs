@@ -54,11 +54,7 @@ namespace NormeTix.Droid.Views
             // from the forms screen can put the parent's title back.
             _parentTitle = _toolbar.Title;
 
-            // The Search category keeps the title it inherited from the host.
-            if (ViewModel.InspectionTypeCategory != InspectionTypeCategory.Search)
-            {
-                _toolbar.Title = ViewModel.HeaderText;
-            }            
+            _toolbar.Title = ViewModel.HeaderText;
 
             var recycler = _rootView.FindViewById<MvvmCross.DroidX.RecyclerView.MvxRecyclerView>(Resource.Id.recycler);
 
@@ -164,11 +160,11 @@ namespace NormeTix.Droid.Views
             var tabs = _rootView.FindViewById<TabLayout>(Resource.Id.tabs);
             if (e.Tab == tabs.GetTabAt(0))
             {
-                ViewModel.ShowListView.Execute();
+                ViewModel.ShowListView.Execute(null);
             }
             else
             {
-                ViewModel.ShowMapView.Execute();
+                ViewModel.ShowMapView.Execute(null);
             }
 
             SetupUIForSelectedTab();
@@ -239,9 +235,8 @@ namespace NormeTix.Droid.Views
                 .SetVisible(ViewModel.FilterSearchEnabled);
             menu.FindItem(Resource.Id.action_inspection_clear_search)?
                 .SetVisible(ViewModel.FilterSearchEnabled && ViewModel.SearchApplied);
-            // Sorting is hidden only for the Search category.
             menu.FindItem(Resource.Id.action_inspection_sort)?
-                .SetVisible(ViewModel.InspectionTypeCategory != InspectionTypeCategory.Search);
+                .SetVisible(true);
         }
 
         private void Toolbar_NavigationOnClick(object sender, EventArgs e)
@@ -251,7 +246,7 @@ namespace NormeTix.Droid.Views
             // opens settings.
             if (ViewModel.InspectionForms)
             {
-                ViewModel.CloseCommand.Execute();
+                ViewModel.CloseCommand.Execute(null);
 
                 if (!string.IsNullOrWhiteSpace(_parentTitle))
                 {
@@ -261,7 +256,7 @@ namespace NormeTix.Droid.Views
             }
             else
             {
-                ViewModel.SettingsCommand?.Execute();
+                ViewModel.SettingsCommand?.Execute(null);
             }
         }
 
@@ -299,13 +294,13 @@ namespace NormeTix.Droid.Views
                     contentView.FindViewById<LinearLayout>(Resource.Id.linearLayoutOuter).Click += (s, ev) => sortOptionsPopup.Dismiss();
                     break;
                 case Resource.Id.action_inspection_search:
-                    ViewModel.OpenInspectionSearchCommand?.Execute();
+                    ViewModel.OpenInspectionSearchCommand?.Execute(null);
                     break;
                 case Resource.Id.action_inspection_clear_search:
-                    ViewModel.ClearSearchCommand?.Execute();
+                    ViewModel.ClearSearchCommand?.Execute(null);
                     break;
                 case Resource.Id.action_inspection_filters:
-                    ViewModel.OpenInspectionFilterCommand?.Execute();
+                    ViewModel.OpenInspectionFilterCommand?.Execute(null);
                     break;
             }
         }

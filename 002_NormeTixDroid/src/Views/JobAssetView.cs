@@ -213,12 +213,12 @@ namespace NormeTix.Droid.Views
             // Tab index 0 is the list and every other tab is treated as the map.
             if (e.Tab == tabs.GetTabAt(0)) //List View
             {
-                ViewModel.ShowListCommand.Execute();
+                ViewModel.ShowListCommand.Execute(null);
 
             }
             else  // Map View
             {
-                ViewModel.ShowMapCommand.Execute();
+                ViewModel.ShowMapCommand.Execute(null);
             }
 
             SetupUIForSelectedTab();
@@ -229,9 +229,9 @@ namespace NormeTix.Droid.Views
             // In multi-select mode the navigation button closes the screen; otherwise it runs the
             // settings command, if one is set.
             if(ViewModel.MultiSelect)
-                ViewModel.CloseCommand.Execute();
+                ViewModel.CloseCommand.Execute(null);
             else
-                ViewModel.SettingsCommand?.Execute();
+                ViewModel.SettingsCommand?.Execute(null);
         }
 
         void Toolbar_MenuItemClick(object sender, MenuItemClickEventArgs e)
@@ -276,16 +276,16 @@ namespace NormeTix.Droid.Views
                     };
                     break; 
                 case Resource.Id.itemFilter:
-                    ViewModel.ShowFilterCommand?.Execute();
+                    ViewModel.ShowFilterCommand?.Execute(null);
                     break; 
                 case Resource.Id.itemSearch:
-                    ViewModel.ShowSearchCommand?.Execute(); 
+                    ViewModel.ShowSearchCommand?.Execute(null); 
                     break; 
                 case Resource.Id.itemClearSearch:
-                    ViewModel.ClearSearchCommand?.Execute();
+                    ViewModel.ClearSearchCommand?.Execute(null);
                     break; 
                 case Resource.Id.itemApply:
-                    ViewModel.ApplySelectionsCommand?.Execute();
+                    ViewModel.ApplySelectionsCommand?.Execute(null);
                     break; 
             }
         }

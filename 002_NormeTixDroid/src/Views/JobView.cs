@@ -361,7 +361,7 @@ namespace NormeTix.Droid.Views
             // top-level list uses the icon to open settings.
             if (ViewModel.SimilarJobs || ViewModel.InspectionId != null)
             {
-                ViewModel.CloseCommand.Execute();
+                ViewModel.CloseCommand.Execute(null);
 
                 if (!string.IsNullOrWhiteSpace(_parentTitle))
                 {
@@ -415,24 +415,24 @@ namespace NormeTix.Droid.Views
                     };
                     break;
                 case Resource.Id.menuFilter:
-                    ViewModel.OpenJobFilterCommand?.Execute();
+                    ViewModel.OpenJobFilterCommand?.Execute(null);
                     break;
                 case Resource.Id.menuSearch:
-                    ViewModel.OpenJobSearchCommand?.Execute();
+                    ViewModel.OpenJobSearchCommand?.Execute(null);
                     break;
                 case Resource.Id.menuClear:
-                    ViewModel.ClearSearchCommand?.Execute();
+                    ViewModel.ClearSearchCommand?.Execute(null);
                     break;
                 case Resource.Id.menuConfirmSelection:
                     // The confirm item either confirms a multi-selection or merges, depending on
                     // MultiSelect.
                     if (ViewModel.MultiSelect)
                     {
-                        ViewModel.ConfirmSelectedJobsCommand?.Execute();
+                        ViewModel.ConfirmSelectedJobsCommand?.Execute(null);
                     }
                     else
                     {
-                        ViewModel.MergeSelectedJobsCommand?.Execute();
+                        ViewModel.MergeSelectedJobsCommand?.Execute(null);
                     }
                     break;
             }

@@ -34,7 +34,7 @@ namespace NormeTix.Droid.Views
         private void Toolbar_NavigationOnClick(object sender, EventArgs e)
         {
             // Null-conditional, so a tap before the command exists does nothing.
-            ViewModel.CloseCommand?.Execute();
+            ViewModel.CloseCommand?.Execute(null);
         }
 
     }

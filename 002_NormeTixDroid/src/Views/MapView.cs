@@ -51,6 +51,7 @@ using MvvmCross.Plugin.WebBrowser;
 using ZXing.Mobile;
 using Point = NetTopologySuite.Geometries.Point;
 using Polygon = NetTopologySuite.Geometries.Polygon;
+using Location = Xamarin.Essentials.Location;
 
 namespace NormeTix.Droid.Views
 {
@@ -191,7 +192,7 @@ namespace NormeTix.Droid.Views
                     catch (System.Exception ex)
                     {
                         Mvx.IoCProvider.TryResolve(out ILogService logService);
-                        logService?.AddServerAndLocalLog(LogLevel.Warning, nameof(MapView),
+                        logService?.AddServerAndLocalLog(LogLevel.Important, nameof(MapView),
                             $"{nameof(OnCreateView)} - Failed to move camera to initial location, Map: {Map}; camera position: {initialMapPosition?.Target?.Latitude}, {initialMapPosition?.Target?.Longitude}.", ex,
                             FullSyncService.LastHost);
                     }
@@ -220,7 +221,7 @@ namespace NormeTix.Droid.Views
                         try
                         {
                             Mvx.IoCProvider.TryResolve(out ILogService logService);
-                            logService?.AddServerAndLocalLog(LogLevel.Warning, nameof(MapView),
+                            logService?.AddServerAndLocalLog(LogLevel.Important, nameof(MapView),
                                $"{nameof(OnCreateView)} - Failed to setup map properly, Map: {Map}.", ex,
                                FullSyncService.LastHost);
 
@@ -368,7 +369,7 @@ namespace NormeTix.Droid.Views
             catch (System.Exception ex)
             {
                 Mvx.IoCProvider.TryResolve(out ILogService logService);
-                logService?.AddServerAndLocalLog(LogLevel.Warning, nameof(MapView),
+                logService?.AddServerAndLocalLog(LogLevel.Important, nameof(MapView),
                    $"{nameof(OnCreateView)} - Failed to create MapView, bundle {savedInstanceState}.", ex,
                    FullSyncService.LastHost);
                 return null;
@@ -1160,7 +1161,7 @@ namespace NormeTix.Droid.Views
             catch (System.Exception ex)
             {
                 Mvx.IoCProvider.TryResolve(out ILogService logService);
-                logService?.AddServerAndLocalLog(LogLevel.Warning, nameof(MapView),
+                logService?.AddServerAndLocalLog(LogLevel.Important, nameof(MapView),
                    $"{nameof(SetMarkerOptionsForViewModel)} - Failed to set marker options. " +
                    $"ViewModel: {viewModel}, " +
                    $"id: {viewModelId}, " +
@@ -1283,7 +1284,7 @@ namespace NormeTix.Droid.Views
             catch (System.Exception ex)
             {
                 Mvx.IoCProvider.TryResolve(out ILogService logService);
-                logService?.AddServerAndLocalLog(LogLevel.Warning, nameof(MapView),
+                logService?.AddServerAndLocalLog(LogLevel.Important, nameof(MapView),
                    $"{nameof(SetMarkerOptionsIcon)} - Failed to set icon. Resource id {resourceId}.", ex,
                    FullSyncService.LastHost);
                 throw;

@@ -30,7 +30,7 @@ namespace NormeTix.Droid.Views
         /// </summary>
         private void Toolbar_NavigationClick(object sender, Toolbar.NavigationClickEventArgs e)
         {
-            ViewModel.CloseCommand.Execute();
+            ViewModel.CloseCommand.Execute(null);
         }
     }
 }

@@ -28,7 +28,7 @@ namespace NormeTix.Droid.Views
 
 		private void Toolbar_NavigationClick(object sender, Toolbar.NavigationClickEventArgs e)
 		{
-			ViewModel.CloseCommand.Execute();
+			ViewModel.CloseCommand.Execute(null);
 		}
 	}
 }

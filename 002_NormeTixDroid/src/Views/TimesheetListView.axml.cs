@@ -68,7 +68,7 @@ namespace NormeTix.Droid.Views
 
 		private void Toolbar_NavigationOnClick(object sender, AndroidX.AppCompat.Widget.Toolbar.NavigationClickEventArgs e)
 		{
-			this.ViewModel.CloseCommand.Execute();
+			this.ViewModel.CloseCommand.Execute(null);
 		}
 
 		private readonly List<IHandler> _handlers = new List<IHandler>();

@@ -12,6 +12,7 @@ using AndroidX.ViewPager.Widget;
 using NormeTix.Extensions;
 using NormeTix.LocalModels;
 using NormeTix.ViewModels;
+using NormeTix.Droid.Extensions;
 using Google.Android.Material.Tabs;
 using MvvmCross;
 using MvvmCross.Base;
@@ -40,7 +41,7 @@ namespace NormeTix.Droid.Views
 			{
 				// Pages are shown before titles are set because the tab count comes from the shown
 				// pages; Tabs must have at least TabCount entries.
-				ViewModel.ShowInitialViewModelsCommand.Execute();
+				ViewModel.ShowInitialViewModelsCommand.Execute(null);
 				var tabLayout = FindViewById<TabLayout>(Resource.Id.tabLayout);
 				for (int i = 0; i < tabLayout.TabCount; i++)
 				{
@@ -78,7 +79,7 @@ namespace NormeTix.Droid.Views
 			// The keyboard is closed before leaving so it does not remain open over the next
 			// screen.
 			InputHelper.CloseKeyboard(this);
-			ViewModel.CloseCommand.Execute();
+			ViewModel.CloseCommand.Execute(null);
 		}
 
 		public override void OnRequestPermissionsResult(int requestCode, string[] permissions, [GeneratedEnum] Permission[] grantResults)
@@ -110,7 +111,7 @@ namespace NormeTix.Droid.Views
 					// The keyboard is closed before confirming, so a focused field's input is not
 					// left with the keyboard open during the confirm action.
 					InputHelper.CloseKeyboard(this);
-					ViewModel.ConfirmCommand.Execute();
+					ViewModel.ConfirmCommand.Execute(null);
 					break;
 			}
 		}

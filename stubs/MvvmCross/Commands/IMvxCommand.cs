@@ -7,6 +7,8 @@ namespace MvvmCross.Commands
     public interface IMvxCommand : ICommand
     {
         void RaiseCanExecuteChanged();
+
+        void Execute();
     }
 
     public interface IMvxAsyncCommand : IMvxCommand

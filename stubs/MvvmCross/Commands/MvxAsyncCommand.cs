@@ -32,6 +32,8 @@ namespace MvvmCross.Commands
             }
         }
 
+        public void Execute() => Execute(null);
+
         public void RaiseCanExecuteChanged() => CanExecuteChanged?.Invoke(this, EventArgs.Empty);
 
         protected abstract bool CanExecuteImpl(object parameter);

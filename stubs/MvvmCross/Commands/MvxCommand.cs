@@ -24,6 +24,8 @@ namespace MvvmCross.Commands
                 _execute();
         }
 
+        public void Execute() => Execute(null);
+
         public void RaiseCanExecuteChanged() => CanExecuteChanged?.Invoke(this, EventArgs.Empty);
     }
 
@@ -47,6 +49,8 @@ namespace MvvmCross.Commands
             if (CanExecute(parameter))
                 _execute((T)parameter);
         }
+
+        public void Execute() => Execute(null);
 
         public void RaiseCanExecuteChanged() => CanExecuteChanged?.Invoke(this, EventArgs.Empty);
     }

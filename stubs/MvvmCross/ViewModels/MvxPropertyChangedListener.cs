@@ -25,6 +25,9 @@ namespace MvvmCross.ViewModels
             return this;
         }
 
+        public MvxPropertyChangedListener Listen<TProperty>(Expression<Func<TProperty>> property, EventHandler<PropertyChangedEventArgs> handler) =>
+            Listen(property, () => handler(_notificationObject, new PropertyChangedEventArgs(MvxNotifyPropertyChanged.NameOf(property))));
+
         public void Clear()
         {
             lock (_handlers)
