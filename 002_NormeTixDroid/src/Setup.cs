@@ -97,6 +97,10 @@ namespace NormeTix.Droid
 			// local models.
 			Mapper.Initialize(cfg =>
 			{
+				// AutoMapper 8 tries Enumerable's extension methods on every mapped type, which
+				// throws on this runtime (Enumerable.MaxFloat's constraints); no member is mapped
+				// from an extension method, so the list is emptied.
+				((List<System.Reflection.MethodInfo>)((AutoMapper.Configuration.IProfileConfiguration)cfg).SourceExtensionMethods).Clear();
 				cfg.AddProfile<AssetConditionalStylingProfile>();
 				cfg.AddProfile<InterventionChildFromWsProfile>();
 				cfg.AddProfile<PlannerFromWsProfile>();
@@ -109,6 +113,7 @@ namespace NormeTix.Droid
 				cfg.AddProfile<PublicHolidayFromWsProfile>();
 				cfg.AddProfile<PublicHolidayContractFromWsProfile>();
 				cfg.AddProfile<TerminologyFromWsProfile>();
+				cfg.AddProfile<FieldValueToWsProfile>();
 				cfg.AddProfile<ACLItemFromWsProfile>();
 				cfg.AddProfile<ACLItemActionFromWsProfile>();
 				cfg.AddProfile<ACLItemActionCompanyFromWsProfile>();
