@@ -130,7 +130,11 @@ namespace Google.Android.Material.BottomNavigation
     {
         int _selectedItemId;
 
-        public BottomNavigationView(Context context) : base(context) { }
+        /// <summary>Its first child is its menu view, as on Android.</summary>
+        public BottomNavigationView(Context context) : base(context)
+        {
+            AddView(new BottomNavigationMenuView(context));
+        }
 
         public IMenu Menu { get; } = new global::Android.Views.Menu();
 

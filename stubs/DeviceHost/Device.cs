@@ -4,7 +4,8 @@
 // screen and reads lines, one at a time, as a person would type them:
 //   set Property value | run Command [argument] | show Collection | answer [text] | location lat lon | back | quit
 // An argument or value may be Collection[i], an item of a collection property of the screen.
-// App code runs off the reading thread, so that a dialog it puts up waits for an `answer` line.
+// App code runs on the device's main thread, one piece at a time, with its awaits coming back to it
+// (as on Android's main looper); the reading thread meanwhile takes the `answer` to a dialog it puts up.
 using System;
 using System.Collections;
 using System.Collections.Concurrent;
@@ -35,6 +36,7 @@ namespace DeviceHost
         readonly bool _echo;
         readonly Instrumentation _instrumentation = new Instrumentation();
         readonly ConcurrentQueue<TaskCompletionSource<string>> _questions = new ConcurrentQueue<TaskCompletionSource<string>>();
+        readonly MainThread _mainThread;
 
         /// <summary>The activities, the top one last.</summary>
         public List<Activity> Stack { get; } = new List<Activity>();
@@ -44,6 +46,34 @@ namespace DeviceHost
             _input = input;
             _output = TextWriter.Synchronized(output);
             _echo = echo;
+            _mainThread = new MainThread(ex => _output.WriteLine("[exception] " + ex));
+        }
+
+        /// <summary>The device's main thread: it runs what is posted to it in turn, and the awaits of that code come back to it.</summary>
+        class MainThread : SynchronizationContext
+        {
+            readonly BlockingCollection<Action> _work = new BlockingCollection<Action>();
+
+            public MainThread(Action<Exception> failed)
+            {
+                new Thread(() =>
+                {
+                    SetSynchronizationContext(this);
+                    foreach (var work in _work.GetConsumingEnumerable())
+                    {
+                        try
+                        {
+                            work();
+                        }
+                        catch (Exception ex)
+                        {
+                            failed(ex);
+                        }
+                    }
+                }) { IsBackground = true }.Start();
+            }
+
+            public override void Post(SendOrPostCallback callback, object state) => _work.Add(() => callback(state));
         }
 
         Activity Top => Stack.LastOrDefault();
@@ -68,6 +98,10 @@ namespace DeviceHost
                         Settle();
                         PrintScreen();
                     }
+                }
+                catch (Exception ex) when (ex is ArgumentException || ex is FormatException)
+                {
+                    _output.WriteLine(ex.Message);
                 }
                 catch (Exception ex)
                 {
@@ -99,7 +133,8 @@ namespace DeviceHost
                     var property = Member(words[1]) as PropertyInfo ?? throw new ArgumentException("no property " + words[1]);
                     var value = Value(words.Length > 2 ? words[2] : "", property.PropertyType);
                     Do(() => property.SetValue(Owner(property), value));
-                    _output.WriteLine($"{property.Name} = {Show(property.GetValue(Owner(property)))}");
+                    Settle();
+                    PrintChanges();
                     return false;
                 case "run" when words.Length > 1:
                     Run(words[1], words.Length > 2 ? words[2] : null);
@@ -144,7 +179,13 @@ namespace DeviceHost
             if (!command.CanExecute(parameter))
                 _output.WriteLine(name + " can't run now.");
             else
-                Do(() => command.GetType().GetMethod("ExecuteAsync") is MethodInfo execute ? (Task)execute.Invoke(command, new[] { parameter }) : Task.Run(() => command.Execute(parameter)));
+                Do(() => command.GetType().GetMethod("ExecuteAsync") is MethodInfo execute ? (Task)execute.Invoke(command, new[] { parameter }) : Execute(command, parameter));
+        }
+
+        static Task Execute(ICommand command, object parameter)
+        {
+            command.Execute(parameter);
+            return Task.CompletedTask;
         }
 
         /// <summary>The screens shown: the top activity's view model, then its fragments' ones.</summary>
@@ -198,14 +239,15 @@ namespace DeviceHost
 
         void PrintScreen()
         {
-            _printed = Lines();
+            Do(() => _printed = Lines());
             _printed.ForEach(_output.WriteLine);
         }
 
-        /// <summary>While the app is busy, what changed on the screen since it was printed.</summary>
+        /// <summary>What changed on the screen since it was printed.</summary>
         void PrintChanges()
         {
-            var lines = Lines();
+            List<string> lines = null;
+            Do(() => lines = Lines());
             lines.Except(_printed).ToList().ForEach(_output.WriteLine);
             _printed = lines;
         }
@@ -241,12 +283,28 @@ namespace DeviceHost
                 .Select(p => p.Name + "=" + Show(Get(p, item))));
         }
 
-        /// <summary>Runs the app's code off this thread and waits for it, taking answers to its questions meanwhile.</summary>
-        void Do(Action action) => Do(() => Task.Run(action));
+        /// <summary>Runs the app's code on the main thread and waits for it, taking answers to its questions meanwhile.</summary>
+        void Do(Action action) => Do(() =>
+        {
+            action();
+            return Task.CompletedTask;
+        });
 
         void Do(Func<Task> action)
         {
-            var task = Task.Run(action);
+            var started = new TaskCompletionSource<Task>();
+            _mainThread.Post(_ =>
+            {
+                try
+                {
+                    started.SetResult(action());
+                }
+                catch (Exception ex)
+                {
+                    started.SetException(ex);
+                }
+            }, null);
+            var task = started.Task.Unwrap();
             Wait(task);
             task.GetAwaiter().GetResult();
         }
