@@ -39,7 +39,7 @@ namespace DeviceHost
         readonly MainThread _mainThread;
 
         /// <summary>The activities, the top one last.</summary>
-        public List<Activity> Stack { get; } = new List<Activity>();
+        readonly List<Activity> _stack = new List<Activity>();
 
         public Device(TextReader input, TextWriter output, bool echo)
         {
@@ -76,7 +76,7 @@ namespace DeviceHost
             public override void Post(SendOrPostCallback callback, object state) => _work.Add(() => callback(state));
         }
 
-        Activity Top => Stack.LastOrDefault();
+        Activity Top => _stack.LastOrDefault();
 
         /// <summary>Starts the launcher, then takes lines until quit, the end of the input or the last activity closing.</summary>
         public void Run()
@@ -89,7 +89,7 @@ namespace DeviceHost
             Settle();
             PrintScreen();
             string line;
-            while (Stack.Count > 0 && (line = ReadLine()) != null && line != "quit")
+            while (_stack.Count > 0 && (line = ReadLine()) != null && line != "quit")
             {
                 try
                 {
@@ -130,7 +130,7 @@ namespace DeviceHost
                 case null:
                     return false;
                 case "set" when words.Length > 1:
-                    var property = Member(words[1]) as PropertyInfo ?? throw new ArgumentException("no property " + words[1]);
+                    var property = Property(words[1]) ?? throw new ArgumentException("no property " + words[1]);
                     var value = Value(words.Length > 2 ? words[2] : "", property.PropertyType);
                     Do(() => property.SetValue(Owner(property), value));
                     Settle();
@@ -140,7 +140,7 @@ namespace DeviceHost
                     Run(words[1], words.Length > 2 ? words[2] : null);
                     return true;
                 case "show" when words.Length > 1:
-                    var items = Member(words[1]) is PropertyInfo list ? list.GetValue(Owner(list)) as IEnumerable : null;
+                    var items = Property(words[1]) is PropertyInfo list ? list.GetValue(Owner(list)) as IEnumerable : null;
                     var i = 0;
                     foreach (var item in items ?? throw new ArgumentException("no collection " + words[1]))
                         _output.WriteLine($"  [{i++}] {Describe(item)}");
@@ -169,7 +169,7 @@ namespace DeviceHost
 
         void Run(string name, string argument)
         {
-            var property = Member(name) as PropertyInfo;
+            var property = Property(name);
             if (!(property?.GetValue(Owner(property)) is ICommand command))
                 throw new ArgumentException("no command " + name);
             var type = command.GetType();
@@ -202,7 +202,7 @@ namespace DeviceHost
         static IEnumerable<PropertyInfo> Properties(object viewModel) => viewModel == null ? Enumerable.Empty<PropertyInfo>() :
             viewModel.GetType().GetProperties().Where(p => p.GetIndexParameters().Length == 0 && p.DeclaringType.Assembly != typeof(MvxViewModel).Assembly).OrderBy(p => p.Name);
 
-        MemberInfo Member(string name) => Screens().SelectMany(screen => Properties(screen.ViewModel)).FirstOrDefault(p => p.Name == name);
+        PropertyInfo Property(string name) => Screens().SelectMany(screen => Properties(screen.ViewModel)).FirstOrDefault(p => p.Name == name);
 
         object Owner(PropertyInfo property) => Screens().Select(screen => screen.ViewModel).First(vm => vm != null && property.DeclaringType.IsInstanceOfType(vm));
 
@@ -210,7 +210,7 @@ namespace DeviceHost
         object Value(string text, Type type)
         {
             var item = Regex.Match(text, @"^(\w+)\[(\d+)\]$");
-            if (item.Success && Member(item.Groups[1].Value) is PropertyInfo list && list.GetValue(Owner(list)) is IEnumerable items)
+            if (item.Success && Property(item.Groups[1].Value) is PropertyInfo list && list.GetValue(Owner(list)) is IEnumerable items)
                 return items.Cast<object>().ElementAt(int.Parse(item.Groups[2].Value));
             if (text == "null")
                 return null;
@@ -352,7 +352,7 @@ namespace DeviceHost
                         Open(intent);
                     changed = true;
                 }
-                foreach (var finished in Stack.Where(activity => activity.IsFinishing).ToList())
+                foreach (var finished in _stack.Where(activity => activity.IsFinishing).ToList())
                 {
                     Close(finished);
                     changed = true;
@@ -387,7 +387,7 @@ namespace DeviceHost
                     _instrumentation.CallActivityOnPause(below);
                     _instrumentation.CallActivityOnStop(below);
                 }
-                Stack.Add(activity);
+                _stack.Add(activity);
                 _instrumentation.CallActivityOnCreate(activity, null);
                 _instrumentation.CallActivityOnStart(activity);
                 _instrumentation.CallActivityOnResume(activity);
@@ -407,7 +407,7 @@ namespace DeviceHost
                     _instrumentation.CallActivityOnStop(activity);
                 }
                 _instrumentation.CallActivityOnDestroy(activity);
-                Stack.Remove(activity);
+                _stack.Remove(activity);
                 if (top && Top != null)
                 {
                     _instrumentation.CallActivityOnStart(Top);
