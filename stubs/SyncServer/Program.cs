@@ -58,7 +58,7 @@ namespace SyncServer
                     return Convert.ToBase64String(hash).ToLower();
                 }
                 // The core's EncryptionService, the counterpart of the app's decryption.
-                var encryption = (IEncryptionService)Activator.CreateInstance(typeof(IEncryptionService).Assembly.GetType("NormeTix.Services.EncryptionService", true));
+                var encryption = new EncryptionService();
                 return Results.Json(new { d = new { AutoPilot = encryption.SimpleEncryptWithPassword(Address("photos"), Key(1)), Documents = encryption.SimpleEncryptWithPassword(Address("documents"), Key(2)) } }, new JsonSerializerOptions());
             });
 
