@@ -179,7 +179,8 @@ namespace DeviceHost
             if (!command.CanExecute(parameter))
                 _output.WriteLine(name + " can't run now.");
             else
-                Do(() => command.GetType().GetMethod("ExecuteAsync") is MethodInfo execute ? (Task)execute.Invoke(command, new[] { parameter }) : Execute(command, parameter));
+                // A command that opens a screen and awaits its result goes on while that screen is used.
+                Do(() => command.GetType().GetMethod("ExecuteAsync") is MethodInfo execute ? (Task)execute.Invoke(command, new[] { parameter }) : Execute(command, parameter), () => Context.Sent.Count > 0);
         }
 
         static Task Execute(ICommand command, object parameter)
@@ -283,14 +284,17 @@ namespace DeviceHost
                 .Select(p => p.Name + "=" + Show(Get(p, item))));
         }
 
-        /// <summary>Runs the app's code on the main thread and waits for it, taking answers to its questions meanwhile.</summary>
+        /// <summary>
+        /// Runs the app's code on the main thread and waits for it, taking answers to its questions
+        /// meanwhile; when opened says a screen was asked for, the code goes on without being waited for.
+        /// </summary>
         void Do(Action action) => Do(() =>
         {
             action();
             return Task.CompletedTask;
         });
 
-        void Do(Func<Task> action)
+        void Do(Func<Task> action, Func<bool> opened = null)
         {
             var started = new TaskCompletionSource<Task>();
             _mainThread.Post(_ =>
@@ -305,13 +309,16 @@ namespace DeviceHost
                 }
             }, null);
             var task = started.Task.Unwrap();
-            Wait(task);
-            task.GetAwaiter().GetResult();
+            Wait(task, opened);
+            if (task.IsCompleted)
+                task.GetAwaiter().GetResult();
+            else
+                task.ContinueWith(t => _output.WriteLine("[exception] " + t.Exception.InnerException), TaskContinuationOptions.OnlyOnFaulted);
         }
 
-        void Wait(Task task)
+        void Wait(Task task, Func<bool> opened = null)
         {
-            while (Task.WaitAny(new[] { task }, 50) < 0)
+            while (Task.WaitAny(new[] { task }, 50) < 0 && opened?.Invoke() != true)
             {
                 if (_questions.IsEmpty)
                     continue;

@@ -10,6 +10,7 @@ using System.Text.Json;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.StaticFiles;
+using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json.Linq;
 using NormeTix.Models;
 using NormeTix.Services;
@@ -21,13 +22,15 @@ namespace SyncServer
         public static void Main(string[] args) => Create(args).Run();
 
         /// <summary>
-        /// The server, not yet started. Its store is made anew in the data folder ("--data",
-        /// by default "data" beside the program) from the seed.json beside the program.
+        /// The server, not yet started. Its store (one of its services) is made anew in the data
+        /// folder ("--data", by default "data" beside the program) from the seed.json beside the program.
         /// </summary>
         public static WebApplication Create(string[] args)
         {
-            var app = WebApplication.CreateBuilder(args).Build();
-            var store = new Store(app.Configuration["data"] ?? Path.Combine(AppContext.BaseDirectory, "data"), Path.Combine(AppContext.BaseDirectory, "seed.json"));
+            var builder = WebApplication.CreateBuilder(args);
+            var store = new Store(builder.Configuration["data"] ?? Path.Combine(AppContext.BaseDirectory, "data"), Path.Combine(AppContext.BaseDirectory, "seed.json"));
+            builder.Services.AddSingleton(store);
+            var app = builder.Build();
             var operations = new Operations(store);
             var types = new FileExtensionContentTypeProvider();
 

@@ -116,7 +116,8 @@ namespace SyncServer
             var name = parameter.GetCustomAttribute<XmlElementAttribute>()?.ElementName is string n && n != "" ? n : parameter.Name;
             var element = request.Elements().FirstOrDefault(e => e.Name.LocalName == name);
             if (element == null) return parameter.ParameterType.IsValueType ? Activator.CreateInstance(parameter.ParameterType) : null;
-            using var reader = element.CreateReader();
+            // Read from the element's text: XElement's own reader can't read base64 (byte[]) content.
+            using var reader = XmlReader.Create(new StringReader(element.ToString(SaveOptions.DisableFormatting)));
             return Serializer(parameter.ParameterType, name, element.Name.NamespaceName).Deserialize(reader);
         }
 

@@ -99,8 +99,7 @@ namespace NormeTix.Services
 
         /// <summary>
         /// Returns false without copying when there is no database. The filename must differ from
-        /// Constants.DatabaseFilename, because the target is deleted before the copy reads the
-        /// source.
+        /// the database's own, because the target is deleted before the copy reads the source.
         /// </summary>
         public async Task<bool> CopyDatabaseAsync(string filename)
         {
@@ -120,7 +119,7 @@ namespace NormeTix.Services
                     {
                         _fileSystem.File.Delete(path);
                     }
-                    _fileSystem.File.Copy(_fileSystem.Path.Combine(DatabaseFolder, Constants.DatabaseFilename), path, true);
+                    _fileSystem.File.Copy(DatabasePath, path, true);
                 }
                 catch (Exception)
                 {

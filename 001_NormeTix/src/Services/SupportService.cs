@@ -135,7 +135,7 @@ public class SupportService(IAppInfoService appInfoService, IDiagnosticsService 
     {
         var connection = SQLiteConnection.Connection(fileService.DatabasePath);
 
-        await connection.QueryAsync<object>("pragma wal_checkpoint(FULL)");
+        await connection.ExecuteScalarAsync<int>("pragma wal_checkpoint(FULL)");
     }
 
     /// <summary>

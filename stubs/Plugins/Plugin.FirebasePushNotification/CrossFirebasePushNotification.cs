@@ -1,5 +1,5 @@
 // Stand-in for Plugin.FirebasePushNotification: its shared instance. There is no push service here:
-// no token, no messages.
+// the device's registration token is a fixed one, and no messages come.
 using System;
 
 namespace Plugin.FirebasePushNotification
@@ -10,7 +10,7 @@ namespace Plugin.FirebasePushNotification
 
         private class NoPushNotification : IFirebasePushNotification
         {
-            public string Token => null;
+            public string Token => "normetix-device-token";
             public event EventHandler<FirebasePushNotificationTokenEventArgs> OnTokenRefresh { add { } remove { } }
             public event EventHandler<FirebasePushNotificationDataEventArgs> OnNotificationReceived { add { } remove { } }
         }
