@@ -78,7 +78,7 @@ namespace Android.Views
             {
                 if (_views.TryGetValue(id, out var view) && (type == null || type.IsInstanceOfType(view)))
                     return view;
-                type ??= LayoutViewClasses.TryGetValue(id, out var name) ? ViewClass(name) : typeof(View);
+                type ??= LayoutViewClasses.TryGetValue(id, out var name) ? LayoutClass(name, typeof(View)) ?? typeof(View) : typeof(View);
                 var made = (View)(type.GetConstructor(new[] { typeof(Context) }) != null
                     ? Activator.CreateInstance(type, Context)
                     : Activator.CreateInstance(type, Context, null));
@@ -89,12 +89,12 @@ namespace Android.Views
             }
         }
 
-        /// <summary>The loaded view class with the layout name's last part as its name, the one whose full name matches first.</summary>
-        static Type ViewClass(string layoutName) =>
+        /// <summary>The loaded class of that kind (a view, or a fragment) with the layout name's last part as its name, the one whose full name matches first.</summary>
+        internal static Type LayoutClass(string layoutName, Type kind) =>
             AppDomain.CurrentDomain.GetAssemblies().Where(assembly => !assembly.IsDynamic).SelectMany(LoadableTypes)
-                .Where(type => typeof(View).IsAssignableFrom(type) && type.Name == layoutName.Substring(layoutName.LastIndexOf('.') + 1))
+                .Where(type => kind.IsAssignableFrom(type) && type.Name == layoutName.Substring(layoutName.LastIndexOf('.') + 1))
                 .OrderBy(type => string.Equals(type.FullName, layoutName, StringComparison.OrdinalIgnoreCase) ? 0 : 1)
-                .FirstOrDefault() ?? typeof(View);
+                .FirstOrDefault();
 
         static IEnumerable<Type> LoadableTypes(System.Reflection.Assembly assembly)
         {

@@ -143,7 +143,14 @@ namespace AndroidX.Fragment.App
 
         public Fragment FindFragmentByTag(string tag) => _added.Select(a => a.Fragment).FirstOrDefault(f => f.Tag == tag);
 
-        public Fragment FindFragmentById(int id) => _added.LastOrDefault(a => a.ContainerViewId == id).Fragment;
+        /// <summary>The fragment added under this id; else one of the fragment class the layouts give the id, added as inflating the layout adds it.</summary>
+        public Fragment FindFragmentById(int id)
+        {
+            var fragment = _added.LastOrDefault(a => a.ContainerViewId == id).Fragment;
+            if (fragment == null && View.LayoutViewClasses.TryGetValue(id, out var name) && View.LayoutClass(name, typeof(Fragment)) is Type type)
+                Add(id, fragment = (Fragment)Activator.CreateInstance(type), null);
+            return fragment;
+        }
 
         public void PopBackStack() { }
 
@@ -345,14 +352,32 @@ namespace AndroidX.ViewPager.Widget
 {
     public abstract class PagerAdapter : Java.Lang.Object
     {
+        internal Action DataSetChanged;
+
         public abstract int Count { get; }
+
+        /// <summary>Tells the pager (and the tab layout set up with it) that the pages changed.</summary>
+        public void NotifyDataSetChanged() => DataSetChanged?.Invoke();
     }
 
     public class ViewPager : ViewGroup
     {
+        PagerAdapter _adapter;
+        internal Action DataSetChanged;
+
         public ViewPager(Context context) : base(context) { }
 
-        public PagerAdapter Adapter { get; set; }
+        public PagerAdapter Adapter
+        {
+            get => _adapter;
+            set
+            {
+                _adapter = value;
+                if (value != null)
+                    value.DataSetChanged = () => DataSetChanged?.Invoke();
+                DataSetChanged?.Invoke();
+            }
+        }
         public int OffscreenPageLimit { get; set; }
         public int CurrentItem { get; set; }
     }

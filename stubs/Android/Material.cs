@@ -16,6 +16,7 @@ namespace Google.Android.Material.Tabs
 
         readonly List<Tab> _tabs = new List<Tab>();
         AndroidX.ViewPager.Widget.ViewPager _viewPager;
+        Tab _selected;
 
         public TabLayout(Context context) : base(context) { }
         public TabLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
@@ -27,7 +28,17 @@ namespace Google.Android.Material.Tabs
 
         public event EventHandler<TabSelectedEventArgs> TabSelected;
 
-        public void SetupWithViewPager(AndroidX.ViewPager.Widget.ViewPager viewPager) => _viewPager = viewPager;
+        /// <summary>The tabs follow the pager's pages: when they change, the tabs are made again and the pager's page is selected.</summary>
+        public void SetupWithViewPager(AndroidX.ViewPager.Widget.ViewPager viewPager)
+        {
+            _viewPager = viewPager;
+            viewPager.DataSetChanged = () =>
+            {
+                _tabs.Clear();
+                _selected = null;
+                GetTabAt(viewPager.Adapter?.Count > 0 ? viewPager.CurrentItem : -1)?.Select();
+            };
+        }
 
         /// <summary>The tab at this index, made once; null outside the pager's pages.</summary>
         public Tab GetTabAt(int index)
@@ -59,9 +70,12 @@ namespace Google.Android.Material.Tabs
                 return this;
             }
 
-            /// <summary>Selects the tab, raising TabSelected on its layout and moving the pager to it.</summary>
+            /// <summary>Selects the tab, raising TabSelected on its layout and moving the pager to it; the selected tab is only reselected.</summary>
             public void Select()
             {
+                if (_parent._selected == this)
+                    return;
+                _parent._selected = this;
                 if (_parent._viewPager != null)
                     _parent._viewPager.CurrentItem = Position;
                 _parent.TabSelected?.Invoke(_parent, new TabSelectedEventArgs(this));
