@@ -1,0 +1,195 @@
+using System.Linq;
+using NetTopologySuite.IO;
+using NormeTix.Models;
+using Xunit;
+
+namespace NormeTix.Tests
+{
+    /// <summary>The Assets tab (Home's fourth tab) and the asset screens it opens, as jsmith uses them.</summary>
+    [Collection(AppCollection.Name)]
+    public class AssetTests
+    {
+        readonly AppHarness _app;
+
+        public AssetTests(AppHarness app)
+        {
+            _app = app;
+        }
+
+        /// <summary>Starts the app where jsmith has logged in, opens the Assets tab and goes on with the lines.</summary>
+        DeviceRun Assets(string lines) => _app.Run(_app.LoggedIn(), "set SelectedTabIndex 3\n" + lines);
+
+        static Asset ServerAsset(AppHarness app, string name) => app.Server(db => db.Table<Asset>().FirstOrDefault(a => a.Name == name));
+
+        [Fact]
+        public void TheAssetsTabListsTheAssetsOfTheUsersContracts()
+        {
+            var run = Assets("show AssetsList");
+
+            Assert.Contains("== AssetView (AssetViewModel)", run.Output);
+            Assert.Contains("] Road - Main Street", run.Output);
+            Assert.Contains("] Road - River Road", run.Output);
+            Assert.Contains("] Sign - Stop sign, Main St / Mill Rd", run.Output);
+        }
+
+        [Theory]
+        [InlineData("run ToggleAssetTypeCommand AssetTypes[1]", new[] { "Sign - Stop sign" }, new[] { "Road - Main Street", "Road - River Road" })]
+        [InlineData("run ActiveStageToggleCommand", new string[0], new[] { "Road - Main Street", "Road - River Road", "Sign - Stop sign" })]
+        public void TheFilterKeepsOnlyTheTickedAssetTypesAndStages(string change, string[] listed, string[] hidden)
+        {
+            var run = Assets("run ShowFilterCommand\n" + change + "\nrun CloseCommand\nshow AssetsList");
+
+            var list = run.Output.Substring(run.Output.LastIndexOf("> show AssetsList"));
+            Assert.All(listed, asset => Assert.Contains(asset, list));
+            Assert.All(hidden, asset => Assert.DoesNotContain(asset, list));
+        }
+
+        [Fact]
+        public void TheFilterIsKeptInTheDevicesSettings()
+        {
+            var run = Assets("run ShowFilterCommand\nrun ToggleAssetTypeCommand AssetTypes[1]\nrun CloseCommand");
+
+            using var db = run.Db();
+            Assert.Equal(new[] { "C1-1-2" }, db.Query<SettingList>("select SettingList.* from SettingList join Setting on Setting._id = SettingList.SettingID where Setting.Name = 'Show Asset Type Nodes'").Select(item => item.Value));
+        }
+
+        [Fact]
+        public void ASearchByNameListsTheMatchingAssetsUntilTheFilterButtonClearsIt()
+        {
+            var run = Assets("run ShowSearchCommand\nanswer Manual Search\nanswer river\nshow AssetsList\nrun ShowFilterCommand\nshow AssetsList");
+
+            Assert.Contains("SearchApplied = True", run.Output);
+            var found = run.Output.Substring(run.Output.IndexOf("> show AssetsList"));
+            Assert.Contains("[0] Road - River Road", found);
+            Assert.DoesNotContain("Main Street", found.Substring(0, found.IndexOf("> run ShowFilterCommand")));
+            var cleared = run.Output.Substring(run.Output.LastIndexOf("> show AssetsList"));
+            Assert.Contains("Road - Main Street", cleared);
+            Assert.Contains("[toast] Cleared Asset Search Criteria", run.Output);
+        }
+
+        [Fact]
+        public void AnAssetsGeneralDetailsAreEditedSavedAndUploaded()
+        {
+            var run = Assets("run AssetEditCommand AssetsList[1]\nset Notes Resealed in March\nset AlertNotes Low bridge ahead\nrun SaveCommand");
+
+            Assert.Contains("AssetName = \"River Road\"", run.Output);
+            Assert.Contains("== AssetView (AssetViewModel)", run.Output.Substring(run.Output.LastIndexOf("> run SaveCommand")));
+            using (var db = run.Db())
+                Assert.Equal("Resealed in March", db.Find<Asset>(3).Notes);
+            var uploaded = _app.Server(db => db.Find<Asset>(3));
+            Assert.Equal("Resealed in March", uploaded.Notes);
+            Assert.Equal("Low bridge ahead", uploaded.AlertNotes);
+        }
+
+        [Theory]
+        [InlineData("No", 2)]
+        [InlineData("Yes", 3)]
+        public void DisposingAnAssetWithoutDisposalDetailsAsksFirst(string answer, int stage)
+        {
+            var run = Assets("run AssetEditCommand AssetsList[1]\nrun StageSelectedCommand Stages[2]\nrun SaveCommand\nanswer " + answer);
+
+            Assert.Contains("? You have not entered Disposal Date or Disposal Cost do you want to continue saving?", run.Output);
+            using (var db = run.Db())
+            {
+                var asset = db.Find<Asset>(3);
+                Assert.Equal(stage, asset.Stage);
+                Assert.Equal(answer == "Yes" ? 0m : (decimal?)null, asset.DisposalCost);
+            }
+            _app.Server(db => db.Execute("update Asset set Stage = 2, DisposalDate = null, DisposalCost = null where _id = 3"));
+        }
+
+        [Fact]
+        public void ANewSignIsCreatedAtTheDevicesLocationAndUploaded()
+        {
+            var run = Assets("run AddNewAssetCommand\nrun AddNewAssetForAssetTypeCommand AssetTypes[0]\nanswer No Parent Asset\nset AssetName Give way, Mill Rd\n"
+                + "set AssetAttributeGroups[0].AssetAttributes[0].CustomText Give way\nrun ContractAssets[0].CheckedCommand\n"
+                + "location -37.8105 144.965\nrun UseCurrentLocationCommand\nrun SaveCommand\nshow AssetsList");
+
+            Assert.Contains("] Sign - Give way, Mill Rd", run.Output.Substring(run.Output.LastIndexOf("> show AssetsList")));
+            var asset = ServerAsset(_app, "Give way, Mill Rd");
+            Assert.NotNull(asset);
+            Assert.Equal(2, asset.AssetTypeID);
+            Assert.Equal("Give way", asset.CustomText1);
+            Assert.Equal((int)DatabaseValue.AssetStage.Planned, asset.Stage);
+            Assert.Equal(1, _app.Server(db => db.Table<ContractAsset>().Single(ca => ca.AssetID == asset._id).ContractID));
+            var location = (NetTopologySuite.Geometries.Point)new WKBReader().Read(_app.Server(db => db.Table<AssetLocation>().Single(al => al.AssetID == asset._id)).Location);
+            Assert.Equal(144.965, location.X, 6);
+            Assert.Equal(-37.8105, location.Y, 6);
+        }
+
+        [Theory]
+        [InlineData("", "InvalidMessage = \"Please select at least 1 Contract\"")]
+        [InlineData("run ContractAssets[0].CheckedCommand", "InvalidMessage = \"Please complete the location details. If drawing a shape, be sure to press the complete button once you are finished.\"")]
+        public void ANewSignNeedsAContractAndALocation(string lines, string message)
+        {
+            var run = Assets("run AddNewAssetCommand\nrun AddNewAssetForAssetTypeCommand AssetTypes[0]\nanswer No Parent Asset\nset AssetName Unplaced sign\n"
+                + "set AssetAttributeGroups[0].AssetAttributes[0].CustomText Keep left\n" + lines + "\nrun SaveCommand");
+
+            Assert.Contains(message, run.Output);
+            Assert.Contains("== EditAssetTabView", run.Output.Substring(run.Output.LastIndexOf("> run SaveCommand")));
+            Assert.Null(ServerAsset(_app, "Unplaced sign"));
+        }
+
+        [Fact]
+        public void CancellingTheParentTypeLeavesNoNewAsset()
+        {
+            var run = Assets("run AddNewAssetCommand\nrun AddNewAssetForAssetTypeCommand AssetTypes[0]\nanswer");
+
+            Assert.Contains("? Choose a Parent Asset Type", run.Output);
+            Assert.DoesNotContain("== EditAssetTabView", run.Output);
+        }
+
+        [Fact]
+        public void ARequiredAttributeMustBeFilledBeforeTheAttributesAreSaved()
+        {
+            var run = Assets("run AssetEditCommand AssetsList[2]\nrun SaveCommand\nset AssetAttributeGroups[0].AssetAttributes[0].CustomText Stop\nrun SaveCommand");
+
+            Assert.Contains("InvalidMessage = \"Please enter a value for Sign face text\"", run.Output);
+            Assert.Contains("== AssetView (AssetViewModel)", run.Output.Substring(run.Output.LastIndexOf("> run SaveCommand")));
+            Assert.Equal("Stop", _app.Server(db => db.Find<Asset>(2)).CustomText1);
+        }
+
+        [Fact]
+        public void ASignIsMovedAlongItsRoadByChainage()
+        {
+            var run = Assets("run AssetEditCommand AssetsList[2]\nset AssetAttributeGroups[0].AssetAttributes[0].CustomText Stop\n"
+                + "set ChainageFrom 600\nrun ChainageFromChangedCommand\nrun SaveCommand");
+
+            Assert.Contains("SelectedParentAsset = RD-0001 Main Street", run.Output);
+            Assert.Contains("ShowChainage = True", run.Output);
+            Assert.Equal(600, _app.Server(db => db.Find<Asset>(2)).ChainageFrom);
+            _app.Server(db => db.Execute("update Asset set ChainageFrom = 450 where _id = 2"));
+        }
+
+        [Fact]
+        public void AComponentIsAddedToASign()
+        {
+            var run = Assets("run AssetEditCommand AssetsList[2]\nrun AddNewAssetCommand\nset AssetName Post of the stop sign\nrun SaveCommand\nshow AssetsList\n"
+                + "set AssetAttributeGroups[0].AssetAttributes[0].CustomText Stop\nrun SaveCommand");
+
+            Assert.Contains("[0] Sign post - Post of the stop sign", run.Output);
+            var component = ServerAsset(_app, "Post of the stop sign");
+            Assert.NotNull(component);
+            Assert.Equal(3, component.AssetTypeID);
+            Assert.Equal(2, component.ParentAssetID);
+        }
+
+        [Fact]
+        public void TheAssetMenuListsTheJobsOnTheAsset()
+        {
+            var run = Assets("run AssetMenuCommand 0\nanswer View Jobs for Road\nshow JobsList");
+
+            Assert.Contains("  5. View Inspections for Road", run.Output);
+            Assert.Contains("== JobActivityView (JobActivityViewModel)", run.Output);
+            Assert.Contains("[0] Job - 1 - RD-0001 - Main Street", run.Output);
+        }
+
+        [Fact]
+        public void TheAssetMenuStartsAnInspectionOfTheAsset()
+        {
+            var run = Assets("run AssetMenuCommand 2\nanswer Add Inspection to Sign");
+
+            Assert.Contains("== EditInspectionTabView (EditInspectionTabViewModel)", run.Output);
+        }
+    }
+}
