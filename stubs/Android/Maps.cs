@@ -31,7 +31,14 @@ namespace Android.Gms.Maps
         public event EventHandler<MyLocationChangeEventArgs> MyLocationChange;
         public event EventHandler CameraMove;
 
-        public void MoveCamera(CameraUpdate update) => CameraPosition = update.Apply(CameraPosition);
+        IOnCameraIdleListener _cameraIdleListener;
+
+        /// <summary>The camera moves at once and is idle again, so the idle listener hears of it.</summary>
+        public void MoveCamera(CameraUpdate update)
+        {
+            CameraPosition = update.Apply(CameraPosition);
+            _cameraIdleListener?.OnCameraIdle();
+        }
         public void AnimateCamera(CameraUpdate update) => MoveCamera(update);
 
         public Marker AddMarker(MarkerOptions options) => Add(new Marker(this, options));
@@ -50,7 +57,12 @@ namespace Android.Gms.Maps
         public void Clear() => Added.Clear();
 
         public void SetOnMapLoadedCallback(IOnMapLoadedCallback callback) => callback?.OnMapLoaded();
-        public void SetOnCameraIdleListener(IOnCameraIdleListener listener) { }
+        /// <summary>The camera of a map that has loaded is idle, so the listener hears of it now and after each move.</summary>
+        public void SetOnCameraIdleListener(IOnCameraIdleListener listener)
+        {
+            _cameraIdleListener = listener;
+            listener?.OnCameraIdle();
+        }
         public void SetInfoWindowAdapter(IInfoWindowAdapter adapter) { }
 
         /// <summary>Raises MapClick, as a tap on the map does.</summary>
@@ -129,7 +141,7 @@ namespace Android.Gms.Maps
         public bool MapToolbarEnabled { get; set; }
     }
 
-    /// <summary>With no screen, the visible region is the camera's target point.</summary>
+    /// <summary>The visible region is what a phone's map of 400 by 700 dp shows around the camera's target at its zoom.</summary>
     public class Projection : Java.Lang.Object
     {
         readonly GoogleMap _map;
@@ -141,7 +153,10 @@ namespace Android.Gms.Maps
             get
             {
                 var target = _map.CameraPosition.Target;
-                return new VisibleRegion(new LatLngBounds(target, target));
+                var degreesPerDp = 360 / (256 * Math.Pow(2, _map.CameraPosition.Zoom));
+                var halfWidth = 200 * degreesPerDp;
+                var halfHeight = 350 * degreesPerDp * Math.Cos(target.Latitude * Math.PI / 180);
+                return new VisibleRegion(new LatLngBounds(new LatLng(target.Latitude - halfHeight, target.Longitude - halfWidth), new LatLng(target.Latitude + halfHeight, target.Longitude + halfWidth)));
             }
         }
     }

@@ -1,0 +1,61 @@
+using Xunit;
+
+namespace NormeTix.Tests
+{
+    /// <summary>The map: the Assets tab's map, following the device's location, and directions from a map.</summary>
+    [Collection(AppCollection.Name)]
+    public class MapTests
+    {
+        readonly AppHarness _app;
+
+        public MapTests(AppHarness app)
+        {
+            _app = app;
+        }
+
+        /// <summary>Starts the app where jsmith has logged in, shows the Assets tab's map and goes on with the lines.</summary>
+        DeviceRun AssetMap(string lines) => _app.Run(_app.LoggedIn(), "set SelectedTabIndex 3\nrun ShowMapCommand\n" + lines);
+
+        [Fact]
+        public void TheAssetMapShowsTheAssetsInViewByAssetType()
+        {
+            var run = AssetMap("show Items\nshow Items[0].ItemViewModels\nshow Items[1].ItemViewModels");
+
+            Assert.Contains("InfoText = \"3 assets in the list and map\"", run.Output);
+            Assert.Contains("[0] Key=\"Assets-1\"", run.Output);
+            Assert.Contains("] Road - RD-0002 River Road", run.Output);
+            Assert.Contains("[0] Sign - SG-0001 Stop sign, Main St / Mill Rd", run.Output);
+        }
+
+        [Fact]
+        public void TheAssetMapFollowsTheAssetFilter()
+        {
+            var run = AssetMap("run ShowFilterCommand\nrun ToggleAssetTypeCommand AssetTypes[1]\nrun CloseCommand\nshow Items");
+
+            var items = run.Output.Substring(run.Output.LastIndexOf("> show Items"));
+            Assert.Contains("[0] Key=\"Assets-2\"", items);
+            Assert.DoesNotContain("Assets-1", items);
+        }
+
+        [Theory]
+        [InlineData("", "CurrentLocationAssetName = \"Main Street\"")]
+        [InlineData("run FollowMeSettingsCommand\nrun ClosestAssetToggleCommand\nrun CloseCommand\n", "ShowCurrentLocationInfo = False")]
+        public void FollowingTheDeviceShowsTheClosestAssetUnlessItIsTurnedOff(string settings, string shown)
+        {
+            var run = AssetMap(settings + "run ToggleFollowMeCommand\nlocation -37.8101 144.965");
+
+            var followed = run.Output.Substring(run.Output.LastIndexOf("> location"));
+            Assert.Contains("FollowMeActive = True", run.Output);
+            Assert.Contains("CentreLat = -37.8101", followed);
+            Assert.Contains(shown, followed);
+        }
+
+        [Fact]
+        public void DirectionsToAnAssetOpenTheMapsApp()
+        {
+            var run = _app.Run(_app.LoggedIn(), "set SelectedTabIndex 3\nrun AssetEditCommand AssetsList[2]\nrun NavigateCommand");
+
+            Assert.Contains("[open] http://maps.google.com/?daddr=-37.8101,144.9645", run.Output);
+        }
+    }
+}
