@@ -21,7 +21,7 @@ namespace NormeTix.Tests
         {
             var run = AssetMap("show Items\nshow Items[0].ItemViewModels\nshow Items[1].ItemViewModels");
 
-            Assert.Contains("InfoText = \"3 assets in the list and map\"", run.Output);
+            Assert.Contains("ShowingMap = True", run.Output);
             Assert.Contains("[0] Key=\"Assets-1\"", run.Output);
             Assert.Contains("] Road - RD-0002 River Road", run.Output);
             Assert.Contains("[0] Sign - SG-0001 Stop sign, Main St / Mill Rd", run.Output);
