@@ -81,6 +81,37 @@ namespace AndroidX.Fragment.App
 
         public FragmentActivity() { SupportFragmentManager = new FragmentManager(this, null); }
 
+        /// <summary>0 created, 1 started, 2 resumed: its fragments go through the same steps with it.</summary>
+        internal int State { get; private set; }
+
+        protected internal override void OnStart()
+        {
+            base.OnStart();
+            State = 1;
+            SupportFragmentManager.Dispatch(fragment => fragment.OnStart());
+        }
+
+        protected internal override void OnResume()
+        {
+            base.OnResume();
+            State = 2;
+            SupportFragmentManager.Dispatch(fragment => fragment.OnResume());
+        }
+
+        protected internal override void OnPause()
+        {
+            State = 1;
+            SupportFragmentManager.Dispatch(fragment => fragment.OnPause());
+            base.OnPause();
+        }
+
+        protected internal override void OnStop()
+        {
+            State = 0;
+            SupportFragmentManager.Dispatch(fragment => fragment.OnStop());
+            base.OnStop();
+        }
+
         /// <summary>Its fragments are destroyed with it.</summary>
         protected internal override void OnDestroy()
         {
@@ -156,8 +187,21 @@ namespace AndroidX.Fragment.App
             fragment.OnCreate(null);
             fragment.View = fragment.OnCreateView(LayoutInflater.From(_activity), container, null);
             fragment.OnViewCreated(fragment.View, null);
-            fragment.OnStart();
-            fragment.OnResume();
+            // It comes up as far as its activity is.
+            if ((_activity?.State ?? 2) >= 1)
+                fragment.OnStart();
+            if ((_activity?.State ?? 2) >= 2)
+                fragment.OnResume();
+        }
+
+        /// <summary>A lifecycle step of the activity, for each fragment and the fragments each holds.</summary>
+        internal void Dispatch(Action<Fragment> step)
+        {
+            foreach (var fragment in Fragments)
+            {
+                step(fragment);
+                fragment.ChildFragmentManager.Dispatch(step);
+            }
         }
 
         internal void Remove(Fragment fragment)

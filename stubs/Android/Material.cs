@@ -16,6 +16,7 @@ namespace Google.Android.Material.Tabs
 
         readonly List<Tab> _tabs = new List<Tab>();
         AndroidX.ViewPager.Widget.ViewPager _viewPager;
+        int _selected;
 
         public TabLayout(Context context) : base(context) { }
         public TabLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
@@ -59,11 +60,17 @@ namespace Google.Android.Material.Tabs
                 return this;
             }
 
-            /// <summary>Selects the tab, raising TabSelected on its layout and moving the pager to it.</summary>
+            /// <summary>
+            /// Selects the tab, moving the pager to it and raising TabSelected on its layout when it
+            /// was not the selected tab already (the first tab is, once there are tabs).
+            /// </summary>
             public void Select()
             {
                 if (_parent._viewPager != null)
                     _parent._viewPager.CurrentItem = Position;
+                if (_parent._selected == Position)
+                    return;
+                _parent._selected = Position;
                 _parent.TabSelected?.Invoke(_parent, new TabSelectedEventArgs(this));
             }
         }

@@ -3,7 +3,8 @@
 // keeps them in a stack; a finished activity is destroyed and the one below resumes. It prints the top
 // screen and reads lines, one at a time, as a person would type them:
 //   set Property value | run Command [argument] | show Collection | answer [text] | location lat lon | back | quit
-// An argument or value may be Collection[i], an item of a collection property of the screen.
+// An argument or value may be Collection[i], an item of a collection property of the screen; the
+// property set or command run may be an item's own, Collection[i].Property (a tap on a list cell).
 // App code runs on the device's main thread, one piece at a time, with its awaits coming back to it
 // (as on Android's main looper); the reading thread meanwhile takes the `answer` to a dialog it puts up.
 using System;
@@ -130,9 +131,11 @@ namespace DeviceHost
                 case null:
                     return false;
                 case "set" when words.Length > 1:
-                    var property = Property(words[1]) ?? throw new ArgumentException("no property " + words[1]);
+                    var (owner, property) = Member(words[1]);
+                    if (property == null)
+                        throw new ArgumentException("no property " + words[1]);
                     var value = Value(words.Length > 2 ? words[2] : "", property.PropertyType);
-                    Do(() => property.SetValue(Owner(property), value));
+                    Do(() => property.SetValue(owner, value));
                     Settle();
                     PrintChanges();
                     return false;
@@ -169,8 +172,8 @@ namespace DeviceHost
 
         void Run(string name, string argument)
         {
-            var property = Property(name);
-            if (!(property?.GetValue(Owner(property)) is ICommand command))
+            var (owner, property) = Member(name);
+            if (!(property?.GetValue(owner) is ICommand command))
                 throw new ArgumentException("no command " + name);
             var type = command.GetType();
             while (type.BaseType != null && !type.IsGenericType)
@@ -206,6 +209,16 @@ namespace DeviceHost
         PropertyInfo Property(string name) => Screens().SelectMany(screen => Properties(screen.ViewModel)).FirstOrDefault(p => p.Name == name);
 
         object Owner(PropertyInfo property) => Screens().Select(screen => screen.ViewModel).First(vm => vm != null && property.DeclaringType.IsInstanceOfType(vm));
+
+        /// <summary>A property of the screen, or Collection[i].Property of an item; with its owner.</summary>
+        (object Owner, PropertyInfo Property) Member(string name)
+        {
+            var item = Regex.Match(name, @"^(\w+\[\d+\])\.(\w+)$");
+            if (!item.Success)
+                return Property(name) is PropertyInfo property ? (Owner(property), property) : default;
+            var owner = Value(item.Groups[1].Value, typeof(object));
+            return (owner, owner?.GetType().GetProperty(item.Groups[2].Value));
+        }
 
         /// <summary>The text typed, as the given type; Collection[i] is an item of a collection of the screen.</summary>
         object Value(string text, Type type)
@@ -341,8 +354,8 @@ namespace DeviceHost
 
         /// <summary>
         /// Acts on what the app asked for until it is quiet: the activities it started are made and
-        /// shown, the finished ones destroyed, and the top view model's Initialize is waited for, as
-        /// is a screen whose view model says IsBusy.
+        /// shown, the finished ones destroyed, and the top view model's Initialize is waited for (until
+        /// it opens another screen), as is a screen whose view model says IsBusy.
         /// </summary>
         void Settle()
         {
@@ -367,7 +380,7 @@ namespace DeviceHost
                 var initialize = Screens().Select(screen => screen.ViewModel?.InitializeTask?.Task).FirstOrDefault(task => task != null && !task.IsCompleted);
                 if (initialize != null)
                 {
-                    Wait(initialize);
+                    Wait(initialize, () => Context.Sent.Count > 0);
                     changed = true;
                 }
                 else if (Screens().Any(screen => screen.ViewModel?.GetType().GetProperty("IsBusy")?.GetValue(screen.ViewModel) is true))

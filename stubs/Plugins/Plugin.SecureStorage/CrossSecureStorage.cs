@@ -1,5 +1,6 @@
 // Stand-in for Plugin.SecureStorage: its shared instance, keeping the values in a file in the app's
-// data folder.
+// data folder. As on the device, the values are read once (for each data folder) and kept in
+// memory, and each change is written to the file.
 using System.Collections.Generic;
 using System.IO;
 using System.Text.Json;
@@ -14,26 +15,36 @@ namespace Plugin.SecureStorage
 
         private class FileSecureStorage : ISecureStorage
         {
+            private string _folder;
+            private Dictionary<string, string> _values;
+
             private static string FilePath => Path.Combine(Device.DataFolder, "securestorage.json");
 
-            private Dictionary<string, string> Read()
+            private Dictionary<string, string> Values
             {
-                return File.Exists(FilePath) ? JsonSerializer.Deserialize<Dictionary<string, string>>(File.ReadAllText(FilePath)) : new Dictionary<string, string>();
+                get
+                {
+                    if (_folder != Device.DataFolder)
+                    {
+                        _folder = Device.DataFolder;
+                        _values = File.Exists(FilePath) ? JsonSerializer.Deserialize<Dictionary<string, string>>(File.ReadAllText(FilePath)) : new Dictionary<string, string>();
+                    }
+                    return _values;
+                }
             }
 
             public string GetValue(string key, string defaultValue = null)
             {
                 lock (this)
-                    return Read().TryGetValue(key, out var value) ? value : defaultValue;
+                    return Values.TryGetValue(key, out var value) ? value : defaultValue;
             }
 
             public bool SetValue(string key, string value)
             {
                 lock (this)
                 {
-                    var values = Read();
-                    values[key] = value;
-                    File.WriteAllText(FilePath, JsonSerializer.Serialize(values));
+                    Values[key] = value;
+                    File.WriteAllText(FilePath, JsonSerializer.Serialize(_values));
                     return true;
                 }
             }
@@ -41,16 +52,15 @@ namespace Plugin.SecureStorage
             public bool HasKey(string key)
             {
                 lock (this)
-                    return Read().ContainsKey(key);
+                    return Values.ContainsKey(key);
             }
 
             public bool DeleteKey(string key)
             {
                 lock (this)
                 {
-                    var values = Read();
-                    bool deleted = values.Remove(key);
-                    File.WriteAllText(FilePath, JsonSerializer.Serialize(values));
+                    bool deleted = Values.Remove(key);
+                    File.WriteAllText(FilePath, JsonSerializer.Serialize(_values));
                     return deleted;
                 }
             }
