@@ -16,7 +16,7 @@ namespace Google.Android.Material.Tabs
 
         readonly List<Tab> _tabs = new List<Tab>();
         AndroidX.ViewPager.Widget.ViewPager _viewPager;
-        Tab _selected;
+        int _selected;
 
         public TabLayout(Context context) : base(context) { }
         public TabLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
@@ -28,14 +28,17 @@ namespace Google.Android.Material.Tabs
 
         public event EventHandler<TabSelectedEventArgs> TabSelected;
 
-        /// <summary>The tabs follow the pager's pages: when they change, the tabs are made again and the pager's page is selected.</summary>
+        /// <summary>
+        /// The tabs follow the pager's pages: when they change, the tabs are made again and the
+        /// pager's page is selected, raising TabSelected, as Material's TabLayout does.
+        /// </summary>
         public void SetupWithViewPager(AndroidX.ViewPager.Widget.ViewPager viewPager)
         {
             _viewPager = viewPager;
             viewPager.DataSetChanged = () =>
             {
                 _tabs.Clear();
-                _selected = null;
+                _selected = -1;
                 GetTabAt(viewPager.Adapter?.Count > 0 ? viewPager.CurrentItem : -1)?.Select();
             };
         }
@@ -70,14 +73,17 @@ namespace Google.Android.Material.Tabs
                 return this;
             }
 
-            /// <summary>Selects the tab, raising TabSelected on its layout and moving the pager to it; the selected tab is only reselected.</summary>
+            /// <summary>
+            /// Selects the tab, moving the pager to it and raising TabSelected on its layout when it
+            /// was not the selected tab already (the first tab is, once there are tabs).
+            /// </summary>
             public void Select()
             {
-                if (_parent._selected == this)
-                    return;
-                _parent._selected = this;
                 if (_parent._viewPager != null)
                     _parent._viewPager.CurrentItem = Position;
+                if (_parent._selected == Position)
+                    return;
+                _parent._selected = Position;
                 _parent.TabSelected?.Invoke(_parent, new TabSelectedEventArgs(this));
             }
         }

@@ -382,8 +382,8 @@ namespace DeviceHost
 
         /// <summary>
         /// Acts on what the app asked for until it is quiet: the activities it started are made and
-        /// shown, the finished ones destroyed, and the top view model's Initialize is waited for, as
-        /// is a screen whose view model says IsBusy.
+        /// shown, the finished ones destroyed, and the top view model's Initialize is waited for (until
+        /// it opens another screen), as is a screen whose view model says IsBusy.
         /// </summary>
         void Settle()
         {
@@ -408,7 +408,7 @@ namespace DeviceHost
                 var initialize = Screens().Select(screen => screen.ViewModel?.InitializeTask?.Task).FirstOrDefault(task => task != null && !task.IsCompleted);
                 if (initialize != null)
                 {
-                    Wait(initialize);
+                    Wait(initialize, () => Context.Sent.Count > 0);
                     changed = true;
                 }
                 else if (Screens().Any(screen => screen.ViewModel?.GetType().GetProperty("IsBusy")?.GetValue(screen.ViewModel) is true))

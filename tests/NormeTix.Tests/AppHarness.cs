@@ -1,17 +1,20 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text.Json;
 using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
-using MvvmCross;
 using Microsoft.Extensions.DependencyInjection;
+using MvvmCross;
 using MvvmCross.IoC;
 using NormeTix.Services;
 using SQLite;
 using Xunit;
 
+// The app keeps process-wide state (the IoC container, App.UserID, the device's folder): one device at a time.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace NormeTix.Tests
@@ -24,11 +27,14 @@ namespace NormeTix.Tests
 
     /// <summary>
     /// The job tests' world: the server stand-in, started once on 127.0.0.1 with a store of its own,
-    /// and devices started on it one after another, each on its own data folder, driven by the
-    /// device host's lines. LoggedIn() is a data folder where jsmith has logged in.
+    /// and devices started on it one after another, each on its own data folder and driven by the
+    /// device host's lines. LoggedIn() gives a data folder where jsmith has logged in.
     /// </summary>
     public class AppHarness : IAsyncLifetime
     {
+        /// <summary>An address where no server answers.</summary>
+        public const string NoServer = "http://127.0.0.1:1/";
+
         readonly string _root = Directory.CreateTempSubdirectory("normetix-tests-").FullName;
         WebApplication _server;
         string _loggedIn;
@@ -39,7 +45,7 @@ namespace NormeTix.Tests
         /// <summary>The server's store.</summary>
         public SyncServer.Store Store => _server.Services.GetRequiredService<SyncServer.Store>();
 
-        /// <summary>Reads or changes the server's store database, as the server does, one at a time.</summary>
+        /// <summary>Reads or changes the server's store database, one caller at a time as the server does.</summary>
         public T Server<T>(Func<SQLiteConnection, T> query)
         {
             lock (Store.Db)
@@ -66,8 +72,11 @@ namespace NormeTix.Tests
         /// <summary>An empty data folder: a device the app has never run on.</summary>
         public string NewFolder() => Directory.CreateDirectory(Path.Combine(_root, Guid.NewGuid().ToString("N"))).FullName;
 
-        /// <summary>A data folder of its own where jsmith has logged in, so the app starts at Home.</summary>
-        public string LoggedIn()
+        /// <summary>
+        /// A data folder of its own where jsmith has logged in, so the app starts at Home. With a
+        /// device id, it is another device, registered for jsmith on the server.
+        /// </summary>
+        public string LoggedIn(string deviceId = null)
         {
             var folder = NewFolder();
             foreach (var file in Directory.GetFiles(_loggedIn, "*", SearchOption.AllDirectories))
@@ -76,11 +85,19 @@ namespace NormeTix.Tests
                 Directory.CreateDirectory(Path.GetDirectoryName(copy));
                 File.Copy(file, copy);
             }
+            if (deviceId != null)
+            {
+                var secure = Path.Combine(folder, "securestorage.json");
+                var values = JsonSerializer.Deserialize<Dictionary<string, string>>(File.ReadAllText(secure));
+                values["DeviceId"] = deviceId;
+                File.WriteAllText(secure, JsonSerializer.Serialize(values));
+                Server(db => db.Insert(new SyncServer.ServerDevice { SystemUserID = 1, DeviceID = deviceId }));
+            }
             return folder;
         }
 
         /// <summary>
-        /// Starts the app on the data folder as a new process would, feeds it the lines of the script
+        /// Starts the app on the data folder as a new process would, feeds it the script's lines
         /// (then quit), waits for its syncs to end and gives what it printed. The server is this
         /// harness's unless another address is given.
         /// </summary>
@@ -96,9 +113,12 @@ namespace NormeTix.Tests
             DeviceHost.Program.Options(new[] { "--data", folder, "--server", server ?? Url });
 
             var output = new StringWriter();
-            new DeviceHost.Device(new StringReader(script + "\nquit\n"), output, true).Run();
-            var syncs = new Func<bool>[] { Mvx.IoCProvider.Resolve<IFullSyncService>().IsSyncing };
-            for (var i = 0; i < 600 && syncs.Any(syncing => syncing()); i++)
+            var device = new Thread(new DeviceHost.Device(new StringReader(script + "\nquit\n"), output, true).Run);
+            device.Start();
+            if (!device.Join(TimeSpan.FromSeconds(90)))
+                throw new TimeoutException("The device did not finish its script:\n" + output);
+            var sync = Mvx.IoCProvider.Resolve<IFullSyncService>();
+            for (var i = 0; i < 600 && sync.IsSyncing(); i++)
                 Thread.Sleep(50);
             NormeTix.Data.Repository.SQLiteConnection.Close().Wait();
             return new DeviceRun(folder, output.ToString());
@@ -117,8 +137,18 @@ namespace NormeTix.Tests
         public string Folder { get; }
         public string Output { get; }
 
-        /// <summary>The app's database on the device.</summary>
+        /// <summary>What was printed after the last time this line was.</summary>
+        public string After(string line)
+        {
+            var at = Output.LastIndexOf("\n" + line + "\n", StringComparison.Ordinal);
+            return at < 0 ? "" : Output.Substring(at + 1);
+        }
+
+        /// <summary>The app's database on the device (close it after use).</summary>
         public SQLiteConnection Db() => new SQLiteConnection(Path.Combine(Folder, "NormeTix.db3"));
+
+        /// <summary>The device's secure storage file.</summary>
+        public string SecureStorage => File.ReadAllText(Path.Combine(Folder, "securestorage.json"));
 
         public override string ToString() => Output;
     }
