@@ -54,6 +54,22 @@ namespace NormeTix.Tests
         }
 
         [Fact]
+        public void TheFilterByHierarchyKeepsTheAssetsOfTheTickedItems()
+        {
+            var run = Assets("run ShowFilterCommand\nrun AssetHierarchySelectedCommand\n"
+                + "set AssetHierarchyLevels[0].AssetHierarchyCheckableItems[0].Checked True\n"
+                + "run AssetHierarchyLevels[0].AssetHierarchyItemsSetCommand AssetHierarchyLevels[0].AssetHierarchyItemsChecked\n"
+                + "set AssetHierarchyLevels[1].AssetHierarchyCheckableItems[0].Checked True\n"
+                + "run AssetHierarchyLevels[1].AssetHierarchyItemsSetCommand AssetHierarchyLevels[1].AssetHierarchyItemsChecked\n"
+                + "run CloseCommand\nshow AssetsList");
+
+            var list = run.Output.Substring(run.Output.LastIndexOf("> show AssetsList"));
+            Assert.Contains("[0] Road - Main Street", list);
+            Assert.DoesNotContain("River Road", list);
+            Assert.DoesNotContain("Stop sign", list);
+        }
+
+        [Fact]
         public void ASearchByNameListsTheMatchingAssetsUntilTheFilterButtonClearsIt()
         {
             var run = Assets("run ShowSearchCommand\nanswer Manual Search\nanswer river\nshow AssetsList\nrun ShowFilterCommand\nshow AssetsList");
@@ -147,6 +163,18 @@ namespace NormeTix.Tests
             Assert.Contains("InvalidMessage = \"Please enter a value for Sign face text\"", run.Output);
             Assert.Contains("== AssetView (AssetViewModel)", run.Output.Substring(run.Output.LastIndexOf("> run SaveCommand")));
             Assert.Equal("Stop", _app.Server(db => db.Find<Asset>(2)).CustomText1);
+        }
+
+        [Fact]
+        public void AnAssetIsMovedToAnotherItemOfItsHierarchyAndUploaded()
+        {
+            var level = "AssetHierarchies[0].AssetHierarchyLevels[1]";
+            var run = Assets("run AssetEditCommand AssetsList[0]\nshow AssetHierarchies[0].AssetHierarchyLevels\nrun " + level + ".AssetHierarchyItemSelectedCommand " + level + ".AssetHierarchyItems[1]\nrun SaveCommand");
+
+            Assert.Contains("SelectedAssetHierarchyItemName=\"Town centre\"", run.Output);
+            var items = _app.Server(db => db.Table<AssetHierarchyItemAsset>().Where(link => link.AssetID == 1 && link.Status == 0).Select(link => link.AssetHierarchyItemID).OrderBy(id => id).ToList());
+            Assert.Equal(new[] { 1, 3 }, items);
+            _app.Server(db => db.Execute("update AssetHierarchyItemAsset set Status = 0 where _id in (1, 2)") + db.Execute("delete from AssetHierarchyItemAsset where _id > 2"));
         }
 
         [Fact]
