@@ -24,13 +24,20 @@ namespace NormeTix.Tests
         {
             db.Execute("update Timesheet set Status = 0, Comments = 'Patching crew', CreatedDate = 1736154000000 where _id = 1");
             db.Execute("update TimesheetItem set Status = 0, Hours = 2, Minutes = 30, Multiplier = 2 where _id = 1");
-            return db.Execute("delete from TimesheetItem where TimesheetID = 1 and _id <> 1");
+            db.Execute("delete from TimesheetItem where TimesheetID = 1 and _id <> 1");
+            db.Execute("delete from TimesheetItem where TimesheetID in (select _id from Timesheet where Planned = 1)");
+            return db.Execute("delete from Timesheet where Planned = 1");
         });
 
         /// <summary>Starts the app where jsmith has logged in and opens his timesheets of January 2025 from the dashboard.</summary>
         DeviceRun January(string lines) => _app.Run(_app.LoggedIn(),
             "run TimesheetRangeCommand RangeValues[5]\nanswer 2025-01-01\nanswer 2025-01-31\nrun TimesheetViewAllCommand\n" + lines);
 
+        /// <summary>Starts the app where jsmith has logged in and adds a planned resource to job 1 from the job list's menu.</summary>
+        DeviceRun PlannedResource(string lines) => _app.Run(_app.LoggedIn(),
+            "set SelectedTabIndex 1\nrun JobsList[0].JobMenuCommand\nanswer Add Planned Resource\n" + lines);
+
+        const string Truck = "TimesheetSections[0].DisplayedTimesheetTypes[0]";
         const string Labour = "TimesheetSections[0].DisplayedTimesheetTypes[0]";
         const string Plant = "TimesheetSections[0].DisplayedTimesheetTypes[2]";
 
@@ -92,6 +99,30 @@ namespace NormeTix.Tests
             using var db = run.Db();
             var created = DateTimeOffset.FromUnixTimeMilliseconds(db.Find<Timesheet>(1).CreatedDate).LocalDateTime.Date;
             Assert.Equal(moved ? date : new DateTime(2025, 1, 6), created);
+        }
+
+        [Fact]
+        public void APlannedResourceIsAddedToAJobFromTheJobListAndUploaded()
+        {
+            var run = PlannedResource("run " + Truck + ".AssetHierarchy[0].PopulateAssetsFunction\n"
+                + "run " + Truck + ".AssetHierarchy[0].AssetSelectedCommand " + Truck + ".AssetHierarchy[0].AssetList[0]\n"
+                + "set " + Truck + ".Hours 4\nrun ConfirmCommand\nanswer OK\nrun StartSyncCommand");
+
+            Assert.Contains("TimesheetTitle = \"Create Planned Resource\"", run.Output);
+            var planned = _app.Server(db => db.Table<Timesheet>().Single(timesheet => timesheet.Planned == true));
+            Assert.Equal(("Job", 1), (planned.SourceTableName, planned.SourceTableID));
+            var item = _app.Server(db => db.Table<TimesheetItem>().Single(i => i.TimesheetID == planned._id));
+            Assert.Equal((3, 4, 4), (item.TimesheetTypeID.Value, item.AssetID.Value, item.Hours.Value));
+        }
+
+        [Fact]
+        public void APlannedResourceNeedsItsResourceChosen()
+        {
+            var run = PlannedResource("set " + Truck + ".Hours 4\nrun ConfirmCommand");
+
+            Assert.Contains("[alert] Invalid values: There is a Truck hire row with values but no Truck selected.", run.Output);
+            using var db = run.Db();
+            Assert.Equal(0, db.Table<Timesheet>().Count(timesheet => timesheet.Planned == true));
         }
     }
 }
