@@ -126,13 +126,16 @@ namespace SyncServer
 
         static string DeviceId(Call c) => Get(c.Credentials, "deviceId") as string;
 
-        /// <summary>The caller's user; bad credentials give the fault CredentialFailureService reads.</summary>
+        /// <summary>The caller's user; bad credentials, or a device that no longer holds one of the user's licences, give the fault CredentialFailureService reads.</summary>
         SystemUser User(Call c)
         {
             var credentials = c.Credentials;
             var user = credentials == null ? null : _store.Authenticate((string)Get(credentials, "user"), (string)Get(credentials, "pwHash"));
             if (user == null) throw new SoapFault("CredentialException: the user name or password is not valid.");
             if (user.Inactive) throw new SoapFault("UserInactiveException: the user is inactive.");
+            var device = DeviceId(c);
+            if (device != null && Locked(db => db.Table<ServerDevice>().Count(d => d.SystemUserID == user._id && d.DeviceID == device)) == 0)
+                throw new SoapFault("DeviceLicenseInvalidException: this device is not registered for the user.");
             return user;
         }
 
