@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using MvvmCross;
+using NormeTix.Data.DataServices.JobList;
+using NormeTix.Extensions;
 using NormeTix.Services;
 using SQLite;
 using Xunit;
@@ -59,6 +61,89 @@ namespace NormeTix.Tests
             var run = OpenJobsWhile(() => _app.Store.Versions[version] = status, () => _app.Store.Versions.Remove(version), "\nanswer");
 
             Assert.Contains(told, run.Output);
+        }
+
+        [Fact]
+        public void AJobsDatesComeBackAsTheyWentThroughTheMappingProfiles()
+        {
+            _app.Run(_app.LoggedIn(), "");
+            var created = new DateTime(2025, 1, 6, 8, 0, 0, DateTimeKind.Utc).ToLong();
+            var job = new Models.Job { _id = 5, CreatedDate = created, DueDate = null, Modified = created + 1500 };
+
+            var sent = AutoMapper.Mapper.Map<Droid.SynchronisationWS.Job>(job);
+            var back = AutoMapper.Mapper.Map<Models.Job>(sent);
+
+            Assert.Equal(new DateTime(2025, 1, 6, 8, 0, 0), sent.CreatedDate);
+            Assert.Null(sent.DueDate);
+            Assert.Equal((5, created, (long?)null, created + 1500), (back._id, back.CreatedDate, back.DueDate, back.Modified));
+        }
+
+        // ---- D. Jobs: the list's filters and counts (the seed's one job: jsmith's, Routine, open, Medium, due in January 2025) ----
+
+        public static TheoryData<string, JobAndCapitalWorkFilter, int> JobFilters => new TheoryData<string, JobAndCapitalWorkFilter, int>
+        {
+            { "all job types", new JobAndCapitalWorkFilter { ShowAllJobTypes = true }, 1 },
+            { "no job type chosen", new JobAndCapitalWorkFilter(), 0 },
+            { "open Routine jobs", new JobAndCapitalWorkFilter { JobTypeFilters = new List<JobTypeSubFilter> { new JobTypeSubFilter { ActivityType = DatabaseValue.ActivityType.Routine, JobTypeIDs = new List<int> { 1 }, ShowOpen = true } } }, 1 },
+            { "completed Routine jobs", new JobAndCapitalWorkFilter { JobTypeFilters = new List<JobTypeSubFilter> { new JobTypeSubFilter { ActivityType = DatabaseValue.ActivityType.Routine, JobTypeIDs = new List<int> { 1 }, ShowCompleted = true } } }, 0 },
+            { "assigned to mlee", new JobAndCapitalWorkFilter { ShowAllJobTypes = true, JobAssignedToUserId = 2 }, 0 },
+            { "urgent only", new JobAndCapitalWorkFilter { ShowAllJobTypes = true, PriorityUrgent = true }, 0 },
+            { "overdue", new JobAndCapitalWorkFilter { ShowAllJobTypes = true, Overdue = true }, 1 },
+        };
+
+        [Theory]
+        [MemberData(nameof(JobFilters))]
+        public void TheJobListAndItsCountKeepToTheFilter(string filterName, JobAndCapitalWorkFilter filter, int count)
+        {
+            _app.Run(_app.LoggedIn(), "");
+            var jobs = Mvx.IoCProvider.Resolve<IJobForListService>();
+
+            var list = jobs.GetListData(filter, JobForListSortOrder.CreatedDate).Result;
+
+            Assert.True(count == list.Count, filterName);
+            Assert.Equal(count, jobs.GetCount(filter).Result);
+        }
+
+        /// <summary>As the job screen weighs an asset's chainage against what the contract and council allow.</summary>
+        [Theory]
+        [InlineData(0, 300, true, 100, 300, false)]
+        [InlineData(0, 1000, true, 100, 500, true)]
+        [InlineData(600, 1000, true, null, null, false)]
+        [InlineData(0, 1000, false, null, null, false)]
+        public void AnAssetsChainageIsCutToTheAllowedRanges(int allowedFrom, int allowedTo, bool sameCarriageway, int? from, int? to, bool allContained)
+        {
+            var asset = new List<ChainageRange> { ChainageRange.CreateFromChainage(DatabaseValue.Carriageway.Forward, 100, 500, null, null) };
+            var allowed = new List<ChainageRange> { new ChainageRange { Carriageway = sameCarriageway ? DatabaseValue.Carriageway.Forward : DatabaseValue.Carriageway.Reverse, MinChainage = allowedFrom, MaxChainage = allowedTo } };
+
+            var overlapping = asset.GetIntersectingChainageRanges(allowed);
+
+            Assert.Equal(from == null ? new (int?, int?)[0] : new[] { (from, to) }, overlapping.Select(range => (range.MinChainage, range.MaxChainage)));
+            Assert.Equal(allContained, overlapping.AllContained(asset));
+        }
+
+        [Theory]
+        [InlineData(DatabaseValue.Carriageway.Forward, 100, 200)]
+        [InlineData(DatabaseValue.Carriageway.Reverse, 150, 250)]
+        [InlineData(null, 100, 250)]
+        public void AChainageRangeTakesItsCarriagewaysEnds(DatabaseValue.Carriageway? carriageway, int min, int max)
+        {
+            var range = ChainageRange.CreateFromChainage(carriageway, 100, 200, 250, 150);
+
+            Assert.Equal((min, max), (range.MinChainage, range.MaxChainage));
+        }
+
+        [Theory]
+        [InlineData(101, 1)]
+        [InlineData(102, 2)]
+        public void TouchingChainageRangesMerge(int secondFrom, int count)
+        {
+            var ranges = new List<ChainageRange>
+            {
+                new ChainageRange { MinChainage = secondFrom, MaxChainage = 300 },
+                new ChainageRange { MinChainage = 0, MaxChainage = 100 },
+            };
+
+            Assert.Equal(count, ChainageRange.MergeChainageRanges(ranges).Count);
         }
 
         /// <summary>Opens the jobs list, which syncs, while the server's store is changed; nothing must be downloaded.</summary>
