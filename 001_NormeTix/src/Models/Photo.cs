@@ -63,6 +63,7 @@ namespace NormeTix.Models
         {
             var config = new MapperConfiguration(cfg =>
             {
+                cfg.AllowNullCollections = true;
                 cfg.CreateMap<Photo, Photo>();
             });
 

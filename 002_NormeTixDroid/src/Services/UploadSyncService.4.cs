@@ -109,7 +109,8 @@ namespace NormeTix.Droid.Services
 							 //update any CapitalWorkTaskDocument's capital work task to have the new id
 							 ( id, document ) => UpdateChildren( capitalWorkTaskDocumentRepository, "CapitalWorkTaskDocument", $"DocumentID={id}", child => child.DocumentID = document.ID )
 						 },
-						 list => list = list.OrderByDescending( l => l._id ).OrderBy( l => l.Modified ).ToList() );
+						 list => list = list.OrderByDescending( l => l._id ).OrderBy( l => l.Modified ).ToList(),
+						 idChanged: ( localItems, oldId, newId ) => RenameDocument( localItems, oldId, newId ) );
 
 			// Every child document table below is uploaded only after the Document remapping above
 			// has rewritten their Document ids. If this order is reversed, the child rows go to

@@ -72,6 +72,7 @@ namespace NormeTix.Droid.Services
                                                                                                    host: host,
                                                                                                    uploadedTables: uploadedTables,
                                                                                                    idChanged: (localItems, oldId, newId) => RenamePhoto(localItems, oldId, newId),
+                                                                                                   alternateUpdate: photoWithWkt => photoRepository.UpdateAsync(photoWithWkt.CopyInstance(), false),
                                                                                                    selectStatement: $"select *, AsText(Location) as LocationWkt from {photoTableName} where LastSync is null or Modified > LastSync",
                                                                                                    additionalFieldSetting: (photoWithWkt, photo) =>
                                                                                                    {
