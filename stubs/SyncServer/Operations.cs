@@ -126,15 +126,18 @@ namespace SyncServer
 
         static string DeviceId(Call c) => Get(c.Credentials, "deviceId") as string;
 
-        /// <summary>The caller's user; bad credentials, or a device that no longer holds one of the user's licences, give the fault CredentialFailureService reads.</summary>
-        SystemUser User(Call c)
+        /// <summary>
+        /// The caller's user; bad credentials give the fault CredentialFailureService reads, as does
+        /// a sync from a device that holds none of the user's licences.
+        /// </summary>
+        SystemUser User(Call c, bool syncing = false)
         {
             var credentials = c.Credentials;
             var user = credentials == null ? null : _store.Authenticate((string)Get(credentials, "user"), (string)Get(credentials, "pwHash"));
             if (user == null) throw new SoapFault("CredentialException: the user name or password is not valid.");
             if (user.Inactive) throw new SoapFault("UserInactiveException: the user is inactive.");
             var device = DeviceId(c);
-            if (device != null && Locked(db => db.Table<ServerDevice>().Count(d => d.SystemUserID == user._id && d.DeviceID == device)) == 0)
+            if (syncing && device != null && Locked(db => db.Table<ServerDevice>().Count(d => d.SystemUserID == user._id && d.DeviceID == device)) == 0)
                 throw new SoapFault("DeviceLicenseInvalidException: this device is not registered for the user.");
             return user;
         }
@@ -231,7 +234,7 @@ namespace SyncServer
         /// <summary>GetModifiedX: the rows of X changed since the date asked, a page at a time.</summary>
         object GetModified(Call c)
         {
-            var user = User(c);
+            var user = User(c, true);
             var type = c.Method.ReturnType;
             var dtoType = MemberType(type, "Modified").GetElementType();
             var map = _store.Table(dtoType.Name);
@@ -247,7 +250,7 @@ namespace SyncServer
         /// </summary>
         object InsertUpdate(Call c)
         {
-            var user = User(c);
+            var user = User(c, true);
             var type = c.Method.ReturnType;
             var dtoType = MemberType(type, "Inserted");
             if (dtoType == null)

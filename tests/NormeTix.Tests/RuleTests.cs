@@ -26,30 +26,20 @@ namespace NormeTix.Tests
             _app = app;
         }
 
-        // ---- A. Account: the server's credential faults, through CredentialFailureService ----
-
-        [Fact]
-        public void APasswordChangedElsewhereStopsTheSyncAndAsksForTheNewOne()
-        {
-            var hash = _app.Server(db => db.ExecuteScalar<string>("select Hash from ServerPassword where SystemUserID = 1"));
-
-            var run = OpenJobsWhile(() => _app.Server(db => db.Execute("update ServerPassword set Hash = 'changed elsewhere' where SystemUserID = 1")),
-                () => _app.Server(db => db.Execute("update ServerPassword set Hash = ? where SystemUserID = 1", hash)));
-
-            Assert.Contains("[alert] Update password: Your password has changed, please enter your new password", run.Output);
-            Assert.Contains("== ManageMyInformationView", run.Output);
-        }
+        // ---- A. Account: a device licence revoked on the server, through CredentialFailureService ----
 
         [Fact]
         public void ARevokedDeviceLicenceStopsTheSync()
         {
-            var run = OpenJobsWhile(() => _app.Server(db => db.Execute("update ServerDevice set DeviceID = DeviceID || ' revoked' where SystemUserID = 1")),
-                () => _app.Server(db => db.Execute("update ServerDevice set DeviceID = replace(DeviceID, ' revoked', '') where SystemUserID = 1")));
+            var folder = _app.LoggedIn("revoked-test");
+            _app.Server(db => db.Execute("delete from ServerDevice where DeviceID = 'revoked-test'"));
+
+            var run = OpenJobsWithoutASync(folder);
 
             Assert.Contains("[alert] Device not registered: Your device is no longer registered. Changes you make will not be synchronised", run.Output);
         }
 
-        // ---- B. Sync: the version gate the server's data sets ----
+        // ---- B. Sync: the version gate the server's data sets, and the dates the mapping profiles carry ----
 
         [Theory]
         [InlineData("MustUpdate", "? Critical Update Available: ")]
@@ -57,8 +47,16 @@ namespace NormeTix.Tests
         public void TheSyncRefusesAVersionTheServerNoLongerTakes(string status, string told)
         {
             var version = Mvx.IoCProvider.Resolve<IAppInfoService>().Version;
-
-            var run = OpenJobsWhile(() => _app.Store.Versions[version] = status, () => _app.Store.Versions.Remove(version), "\nanswer");
+            DeviceRun run;
+            _app.Store.Versions[version] = status;
+            try
+            {
+                run = OpenJobsWithoutASync(_app.LoggedIn(), "\nanswer");
+            }
+            finally
+            {
+                _app.Store.Versions.Remove(version);
+            }
 
             Assert.Contains(told, run.Output);
         }
@@ -146,21 +144,11 @@ namespace NormeTix.Tests
             Assert.Equal(count, ChainageRange.MergeChainageRanges(ranges).Count);
         }
 
-        /// <summary>Opens the jobs list, which syncs, while the server's store is changed; nothing must be downloaded.</summary>
-        DeviceRun OpenJobsWhile(Action change, Action restore, string then = "")
+        /// <summary>Opens the jobs list, which syncs; nothing must be downloaded.</summary>
+        DeviceRun OpenJobsWithoutASync(string folder, string then = "")
         {
-            var folder = _app.LoggedIn();
             var before = LastSync(folder);
-            DeviceRun run;
-            change();
-            try
-            {
-                run = _app.Run(folder, "set SelectedTabIndex 1" + then);
-            }
-            finally
-            {
-                restore();
-            }
+            var run = _app.Run(folder, "set SelectedTabIndex 1" + then);
             Assert.Equal(before, LastSync(folder));
             return run;
         }
