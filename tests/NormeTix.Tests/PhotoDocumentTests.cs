@@ -33,10 +33,12 @@ namespace NormeTix.Tests
 
         static PhotoDocumentTests()
         {
-            // A tap on an item of a sectioned list gives the view model its (section, index).
-            TypeDescriptor.AddAttributes(typeof(Tuple<int, int>), new TypeConverterAttribute(typeof(SectionAndIndex)));
             TypeDescriptor.AddAttributes(typeof(SKPath), new TypeConverterAttribute(typeof(SvgPath)));
+            Taps();
         }
+
+        /// <summary>A tap on an item of a sectioned list gives the view model its (section, index), typed "0,1".</summary>
+        internal static void Taps() => TypeDescriptor.AddAttributes(typeof(Tuple<int, int>), new TypeConverterAttribute(typeof(SectionAndIndex)));
 
         public PhotoDocumentTests(AppHarness app)
         {

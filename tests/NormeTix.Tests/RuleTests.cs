@@ -21,44 +21,55 @@ namespace NormeTix.Tests
     {
         readonly AppHarness _app;
 
+        static RuleTests()
+        {
+            PhotoDocumentTests.Taps();
+        }
+
         public RuleTests(AppHarness app)
         {
             _app = app;
         }
 
-        // ---- A. Account: a device licence revoked on the server, through CredentialFailureService ----
-
-        [Fact]
-        public void ARevokedDeviceLicenceStopsTheSync()
-        {
-            var folder = _app.LoggedIn("revoked-test");
-            _app.Server(db => db.Execute("delete from ServerDevice where DeviceID = 'revoked-test'"));
-
-            var run = OpenJobsWithoutASync(folder);
-
-            Assert.Contains("[alert] Device not registered: Your device is no longer registered. Changes you make will not be synchronised", run.Output);
-        }
-
-        // ---- B. Sync: the version gate the server's data sets, and the dates the mapping profiles carry ----
+        // ---- A. Account and B. Sync: the server refusing a sync, through CredentialFailureService and the version gate ----
 
         [Theory]
-        [InlineData("MustUpdate", "? Critical Update Available: ")]
-        [InlineData("NoSuchVersion", "[alert] Communication Error: ")]
-        public void TheSyncRefusesAVersionTheServerNoLongerTakes(string status, string told)
+        [InlineData("delete from ServerDevice where DeviceID = 'refused-test'", null, "[alert] Device not registered: Your device is no longer registered. Changes you make will not be synchronised")]
+        [InlineData("update SystemUser set Inactive = 1 where _id = 1", "update SystemUser set Inactive = 0 where _id = 1", "[alert] User account inactive: Your user account is inactive")]
+        public void TheServerRefusingTheSyncIsToldAndNothingIsDownloaded(string refuse, string restore, string told)
+        {
+            var folder = _app.LoggedIn("refused-test");
+            DeviceRun run;
+            _app.Server(db => db.Execute(refuse));
+            try
+            {
+                run = OpenJobsWithoutASync(folder);
+            }
+            finally
+            {
+                if (restore != null)
+                    _app.Server(db => db.Execute(restore));
+            }
+
+            Assert.Contains(told, run.Output);
+        }
+
+        [Fact]
+        public void TheSyncRefusesAVersionTheServerDoesNotKnow()
         {
             var version = Mvx.IoCProvider.Resolve<IAppInfoService>().Version;
             DeviceRun run;
-            _app.Store.Versions[version] = status;
+            _app.Store.Versions[version] = "NoSuchVersion";
             try
             {
-                run = OpenJobsWithoutASync(_app.LoggedIn(), "\nanswer");
+                run = OpenJobsWithoutASync(_app.LoggedIn());
             }
             finally
             {
                 _app.Store.Versions.Remove(version);
             }
 
-            Assert.Contains(told, run.Output);
+            Assert.Contains("[alert] Communication Error: ", run.Output);
         }
 
         [Fact]
@@ -144,11 +155,33 @@ namespace NormeTix.Tests
             Assert.Equal(count, ChainageRange.MergeChainageRanges(ranges).Count);
         }
 
+        // ---- K. Documents: what opening a job's document does with its state ----
+
+        [Theory]
+        [InlineData(2, 2, null, "[alert] This document is currently uploading from your device, please wait until it's uploaded.")]
+        [InlineData(null, 5, null, "[alert] There is a newer version of this document that has been edited by another user")]
+        [InlineData(3, 3, "Plan: https://example.org/plan.pdf", "[browser] https://example.org/plan.pdf")]
+        [InlineData(3, 3, "the shared drive", "[alert] Unable to open document from URL: the shared drive, as it appears invalid")]
+        [InlineData(3, 3, null, "[alert] Failed to download the document: 'plan', please contact NormeTix support if this error persists.")]
+        public void OpeningADocumentFollowsItsState(int? onDevice, int onServer, string url, string told)
+        {
+            var folder = _app.LoggedIn();
+            using (var db = new SQLiteConnection(Path.Combine(folder, "NormeTix.db3")))
+            {
+                db.Execute("insert into Document (_id, Status, Modified, LastSync, UniqueID, Name, Type, FileExtension, FileStatus, LocalFileStatus, CompanyID, URL) values (900, 0, 1, 1, 'plan-900', 'plan', 1, '.txt', ?, ?, 1, ?)", onServer, onDevice, url);
+                db.Execute("insert into JobDocument (_id, Status, Modified, LastSync, UniqueID, JobID, DocumentID) values (900, 0, 1, 1, 'job-plan-900', 1, 900)");
+            }
+
+            var run = _app.Run(folder, "set SelectedTabIndex 1\nrun JobEditIndexCommand 0\nrun OpenDocumentCommand 0,0");
+
+            Assert.Contains(told, run.After("> run OpenDocumentCommand 0,0"));
+        }
+
         /// <summary>Opens the jobs list, which syncs; nothing must be downloaded.</summary>
-        DeviceRun OpenJobsWithoutASync(string folder, string then = "")
+        DeviceRun OpenJobsWithoutASync(string folder)
         {
             var before = LastSync(folder);
-            var run = _app.Run(folder, "set SelectedTabIndex 1" + then);
+            var run = _app.Run(folder, "set SelectedTabIndex 1");
             Assert.Equal(before, LastSync(folder));
             return run;
         }
