@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using MvvmCross;
+using NormeTix.Data.DataServices.InspectionList;
 using NormeTix.Data.DataServices.JobList;
 using NormeTix.Extensions;
 using NormeTix.Services;
@@ -91,14 +92,22 @@ namespace NormeTix.Tests
 
         public static TheoryData<string, JobAndCapitalWorkFilter, int> JobFilters => new TheoryData<string, JobAndCapitalWorkFilter, int>
         {
-            { "all job types", new JobAndCapitalWorkFilter { ShowAllJobTypes = true }, 1 },
-            { "no job type chosen", new JobAndCapitalWorkFilter(), 0 },
-            { "open Routine jobs", new JobAndCapitalWorkFilter { JobTypeFilters = new List<JobTypeSubFilter> { new JobTypeSubFilter { ActivityType = DatabaseValue.ActivityType.Routine, JobTypeIDs = new List<int> { 1 }, ShowOpen = true } } }, 1 },
-            { "completed Routine jobs", new JobAndCapitalWorkFilter { JobTypeFilters = new List<JobTypeSubFilter> { new JobTypeSubFilter { ActivityType = DatabaseValue.ActivityType.Routine, JobTypeIDs = new List<int> { 1 }, ShowCompleted = true } } }, 0 },
-            { "assigned to mlee", new JobAndCapitalWorkFilter { ShowAllJobTypes = true, JobAssignedToUserId = 2 }, 0 },
-            { "urgent only", new JobAndCapitalWorkFilter { ShowAllJobTypes = true, PriorityUrgent = true }, 0 },
-            { "overdue", new JobAndCapitalWorkFilter { ShowAllJobTypes = true, Overdue = true }, 1 },
+            { "all job types", SeedJob(new JobAndCapitalWorkFilter { ShowAllJobTypes = true }), 1 },
+            { "no job type chosen", SeedJob(new JobAndCapitalWorkFilter()), 0 },
+            { "open Routine jobs", SeedJob(new JobAndCapitalWorkFilter { JobTypeFilters = new List<JobTypeSubFilter> { new JobTypeSubFilter { ActivityType = DatabaseValue.ActivityType.Routine, JobTypeIDs = new List<int> { 1 }, ShowOpen = true } } }), 1 },
+            { "completed Routine jobs", SeedJob(new JobAndCapitalWorkFilter { JobTypeFilters = new List<JobTypeSubFilter> { new JobTypeSubFilter { ActivityType = DatabaseValue.ActivityType.Routine, JobTypeIDs = new List<int> { 1 }, ShowCompleted = true } } }), 0 },
+            { "assigned to mlee", SeedJob(new JobAndCapitalWorkFilter { ShowAllJobTypes = true, JobAssignedToUserId = 2 }), 0 },
+            { "urgent only", SeedJob(new JobAndCapitalWorkFilter { ShowAllJobTypes = true, PriorityUrgent = true }), 0 },
+            { "overdue", SeedJob(new JobAndCapitalWorkFilter { ShowAllJobTypes = true, Overdue = true }), 1 },
         };
+
+        /// <summary>The filter applied to the seed's job alone, without capital works.</summary>
+        static JobAndCapitalWorkFilter SeedJob(JobAndCapitalWorkFilter filter)
+        {
+            filter.JobId = 1;
+            filter.ShowCapitalWorksOpen = filter.ShowCapitalWorksInProgress = filter.ShowCapitalWorksCompleted = false;
+            return filter;
+        }
 
         [Theory]
         [MemberData(nameof(JobFilters))]
@@ -153,6 +162,39 @@ namespace NormeTix.Tests
             };
 
             Assert.Equal(count, ChainageRange.MergeChainageRanges(ranges).Count);
+        }
+
+        // ---- E. Inspections: the list's filters and counts (a route of two inspections, a completed and a scheduled one) ----
+
+        public static TheoryData<string, InspectionFilter, bool, int> InspectionFilters => new TheoryData<string, InspectionFilter, bool, int>
+        {
+            { "all, a route counted once", new InspectionFilter { AllAssetTypes = true }, false, 3 },
+            { "all, a route's inspections each", new InspectionFilter { AllAssetTypes = true }, true, 4 },
+            { "no asset type chosen", new InspectionFilter(), false, 0 },
+            { "completed", new InspectionFilter { AllAssetTypes = true, InspectionStatuses = new List<int> { (int)DatabaseValue.InspectionStatus.Completed } }, false, 1 },
+            { "found by name", new InspectionFilter { AllAssetTypes = true, InspectionIDOrName = "culvert" }, false, 1 },
+        };
+
+        [Theory]
+        [MemberData(nameof(InspectionFilters))]
+        public void TheInspectionListAndItsCountKeepToTheFilter(string filterName, InspectionFilter filter, bool eachRouteInspection, int count)
+        {
+            var folder = _app.LoggedIn();
+            using (var db = new SQLiteConnection(Path.Combine(folder, "NormeTix.db3")))
+            {
+                db.Execute("insert into InspectionRoute (_id, Name, ContractID, Status) values (950, 'North loop', 1, 0)");
+                db.Execute("insert into InspectionGroup (_id, InspectionTypeID, ContractID, InspectionRouteID, Status) values (951, 1, 1, 950, 0), (954, 1, 1, null, 0), (956, 1, 1, null, 0)");
+                db.Execute("insert into Inspection (_id, InspectionGroupID, InspectionTypeID, ContractID, AssetID, Status, Name) values (952, 951, 1, 1, 1, 0, 'Loop part 1'), (953, 951, 1, 1, 1, 0, 'Loop part 2'), (955, 954, 1, 1, 1, 0, 'Culvert check'), (957, 956, 1, 1, 1, 0, 'Kerb check')");
+                db.Execute("insert into InspectionStatus (_id, InspectionID, InspectionStatus, StatusDate, Status) values (958, 955, ?, 1, 0)", (int)DatabaseValue.InspectionStatus.Completed);
+            }
+            _app.Run(folder, "");
+            var inspections = Mvx.IoCProvider.Resolve<IInspectionForListService>();
+
+            var list = inspections.GetListData(filter, InspectionForListSortOrder.ModifiedDate).Result;
+
+            Assert.Equal(count, inspections.GetCount(filter, eachRouteInspection).Result);
+            if (!eachRouteInspection)
+                Assert.True(count == list.Count, filterName);
         }
 
         // ---- K. Documents: what opening a job's document does with its state ----
