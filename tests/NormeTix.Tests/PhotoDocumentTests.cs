@@ -159,7 +159,7 @@ namespace NormeTix.Tests
         static string AddPhoto(string path) => $"\nrun AddPhotoCommand\nanswer Gallery\nanswer During\nanswer {path}\nanswer";
 
         /// <summary>A small photo, as a camera would leave it in the gallery.</summary>
-        static string Jpeg(string folder)
+        internal static string Jpeg(string folder)
         {
             var path = Path.Combine(folder, "picked.jpg");
             using (var bitmap = new SKBitmap(64, 48))

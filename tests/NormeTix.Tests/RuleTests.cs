@@ -197,7 +197,59 @@ namespace NormeTix.Tests
                 Assert.True(count == list.Count, filterName);
         }
 
-        // ---- K. Documents: what opening a job's document does with its state ----
+        // ---- K. Photos and documents: where a picked photo was taken, and what opening a document does with its state ----
+
+        [Theory]
+        [InlineData('S', 'E', -37.81, 144.96)]
+        [InlineData('N', 'W', 37.81, -144.96)]
+        public void APickedPhotoIsPlacedWhereItsExifSaysItWasTaken(char latitudeRef, char longitudeRef, double latitude, double longitude)
+        {
+            var folder = _app.LoggedIn();
+            var picked = PhotoDocumentTests.Jpeg(folder);
+            File.WriteAllBytes(picked, WithGps(File.ReadAllBytes(picked), latitudeRef, new[] { 37, 48, 36 }, longitudeRef, new[] { 144, 57, 36 }));
+
+            _app.Run(folder, "set SelectedTabIndex 1\nrun JobEditIndexCommand 0\nrun AddPhotoCommand\nanswer Gallery\nanswer Before\nanswer " + picked + "\nanswer");
+
+            using (var db = new SQLiteConnection(Path.Combine(folder, "NormeTix.db3")))
+            {
+                var place = (NetTopologySuite.Geometries.Point)new NetTopologySuite.IO.WKBReader().Read(db.ExecuteScalar<byte[]>("select Location from Photo"));
+                Assert.Equal((longitude, latitude), (Math.Round(place.X, 6), Math.Round(place.Y, 6)));
+            }
+        }
+
+        /// <summary>The JPEG with an EXIF block whose GPS directory gives degrees, minutes and seconds.</summary>
+        static byte[] WithGps(byte[] jpeg, char latitudeRef, int[] latitude, char longitudeRef, int[] longitude)
+        {
+            var tiff = new MemoryStream();
+            var write = new BinaryWriter(tiff);
+            void Entry(short tag, short type, int count, int value)
+            {
+                write.Write(tag);
+                write.Write(type);
+                write.Write(count);
+                write.Write(value);
+            }
+            write.Write(0x002A4949);
+            write.Write(8);
+            write.Write((short)1);
+            Entry(unchecked((short)0x8825), 4, 1, 26);
+            write.Write(0);
+            write.Write((short)4);
+            Entry(1, 2, 2, latitudeRef);
+            Entry(2, 5, 3, 80);
+            Entry(3, 2, 2, longitudeRef);
+            Entry(4, 5, 3, 104);
+            write.Write(0);
+            foreach (var part in latitude.Concat(longitude))
+            {
+                write.Write(part);
+                write.Write(1);
+            }
+            var exif = System.Text.Encoding.ASCII.GetBytes("Exif\0\0").Concat(tiff.ToArray()).ToArray();
+            return new byte[] { 0xFF, 0xD8, 0xFF, 0xE1, (byte)((exif.Length + 2) >> 8), (byte)(exif.Length + 2) }.Concat(exif).Concat(jpeg.Skip(2)).ToArray();
+        }
+
+
 
         [Theory]
         [InlineData(2, 2, null, "[alert] This document is currently uploading from your device, please wait until it's uploaded.")]
