@@ -202,10 +202,15 @@ namespace AndroidX.Fragment.App
         public FragmentTransaction Remove(Fragment fragment) => Operation(() => _manager.Remove(fragment));
         public FragmentTransaction AddToBackStack(string name) => this;
 
+        /// <summary>As on Android, the operations run later on the main thread (at once where there is none).</summary>
         public int Commit()
         {
-            _operations.ForEach(operation => operation());
+            var operations = _operations.ToList();
             _operations.Clear();
+            if (System.Threading.SynchronizationContext.Current is System.Threading.SynchronizationContext mainThread)
+                mainThread.Post(_ => operations.ForEach(operation => operation()), null);
+            else
+                operations.ForEach(operation => operation());
             return 0;
         }
     }

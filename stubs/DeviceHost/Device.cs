@@ -3,7 +3,8 @@
 // keeps them in a stack; a finished activity is destroyed and the one below resumes. It prints the top
 // screen and reads lines, one at a time, as a person would type them:
 //   set Property value | run Command [argument] | show Collection | answer [text] | location lat lon | back | quit
-// An argument or value may be Collection[i], an item of a collection property of the screen.
+// An argument or value may be Collection[i], an item of a collection property of the screen; a
+// property or command may be a path from the screen, such as Collection[i].Tasks[j].Command.
 // App code runs on the device's main thread, one piece at a time, with its awaits coming back to it
 // (as on Android's main looper); the reading thread meanwhile takes the `answer` to a dialog it puts up.
 using System;
@@ -130,9 +131,11 @@ namespace DeviceHost
                 case null:
                     return false;
                 case "set" when words.Length > 1:
-                    var property = Property(words[1]) ?? throw new ArgumentException("no property " + words[1]);
+                    var (owner, property) = Member(words[1]);
+                    if (property == null)
+                        throw new ArgumentException("no property " + words[1]);
                     var value = Value(words.Length > 2 ? words[2] : "", property.PropertyType);
-                    Do(() => property.SetValue(Owner(property), value));
+                    Do(() => property.SetValue(owner, value));
                     Settle();
                     PrintChanges();
                     return false;
@@ -140,7 +143,8 @@ namespace DeviceHost
                     Run(words[1], words.Length > 2 ? words[2] : null);
                     return true;
                 case "show" when words.Length > 1:
-                    var items = Property(words[1]) is PropertyInfo list ? list.GetValue(Owner(list)) as IEnumerable : null;
+                    var (listOwner, list) = Member(words[1]);
+                    var items = list?.GetValue(listOwner) as IEnumerable;
                     var i = 0;
                     foreach (var item in items ?? throw new ArgumentException("no collection " + words[1]))
                         _output.WriteLine($"  [{i++}] {Describe(item)}");
@@ -169,8 +173,8 @@ namespace DeviceHost
 
         void Run(string name, string argument)
         {
-            var property = Property(name);
-            if (!(property?.GetValue(Owner(property)) is ICommand command))
+            var (owner, property) = Member(name);
+            if (!(property?.GetValue(owner) is ICommand command))
                 throw new ArgumentException("no command " + name);
             var type = command.GetType();
             while (type.BaseType != null && !type.IsGenericType)
@@ -189,15 +193,19 @@ namespace DeviceHost
             return Task.CompletedTask;
         }
 
-        /// <summary>The screens shown: the top activity's view model, then its fragments' ones.</summary>
+        /// <summary>The screens shown: the top activity's view model, then its fragments' ones (each followed by those of the fragments inside it).</summary>
         IEnumerable<(object View, IMvxViewModel ViewModel)> Screens()
         {
             if (Top == null)
                 yield break;
             yield return (Top, (Top as MvxActivity)?.ViewModel);
-            foreach (var fragment in (Top as FragmentActivity)?.SupportFragmentManager.Fragments ?? new List<Fragment>())
-                yield return (fragment, (fragment as MvvmCross.Platforms.Android.Views.Fragments.MvxFragment)?.ViewModel);
+            foreach (var screen in Fragments((Top as FragmentActivity)?.SupportFragmentManager.Fragments))
+                yield return screen;
         }
+
+        static IEnumerable<(object View, IMvxViewModel ViewModel)> Fragments(IList<Fragment> fragments) =>
+            (fragments ?? new List<Fragment>()).SelectMany(fragment => new[] { ((object)fragment, (fragment as MvvmCross.Platforms.Android.Views.Fragments.MvxFragment)?.ViewModel) }
+                .Concat(Fragments(fragment.ChildFragmentManager.Fragments)));
 
         /// <summary>The app's own public properties of a view model (commands among them).</summary>
         static IEnumerable<PropertyInfo> Properties(object viewModel) => viewModel == null ? Enumerable.Empty<PropertyInfo>() :
@@ -206,6 +214,25 @@ namespace DeviceHost
         PropertyInfo Property(string name) => Screens().SelectMany(screen => Properties(screen.ViewModel)).FirstOrDefault(p => p.Name == name);
 
         object Owner(PropertyInfo property) => Screens().Select(screen => screen.ViewModel).First(vm => vm != null && property.DeclaringType.IsInstanceOfType(vm));
+
+        /// <summary>
+        /// A property of the screen, or one reached from it by a path such as Collection[i].Property or
+        /// Property.Collection[i].Command (a control on a row of a list, or on a part of the screen), with its owner.
+        /// </summary>
+        (object Owner, PropertyInfo Property) Member(string path)
+        {
+            var names = path.Split('.');
+            var first = Property(Regex.Replace(names[0], @"\[\d+\]$", ""));
+            object owner = first == null ? null : Owner(first);
+            for (var i = 0; i < names.Length - 1 && owner != null; i++)
+            {
+                var step = Regex.Match(names[i], @"^(\w+)(?:\[(\d+)\])?$");
+                owner = owner.GetType().GetProperty(step.Groups[1].Value)?.GetValue(owner);
+                if (step.Groups[2].Success)
+                    owner = (owner as IEnumerable)?.Cast<object>().ElementAtOrDefault(int.Parse(step.Groups[2].Value));
+            }
+            return names.Length == 1 ? (owner, first) : (owner, owner?.GetType().GetProperty(names[^1]));
+        }
 
         /// <summary>The text typed, as the given type; Collection[i] is an item of a collection of the screen.</summary>
         object Value(string text, Type type)
@@ -342,7 +369,7 @@ namespace DeviceHost
         /// <summary>
         /// Acts on what the app asked for until it is quiet: the activities it started are made and
         /// shown, the finished ones destroyed, and the top view model's Initialize is waited for, as
-        /// is a screen whose view model says IsBusy.
+        /// is a screen whose view model says IsBusy or a loading dialog that is up.
         /// </summary>
         void Settle()
         {
@@ -370,7 +397,7 @@ namespace DeviceHost
                     Wait(initialize);
                     changed = true;
                 }
-                else if (Screens().Any(screen => screen.ViewModel?.GetType().GetProperty("IsBusy")?.GetValue(screen.ViewModel) is true))
+                else if (Screens().Any(screen => screen.ViewModel?.GetType().GetProperty("IsBusy")?.GetValue(screen.ViewModel) is true) || Acr.UserDialogs.ProgressDialog.Showing > 0)
                 {
                     Wait(Task.Delay(250));
                     PrintChanges();
