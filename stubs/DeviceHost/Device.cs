@@ -345,7 +345,9 @@ namespace DeviceHost
 
         void Wait(Task task, Func<bool> opened = null)
         {
-            while (Task.WaitAny(new[] { task }, 50) < 0 && opened?.Invoke() != true)
+            // A screen asked for is looked for every millisecond: Android starts it before the app's
+            // work that comes back later (a view model's Initialize awaiting its data meanwhile).
+            while (Task.WaitAny(new[] { task }, opened == null ? 50 : 1) < 0 && opened?.Invoke() != true)
             {
                 if (_questions.IsEmpty)
                     continue;

@@ -51,9 +51,11 @@ namespace NormeTix.Droid.Services
 
         private static byte[] Wkb(Geometry geometry) => geometry == null ? null : new WKBWriter().Write(geometry);
 
+        /// <summary>An empty blob holds no geometry (as in Spatialite, it gives null).</summary>
         private static Geometry Geometry(sqlite3_value value)
         {
-            return raw.sqlite3_value_type(value) == raw.SQLITE_BLOB ? new WKBReader().Read(raw.sqlite3_value_blob(value).ToArray()) : null;
+            var blob = raw.sqlite3_value_type(value) == raw.SQLITE_BLOB ? raw.sqlite3_value_blob(value).ToArray() : null;
+            return blob?.Length > 0 ? new WKBReader().Read(blob) : null;
         }
 
         private static object Both(sqlite3_value[] args, Func<Geometry, Geometry, object> function)
