@@ -83,6 +83,7 @@ namespace DeviceHost
         public void Run()
         {
             Plugins.Device.Ask = Ask;
+            Acr.UserDialogs.ProgressDialog.Forget();
             Plugins.Device.Tell = _output.WriteLine;
             var launcher = typeof(NormeTix.Droid.Application).Assembly.GetTypes()
                 .Single(type => type.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true);
@@ -371,10 +372,11 @@ namespace DeviceHost
         /// <summary>
         /// Acts on what the app asked for until it is quiet: the activities it started are made and
         /// shown, the finished ones destroyed, and the top view model's Initialize is waited for, as
-        /// is a screen whose view model says IsBusy or a loading dialog that is up.
+        /// is a screen whose view model says IsBusy or a loading dialog that is up (for 30 seconds at most).
         /// </summary>
         void Settle()
         {
+            var settling = System.Diagnostics.Stopwatch.StartNew();
             for (var quiet = 0; quiet < 10;)
             {
                 var changed = false;
@@ -399,7 +401,7 @@ namespace DeviceHost
                     Wait(initialize);
                     changed = true;
                 }
-                else if (Screens().Any(screen => screen.ViewModel?.GetType().GetProperty("IsBusy")?.GetValue(screen.ViewModel) is true) || Acr.UserDialogs.ProgressDialog.Showing > 0)
+                else if (Screens().Any(screen => screen.ViewModel?.GetType().GetProperty("IsBusy")?.GetValue(screen.ViewModel) is true) || (Acr.UserDialogs.ProgressDialog.Showing > 0 && settling.Elapsed.TotalSeconds < 30))
                 {
                     Wait(Task.Delay(250));
                     PrintChanges();

@@ -1,11 +1,15 @@
+using System;
 using System.Linq;
+using System.Threading;
 using NormeTix.Models;
+using SyncServer;
 using Xunit;
 
 namespace NormeTix.Tests
 {
     /// <summary>
-    /// The Jobs tab and the job editor, driven as a user drives the device (jobs 20–38).
+    /// The Jobs tab and the job editor, driven as a user drives the device (jobs 20–38). New jobs
+    /// go to Nina Newstart or are completed, so jsmith's open jobs stay the seed's job 1.
     /// </summary>
     [Collection(AppCollection.Name)]
     public class JobTests
@@ -17,8 +21,8 @@ namespace NormeTix.Tests
             _app = app;
         }
 
-        /// <summary>The Jobs tab, then a new job on the stop sign found by the GPS, for the Signage work.</summary>
-        const string NewSignJob =
+        /// <summary>From Home: a new job on the stop sign that the GPS finds, for the Signage work, with its tasks.</summary>
+        const string SignJob =
             "set SelectedTabIndex 1\n" +
             "run AddNewJobForAssetTypeCommand AssetTypes[1]\n" +
             "run RegionSelectedCommand Regions[0]\n" +
@@ -26,7 +30,19 @@ namespace NormeTix.Tests
             "run UseCurrentLocationCommand\n" +
             "run ActivityCategorySelectedCommand ActivityCategories[1]\n" +
             "set EstimatedQuantity 2\n" +
-            "run PrioritySelectedCommand Priorities[2]\n";
+            "run PrioritySelectedCommand Priorities[2]\n" +
+            "set TaskGroups[0].Tasks[2].CustomNumberString 2.1\n";
+
+        const string OpenJob1 = "set SelectedTabIndex 1\nrun JobSelectedObjectCommand JobsList[0]\n";
+
+        /// <summary>What the device printed after the last time it was given this line.</summary>
+        static string After(string output, string line) => output.Substring(output.LastIndexOf("> " + line, StringComparison.Ordinal));
+
+        static Job DeviceJob(DeviceRun run, int assetId)
+        {
+            using (var db = run.Db())
+                return db.Table<Job>().Where(j => j.AssetID == assetId).ToList().Last();
+        }
 
         [Fact]
         public void TheJobsTabListsTheUsersOpenJobs()
@@ -34,45 +50,194 @@ namespace NormeTix.Tests
             var run = _app.Run(_app.LoggedIn(), "set SelectedTabIndex 1\nshow JobsList");
 
             Assert.Contains("== JobView (JobViewModel)", run.Output);
-            Assert.Contains("[0] Job - 1 - RD-0001 - Main Street", run.Output);
+            Assert.Contains("[0] Job - 1 - RD-0001 - Main Street", After(run.Output, "show JobsList"));
+        }
+
+        [Theory]
+        [InlineData("FlaggedCommand", false)]
+        [InlineData("PriorityMediumCommand", true)]
+        [InlineData("PriorityUrgentCommand", false)]
+        public void TheJobFilterNarrowsTheList(string filter, bool listed)
+        {
+            var run = _app.Run(_app.LoggedIn(), $"set SelectedTabIndex 1\nrun OpenJobFilterCommand\nrun {filter}\nrun CloseCommand\nshow JobsList");
+
+            Assert.Contains("== JobFilterView (JobFilterViewModel)", run.Output);
+            Assert.Equal(listed, After(run.Output, "show JobsList").Contains("Job - 1 - RD-0001"));
+        }
+
+        [Theory]
+        [InlineData("1", true)]
+        [InlineData("99", false)]
+        public void TheJobSearchFindsAJobByItsNumberUntilCleared(string number, bool found)
+        {
+            var run = _app.Run(_app.LoggedIn(), $"set SelectedTabIndex 1\nrun OpenJobSearchCommand\nset JobIDString {number}\nrun SearchCommand\nshow JobsList\nrun ClearSearchCommand\nshow JobsList");
+
+            Assert.Equal(found, After(run.Output, "run SearchCommand").Split("> run ClearSearchCommand")[0].Contains("[0] Job - 1 - RD-0001"));
+            Assert.Contains("[toast] Cleared Job Search Criteria", run.Output);
+            Assert.Contains("[0] Job - 1 - RD-0001", After(run.Output, "show JobsList"));
         }
 
         [Fact]
-        public void ANewJobIsSavedOnTheDeviceAndUploaded()
+        public void ANewJobIsSavedWithItsTaggedAssetsAssignedAndUploaded()
         {
-            var run = _app.Run(_app.LoggedIn(), NewSignJob +
+            var run = _app.Run(_app.LoggedIn(), SignJob +
                 "set Comments Sign knocked over\n" +
                 "run SaveCommand\n" +
+                "run AssignedUserSelectedCommand CompaniesAndUsers[2]\n" +
                 "run ConfirmSaveCommand\n" +
                 "answer No Thanks");
 
             Assert.Contains("SelectedAsset = SG-0001 Stop sign, Main St / Mill Rd", run.Output);
+            Assert.Contains("SelectedParentAsset = RD-0001 Main Street", run.Output);
             Assert.Contains("SelectedIntervention = SGN01-1 Replace sign", run.Output);
-            Job job;
-            using (var db = run.Db())
-                job = db.Table<Job>().Single(j => j.AssetID == 2);
-            Assert.Equal((1, 3, 3, 2m, 1), (job.ContractID, job.InterventionID, job.Priority, job.Quantity.Value, job.AssignedUserID));
-            var uploaded = _app.Server(db => db.Table<Job>().SingleOrDefault(j => j.UniqueID == job.UniqueID));
-            Assert.NotNull(uploaded);
+            var job = DeviceJob(run, 2);
+            Assert.Equal((1, 3, 3, 2m, 3), (job.ContractID, job.InterventionID, job.Priority, job.Quantity.Value, job.AssignedUserID));
+            var uploaded = _app.Server(db => db.Table<Job>().Single(j => j.UniqueID == job.UniqueID));
             Assert.Equal("Sign knocked over", _app.Server(db => db.Table<JobComment>().Single(c => c.JobID == uploaded._id).Comment));
+            Assert.Equal(new[] { 1, 2 }, _app.Server(db => db.Table<JobAsset>().Where(a => a.JobID == uploaded._id).ToList()).Select(a => a.AssetID).OrderBy(id => id));
+            Assert.Equal(2.1m, _app.Server(db => db.Table<JobAction>().Single(a => a.JobID == uploaded._id && a.JobTaskID == 8).CustomNumber));
+        }
+
+        [Theory]
+        [InlineData("set SelectedTabIndex 1\nrun AddNewJobForAssetTypeCommand AssetTypes[1]\nrun RegionSelectedCommand Regions[0]\n", "Please select an asset")]
+        [InlineData(SignJob + "set EstimatedQuantity null\n", "Please enter a quantity")]
+        [InlineData(SignJob + "set TaskGroups[0].Tasks[2].CustomNumberString null\n", "Please complete Sign height (m)")]
+        [InlineData(SignJob + "set TaskGroups[0].Tasks[2].CustomNumberString 2.1.3\n", "Please enter a valid number for Sign height (m)")]
+        public void AJobMissingWhatItNeedsIsNotSaved(string script, string message)
+        {
+            var run = _app.Run(_app.LoggedIn(), script + "run SaveCommand");
+
+            var saving = After(run.Output, "run SaveCommand");
+            Assert.Contains("InvalidDisplayed = True", saving);
+            Assert.DoesNotContain("ConfirmingSave = True", saving);
+            Assert.Equal($"  InvalidMessage = \"{message}\"", run.Output.Split('\n').Last(line => line.StartsWith("  InvalidMessage = ")));
+            using (var db = run.Db())
+                Assert.Equal(1, db.Table<Job>().Count());
         }
 
         [Fact]
         public void AnOpenedJobIsEditedAndTheChangeUploaded()
         {
+            var run = _app.Run(_app.LoggedIn(), OpenJob1 + "set EstimatedQuantity 3\nrun SaveCommand\nrun ConfirmSaveCommand");
+
+            Assert.Contains("SelectedStartPoint = Mill Rd", run.Output);
+            Assert.Contains("[alert] Job Saved: Your job has been successfully saved.", run.Output);
+            Assert.Equal(3m, _app.Server(db => db.Table<Job>().Single(j => j._id == 1).Quantity));
+        }
+
+        [Fact]
+        public void AJobIsCompletedWithItsTaskValues()
+        {
+            var run = _app.Run(_app.LoggedIn(), SignJob +
+                "set TaskGroups[0].Tasks[0].CustomNumberString 1.5\n" +
+                "set TaskGroups[0].Tasks[1].CustomBit True\n" +
+                "run CompleteCommand\n" +
+                "run ConfirmSaveCommand\n" +
+                "answer No Thanks");
+
+            Assert.Contains("ConfirmActivityDescription = \"You are about to complete this Routine maintenance Job\"", run.Output);
+            var job = DeviceJob(run, 2);
+            Assert.Equal((1, 1), (job.Completed, job.CompletedUserID));
+            var uploaded = _app.Server(db => db.Table<Job>().Single(j => j.UniqueID == job.UniqueID));
+            Assert.Equal(1, uploaded.Completed);
+            var actions = _app.Server(db => db.Table<JobAction>().Where(a => a.JobID == uploaded._id).ToList());
+            Assert.Equal(1.5m, actions.Single(a => a.JobTaskID == 1).CustomNumber);
+            Assert.True(actions.Single(a => a.JobTaskID == 3).CustomBit);
+        }
+
+        [Fact]
+        public void UsingTheLocationWithoutAGpsFixSaysSo()
+        {
+            var run = _app.Run(_app.LoggedIn(), "set SelectedTabIndex 1\nrun AddNewJobForAssetTypeCommand AssetTypes[1]\nrun RegionSelectedCommand Regions[0]\nrun UseCurrentLocationCommand");
+
+            Assert.Contains("[alert] Location Unknown: We can't currently determine your location", run.Output);
+            Assert.DoesNotContain("SelectedAsset = SG-0001", run.Output);
+        }
+
+        [Fact]
+        public void AJobsCommentIsKeptInItsHistory()
+        {
+            var folder = _app.LoggedIn();
+            _app.Run(folder, OpenJob1 + "set Comments Bigger than reported\nrun SaveCommand\nrun ConfirmSaveCommand");
+
+            var run = _app.Run(folder, OpenJob1 + "run ToggleCommentHistoryCommand\nshow CommentHistory");
+
+            Assert.Contains("CommentHistoryHasItems = True", run.Output);
+            Assert.Contains("Bigger than reported", After(run.Output, "show CommentHistory"));
+        }
+
+        /// <summary>The flag is saved on the device; the next sync (here the Jobs tab's, at a later start) uploads it.</summary>
+        [Fact]
+        public void AJobIsFlaggedToAnotherUser()
+        {
+            var folder = _app.LoggedIn();
+            var run = _app.Run(folder, "set SelectedTabIndex 1\nrun JobsList[0].JobMenuCommand\nanswer Flags\nrun ToggleFlagCommand 1\nrun SaveCommand");
+            using (var db = run.Db())
+                Assert.Equal(2, db.Table<Flag>().Single(f => f.JobID == 1).SystemUserID);
+
+            _app.Run(folder, "set SelectedTabIndex 1");
+
+            Assert.Contains("FlaggedCount = \"1  people flagged\"", run.Output);
+            Assert.Contains(_app.Server(db => db.Table<Flag>().Where(f => f.JobID == 1).ToList()), f => f.SystemUserID == 2);
+        }
+
+        [Fact]
+        public void AJobMovesToTheNextWorkflowStatus()
+        {
+            var run = _app.Run(_app.LoggedIn(), OpenJob1 + "show ToWorkflowItems\nrun ToWorkflowItems[0].TapCommand\nrun SaveAndCloseCommand");
+
+            Assert.Contains("[0] WorkflowItemID=2, Code=\"PROG\", Name=\"In progress\"", run.Output);
+            Assert.Contains("[alert] Job Saved", run.Output);
+            Assert.Contains(_app.Server(db => db.Table<WorkflowItemHistory>().Where(h => h.SourceTableName == "Job" && h.SourceTableID == 1).ToList()), h => h.WorkflowItemID == 2);
+        }
+
+        [Fact]
+        public void AHazardIsMadeSafeOnARoad()
+        {
             var run = _app.Run(_app.LoggedIn(),
                 "set SelectedTabIndex 1\n" +
-                "run JobSelectedObjectCommand JobsList[0]\n" +
-                "run PrioritySelectedCommand Priorities[3]\n" +
-                "set Comments Bigger than reported\n" +
+                "run AddNewJobForAssetTypeCommand AssetTypes[0]\n" +
+                "run RegionSelectedCommand Regions[0]\n" +
+                "location -37.8101 144.9650\n" +
+                "run UseCurrentLocationCommand\n" +
+                "run ActivityCategorySelectedCommand ActivityCategories[0]\n" +
+                "run InterventionSelectedCommand Interventions[1]\n" +
+                "set EstimatedQuantity 1\n" +
+                "run MadeSafeToggleCommand\n" +
                 "run SaveCommand\n" +
-                "run ConfirmSaveCommand");
+                "run AssignedUserSelectedCommand CompaniesAndUsers[2]\n" +
+                "run ConfirmSaveCommand\n" +
+                "answer No Thanks");
 
-            Assert.Contains("== EditJobView (EditJobViewModel)", run.Output);
-            Assert.Contains("[alert] Job Saved: Your job has been successfully saved.", run.Output);
-            var job = _app.Server(db => db.Table<Job>().Single(j => j._id == 1));
-            Assert.Equal(4, job.Priority);
-            Assert.Contains(_app.Server(db => db.Table<JobComment>().Where(c => c.JobID == 1).ToList()), c => c.Comment == "Bigger than reported");
+            Assert.Contains("SelectedStartPoint = Mill Rd", run.Output);
+            Assert.Contains("DisplayedJobType = Hazard", run.Output);
+            var job = DeviceJob(run, 1);
+            var uploaded = _app.Server(db => db.Table<Job>().Single(j => j.UniqueID == job.UniqueID));
+            Assert.Equal((2, true, 2), (uploaded.InterventionID, uploaded.MadeSafe, uploaded.PointID));
+            Assert.NotNull(uploaded.MadeSafeDate);
+        }
+
+        [Fact]
+        public void TheJobsOnAJobsAssetAreListed()
+        {
+            var run = _app.Run(_app.LoggedIn(), "set SelectedTabIndex 1\nrun JobsList[0].JobMenuCommand\nanswer View All Jobs on this Asset\nshow JobsList");
+
+            Assert.Contains("== JobActivityView (JobActivityViewModel)", run.Output);
+            Assert.Contains("[0] Job - 1 - RD-0001 - Main Street", After(run.Output, "show JobsList"));
+        }
+
+        [Fact]
+        public void AJobReportIsSentToAnEmailAddress()
+        {
+            var run = _app.Run(_app.LoggedIn(), "set SelectedTabIndex 1\nrun JobsList[0].JobMenuCommand\nanswer Send this Job to...\nanswer Standard\nanswer office@riverbend.example");
+
+            ServerRecord sent = null;
+            for (var i = 0; i < 100 && sent == null; i++, Thread.Sleep(100))
+                sent = _app.Server(db => db.Table<ServerRecord>().FirstOrDefault(r => r.Operation == "SendJobPDFToEmail"));
+            Assert.NotNull(sent);
+            Assert.Contains("<jobID>1</jobID>", sent.Body);
+            Assert.Contains("<emailAddress>office@riverbend.example</emailAddress>", sent.Body);
+            Assert.Contains("? Recipient's Email", run.Output);
         }
     }
 }

@@ -1,5 +1,6 @@
 // Stand-in for Acr.UserDialogs: a loading or progress dialog, printed when shown and as its
 // percentage moves.
+using System.Collections.Generic;
 using Plugins;
 
 namespace Acr.UserDialogs
@@ -30,21 +31,37 @@ namespace Acr.UserDialogs
 
         public bool IsShowing { get; private set; }
 
+        static readonly HashSet<ProgressDialog> Up = new HashSet<ProgressDialog>();
+
         /// <summary>How many loading or progress dialogs are up: the device waits while there are any.</summary>
-        public static int Showing;
+        public static int Showing
+        {
+            get
+            {
+                lock (Up)
+                    return Up.Count;
+            }
+        }
+
+        /// <summary>A device starting the app again has none up.</summary>
+        public static void Forget()
+        {
+            lock (Up)
+                Up.Clear();
+        }
 
         public void Show()
         {
-            if (!IsShowing)
-                System.Threading.Interlocked.Increment(ref Showing);
+            lock (Up)
+                Up.Add(this);
             IsShowing = true;
             Device.Tell("[loading] " + Title);
         }
 
         public void Hide()
         {
-            if (IsShowing)
-                System.Threading.Interlocked.Decrement(ref Showing);
+            lock (Up)
+                Up.Remove(this);
             IsShowing = false;
         }
 
