@@ -31,7 +31,7 @@ namespace NormeTix.Tests
             Assert.Contains("== CapitalWorkDetailView (CapitalWorkDetailViewModel)", run.Output);
             Assert.Contains("DescriptionName = \"Mill Rd kerb upgrade\"", run.Output);
             Assert.Contains("CapitalWorkTypeName = \"Kerb upgrade\"", run.Output);
-            var tasks = run.Output.Substring(run.Output.LastIndexOf("> show CapitalWorkTaskList"));
+            var tasks = run.After("> show CapitalWorkTaskList");
             Assert.Contains("[0] ", tasks);
             Assert.Contains("Name=\"Set out kerb line\"", tasks.Split("[1] ")[0]);
             Assert.Contains("Name=\"Pour kerb\"", tasks.Split("[1] ")[1]);

@@ -1,4 +1,3 @@
-using System;
 using System.Linq;
 using System.Threading;
 using NormeTix.Models;
@@ -35,9 +34,6 @@ namespace NormeTix.Tests
 
         const string OpenJob1 = "set SelectedTabIndex 1\nrun JobSelectedObjectCommand JobsList[0]\n";
 
-        /// <summary>What the device printed after the last time it was given this line.</summary>
-        static string After(string output, string line) => output.Substring(output.LastIndexOf("> " + line, StringComparison.Ordinal));
-
         static Job DeviceJob(DeviceRun run, int assetId)
         {
             using (var db = run.Db())
@@ -50,7 +46,7 @@ namespace NormeTix.Tests
             var run = _app.Run(_app.LoggedIn(), "set SelectedTabIndex 1\nshow JobsList");
 
             Assert.Contains("== JobView (JobViewModel)", run.Output);
-            Assert.Contains("[0] Job - 1 - RD-0001 - Main Street", After(run.Output, "show JobsList"));
+            Assert.Contains("[0] Job - 1 - RD-0001 - Main Street", run.After("> show JobsList"));
         }
 
         [Theory]
@@ -62,7 +58,8 @@ namespace NormeTix.Tests
             var run = _app.Run(_app.LoggedIn(), $"set SelectedTabIndex 1\nrun OpenJobFilterCommand\nrun {filter}\nrun CloseCommand\nshow JobsList");
 
             Assert.Contains("== JobFilterView (JobFilterViewModel)", run.Output);
-            Assert.Equal(listed, After(run.Output, "show JobsList").Contains("Job - 1 - RD-0001"));
+            Assert.Contains("[loading] Loading jobs...", run.After("> run CloseCommand"));
+            Assert.Equal(listed, run.After("> show JobsList").Contains("Job - 1 - RD-0001"));
         }
 
         [Theory]
@@ -72,9 +69,10 @@ namespace NormeTix.Tests
         {
             var run = _app.Run(_app.LoggedIn(), $"set SelectedTabIndex 1\nrun OpenJobSearchCommand\nset JobIDString {number}\nrun SearchCommand\nshow JobsList\nrun ClearSearchCommand\nshow JobsList");
 
-            Assert.Equal(found, After(run.Output, "run SearchCommand").Split("> run ClearSearchCommand")[0].Contains("[0] Job - 1 - RD-0001"));
+            Assert.Contains("SearchApplied = True", run.After("> run SearchCommand"));
+            Assert.Equal(found, run.After("> run SearchCommand").Split("> run ClearSearchCommand")[0].Contains("[0] Job - 1 - RD-0001"));
             Assert.Contains("[toast] Cleared Job Search Criteria", run.Output);
-            Assert.Contains("[0] Job - 1 - RD-0001", After(run.Output, "show JobsList"));
+            Assert.Contains("[0] Job - 1 - RD-0001", run.After("> show JobsList"));
         }
 
         [Fact]
@@ -107,7 +105,7 @@ namespace NormeTix.Tests
         {
             var run = _app.Run(_app.LoggedIn(), script + "run SaveCommand");
 
-            var saving = After(run.Output, "run SaveCommand");
+            var saving = run.After("> run SaveCommand");
             Assert.Contains("InvalidDisplayed = True", saving);
             Assert.DoesNotContain("ConfirmingSave = True", saving);
             Assert.Equal($"  InvalidMessage = \"{message}\"", run.Output.Split('\n').Last(line => line.StartsWith("  InvalidMessage = ")));
@@ -163,7 +161,7 @@ namespace NormeTix.Tests
             var run = _app.Run(folder, OpenJob1 + "run ToggleCommentHistoryCommand\nshow CommentHistory");
 
             Assert.Contains("CommentHistoryHasItems = True", run.Output);
-            Assert.Contains("Bigger than reported", After(run.Output, "show CommentHistory"));
+            Assert.Contains("Bigger than reported", run.After("> show CommentHistory"));
         }
 
         /// <summary>The flag is saved on the device; the next sync (here the Jobs tab's, at a later start) uploads it.</summary>
@@ -223,7 +221,7 @@ namespace NormeTix.Tests
             var run = _app.Run(_app.LoggedIn(), "set SelectedTabIndex 1\nrun JobsList[0].JobMenuCommand\nanswer View All Jobs on this Asset\nshow JobsList");
 
             Assert.Contains("== JobActivityView (JobActivityViewModel)", run.Output);
-            Assert.Contains("[0] Job - 1 - RD-0001 - Main Street", After(run.Output, "show JobsList"));
+            Assert.Contains("[0] Job - 1 - RD-0001 - Main Street", run.After("> show JobsList"));
         }
 
         [Fact]
