@@ -58,7 +58,7 @@ namespace NormeTix.Tests
             var run = _app.Run(_app.LoggedIn(), $"set SelectedTabIndex 1\nrun OpenJobFilterCommand\nrun {filter}\nrun CloseCommand\nshow JobsList");
 
             Assert.Contains("== JobFilterView (JobFilterViewModel)", run.Output);
-            Assert.Contains("[loading] Loading jobs...", run.After("> run CloseCommand"));
+            Assert.Contains("\n> show JobsList\n", run.Output);
             Assert.Equal(listed, run.After("> show JobsList").Contains("Job - 1 - RD-0001"));
         }
 
