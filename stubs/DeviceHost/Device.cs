@@ -3,8 +3,8 @@
 // keeps them in a stack; a finished activity is destroyed and the one below resumes. It prints the top
 // screen and reads lines, one at a time, as a person would type them:
 //   set Property value | run Command [argument] | show Collection | answer [text] | location lat lon | back | quit
-// An argument or value may be Collection[i], an item of a collection property of the screen; the
-// property set or command run may be an item's own, Collection[i].Property (a tap on a list cell).
+// An argument or value may be Collection[i], an item of a collection property of the screen; a
+// property or command may be a path from the screen, such as Collection[i].Tasks[j].Command.
 // App code runs on the device's main thread, one piece at a time, with its awaits coming back to it
 // (as on Android's main looper); the reading thread meanwhile takes the `answer` to a dialog it puts up.
 using System;
@@ -83,6 +83,7 @@ namespace DeviceHost
         public void Run()
         {
             Plugins.Device.Ask = Ask;
+            Acr.UserDialogs.ProgressDialog.Forget();
             Plugins.Device.Tell = _output.WriteLine;
             var launcher = typeof(NormeTix.Droid.Application).Assembly.GetTypes()
                 .Single(type => type.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true);
@@ -143,7 +144,8 @@ namespace DeviceHost
                     Run(words[1], words.Length > 2 ? words[2] : null);
                     return true;
                 case "show" when words.Length > 1:
-                    var items = Property(words[1]) is PropertyInfo list ? list.GetValue(Owner(list)) as IEnumerable : null;
+                    var (listOwner, list) = Member(words[1]);
+                    var items = list?.GetValue(listOwner) as IEnumerable;
                     var i = 0;
                     foreach (var item in items ?? throw new ArgumentException("no collection " + words[1]))
                         _output.WriteLine($"  [{i++}] {Describe(item)}");
@@ -192,15 +194,19 @@ namespace DeviceHost
             return Task.CompletedTask;
         }
 
-        /// <summary>The screens shown: the top activity's view model, then its fragments' ones.</summary>
+        /// <summary>The screens shown: the top activity's view model, then its fragments' ones (each followed by those of the fragments inside it).</summary>
         IEnumerable<(object View, IMvxViewModel ViewModel)> Screens()
         {
             if (Top == null)
                 yield break;
             yield return (Top, (Top as MvxActivity)?.ViewModel);
-            foreach (var fragment in (Top as FragmentActivity)?.SupportFragmentManager.Fragments ?? new List<Fragment>())
-                yield return (fragment, (fragment as MvvmCross.Platforms.Android.Views.Fragments.MvxFragment)?.ViewModel);
+            foreach (var screen in Fragments((Top as FragmentActivity)?.SupportFragmentManager.Fragments))
+                yield return screen;
         }
+
+        static IEnumerable<(object View, IMvxViewModel ViewModel)> Fragments(IList<Fragment> fragments) =>
+            (fragments ?? new List<Fragment>()).SelectMany(fragment => new[] { ((object)fragment, (fragment as MvvmCross.Platforms.Android.Views.Fragments.MvxFragment)?.ViewModel) }
+                .Concat(Fragments(fragment.ChildFragmentManager.Fragments)));
 
         /// <summary>The app's own public properties of a view model (commands among them).</summary>
         static IEnumerable<PropertyInfo> Properties(object viewModel) => viewModel == null ? Enumerable.Empty<PropertyInfo>() :
@@ -210,14 +216,23 @@ namespace DeviceHost
 
         object Owner(PropertyInfo property) => Screens().Select(screen => screen.ViewModel).First(vm => vm != null && property.DeclaringType.IsInstanceOfType(vm));
 
-        /// <summary>A property of the screen, or Collection[i].Property of an item; with its owner.</summary>
-        (object Owner, PropertyInfo Property) Member(string name)
+        /// <summary>
+        /// A property of the screen, or one reached from it by a path such as Collection[i].Property or
+        /// Property.Collection[i].Command (a control on a row of a list, or on a part of the screen), with its owner.
+        /// </summary>
+        (object Owner, PropertyInfo Property) Member(string path)
         {
-            var item = Regex.Match(name, @"^(\w+\[\d+\])\.(\w+)$");
-            if (!item.Success)
-                return Property(name) is PropertyInfo property ? (Owner(property), property) : default;
-            var owner = Value(item.Groups[1].Value, typeof(object));
-            return (owner, owner?.GetType().GetProperty(item.Groups[2].Value));
+            var names = path.Split('.');
+            var first = Property(Regex.Replace(names[0], @"\[\d+\]$", ""));
+            object owner = first == null ? null : Owner(first);
+            for (var i = 0; i < names.Length - 1 && owner != null; i++)
+            {
+                var step = Regex.Match(names[i], @"^(\w+)(?:\[(\d+)\])?$");
+                owner = owner.GetType().GetProperty(step.Groups[1].Value)?.GetValue(owner);
+                if (step.Groups[2].Success)
+                    owner = (owner as IEnumerable)?.Cast<object>().ElementAtOrDefault(int.Parse(step.Groups[2].Value));
+            }
+            return names.Length == 1 ? (owner, first) : (owner, owner?.GetType().GetProperty(names[^1]));
         }
 
         /// <summary>The text typed, as the given type; Collection[i] is an item of a collection of the screen.</summary>
@@ -331,7 +346,9 @@ namespace DeviceHost
 
         void Wait(Task task, Func<bool> opened = null)
         {
-            while (Task.WaitAny(new[] { task }, 50) < 0 && opened?.Invoke() != true)
+            // A screen asked for is looked for every millisecond: Android starts it before the app's
+            // work that comes back later (a view model's Initialize awaiting its data meanwhile).
+            while (Task.WaitAny(new[] { task }, opened == null ? 50 : 1) < 0 && opened?.Invoke() != true)
             {
                 if (_questions.IsEmpty)
                     continue;
@@ -355,10 +372,12 @@ namespace DeviceHost
         /// <summary>
         /// Acts on what the app asked for until it is quiet: the activities it started are made and
         /// shown, the finished ones destroyed, and the top view model's Initialize is waited for (until
-        /// it opens another screen), as is a screen whose view model says IsBusy.
+        /// it opens another screen), as is a screen whose view model says IsBusy or a loading dialog
+        /// that is up (for 30 seconds at most).
         /// </summary>
         void Settle()
         {
+            var settling = System.Diagnostics.Stopwatch.StartNew();
             for (var quiet = 0; quiet < 10;)
             {
                 var changed = false;
@@ -383,7 +402,7 @@ namespace DeviceHost
                     Wait(initialize, () => Context.Sent.Count > 0);
                     changed = true;
                 }
-                else if (Screens().Any(screen => screen.ViewModel?.GetType().GetProperty("IsBusy")?.GetValue(screen.ViewModel) is true))
+                else if (Screens().Any(screen => screen.ViewModel?.GetType().GetProperty("IsBusy")?.GetValue(screen.ViewModel) is true) || (Acr.UserDialogs.ProgressDialog.Showing > 0 && settling.Elapsed.TotalSeconds < 30))
                 {
                     Wait(Task.Delay(250));
                     PrintChanges();
