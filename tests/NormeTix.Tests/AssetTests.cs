@@ -45,12 +45,13 @@ namespace NormeTix.Tests
         }
 
         [Fact]
-        public void TheFilterIsKeptInTheDevicesSettings()
+        public void TheFilterIsKeptForTheNextStart()
         {
-            var run = Assets("run ShowFilterCommand\nrun ToggleAssetTypeCommand AssetTypes[1]\nrun CloseCommand");
+            var first = Assets("run ShowFilterCommand\nrun ToggleAssetTypeCommand AssetTypes[1]\nrun CloseCommand");
 
-            using var db = run.Db();
-            Assert.Equal(new[] { "C1-1-2" }, db.Query<SettingList>("select SettingList.* from SettingList join Setting on Setting._id = SettingList.SettingID where Setting.Name = 'Show Asset Type Nodes'").Select(item => item.Value));
+            var list = _app.Run(first.Folder, "set SelectedTabIndex 3\nshow AssetsList").After("> show AssetsList");
+            Assert.Contains("Sign - Stop sign", list);
+            Assert.DoesNotContain("Road - Main Street", list);
         }
 
         [Fact]

@@ -1,8 +1,9 @@
+using System.IO;
 using Xunit;
 
 namespace NormeTix.Tests
 {
-    /// <summary>The map: the Assets tab's map, following the device's location, and directions from a map.</summary>
+    /// <summary>The map: the Assets tab's map, following the device's location, a custom map layer, and directions from a map.</summary>
     [Collection(AppCollection.Name)]
     public class MapTests
     {
@@ -48,6 +49,21 @@ namespace NormeTix.Tests
             Assert.Contains("FollowMeActive = True", run.Output);
             Assert.Contains("CentreLat = -37.8101", followed);
             Assert.Contains(shown, followed);
+        }
+
+        [Fact]
+        public void ACustomLayerChosenForTheMapIsDownloadedShownAndItsFeatureOpened()
+        {
+            var blob = Path.Combine(_app.Store.Folder, "blobs", "documents", "Layers", "1.geojson");
+            Directory.CreateDirectory(Path.GetDirectoryName(blob));
+            File.WriteAllText(blob, "{\"type\": \"FeatureCollection\", \"features\": [{\"type\": \"Feature\", \"geometry\": {\"type\": \"Point\", \"coordinates\": [144.9648, -37.8102]}, \"properties\": {\"Name\": \"Pit 12\", \"Depth\": \"1.2 m\"}}]}");
+
+            var run = AssetMap("run FollowMeSettingsCommand\nrun CustomMapLayers[0].ToggleMapSelected\nrun CloseCommand\n"
+                + "run MapItemTapActionAsync Items[2].ItemViewModels[0]\nshow StyledFeature.DetailsSections");
+
+            Assert.Contains("== CustomMapLayerFeatureView (CustomMapLayerFeatureViewModel)", run.Output);
+            Assert.Contains("StyledFeature = Pit 12", run.Output);
+            Assert.Contains("Depth: 1.2 m", run.Output);
         }
 
         [Fact]

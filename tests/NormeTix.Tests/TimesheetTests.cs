@@ -106,7 +106,8 @@ namespace NormeTix.Tests
         {
             var run = PlannedResource("run " + Truck + ".AssetHierarchy[0].PopulateAssetsFunction\n"
                 + "run " + Truck + ".AssetHierarchy[0].AssetSelectedCommand " + Truck + ".AssetHierarchy[0].AssetList[0]\n"
-                + "set " + Truck + ".Hours 4\nrun ConfirmCommand\nanswer OK\nrun StartSyncCommand");
+                + "set " + Truck + ".Hours 4\nrun ConfirmCommand\nanswer OK");
+            _app.Run(run.Folder, "set SelectedTabIndex 1");
 
             Assert.Contains("TimesheetTitle = \"Create Planned Resource\"", run.Output);
             var planned = _app.Server(db => db.Table<Timesheet>().Single(timesheet => timesheet.Planned == true));

@@ -805,10 +805,10 @@ namespace NormeTix.Data.DataServices.Settings
                         UniqueID = Guid.NewGuid().ToString()
                     };
                 }
-                // Writing only when something has changed avoids needless timestamp updates. With
+                // Writing only when the item is new or has changed avoids needless timestamp updates. With
                 // allowDuplicates on, an item with a null Name is also written so it can be given
                 // a GUID Name.
-                if (settingList.Value != value || settingList.Status != 0 || (allowDuplicates && settingList.Name == null))
+                if (settingList._id == 0 || settingList.Value != value || settingList.Status != 0 || (allowDuplicates && settingList.Name == null))
                 {
                     settingList.Value = value;
                     settingList.Status = 0;
