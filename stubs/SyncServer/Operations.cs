@@ -137,7 +137,7 @@ namespace SyncServer
             if (user == null) throw new SoapFault("CredentialException: the user name or password is not valid.");
             if (user.Inactive) throw new SoapFault("UserInactiveException: the user is inactive.");
             var device = DeviceId(c);
-            if (syncing && device != null && Locked(db => db.Table<ServerDevice>().Count(d => d.SystemUserID == user._id && d.DeviceID == device)) == 0)
+            if (syncing && (device == null || Locked(db => db.Table<ServerDevice>().Count(d => d.SystemUserID == user._id && d.DeviceID == device)) == 0))
                 throw new SoapFault("DeviceLicenseInvalidException: this device is not registered for the user.");
             return user;
         }

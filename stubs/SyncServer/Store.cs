@@ -7,8 +7,6 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Reflection;
-using System.Security.Cryptography;
-using System.Text;
 using System.Xml.Serialization;
 using NetTopologySuite.IO;
 using Newtonsoft.Json;
@@ -77,11 +75,11 @@ namespace SyncServer
             Seed(JsonConvert.DeserializeObject<JObject>(File.ReadAllText(seedFile), new JsonSerializerSettings { DateParseHandling = DateParseHandling.None }));
         }
 
-        public static long Now => UnixTime(DateTime.UtcNow);
+        public static long Now => NormeTix.Extras.TimeUtility.UnixTime;
         public static long UnixTime(DateTime date) => (long)((date.Kind == DateTimeKind.Unspecified ? date : date.ToUniversalTime()) - Epoch).TotalMilliseconds;
 
         /// <summary>The app's hash: Base64 of the MD5 of the ASCII password.</summary>
-        public static string Hash(string password) => Convert.ToBase64String(MD5.HashData(Encoding.ASCII.GetBytes(password ?? "")));
+        public static string Hash(string password) => NormeTix.Extras.HashUtility.ConvertStringToMD5(password);
 
         /// <summary>
         /// Every class of NormeTix.Models that is a table, created as sqlite-net creates it; where

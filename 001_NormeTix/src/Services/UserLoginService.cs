@@ -358,6 +358,10 @@ namespace NormeTix.Services
                 return SwitchAppUserResult.Failed;
             }
 
+            // The version gate of a sync holds for the user switched to.
+            if (await _downloadSyncService.GetUrlAndHandleVersionInformation(new SynchronisationCredentials { User = userName }) == null)
+                return SwitchAppUserResult.Failed;
+
             _databaseBuildWsService.HostUrl = verInfo.Url;
             _commonWsService.HostUrl = verInfo.Url;
 

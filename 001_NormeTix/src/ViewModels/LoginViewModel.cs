@@ -151,7 +151,7 @@ namespace NormeTix.ViewModels
 
         public string Version => "Version " + _appInfoService.Version;
 
-        public string Copyright => $"Copyright @ Contoso Field Software Pty Ltd. 2013 - {DateTime.Now.Year}";
+        public string Copyright => $"Copyright @ NormeTix Pty Ltd. 2013 - {DateTime.Now.Year}";
 
         /// <summary>
         /// Set by the view; lets a full login wait until this screen has left the top.

@@ -315,7 +315,7 @@ namespace NormeTix.Droid.Services
 
         /// <summary>
         /// Cancels the task, marks the cancel as complete and publishes a zero-step progress
-        /// followed by Done, so the interface drops its progress display.
+        /// followed by Finished, so the interface drops its progress display.
         /// </summary>
         private void ClearSyncFlags(TaskCancel thisTask)
         {
@@ -534,7 +534,7 @@ namespace NormeTix.Droid.Services
 
                 await _logService.AddServerLog(LogLevel.Info, ServerLogName, $"Download {table} complete", LastHost, true, credentials);
 
-                // Releasing the running-task slot before Done lets a listener start a new sync
+                // Releasing the running-task slot before Finished lets a listener start a new sync
                 // straight away.
                 _syncTask = null;
 

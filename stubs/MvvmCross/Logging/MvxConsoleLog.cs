@@ -1,4 +1,4 @@
-// Stand-in log: writes to standard error.
+// Stands in for MvvmCross's log: writes to standard error.
 using System;
 
 namespace MvvmCross.Logging

@@ -1,4 +1,4 @@
-// Stand-in presenter used when none is registered: a stack of shown view models whose lifecycle it
+// Stands in for MvvmCross's view presenter, used when none is registered: a stack of shown view models whose lifecycle it
 // drives as a one-screen device would. A device may derive from it and show Top.
 using System.Collections.Generic;
 using System.Threading.Tasks;

@@ -1,4 +1,4 @@
-// Stand-in support shared by the stand-ins of this project: the app's data folder, and the device's
+// Stands in for the Android device behind the plug-in stand-ins: the app's data folder, and the device's
 // user, to whom questions are put and on whose screen alerts, toasts and progress appear.
 using System;
 using System.IO;
