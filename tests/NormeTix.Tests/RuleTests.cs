@@ -8,6 +8,7 @@ using NormeTix.Data.DataServices.JobList;
 using NormeTix.Extensions;
 using NormeTix.Services;
 using SQLite;
+using SyncServer;
 using Xunit;
 
 namespace NormeTix.Tests
@@ -71,6 +72,27 @@ namespace NormeTix.Tests
             }
 
             Assert.Contains("[alert] Communication Error: ", run.Output);
+        }
+
+        [Fact]
+        public void ALockedDeviceIsNotUnlockedOnAVersionTheServerDoesNotKnow()
+        {
+            var folder = _app.LoggedIn("unlock-test");
+            _app.Run(folder, "run SettingsCommand\nrun LockDeviceUserCommand\nanswer OK");
+            var version = Mvx.IoCProvider.Resolve<IAppInfoService>().Version;
+            DeviceRun run;
+            _app.Store.Versions[version] = "NoSuchVersion";
+            try
+            {
+                run = _app.Run(folder, "set Username jsmith\nset Password field123\nrun LoginCommand");
+            }
+            finally
+            {
+                _app.Store.Versions.Remove(version);
+            }
+
+            Assert.Contains("[alert] ", run.After("> run LoginCommand"));
+            Assert.Equal(0, _app.Server(db => db.Table<ServerDevice>().Count(d => d.DeviceID == "unlock-test")));
         }
 
         [Fact]
