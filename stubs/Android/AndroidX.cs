@@ -181,7 +181,10 @@ namespace AndroidX.Fragment.App
         }
     }
 
-    /// <summary>The operations run in order when the transaction is committed.</summary>
+    /// <summary>
+    /// The operations run in order when the transaction is committed: as on Android, on the main
+    /// thread's next turn (at once off it), so a transaction begun in the same turn does not see them yet.
+    /// </summary>
     public class FragmentTransaction : Java.Lang.Object
     {
         readonly FragmentManager _manager;
@@ -204,8 +207,12 @@ namespace AndroidX.Fragment.App
 
         public int Commit()
         {
-            _operations.ForEach(operation => operation());
+            var operations = _operations.ToList();
             _operations.Clear();
+            if (System.Threading.SynchronizationContext.Current is System.Threading.SynchronizationContext mainThread)
+                mainThread.Post(_ => operations.ForEach(operation => operation()), null);
+            else
+                operations.ForEach(operation => operation());
             return 0;
         }
     }

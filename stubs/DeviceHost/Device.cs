@@ -3,7 +3,8 @@
 // keeps them in a stack; a finished activity is destroyed and the one below resumes. It prints the top
 // screen and reads lines, one at a time, as a person would type them:
 //   set Property value | run Command [argument] | show Collection | answer [text] | location lat lon | back | quit
-// An argument or value may be Collection[i], an item of a collection property of the screen.
+// An argument or value may be Collection[i], an item of a collection property of the screen; a Property,
+// Command or Collection may be named by a path through such items, as Collection[i].Property.
 // App code runs on the device's main thread, one piece at a time, with its awaits coming back to it
 // (as on Android's main looper); the reading thread meanwhile takes the `answer` to a dialog it puts up.
 using System;
@@ -130,9 +131,11 @@ namespace DeviceHost
                 case null:
                     return false;
                 case "set" when words.Length > 1:
-                    var property = Property(words[1]) ?? throw new ArgumentException("no property " + words[1]);
+                    var (property, owner) = Member(words[1]);
+                    if (property == null)
+                        throw new ArgumentException("no property " + words[1]);
                     var value = Value(words.Length > 2 ? words[2] : "", property.PropertyType);
-                    Do(() => property.SetValue(Owner(property), value));
+                    Do(() => property.SetValue(owner, value));
                     Settle();
                     PrintChanges();
                     return false;
@@ -140,7 +143,8 @@ namespace DeviceHost
                     Run(words[1], words.Length > 2 ? words[2] : null);
                     return true;
                 case "show" when words.Length > 1:
-                    var items = Property(words[1]) is PropertyInfo list ? list.GetValue(Owner(list)) as IEnumerable : null;
+                    var (list, listOwner) = Member(words[1]);
+                    var items = list?.GetValue(listOwner) as IEnumerable;
                     var i = 0;
                     foreach (var item in items ?? throw new ArgumentException("no collection " + words[1]))
                         _output.WriteLine($"  [{i++}] {Describe(item)}");
@@ -169,8 +173,14 @@ namespace DeviceHost
 
         void Run(string name, string argument)
         {
-            var property = Property(name);
-            if (!(property?.GetValue(Owner(property)) is ICommand command))
+            var (property, owner) = Member(name);
+            // The action a control runs when it is tapped (a drop-down's populate function) runs as a command does.
+            if (property?.GetValue(owner) is Func<Task> action)
+            {
+                Do(action, () => Context.Sent.Count > 0);
+                return;
+            }
+            if (!(property?.GetValue(owner) is ICommand command))
                 throw new ArgumentException("no command " + name);
             var type = command.GetType();
             while (type.BaseType != null && !type.IsGenericType)
@@ -189,15 +199,19 @@ namespace DeviceHost
             return Task.CompletedTask;
         }
 
-        /// <summary>The screens shown: the top activity's view model, then its fragments' ones.</summary>
+        /// <summary>The screens shown: the top activity's view model, then its fragments' ones (each followed by its child fragments').</summary>
         IEnumerable<(object View, IMvxViewModel ViewModel)> Screens()
         {
             if (Top == null)
                 yield break;
             yield return (Top, (Top as MvxActivity)?.ViewModel);
-            foreach (var fragment in (Top as FragmentActivity)?.SupportFragmentManager.Fragments ?? new List<Fragment>())
-                yield return (fragment, (fragment as MvvmCross.Platforms.Android.Views.Fragments.MvxFragment)?.ViewModel);
+            foreach (var screen in Fragments((Top as FragmentActivity)?.SupportFragmentManager.Fragments ?? new List<Fragment>()))
+                yield return screen;
         }
+
+        static IEnumerable<(object View, IMvxViewModel ViewModel)> Fragments(IEnumerable<Fragment> fragments) =>
+            fragments.SelectMany(fragment => Fragments(fragment.ChildFragmentManager.Fragments)
+                .Prepend((fragment, (fragment as MvvmCross.Platforms.Android.Views.Fragments.MvxFragment)?.ViewModel)));
 
         /// <summary>The app's own public properties of a view model (commands among them).</summary>
         static IEnumerable<PropertyInfo> Properties(object viewModel) => viewModel == null ? Enumerable.Empty<PropertyInfo>() :
@@ -207,12 +221,35 @@ namespace DeviceHost
 
         object Owner(PropertyInfo property) => Screens().Select(screen => screen.ViewModel).First(vm => vm != null && property.DeclaringType.IsInstanceOfType(vm));
 
-        /// <summary>The text typed, as the given type; Collection[i] is an item of a collection of the screen.</summary>
+        /// <summary>A property of the screen, or of an object a path names (Collection[i].Property), with the object that has it.</summary>
+        (PropertyInfo Property, object Owner) Member(string path)
+        {
+            var dot = path.LastIndexOf('.');
+            if (dot < 0)
+                return Property(path) is PropertyInfo property ? (property, Owner(property)) : (null, null);
+            var owner = Item(path.Substring(0, dot), out var found) ? found : null;
+            return (owner?.GetType().GetProperties().FirstOrDefault(p => p.Name == path.Substring(dot + 1)), owner);
+        }
+
+        /// <summary>The object a path names: a property of the screen, then items [i] and properties .Property of what it holds.</summary>
+        bool Item(string path, out object value)
+        {
+            value = null;
+            var match = Regex.Match(path, @"^(\w+)((?:\[\d+\]|\.\w+)+)$");
+            if (!match.Success || !(Property(match.Groups[1].Value) is PropertyInfo first))
+                return false;
+            value = first.GetValue(Owner(first));
+            foreach (Match step in Regex.Matches(match.Groups[2].Value, @"\[(\d+)\]|\.(\w+)"))
+                value = step.Groups[1].Success ? ((IEnumerable)value).Cast<object>().ElementAt(int.Parse(step.Groups[1].Value))
+                    : value.GetType().GetProperties().First(p => p.Name == step.Groups[2].Value).GetValue(value);
+            return true;
+        }
+
+        /// <summary>The text typed, as the given type; a path (Collection[i], Collection[i].Property) is the object it names.</summary>
         object Value(string text, Type type)
         {
-            var item = Regex.Match(text, @"^(\w+)\[(\d+)\]$");
-            if (item.Success && Property(item.Groups[1].Value) is PropertyInfo list && list.GetValue(Owner(list)) is IEnumerable items)
-                return items.Cast<object>().ElementAt(int.Parse(item.Groups[2].Value));
+            if (Item(text, out var item))
+                return item;
             if (text == "null")
                 return null;
             return TypeDescriptor.GetConverter(Nullable.GetUnderlyingType(type) ?? type).ConvertFromInvariantString(text);
@@ -310,6 +347,10 @@ namespace DeviceHost
             }, null);
             var task = started.Task.Unwrap();
             Wait(task, opened);
+            // What that code left for the main thread's next turns (fragment transactions) is done too.
+            var turn = new TaskCompletionSource<bool>();
+            _mainThread.Post(_ => turn.SetResult(true), null);
+            Wait(turn.Task);
             if (task.IsCompleted)
                 task.GetAwaiter().GetResult();
             else

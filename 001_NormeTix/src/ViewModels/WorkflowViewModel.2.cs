@@ -738,9 +738,10 @@ namespace NormeTix.ViewModels
 
         public bool CompletionAllowed
         {
-            // With no current status, the null-conditional gives null, which is not equal to 0, so
-            // completion is reported as not allowed. The same applies to NoActionAllowed.
-            get => (_fromWorkflowItem?.Behaviour.GetValueOrDefault() & (int)DatabaseValue.WorkflowItemBehaviour.CompleteDenied) == 0;
+            // A contract without workflows has no status to deny it. With workflows and no current
+            // status, the null-conditional gives null, which is not equal to 0, so completion is
+            // reported as not allowed. The same applies to NoActionAllowed.
+            get => !ContractUsesWorkflows || (_fromWorkflowItem?.Behaviour.GetValueOrDefault() & (int)DatabaseValue.WorkflowItemBehaviour.CompleteDenied) == 0;
         }
 
         public bool NoActionAllowed
