@@ -53,6 +53,13 @@ namespace Android.Views
         public event EventHandler<LayoutChangeEventArgs> LayoutChange;
         public event EventHandler<ViewAttachedToWindowEventArgs> ViewAttachedToWindow;
 
+        /// <summary>The view goes into its window under this parent, and says so.</summary>
+        internal void Attach(IViewParent parent)
+        {
+            Parent = parent;
+            ViewAttachedToWindow?.Invoke(this, new ViewAttachedToWindowEventArgs(this));
+        }
+
         /// <summary>Raises Click, as a tap on the view does.</summary>
         public bool PerformClick()
         {
@@ -237,11 +244,25 @@ namespace Android.Views
         }
     }
 
+    /// <summary>
+    /// Layout is not computed here: a handler added to GlobalLayout hears the next layout pass, which
+    /// comes on the main thread's next turn (at once off it).
+    /// </summary>
     public class ViewTreeObserver : Java.Lang.Object
     {
         public bool IsAlive => true;
 
-        public event EventHandler GlobalLayout;
+        public event EventHandler GlobalLayout
+        {
+            add
+            {
+                if (System.Threading.SynchronizationContext.Current is System.Threading.SynchronizationContext mainThread)
+                    mainThread.Post(_ => value(this, EventArgs.Empty), null);
+                else
+                    value(this, EventArgs.Empty);
+            }
+            remove { }
+        }
     }
 
     public class ViewGroup : View, IViewParent

@@ -155,6 +155,8 @@ namespace AndroidX.Fragment.App
             var container = _parent?.View as ViewGroup;
             fragment.OnCreate(null);
             fragment.View = fragment.OnCreateView(LayoutInflater.From(_activity), container, null);
+            if (fragment.View?.IsAttachedToWindow == false)
+                fragment.View.Attach((IViewParent)container ?? _activity?.FindViewById(Android.Resource.Id.Content) as IViewParent);
             fragment.OnViewCreated(fragment.View, null);
             fragment.OnStart();
             fragment.OnResume();
@@ -181,10 +183,7 @@ namespace AndroidX.Fragment.App
         }
     }
 
-    /// <summary>
-    /// The operations run in order when the transaction is committed: as on Android, on the main
-    /// thread's next turn (at once off it), so a transaction begun in the same turn does not see them yet.
-    /// </summary>
+    /// <summary>The operations run in order when the transaction is committed.</summary>
     public class FragmentTransaction : Java.Lang.Object
     {
         readonly FragmentManager _manager;
@@ -205,6 +204,7 @@ namespace AndroidX.Fragment.App
         public FragmentTransaction Remove(Fragment fragment) => Operation(() => _manager.Remove(fragment));
         public FragmentTransaction AddToBackStack(string name) => this;
 
+        /// <summary>As on Android, the operations run later on the main thread (at once where there is none).</summary>
         public int Commit()
         {
             var operations = _operations.ToList();

@@ -16,6 +16,7 @@ namespace Google.Android.Material.Tabs
 
         readonly List<Tab> _tabs = new List<Tab>();
         AndroidX.ViewPager.Widget.ViewPager _viewPager;
+        Tab _selected;
 
         public TabLayout(Context context) : base(context) { }
         public TabLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
@@ -59,9 +60,12 @@ namespace Google.Android.Material.Tabs
                 return this;
             }
 
-            /// <summary>Selects the tab, raising TabSelected on its layout and moving the pager to it.</summary>
+            /// <summary>Selects the tab, raising TabSelected on its layout and moving the pager to it; the selected tab is only reselected.</summary>
             public void Select()
             {
+                if (_parent._selected == this)
+                    return;
+                _parent._selected = this;
                 if (_parent._viewPager != null)
                     _parent._viewPager.CurrentItem = Position;
                 _parent.TabSelected?.Invoke(_parent, new TabSelectedEventArgs(this));

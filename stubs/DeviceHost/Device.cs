@@ -3,8 +3,9 @@
 // keeps them in a stack; a finished activity is destroyed and the one below resumes. It prints the top
 // screen and reads lines, one at a time, as a person would type them:
 //   set Property value | run Command [argument] | show Collection | answer [text] | location lat lon | back | quit
-// An argument or value may be Collection[i], an item of a collection property of the screen; a Property,
-// Command or Collection may be named by a path through such items, as Collection[i].Property.
+// An argument or value may be Collection[i], an item of a collection property of the screen; a
+// property or command may be a path from the screen, such as Collection[i].Tasks[j].Command. A drop-down's
+// populate function (a Func<Task> property) runs as a command does.
 // App code runs on the device's main thread, one piece at a time, with its awaits coming back to it
 // (as on Android's main looper); the reading thread meanwhile takes the `answer` to a dialog it puts up.
 using System;
@@ -131,7 +132,7 @@ namespace DeviceHost
                 case null:
                     return false;
                 case "set" when words.Length > 1:
-                    var (property, owner) = Member(words[1]);
+                    var (owner, property) = Member(words[1]);
                     if (property == null)
                         throw new ArgumentException("no property " + words[1]);
                     var value = Value(words.Length > 2 ? words[2] : "", property.PropertyType);
@@ -143,7 +144,7 @@ namespace DeviceHost
                     Run(words[1], words.Length > 2 ? words[2] : null);
                     return true;
                 case "show" when words.Length > 1:
-                    var (list, listOwner) = Member(words[1]);
+                    var (listOwner, list) = Member(words[1]);
                     var items = list?.GetValue(listOwner) as IEnumerable;
                     var i = 0;
                     foreach (var item in items ?? throw new ArgumentException("no collection " + words[1]))
@@ -173,7 +174,7 @@ namespace DeviceHost
 
         void Run(string name, string argument)
         {
-            var (property, owner) = Member(name);
+            var (owner, property) = Member(name);
             // The action a control runs when it is tapped (a drop-down's populate function) runs as a command does.
             if (property?.GetValue(owner) is Func<Task> action)
             {
@@ -199,19 +200,19 @@ namespace DeviceHost
             return Task.CompletedTask;
         }
 
-        /// <summary>The screens shown: the top activity's view model, then its fragments' ones (each followed by its child fragments').</summary>
+        /// <summary>The screens shown: the top activity's view model, then its fragments' ones (each followed by those of the fragments inside it).</summary>
         IEnumerable<(object View, IMvxViewModel ViewModel)> Screens()
         {
             if (Top == null)
                 yield break;
             yield return (Top, (Top as MvxActivity)?.ViewModel);
-            foreach (var screen in Fragments((Top as FragmentActivity)?.SupportFragmentManager.Fragments ?? new List<Fragment>()))
+            foreach (var screen in Fragments((Top as FragmentActivity)?.SupportFragmentManager.Fragments))
                 yield return screen;
         }
 
-        static IEnumerable<(object View, IMvxViewModel ViewModel)> Fragments(IEnumerable<Fragment> fragments) =>
-            fragments.SelectMany(fragment => Fragments(fragment.ChildFragmentManager.Fragments)
-                .Prepend((fragment, (fragment as MvvmCross.Platforms.Android.Views.Fragments.MvxFragment)?.ViewModel)));
+        static IEnumerable<(object View, IMvxViewModel ViewModel)> Fragments(IList<Fragment> fragments) =>
+            (fragments ?? new List<Fragment>()).SelectMany(fragment => new[] { ((object)fragment, (fragment as MvvmCross.Platforms.Android.Views.Fragments.MvxFragment)?.ViewModel) }
+                .Concat(Fragments(fragment.ChildFragmentManager.Fragments)));
 
         /// <summary>The app's own public properties of a view model (commands among them).</summary>
         static IEnumerable<PropertyInfo> Properties(object viewModel) => viewModel == null ? Enumerable.Empty<PropertyInfo>() :
@@ -221,35 +222,31 @@ namespace DeviceHost
 
         object Owner(PropertyInfo property) => Screens().Select(screen => screen.ViewModel).First(vm => vm != null && property.DeclaringType.IsInstanceOfType(vm));
 
-        /// <summary>A property of the screen, or of an object a path names (Collection[i].Property), with the object that has it.</summary>
-        (PropertyInfo Property, object Owner) Member(string path)
+        /// <summary>
+        /// A property of the screen, or one reached from it by a path such as Collection[i].Property or
+        /// Property.Collection[i].Command (a control on a row of a list, or on a part of the screen), with its owner.
+        /// </summary>
+        (object Owner, PropertyInfo Property) Member(string path)
         {
-            var dot = path.LastIndexOf('.');
-            if (dot < 0)
-                return Property(path) is PropertyInfo property ? (property, Owner(property)) : (null, null);
-            var owner = Item(path.Substring(0, dot), out var found) ? found : null;
-            return (owner?.GetType().GetProperties().FirstOrDefault(p => p.Name == path.Substring(dot + 1)), owner);
+            var names = path.Split('.');
+            var first = Property(Regex.Replace(names[0], @"\[\d+\]$", ""));
+            object owner = first == null ? null : Owner(first);
+            for (var i = 0; i < names.Length - 1 && owner != null; i++)
+            {
+                var step = Regex.Match(names[i], @"^(\w+)(?:\[(\d+)\])?$");
+                owner = owner.GetType().GetProperty(step.Groups[1].Value)?.GetValue(owner);
+                if (step.Groups[2].Success)
+                    owner = (owner as IEnumerable)?.Cast<object>().ElementAtOrDefault(int.Parse(step.Groups[2].Value));
+            }
+            return names.Length == 1 ? (owner, first) : (owner, owner?.GetType().GetProperty(names[^1]));
         }
 
-        /// <summary>The object a path names: a property of the screen, then items [i] and properties .Property of what it holds.</summary>
-        bool Item(string path, out object value)
-        {
-            value = null;
-            var match = Regex.Match(path, @"^(\w+)((?:\[\d+\]|\.\w+)+)$");
-            if (!match.Success || !(Property(match.Groups[1].Value) is PropertyInfo first))
-                return false;
-            value = first.GetValue(Owner(first));
-            foreach (Match step in Regex.Matches(match.Groups[2].Value, @"\[(\d+)\]|\.(\w+)"))
-                value = step.Groups[1].Success ? ((IEnumerable)value).Cast<object>().ElementAt(int.Parse(step.Groups[1].Value))
-                    : value.GetType().GetProperties().First(p => p.Name == step.Groups[2].Value).GetValue(value);
-            return true;
-        }
-
-        /// <summary>The text typed, as the given type; a path (Collection[i], Collection[i].Property) is the object it names.</summary>
+        /// <summary>The text typed, as the given type; Collection[i] (or a path to one, Collection[i].Items[j]) is an item of a collection of the screen.</summary>
         object Value(string text, Type type)
         {
-            if (Item(text, out var item))
-                return item;
+            var item = Regex.Match(text, @"^([\w.\[\]]+)\[(\d+)\]$");
+            if (item.Success && Member(item.Groups[1].Value) is (object owner, PropertyInfo list) && list?.GetValue(owner) is IEnumerable items)
+                return items.Cast<object>().ElementAt(int.Parse(item.Groups[2].Value));
             if (text == "null")
                 return null;
             return TypeDescriptor.GetConverter(Nullable.GetUnderlyingType(type) ?? type).ConvertFromInvariantString(text);
@@ -347,10 +344,6 @@ namespace DeviceHost
             }, null);
             var task = started.Task.Unwrap();
             Wait(task, opened);
-            // What that code left for the main thread's next turns (fragment transactions) is done too.
-            var turn = new TaskCompletionSource<bool>();
-            _mainThread.Post(_ => turn.SetResult(true), null);
-            Wait(turn.Task);
             if (task.IsCompleted)
                 task.GetAwaiter().GetResult();
             else
@@ -383,7 +376,7 @@ namespace DeviceHost
         /// <summary>
         /// Acts on what the app asked for until it is quiet: the activities it started are made and
         /// shown, the finished ones destroyed, and the top view model's Initialize is waited for, as
-        /// is a screen whose view model says IsBusy.
+        /// is a screen whose view model says IsBusy or a loading dialog that is up.
         /// </summary>
         void Settle()
         {
@@ -411,7 +404,7 @@ namespace DeviceHost
                     Wait(initialize);
                     changed = true;
                 }
-                else if (Screens().Any(screen => screen.ViewModel?.GetType().GetProperty("IsBusy")?.GetValue(screen.ViewModel) is true))
+                else if (Screens().Any(screen => screen.ViewModel?.GetType().GetProperty("IsBusy")?.GetValue(screen.ViewModel) is true) || Acr.UserDialogs.ProgressDialog.Showing > 0)
                 {
                     Wait(Task.Delay(250));
                     PrintChanges();

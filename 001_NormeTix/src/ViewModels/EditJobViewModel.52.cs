@@ -73,10 +73,10 @@ namespace NormeTix.ViewModels
 					};
 
 					// For line start and end markers, the search is kept to the current asset's
-					// chainage span on the selected carriageway. This needs SelectedAsset to be
-					// non-null. On reverse, ChainageToReverse is the lower bound and
+					// chainage span on the selected carriageway, when there is a current asset.
+					// On reverse, ChainageToReverse is the lower bound and
 					// ChainageFromReverse the upper.
-					if (mapMarkerType != MapMarkerType.Job)
+					if (mapMarkerType != MapMarkerType.Job && SelectedAsset != null)
 					{
 						locationFilter.Carriageway = SelectedCarriageway;
 

@@ -119,8 +119,10 @@ namespace Acr.UserDialogs
             return Task.FromResult(new PromptResult(!string.IsNullOrEmpty(answer), answer ?? ""));
         }
 
+        /// <summary>There is one such loading dialog: showing it again replaces the one that is up.</summary>
         public void ShowLoading(string title = null, MaskType? maskType = null)
         {
+            _loading?.Hide();
             _loading = new ProgressDialog(title, true);
         }
 

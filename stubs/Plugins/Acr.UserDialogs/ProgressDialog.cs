@@ -30,14 +30,21 @@ namespace Acr.UserDialogs
 
         public bool IsShowing { get; private set; }
 
+        /// <summary>How many loading or progress dialogs are up: the device waits while there are any.</summary>
+        public static int Showing;
+
         public void Show()
         {
+            if (!IsShowing)
+                System.Threading.Interlocked.Increment(ref Showing);
             IsShowing = true;
             Device.Tell("[loading] " + Title);
         }
 
         public void Hide()
         {
+            if (IsShowing)
+                System.Threading.Interlocked.Decrement(ref Showing);
             IsShowing = false;
         }
 

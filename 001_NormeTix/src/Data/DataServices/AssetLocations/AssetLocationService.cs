@@ -43,7 +43,7 @@ namespace NormeTix.Data.DataServices.AssetLocations
             _roadRepository = roadRepository;
         }
 
-        public async Task<List<AssetLocationWithWkb>> GetAssetLocations(IAssetLocationFilter filter, bool returnLocationWkb = false)
+        public async Task<List<AssetLocationWithWkb>> GetAssetLocations(IAssetLocationFilter filter, bool returnLocationWkb = true)
         {
             try
             {

@@ -21,7 +21,7 @@ namespace NormeTix.Data.DataServices.AssetLocations
         /// Pass false for returnLocationWkb to skip loading the geometry when only the row fields
         /// are needed.
         /// </summary>
-        Task<List<AssetLocationWithWkb>> GetAssetLocations(IAssetLocationFilter filter, bool returnLocationWkb = false);
+        Task<List<AssetLocationWithWkb>> GetAssetLocations(IAssetLocationFilter filter, bool returnLocationWkb = true);
 
         // Overloads with AssetLocation param, so don't need to go fetching it again for each function
         // Will fetch polyine, NTS LineString

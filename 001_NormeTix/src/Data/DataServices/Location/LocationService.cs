@@ -818,7 +818,7 @@ namespace NormeTix.Data.DataServices.Location
             var assetLocationService = Mvx.IoCProvider.Resolve<IAssetLocationService>();
             var assetTypeService = Mvx.IoCProvider.Resolve<IAssetTypeService>();
             
-            var assetLocations = await assetLocationService.GetAssetLocations(new AssetLocationFilter { AssetID = assetID }, true);
+            var assetLocations = await assetLocationService.GetAssetLocations(new AssetLocationFilter { AssetID = assetID });
             var asset = await _assetService.Repository.FindAsync(assetID);
             var road = await _roadRepository.FindAsync(road => road.AssetID == assetID);
             // The asset is expected to exist here. A null asset throws.
