@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using NormeTix.Models;
 using Xunit;
@@ -6,8 +7,8 @@ namespace NormeTix.Tests
 {
     /// <summary>
     /// Jobs 39–51 (inspections) as jsmith does them on the device. Jobs 52 (CoPilot quick job) and
-    /// 53 (AutoPilot camera) rest on iOS services (IFlicService, speech, the camera overlay) that
-    /// the Android app has no view or service for, so they have no test.
+    /// 53 (AutoPilot camera) rest on iOS services (the Flic button, speech to text, the camera
+    /// overlay) that the Android app has no view or service for, so they have no test.
     /// </summary>
     [Collection(AppCollection.Name)]
     public class InspectionTests
@@ -19,9 +20,11 @@ namespace NormeTix.Tests
             _app = app;
         }
 
-        /// <summary>From the Inspections tab, a new Road inspection in the North region of Main Street (RD-0001).</summary>
-        const string NewRoadInspection = "set SelectedTabIndex 2\nrun AddNewInspectionCommand\nrun AssetTypeSelectedCommand AssetTypes[0]\n"
-            + "run RegionSelectedCommand Regions[0]\nrun PopulateAssetNoProximityFunction\nrun AssetSelectedCommand Assets[0]\n";
+        /// <summary>From the Inspections tab, a new Road inspection in the North region (North Roads Maintenance).</summary>
+        const string NewRoadInspectionWithoutAsset = "set SelectedTabIndex 2\nrun AddNewInspectionCommand\nrun AssetTypeSelectedCommand AssetTypes[0]\nrun RegionSelectedCommand Regions[0]\n";
+
+        /// <summary>The same, of Main Street (RD-0001), picked from the asset drop-down.</summary>
+        const string NewRoadInspection = NewRoadInspectionWithoutAsset + "run PopulateAssetNoProximityFunction\nrun AssetSelectedCommand Assets[0]\n";
 
         const string Start = "run StartInspectionCommand\nanswer OK\n";
 
@@ -32,8 +35,20 @@ namespace NormeTix.Tests
         /// <summary>Completes and closes the inspection; the list it returns to syncs.</summary>
         const string CompleteAndClose = "run CompleteInspectionCommand\nanswer OK\nrun CloseCommand\n";
 
-        /// <summary>Closing a running inspection pauses it, once the user agrees.</summary>
+        /// <summary>Closing a running inspection pauses it, once the user agrees; the list then syncs.</summary>
         const string PauseAndClose = "run CloseCommand\nanswer OK\n";
+
+        /// <summary>The Inspections tab searched for one inspection by its ID.</summary>
+        static string SearchFor(int inspectionId) => $"set SelectedTabIndex 2\nrun OpenInspectionSearchCommand\nset InspectionIDString {inspectionId}\nrun SearchCommand\n";
+
+        /// <summary>What the device printed from the last time this line was typed.</summary>
+        static string After(DeviceRun run, string line) => run.Output.Substring(run.Output.LastIndexOf("> " + line));
+
+        static Inspection OnlyInspection(DeviceRun run, int inspectionTypeId = 1)
+        {
+            using (var db = run.Db())
+                return db.Table<Inspection>().Where(i => i.InspectionTypeID == inspectionTypeId).ToList().Single();
+        }
 
         /// <summary>
         /// The statuses (1 started, 2 paused, 3 resumed, 5 completed, 7 location) of the inspection
@@ -42,11 +57,11 @@ namespace NormeTix.Tests
         static int[] Statuses(SQLite.SQLiteConnection db, string inspectionUniqueId)
         {
             var id = db.Table<Inspection>().Single(i => i.UniqueID == inspectionUniqueId)._id;
-            return db.Table<InspectionStatus_>().Where(s => s.InspectionID == id).OrderBy(s => s._id).ToList().Select(s => s.InspectionStatus).ToArray();
+            return db.Table<InspectionStatus_>().Where(s => s.InspectionID == id).ToList().OrderBy(s => s.StatusDate).Select(s => s.InspectionStatus).ToArray();
         }
 
         /// <summary>The task answers of the inspection with this UniqueID, by task, on the device or the server.</summary>
-        static System.Collections.Generic.List<InspectionAction> Actions(SQLite.SQLiteConnection db, string inspectionUniqueId)
+        static List<InspectionAction> Actions(SQLite.SQLiteConnection db, string inspectionUniqueId)
         {
             var id = db.Table<Inspection>().Single(i => i.UniqueID == inspectionUniqueId)._id;
             return db.Table<InspectionAction>().Where(a => a.InspectionID == id && a.Status == 0).OrderBy(a => a.InspectionTaskID).ToList();
@@ -57,11 +72,10 @@ namespace NormeTix.Tests
         {
             var run = _app.Run(_app.LoggedIn(), NewRoadInspection + Start + FillTasks + CompleteAndClose);
 
-            Inspection inspection;
+            var inspection = OnlyInspection(run);
+            Assert.Equal((1, 1, true), (inspection.AssetID, inspection.ContractID, inspection.EntireRoad));
             using (var db = run.Db())
             {
-                inspection = db.Table<Inspection>().Single();
-                Assert.Equal((1, 1, 1, true), (inspection.AssetID, inspection.ContractID, inspection.InspectionTypeID, inspection.EntireRoad));
                 Assert.Equal(new[] { 1, 5 }, Statuses(db, inspection.UniqueID));
                 var actions = Actions(db, inspection.UniqueID);
                 Assert.Equal((1, 3, 2, true), (actions[0].InspectionTaskID, actions[0].CustomReferenceItemID, actions[1].InspectionTaskID, actions[1].CustomBit));
@@ -69,6 +83,157 @@ namespace NormeTix.Tests
             var (statuses, answers) = _app.Server(db => (Statuses(db, inspection.UniqueID), Actions(db, inspection.UniqueID)));
             Assert.Equal(new[] { 1, 5 }, statuses);
             Assert.Equal((3, true), (answers[0].CustomReferenceItemID, answers[1].CustomBit));
+        }
+
+        [Fact]
+        public void APausedInspectionIsListedAndResumedWithItsAnswers()
+        {
+            var folder = _app.LoggedIn();
+            var paused = _app.Run(folder, NewRoadInspection + Start + "set TaskGroups[0].Tasks[1].CustomBit true\n" + PauseAndClose + "show InspectionsList");
+            var inspection = OnlyInspection(paused);
+
+            Assert.Contains($"Inspection - {inspection._id} - RD-0001 Main Street", After(paused, "show InspectionsList"));
+            var resumed = _app.Run(folder, SearchFor(inspection._id) + "run InspectionEditIndexCommand 0\nrun StartOrResumeWithConfirmCommand\nanswer OK");
+
+            Assert.Contains("? Resume: Are you sure you want to resume this Road defect inspection?", resumed.Output);
+            using (var db = resumed.Db())
+            {
+                Assert.Equal(new[] { 1, 2, 3 }, Statuses(db, inspection.UniqueID));
+                Assert.True(Actions(db, inspection.UniqueID).Single(a => a.InspectionTaskID == 2).CustomBit);
+            }
+        }
+
+        [Theory]
+        [InlineData(NewRoadInspectionWithoutAsset + Start, "Please select an asset", new int[0])]
+        [InlineData(NewRoadInspection + Start + "run CompleteInspectionCommand\n", "Please complete Overall condition", new[] { 1 })]
+        public void AnInspectionMissingWhatItNeedsKeepsItsStatus(string script, string message, int[] statuses)
+        {
+            var run = _app.Run(_app.LoggedIn(), script);
+
+            Assert.Contains($"  InvalidMessage = \"{message}\"", run.Output);
+            using (var db = run.Db())
+                Assert.Equal(statuses, db.Table<InspectionStatus_>().ToList().OrderBy(s => s.StatusDate).Select(s => s.InspectionStatus));
+        }
+
+        [Theory]
+        [InlineData("run OpenInspectionFilterCommand\nrun AssetTypeCompleteCommand 1\nrun CloseCommand\n", true)]
+        [InlineData("run OpenInspectionSearchCommand\nset InspectionIDString {0}\nrun SearchCommand\n", false)]
+        public void ACompletedInspectionIsListedOnlyWhenTheFilterOrASearchAsksForIt(string showCompleted, bool listedAfterClearingTheSearch)
+        {
+            var folder = _app.LoggedIn();
+            var inspection = OnlyInspection(_app.Run(folder, NewRoadInspection + Start + FillTasks + CompleteAndClose));
+            var listed = $"Inspection - {inspection._id} - RD-0001 Main Street";
+
+            var run = _app.Run(folder, "set SelectedTabIndex 2\nshow InspectionsList\n" + string.Format(showCompleted, inspection._id) + "show InspectionsList\nrun ClearSearchCommand\nshow InspectionsList");
+
+            var lists = run.Output.Split("> show InspectionsList");
+            Assert.DoesNotContain(listed, lists[1]);
+            Assert.Contains(listed, lists[2]);
+            Assert.Equal(listedAfterClearingTheSearch, lists[3].Contains(listed));
+        }
+
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void TrackingWhileInspectingRecordsTheStretchOfRoadCovered(bool tracking)
+        {
+            var run = _app.Run(_app.LoggedIn(), NewRoadInspection + Start + (tracking ? "run ToggleTrackingCommand\nanswer Yes\n" : "")
+                + "location -37.8100 144.9610\nlocation -37.8100 144.9630\nlocation -37.8100 144.9650\n" + PauseAndClose);
+
+            var inspection = OnlyInspection(run);
+            using (var db = run.Db())
+            {
+                Assert.Contains(7, Statuses(db, inspection.UniqueID));
+                var covered = db.Table<InspectionTracking>().ToList();
+                Assert.Equal(tracking, covered.Count == 1 && covered[0].ChainageFrom == 0 && covered[0].ChainageTo > 400 && covered[0].ChainageTo < 500);
+            }
+            Assert.Equal(tracking ? 1 : 0, _app.Server(db =>
+            {
+                var id = db.Table<Inspection>().Single(i => i.UniqueID == inspection.UniqueID)._id;
+                return db.Table<InspectionTracking>().Count(t => t.InspectionID == id);
+            }));
+        }
+
+        [Fact]
+        public void AJobRaisedFromAnInspectionIsLinkedToItAndListedOnIt()
+        {
+            var run = _app.Run(_app.LoggedIn(), NewRoadInspection + Start + "run AddNewJobForAssetTypeCommand JobAssetTypes[0]\n"
+                + "location -37.8100 144.9630\nrun UseCurrentLocationCommand\nrun ActivityCategorySelectedCommand ActivityCategories[0]\n"
+                + "run InterventionSelectedCommand Interventions[0]\nset EstimatedQuantity 2\nrun PrioritySelectedCommand Priorities[2]\n"
+                + "run SaveCommand\nrun AssignedUserSelectedCommand CompaniesAndUsers[1]\nrun ConfirmSaveCommand\nrun ViewJobsCommand\nshow JobsList");
+
+            Assert.Contains("  FromInspection = ", run.Output);
+            Assert.Contains("  JobCount = \"1\"", run.Output);
+            var inspection = OnlyInspection(run);
+            Job job;
+            using (var db = run.Db())
+                job = db.Table<Job>().Single(j => j.InspectionUniqueID == inspection.UniqueID);
+            Assert.Equal((1, 1, 2, 2m), (job.AssetID, job.InterventionID, job.AssignedUserID, job.Quantity));
+            Assert.Contains($"Job - {job._id} - RD-0001", After(run, "show JobsList"));
+        }
+
+        [Fact]
+        public void ASurveillanceInspectionOfAJobIsCompletedAndUploaded()
+        {
+            var run = _app.Run(_app.LoggedIn(), "set SelectedTabIndex 1\nrun JobsList[0].JobMenuCommand\nanswer Inspect Job\n"
+                + "run CompleteInspectionCommand\nanswer OK\nrun CloseCommand");
+
+            Assert.Contains("  SurveillanceParentLabel = \"Linked to Job:\"", run.Output);
+            var inspection = OnlyInspection(run, 3);
+            Assert.Equal((1, 1), (inspection.JobID, inspection.ContractID));
+            using (var db = run.Db())
+                Assert.Equal(new[] { 1, 5 }, Statuses(db, inspection.UniqueID));
+            Assert.Equal(1, _app.Server(db => db.Table<Inspection>().Single(i => i.UniqueID == inspection.UniqueID).JobID));
+        }
+
+        [Fact]
+        public void AModuleAddedToANewInspectionIsSavedWithItWhenItStarts()
+        {
+            var run = _app.Run(_app.LoggedIn(), NewRoadInspection + "run AddNewInspectionCommand\nset InspectionName Culvert 12\nrun SaveAndCloseCommand\nshow InspectionsList\n" + Start + PauseAndClose);
+
+            Assert.Contains("  Title = \"Drainage module\"", run.Output);
+            Assert.Contains("- Culvert 12", After(run, "show InspectionsList"));
+            var parent = OnlyInspection(run);
+            var module = OnlyInspection(run, 5);
+            Assert.Equal("Culvert 12", module.Name);
+            using (var db = run.Db())
+            {
+                var link = db.Table<CustomModuleParent>().Single(p => p.InspectionUniqueID == module.UniqueID);
+                Assert.Equal(("Inspection", parent.UniqueID), (link.SourceTableName, link.SourceTableUniqueID));
+            }
+        }
+
+        [Fact]
+        public void DuplicatingAnInspectionFromTheMenuStartsANewOneWithItsAssetAndAnswers()
+        {
+            var folder = _app.LoggedIn();
+            var original = OnlyInspection(_app.Run(folder, NewRoadInspection + Start + FillTasks + PauseAndClose));
+
+            var run = _app.Run(folder, SearchFor(original._id) + "run InspectionMenuByObjectCommand InspectionsList[0]\nanswer Duplicate\n" + Start + PauseAndClose);
+
+            Assert.Contains("[loading] Duplicating values...", run.Output);
+            using (var db = run.Db())
+            {
+                var copy = db.Table<Inspection>().ToList().Single(i => i.UniqueID != original.UniqueID);
+                Assert.Equal((1, 1), (copy.AssetID, copy.InspectionTypeID));
+                Assert.Equal(new[] { 1, 2 }, Statuses(db, copy.UniqueID));
+                Assert.Equal(Actions(db, original.UniqueID).Select(a => (a.InspectionTaskID, a.CustomReferenceItemID, a.CustomBit)), Actions(db, copy.UniqueID).Select(a => (a.InspectionTaskID, a.CustomReferenceItemID, a.CustomBit)));
+            }
+        }
+
+        [Theory]
+        [InlineData("crew@example.com", true)]
+        [InlineData("", false)]
+        public void TheInspectionReportIsEmailedOnlyWhenAnAddressIsGiven(string address, bool sent)
+        {
+            var folder = _app.LoggedIn();
+            var inspection = OnlyInspection(_app.Run(folder, NewRoadInspection + Start + PauseAndClose));
+
+            var run = _app.Run(folder, SearchFor(inspection._id) + $"run InspectionMenuByObjectCommand InspectionsList[0]\nanswer Send this Inspection to...\nanswer {address}");
+
+            Assert.Equal(sent, run.Output.Contains($"[alert] Successfully sent Inspection {inspection._id} to crew@example.com"));
+            Assert.Equal(sent, _app.Server(db => db.Table<SyncServer.ServerRecord>().Where(r => r.Operation == "SendInspectionPDFToEmail").ToList())
+                .Any(r => r.Body.Contains($"<inspectionID>{inspection._id}</inspectionID>") && r.Body.Contains(address)));
         }
     }
 }
