@@ -221,6 +221,45 @@ namespace NormeTix.Tests
             }
         }
 
+        /// <summary>From the Jobs tab, job 1 put in a new Works package (custom module) named Stage 1, whose editor stays open.</summary>
+        const string JobToNewModule = "set SelectedTabIndex 1\nrun JobsList[0].JobMenuCommand\nanswer Add to Custom Module\nrun ItemTypeSelectedCommand ItemTypes[0]\n"
+            + "run NewSelectedCommand\nrun AddItemCommand\nset InspectionName Stage 1\n";
+
+        /// <summary>The link of job 1 to its custom module, on the device and on the server.</summary>
+        static (CustomModuleLink Device, CustomModuleLink Server) JobLink(AppHarness app, DeviceRun run)
+        {
+            CustomModuleLink link;
+            using (var db = run.Db())
+                link = db.Table<CustomModuleLink>().ToList().Single();
+            return (link, app.Server(db => db.Table<CustomModuleLink>().Single(l => l.UniqueID == link.UniqueID)));
+        }
+
+        [Fact]
+        public void AJobAddedToANewCustomModuleIsLinkedToItOnTheDeviceAndTheServer()
+        {
+            var run = _app.Run(_app.LoggedIn(), JobToNewModule + "show ContentsList\nrun StopInspectionCommand\nrun StartSyncCommand");
+
+            Assert.Contains("  Title = \"Add Job to a Custom Module\"", run.Output);
+            Assert.Contains("  [0] Job - 1 - RD-0001 - Main Street", After(run, "show ContentsList"));
+            var module = OnlyInspection(run, 4);
+            Assert.Equal("Stage 1", module.Name);
+            var (device, server) = JobLink(_app, run);
+            foreach (var link in new[] { device, server })
+                Assert.Equal((module.UniqueID, "Job", 1, 0), (link.InspectionUniqueID, link.SourceTableName, link.SourceTableID, link.Status));
+        }
+
+        [Fact]
+        public void AJobOpenedFromACustomModuleAndRemovedFromItIsUnlinked()
+        {
+            var run = _app.Run(_app.LoggedIn(), JobToNewModule + "run OpenContentItemCommand ContentsList[0]\nrun CloseCommand\nrun AddItemsCommand\nanswer OK\nrun CloseCommand\n"
+                + "run ContentsList[0].JobMenuCommand\nanswer Remove from Custom Module\nanswer OK\nrun StopInspectionCommand\nrun StartSyncCommand");
+
+            Assert.Contains("== EditJobTabView (EditJobTabViewModel)", After(run, "run OpenContentItemCommand ContentsList[0]"));
+            Assert.Contains("  InfoText = \"0 items in the list\"", After(run, "answer Remove from Custom Module"));
+            var (device, server) = JobLink(_app, run);
+            Assert.Equal((1, 1), (device.Status, server.Status));
+        }
+
         [Theory]
         [InlineData("crew@example.com", true)]
         [InlineData("", false)]

@@ -355,6 +355,8 @@ namespace NormeTix.Droid.SynchronisationWS {
         [System.Xml.Serialization.XmlElementAttribute(IsNullable=true)]
         public System.Nullable<System.Guid> InspectionUniqueID;
         
+        public string SourceTableName;
+        
         public int SourceTableID;
         
         [System.Xml.Serialization.XmlElementAttribute(IsNullable=true)]
