@@ -28,6 +28,9 @@ namespace NormeTix.Tests
 
         const string Start = "run StartInspectionCommand\nanswer OK\n";
 
+        /// <summary>The inspection covers part of the road, not all of it.</summary>
+        const string PartOfTheRoad = "run EntireRoadCommand\n";
+
         /// <summary>Overall condition (required) is Poor, Potholes found is ticked.</summary>
         const string FillTasks = "set TaskGroups[0].Tasks[0].SelectedReferenceItem TaskGroups[0].Tasks[0].ReferenceItemModels[2]\n"
             + "set TaskGroups[0].Tasks[1].CustomBit true\n";
@@ -103,14 +106,17 @@ namespace NormeTix.Tests
             }
         }
 
+        /// <summary>An inspection is not started without its asset or with a stretch of road outside the asset, nor completed with a required task unanswered; the field at fault is marked.</summary>
         [Theory]
-        [InlineData(NewRoadInspectionWithoutAsset + Start, "Please select an asset", new int[0])]
-        [InlineData(NewRoadInspection + Start + "run CompleteInspectionCommand\n", "Please complete Overall condition", new[] { 1 })]
-        public void AnInspectionMissingWhatItNeedsKeepsItsStatus(string script, string message, int[] statuses)
+        [InlineData(NewRoadInspectionWithoutAsset + Start, "Asset", new int[0])]
+        [InlineData(NewRoadInspection + Start + "run CompleteInspectionCommand\n", "Tasks", new[] { 1 })]
+        [InlineData(NewRoadInspection + PartOfTheRoad + "set ChainageFromString 900\nset ChainageToString 800\n" + Start, "EndDistancePast", new int[0])]
+        [InlineData(NewRoadInspection + PartOfTheRoad + "run ShowEndLocationToggleCommand\nset ChainageFromString 1300\n" + Start, "StartDistancePast", new int[0])]
+        public void AnInspectionMissingWhatItNeedsKeepsItsStatus(string script, string field, int[] statuses)
         {
             var run = _app.Run(_app.LoggedIn(), script);
 
-            Assert.Contains($"  InvalidMessage = \"{message}\"", run.Output);
+            Assert.Contains($"  InvalidField = {field}\n", run.Output);
             using (var db = run.Db())
                 Assert.Equal(statuses, db.Table<InspectionStatus_>().ToList().OrderBy(s => s.StatusDate).Select(s => s.InspectionStatus));
         }
@@ -130,6 +136,18 @@ namespace NormeTix.Tests
             Assert.DoesNotContain(listed, lists[1]);
             Assert.Contains(listed, lists[2]);
             Assert.Equal(listedAfterClearingTheSearch, lists[3].Contains(listed));
+        }
+
+        [Fact]
+        public void PartOfARoadIsInspectedFromWhereTheUserStandsToAChainageTyped()
+        {
+            var run = _app.Run(_app.LoggedIn(), NewRoadInspection + PartOfTheRoad + "location -37.8100 144.9630\nrun DetermineClosestChainageFromOnSelectedAssetCommand\n"
+                + "set ChainageToString 800\n" + Start + PauseAndClose);
+
+            var inspection = OnlyInspection(run);
+            var stored = _app.Server(db => db.Table<Inspection>().Single(i => i.UniqueID == inspection.UniqueID));
+            foreach (var i in new[] { inspection, stored })
+                Assert.True(!i.EntireRoad && i.ChainageFrom > 250 && i.ChainageFrom < 400 && i.ChainageTo == 800, $"{i.EntireRoad} {i.ChainageFrom} {i.ChainageTo}");
         }
 
         [Theory]
