@@ -278,6 +278,24 @@ namespace NormeTix.Tests
             Assert.Equal((1, 1), (device.Status, server.Status));
         }
 
+        [Fact]
+        public void AnInspectionIsAddedToACustomModulePickedFromASearch()
+        {
+            var folder = _app.LoggedIn();
+            var module = OnlyInspection(_app.Run(folder, JobToNewModule + "run StopInspectionCommand\nrun StartSyncCommand"), 4);
+
+            var run = _app.Run(folder, NewRoadInspection + Start + PauseAndClose + "run InspectionMenuByObjectCommand InspectionsList[0]\nanswer Add to Custom Module\n"
+                + "run ItemTypeSelectedCommand ItemTypes[0]\nrun AddItemCommand\nanswer Stage\nshow InspectionsList\nrun InspectionEditIndexCommand 0\nrun ConfirmSelectedInspectionsCommand\nanswer OK");
+
+            Assert.Contains($"  [0] {module._id} - Stage 1", After(run, "show InspectionsList"));
+            var inspection = OnlyInspection(run);
+            using (var db = run.Db())
+            {
+                var link = db.Table<CustomModuleLink>().Single(l => l.SourceTableName == "Inspection");
+                Assert.Equal((module._id, module.UniqueID, inspection._id, inspection.UniqueID, 2), (link.InspectionID, link.InspectionUniqueID, link.SourceTableID, link.SourceTableUniqueID, link.SortOrder));
+            }
+        }
+
         [Theory]
         [InlineData("crew@example.com", true)]
         [InlineData("", false)]
