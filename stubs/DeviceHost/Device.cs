@@ -84,6 +84,7 @@ namespace DeviceHost
         public void Run()
         {
             Plugins.Device.Ask = Ask;
+            Acr.UserDialogs.ProgressDialog.Forget();
             Plugins.Device.Tell = _output.WriteLine;
             var launcher = typeof(NormeTix.Droid.Application).Assembly.GetTypes()
                 .Single(type => type.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true);
@@ -352,7 +353,9 @@ namespace DeviceHost
 
         void Wait(Task task, Func<bool> opened = null)
         {
-            while (Task.WaitAny(new[] { task }, 50) < 0 && opened?.Invoke() != true)
+            // A screen asked for is looked for every millisecond: Android starts it before the app's
+            // work that comes back later (a view model's Initialize awaiting its data meanwhile).
+            while (Task.WaitAny(new[] { task }, opened == null ? 50 : 1) < 0 && opened?.Invoke() != true)
             {
                 if (_questions.IsEmpty)
                     continue;
@@ -375,11 +378,13 @@ namespace DeviceHost
 
         /// <summary>
         /// Acts on what the app asked for until it is quiet: the activities it started are made and
-        /// shown, the finished ones destroyed, and the top view model's Initialize is waited for, as
-        /// is a screen whose view model says IsBusy or a loading dialog that is up.
+        /// shown, the finished ones destroyed, and the top view model's Initialize is waited for (until
+        /// it opens another screen), as is a screen whose view model says IsBusy or a loading dialog
+        /// that is up (for 30 seconds at most).
         /// </summary>
         void Settle()
         {
+            var settling = System.Diagnostics.Stopwatch.StartNew();
             for (var quiet = 0; quiet < 10;)
             {
                 var changed = false;
@@ -401,10 +406,10 @@ namespace DeviceHost
                 var initialize = Screens().Select(screen => screen.ViewModel?.InitializeTask?.Task).FirstOrDefault(task => task != null && !task.IsCompleted);
                 if (initialize != null)
                 {
-                    Wait(initialize);
+                    Wait(initialize, () => Context.Sent.Count > 0);
                     changed = true;
                 }
-                else if (Screens().Any(screen => screen.ViewModel?.GetType().GetProperty("IsBusy")?.GetValue(screen.ViewModel) is true) || Acr.UserDialogs.ProgressDialog.Showing > 0)
+                else if (Screens().Any(screen => screen.ViewModel?.GetType().GetProperty("IsBusy")?.GetValue(screen.ViewModel) is true) || (Acr.UserDialogs.ProgressDialog.Showing > 0 && settling.Elapsed.TotalSeconds < 30))
                 {
                     Wait(Task.Delay(250));
                     PrintChanges();
