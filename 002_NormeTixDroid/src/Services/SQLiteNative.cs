@@ -16,20 +16,25 @@ namespace NormeTix.Droid.Services
     {
         public void InitialiseSpatialite(SQLiteAsyncConnection connection)
         {
-            var handle = connection.GetConnection().Handle;
+            var locked = connection.GetConnection();
+            var handle = locked.Handle;
 
-            foreach (var name in new[] { "GeomFromText", "ST_GeomFromText", "ST_PointFromText" })
+            // Not while a query runs on the connection: a function given again replaces the one it may be calling.
+            using (locked.Lock())
             {
-                Function(handle, name, 1, args => Wkb(new WKTReader().Read(Text(args[0]))));
-                Function(handle, name, 2, args => Wkb(new WKTReader().Read(Text(args[0]))));
-            }
+                foreach (var name in new[] { "GeomFromText", "ST_GeomFromText", "ST_PointFromText" })
+                {
+                    Function(handle, name, 1, args => Wkb(new WKTReader().Read(Text(args[0]))));
+                    Function(handle, name, 2, args => Wkb(new WKTReader().Read(Text(args[0]))));
+                }
 
-            Function(handle, "AsBinary", 1, args => Wkb(Geometry(args[0])));
-            Function(handle, "AsText", 1, args => Geometry(args[0])?.AsText());
-            Function(handle, "ST_Intersects", 2, args => Both(args, (a, b) => a.Intersects(b) ? 1 : 0));
-            Function(handle, "ST_Contains", 2, args => Both(args, (a, b) => a.Contains(b) ? 1 : 0));
-            Function(handle, "Distance", 2, args => Both(args, (a, b) => a.Distance(b)));
-            Function(handle, "Distance", 3, args => Both(args, Metres));
+                Function(handle, "AsBinary", 1, args => Wkb(Geometry(args[0])));
+                Function(handle, "AsText", 1, args => Geometry(args[0])?.AsText());
+                Function(handle, "ST_Intersects", 2, args => Both(args, (a, b) => a.Intersects(b) ? 1 : 0));
+                Function(handle, "ST_Contains", 2, args => Both(args, (a, b) => a.Contains(b) ? 1 : 0));
+                Function(handle, "Distance", 2, args => Both(args, (a, b) => a.Distance(b)));
+                Function(handle, "Distance", 3, args => Both(args, Metres));
+            }
         }
 
         private static void Function(sqlite3 handle, string name, int arguments, Func<sqlite3_value[], object> function)

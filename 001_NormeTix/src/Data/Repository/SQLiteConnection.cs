@@ -39,8 +39,13 @@ namespace NormeTix.Data.Repository
 				connection = _connection;
 				_connection = null;
 			}
+			// It closes while no query runs on it: a query's spatial functions go with it.
 			if( connection != null )
-				await connection.CloseAsync();
+				await Task.Run( () =>
+				{
+					using( connection.GetConnection().Lock() )
+						connection.CloseAsync().Wait();
+				} );
 		}
 
 		/// <summary>
