@@ -193,6 +193,8 @@ namespace AndroidX.Fragment.App
             var container = _parent?.View as ViewGroup;
             fragment.OnCreate(null);
             fragment.View = fragment.OnCreateView(LayoutInflater.From(_activity), container, null);
+            if (fragment.View?.IsAttachedToWindow == false)
+                fragment.View.Attach((IViewParent)container ?? _activity?.FindViewById(Android.Resource.Id.Content) as IViewParent);
             fragment.OnViewCreated(fragment.View, null);
             // It comes up as far as its activity is.
             if ((_activity?.State ?? 2) >= 1)

@@ -1,0 +1,314 @@
+using System.Collections.Generic;
+using System.Linq;
+using NormeTix.Models;
+using Xunit;
+
+namespace NormeTix.Tests
+{
+    /// <summary>
+    /// Jobs 39–51 (inspections) as jsmith does them on the device. Jobs 52 (CoPilot quick job) and
+    /// 53 (AutoPilot camera) rest on iOS services (the Flic button, speech to text, the camera
+    /// overlay) that the Android app has no view or service for, so they have no test.
+    /// </summary>
+    [Collection(AppCollection.Name)]
+    public class InspectionTests
+    {
+        readonly AppHarness _app;
+
+        public InspectionTests(AppHarness app)
+        {
+            _app = app;
+        }
+
+        /// <summary>From the Inspections tab, a new Road inspection in the North region (North Roads Maintenance).</summary>
+        const string NewRoadInspectionWithoutAsset = "set SelectedTabIndex 2\nrun AddNewInspectionCommand\nrun AssetTypeSelectedCommand AssetTypes[0]\nrun RegionSelectedCommand Regions[0]\n";
+
+        /// <summary>The same, of Main Street (RD-0001), picked from the asset drop-down.</summary>
+        const string NewRoadInspection = NewRoadInspectionWithoutAsset + "run PopulateAssetNoProximityFunction\nrun AssetSelectedCommand Assets[0]\n";
+
+        const string Start = "run StartInspectionCommand\nanswer OK\n";
+
+        /// <summary>The inspection covers part of the road, not all of it.</summary>
+        const string PartOfTheRoad = "run EntireRoadCommand\n";
+
+        /// <summary>Overall condition (required) is Poor, Potholes found is ticked.</summary>
+        const string FillTasks = "set TaskGroups[0].Tasks[0].SelectedReferenceItem TaskGroups[0].Tasks[0].ReferenceItemModels[2]\n"
+            + "set TaskGroups[0].Tasks[1].CustomBit true\n";
+
+        /// <summary>Completes and closes the inspection; the list it returns to syncs.</summary>
+        const string CompleteAndClose = "run CompleteInspectionCommand\nanswer OK\nrun CloseCommand\n";
+
+        /// <summary>Closing a running inspection pauses it, once the user agrees; the list then syncs.</summary>
+        const string PauseAndClose = "run CloseCommand\nanswer OK\n";
+
+        /// <summary>The Inspections tab searched for one inspection by its ID.</summary>
+        static string SearchFor(int inspectionId) => $"set SelectedTabIndex 2\nrun OpenInspectionSearchCommand\nset InspectionIDString {inspectionId}\nrun SearchCommand\n";
+
+        /// <summary>What the device printed from the last time this line was typed.</summary>
+        static string After(DeviceRun run, string line) => run.Output.Substring(run.Output.LastIndexOf("> " + line));
+
+        static Inspection OnlyInspection(DeviceRun run, int inspectionTypeId = 1)
+        {
+            using (var db = run.Db())
+                return db.Table<Inspection>().Where(i => i.InspectionTypeID == inspectionTypeId).ToList().Single();
+        }
+
+        /// <summary>
+        /// The statuses (1 started, 2 paused, 3 resumed, 5 completed, 7 location) of the inspection
+        /// with this UniqueID, in the order they were given, on the device or the server.
+        /// </summary>
+        static int[] Statuses(SQLite.SQLiteConnection db, string inspectionUniqueId)
+        {
+            var id = db.Table<Inspection>().Single(i => i.UniqueID == inspectionUniqueId)._id;
+            return db.Table<InspectionStatus_>().Where(s => s.InspectionID == id).ToList().OrderBy(s => s.StatusDate).Select(s => s.InspectionStatus).ToArray();
+        }
+
+        /// <summary>The task answers of the inspection with this UniqueID, by task, on the device or the server.</summary>
+        static List<InspectionAction> Actions(SQLite.SQLiteConnection db, string inspectionUniqueId)
+        {
+            var id = db.Table<Inspection>().Single(i => i.UniqueID == inspectionUniqueId)._id;
+            return db.Table<InspectionAction>().Where(a => a.InspectionID == id && a.Status == 0).OrderBy(a => a.InspectionTaskID).ToList();
+        }
+
+        [Fact]
+        public void ARoadInspectionIsStartedFilledAndCompletedOnTheDeviceAndReachesTheServer()
+        {
+            var run = _app.Run(_app.LoggedIn(), NewRoadInspection + Start + FillTasks + CompleteAndClose);
+
+            var inspection = OnlyInspection(run);
+            Assert.Equal((1, 1, true), (inspection.AssetID, inspection.ContractID, inspection.EntireRoad));
+            using (var db = run.Db())
+            {
+                Assert.Equal(new[] { 1, 5 }, Statuses(db, inspection.UniqueID));
+                var actions = Actions(db, inspection.UniqueID);
+                Assert.Equal((1, 3, 2, true), (actions[0].InspectionTaskID, actions[0].CustomReferenceItemID, actions[1].InspectionTaskID, actions[1].CustomBit));
+            }
+            var (statuses, answers) = _app.Server(db => (Statuses(db, inspection.UniqueID), Actions(db, inspection.UniqueID)));
+            Assert.Equal(new[] { 1, 5 }, statuses);
+            Assert.Equal((3, true), (answers[0].CustomReferenceItemID, answers[1].CustomBit));
+        }
+
+        [Fact]
+        public void APausedInspectionIsListedAndResumedWithItsAnswers()
+        {
+            var folder = _app.LoggedIn();
+            var paused = _app.Run(folder, NewRoadInspection + Start + "set TaskGroups[0].Tasks[1].CustomBit true\n" + PauseAndClose + "show InspectionsList");
+            var inspection = OnlyInspection(paused);
+
+            Assert.Contains($"Inspection - {inspection._id} - RD-0001 Main Street", After(paused, "show InspectionsList"));
+            var resumed = _app.Run(folder, SearchFor(inspection._id) + "run InspectionEditIndexCommand 0\nrun StartOrResumeWithConfirmCommand\nanswer OK");
+
+            Assert.Contains("? Resume: Are you sure you want to resume this Road defect inspection?", resumed.Output);
+            using (var db = resumed.Db())
+            {
+                Assert.Equal(new[] { 1, 2, 3 }, Statuses(db, inspection.UniqueID));
+                Assert.True(Actions(db, inspection.UniqueID).Single(a => a.InspectionTaskID == 2).CustomBit);
+            }
+        }
+
+        /// <summary>An inspection is not started without its asset or with a stretch of road outside the asset, nor completed with a required task unanswered; the field at fault is marked.</summary>
+        [Theory]
+        [InlineData(NewRoadInspectionWithoutAsset + Start, "Asset", new int[0])]
+        [InlineData(NewRoadInspection + Start + "run CompleteInspectionCommand\n", "Tasks", new[] { 1 })]
+        [InlineData(NewRoadInspection + PartOfTheRoad + "set ChainageFromString 900\nset ChainageToString 800\n" + Start, "EndDistancePast", new int[0])]
+        [InlineData(NewRoadInspection + PartOfTheRoad + "run ShowEndLocationToggleCommand\nset ChainageFromString 1300\n" + Start, "StartDistancePast", new int[0])]
+        public void AnInspectionMissingWhatItNeedsKeepsItsStatus(string script, string field, int[] statuses)
+        {
+            var run = _app.Run(_app.LoggedIn(), script);
+
+            Assert.Contains($"  InvalidField = {field}\n", run.Output);
+            using (var db = run.Db())
+                Assert.Equal(statuses, db.Table<InspectionStatus_>().ToList().OrderBy(s => s.StatusDate).Select(s => s.InspectionStatus));
+        }
+
+        [Theory]
+        [InlineData("run OpenInspectionFilterCommand\nrun AssetTypeCompleteCommand 1\nrun CloseCommand\n", true)]
+        [InlineData("run OpenInspectionSearchCommand\nset InspectionIDString {0}\nrun SearchCommand\n", false)]
+        public void ACompletedInspectionIsListedOnlyWhenTheFilterOrASearchAsksForIt(string showCompleted, bool listedAfterClearingTheSearch)
+        {
+            var folder = _app.LoggedIn();
+            var inspection = OnlyInspection(_app.Run(folder, NewRoadInspection + Start + FillTasks + CompleteAndClose));
+            var listed = $"Inspection - {inspection._id} - RD-0001 Main Street";
+
+            var run = _app.Run(folder, "set SelectedTabIndex 2\nshow InspectionsList\n" + string.Format(showCompleted, inspection._id) + "show InspectionsList\nrun ClearSearchCommand\nshow InspectionsList");
+
+            var lists = run.Output.Split("> show InspectionsList");
+            Assert.DoesNotContain(listed, lists[1]);
+            Assert.Contains(listed, lists[2]);
+            Assert.Equal(listedAfterClearingTheSearch, lists[3].Contains(listed));
+        }
+
+        [Fact]
+        public void PartOfARoadIsInspectedFromWhereTheUserStandsToAChainageTyped()
+        {
+            var run = _app.Run(_app.LoggedIn(), NewRoadInspection + PartOfTheRoad + "location -37.8100 144.9630\nrun DetermineClosestChainageFromOnSelectedAssetCommand\n"
+                + "set ChainageToString 800\n" + Start + PauseAndClose);
+
+            var inspection = OnlyInspection(run);
+            var stored = _app.Server(db => db.Table<Inspection>().Single(i => i.UniqueID == inspection.UniqueID));
+            foreach (var i in new[] { inspection, stored })
+                Assert.True(!i.EntireRoad && i.ChainageFrom > 250 && i.ChainageFrom < 400 && i.ChainageTo == 800, $"{i.EntireRoad} {i.ChainageFrom} {i.ChainageTo}");
+        }
+
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void TrackingWhileInspectingRecordsTheStretchOfRoadCovered(bool tracking)
+        {
+            var run = _app.Run(_app.LoggedIn(), NewRoadInspection + Start + (tracking ? "run ToggleTrackingCommand\nanswer Yes\n" : "")
+                + "location -37.8100 144.9610\nlocation -37.8100 144.9630\nlocation -37.8100 144.9650\n" + PauseAndClose);
+
+            var inspection = OnlyInspection(run);
+            using (var db = run.Db())
+            {
+                Assert.Contains(7, Statuses(db, inspection.UniqueID));
+                var covered = db.Table<InspectionTracking>().ToList();
+                Assert.Equal(tracking, covered.Count == 1 && covered[0].ChainageFrom == 0 && covered[0].ChainageTo > 400 && covered[0].ChainageTo < 500);
+            }
+            Assert.Equal(tracking ? 1 : 0, _app.Server(db =>
+            {
+                var id = db.Table<Inspection>().Single(i => i.UniqueID == inspection.UniqueID)._id;
+                return db.Table<InspectionTracking>().Count(t => t.InspectionID == id);
+            }));
+        }
+
+        [Fact]
+        public void AJobRaisedFromAnInspectionIsLinkedToItAndListedOnIt()
+        {
+            var run = _app.Run(_app.LoggedIn(), NewRoadInspection + Start + "run AddNewJobForAssetTypeCommand JobAssetTypes[0]\n"
+                + "location -37.8100 144.9630\nrun UseCurrentLocationCommand\nrun ActivityCategorySelectedCommand ActivityCategories[0]\n"
+                + "run InterventionSelectedCommand Interventions[0]\nset EstimatedQuantity 2\nrun PrioritySelectedCommand Priorities[2]\n"
+                + "run SaveCommand\nrun AssignedUserSelectedCommand CompaniesAndUsers[1]\nrun ConfirmSaveCommand\nrun ViewJobsCommand\nshow JobsList");
+
+            Assert.Contains("  FromInspection = ", run.Output);
+            Assert.Contains("  JobCount = \"1\"", run.Output);
+            var inspection = OnlyInspection(run);
+            Job job;
+            using (var db = run.Db())
+                job = db.Table<Job>().Single(j => j.InspectionUniqueID == inspection.UniqueID);
+            Assert.Equal((1, 1, 2, 2m), (job.AssetID, job.InterventionID, job.AssignedUserID, job.Quantity));
+            Assert.Contains($"Job - {job._id} - RD-0001", After(run, "show JobsList"));
+        }
+
+        [Fact]
+        public void ASurveillanceInspectionOfAJobIsCompletedAndUploaded()
+        {
+            var run = _app.Run(_app.LoggedIn(), "set SelectedTabIndex 1\nrun JobsList[0].JobMenuCommand\nanswer Inspect Job\n"
+                + "run CompleteInspectionCommand\nanswer OK\nrun CloseCommand");
+
+            Assert.Contains("  SurveillanceParentLabel = \"Linked to Job:\"", run.Output);
+            var inspection = OnlyInspection(run, 3);
+            Assert.Equal((1, 1), (inspection.JobID, inspection.ContractID));
+            using (var db = run.Db())
+                Assert.Equal(new[] { 1, 5 }, Statuses(db, inspection.UniqueID));
+            Assert.Equal(1, _app.Server(db => db.Table<Inspection>().Single(i => i.UniqueID == inspection.UniqueID).JobID));
+        }
+
+        [Fact]
+        public void AModuleAddedToANewInspectionIsSavedWithItWhenItStarts()
+        {
+            var run = _app.Run(_app.LoggedIn(), NewRoadInspection + "run AddNewInspectionCommand\nset InspectionName Culvert 12\nrun SaveAndCloseCommand\nshow InspectionsList\n" + Start + PauseAndClose);
+
+            Assert.Contains("  Title = \"Drainage module\"", run.Output);
+            Assert.Contains("- Culvert 12", After(run, "show InspectionsList"));
+            var parent = OnlyInspection(run);
+            var module = OnlyInspection(run, 5);
+            Assert.Equal("Culvert 12", module.Name);
+            using (var db = run.Db())
+            {
+                var link = db.Table<CustomModuleParent>().Single(p => p.InspectionUniqueID == module.UniqueID);
+                Assert.Equal(("Inspection", parent.UniqueID), (link.SourceTableName, link.SourceTableUniqueID));
+            }
+        }
+
+        [Fact]
+        public void DuplicatingAnInspectionFromTheMenuStartsANewOneWithItsAssetAndAnswers()
+        {
+            var folder = _app.LoggedIn();
+            var original = OnlyInspection(_app.Run(folder, NewRoadInspection + Start + FillTasks + PauseAndClose));
+
+            var run = _app.Run(folder, SearchFor(original._id) + "run InspectionMenuByObjectCommand InspectionsList[0]\nanswer Duplicate\n" + Start + PauseAndClose);
+
+            Assert.Contains("[loading] Duplicating values...", run.Output);
+            using (var db = run.Db())
+            {
+                var copy = db.Table<Inspection>().ToList().Single(i => i.UniqueID != original.UniqueID);
+                Assert.Equal((1, 1), (copy.AssetID, copy.InspectionTypeID));
+                Assert.Equal(new[] { 1, 2 }, Statuses(db, copy.UniqueID));
+                Assert.Equal(Actions(db, original.UniqueID).Select(a => (a.InspectionTaskID, a.CustomReferenceItemID, a.CustomBit)), Actions(db, copy.UniqueID).Select(a => (a.InspectionTaskID, a.CustomReferenceItemID, a.CustomBit)));
+            }
+        }
+
+        /// <summary>From the Jobs tab, job 1 put in a new Works package (custom module) named Stage 1, whose editor stays open.</summary>
+        const string JobToNewModule = "set SelectedTabIndex 1\nrun JobsList[0].JobMenuCommand\nanswer Add to Custom Module\nrun ItemTypeSelectedCommand ItemTypes[0]\n"
+            + "run NewSelectedCommand\nrun AddItemCommand\nset InspectionName Stage 1\n";
+
+        /// <summary>The link of job 1 to its custom module, on the device and on the server.</summary>
+        static (CustomModuleLink Device, CustomModuleLink Server) JobLink(AppHarness app, DeviceRun run)
+        {
+            CustomModuleLink link;
+            using (var db = run.Db())
+                link = db.Table<CustomModuleLink>().ToList().Single();
+            return (link, app.Server(db => db.Table<CustomModuleLink>().Single(l => l.UniqueID == link.UniqueID)));
+        }
+
+        [Fact]
+        public void AJobAddedToANewCustomModuleIsLinkedToItOnTheDeviceAndTheServer()
+        {
+            var run = _app.Run(_app.LoggedIn(), JobToNewModule + "show ContentsList\nrun StopInspectionCommand\nrun StartSyncCommand");
+
+            Assert.Contains("  Title = \"Add Job to a Custom Module\"", run.Output);
+            Assert.Contains("  [0] Job - 1 - RD-0001 - Main Street", After(run, "show ContentsList"));
+            var module = OnlyInspection(run, 4);
+            Assert.Equal("Stage 1", module.Name);
+            var (device, server) = JobLink(_app, run);
+            foreach (var link in new[] { device, server })
+                Assert.Equal((module.UniqueID, "Job", 1, 0), (link.InspectionUniqueID, link.SourceTableName, link.SourceTableID, link.Status));
+        }
+
+        [Fact]
+        public void AJobOpenedFromACustomModuleAndRemovedFromItIsUnlinked()
+        {
+            var run = _app.Run(_app.LoggedIn(), JobToNewModule + "run OpenContentItemCommand ContentsList[0]\nrun CloseCommand\nrun AddItemsCommand\nanswer OK\nrun CloseCommand\n"
+                + "run ContentsList[0].JobMenuCommand\nanswer Remove from Custom Module\nanswer OK\nrun StopInspectionCommand\nrun StartSyncCommand");
+
+            Assert.Contains("== EditJobTabView (EditJobTabViewModel)", After(run, "run OpenContentItemCommand ContentsList[0]"));
+            Assert.Contains("  InfoText = \"0 items in the list\"", After(run, "answer Remove from Custom Module"));
+            var (device, server) = JobLink(_app, run);
+            Assert.Equal((1, 1), (device.Status, server.Status));
+        }
+
+        [Fact]
+        public void AnInspectionIsAddedToACustomModulePickedFromASearch()
+        {
+            var folder = _app.LoggedIn();
+            var module = OnlyInspection(_app.Run(folder, JobToNewModule + "run StopInspectionCommand\nrun StartSyncCommand"), 4);
+
+            var run = _app.Run(folder, NewRoadInspection + Start + PauseAndClose + "run InspectionMenuByObjectCommand InspectionsList[0]\nanswer Add to Custom Module\n"
+                + "run ItemTypeSelectedCommand ItemTypes[0]\nrun AddItemCommand\nanswer Stage\nshow InspectionsList\nrun InspectionEditIndexCommand 0\nrun ConfirmSelectedInspectionsCommand\nanswer OK");
+
+            Assert.Contains($"  [0] {module._id} - Stage 1", After(run, "show InspectionsList"));
+            var inspection = OnlyInspection(run);
+            using (var db = run.Db())
+            {
+                var link = db.Table<CustomModuleLink>().Single(l => l.SourceTableName == "Inspection");
+                Assert.Equal((module._id, module.UniqueID, inspection._id, inspection.UniqueID, 2), (link.InspectionID, link.InspectionUniqueID, link.SourceTableID, link.SourceTableUniqueID, link.SortOrder));
+            }
+        }
+
+        [Theory]
+        [InlineData("crew@example.com", true)]
+        [InlineData("", false)]
+        public void TheInspectionReportIsEmailedOnlyWhenAnAddressIsGiven(string address, bool sent)
+        {
+            var folder = _app.LoggedIn();
+            var inspection = OnlyInspection(_app.Run(folder, NewRoadInspection + Start + PauseAndClose));
+
+            var run = _app.Run(folder, SearchFor(inspection._id) + $"run InspectionMenuByObjectCommand InspectionsList[0]\nanswer Send this Inspection to...\nanswer {address}");
+
+            Assert.Equal(sent, run.Output.Contains($"[alert] Successfully sent Inspection {inspection._id} to crew@example.com"));
+            Assert.Equal(sent, _app.Server(db => db.Table<SyncServer.ServerRecord>().Where(r => r.Operation == "SendInspectionPDFToEmail").ToList())
+                .Any(r => r.Body.Contains($"<inspectionID>{inspection._id}</inspectionID>") && r.Body.Contains(address)));
+        }
+    }
+}
