@@ -98,8 +98,8 @@ namespace NormeTix.Tests
 
         /// <summary>
         /// Starts the app on the data folder as a new process would, feeds it the script's lines
-        /// (then quit), waits for its syncs to end and gives what it printed. The server is this
-        /// harness's unless another address is given.
+        /// (then quit), waits for its syncs and uploads to end and gives what it printed. The
+        /// server is this harness's unless another address is given.
         /// </summary>
         public DeviceRun Run(string folder, string script, string server = null)
         {
@@ -113,12 +113,24 @@ namespace NormeTix.Tests
             DeviceHost.Program.Options(new[] { "--data", folder, "--server", server ?? Url });
 
             var output = new StringWriter();
-            var device = new Thread(new DeviceHost.Device(new StringReader(script + "\nquit\n"), output, true).Run);
+            Exception failed = null;
+            var device = new Thread(() =>
+            {
+                try
+                {
+                    new DeviceHost.Device(new StringReader(script + "\nquit\n"), output, true).Run();
+                }
+                catch (Exception ex)
+                {
+                    failed = ex;
+                }
+            });
             device.Start();
-            if (!device.Join(TimeSpan.FromSeconds(90)))
-                throw new TimeoutException("The device did not finish its script:\n" + output);
+            if (!device.Join(TimeSpan.FromSeconds(90)) || failed != null)
+                throw new Exception("The device did not finish its script:\n" + output, failed);
             var sync = Mvx.IoCProvider.Resolve<IFullSyncService>();
-            for (var i = 0; i < 600 && sync.IsSyncing(); i++)
+            var upload = typeof(NormeTix.Droid.Services.UploadSyncService).GetField("_syncTask", BindingFlags.NonPublic | BindingFlags.Static);
+            for (var i = 0; i < 600 && (sync.IsSyncing() || upload.GetValue(null) is TaskCancel { CancelCompleted: false }); i++)
                 Thread.Sleep(50);
             NormeTix.Data.Repository.SQLiteConnection.Close().Wait();
             return new DeviceRun(folder, output.ToString());

@@ -1,0 +1,89 @@
+using System;
+using System.IO;
+using SyncServer;
+using Xunit;
+
+namespace NormeTix.Tests
+{
+    /// <summary>Notifications and alerts (jobs 81-84).</summary>
+    [Collection(AppCollection.Name)]
+    public class AlertTests
+    {
+        readonly AppHarness _app;
+
+        public AlertTests(AppHarness app) => _app = app;
+
+        [Fact]
+        public void AnAlertFromTheServerIsListedAndReadAllReachesTheServer()
+        {
+            _app.Server(db => db.Execute("insert into Notification (_id, SystemUserID, JobID, DateCreated, Modified, ModifiedUserID, Status, Action, ActivityType, UniqueID) values (1, 1, 1, ?, ?, 1, 0, 1, 0, ?)",
+                Store.Now, Store.Now, Guid.NewGuid().ToString()));
+            try
+            {
+                // Opening the Alerts tab syncs the list.
+                var folder = _app.LoggedIn();
+                _app.Run(folder, "set SelectedTabIndex 4");
+
+                var run = _app.Run(folder, "set SelectedTabIndex 4\nshow AlertList\nrun ReadAllCommand\nanswer Yes\nrun StartSyncCommand");
+
+                Assert.Contains("UnreadNotifications = 1", run.Output);
+                Assert.Contains("] ID=1, Title=\"An unknown user has created Job 1\"", run.After("> show AlertList"));
+                Assert.Contains("UnreadNotifications = 0", run.After("> answer Yes"));
+                Assert.NotNull(_app.Server(db => db.ExecuteScalar<long?>("select DateRead from Notification where _id = 1")));
+            }
+            finally
+            {
+                _app.Server(db => db.Execute("delete from Notification where _id = 1"));
+            }
+        }
+
+        [Fact]
+        public void OpeningAnAlertOpensItsJobAndReadsTheAlert()
+        {
+            var folder = _app.LoggedIn();
+            using (var db = new SQLite.SQLiteConnection(Path.Combine(folder, "NormeTix.db3")))
+                db.Execute("insert into Notification (_id, SystemUserID, JobID, DateCreated, Modified, ModifiedUserID, Status, Action, UniqueID) values (7, 1, 1, ?, 0, 1, 0, 1, ?)",
+                    Store.Now, Guid.NewGuid().ToString());
+
+            try
+            {
+                var run = _app.Run(folder, "set SelectedTabIndex 4\nrun OpenAlertCommand AlertList[0]\nback");
+
+                Assert.Contains("== EditJobTabView", run.After("> run OpenAlertCommand AlertList[0]"));
+                using (var db = run.Db())
+                    Assert.NotNull(db.ExecuteScalar<long?>("select DateRead from Notification where _id = 7"));
+            }
+            finally
+            {
+                _app.Server(db => db.Execute("delete from Notification where _id = 7"));
+            }
+        }
+
+        [Fact]
+        public void HomeRegistersTheDevicesPushToken()
+        {
+            try
+            {
+                _app.Run(_app.LoggedIn("push-test"), "");
+
+                Assert.Equal("normetix-device-token", _app.Server(db => db.ExecuteScalar<string>("select GcmID from ServerDevice where DeviceID = 'push-test'")));
+            }
+            finally
+            {
+                _app.Server(db => db.Execute("delete from ServerDevice where DeviceID = 'push-test'"));
+            }
+        }
+
+        [Fact]
+        public void NotificationPreferencesAreSaved()
+        {
+            var run = _app.Run(_app.LoggedIn(), "run SettingsCommand\nrun ItemClickedCommand MenuItems[3]\nshow JobSettings\nrun JobSettings[0].ToggleValueCommand\nrun SaveCommand");
+
+            Assert.Contains("[0] SortOrder=0, Id=\"Notification_NewJobAssignedToUser\"", run.Output);
+            Assert.Contains("== MenuView", run.After("> run SaveCommand"));
+            using var db = run.Db();
+            Assert.Equal("-1", db.ExecuteScalar<string>("select Value from Setting where Name = 'Notification_NewJobAssignedToUser' and SystemUserID = 1"));
+            Assert.Equal("0", db.ExecuteScalar<string>("select Value from Setting where Name = 'Notification_ExistingJobAssignedToUser' and SystemUserID = 1"));
+        }
+    }
+}

@@ -1,0 +1,99 @@
+using System.IO;
+using SkiaSharp;
+using Xunit;
+
+namespace NormeTix.Tests
+{
+    /// <summary>Home and the dashboard (jobs 14-19).</summary>
+    [Collection(AppCollection.Name)]
+    public class DashboardTests
+    {
+        readonly AppHarness _app;
+
+        public DashboardTests(AppHarness app) => _app = app;
+
+        static void Change(string folder, params string[] statements)
+        {
+            using var db = new SQLite.SQLiteConnection(Path.Combine(folder, "NormeTix.db3"));
+            foreach (var statement in statements)
+                db.Execute(statement);
+        }
+
+        [Fact]
+        public void HomeHasATabForEachListTheUserMayView()
+        {
+            var run = _app.Run(_app.LoggedIn(), "set SelectedTabIndex 1\nset SelectedTabIndex 2\nset SelectedTabIndex 3\nset SelectedTabIndex 4");
+            Assert.Contains("== JobView", run.After("> set SelectedTabIndex 1"));
+            Assert.Contains("== InspectionView", run.After("> set SelectedTabIndex 2"));
+            Assert.Contains("== AssetView", run.After("> set SelectedTabIndex 3"));
+            Assert.Contains("== AlertView", run.After("> set SelectedTabIndex 4"));
+
+            // Without "Device - View" on jobs, the Jobs tab goes.
+            var folder = _app.LoggedIn();
+            Change(folder, "update ACLItemActionPermission set Allowed = 0 where ACLItemActionID = 1");
+            Assert.Contains("== InspectionView", _app.Run(folder, "set SelectedTabIndex 1").After("> set SelectedTabIndex 1"));
+        }
+
+        [Fact]
+        public void AJobTypesAssignedCountOpensThoseJobs()
+        {
+            var run = _app.Run(_app.LoggedIn(), "show JobTypeCounts\nrun AssignedCommandForJobType JobTypeCounts[0]");
+
+            Assert.Contains("[0] JobTypeID=1, ActivityType=Routine, IconColour=\"#2E7D32\", SortOrder=0, AssignedCount=\"1\"", run.Output);
+            var jobs = run.After("> run AssignedCommandForJobType JobTypeCounts[0]");
+            Assert.Contains("== JobView", jobs);
+            Assert.Contains("JobCount = 1", jobs);
+        }
+
+        [Fact]
+        public void TheInspectionCountsOpenTheInspectionList()
+        {
+            var run = _app.Run(_app.LoggedIn(), "run InspectionScheduledCommand");
+
+            Assert.Contains("InspectionScheduledCount = \"0\"", run.Output);
+            Assert.Contains("== InspectionView", run.After("> run InspectionScheduledCommand"));
+        }
+
+        [Fact]
+        public void TheTimesheetCardOpensAllTimesheets()
+        {
+            var run = _app.Run(_app.LoggedIn(), "run TimesheetViewAllCommand");
+
+            Assert.Contains("== TimesheetListActivityView", run.After("> run TimesheetViewAllCommand"));
+        }
+
+        [Fact]
+        public void ChangingRoleKeepsTheRoleAndOnlyItsAndTheUsersAlerts()
+        {
+            var folder = _app.LoggedIn();
+            Change(folder,
+                "insert into SystemUser (_id, CompanyID, Name, Firstname, Lastname, Role, Status) values (10, 1, 'northcrew', 'North', 'Crew', 1, 0)",
+                "insert into Setting (_id, CompanyID, Name, Value, Status) values (50, 1, 'Allow Assumed Roles', '', 0)",
+                "insert into SettingList (_id, SettingID, RecordID, Value, Status) values (50, 50, 10, 'true', 0)",
+                "insert into Notification (_id, SystemUserID, Status) values (8, 3, 0)",
+                "insert into Notification (_id, SystemUserID, Status) values (9, 1, 0)");
+
+            var run = _app.Run(folder, "run ChangeRoleCommand\nanswer North Crew");
+
+            Assert.Contains("CurrentRoleName = \"North Crew\"", run.After("> answer North Crew"));
+            using var db = run.Db();
+            Assert.Equal("10", db.ExecuteScalar<string>("select Value from Setting where Name = 'RoleID'"));
+            Assert.Equal(9, db.ExecuteScalar<int>("select group_concat(_id) from Notification"));
+        }
+
+        [Fact]
+        public void AProfilePictureFromTheGalleryIsKept()
+        {
+            var picture = Path.Combine(_app.NewFolder(), "me.jpg");
+            using (var bitmap = new SKBitmap(8, 8))
+                File.WriteAllBytes(picture, bitmap.Encode(SKEncodedImageFormat.Jpeg, 80).ToArray());
+
+            var run = _app.Run(_app.LoggedIn(), $"run UserProfilePictureChangeCommand\nanswer 2\nanswer {picture}\nanswer");
+
+            Assert.Contains("UserProfilePictureFilename = \"-1.jpg\"", run.Output);
+            Assert.True(File.Exists(Path.Combine(run.Folder, "Photos", "-1.jpg")));
+            using var db = run.Db();
+            Assert.Equal(1, db.ExecuteScalar<int>("select count(*) from Photo where _id = -1 and SourceTableName = 'SystemUser' and SourceTableID = 1"));
+        }
+    }
+}

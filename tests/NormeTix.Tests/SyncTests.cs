@@ -1,0 +1,67 @@
+using System.IO;
+using Xunit;
+
+namespace NormeTix.Tests
+{
+    /// <summary>Sync (jobs 10, 11 and 13).</summary>
+    [Collection(AppCollection.Name)]
+    public class SyncTests
+    {
+        readonly AppHarness _app;
+
+        public SyncTests(AppHarness app) => _app = app;
+
+        /// <summary>
+        /// A change on the device after its last sync (jsmith's default contract) and one on the
+        /// server after the device's build (the job's description).
+        /// </summary>
+        string ChangesOnBothSides()
+        {
+            var folder = _app.LoggedIn();
+            using (var db = new SQLite.SQLiteConnection(Path.Combine(folder, "NormeTix.db3")))
+                db.Execute("update Setting set Value = '2', Modified = LastSync + 60000 where _id = 4");
+            _app.Server(db => db.Execute("update Job set LiteralDescription = 'Pothole outside no. 14', Modified = ? where _id = 1", SyncServer.Store.Now));
+            return folder;
+        }
+
+        void ServerAsSeeded() => _app.Server(db => db.Execute("update Setting set Value = '1' where _id = 4")
+            + db.Execute("update Job set LiteralDescription = 'Pothole outside no. 12' where _id = 1"));
+
+        [Fact]
+        public void FullSyncUploadsTheDevicesChangesThenDownloadsTheServers()
+        {
+            try
+            {
+                var run = _app.Run(ChangesOnBothSides(), "set SelectedTabIndex 1\nrun StartSyncCommand");
+
+                Assert.Equal("2", _app.Server(db => db.ExecuteScalar<string>("select Value from Setting where _id = 4")));
+                using (var db = run.Db())
+                    Assert.Equal("Pothole outside no. 14", db.ExecuteScalar<string>("select LiteralDescription from Job where _id = 1"));
+            }
+            finally
+            {
+                ServerAsSeeded();
+            }
+        }
+
+        [Fact]
+        public void NoSyncWhenTheServerRequiresAnUpdate()
+        {
+            _app.Store.Versions["1.0"] = "MustUpdate";
+            try
+            {
+                var run = _app.Run(ChangesOnBothSides(), "set SelectedTabIndex 1\nanswer Cancel\nrun StartSyncCommand\nanswer Cancel");
+
+                Assert.Contains("? Critical Update Available: There is a new version", run.Output);
+                Assert.Equal("1", _app.Server(db => db.ExecuteScalar<string>("select Value from Setting where _id = 4")));
+                using (var db = run.Db())
+                    Assert.Equal("Pothole outside no. 12", db.ExecuteScalar<string>("select LiteralDescription from Job where _id = 1"));
+            }
+            finally
+            {
+                _app.Store.Versions.Remove("1.0");
+                ServerAsSeeded();
+            }
+        }
+    }
+}
