@@ -78,7 +78,7 @@ namespace Android.Content
 
     public class ContextThemeWrapper : ContextWrapper
     {
-        public ContextThemeWrapper() : base(null) { }
+        public ContextThemeWrapper() : base(Android.App.Application.Context) { }
     }
 
     public class Intent : Java.Lang.Object

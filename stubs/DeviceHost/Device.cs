@@ -2,7 +2,7 @@
 // activity, makes the activities the app asks for (the presenter's intents), runs their lifecycle and
 // keeps them in a stack; a finished activity is destroyed and the one below resumes. It prints the top
 // screen and reads lines, one at a time, as a person would type them:
-//   set Property value | run Command [argument] | show Collection | answer [text] | location lat lon | back | quit
+//   set Property value | run Command [argument] | show Collection | answer [text] | location lat lon | push text | back | quit
 // An argument or value may be Collection[i], an item of a collection property of the screen; a
 // property or command may be a path from the screen, such as Collection[i].Tasks[j].Command.
 // App code runs on the device's main thread, one piece at a time, with its awaits coming back to it
@@ -163,11 +163,14 @@ namespace DeviceHost
                     };
                     Do(() => ((MvxLocationWatcher)Mvx.IoCProvider.Resolve<IMvxLocationWatcher>()).SendLocation(location));
                     return true;
+                case "push" when words.Length > 1:
+                    Do(() => Plugin.FirebasePushNotification.CrossFirebasePushNotification.Receive(new Dictionary<string, object> { ["body"] = rest }));
+                    return true;
                 case "back":
                     Do(Top.OnBackPressed);
                     return true;
                 default:
-                    _output.WriteLine("set Property value | run Command [argument] | show Collection | answer [text] | location lat lon | back | quit");
+                    _output.WriteLine("set Property value | run Command [argument] | show Collection | answer [text] | location lat lon | push text | back | quit");
                     return false;
             }
         }

@@ -110,9 +110,15 @@ namespace NormeTix.Tests
             typeof(App).GetField("_locator", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             AutoMapper.Mapper.Reset();
             Android.Content.Context.Sent.Clear();
+            Plugin.FirebasePushNotification.CrossFirebasePushNotification.Reset();
+            NormeTix.LocalModels.FirebasePushNotification.Instance = null;
             DeviceHost.Program.Options(new[] { "--data", folder, "--server", server ?? Url });
 
-            var output = new StringWriter();
+            // The app's own console lines go to the device's screen, as on the device host's console.
+            var text = new StringWriter();
+            var output = TextWriter.Synchronized(text);
+            var console = Console.Out;
+            Console.SetOut(output);
             Exception failed = null;
             var device = new Thread(() =>
             {
@@ -126,14 +132,16 @@ namespace NormeTix.Tests
                 }
             });
             device.Start();
-            if (!device.Join(TimeSpan.FromSeconds(90)) || failed != null)
-                throw new Exception("The device did not finish its script:\n" + output, failed);
+            var finished = device.Join(TimeSpan.FromSeconds(90));
+            Console.SetOut(console);
+            if (!finished || failed != null)
+                throw new Exception("The device did not finish its script:\n" + text, failed);
             var sync = Mvx.IoCProvider.Resolve<IFullSyncService>();
             var upload = typeof(NormeTix.Droid.Services.UploadSyncService).GetField("_syncTask", BindingFlags.NonPublic | BindingFlags.Static);
             for (var i = 0; i < 600 && (sync.IsSyncing() || upload.GetValue(null) is TaskCancel { CancelCompleted: false }); i++)
                 Thread.Sleep(50);
             NormeTix.Data.Repository.SQLiteConnection.Close().Wait();
-            return new DeviceRun(folder, output.ToString());
+            return new DeviceRun(folder, text.ToString());
         }
     }
 

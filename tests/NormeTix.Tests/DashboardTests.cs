@@ -28,9 +28,9 @@ namespace NormeTix.Tests
             Assert.Contains("== AssetView", run.After("> set SelectedTabIndex 3"));
             Assert.Contains("== AlertView", run.After("> set SelectedTabIndex 4"));
 
-            // Without "Device - View" on jobs, the Jobs tab goes.
+            // Without "Device - View" on jobs and capital works, the Jobs tab goes.
             var folder = _app.LoggedIn();
-            Change(folder, "update ACLItemActionPermission set Allowed = 0 where ACLItemActionID = 1");
+            Change(folder, "update ACLItemActionPermission set Allowed = 0 where ACLItemActionID in (1, 32)");
             Assert.Contains("== InspectionView", _app.Run(folder, "set SelectedTabIndex 1").After("> set SelectedTabIndex 1"));
         }
 

@@ -3,7 +3,7 @@ using Xunit;
 
 namespace NormeTix.Tests
 {
-    /// <summary>The side menu, settings and support (jobs 85-87, 89-91).</summary>
+    /// <summary>The side menu, settings and support (jobs 85-87, 89-91; 88, AutoPilot and CoPilot, is iOS only).</summary>
     [Collection(AppCollection.Name)]
     public class SettingsTests
     {
@@ -70,7 +70,7 @@ namespace NormeTix.Tests
         }
 
         [Fact]
-        public void ClearingPhotosKeepsTheProfilePicture()
+        public void SupportClearsTheMapCacheAndThePhotosButTheProfilePicture()
         {
             var folder = _app.LoggedIn();
             using (var db = new SQLite.SQLiteConnection(Path.Combine(folder, "NormeTix.db3")))
@@ -78,9 +78,13 @@ namespace NormeTix.Tests
             var photos = Directory.CreateDirectory(Path.Combine(folder, "Photos")).FullName;
             File.WriteAllText(Path.Combine(photos, "5.jpg"), "job photo");
             File.WriteAllText(Path.Combine(photos, "6.jpg"), "profile picture");
+            var mapCache = Path.Combine(Directory.CreateDirectory(Path.Combine(folder, "com.normetix.droid", "files")).FullName, "ZoomTables.data");
+            File.WriteAllText(mapCache, "map tiles");
 
-            var run = _app.Run(folder, Menu + "run ItemClickedCommand MenuItems[4]\nrun ClearLocalPhotosCommand\nanswer OK");
+            var run = _app.Run(folder, Menu + "run ItemClickedCommand MenuItems[4]\nrun ClearGoogleMapsCacheCommand\nanswer OK\nrun ClearLocalPhotosCommand\nanswer OK");
 
+            Assert.Contains("[alert] Google Maps cache has been cleared.", run.Output);
+            Assert.False(File.Exists(mapCache));
             Assert.Contains("[alert] Photos have been cleared.", run.Output);
             Assert.False(File.Exists(Path.Combine(photos, "5.jpg")));
             Assert.True(File.Exists(Path.Combine(photos, "6.jpg")));

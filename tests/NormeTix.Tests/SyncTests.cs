@@ -3,7 +3,7 @@ using Xunit;
 
 namespace NormeTix.Tests
 {
-    /// <summary>Sync (jobs 10, 11 and 13).</summary>
+    /// <summary>Sync (jobs 10-13).</summary>
     [Collection(AppCollection.Name)]
     public class SyncTests
     {
@@ -45,14 +45,15 @@ namespace NormeTix.Tests
         }
 
         [Fact]
-        public void NoSyncWhenTheServerRequiresAnUpdate()
+        public void AnUpdateTheServerRequiresOffersTheStoreAndStopsTheSync()
         {
             _app.Store.Versions["1.0"] = "MustUpdate";
             try
             {
-                var run = _app.Run(ChangesOnBothSides(), "set SelectedTabIndex 1\nanswer Cancel\nrun StartSyncCommand\nanswer Cancel");
+                var run = _app.Run(ChangesOnBothSides(), "set SelectedTabIndex 1\nanswer Open App Store");
 
                 Assert.Contains("? Critical Update Available: There is a new version", run.Output);
+                Assert.Contains("Open web page: https://play.google.com/store/apps/details?id=", run.After("> answer Open App Store"));
                 Assert.Equal("1", _app.Server(db => db.ExecuteScalar<string>("select Value from Setting where _id = 4")));
                 using (var db = run.Db())
                     Assert.Equal("Pothole outside no. 12", db.ExecuteScalar<string>("select LiteralDescription from Job where _id = 1"));
@@ -60,6 +61,27 @@ namespace NormeTix.Tests
             finally
             {
                 _app.Store.Versions.Remove("1.0");
+                ServerAsSeeded();
+            }
+        }
+
+        /// <summary>A push downloads the alerts alone (jobs 12 and 83); the job changed on the server waits for a sync.</summary>
+        [Fact]
+        public void APushDownloadsTheNotificationTableAlone()
+        {
+            _app.Server(db => db.Execute("insert into Notification (_id, SystemUserID, JobID, DateCreated, Modified, ModifiedUserID, Status, Action, ActivityType, UniqueID) values (2, 1, 1, ?, ?, 1, 0, 1, 0, ?)",
+                SyncServer.Store.Now, SyncServer.Store.Now, System.Guid.NewGuid().ToString()));
+            try
+            {
+                var run = _app.Run(ChangesOnBothSides(), "push Job 1 was updated");
+
+                using var db = run.Db();
+                Assert.Equal(1, db.ExecuteScalar<int>("select count(*) from Notification where _id = 2"));
+                Assert.Equal("Pothole outside no. 12", db.ExecuteScalar<string>("select LiteralDescription from Job where _id = 1"));
+            }
+            finally
+            {
+                _app.Server(db => db.Execute("delete from Notification where _id = 2"));
                 ServerAsSeeded();
             }
         }

@@ -6,6 +6,11 @@ namespace Plugin.FirebasePushNotification
 {
     public class FirebasePushNotificationDataEventArgs : EventArgs
     {
+        public FirebasePushNotificationDataEventArgs(IDictionary<string, object> data)
+        {
+            Data = data;
+        }
+
         public IDictionary<string, object> Data { get; }
     }
 }
