@@ -24,7 +24,9 @@ namespace NormeTix.Tests
                 var folder = _app.LoggedIn();
                 _app.Run(folder, "set SelectedTabIndex 4");
 
-                var run = _app.Run(folder, "set SelectedTabIndex 4\nshow AlertList\nrun ReadAllCommand\nanswer Yes\nrun StartSyncCommand");
+                var run = _app.Run(folder, "set SelectedTabIndex 4\nshow AlertList\nrun ReadAllCommand\nanswer Yes");
+                // The next start's sync, the Alerts tab's, uploads the read (this start's was under way).
+                _app.Run(folder, "set SelectedTabIndex 4");
 
                 Assert.Contains("UnreadNotifications = 1", run.Output);
                 Assert.Contains("] ID=1, Title=\"An unknown user has created Job 1\"", run.After("> show AlertList"));

@@ -48,9 +48,17 @@ namespace NormeTix.Tests
         [Fact]
         public void TheInspectionCountsOpenTheInspectionList()
         {
-            var run = _app.Run(_app.LoggedIn(), "run InspectionScheduledCommand");
+            // One inspection planned for now, another already done.
+            var folder = _app.LoggedIn();
+            var now = System.DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+            Change(folder, "insert into InspectionGroup (_id, InspectionTypeID, ContractID, Status) values (960, 1, 1, 0)",
+                $"insert into Inspection (_id, InspectionGroupID, InspectionTypeID, ContractID, AssetID, Status, Name, PlannedDateFrom, PlannedDateTo, AssignedUserID) values (961, 960, 1, 1, 1, 0, 'Kerb check', {now}, {now}, 1), (962, 960, 1, 1, 1, 0, 'Sign check', {now}, {now}, 1)",
+                $"insert into InspectionStatus (_id, InspectionID, InspectionStatus, StatusDate, Status) values (963, 962, {(int)DatabaseValue.InspectionStatus.Completed}, {now}, 0)");
 
-            Assert.Contains("InspectionScheduledCount = \"0\"", run.Output);
+            var run = _app.Run(folder, "run InspectionScheduledCommand");
+
+            Assert.Contains("InspectionScheduledCount = \"1\"", run.Output);
+            Assert.Contains("InspectionCompletedCount = \"1\"", run.Output);
             Assert.Contains("== InspectionView", run.After("> run InspectionScheduledCommand"));
         }
 

@@ -30,9 +30,13 @@ namespace NormeTix.Tests
         [Fact]
         public void FullSyncUploadsTheDevicesChangesThenDownloadsTheServers()
         {
+            // Only the sync button syncs: opening a list does not.
+            var folder = ChangesOnBothSides();
+            using (var db = new SQLite.SQLiteConnection(Path.Combine(folder, "NormeTix.db3")))
+                db.Execute("update Setting set Value = '0' where Name = 'Sync When Browsing Lists'");
             try
             {
-                var run = _app.Run(ChangesOnBothSides(), "set SelectedTabIndex 1\nrun StartSyncCommand");
+                var run = _app.Run(folder, "set SelectedTabIndex 1\nrun StartSyncCommand");
 
                 Assert.Equal("2", _app.Server(db => db.ExecuteScalar<string>("select Value from Setting where _id = 4")));
                 using (var db = run.Db())
