@@ -89,5 +89,21 @@ namespace NormeTix.Tests
                 ServerAsSeeded();
             }
         }
+
+        /// <summary>With "Sync When Data Updated" off (and no sync on opening lists), a saved job waits on the device for a sync.</summary>
+        [Fact]
+        public void ASavedChangeWaitsForTheSyncWhenUploadsOnSaveAreOff()
+        {
+            var folder = _app.LoggedIn();
+            using (var db = new SQLite.SQLiteConnection(Path.Combine(folder, "NormeTix.db3")))
+                db.Execute("update Setting set Value = '0' where Name in ('Sync When Data Updated', 'Sync When Browsing Lists')");
+
+            var run = _app.Run(folder, "set SelectedTabIndex 1\nrun JobSelectedObjectCommand JobsList[0]\nset EstimatedQuantity 7\nrun SaveCommand\nrun ConfirmSaveCommand");
+
+            Assert.Contains("[alert] Job Saved: Your job has been successfully saved.", run.Output);
+            using (var db = run.Db())
+                Assert.Equal(7m, db.ExecuteScalar<decimal>("select Quantity from Job where _id = 1"));
+            Assert.NotEqual(7m, _app.Server(db => db.ExecuteScalar<decimal?>("select Quantity from Job where _id = 1")));
+        }
     }
 }
