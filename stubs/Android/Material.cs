@@ -28,7 +28,20 @@ namespace Google.Android.Material.Tabs
 
         public event EventHandler<TabSelectedEventArgs> TabSelected;
 
-        public void SetupWithViewPager(AndroidX.ViewPager.Widget.ViewPager viewPager) => _viewPager = viewPager;
+        /// <summary>
+        /// The tabs follow the pager's pages: when they change, the tabs are made again and the
+        /// pager's page is selected, raising TabSelected, as Material's TabLayout does.
+        /// </summary>
+        public void SetupWithViewPager(AndroidX.ViewPager.Widget.ViewPager viewPager)
+        {
+            _viewPager = viewPager;
+            viewPager.DataSetChanged = () =>
+            {
+                _tabs.Clear();
+                _selected = -1;
+                GetTabAt(viewPager.Adapter?.Count > 0 ? viewPager.CurrentItem : -1)?.Select();
+            };
+        }
 
         /// <summary>The tab at this index, made once; null outside the pager's pages.</summary>
         public Tab GetTabAt(int index)

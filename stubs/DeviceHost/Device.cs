@@ -3,8 +3,8 @@
 // keeps them in a stack; a finished activity is destroyed and the one below resumes. It prints the top
 // screen and reads lines, one at a time, as a person would type them:
 //   set Property value | run Command [argument] | show Collection | answer [text] | location lat lon | push text | back | quit
-// An argument or value may be Collection[i], an item of a collection property of the screen; a
-// property or command may be a path from the screen, such as Collection[i].Tasks[j].Command.
+// An argument or value may be Collection[i], an item of a collection property of the screen; it, a
+// property or a command may be a path from the screen, such as Collection[i].Tasks[j].Command.
 // App code runs on the device's main thread, one piece at a time, with its awaits coming back to it
 // (as on Android's main looper); the reading thread meanwhile takes the `answer` to a dialog it puts up.
 using System;
@@ -178,6 +178,12 @@ namespace DeviceHost
         void Run(string name, string argument)
         {
             var (owner, property) = Member(name);
+            // The action a control runs when it is tapped (a drop-down's populate function) runs as a command does.
+            if (property?.GetValue(owner) is Func<Task> action)
+            {
+                Do(action, () => Context.Sent.Count > 0);
+                return;
+            }
             if (!(property?.GetValue(owner) is ICommand command))
                 throw new ArgumentException("no command " + name);
             var type = command.GetType();
@@ -238,12 +244,15 @@ namespace DeviceHost
             return names.Length == 1 ? (owner, first) : (owner, owner?.GetType().GetProperty(names[^1]));
         }
 
-        /// <summary>The text typed, as the given type; Collection[i] is an item of a collection of the screen.</summary>
+        /// <summary>The text typed, as the given type; a path (Collection[i], Collection[i].Property[j]) is the object it names.</summary>
         object Value(string text, Type type)
         {
-            var item = Regex.Match(text, @"^(\w+)\[(\d+)\]$");
-            if (item.Success && Property(item.Groups[1].Value) is PropertyInfo list && list.GetValue(Owner(list)) is IEnumerable items)
-                return items.Cast<object>().ElementAt(int.Parse(item.Groups[2].Value));
+            var path = Regex.Match(text, @"^(\w[\w\[\].]*?)(?:\[(\d+)\])?$");
+            if (path.Success && (path.Groups[2].Success || text.Contains('.')) && Member(path.Groups[1].Value) is (object owner, PropertyInfo property) && property != null)
+            {
+                var value = property.GetValue(owner);
+                return path.Groups[2].Success ? ((IEnumerable)value).Cast<object>().ElementAt(int.Parse(path.Groups[2].Value)) : value;
+            }
             if (text == "null")
                 return null;
             return TypeDescriptor.GetConverter(Nullable.GetUnderlyingType(type) ?? type).ConvertFromInvariantString(text);
@@ -341,6 +350,10 @@ namespace DeviceHost
             }, null);
             var task = started.Task.Unwrap();
             Wait(task, opened);
+            // What that code left for the main thread's next turns (fragment transactions) is done too.
+            var turn = new TaskCompletionSource<bool>();
+            _mainThread.Post(_ => turn.SetResult(true), null);
+            Wait(turn.Task);
             if (task.IsCompleted)
                 task.GetAwaiter().GetResult();
             else

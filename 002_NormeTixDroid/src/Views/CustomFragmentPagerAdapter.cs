@@ -44,6 +44,7 @@ namespace NormeTix.Droid.Views
                 transaction.Add(Resource.Id.view_pager, page, info.Title);
             }
             transaction.Commit();
+            NotifyDataSetChanged();
         }
 
         public class FragmentInfo
