@@ -16,7 +16,7 @@ namespace NormeTix.Tests
         [Fact]
         public void AnAlertFromTheServerIsListedAndReadAllReachesTheServer()
         {
-            _app.Server(db => db.Execute("insert into Notification (_id, SystemUserID, JobID, DateCreated, Modified, ModifiedUserID, Status, Action, ActivityType, UniqueID) values (1, 1, 1, ?, ?, 1, 0, 1, 0, ?)",
+            _app.Server(db => db.Execute("insert into Notification (_id, SystemUserID, JobID, DateCreated, Modified, ModifiedUserID, Status, Action, ActivityType, UniqueID) values (901, 1, 1, ?, ?, 1, 0, 1, 0, ?)",
                 Store.Now, Store.Now, Guid.NewGuid().ToString()));
             try
             {
@@ -29,13 +29,13 @@ namespace NormeTix.Tests
                 _app.Run(folder, "set SelectedTabIndex 4");
 
                 Assert.Contains("UnreadNotifications = 1", run.Output);
-                Assert.Contains("] ID=1, Title=\"An unknown user has created Job 1\"", run.After("> show AlertList"));
+                Assert.Contains("] ID=901, Title=\"An unknown user has created Job 1\"", run.After("> show AlertList"));
                 Assert.Contains("UnreadNotifications = 0", run.After("> answer Yes"));
-                Assert.NotNull(_app.Server(db => db.ExecuteScalar<long?>("select DateRead from Notification where _id = 1")));
+                Assert.NotNull(_app.Server(db => db.ExecuteScalar<long?>("select DateRead from Notification where _id = 901")));
             }
             finally
             {
-                _app.Server(db => db.Execute("delete from Notification where _id = 1"));
+                _app.Server(db => db.Execute("delete from Notification where _id = 901"));
             }
         }
 
@@ -44,20 +44,24 @@ namespace NormeTix.Tests
         {
             var folder = _app.LoggedIn();
             using (var db = new SQLite.SQLiteConnection(Path.Combine(folder, "NormeTix.db3")))
-                db.Execute("insert into Notification (_id, SystemUserID, JobID, DateCreated, Modified, ModifiedUserID, Status, Action, UniqueID) values (7, 1, 1, ?, 0, 1, 0, 1, ?)",
+            {
+                db.Execute("insert into Notification (_id, SystemUserID, JobID, DateCreated, Modified, ModifiedUserID, Status, Action, UniqueID) values (907, 1, 1, ?, 0, 1, 0, 1, ?)",
                     Store.Now, Guid.NewGuid().ToString());
+                // The list as it is on the device: no sync on opening it.
+                db.Execute("update Setting set Value = '0' where Name = 'Sync When Browsing Lists'");
+            }
 
             try
             {
-                var run = _app.Run(folder, "set SelectedTabIndex 4\nrun OpenAlertCommand AlertList[0]\nback");
+                var run = _app.Run(folder, "set SelectedTabIndex 4\nrun OpenAlertCommand AlertList[0]\nrun CloseCommand");
 
                 Assert.Contains("== EditJobTabView", run.After("> run OpenAlertCommand AlertList[0]"));
                 using (var db = run.Db())
-                    Assert.NotNull(db.ExecuteScalar<long?>("select DateRead from Notification where _id = 7"));
+                    Assert.NotNull(db.ExecuteScalar<long?>("select DateRead from Notification where _id = 907"));
             }
             finally
             {
-                _app.Server(db => db.Execute("delete from Notification where _id = 7"));
+                _app.Server(db => db.Execute("delete from Notification where _id = 907"));
             }
         }
 

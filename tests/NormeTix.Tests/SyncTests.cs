@@ -20,7 +20,9 @@ namespace NormeTix.Tests
             var folder = _app.LoggedIn();
             using (var db = new SQLite.SQLiteConnection(Path.Combine(folder, "NormeTix.db3")))
                 db.Execute("update Setting set Value = '2', Modified = LastSync + 60000 where _id = 4");
-            _app.Server(db => db.Execute("update Job set LiteralDescription = 'Pothole outside no. 14', Modified = ? where _id = 1", SyncServer.Store.Now));
+            // Made on the server: no longer the last write of a device (an earlier test's upload).
+            _app.Server(db => db.Execute("update Job set LiteralDescription = 'Pothole outside no. 14', Modified = ? where _id = 1", SyncServer.Store.Now)
+                + db.Execute("delete from ServerChange where TableName = 'Job' and RowID = 1"));
             return folder;
         }
 
@@ -73,19 +75,19 @@ namespace NormeTix.Tests
         [Fact]
         public void APushDownloadsTheNotificationTableAlone()
         {
-            _app.Server(db => db.Execute("insert into Notification (_id, SystemUserID, JobID, DateCreated, Modified, ModifiedUserID, Status, Action, ActivityType, UniqueID) values (2, 1, 1, ?, ?, 1, 0, 1, 0, ?)",
+            _app.Server(db => db.Execute("insert into Notification (_id, SystemUserID, JobID, DateCreated, Modified, ModifiedUserID, Status, Action, ActivityType, UniqueID) values (902, 1, 1, ?, ?, 1, 0, 1, 0, ?)",
                 SyncServer.Store.Now, SyncServer.Store.Now, System.Guid.NewGuid().ToString()));
             try
             {
                 var run = _app.Run(ChangesOnBothSides(), "push Job 1 was updated");
 
                 using var db = run.Db();
-                Assert.Equal(1, db.ExecuteScalar<int>("select count(*) from Notification where _id = 2"));
+                Assert.Equal(1, db.ExecuteScalar<int>("select count(*) from Notification where _id = 902"));
                 Assert.Equal("Pothole outside no. 12", db.ExecuteScalar<string>("select LiteralDescription from Job where _id = 1"));
             }
             finally
             {
-                _app.Server(db => db.Execute("delete from Notification where _id = 2"));
+                _app.Server(db => db.Execute("delete from Notification where _id = 902"));
                 ServerAsSeeded();
             }
         }
