@@ -98,8 +98,8 @@ namespace NormeTix.Tests
 
         /// <summary>
         /// Starts the app on the data folder as a new process would, feeds it the script's lines
-        /// (then quit), waits for its syncs to end and gives what it printed. The server is this
-        /// harness's unless another address is given.
+        /// (then quit), waits for its syncs and uploads to end and gives what it printed. The
+        /// server is this harness's unless another address is given.
         /// </summary>
         public DeviceRun Run(string folder, string script, string server = null)
         {
@@ -110,18 +110,38 @@ namespace NormeTix.Tests
             typeof(App).GetField("_locator", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             AutoMapper.Mapper.Reset();
             Android.Content.Context.Sent.Clear();
+            Plugin.FirebasePushNotification.CrossFirebasePushNotification.Reset();
+            NormeTix.LocalModels.FirebasePushNotification.Instance = null;
             DeviceHost.Program.Options(new[] { "--data", folder, "--server", server ?? Url });
 
-            var output = new StringWriter();
-            var device = new Thread(new DeviceHost.Device(new StringReader(script + "\nquit\n"), output, true).Run);
+            // The app's own console lines go to the device's screen, as on the device host's console.
+            var text = new StringWriter();
+            var output = TextWriter.Synchronized(text);
+            var console = Console.Out;
+            Console.SetOut(output);
+            Exception failed = null;
+            var device = new Thread(() =>
+            {
+                try
+                {
+                    new DeviceHost.Device(new StringReader(script + "\nquit\n"), output, true).Run();
+                }
+                catch (Exception ex)
+                {
+                    failed = ex;
+                }
+            });
             device.Start();
-            if (!device.Join(TimeSpan.FromSeconds(90)))
-                throw new TimeoutException("The device did not finish its script:\n" + output);
+            var finished = device.Join(TimeSpan.FromSeconds(90));
+            Console.SetOut(console);
+            if (!finished || failed != null)
+                throw new Exception("The device did not finish its script:\n" + text, failed);
             var sync = Mvx.IoCProvider.Resolve<IFullSyncService>();
-            for (var i = 0; i < 600 && sync.IsSyncing(); i++)
+            var upload = typeof(NormeTix.Droid.Services.UploadSyncService).GetField("_syncTask", BindingFlags.NonPublic | BindingFlags.Static);
+            for (var i = 0; i < 600 && (sync.IsSyncing() || upload.GetValue(null) is TaskCancel { CancelCompleted: false }); i++)
                 Thread.Sleep(50);
             NormeTix.Data.Repository.SQLiteConnection.Close().Wait();
-            return new DeviceRun(folder, output.ToString());
+            return new DeviceRun(folder, text.ToString());
         }
     }
 

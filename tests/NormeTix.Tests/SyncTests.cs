@@ -1,0 +1,111 @@
+using System.IO;
+using Xunit;
+
+namespace NormeTix.Tests
+{
+    /// <summary>Sync (jobs 10-13).</summary>
+    [Collection(AppCollection.Name)]
+    public class SyncTests
+    {
+        readonly AppHarness _app;
+
+        public SyncTests(AppHarness app) => _app = app;
+
+        /// <summary>
+        /// A change on the device after its last sync (jsmith's default contract) and one on the
+        /// server after the device's build (the job's description).
+        /// </summary>
+        string ChangesOnBothSides()
+        {
+            var folder = _app.LoggedIn();
+            using (var db = new SQLite.SQLiteConnection(Path.Combine(folder, "NormeTix.db3")))
+                db.Execute("update Setting set Value = '2', Modified = LastSync + 60000 where _id = 4");
+            // Made on the server: no longer the last write of a device (an earlier test's upload).
+            _app.Server(db => db.Execute("update Job set LiteralDescription = 'Pothole outside no. 14', Modified = ? where _id = 1", SyncServer.Store.Now)
+                + db.Execute("delete from ServerChange where TableName = 'Job' and RowID = 1"));
+            return folder;
+        }
+
+        void ServerAsSeeded() => _app.Server(db => db.Execute("update Setting set Value = '1' where _id = 4")
+            + db.Execute("update Job set LiteralDescription = 'Pothole outside no. 12' where _id = 1"));
+
+        [Fact]
+        public void FullSyncUploadsTheDevicesChangesThenDownloadsTheServers()
+        {
+            // Only the sync button syncs: opening a list does not.
+            var folder = ChangesOnBothSides();
+            using (var db = new SQLite.SQLiteConnection(Path.Combine(folder, "NormeTix.db3")))
+                db.Execute("update Setting set Value = '0' where Name = 'Sync When Browsing Lists'");
+            try
+            {
+                var run = _app.Run(folder, "set SelectedTabIndex 1\nrun StartSyncCommand");
+
+                Assert.Equal("2", _app.Server(db => db.ExecuteScalar<string>("select Value from Setting where _id = 4")));
+                using (var db = run.Db())
+                    Assert.Equal("Pothole outside no. 14", db.ExecuteScalar<string>("select LiteralDescription from Job where _id = 1"));
+            }
+            finally
+            {
+                ServerAsSeeded();
+            }
+        }
+
+        [Fact]
+        public void AnUpdateTheServerRequiresOffersTheStoreAndStopsTheSync()
+        {
+            _app.Store.Versions["1.0"] = "MustUpdate";
+            try
+            {
+                var run = _app.Run(ChangesOnBothSides(), "set SelectedTabIndex 1\nanswer Open App Store");
+
+                Assert.Contains("? Critical Update Available: There is a new version", run.Output);
+                Assert.Contains("Open web page: https://play.google.com/store/apps/details?id=", run.After("> answer Open App Store"));
+                Assert.Equal("1", _app.Server(db => db.ExecuteScalar<string>("select Value from Setting where _id = 4")));
+                using (var db = run.Db())
+                    Assert.Equal("Pothole outside no. 12", db.ExecuteScalar<string>("select LiteralDescription from Job where _id = 1"));
+            }
+            finally
+            {
+                _app.Store.Versions.Remove("1.0");
+                ServerAsSeeded();
+            }
+        }
+
+        /// <summary>A push downloads the alerts alone (jobs 12 and 83); the job changed on the server waits for a sync.</summary>
+        [Fact]
+        public void APushDownloadsTheNotificationTableAlone()
+        {
+            _app.Server(db => db.Execute("insert into Notification (_id, SystemUserID, JobID, DateCreated, Modified, ModifiedUserID, Status, Action, ActivityType, UniqueID) values (902, 1, 1, ?, ?, 1, 0, 1, 0, ?)",
+                SyncServer.Store.Now, SyncServer.Store.Now, System.Guid.NewGuid().ToString()));
+            try
+            {
+                var run = _app.Run(ChangesOnBothSides(), "push Job 1 was updated");
+
+                using var db = run.Db();
+                Assert.Equal(1, db.ExecuteScalar<int>("select count(*) from Notification where _id = 902"));
+                Assert.Equal("Pothole outside no. 12", db.ExecuteScalar<string>("select LiteralDescription from Job where _id = 1"));
+            }
+            finally
+            {
+                _app.Server(db => db.Execute("delete from Notification where _id = 902"));
+                ServerAsSeeded();
+            }
+        }
+
+        /// <summary>With "Sync When Data Updated" off (and no sync on opening lists), a saved job waits on the device for a sync.</summary>
+        [Fact]
+        public void ASavedChangeWaitsForTheSyncWhenUploadsOnSaveAreOff()
+        {
+            var folder = _app.LoggedIn();
+            using (var db = new SQLite.SQLiteConnection(Path.Combine(folder, "NormeTix.db3")))
+                db.Execute("update Setting set Value = '0' where Name in ('Sync When Data Updated', 'Sync When Browsing Lists')");
+
+            var run = _app.Run(folder, "set SelectedTabIndex 1\nrun JobSelectedObjectCommand JobsList[0]\nset EstimatedQuantity 7\nrun SaveCommand\nrun ConfirmSaveCommand");
+
+            Assert.Contains("[alert] Job Saved: Your job has been successfully saved.", run.Output);
+            using (var db = run.Db())
+                Assert.Equal(7m, db.ExecuteScalar<decimal>("select Quantity from Job where _id = 1"));
+            Assert.NotEqual(7m, _app.Server(db => db.ExecuteScalar<decimal?>("select Quantity from Job where _id = 1")));
+        }
+    }
+}
