@@ -49,9 +49,6 @@ namespace Android.Widget
         public void SetImeActionLabel(string label, Android.Views.InputMethods.ImeAction actionId) { }
         public void SetAutoSizeTextTypeUniformWithConfiguration(int autoSizeMinTextSize, int autoSizeMaxTextSize, int autoSizeStepGranularity, int unit) { }
 
-        /// <summary>Raises EditorAction, as the keyboard's action key does.</summary>
-        public void OnEditorAction(Android.Views.InputMethods.ImeAction actionCode) => EditorAction?.Invoke(this, new EditorActionEventArgs(false, actionCode));
-
         public enum BufferType { Normal, Spannable, Editable }
 
         public class EditorActionEventArgs : EventArgs
@@ -264,13 +261,6 @@ namespace Android.Widget
 
         public event EventHandler<ItemClickEventArgs> ItemClick;
 
-        /// <summary>Raises ItemClick, as a tap on a row does.</summary>
-        public bool PerformItemClick(View view, int position, long id)
-        {
-            ItemClick?.Invoke(this, new ItemClickEventArgs(this, view, position, id));
-            return ItemClick != null;
-        }
-
         public class ItemClickEventArgs : EventArgs
         {
             public ItemClickEventArgs(AdapterView parent, View view, int position, long id)
@@ -330,13 +320,6 @@ namespace Android.Widget
         public int Progress { get; set; }
 
         public event EventHandler<StopTrackingTouchEventArgs> StopTrackingTouch;
-
-        /// <summary>Moves the bar to this value as a drag would, raising StopTrackingTouch when it is let go.</summary>
-        public void Drag(int progress)
-        {
-            Progress = progress;
-            StopTrackingTouch?.Invoke(this, new StopTrackingTouchEventArgs(this));
-        }
 
         public class StopTrackingTouchEventArgs : EventArgs
         {

@@ -55,12 +55,6 @@ namespace AndroidX.AppCompat.Widget
         public event EventHandler<NavigationClickEventArgs> NavigationClick;
         public event EventHandler<MenuItemClickEventArgs> MenuItemClick;
 
-        /// <summary>Raises NavigationClick, as a tap on the Up button does.</summary>
-        public void PerformNavigationClick() => NavigationClick?.Invoke(this, new NavigationClickEventArgs());
-
-        /// <summary>Raises MenuItemClick for the menu item with this id, as a tap on it does.</summary>
-        public void PerformMenuItemClick(int id) => MenuItemClick?.Invoke(this, new MenuItemClickEventArgs(Menu.FindItem(id)));
-
         public class NavigationClickEventArgs : EventArgs { }
 
         public class MenuItemClickEventArgs : EventArgs

@@ -65,12 +65,6 @@ namespace Android.Gms.Maps
         }
         public void SetInfoWindowAdapter(IInfoWindowAdapter adapter) { }
 
-        /// <summary>Raises MapClick, as a tap on the map does.</summary>
-        public void PerformMapClick(LatLng point) => MapClick?.Invoke(this, new MapClickEventArgs(point));
-
-        /// <summary>Raises MarkerClick, as a tap on the marker does.</summary>
-        public void PerformMarkerClick(Marker marker) => MarkerClick?.Invoke(this, new MarkerClickEventArgs(true, marker));
-
         public interface IOnMapLoadedCallback
         {
             void OnMapLoaded();

@@ -7,24 +7,16 @@ namespace MvvmCross.Plugin.Location
     public class MvxLocationWatcher : IMvxLocationWatcher
     {
         private Action<MvxGeoLocation> _success;
-        private Action<MvxLocationError> _error;
 
         public bool Started => _success != null;
 
         public void Start(MvxLocationOptions options, Action<MvxGeoLocation> success, Action<MvxLocationError> error)
         {
-            _error = error;
             _success = success;
         }
 
         public void Stop() => _success = null;
 
         public void SendLocation(MvxGeoLocation location) => _success?.Invoke(location);
-
-        public void SendError(MvxLocationError error)
-        {
-            if (Started)
-                _error?.Invoke(error);
-        }
     }
 }
