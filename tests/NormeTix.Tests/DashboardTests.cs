@@ -48,18 +48,22 @@ namespace NormeTix.Tests
         [Fact]
         public void TheInspectionCountsOpenTheInspectionList()
         {
-            // One inspection planned for now, another already done.
+            // One inspection planned for now, another already done; each has the Planned status a scheduled one carries.
             var folder = _app.LoggedIn();
             var now = System.DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
             Change(folder, "insert into InspectionGroup (_id, InspectionTypeID, ContractID, Status) values (960, 1, 1, 0)",
                 $"insert into Inspection (_id, InspectionGroupID, InspectionTypeID, ContractID, AssetID, Status, Name, PlannedDateFrom, PlannedDateTo, AssignedUserID) values (961, 960, 1, 1, 1, 0, 'Kerb check', {now}, {now}, 1), (962, 960, 1, 1, 1, 0, 'Sign check', {now}, {now}, 1)",
-                $"insert into InspectionStatus (_id, InspectionID, InspectionStatus, StatusDate, Status) values (963, 962, {(int)DatabaseValue.InspectionStatus.Completed}, {now}, 0)");
+                $"insert into InspectionStatus (_id, InspectionID, InspectionStatus, StatusDate, Status) values (963, 962, {(int)DatabaseValue.InspectionStatus.Completed}, {now}, 0), " +
+                    $"(964, 961, {(int)DatabaseValue.InspectionStatus.Planned}, {now - 1}, 0), (965, 962, {(int)DatabaseValue.InspectionStatus.Planned}, {now - 1}, 0)");
 
-            var run = _app.Run(folder, "run InspectionScheduledCommand");
+            var run = _app.Run(folder, "run InspectionScheduledCommand\nshow InspectionsList");
 
             Assert.Contains("InspectionScheduledCount = \"1\"", run.Output);
             Assert.Contains("InspectionCompletedCount = \"1\"", run.Output);
-            Assert.Contains("== InspectionView", run.After("> run InspectionScheduledCommand"));
+            var list = run.After("> run InspectionScheduledCommand");
+            Assert.Contains("== InspectionView", list);
+            Assert.Contains("InspectionCount = 1", list);
+            Assert.Contains("[0] Inspection - 961 - Kerb check", run.After("> show InspectionsList"));
         }
 
         [Fact]
