@@ -30,7 +30,8 @@ namespace NormeTix.ViewModels
 		public void RefreshInspection(InspectionWithStatus inspectionWithStatus, bool refreshOtherDirectionAsWell = false)
 		{
 			// Update item on map
-			var jobsMap = MapViewModel.Items.FirstOrDefault(i => i.Key == InspectionsMapKey);
+			// The layers change on a worker thread (AddItemsForKey), so a copy of them is searched.
+			var jobsMap = MapViewModel.Items.ToArray().FirstOrDefault(i => i?.Key == InspectionsMapKey);
 			// Nothing is updated until the inspections layer exists on the map.
 			if (jobsMap == null) return;
 
