@@ -179,6 +179,12 @@ namespace DeviceHost
         void Run(string name, string argument)
         {
             var (owner, property) = Member(name);
+            // A screen's parts (its pages' fragments) may come a moment after it: up to 5 seconds.
+            for (var waited = 0; property == null && waited < 100; waited++)
+            {
+                Thread.Sleep(50);
+                (owner, property) = Member(name);
+            }
             // The action a control runs when it is tapped (a drop-down's populate function) runs as a command does.
             if (property?.GetValue(owner) is Func<Task> action)
             {
