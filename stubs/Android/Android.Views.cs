@@ -254,14 +254,20 @@ namespace Android.Views
 
         public event EventHandler GlobalLayout
         {
-            add
-            {
-                if (System.Threading.SynchronizationContext.Current is System.Threading.SynchronizationContext mainThread)
-                    mainThread.Post(_ => value(this, EventArgs.Empty), null);
-                else
-                    value(this, EventArgs.Empty);
-            }
+            add => MainThread.Post(() => value(this, EventArgs.Empty));
             remove { }
+        }
+    }
+
+    /// <summary>Runs work on the main thread's next turn, as Android's main looper does (at once off it).</summary>
+    internal static class MainThread
+    {
+        internal static void Post(Action action)
+        {
+            if (System.Threading.SynchronizationContext.Current is System.Threading.SynchronizationContext mainThread)
+                mainThread.Post(_ => action(), null);
+            else
+                action();
         }
     }
 

@@ -254,10 +254,7 @@ namespace AndroidX.Fragment.App
         {
             var operations = _operations.ToList();
             _operations.Clear();
-            if (System.Threading.SynchronizationContext.Current is System.Threading.SynchronizationContext mainThread)
-                mainThread.Post(_ => operations.ForEach(operation => operation()), null);
-            else
-                operations.ForEach(operation => operation());
+            MainThread.Post(() => operations.ForEach(operation => operation()));
             return 0;
         }
     }
