@@ -39,7 +39,7 @@ namespace NormeTix.Tests
         {
             var run = Assets("run ShowFilterCommand\n" + change + "\nrun CloseCommand\nshow AssetsList");
 
-            var list = run.Output.Substring(run.Output.LastIndexOf("> show AssetsList"));
+            var list = run.After("> show AssetsList");
             Assert.All(listed, asset => Assert.Contains(asset, list));
             Assert.All(hidden, asset => Assert.DoesNotContain(asset, list));
         }
@@ -64,7 +64,7 @@ namespace NormeTix.Tests
                 + "run AssetHierarchyLevels[1].AssetHierarchyItemsSetCommand AssetHierarchyLevels[1].AssetHierarchyItemsChecked\n"
                 + "run CloseCommand\nshow AssetsList");
 
-            var list = run.Output.Substring(run.Output.LastIndexOf("> show AssetsList"));
+            var list = run.After("> show AssetsList");
             Assert.Contains("[0] Road - Main Street", list);
             Assert.DoesNotContain("River Road", list);
             Assert.DoesNotContain("Stop sign", list);
@@ -79,7 +79,7 @@ namespace NormeTix.Tests
             var found = run.Output.Substring(run.Output.IndexOf("> show AssetsList"));
             Assert.Contains("[0] Road - River Road", found);
             Assert.DoesNotContain("Main Street", found.Substring(0, found.IndexOf("> run ShowFilterCommand")));
-            var cleared = run.Output.Substring(run.Output.LastIndexOf("> show AssetsList"));
+            var cleared = run.After("> show AssetsList");
             Assert.Contains("Road - Main Street", cleared);
             Assert.Contains("[toast] Cleared Asset Search Criteria", run.Output);
         }
@@ -90,7 +90,7 @@ namespace NormeTix.Tests
             var run = Assets("run AssetEditCommand AssetsList[1]\nset Notes Resealed in March\nset AlertNotes Low bridge ahead\nrun SaveCommand");
 
             Assert.Contains("AssetName = \"River Road\"", run.Output);
-            Assert.Contains("== AssetView (AssetViewModel)", run.Output.Substring(run.Output.LastIndexOf("> run SaveCommand")));
+            Assert.Contains("== AssetView (AssetViewModel)", run.After("> run SaveCommand"));
             using (var db = run.Db())
                 Assert.Equal("Resealed in March", db.Find<Asset>(3).Notes);
             var uploaded = _app.Server(db => db.Find<Asset>(3));
@@ -122,7 +122,7 @@ namespace NormeTix.Tests
                 + "set AssetAttributeGroups[0].AssetAttributes[0].CustomText Give way\nrun ContractAssets[0].CheckedCommand\n"
                 + "location -37.8105 144.965\nrun UseCurrentLocationCommand\nrun SaveCommand\nshow AssetsList");
 
-            Assert.Contains("] Sign - Give way, Mill Rd", run.Output.Substring(run.Output.LastIndexOf("> show AssetsList")));
+            Assert.Contains("] Sign - Give way, Mill Rd", run.After("> show AssetsList"));
             var asset = ServerAsset(_app, "Give way, Mill Rd");
             Assert.NotNull(asset);
             Assert.Equal(2, asset.AssetTypeID);
@@ -143,7 +143,7 @@ namespace NormeTix.Tests
                 + "set AssetAttributeGroups[0].AssetAttributes[0].CustomText Keep left\n" + lines + "\nrun SaveCommand");
 
             Assert.Contains(message, run.Output);
-            Assert.Contains("== EditAssetTabView", run.Output.Substring(run.Output.LastIndexOf("> run SaveCommand")));
+            Assert.Contains("== EditAssetTabView", run.After("> run SaveCommand"));
             Assert.Null(ServerAsset(_app, "Unplaced sign"));
         }
 
@@ -162,7 +162,7 @@ namespace NormeTix.Tests
             var run = Assets("run AssetEditCommand AssetsList[2]\nrun SaveCommand\nset AssetAttributeGroups[0].AssetAttributes[0].CustomText Stop\nrun SaveCommand");
 
             Assert.Contains("InvalidMessage = \"Please enter a value for Sign face text\"", run.Output);
-            Assert.Contains("== AssetView (AssetViewModel)", run.Output.Substring(run.Output.LastIndexOf("> run SaveCommand")));
+            Assert.Contains("== AssetView (AssetViewModel)", run.After("> run SaveCommand"));
             Assert.Equal("Stop", _app.Server(db => db.Find<Asset>(2)).CustomText1);
         }
 

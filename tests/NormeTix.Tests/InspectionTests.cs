@@ -44,9 +44,6 @@ namespace NormeTix.Tests
         /// <summary>The Inspections tab searched for one inspection by its ID.</summary>
         static string SearchFor(int inspectionId) => $"set SelectedTabIndex 2\nrun OpenInspectionSearchCommand\nset InspectionIDString {inspectionId}\nrun SearchCommand\n";
 
-        /// <summary>What the device printed from the last time this line was typed.</summary>
-        static string After(DeviceRun run, string line) => run.Output.Substring(run.Output.LastIndexOf("> " + line));
-
         static Inspection OnlyInspection(DeviceRun run, int inspectionTypeId = 1)
         {
             using (var db = run.Db())
@@ -95,7 +92,7 @@ namespace NormeTix.Tests
             var paused = _app.Run(folder, NewRoadInspection + Start + "set TaskGroups[0].Tasks[1].CustomBit true\n" + PauseAndClose + "show InspectionsList");
             var inspection = OnlyInspection(paused);
 
-            Assert.Contains($"Inspection - {inspection._id} - RD-0001 Main Street", After(paused, "show InspectionsList"));
+            Assert.Contains($"Inspection - {inspection._id} - RD-0001 Main Street", paused.After("> show InspectionsList"));
             var resumed = _app.Run(folder, SearchFor(inspection._id) + "run InspectionEditIndexCommand 0\nrun StartOrResumeWithConfirmCommand\nanswer OK");
 
             Assert.Contains("? Resume: Are you sure you want to resume this Road defect inspection?", resumed.Output);
@@ -187,7 +184,7 @@ namespace NormeTix.Tests
             using (var db = run.Db())
                 job = db.Table<Job>().Single(j => j.InspectionUniqueID == inspection.UniqueID);
             Assert.Equal((1, 1, 2, 2m), (job.AssetID, job.InterventionID, job.AssignedUserID, job.Quantity));
-            Assert.Contains($"Job - {job._id} - RD-0001", After(run, "show JobsList"));
+            Assert.Contains($"Job - {job._id} - RD-0001", run.After("> show JobsList"));
         }
 
         [Fact]
@@ -210,7 +207,7 @@ namespace NormeTix.Tests
             var run = _app.Run(_app.LoggedIn(), NewRoadInspection + "run AddNewInspectionCommand\nset InspectionName Culvert 12\nrun SaveAndCloseCommand\nshow InspectionsList\n" + Start + PauseAndClose);
 
             Assert.Contains("  Title = \"Drainage module\"", run.Output);
-            Assert.Contains("- Culvert 12", After(run, "show InspectionsList"));
+            Assert.Contains("- Culvert 12", run.After("> show InspectionsList"));
             var parent = OnlyInspection(run);
             var module = OnlyInspection(run, 5);
             Assert.Equal("Culvert 12", module.Name);
@@ -258,7 +255,7 @@ namespace NormeTix.Tests
             var run = _app.Run(_app.LoggedIn(), JobToNewModule + "show ContentsList\nrun StopInspectionCommand\nrun StartSyncCommand");
 
             Assert.Contains("  Title = \"Add Job to a Custom Module\"", run.Output);
-            Assert.Contains("  [0] Job - 1 - RD-0001 - Main Street", After(run, "show ContentsList"));
+            Assert.Contains("  [0] Job - 1 - RD-0001 - Main Street", run.After("> show ContentsList"));
             var module = OnlyInspection(run, 4);
             Assert.Equal("Stage 1", module.Name);
             var (device, server) = JobLink(_app, run);
@@ -272,8 +269,8 @@ namespace NormeTix.Tests
             var run = _app.Run(_app.LoggedIn(), JobToNewModule + "run OpenContentItemCommand ContentsList[0]\nrun CloseCommand\nrun AddItemsCommand\nanswer OK\nrun CloseCommand\n"
                 + "run ContentsList[0].JobMenuCommand\nanswer Remove from Custom Module\nanswer OK\nrun StopInspectionCommand\nrun StartSyncCommand");
 
-            Assert.Contains("== EditJobTabView (EditJobTabViewModel)", After(run, "run OpenContentItemCommand ContentsList[0]"));
-            Assert.Contains("  InfoText = \"0 items in the list\"", After(run, "answer Remove from Custom Module"));
+            Assert.Contains("== EditJobTabView (EditJobTabViewModel)", run.After("> run OpenContentItemCommand ContentsList[0]"));
+            Assert.Contains("  InfoText = \"0 items in the list\"", run.After("> answer Remove from Custom Module"));
             var (device, server) = JobLink(_app, run);
             Assert.Equal((1, 1), (device.Status, server.Status));
         }
@@ -287,7 +284,7 @@ namespace NormeTix.Tests
             var run = _app.Run(folder, NewRoadInspection + Start + PauseAndClose + "run InspectionMenuByObjectCommand InspectionsList[0]\nanswer Add to Custom Module\n"
                 + "run ItemTypeSelectedCommand ItemTypes[0]\nrun AddItemCommand\nanswer Stage\nshow InspectionsList\nrun InspectionEditIndexCommand 0\nrun ConfirmSelectedInspectionsCommand\nanswer OK");
 
-            Assert.Contains($"  [0] {module._id} - Stage 1", After(run, "show InspectionsList"));
+            Assert.Contains($"  [0] {module._id} - Stage 1", run.After("> show InspectionsList"));
             var inspection = OnlyInspection(run);
             using (var db = run.Db())
             {

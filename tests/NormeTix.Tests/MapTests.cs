@@ -33,7 +33,7 @@ namespace NormeTix.Tests
         {
             var run = AssetMap("run ShowFilterCommand\nrun ToggleAssetTypeCommand AssetTypes[1]\nrun CloseCommand\nshow Items");
 
-            var items = run.Output.Substring(run.Output.LastIndexOf("> show Items"));
+            var items = run.After("> show Items");
             Assert.Contains("[0] Key=\"Assets-2\"", items);
             Assert.DoesNotContain("Assets-1", items);
         }
@@ -45,7 +45,7 @@ namespace NormeTix.Tests
         {
             var run = AssetMap(settings + "run ToggleFollowMeCommand\nlocation -37.8101 144.965");
 
-            var followed = run.Output.Substring(run.Output.LastIndexOf("> location"));
+            var followed = run.After("> location -37.8101 144.965");
             Assert.Contains("FollowMeActive = True", run.Output);
             Assert.Contains("CentreLat = -37.8101", followed);
             Assert.Contains(shown, followed);

@@ -59,7 +59,7 @@ namespace NormeTix.Tests
                 + "set " + Plant + ".Minutes 15\nset Comments Patching crew, two trucks\nrun ConfirmCommand\nanswer OK\nrun StartSyncCommand\nshow Timesheets");
 
             Assert.Contains("? Save Timesheet: This Timesheet will be updated.", run.Output);
-            Assert.Contains("ItemDetails=\"1 Plant, 1 Labour\"", run.Output.Substring(run.Output.LastIndexOf("> show Timesheets")));
+            Assert.Contains("ItemDetails=\"1 Plant, 1 Labour\"", run.After("> show Timesheets"));
             Assert.Equal("Patching crew, two trucks", _app.Server(db => db.Find<Timesheet>(1)).Comments);
             var items = _app.Server(db => db.Table<TimesheetItem>().Where(item => item.TimesheetID == 1 && item.Status == 0).OrderBy(item => item.TimesheetTypeID).ToList());
             Assert.Equal(new[] { (1, 3, 30, 2), (2, 1, 15, 1) }, items.Select(item => (item.TimesheetTypeID.Value, item.Hours.Value, item.Minutes.Value, item.Multiplier.Value)));
@@ -71,7 +71,7 @@ namespace NormeTix.Tests
             var run = January("run TimesheetEditIndexCommand 0\nset " + Plant + ".Multiplier 1\nrun ConfirmCommand");
 
             Assert.Contains("[alert] Invalid values: Both Workers and time must have a value if either have a value.", run.Output);
-            Assert.Contains("== TimesheetTabView", run.Output.Substring(run.Output.LastIndexOf("> run ConfirmCommand")));
+            Assert.Contains("== TimesheetTabView", run.After("> run ConfirmCommand"));
             using var db = run.Db();
             Assert.Equal(1, db.Table<TimesheetItem>().Count(item => item.TimesheetID == 1));
         }
