@@ -126,9 +126,14 @@ namespace NormeTix.Tests
         [Fact]
         public void AJobIsCompletedWithItsTaskValues()
         {
-            var run = _app.Run(_app.LoggedIn(), SignJob +
+            var folder = _app.LoggedIn();
+            // A signature task on the sign work, on this device only.
+            using (var db = new DeviceRun(folder, "").Db())
+                db.Insert(new JobTaskLog { _id = 9, JobTaskID = 9, ContractID = 1, InterventionID = 3, SortOrder = 5, Name = "Signed off", FieldType = 14, Display = true, ParentID = 6 });
+            var run = _app.Run(folder, SignJob +
                 "set TaskGroups[0].Tasks[0].CustomNumberString 1.5\n" +
                 "set TaskGroups[0].Tasks[1].CustomBit True\n" +
+                "run TaskGroups[0].Tasks[3].CreateSignatureCommand\nset Changed True\nrun SaveCommand\n" +
                 "run CompleteCommand\n" +
                 "run ConfirmSaveCommand\n" +
                 "answer No Thanks");
@@ -141,6 +146,8 @@ namespace NormeTix.Tests
             var actions = _app.Server(db => db.Table<JobAction>().Where(a => a.JobID == uploaded._id).ToList());
             Assert.Equal(1.5m, actions.Single(a => a.JobTaskID == 1).CustomNumber);
             Assert.True(actions.Single(a => a.JobTaskID == 3).CustomBit);
+            using (var db = run.Db())
+                Assert.Single(db.Table<Photo>().Where(p => p.SourceTableName == "JobAction").ToList());
         }
 
         [Fact]

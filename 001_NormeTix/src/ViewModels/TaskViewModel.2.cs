@@ -456,12 +456,12 @@ namespace NormeTix.ViewModels
                 // with the remaining photos. The method returns false if any one of them failed.
                 success &= await photoRepository.InsertOrUpdateAsync(photo) != 0;
 
-                if (aphoto is PhotoWithWktIgnored photoWkt)
+                if (aphoto is PhotoWithWktIgnored photoWkt && photoWkt.LocationWkt != null)
                 {
                     // PhotoWithWktIgnored keeps its location as WKT text, so after the row is
                     // saved the Location column is filled by a separate SQL update. Single quotes
                     // are doubled so the text stays inside the SQL string literal.
-                    await photoRepository.ExecuteCommandAsync($"update Photo set Location=GeomFromText('{photoWkt.LocationWkt?.Replace("'", "''")}') where _id={photo._id}");
+                    await photoRepository.ExecuteCommandAsync($"update Photo set Location=GeomFromText('{photoWkt.LocationWkt.Replace("'", "''")}') where _id={photo._id}");
                 }
                 
                 
