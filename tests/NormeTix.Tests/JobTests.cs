@@ -232,6 +232,17 @@ namespace NormeTix.Tests
         }
 
         [Fact]
+        public void AJobIsPreviewedFromTheJobList()
+        {
+            var run = _app.Run(_app.LoggedIn(), "set SelectedTabIndex 1\nrun JobsList[0].JobMenuCommand\nanswer Preview");
+
+            var preview = run.After("> answer Preview");
+            Assert.Contains("== JobQuickViewTabView (JobQuickViewTabViewModel)", preview);
+            Assert.Contains("ActivityCodeAndName = \"PAV01-1 Pothole repair\"", preview);
+            Assert.Contains("== DocumentListView (DocumentListViewModel)", preview);
+        }
+
+        [Fact]
         public void AJobReportIsSentToAnEmailAddress()
         {
             var run = _app.Run(_app.LoggedIn(), "set SelectedTabIndex 1\nrun JobsList[0].JobMenuCommand\nanswer Send this Job to...\nanswer Standard\nanswer office@riverbend.example");
