@@ -196,10 +196,17 @@ namespace NormeTix.Tests
             Assert.Contains(_app.Server(db => db.Table<WorkflowItemHistory>().Where(h => h.SourceTableName == "Job" && h.SourceTableID == 1).ToList()), h => h.WorkflowItemID == 2);
         }
 
+        /// <summary>
+        /// Made offline with a linked job; the linked job went up before its new parent (as it once
+        /// did, with the parent's device id), so the parent's upload moves it to the parent's id.
+        /// </summary>
         [Fact]
         public void AHazardIsMadeSafeOnARoad()
         {
-            var run = _app.Run(_app.LoggedIn(),
+            var folder = _app.LoggedIn();
+            using (var db = new DeviceRun(folder, "").Db())
+                db.Insert(new InterventionChild { _id = 1, ParentInterventionID = 2, ChildInterventionID = 1 });
+            var run = _app.Run(folder,
                 "set SelectedTabIndex 1\n" +
                 "run AddNewJobForAssetTypeCommand AssetTypes[0]\n" +
                 "run RegionSelectedCommand Regions[0]\n" +
@@ -211,8 +218,12 @@ namespace NormeTix.Tests
                 "run MadeSafeToggleCommand\n" +
                 "run SaveCommand\n" +
                 "run AssignedUserSelectedCommand CompaniesAndUsers[2]\n" +
+                "run CreateLinkedJobToggleCommand\n" +
                 "run ConfirmSaveCommand\n" +
-                "answer No Thanks");
+                "answer No Thanks", AppHarness.NoServer);
+            using (var db = run.Db())
+                db.Execute("update Job set LastSync = Modified where LinkedJobID is not null");
+            _app.Run(folder, "set SelectedTabIndex 1");
 
             Assert.Contains("SelectedStartPoint = Mill Rd", run.Output);
             Assert.Contains("DisplayedJobType = Hazard", run.Output);
@@ -220,6 +231,8 @@ namespace NormeTix.Tests
             var uploaded = _app.Server(db => db.Table<Job>().Single(j => j.UniqueID == job.UniqueID));
             Assert.Equal((2, true, 2), (uploaded.InterventionID, uploaded.MadeSafe, uploaded.PointID));
             Assert.NotNull(uploaded.MadeSafeDate);
+            using (var db = run.Db())
+                Assert.Equal(uploaded._id, db.Table<Job>().Single(j => j.LinkedJobUniqueID == job.UniqueID).LinkedJobID);
         }
 
         [Fact]

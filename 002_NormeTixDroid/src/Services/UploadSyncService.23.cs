@@ -130,6 +130,7 @@ namespace NormeTix.Droid.Services
                         (oldId, newData) => UpdateChildren(jobCommentRepository, "JobComment", $"JobID={oldId}", child => child.JobID = newData.ID),
                         (oldId, newData) => UpdateChildren(jobDocumentRepository, "JobDocument", $"JobID={oldId}", child => child.JobID = newData.ID),
                         (oldId, newData) => UpdateChildren(flagRepository, "Flag", $"JobID={oldId}", child => child.JobID = newData.ID),
+                        (oldId, newData) => UpdateChildren(jobRepository, "Job", $"LinkedJobID={oldId}", child => child.LinkedJobID = newData.ID),
                         (oldId, newData) => UpdateChildren(inspectionRepository, "Inspection", $"JobID={oldId}", child => child.JobID = newData.ID),
                         (oldId, newData) => UpdateChildren(inspectionActionRepository, "InspectionAction", $"JobID={oldId}", child => child.JobID = newData.ID),
                         (oldId, newData) => UpdateChildren(notificationRepository, "Notification", $"JobID={oldId}", child => child.JobID = newData.ID),
