@@ -40,19 +40,45 @@ namespace NormeTix.Tests
                 return db.Table<Job>().Where(j => j.AssetID == assetId).ToList().Last();
         }
 
+        /// <summary>Changes the device's database before the app starts on it.</summary>
+        static void Change(string folder, params string[] statements)
+        {
+            using (var db = new DeviceRun(folder, "").Db())
+                foreach (var statement in statements)
+                    db.Execute(statement);
+        }
+
+        /// <summary>Puts a copy of job 1, job 900, on the device, with the changes given.</summary>
+        static void CopyJob1(string folder, string changes) =>
+            Change(folder, "create temp table Copy as select * from Job where _id = 1", $"update Copy set _id = 900, UniqueID = 'job-900', {changes}", "insert into Job select * from Copy");
+
         [Fact]
         public void TheJobsTabListsTheUsersOpenJobs()
         {
-            var run = _app.Run(_app.LoggedIn(), "set SelectedTabIndex 1\nshow JobsList");
+            // Job 900 is due and was created after job 1; sorting by created date puts it first.
+            var folder = _app.LoggedIn();
+            CopyJob1(folder, "CreatedDate = CreatedDate + 1, DueDate = DueDate + 1");
+            var run = _app.Run(folder, "set SelectedTabIndex 1\nshow JobsList\nrun SortOptionsViewModel.OptionSelectedCommand SortOptionsViewModel.OptionsList[1]\nshow JobsList");
 
             Assert.Contains("== JobView (JobViewModel)", run.Output);
-            Assert.Contains("[0] Job - 1 - RD-0001 - Main Street", run.After("> show JobsList"));
+            Assert.Contains("[0] Job - 1 - RD-0001 - Main Street", run.Output.Split("> run SortOptionsViewModel")[0]);
+            Assert.Contains("[0] Job - 900 - RD-0001 - Main Street", run.After("> show JobsList"));
+        }
+
+        [Fact]
+        public void TheJobsMapShowsTheUsersJobs()
+        {
+            var run = _app.Run(_app.LoggedIn(), "set SelectedTabIndex 1\nrun ShowMapCommand\nlocation -37.8101 144.9645\nrun MapViewModel.DefaultMapToCurrentLocationCommand\nshow MapViewModel.Items[0].ItemViewModels");
+
+            Assert.Contains("JobCountForMap = 1", run.Output);
+            Assert.Contains("[0] Job - 1 - RD-0001 - Main Street", run.After("> show MapViewModel.Items[0].ItemViewModels"));
         }
 
         [Theory]
         [InlineData("FlaggedCommand", false)]
         [InlineData("PriorityMediumCommand", true)]
         [InlineData("PriorityUrgentCommand", false)]
+        [InlineData("ResetCommand\nrun AssignedToUserIDCheckedCommand\nrun AssignedCompanyOrUserSelectedCommand CompaniesAndUsers[2]", false)]
         public void TheJobFilterNarrowsTheList(string filter, bool listed)
         {
             var run = _app.Run(_app.LoggedIn(), $"set SelectedTabIndex 1\nrun OpenJobFilterCommand\nrun {filter}\nrun CloseCommand\nshow JobsList");
@@ -62,28 +88,40 @@ namespace NormeTix.Tests
             Assert.Equal(listed, run.After("> show JobsList").Contains("Job - 1 - RD-0001"));
         }
 
+        /// <summary>Job 900 is a completed copy of job 1. "All asset types" drops the sign chosen before it.</summary>
         [Theory]
-        [InlineData("1", true)]
-        [InlineData("99", false)]
-        public void TheJobSearchFindsAJobByItsNumberUntilCleared(string number, bool found)
+        [InlineData("set JobIDString 1", "[0] Job - 1 - RD-0001")]
+        [InlineData("set JobIDString 99", null)]
+        [InlineData("run StatusCompletedToggleCommand", "[0] Job - 900 - RD-0001")]
+        [InlineData("run PopulateAssetTypeFunction\nrun AssetTypeSelectedCommand AssetTypes[2]\nrun AssetSelectedCommand Assets[1]\nrun AssetTypeSelectedCommand AssetTypes[0]", "[0] Job - 1 - RD-0001")]
+        public void TheJobSearchFindsAJobUntilCleared(string criteria, string found)
         {
-            var run = _app.Run(_app.LoggedIn(), $"set SelectedTabIndex 1\nrun OpenJobSearchCommand\nset JobIDString {number}\nrun SearchCommand\nshow JobsList\nrun ClearSearchCommand\nshow JobsList");
+            var folder = _app.LoggedIn();
+            CopyJob1(folder, "Completed = 1");
+            var run = _app.Run(folder, $"set SelectedTabIndex 1\nrun OpenJobSearchCommand\n{criteria}\nrun SearchCommand\nshow JobsList\nrun ClearSearchCommand\nshow JobsList");
 
             Assert.Contains("SearchApplied = True", run.After("> run SearchCommand"));
-            Assert.Equal(found, run.After("> run SearchCommand").Split("> run ClearSearchCommand")[0].Contains("[0] Job - 1 - RD-0001"));
+            var searched = run.After("> run SearchCommand").Split("> run ClearSearchCommand")[0];
+            if (found == null)
+                Assert.DoesNotContain("[0] Job", searched);
+            else
+                Assert.Contains(found, searched);
             Assert.Contains("[toast] Cleared Job Search Criteria", run.Output);
             Assert.Contains("[0] Job - 1 - RD-0001", run.After("> show JobsList"));
         }
 
+        /// <summary>With the "Before job" preference, a surveillance is done first; then another job is started.</summary>
         [Fact]
         public void ANewJobIsSavedWithItsTaggedAssetsAssignedAndUploaded()
         {
-            var run = _app.Run(_app.LoggedIn(), SignJob +
+            var folder = _app.LoggedIn();
+            Change(folder, "insert into Setting (_id, SystemUserID, CompanyID, Name, Value, Status) values (60, 1, 1, 'Prompt Surveillance On Job Save', '1', 0)");
+            var run = _app.Run(folder, SignJob.Replace("AssetTypes[1]\n", "AssetTypes[1]\nanswer Create\nrun CompleteInspectionCommand\nanswer OK\nrun CloseCommand\nanswer No Thanks\n") +
                 "set Comments Sign knocked over\n" +
                 "run SaveCommand\n" +
                 "run AssignedUserSelectedCommand CompaniesAndUsers[2]\n" +
                 "run ConfirmSaveCommand\n" +
-                "answer No Thanks");
+                "answer Create Another\nanswer No Thanks");
 
             Assert.Contains("SelectedAsset = SG-0001 Stop sign, Main St / Mill Rd", run.Output);
             Assert.Contains("SelectedParentAsset = RD-0001 Main Street", run.Output);

@@ -543,11 +543,12 @@ namespace NormeTix.ViewModels
 
         public async Task PopulateAsset(bool reload)
         {
-            // With no concrete asset type the list is cleared to null. Later reads use Assets?. or
-            // IsNullOrEmpty because of this.
+            // With no concrete asset type the list is cleared to null, and the chosen asset with
+            // it. Later reads use Assets?. or IsNullOrEmpty because of this.
             if (!AssetEnabled)
             {
                 Assets = null;
+                SelectedAsset = null;
                 return;
             }
 

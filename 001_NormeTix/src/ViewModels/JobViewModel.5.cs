@@ -74,8 +74,8 @@ namespace NormeTix.ViewModels
                     // Without the permission to view others' jobs, the user's own choice is
                     // replaced by the current user id, which is the RoleID setting if present,
                     // otherwise App.UserID.
-                    filteredSettings.JobAssignedToUserId = (_jobAllowedToViewOthers) ? _filter.JobAssignedToUserId : (int?) currentUserID;
-                    filteredSettings.CapitalWorkAssignedToUserId = (_capitalWorksAllowedToViewOthers) ? _filter.CapitalWorkAssignedToUserId : (int?) currentUserID;
+                    filteredSettings.JobAssignedToUserId = (_jobAllowedToViewOthers) ? filteredSettings.JobAssignedToUserId : (int?) currentUserID;
+                    filteredSettings.CapitalWorkAssignedToUserId = (_capitalWorksAllowedToViewOthers) ? filteredSettings.CapitalWorkAssignedToUserId : (int?) currentUserID;
                     filteredSettings.CapitalWorkCompanyIdContractIds = _capitalWorksAllowedToViewOtherCompaniesInterCompany.Where(branch => branch.Allowed).ToList().ConvertAll(branch => new CompanyIdContractId { CompanyId = branch.CompanyId, ContractId = branch.ContractId });
                     filteredSettings.CapitalWorkTasksCompanyIdContractIds = _capitalWorksTasksAllowedToViewOtherCompaniesInterCompany.Where(branch => branch.Allowed).ToList().ConvertAll(branch => new CompanyIdContractId { CompanyId = branch.CompanyId, ContractId = branch.ContractId });
                     filteredSettings.CapitalWorkAssignedToMyCompanyOnly = (!_capitalWorksAllowedToViewOtherCompanies) ? (bool?) true : null;

@@ -245,6 +245,18 @@ namespace NormeTix.ViewModels
                     _searchFilter.ShowCapitalWorksCompleted = (showCompleted || noneChecked) & showOnlyCapitalWorks;
                 }
 
+                // Open also drives submitted and future, since the search form has no separate
+                // controls for them.
+                _searchFilter.JobTypeFilters?.ForEach(jt =>
+                {
+                    jt.ShowOpen = showOpen || noneChecked;
+                    jt.ShowSubmitted = showOpen || noneChecked;
+                    jt.ShowFuture = showOpen || noneChecked;
+                    jt.ShowApproved = showApproved || noneChecked;
+                    jt.ShowCompleted = showCompleted || noneChecked;
+                    jt.ShowNoAction = showNoAction || noneChecked;
+                });
+
                 // SearchApplied is set only after the load completes, so a failed load leaves the
                 // old search state in place.
                 await LoadJobs(_searchFilter, "Loading jobs...", false);

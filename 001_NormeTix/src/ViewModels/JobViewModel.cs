@@ -281,6 +281,12 @@ namespace NormeTix.ViewModels
                 AllowKeepAwake = false
             };
             MapViewModel.MapName = "JobOuterMap";
+            _handlers.Add(new Handler<EventHandler<MapViewModelOpenItemCommandEventArgs>>(MapViewModel_ItemSelected
+                , handler => MapViewModel.ItemSelected += handler
+                , handler => MapViewModel.ItemSelected -= handler));
+            _handlers.Add(new Handler<EventHandler>(MapViewModel_CurrentBoundsUpdated
+                , handler => MapViewModel.CurrentBoundsUpdated += handler
+                , handler => MapViewModel.CurrentBoundsUpdated -= handler));
             // The token is kept in a field so the subscription lives as long as this view model;
             // the messenger may drop it if the token is collected.
             _syncMessage = _messenger.Subscribe<SyncMessage>(OnSyncMessage);
@@ -301,6 +307,7 @@ namespace NormeTix.ViewModels
                     new OptionItemViewModel() {Name = "Most Recently Modified", Tag = JobForListSortOrder.ModifiedDate},
                 }
             };
+            SortOptionsViewModel.OptionSelected += SortOptionsViewModel_OptionSelected;
         }
 
         /// <summary>
@@ -409,6 +416,11 @@ namespace NormeTix.ViewModels
                 }
 
                 if (cancelPrepare.Cancelled) return;
+
+                // The map's handlers are joined once the filter is loaded, as a map reload reads
+                // it; removing first keeps each one joined once.
+                _handlers.ForEach(handler => handler.RemoveHandler());
+                _handlers.ForEach(handler => handler.AddHandler());
 
                 // Reset after the first load, so the initial filter does not count as a user
                 // search.

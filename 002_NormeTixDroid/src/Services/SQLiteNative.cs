@@ -22,10 +22,11 @@ namespace NormeTix.Droid.Services
             // Not while a query runs on the connection: a function given again replaces the one it may be calling.
             using (locked.Lock())
             {
+                // A null text gives null, as in Spatialite (a job without a position has no point).
                 foreach (var name in new[] { "GeomFromText", "ST_GeomFromText", "ST_PointFromText" })
                 {
-                    Function(handle, name, 1, args => Wkb(new WKTReader().Read(Text(args[0]))));
-                    Function(handle, name, 2, args => Wkb(new WKTReader().Read(Text(args[0]))));
+                    Function(handle, name, 1, args => Text(args[0]) is string text ? Wkb(new WKTReader().Read(text)) : null);
+                    Function(handle, name, 2, args => Text(args[0]) is string text ? Wkb(new WKTReader().Read(text)) : null);
                 }
 
                 Function(handle, "AsBinary", 1, args => Wkb(Geometry(args[0])));
