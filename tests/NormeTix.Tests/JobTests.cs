@@ -132,6 +132,9 @@ namespace NormeTix.Tests
             Assert.Equal("Sign knocked over", _app.Server(db => db.Table<JobComment>().Single(c => c.JobID == uploaded._id).Comment));
             Assert.Equal(new[] { 1, 2 }, _app.Server(db => db.Table<JobAsset>().Where(a => a.JobID == uploaded._id).ToList()).Select(a => a.AssetID).OrderBy(id => id));
             Assert.Equal(2.1m, _app.Server(db => db.Table<JobAction>().Single(a => a.JobID == uploaded._id && a.JobTaskID == 8).CustomNumber));
+            using (var db = run.Db())
+                Assert.Equal(job.UniqueID, db.Table<Inspection>().Single(i => i.InspectionTypeID == 3).JobUniqueID);
+            Assert.Contains("== EditJobView (EditJobViewModel)", run.After("> answer Create Another"));
         }
 
         [Theory]
@@ -139,6 +142,7 @@ namespace NormeTix.Tests
         [InlineData(SignJob + "set EstimatedQuantity null\n", "Please enter a quantity")]
         [InlineData(SignJob + "set TaskGroups[0].Tasks[2].CustomNumberString null\n", "Please complete Sign height (m)")]
         [InlineData(SignJob + "set TaskGroups[0].Tasks[2].CustomNumberString 2.1.3\n", "Please enter a valid number for Sign height (m)")]
+        [InlineData(SignJob + "set TaskGroups[0].Tasks[2].CustomNumberString null\nrun ActivityCategorySelectedCommand ActivityCategories[0]\nrun InterventionSelectedCommand Interventions[0]\n", "Please select a priority")]
         public void AJobMissingWhatItNeedsIsNotSaved(string script, string message)
         {
             var run = _app.Run(_app.LoggedIn(), script + "run SaveCommand");
@@ -196,8 +200,11 @@ namespace NormeTix.Tests
             var folder = _app.LoggedIn();
             _app.Run(folder, OpenJob1 + "set Comments Bigger than reported\nrun SaveCommand\nrun ConfirmSaveCommand");
 
+            // Job 1's three saved actions, on this device, are tasks of one group.
+            Change(folder, "insert into JobAction (_id, JobID, JobTaskID, Name, SortOrder, Status, JobDate, ActualModified, ModifiedUserID, Modified, LastSync) select 900 + JobTaskID, 1, JobTaskID, Name, SortOrder, 0, 0, 0, 1, 0, 0 from JobTaskLog where JobTaskID in (1, 2, 3)");
             var run = _app.Run(folder, OpenJob1 + "run ToggleCommentHistoryCommand\nshow CommentHistory");
 
+            Assert.Contains("TaskGroups = 1 items", run.Output);
             Assert.Contains("CommentHistoryHasItems = True", run.Output);
             Assert.Contains("Bigger than reported", run.After("> show CommentHistory"));
         }
@@ -227,29 +234,36 @@ namespace NormeTix.Tests
             Assert.Contains(_app.Server(db => db.Table<WorkflowItemHistory>().Where(h => h.SourceTableName == "Job" && h.SourceTableID == 1).ToList()), h => h.WorkflowItemID == 2);
         }
 
+        /// <summary>The road's points have no reverse chainage on this device; the hazard, made safe, needs no action.</summary>
         [Fact]
         public void AHazardIsMadeSafeOnARoad()
         {
-            var run = _app.Run(_app.LoggedIn(),
+            var folder = _app.LoggedIn();
+            Change(folder, "update Point set Reverse = null");
+            var run = _app.Run(folder,
                 "set SelectedTabIndex 1\n" +
                 "run AddNewJobForAssetTypeCommand AssetTypes[0]\n" +
                 "run RegionSelectedCommand Regions[0]\n" +
                 "location -37.8101 144.9650\n" +
                 "run UseCurrentLocationCommand\n" +
+                "run CarriagewaySelectedCommand Carriageways[1]\n" +
+                "run CarriagewaySelectedCommand Carriageways[0]\n" +
+                "run UseCurrentLocationCommand\n" +
                 "run ActivityCategorySelectedCommand ActivityCategories[0]\n" +
                 "run InterventionSelectedCommand Interventions[1]\n" +
                 "set EstimatedQuantity 1\n" +
                 "run MadeSafeToggleCommand\n" +
-                "run SaveCommand\n" +
+                "run NoActionCommand\n" +
                 "run AssignedUserSelectedCommand CompaniesAndUsers[2]\n" +
                 "run ConfirmSaveCommand\n" +
                 "answer No Thanks");
 
+            Assert.DoesNotContain("[exception]", run.Output);
             Assert.Contains("SelectedStartPoint = Mill Rd", run.Output);
             Assert.Contains("DisplayedJobType = Hazard", run.Output);
             var job = DeviceJob(run, 1);
             var uploaded = _app.Server(db => db.Table<Job>().Single(j => j.UniqueID == job.UniqueID));
-            Assert.Equal((2, true, 2), (uploaded.InterventionID, uploaded.MadeSafe, uploaded.PointID));
+            Assert.Equal((2, true, 2, 2), (uploaded.InterventionID, uploaded.MadeSafe, uploaded.PointID, uploaded.Completed));
             Assert.NotNull(uploaded.MadeSafeDate);
         }
 

@@ -182,9 +182,10 @@ namespace NormeTix.ViewModels
                 // otherwise use the contract of the parent surveillance (if there is one)
                 else if (!_parameter.CreatedSurveillanceUniqueIDs.IsNullOrEmpty())
                 {
+                    var surveillanceUniqueID = _parameter.CreatedSurveillanceUniqueIDs[0];
                     var inspection =
                         await _inspectionRepository.FindAsync(i =>
-                            i.UniqueID == _parameter.CreatedSurveillanceUniqueIDs[0]);
+                            i.UniqueID == surveillanceUniqueID);
                     if (inspection?.ContractID != null)
                     {
                         await LoadContractCardFromContractId((int)inspection.ContractID);

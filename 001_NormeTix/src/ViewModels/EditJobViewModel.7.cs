@@ -86,7 +86,7 @@ namespace NormeTix.ViewModels
             // the re-tagging of assets further down.
             var newStart = SelectedStartPoint != point;
             // The carriageway decides which of the point's two chainage values applies.
-            var chainageFrom = SelectedCarriageway == Carriageway.Forward ? point.Forward : point.Reverse;
+            var chainageFrom = SelectedCarriageway == Carriageway.Forward ? point?.Forward : point?.Reverse;
 
             // When the user declines the excessive tagged assets prompt, nothing is changed. The
             // start point, chainage and Changed flag keep their previous values.
@@ -153,7 +153,7 @@ namespace NormeTix.ViewModels
 
             // Captured before SelectedEndPoint is overwritten, mirroring the start point logic.
             var newEnd = SelectedEndPoint != point;
-            var chainageTo = SelectedCarriageway == Carriageway.Forward ? point.Forward : point.Reverse;
+            var chainageTo = SelectedCarriageway == Carriageway.Forward ? point?.Forward : point?.Reverse;
 
             // Declining the excessive tagged assets prompt leaves the end point and its chainage
             // unchanged.

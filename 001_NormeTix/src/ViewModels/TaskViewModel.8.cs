@@ -172,6 +172,8 @@ namespace NormeTix.ViewModels
                         // Stops the walk when a parent names itself as its own parent, so a
                         // self-referencing row cannot loop forever.
                         if (item.ParentID == parentTask.ParentID) return;
+                        // A parent already added for another action is not added again.
+                        if (parentTasksForActions.Any(t => t.TaskID == parentTask.TaskID)) return;
                         parentTasksForActions.Add(parentTask);
                         item = parentTask;
 
@@ -234,10 +236,11 @@ namespace NormeTix.ViewModels
                 //Restore Unsaved Tasks
                 oldTasks.ForEach(oldTask =>
                 {
-                    // An old task that was changed and has no counterpart in the new group is
+                    // An old task that was changed, is still among the tasks given (another
+                    // intervention's are not) and has no counterpart in the new group is
                     // kept. Its action _id is reset to 0 so it is stored as a new record rather
                     // than overwriting one.
-                    if (oldTask.Changed && newTasksAndChildren.All(t => t.TaskID != oldTask.TaskID))
+                    if (oldTask.Changed && allTasks.Any(t => t.TaskID == oldTask.TaskID) && newTasksAndChildren.All(t => t.TaskID != oldTask.TaskID))
                     {
                         // This also runs for every group, so the same unsaved old task can be
                         // added to more than one group.

@@ -746,7 +746,7 @@ namespace NormeTix.ViewModels
 
         public bool NoActionAllowed
         {
-            get => (_fromWorkflowItem?.Behaviour.GetValueOrDefault() & (int)DatabaseValue.WorkflowItemBehaviour.NoActionRequiredDenied) == 0;
+            get => !ContractUsesWorkflows || (_fromWorkflowItem?.Behaviour.GetValueOrDefault() & (int)DatabaseValue.WorkflowItemBehaviour.NoActionRequiredDenied) == 0;
         }
 
         public bool UndoVisible

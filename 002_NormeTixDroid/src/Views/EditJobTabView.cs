@@ -49,6 +49,7 @@ namespace NormeTix.Droid.Views
             _handlers.Add(new Handler(() => { ViewModel.AlertsUpdated += ViewModel_AlertsUpdated; }, () => { ViewModel.AlertsUpdated -= ViewModel_AlertsUpdated; }));
             _handlers.Add(new Handler(() => { ViewModel.TabsUpdated += ViewModel_TabsUpdated; }, () => { ViewModel.TabsUpdated -= ViewModel_TabsUpdated; }));
             _handlers.Add(new Handler<EventHandler<TabChangedEventArgs>>(ViewModel_TabChanged, handler => { ViewModel.TabChangedEvent += handler; }, handler => { ViewModel.TabChangedEvent -= handler; }));
+            ViewModel_TabsUpdated(this, EventArgs.Empty);
         }
 
         protected override void OnPause()

@@ -149,15 +149,15 @@ namespace NormeTix.Data.DataServices.AssetWithContractRoads
             {
                 var hasChildren = HasChildAssets.GetValueOrDefault();
 
-                // The child clause refers to Subquery.AssetID and ContractRoad, so it is only
-                // added to the outer query where both are in scope; exists or not exists follows
-                // HasChildAssets.
+                // The child clause refers to ContractRoad, so it is only added where that is in
+                // scope: the outer query, where the asset is Subquery.AssetID, or the query with no
+                // subquery; exists or not exists follows HasChildAssets.
                 if (!subquery.GetValueOrDefault()) // can't filter by child assets when the contract road isn't available
                 {
                     // Empty or null ChildAssetTypeIds adds no type condition, so a child of any
                     // active type counts.
                     var includeThisChildAssetType = ChildAssetTypeIds.IsNullOrEmpty() ? string.Empty : "and ChildAsset.AssetTypeID in (" + string.Join(", ", ChildAssetTypeIds.ToList()) + ")";
-                    where += $" and {(hasChildren ? "exists" : "not exists")} (select _id from Asset ChildAsset where ChildAsset.ParentAssetID = Subquery.AssetID and ChildAsset.Status = {(int)DatabaseValue.Status.Active} {includeThisChildAssetType}\n                             and (ChildAsset.Direction is null or\n                             (ChildAsset.Direction = 0 and ((ChildAsset.ChainageTo is null and ChildAsset.ChainageFrom <= ContractRoad.ChainageToForward and ChildAsset.ChainageFrom >= ContractRoad.ChainageFromForward) or (ChildAsset.ChainageTo is not null and ChildAsset.ChainageFrom < ContractRoad.ChainageToForward and ContractRoad.ChainageFromForward < ChildAsset.ChainageTo))) or\n                             (ChildAsset.Direction = 1 and ((ChildAsset.ChainageTo is null and ChildAsset.ChainageFrom <= ContractRoad.ChainageFromReverse and ChildAsset.ChainageFrom >= ContractRoad.ChainageToReverse) or (ChildAsset.ChainageTo is not null and ChildAsset.ChainageFrom < ContractRoad.ChainageFromReverse and ContractRoad.ChainageToReverse < ChildAsset.ChainageTo)))))";
+                    where += $" and {(hasChildren ? "exists" : "not exists")} (select _id from Asset ChildAsset where ChildAsset.ParentAssetID = {(subquery == false ? "Subquery.AssetID" : "Asset._id")} and ChildAsset.Status = {(int)DatabaseValue.Status.Active} {includeThisChildAssetType}\n                             and (ChildAsset.Direction is null or\n                             (ChildAsset.Direction = 0 and ((ChildAsset.ChainageTo is null and ChildAsset.ChainageFrom <= ContractRoad.ChainageToForward and ChildAsset.ChainageFrom >= ContractRoad.ChainageFromForward) or (ChildAsset.ChainageTo is not null and ChildAsset.ChainageFrom < ContractRoad.ChainageToForward and ContractRoad.ChainageFromForward < ChildAsset.ChainageTo))) or\n                             (ChildAsset.Direction = 1 and ((ChildAsset.ChainageTo is null and ChildAsset.ChainageFrom <= ContractRoad.ChainageFromReverse and ChildAsset.ChainageFrom >= ContractRoad.ChainageToReverse) or (ChildAsset.ChainageTo is not null and ChildAsset.ChainageFrom < ContractRoad.ChainageFromReverse and ContractRoad.ChainageToReverse < ChildAsset.ChainageTo)))))";
                 }
             }
 
