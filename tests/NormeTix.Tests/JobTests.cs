@@ -110,13 +110,18 @@ namespace NormeTix.Tests
             Assert.Contains("[0] Job - 1 - RD-0001", run.After("> show JobsList"));
         }
 
-        /// <summary>With the "Before job" preference, a surveillance is done first; then another job is started.</summary>
+        /// <summary>
+        /// With the "Before job" preference, a surveillance is done first; the parent picker lists the road (the sign is
+        /// put on its forward carriageway, as its location is); then another job is started.
+        /// </summary>
         [Fact]
         public void ANewJobIsSavedWithItsTaggedAssetsAssignedAndUploaded()
         {
             var folder = _app.LoggedIn();
-            Change(folder, "insert into Setting (_id, SystemUserID, CompanyID, Name, Value, Status) values (60, 1, 1, 'Prompt Surveillance On Job Save', '1', 0)");
+            Change(folder, "insert into Setting (_id, SystemUserID, CompanyID, Name, Value, Status) values (60, 1, 1, 'Prompt Surveillance On Job Save', '1', 0)",
+                "update Asset set Direction = 0 where _id = 2");
             var run = _app.Run(folder, SignJob.Replace("AssetTypes[1]\n", "AssetTypes[1]\nanswer Create\nrun CompleteInspectionCommand\nanswer OK\nrun CloseCommand\nanswer No Thanks\n") +
+                "run PopulateParentAssetNoProximityFunction\nshow ParentAssets\n" +
                 "set Comments Sign knocked over\n" +
                 "run SaveCommand\n" +
                 "run AssignedUserSelectedCommand CompaniesAndUsers[2]\n" +
@@ -125,6 +130,7 @@ namespace NormeTix.Tests
 
             Assert.Contains("SelectedAsset = SG-0001 Stop sign, Main St / Mill Rd", run.Output);
             Assert.Contains("SelectedParentAsset = RD-0001 Main Street", run.Output);
+            Assert.Contains("[0] RD-0001 Main Street", run.After("> show ParentAssets"));
             Assert.Contains("SelectedIntervention = SGN01-1 Replace sign", run.Output);
             var job = DeviceJob(run, 2);
             Assert.Equal((1, 3, 3, 2m, 3), (job.ContractID, job.InterventionID, job.Priority, job.Quantity.Value, job.AssignedUserID));
