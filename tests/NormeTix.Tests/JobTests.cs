@@ -40,19 +40,45 @@ namespace NormeTix.Tests
                 return db.Table<Job>().Where(j => j.AssetID == assetId).ToList().Last();
         }
 
+        /// <summary>Changes the device's database before the app starts on it.</summary>
+        static void Change(string folder, params string[] statements)
+        {
+            using (var db = new DeviceRun(folder, "").Db())
+                foreach (var statement in statements)
+                    db.Execute(statement);
+        }
+
+        /// <summary>Puts a copy of job 1, job 900, on the device, with the changes given.</summary>
+        static void CopyJob1(string folder, string changes) =>
+            Change(folder, "create temp table Copy as select * from Job where _id = 1", $"update Copy set _id = 900, UniqueID = 'job-900', {changes}", "insert into Job select * from Copy");
+
         [Fact]
         public void TheJobsTabListsTheUsersOpenJobs()
         {
-            var run = _app.Run(_app.LoggedIn(), "set SelectedTabIndex 1\nshow JobsList");
+            // Job 900 is due and was created after job 1; sorting by created date puts it first.
+            var folder = _app.LoggedIn();
+            CopyJob1(folder, "CreatedDate = CreatedDate + 1, DueDate = DueDate + 1");
+            var run = _app.Run(folder, "set SelectedTabIndex 1\nshow JobsList\nrun SortOptionsViewModel.OptionSelectedCommand SortOptionsViewModel.OptionsList[1]\nshow JobsList");
 
             Assert.Contains("== JobView (JobViewModel)", run.Output);
-            Assert.Contains("[0] Job - 1 - RD-0001 - Main Street", run.After("> show JobsList"));
+            Assert.Contains("[0] Job - 1 - RD-0001 - Main Street", run.Output.Split("> run SortOptionsViewModel")[0]);
+            Assert.Contains("[0] Job - 900 - RD-0001 - Main Street", run.After("> show JobsList"));
+        }
+
+        [Fact]
+        public void TheJobsMapShowsTheUsersJobs()
+        {
+            var run = _app.Run(_app.LoggedIn(), "set SelectedTabIndex 1\nrun ShowMapCommand\nlocation -37.8101 144.9645\nrun MapViewModel.DefaultMapToCurrentLocationCommand\nshow MapViewModel.Items[0].ItemViewModels");
+
+            Assert.Contains("JobCountForMap = 1", run.Output);
+            Assert.Contains("[0] Job - 1 - RD-0001 - Main Street", run.After("> show MapViewModel.Items[0].ItemViewModels"));
         }
 
         [Theory]
         [InlineData("FlaggedCommand", false)]
         [InlineData("PriorityMediumCommand", true)]
         [InlineData("PriorityUrgentCommand", false)]
+        [InlineData("ResetCommand\nrun AssignedToUserIDCheckedCommand\nrun AssignedCompanyOrUserSelectedCommand CompaniesAndUsers[2]", false)]
         public void TheJobFilterNarrowsTheList(string filter, bool listed)
         {
             var run = _app.Run(_app.LoggedIn(), $"set SelectedTabIndex 1\nrun OpenJobFilterCommand\nrun {filter}\nrun CloseCommand\nshow JobsList");
@@ -62,31 +88,49 @@ namespace NormeTix.Tests
             Assert.Equal(listed, run.After("> show JobsList").Contains("Job - 1 - RD-0001"));
         }
 
+        /// <summary>Job 900 is a completed copy of job 1. "All asset types" drops the sign chosen before it.</summary>
         [Theory]
-        [InlineData("1", true)]
-        [InlineData("99", false)]
-        public void TheJobSearchFindsAJobByItsNumberUntilCleared(string number, bool found)
+        [InlineData("set JobIDString 1", "[0] Job - 1 - RD-0001")]
+        [InlineData("set JobIDString 99", null)]
+        [InlineData("run StatusCompletedToggleCommand", "[0] Job - 900 - RD-0001")]
+        [InlineData("run PopulateAssetTypeFunction\nrun AssetTypeSelectedCommand AssetTypes[2]\nrun AssetSelectedCommand Assets[1]\nrun AssetTypeSelectedCommand AssetTypes[0]", "[0] Job - 1 - RD-0001")]
+        public void TheJobSearchFindsAJobUntilCleared(string criteria, string found)
         {
-            var run = _app.Run(_app.LoggedIn(), $"set SelectedTabIndex 1\nrun OpenJobSearchCommand\nset JobIDString {number}\nrun SearchCommand\nshow JobsList\nrun ClearSearchCommand\nshow JobsList");
+            var folder = _app.LoggedIn();
+            CopyJob1(folder, "Completed = 1");
+            var run = _app.Run(folder, $"set SelectedTabIndex 1\nrun OpenJobSearchCommand\n{criteria}\nrun SearchCommand\nshow JobsList\nrun ClearSearchCommand\nshow JobsList");
 
             Assert.Contains("SearchApplied = True", run.After("> run SearchCommand"));
-            Assert.Equal(found, run.After("> run SearchCommand").Split("> run ClearSearchCommand")[0].Contains("[0] Job - 1 - RD-0001"));
+            var searched = run.After("> run SearchCommand").Split("> run ClearSearchCommand")[0];
+            if (found == null)
+                Assert.DoesNotContain("[0] Job", searched);
+            else
+                Assert.Contains(found, searched);
             Assert.Contains("[toast] Cleared Job Search Criteria", run.Output);
             Assert.Contains("[0] Job - 1 - RD-0001", run.After("> show JobsList"));
         }
 
+        /// <summary>
+        /// With the "Before job" preference, a surveillance is done first; the parent picker lists the road (the sign is
+        /// put on its forward carriageway, as its location is); then another job is started.
+        /// </summary>
         [Fact]
         public void ANewJobIsSavedWithItsTaggedAssetsAssignedAndUploaded()
         {
-            var run = _app.Run(_app.LoggedIn(), SignJob +
+            var folder = _app.LoggedIn();
+            Change(folder, "insert into Setting (_id, SystemUserID, CompanyID, Name, Value, Status) values (60, 1, 1, 'Prompt Surveillance On Job Save', '1', 0)",
+                "update Asset set Direction = 0 where _id = 2");
+            var run = _app.Run(folder, SignJob.Replace("AssetTypes[1]\n", "AssetTypes[1]\nanswer Create\nrun CompleteInspectionCommand\nanswer OK\nrun CloseCommand\nanswer No Thanks\n") +
+                "run PopulateParentAssetNoProximityFunction\nshow ParentAssets\n" +
                 "set Comments Sign knocked over\n" +
                 "run SaveCommand\n" +
                 "run AssignedUserSelectedCommand CompaniesAndUsers[2]\n" +
                 "run ConfirmSaveCommand\n" +
-                "answer No Thanks");
+                "answer Create Another\nanswer No Thanks");
 
             Assert.Contains("SelectedAsset = SG-0001 Stop sign, Main St / Mill Rd", run.Output);
             Assert.Contains("SelectedParentAsset = RD-0001 Main Street", run.Output);
+            Assert.Contains("[0] RD-0001 Main Street", run.After("> show ParentAssets"));
             Assert.Contains("SelectedIntervention = SGN01-1 Replace sign", run.Output);
             var job = DeviceJob(run, 2);
             Assert.Equal((1, 3, 3, 2m, 3), (job.ContractID, job.InterventionID, job.Priority, job.Quantity.Value, job.AssignedUserID));
@@ -94,6 +138,9 @@ namespace NormeTix.Tests
             Assert.Equal("Sign knocked over", _app.Server(db => db.Table<JobComment>().Single(c => c.JobID == uploaded._id).Comment));
             Assert.Equal(new[] { 1, 2 }, _app.Server(db => db.Table<JobAsset>().Where(a => a.JobID == uploaded._id).ToList()).Select(a => a.AssetID).OrderBy(id => id));
             Assert.Equal(2.1m, _app.Server(db => db.Table<JobAction>().Single(a => a.JobID == uploaded._id && a.JobTaskID == 8).CustomNumber));
+            using (var db = run.Db())
+                Assert.Equal(job.UniqueID, db.Table<Inspection>().Single(i => i.InspectionTypeID == 3).JobUniqueID);
+            Assert.Contains("== EditJobView (EditJobViewModel)", run.After("> answer Create Another"));
         }
 
         [Theory]
@@ -101,6 +148,7 @@ namespace NormeTix.Tests
         [InlineData(SignJob + "set EstimatedQuantity null\n", "Please enter a quantity")]
         [InlineData(SignJob + "set TaskGroups[0].Tasks[2].CustomNumberString null\n", "Please complete Sign height (m)")]
         [InlineData(SignJob + "set TaskGroups[0].Tasks[2].CustomNumberString 2.1.3\n", "Please enter a valid number for Sign height (m)")]
+        [InlineData(SignJob + "set TaskGroups[0].Tasks[2].CustomNumberString null\nrun ActivityCategorySelectedCommand ActivityCategories[0]\nrun InterventionSelectedCommand Interventions[0]\n", "Please select a priority")]
         public void AJobMissingWhatItNeedsIsNotSaved(string script, string message)
         {
             var run = _app.Run(_app.LoggedIn(), script + "run SaveCommand");
@@ -129,7 +177,7 @@ namespace NormeTix.Tests
             var folder = _app.LoggedIn();
             // A signature task on the sign work, on this device only.
             using (var db = new DeviceRun(folder, "").Db())
-                db.Insert(new JobTaskLog { _id = 9, JobTaskID = 9, ContractID = 1, InterventionID = 3, SortOrder = 5, Name = "Signed off", FieldType = 14, Display = true, ParentID = 6 });
+                db.Insert(new JobTaskLog { _id = 10, JobTaskID = 10, ContractID = 1, InterventionID = 3, SortOrder = 5, Name = "Signed off", FieldType = 14, Display = true, ParentID = 6 });
             var run = _app.Run(folder, SignJob +
                 "set TaskGroups[0].Tasks[0].CustomNumberString 1.5\n" +
                 "set TaskGroups[0].Tasks[1].CustomBit True\n" +
@@ -165,8 +213,11 @@ namespace NormeTix.Tests
             var folder = _app.LoggedIn();
             _app.Run(folder, OpenJob1 + "set Comments Bigger than reported\nrun SaveCommand\nrun ConfirmSaveCommand");
 
+            // Job 1's three saved actions, on this device, are tasks of one group.
+            Change(folder, "insert into JobAction (_id, JobID, JobTaskID, Name, SortOrder, Status, JobDate, ActualModified, ModifiedUserID, Modified, LastSync) select 900 + JobTaskID, 1, JobTaskID, Name, SortOrder, 0, 0, 0, 1, 0, 0 from JobTaskLog where JobTaskID in (1, 2, 3)");
             var run = _app.Run(folder, OpenJob1 + "run ToggleCommentHistoryCommand\nshow CommentHistory");
 
+            Assert.Contains("TaskGroups = 1 items", run.Output);
             Assert.Contains("CommentHistoryHasItems = True", run.Output);
             Assert.Contains("Bigger than reported", run.After("> show CommentHistory"));
         }
@@ -197,20 +248,24 @@ namespace NormeTix.Tests
         }
 
         /// <summary>
-        /// Made offline with a linked job; the linked job went up before its new parent (as it once
-        /// did, with the parent's device id), so the parent's upload moves it to the parent's id.
+        /// The road's points have no reverse chainage on this device; the hazard's contract has no
+        /// workflow for it, so No Action is allowed. Made offline with a linked job; the linked job went
+        /// up before its new parent (as it once did, with the parent's device id), so the parent's
+        /// upload moves it to the parent's id.
         /// </summary>
         [Fact]
         public void AHazardIsMadeSafeOnARoad()
         {
             var folder = _app.LoggedIn();
-            using (var db = new DeviceRun(folder, "").Db())
-                db.Insert(new InterventionChild { _id = 1, ParentInterventionID = 2, ChildInterventionID = 1 });
+            Change(folder, "update Point set Reverse = null", "insert into InterventionChild (_id, Status, ParentInterventionID, ChildInterventionID) values (1, 0, 2, 1)");
             var run = _app.Run(folder,
                 "set SelectedTabIndex 1\n" +
                 "run AddNewJobForAssetTypeCommand AssetTypes[0]\n" +
                 "run RegionSelectedCommand Regions[0]\n" +
                 "location -37.8101 144.9650\n" +
+                "run UseCurrentLocationCommand\n" +
+                "run CarriagewaySelectedCommand Carriageways[1]\n" +
+                "run CarriagewaySelectedCommand Carriageways[0]\n" +
                 "run UseCurrentLocationCommand\n" +
                 "run ActivityCategorySelectedCommand ActivityCategories[0]\n" +
                 "run InterventionSelectedCommand Interventions[1]\n" +
@@ -225,6 +280,8 @@ namespace NormeTix.Tests
                 db.Execute("update Job set LastSync = Modified where LinkedJobID is not null");
             _app.Run(folder, "set SelectedTabIndex 1");
 
+            Assert.DoesNotContain("[exception]", run.Output);
+            Assert.Contains("NoActionAllowed = True", run.Output);
             Assert.Contains("SelectedStartPoint = Mill Rd", run.Output);
             Assert.Contains("DisplayedJobType = Hazard", run.Output);
             var job = DeviceJob(run, 1);
