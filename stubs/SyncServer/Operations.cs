@@ -240,7 +240,7 @@ namespace SyncServer
             var map = _store.Table(dtoType.Name);
             var parameters = c.Args.FirstOrDefault(a => a?.GetType().Name == "ModifiedParameters");
             var rows = map == null || parameters == null ? new List<object>() : _store.Modified(map, user, (DateTime)Get(parameters, "ModifiedSince"),
-                (int?)Get(parameters, "FromID"), (int?)Get(parameters, "MaximumReturnCount"), (string)Get(parameters, "NotModifiedBy"));
+                (int?)Get(parameters, "FromID"), (int?)Get(parameters, "MaximumReturnCount"), (string)Get(parameters, "NotModifiedBy"), (Array)Get(parameters, "FieldValues"));
             return Make(type, ("Modified", MakeArray(dtoType, rows.Select(row => _store.ToDto(row, map, dtoType)))), ("Credentials", c.Credentials));
         }
 

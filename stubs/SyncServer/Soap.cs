@@ -4,6 +4,7 @@
 // proxy writes and reads.
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -37,6 +38,11 @@ namespace SyncServer
         const string Envelope = "http://schemas.xmlsoap.org/soap/envelope/";
         static readonly ConcurrentDictionary<(Type, string, string), XmlSerializer> Serializers = new ConcurrentDictionary<(Type, string, string), XmlSerializer>();
         static readonly Lazy<Type[]> Clients = new Lazy<Type[]>(() => ProxyTypes().Where(t => t.BaseType?.Name == "SoapHttpClientProtocol").ToArray());
+
+        /// <summary>The tables the app downloads: those a GetModified operation answers with.</summary>
+        public static readonly Lazy<HashSet<string>> Downloaded = new Lazy<HashSet<string>>(() => Clients.Value.SelectMany(t => t.GetMethods())
+            .Where(m => m.Name.StartsWith("GetModified") && Store.MemberType(m.ReturnType, "Modified") != null)
+            .Select(m => Store.MemberType(m.ReturnType, "Modified").GetElementType().Name).ToHashSet(StringComparer.OrdinalIgnoreCase));
 
         static Type[] ProxyTypes()
         {

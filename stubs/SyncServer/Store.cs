@@ -143,7 +143,8 @@ namespace SyncServer
 
         /// <summary>
         /// The rows a user's device holds: contract-bound rows only for the user's contracts
-        /// (unless the user sees all contracts) and settings only the user's or everyone's.
+        /// (unless the user sees all contracts), settings only the user's or everyone's and
+        /// notifications only the user's or a role's of the user's company.
         /// </summary>
         string Scope(TableMapping map, SystemUser user, List<object> args)
         {
@@ -158,14 +159,21 @@ namespace SyncServer
                 where += " and (SystemUserID is null or SystemUserID = ?)";
                 args.Add(user._id);
             }
+            if (map.TableName == nameof(Notification))
+            {
+                where += " and (SystemUserID = ? or SystemUserID in (select _id from SystemUser where Role = 1 and CompanyID = ?))";
+                args.Add(user._id);
+                args.Add(user.CompanyID);
+            }
             return where;
         }
 
         /// <summary>
         /// Rows changed after since (or at since with a higher ID than fromId), oldest first,
-        /// leaving out those last written by the device notModifiedBy.
+        /// leaving out those last written by the device notModifiedBy, with each field value's
+        /// column (ID is _id) equal to its value.
         /// </summary>
-        public List<object> Modified(TableMapping map, SystemUser user, DateTime since, int? fromId, int? max, string notModifiedBy)
+        public List<object> Modified(TableMapping map, SystemUser user, DateTime since, int? fromId, int? max, string notModifiedBy, Array fieldValues)
         {
             var args = new List<object> { UnixTime(since) };
             var sql = $"select * from [{map.TableName}] where (ifnull(Modified, 0) > ?";
@@ -176,6 +184,12 @@ namespace SyncServer
                 args.Add(fromId);
             }
             sql += ")" + Scope(map, user, args);
+            foreach (var field in fieldValues ?? Array.Empty<object>())
+                if (map.FindColumn((string)Get(field, "Field") == "ID" ? "_id" : (string)Get(field, "Field")) is TableMapping.Column column)
+                {
+                    sql += $" and [{column.Name}] = ?";
+                    args.Add(Get(field, "IntValue") ?? Get(field, "StringValue"));
+                }
             if (!string.IsNullOrEmpty(notModifiedBy))
             {
                 sql += $" and not exists (select 1 from ServerChange where TableName = ? and RowID = [{map.TableName}]._id and DeviceID = ?)";
@@ -232,7 +246,7 @@ namespace SyncServer
         /// <summary>
         /// Writes the device database for a user into a zip holding "{name}.db3": the model tables
         /// as sqlite-net creates them, the user's rows, every uploadable row marked as synced and
-        /// one Sync row per table at the build time.
+        /// one Sync row at the build time per table the app downloads.
         /// </summary>
         public string BuildDeviceDatabase(string name, SystemUser user, Action<int, int> progress)
         {
@@ -254,7 +268,7 @@ namespace SyncServer
                         var args = new List<object>();
                         Db.Execute($"insert into device.[{map.TableName}] ({columns}) select {columns} from main.[{map.TableName}] where 1 = 1" + Scope(map, user, args), args.ToArray());
                         if (map.FindColumn("LastSync") != null && map.MappedType != typeof(Sync)) Db.Execute($"update device.[{map.TableName}] set LastSync = ?", now);
-                        Db.Execute("insert or replace into device.Sync (Name, LastSync) values (?, ?)", map.TableName, now);
+                        if (Soap.Downloaded.Value.Contains(map.TableName)) Db.Execute("insert or replace into device.Sync (Name, LastSync) values (?, ?)", map.TableName, now);
                         progress(i + 1, maps.Count);
                     }
                 }
@@ -286,7 +300,7 @@ namespace SyncServer
             foreach (var member in Members(dto.GetType()))
                 if (map.FindColumn(Column(member)) is TableMapping.Column column && column.Name != "_id")
                 {
-                    var value = ConvertTo(member is FieldInfo f ? f.GetValue(dto) : ((PropertyInfo)member).GetValue(dto), column.ColumnType, out var ok);
+                    var value = ConvertTo(member is FieldInfo f ? f.GetValue(dto) : ((PropertyInfo)member).GetValue(dto), column.PropertyInfo.PropertyType, out var ok);
                     if (ok) column.SetValue(row, value);
                 }
         }

@@ -16,8 +16,9 @@ namespace NormeTix.Tests
         [Fact]
         public void AnAlertFromTheServerIsListedAndReadAllReachesTheServer()
         {
-            _app.Server(db => db.Execute("insert into Notification (_id, SystemUserID, JobID, DateCreated, Modified, ModifiedUserID, Status, Action, ActivityType, UniqueID) values (901, 1, 1, ?, ?, 1, 0, 1, 0, ?)",
-                Store.Now, Store.Now, Guid.NewGuid().ToString()));
+            // 901 is jsmith's, 903 mlee's.
+            _app.Server(db => db.Execute("insert into Notification (_id, SystemUserID, JobID, DateCreated, Modified, ModifiedUserID, Status, Action, ActivityType, UniqueID) values (901, 1, 1, ?, ?, 1, 0, 1, 0, ?), (903, 2, 1, ?, ?, 1, 0, 1, 0, ?)",
+                Store.Now, Store.Now, Guid.NewGuid().ToString(), Store.Now, Store.Now, Guid.NewGuid().ToString()));
             try
             {
                 // Opening the Alerts tab syncs the list.
@@ -32,10 +33,11 @@ namespace NormeTix.Tests
                 Assert.Contains("] ID=901, Title=\"An unknown user has created Job 1\"", run.After("> show AlertList"));
                 Assert.Contains("UnreadNotifications = 0", run.After("> answer Yes"));
                 Assert.NotNull(_app.Server(db => db.ExecuteScalar<long?>("select DateRead from Notification where _id = 901")));
+                Assert.DoesNotContain("ID=903", run.Output);
             }
             finally
             {
-                _app.Server(db => db.Execute("delete from Notification where _id = 901"));
+                _app.Server(db => db.Execute("delete from Notification where _id in (901, 903)"));
             }
         }
 

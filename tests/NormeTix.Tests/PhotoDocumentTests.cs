@@ -113,6 +113,11 @@ namespace NormeTix.Tests
             Assert.Equal(File.ReadAllBytes(note), Blob(document));
             var stored = _app.Server(db => db.Table<Document>().Single(d => d.UniqueID == document.UniqueID));
             Assert.Equal(1, _app.Server(db => db.Table<JobDocument>().Single(link => link.DocumentID == stored._id).JobID));
+
+            // Shared with any organisation again; the next sync uploads it.
+            _app.Run(folder, OpenJob + "\nrun DocumentSections[0].Documents[0].ChangeSharingCommand\nanswer Users from any organisation");
+            _app.Run(folder, Sync);
+            Assert.Null(_app.Server(db => db.Find<Document>(stored._id).AllowedCompanyID));
         }
 
         [Fact]

@@ -16,13 +16,19 @@ namespace NormeTix.Tests
         [Fact]
         public void TheMenuShowsTheUserTheLastSyncsAndTheRegion()
         {
-            var run = _app.Run(_app.LoggedIn(), Menu + "show MenuItems\nrun RegionTappedCommand");
+            // The last download a day back; a full sync (the Jobs tab's) brings it to today.
+            var folder = _app.LoggedIn();
+            using (var db = new SQLite.SQLiteConnection(Path.Combine(folder, "NormeTix.db3")))
+                db.Execute("update Sync set LastSync = LastSync - 86400000");
+            _app.Run(folder, "set SelectedTabIndex 1");
+
+            var run = _app.Run(folder, Menu + "show MenuItems\nrun RegionTappedCommand");
 
             var menu = run.After("> run SettingsCommand");
             Assert.Contains("UserName = \"John Smith\"", menu);
             Assert.Contains("CompanyName = \"Riverbend Road Services\"", menu);
-            Assert.Contains("LastUpload = \"Last upload: Unknown\"", menu);
-            Assert.DoesNotContain("Last download: Unknown", menu);
+            Assert.Contains("LastUpload = \"Last upload: ", menu);
+            Assert.Contains($"LastDownload = \"Last download: {System.DateTime.Now:dd/MM/yyyy} ", menu);
             Assert.Contains("[5] Title=\"Online Help\"", menu);
             Assert.DoesNotContain("AutoPilot\"", menu);
             Assert.Contains("[alert] NormeTix: You are currently logged into the Australian region", run.Output);
