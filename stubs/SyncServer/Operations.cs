@@ -74,6 +74,8 @@ namespace SyncServer
                     User(c);
                     return Make(c.Method.ReturnType, ("ServerTime", DateTime.UtcNow), ("Credentials", c.Credentials));
                 },
+                ["GetSyncInstructions"] = c => Devices(c, (db, user, device) => Make(c.Method.ReturnType,
+                    ("ForceRebuild", db.Table<ServerDevice>().Any(d => d.SystemUserID == user._id && d.DeviceID == device && d.ForceRebuild)))),
                 ["CanSwitchUsers"] = c =>
                 {
                     var user = User(c);

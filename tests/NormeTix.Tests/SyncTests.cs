@@ -92,6 +92,29 @@ namespace NormeTix.Tests
             }
         }
 
+        /// <summary>A rebuild the server asks for runs at the device's next sync, which then clears the server's flag (job 4).</summary>
+        [Fact]
+        public void ARebuildTheServerAsksForRunsAtTheNextSync()
+        {
+            var folder = _app.LoggedIn("rebuild-test");
+            _app.Server(db => db.Execute("update ServerDevice set ForceRebuild = 1 where DeviceID = 'rebuild-test'"));
+            try
+            {
+                var run = _app.Run(folder, "set SelectedTabIndex 1");
+
+                Assert.Contains("[alert] Rebuild required: Your data needs to be downloaded again. This will start now and may take a few minutes.", run.Output);
+                // The rebuild screen goes on after the sync; it clears the flag once the new database is in place.
+                bool forced() => _app.Server(db => db.ExecuteScalar<bool>("select ForceRebuild from ServerDevice where DeviceID = 'rebuild-test'"));
+                for (var i = 0; i < 150 && forced(); i++)
+                    System.Threading.Thread.Sleep(200);
+                Assert.False(forced());
+            }
+            finally
+            {
+                _app.Server(db => db.Execute("delete from ServerDevice where DeviceID = 'rebuild-test'"));
+            }
+        }
+
         /// <summary>With "Sync When Data Updated" off (and no sync on opening lists), a saved job waits on the device for a sync.</summary>
         [Fact]
         public void ASavedChangeWaitsForTheSyncWhenUploadsOnSaveAreOff()

@@ -781,6 +781,10 @@ namespace NormeTix.Droid.Services
 
                 await _synchronisationService.WriteInfoLog(credentials, "Sync", LastHost, _uploadSyncService);
 
+                // A rebuild the server asks for runs once this sync's upload is done.
+                using (var sync = new Synchronisation(Url.GetUrl(LastHost, Url.EndPoint.Sync)))
+                    PendingRebuildAfterUpload = sync.GetSyncInstructions(credentials.GetWebserviceCredentials(), DateTime.UtcNow, null, null, null, null).ForceRebuild;
+
                 var uploadResult = await _uploadSyncService.UploadAsync(this, syncProgress, null, credentials);
 
                 if (!uploadResult.Success || thisTask.Cancelled)

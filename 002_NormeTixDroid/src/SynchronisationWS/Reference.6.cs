@@ -116,6 +116,8 @@ namespace NormeTix.Droid.SynchronisationWS {
     [System.ComponentModel.DesignerCategoryAttribute("code")]
     [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.normetix.com.au")]
     public partial class SyncInstructions {
+        
+        public bool ForceRebuild;
     }
     
     [System.CodeDom.Compiler.GeneratedCodeAttribute("VisualStudio", "8.10.25.2")]
