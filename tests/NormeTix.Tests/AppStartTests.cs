@@ -88,12 +88,23 @@ namespace NormeTix.Tests
         [Fact]
         public void SwitchUserLogsAnotherUserInOnTheDevice()
         {
-            var run = _app.Run(_app.LoggedIn(), "run SettingsCommand\nrun SwitchUserCommand\nset Username mlee\nset Password field123\nrun LoginCommand");
+            // A job given to mlee on the server after jsmith's device last synced.
+            _app.Server(db => db.Execute("insert into Job (_id, ContractID, AssetID, InterventionID, AssignedUserID, Modified, UniqueID) values (951, 1, 1, 1, 2, ?, ?)", Store.Now, System.Guid.NewGuid().ToString()));
+            try
+            {
+                var run = _app.Run(_app.LoggedIn(), "run SettingsCommand\nrun SwitchUserCommand\nset Username mlee\nset Password field123\nrun LoginCommand");
 
-            Assert.Contains("SwitchUserMode = True", run.After("> run SwitchUserCommand"));
-            Assert.Contains("UserFullName = \"Mary Lee\"", run.After("> run LoginCommand"));
-            Assert.Contains("\"Username\":\"mlee\"", run.SecureStorage);
-            Assert.Equal(1, _app.Server(db => db.Table<ServerDevice>().Count(d => d.SystemUserID == 2)));
+                Assert.Contains("SwitchUserMode = True", run.After("> run SwitchUserCommand"));
+                Assert.Contains("UserFullName = \"Mary Lee\"", run.After("> run LoginCommand"));
+                Assert.Contains("\"Username\":\"mlee\"", run.SecureStorage);
+                Assert.Equal(1, _app.Server(db => db.Table<ServerDevice>().Count(d => d.SystemUserID == 2)));
+                using (var db = run.Db())
+                    Assert.Equal(1, db.ExecuteScalar<int>("select count(*) from Job where _id = 951"));
+            }
+            finally
+            {
+                _app.Server(db => db.Execute("delete from Job where _id = 951"));
+            }
         }
 
         [Fact]

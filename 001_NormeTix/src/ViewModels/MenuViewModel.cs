@@ -520,14 +520,17 @@ namespace NormeTix.ViewModels
             {
                 var fullSyncService = Mvx.IoCProvider.Resolve<IFullSyncService>();
 
-                await fullSyncService.DownloadSingleTableAsync("SystemUser", true, new List<FieldValue>
-                {
-                    new FieldValue()
+                // A running full sync (a switched user's download) brings SystemUser first; the
+                // single-table download would cancel it.
+                if (!fullSyncService.IsSyncing())
+                    await fullSyncService.DownloadSingleTableAsync("SystemUser", true, new List<FieldValue>
                     {
-                        Field = "ID",
-                        IntValue = App.UserID
-                    }
-                });
+                        new FieldValue()
+                        {
+                            Field = "ID",
+                            IntValue = App.UserID
+                        }
+                    });
 
                 SystemUser currentUser = await _userRepository.FindAsync(App.UserID);
 
