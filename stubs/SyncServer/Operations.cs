@@ -74,6 +74,8 @@ namespace SyncServer
                     User(c);
                     return Make(c.Method.ReturnType, ("ServerTime", DateTime.UtcNow), ("Credentials", c.Credentials));
                 },
+                ["GetSyncInstructions"] = c => Devices(c, (db, user, device) => Make(c.Method.ReturnType,
+                    ("ForceRebuild", db.Table<ServerDevice>().Any(d => d.SystemUserID == user._id && d.DeviceID == device && d.ForceRebuild)))),
                 ["CanSwitchUsers"] = c =>
                 {
                     var user = User(c);
@@ -240,7 +242,7 @@ namespace SyncServer
             var map = _store.Table(dtoType.Name);
             var parameters = c.Args.FirstOrDefault(a => a?.GetType().Name == "ModifiedParameters");
             var rows = map == null || parameters == null ? new List<object>() : _store.Modified(map, user, (DateTime)Get(parameters, "ModifiedSince"),
-                (int?)Get(parameters, "FromID"), (int?)Get(parameters, "MaximumReturnCount"), (string)Get(parameters, "NotModifiedBy"));
+                (int?)Get(parameters, "FromID"), (int?)Get(parameters, "MaximumReturnCount"), (string)Get(parameters, "NotModifiedBy"), (Array)Get(parameters, "FieldValues"));
             return Make(type, ("Modified", MakeArray(dtoType, rows.Select(row => _store.ToDto(row, map, dtoType)))), ("Credentials", c.Credentials));
         }
 
