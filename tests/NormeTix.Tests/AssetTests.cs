@@ -121,8 +121,12 @@ namespace NormeTix.Tests
             var run = Assets("run AddNewAssetCommand\nrun AddNewAssetForAssetTypeCommand AssetTypes[0]\nanswer No Parent Asset\nset AssetName Give way, Mill Rd\n"
                 + "set AssetAttributeGroups[0].AssetAttributes[0].CustomText Give way\nrun ContractAssets[0].CheckedCommand\n"
                 + "location -37.8105 144.965\nrun UseCurrentLocationCommand\nrun SaveCommand\nshow AssetsList");
+            using (var db = run.Db())
+                db.Execute("update ContractRoad set Modified = LastSync + 1 where _id = 1");
+            _app.Run(run.Folder, "set SelectedTabIndex 1\nrun JobSelectedObjectCommand JobsList[0]\nset Comments Give way placed\nrun SaveCommand\nrun ConfirmSaveCommand");
 
             Assert.Contains("] Sign - Give way, Mill Rd", run.After("> show AssetsList"));
+            Assert.Contains(_app.Server(db => db.Table<JobComment>().Where(c => c.JobID == 1).ToList()), c => c.Comment == "Give way placed");
             var asset = ServerAsset(_app, "Give way, Mill Rd");
             Assert.NotNull(asset);
             Assert.Equal(2, asset.AssetTypeID);

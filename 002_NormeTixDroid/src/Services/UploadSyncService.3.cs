@@ -160,7 +160,7 @@ namespace NormeTix.Droid.Services
                 uploadedTables,
                 null, null, null, null, null,
                 "select *, AsText(ForwardLocation) as ForwardLocationWkt, AsText(ReverseLocation) as ReverseLocationWkt from ContractRoad where LastSync is null or Modified > LastSync",
-                null,
+                contractRoadWithWkt => contractRoadRepository.UpdateAsync(contractRoadWithWkt.CopyInstance(), false),
                 null, fullSyncService);
             if (!uploadTableResult.Success) return uploadTableResult;
             AddSyncProgressStepAndPublish(syncProgress, 1);
@@ -204,7 +204,20 @@ namespace NormeTix.Droid.Services
                 host,
                 uploadedTables, null, null, null, null, null,
                 "select *, AsText(Location) as LocationWkt from AssetLocation where LastSync is null or Modified > LastSync",
-                null,
+                assetLocationWithWkt => assetLocationRepository.UpdateAsync(new AssetLocation
+                {
+                    _id = assetLocationWithWkt._id,
+                    AssetID = assetLocationWithWkt.AssetID,
+                    Carriageway = assetLocationWithWkt.Carriageway,
+                    Status = assetLocationWithWkt.Status,
+                    Modified = assetLocationWithWkt.Modified,
+                    ModifiedUserID = assetLocationWithWkt.ModifiedUserID,
+                    UniqueID = assetLocationWithWkt.UniqueID,
+                    ChainageFrom = assetLocationWithWkt.ChainageFrom,
+                    ChainageTo = assetLocationWithWkt.ChainageTo,
+                    LastSync = assetLocationWithWkt.LastSync,
+                    Location = assetLocationWithWkt.Location
+                }, false),
                 null, fullSyncService, humanReadableName: "Asset Location");
             if (!uploadTableResult.Success) return uploadTableResult;
             AddSyncProgressStepAndPublish(syncProgress, 1);
