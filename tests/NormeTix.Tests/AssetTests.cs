@@ -191,6 +191,7 @@ namespace NormeTix.Tests
             Assert.Contains("SelectedParentAsset = RD-0001 Main Street", run.Output);
             Assert.Contains("ShowChainage = True", run.Output);
             Assert.Equal(600, _app.Server(db => db.Find<Asset>(2)).ChainageFrom);
+            Assert.Empty(_app.Server(db => db.Table<AssetHierarchyItemAsset>().Where(link => link.AssetID == 2).ToList()));
             _app.Server(db => db.Execute("update Asset set ChainageFrom = 450 where _id = 2"));
         }
 

@@ -103,13 +103,9 @@ namespace NormeTix.ViewModels
 
                 List<int> ahiIDs = _allAssetHierarchyItems.ConvertAll(ahi => ahi._id);
                 _allAssetHierarchyItemAssets = new List<AssetHierarchyItemAsset>();
-                // Same chunking as for items: 500 item IDs per query, and the results are
+                // Same chunking as for items: 500 item IDs per query, and this asset's links are
                 // collected into _allAssetHierarchyItemAssets.
-                await ahiIDs.ActionPerChunk(async chunk =>
-                {
-                    var assets = await _assetHierarchyItemAssetRepository.WhereAsync(ahia => chunk.Contains(ahia.AssetHierarchyItemID));
-                    _allAssetHierarchyItemAssets.AddRange(assets);
-                }, 500);
+                await ahiIDs.ActionPerChunk(LoadHierarchyItemAssets, 500);
 
                 _allAssetHierarchyPermissions = new List<AssetHierarchyPermissions>();
                 // View and manage permissions are checked one hierarchy at a time, with two
