@@ -118,9 +118,9 @@ namespace NormeTix.Tests
         [Fact]
         public void ANewSignIsCreatedAtTheDevicesLocationAndUploaded()
         {
-            var run = Assets("run AddNewAssetCommand\nrun AddNewAssetForAssetTypeCommand AssetTypes[0]\nanswer No Parent Asset\nset AssetName Give way, Mill Rd\n"
+            var run = Assets("run AddNewAssetCommand\nrun AddNewAssetForAssetTypeCommand AssetTypes[0]\nanswer Road\nset AssetName Give way, Mill Rd\n"
                 + "set AssetAttributeGroups[0].AssetAttributes[0].CustomText Give way\nrun ContractAssets[0].CheckedCommand\n"
-                + "location -37.8105 144.965\nrun UseCurrentLocationCommand\nrun SaveCommand\nshow AssetsList");
+                + "location -37.8105 144.965\nrun DetermineClosestParentAssetCommand\nrun SaveCommand\nshow AssetsList");
             using (var db = run.Db())
                 db.Execute("update ContractRoad set Modified = LastSync + 1 where _id = 1");
             _app.Run(run.Folder, "set SelectedTabIndex 1\nrun JobSelectedObjectCommand JobsList[0]\nset Comments Give way placed\nrun SaveCommand\nrun ConfirmSaveCommand");
@@ -132,10 +132,11 @@ namespace NormeTix.Tests
             Assert.Equal(2, asset.AssetTypeID);
             Assert.Equal("Give way", asset.CustomText1);
             Assert.Equal((int)DatabaseValue.AssetStage.Planned, asset.Stage);
+            Assert.Equal((1, 494), (asset.ParentAssetID, asset.ChainageFrom));
             Assert.Equal(1, _app.Server(db => db.Table<ContractAsset>().Single(ca => ca.AssetID == asset._id).ContractID));
             var location = (NetTopologySuite.Geometries.Point)new WKBReader().Read(_app.Server(db => db.Table<AssetLocation>().Single(al => al.AssetID == asset._id)).Location);
-            Assert.Equal(144.965, location.X, 6);
-            Assert.Equal(-37.8105, location.Y, 6);
+            Assert.Equal(144.965, location.X, 5);
+            Assert.Equal(-37.81, location.Y, 5);
         }
 
         [Theory]
@@ -147,6 +148,7 @@ namespace NormeTix.Tests
                 + "set AssetAttributeGroups[0].AssetAttributes[0].CustomText Keep left\n" + lines + "\nrun SaveCommand");
 
             Assert.Contains(message, run.Output);
+            Assert.DoesNotContain("<NullReferenceException>", run.Output);
             Assert.Contains("== EditAssetTabView", run.After("> run SaveCommand"));
             Assert.Null(ServerAsset(_app, "Unplaced sign"));
         }

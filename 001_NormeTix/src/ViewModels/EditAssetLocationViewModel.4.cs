@@ -470,9 +470,9 @@ namespace NormeTix.ViewModels
             }
         }
 
-        public string ParentAssetTitle => "Parent " + _parentAssetType.Name;
+        public string ParentAssetTitle => "Parent " + _parentAssetType?.Name;
 
-        public string ParentAssetHint => "Please select a parent " + _parentAssetType.Name.ToLower();
+        public string ParentAssetHint => "Please select a parent " + _parentAssetType?.Name.ToLower();
 
         public string ForwardTerm
         {

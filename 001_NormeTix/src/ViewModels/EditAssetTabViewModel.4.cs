@@ -190,7 +190,7 @@ namespace NormeTix.ViewModels
                                 });
                         }
                     }
-                    _parameter.AssetDetails.ParentAssetLocations = new List<AssetLocationAsset>();
+                    _parameter.AssetDetails.ParentAssetLocations = _parameter.ParentAssetLocations;
                 }
 
                 // For a new asset AssetID is 0, so this lookup is expected to find nothing, and
