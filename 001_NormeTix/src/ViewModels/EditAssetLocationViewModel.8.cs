@@ -122,9 +122,9 @@ namespace NormeTix.ViewModels
                             }
                             else if (_parameter.AssetDetails.ParentSpatialType == AssetTypeSpatialType.Linear)
                             {
-                                if (markerType == MapMarkerType.Centre)
+                                if (markerType == MapMarkerType.Centre || markerType == MapMarkerType.Point)
                                 {
-                                    // For a centre marker in unlocked mode, the device's own GPS
+                                    // For a centre or point marker in unlocked mode, the device's own GPS
                                     // fix is used if one exists, rather than the point passed in.
                                     if (_locationTrackingService?.CurrentLocation?.Coordinates is MvxCoordinates locationService1 && UnlockedSelected == true)
                                     {
@@ -168,13 +168,13 @@ namespace NormeTix.ViewModels
                             _dontAdjustGps = true;
                             // An end chainage is only accepted when it lies past the start or no
                             // start exists, and a start only when it lies before the end or no end
-                            // exists, so the range never inverts; a centre marker always sets the
-                            // start.
+                            // exists, so the range never inverts; a centre or point marker always
+                            // sets the start.
                             if (markerType == MapMarkerType.LineEnd && (locationDetail?.Chainage > ChainageFrom || ChainageFrom == null))
                             {
                                 ChainageTo = locationDetail?.Chainage;
                             }
-                            else if ((markerType == MapMarkerType.LineStart && (locationDetail?.Chainage < ChainageTo || ChainageTo == null)) || markerType == MapMarkerType.Centre)
+                            else if ((markerType == MapMarkerType.LineStart && (locationDetail?.Chainage < ChainageTo || ChainageTo == null)) || markerType == MapMarkerType.Centre || markerType == MapMarkerType.Point)
                             {
                                 ChainageFrom = locationDetail?.Chainage;
 
