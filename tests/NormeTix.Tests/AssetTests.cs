@@ -34,10 +34,12 @@ namespace NormeTix.Tests
 
         [Theory]
         [InlineData("run ToggleAssetTypeCommand AssetTypes[1]", new[] { "Sign - Stop sign" }, new[] { "Road - Main Street", "Road - River Road" })]
+        [InlineData("run ToggleAssetTypeCommand AssetTypes[3]", new[] { "Truck - Tip truck" }, new[] { "Road - Main Street", "Sign - Stop sign" })]
         [InlineData("run ActiveStageToggleCommand", new string[0], new[] { "Road - Main Street", "Road - River Road", "Sign - Stop sign" })]
+        [InlineData("run DistanceFromMeToggleCommand", new[] { "Road - Main Street" }, new[] { "Road - River Road" })]
         public void TheFilterKeepsOnlyTheTickedAssetTypesAndStages(string change, string[] listed, string[] hidden)
         {
-            var run = Assets("run ShowFilterCommand\n" + change + "\nrun CloseCommand\nshow AssetsList");
+            var run = Assets("location -37.8101 144.9645\nrun ShowFilterCommand\n" + change + "\nrun CloseCommand\nshow AssetsList");
 
             var list = run.After("> show AssetsList");
             Assert.All(listed, asset => Assert.Contains(asset, list));

@@ -624,12 +624,6 @@ namespace NormeTix.ViewModels
             // Only viewable types are written back, both as the full set and as the selected set.
             _filter.AllAssetTypeNodes = AssetTypes.Where(at => at.CanViewAssetType).Select(at => at.AssetTypeNode).ToList();
             _filter.AssetTypeNodes = AssetTypes.Where(at => at.Selected && at.CanViewAssetType).Select(at => at.AssetTypeNode).ToList();
-            if (_filter.AssetTypeNodes == null || _filter.AssetTypeNodes.Count == 0)
-            {
-                // An empty selection is stored as a single node with class 0 and type 0, so the
-                // saved node list is never empty.
-                _filter.AssetTypeNodes = new List<AssetTypeNode> { new AssetTypeNode { AssetClassId = 0, AssetTypeId = 0 } };
-            }
 
             var assetHierarchyItemIds = AssetHierarchyViewModel.SelectedAssetHierarchyItems.ConvertAll(ahi => ahi._id);
             // Selected hierarchy items are reduced to their child-free IDs before they are stored.
