@@ -186,8 +186,8 @@ namespace NormeTix.ViewModels
                                 }
                             }
 
-                            //Draw the asset with respect to position of the parent
-                            if (ChainageFrom != null && ChainageTo != null && SelectedParentAsset != null)
+                            //Draw the asset with respect to position of the parent (a point asset was placed above)
+                            if (ChainageFrom != null && ChainageTo != null && SelectedParentAsset != null && markerType != MapMarkerType.Point)
                             {
                                 if (ParentPosition == ParentAssetPosition.Locked)
                                 {
