@@ -30,7 +30,7 @@ namespace NormeTix.Tests
         });
 
         /// <summary>Starts the app where jsmith has logged in and opens his timesheets of January 2025 from the dashboard.</summary>
-        DeviceRun January(string lines) => _app.Run(_app.LoggedIn(),
+        DeviceRun January(string lines, string folder = null) => _app.Run(folder ?? _app.LoggedIn(),
             "run TimesheetRangeCommand RangeValues[5]\nanswer 2025-01-01\nanswer 2025-01-31\nrun TimesheetViewAllCommand\n" + lines);
 
         /// <summary>Starts the app where jsmith has logged in and adds a planned resource to job 1 from the job list's menu.</summary>
@@ -39,6 +39,7 @@ namespace NormeTix.Tests
 
         const string Truck = "TimesheetSections[0].DisplayedTimesheetTypes[0]";
         const string Labour = "TimesheetSections[0].DisplayedTimesheetTypes[0]";
+        const string NewLabour = "TimesheetSections[0].DisplayedTimesheetTypes[1]";
         const string Plant = "TimesheetSections[0].DisplayedTimesheetTypes[2]";
 
         [Fact]
@@ -56,13 +57,18 @@ namespace NormeTix.Tests
         public void ATimesheetsItemsAndCommentsAreChangedSavedAndUploaded()
         {
             var run = January("run TimesheetEditIndexCommand 0\nset " + Labour + ".Hours 3\nset " + Plant + ".Multiplier 1\nset " + Plant + ".Hours 1\n"
-                + "set " + Plant + ".Minutes 15\nset Comments Patching crew, two trucks\nrun ConfirmCommand\nanswer OK\nrun StartSyncCommand\nshow Timesheets");
+                + "set " + Plant + ".Minutes 15\nset " + NewLabour + ".Multiplier 1\nset " + NewLabour + ".Hours 1\n"
+                + "set Comments Patching crew, two trucks\nrun ConfirmCommand\nanswer OK\nrun StartSyncCommand\nshow Timesheets");
 
             Assert.Contains("? Save Timesheet: This Timesheet will be updated.", run.Output);
-            Assert.Contains("ItemDetails=\"1 Plant, 1 Labour\"", run.After("> show Timesheets"));
+            Assert.Contains("ItemDetails=\"1 Plant, 2 Labour\"", run.After("> show Timesheets"));
             Assert.Equal("Patching crew, two trucks", _app.Server(db => db.Find<Timesheet>(1)).Comments);
-            var items = _app.Server(db => db.Table<TimesheetItem>().Where(item => item.TimesheetID == 1 && item.Status == 0).OrderBy(item => item.TimesheetTypeID).ToList());
-            Assert.Equal(new[] { (1, 3, 30, 2), (2, 1, 15, 1) }, items.Select(item => (item.TimesheetTypeID.Value, item.Hours.Value, item.Minutes.Value, item.Multiplier.Value)));
+            var items = _app.Server(db => db.Table<TimesheetItem>().Where(item => item.TimesheetID == 1 && item.Status == 0).OrderBy(item => item.TimesheetTypeID).ThenBy(item => item._id).ToList());
+            Assert.Equal(new[] { (1, 3, 30, 2), (1, 1, 0, 1), (2, 1, 15, 1) }, items.Select(item => (item.TimesheetTypeID.Value, item.Hours.Value, item.Minutes.Value, item.Multiplier.Value)));
+
+            January("run TimesheetEditIndexCommand 0\nset " + NewLabour + ".Multiplier null\nset " + NewLabour + ".Hours null\nset " + NewLabour + ".Minutes null\n"
+                + "run TimesheetSections[0].FocusChangeCommand " + NewLabour + "\nrun ConfirmCommand\nanswer OK\nrun StartSyncCommand", run.Folder);
+            Assert.Equal((int)DatabaseValue.Status.Deleted, _app.Server(db => db.Find<TimesheetItem>(items[1]._id)).Status);
         }
 
         [Fact]
@@ -104,9 +110,8 @@ namespace NormeTix.Tests
         [Fact]
         public void APlannedResourceIsAddedToAJobFromTheJobListAndUploaded()
         {
-            var run = PlannedResource("run " + Truck + ".AssetHierarchy[0].PopulateAssetsFunction\n"
-                + "run " + Truck + ".AssetHierarchy[0].AssetSelectedCommand " + Truck + ".AssetHierarchy[0].AssetList[0]\n"
-                + "set " + Truck + ".Hours 4\nrun ConfirmCommand\nanswer OK");
+            var run = PlannedResource("set " + Truck + ".Hours 4\nrun " + Truck + ".AssetHierarchy[0].PopulateAssetsFunction\n"
+                + "run " + Truck + ".AssetHierarchy[0].AssetSelectedCommand " + Truck + ".AssetHierarchy[0].AssetList[0]\nrun ConfirmCommand\nanswer OK");
             _app.Run(run.Folder, "set SelectedTabIndex 1");
 
             Assert.Contains("TimesheetTitle = \"Create Planned Resource\"", run.Output);

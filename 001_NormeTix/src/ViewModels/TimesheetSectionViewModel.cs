@@ -374,12 +374,12 @@ namespace NormeTix.ViewModels
 		
 		private async Task DeleteOrAddRow(TimesheetTypeViewModel timesheetType)
 		{
-			// A row with an asset type is always removed before the blank row is added. A plain
-			// Item row is removed only if it was changed, is now blank and has no multiplier.
+			// A row is removed before the blank row is added only if it was changed and is now
+			// blank; a plain Item row must also have no multiplier.
 			if (timesheetType != null && (timesheetType.AssetTypeId != null ||
-				      timesheetType.MultiplierInt == null &&
+				      timesheetType.MultiplierInt == null) &&
 				      timesheetType.IsBlank && timesheetType.Changed &&
-				      timesheetType.TimesheetType?.Type == (int)DatabaseValue.TimesheetTypeType.HoursMinutes)
+				      timesheetType.TimesheetType?.Type == (int)DatabaseValue.TimesheetTypeType.HoursMinutes
 			   )
 			{
 				await DeleteItemViewModel(timesheetType);

@@ -110,9 +110,10 @@ namespace NormeTix.ViewModels
                                 assetIds.Add(assetID.Value);
                         }
 
-                        // An existing item is matched on both timesheet type and asset, so
-                        // changing the asset creates a new item instead of editing the old one.
-                        var timsheetItem = existingItemIds.FirstOrDefault(ti => ti.TimesheetTypeID == timesheetType.TimesheetTypeID && ti.AssetID == assetID);
+                        // A saved row edits its own item; a row of another company's timesheet is
+                        // matched on timesheet type and asset. A row added on screen is a new item.
+                        var timsheetItem = existingItemIds.FirstOrDefault(ti => ti._id == timesheetType.TimesheetItemID)
+                            ?? existingItemIds.FirstOrDefault(ti => timesheetType.TimesheetItemID != null && ti.TimesheetTypeID == timesheetType.TimesheetTypeID && ti.AssetID == assetID);
 
                         // This timesheet type is new, so add it as a new timesheet item
                         if (timsheetItem == null)
@@ -164,8 +165,7 @@ namespace NormeTix.ViewModels
                             timsheetItem.AssetID = assetID;
                             timsheetItem.Cost = cost != null ? cost : timesheetType.ChildLevel?.SelectedAsset?.ConstructionCost;
                         }
-                        // New items are added here too, so a later type with the same asset can
-                        // match an item created earlier in this pass.
+                        // New items are added here too, so the list holds every item to save.
                         existingItemIds.Add(timsheetItem);
                     }
 
@@ -209,12 +209,13 @@ namespace NormeTix.ViewModels
                     // Since we can't delete items anymore in POCO, we move items we don't want anymore to the pending section
                     // to remove them all at some point
                     var existingIds = new List<int>();
-                    // A saved row that has been cleared is one the user no longer wants.
+                    // A saved row still on screen with values is one the user keeps; a cleared or
+                    // removed one is not.
                     _timesheetSections.ToList().ForEach(ts => existingIds.AddRange(ts.DisplayedTimesheetTypes
-                        .Where(tt => tt.IsBlank && tt.TimesheetItemID != null).Select(tt => tt.TimesheetItemID.Value)));
+                        .Where(tt => !tt.IsBlank && tt.TimesheetItemID != null).Select(tt => tt.TimesheetItemID.Value)));
                     // Only items already in the working list and still active are flagged; removed
                     // types are marked with Status 1 rather than deleted from the store.
-                    var pendingDeleteItems = existingItemIds.Where(i => existingIds.Contains(i._id) && i.Status == 0).ToList();
+                    var pendingDeleteItems = existingItemIds.Where(i => !existingIds.Contains(i._id) && !newItems.Contains(i) && i.Status == 0).ToList();
 					saveResult.TimesheetItems.AddRange(pendingDeleteItems);
 					foreach (var item in pendingDeleteItems)
                     {
