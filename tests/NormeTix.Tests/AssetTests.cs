@@ -34,10 +34,12 @@ namespace NormeTix.Tests
 
         [Theory]
         [InlineData("run ToggleAssetTypeCommand AssetTypes[1]", new[] { "Sign - Stop sign" }, new[] { "Road - Main Street", "Road - River Road" })]
+        [InlineData("run ToggleAssetTypeCommand AssetTypes[3]", new[] { "Truck - Tip truck" }, new[] { "Road - Main Street", "Sign - Stop sign" })]
         [InlineData("run ActiveStageToggleCommand", new string[0], new[] { "Road - Main Street", "Road - River Road", "Sign - Stop sign" })]
+        [InlineData("run DistanceFromMeToggleCommand", new[] { "Road - Main Street" }, new[] { "Road - River Road" })]
         public void TheFilterKeepsOnlyTheTickedAssetTypesAndStages(string change, string[] listed, string[] hidden)
         {
-            var run = Assets("run ShowFilterCommand\n" + change + "\nrun CloseCommand\nshow AssetsList");
+            var run = Assets("location -37.8101 144.9645\nrun ShowFilterCommand\n" + change + "\nrun CloseCommand\nshow AssetsList");
 
             var list = run.After("> show AssetsList");
             Assert.All(listed, asset => Assert.Contains(asset, list));
@@ -118,20 +120,25 @@ namespace NormeTix.Tests
         [Fact]
         public void ANewSignIsCreatedAtTheDevicesLocationAndUploaded()
         {
-            var run = Assets("run AddNewAssetCommand\nrun AddNewAssetForAssetTypeCommand AssetTypes[0]\nanswer No Parent Asset\nset AssetName Give way, Mill Rd\n"
+            var run = Assets("run AddNewAssetCommand\nrun AddNewAssetForAssetTypeCommand AssetTypes[0]\nanswer Road\nset AssetName Give way, Mill Rd\n"
                 + "set AssetAttributeGroups[0].AssetAttributes[0].CustomText Give way\nrun ContractAssets[0].CheckedCommand\n"
-                + "location -37.8105 144.965\nrun UseCurrentLocationCommand\nrun SaveCommand\nshow AssetsList");
+                + "location -37.8105 144.965\nrun DetermineClosestParentAssetCommand\nrun SaveCommand\nshow AssetsList");
+            using (var db = run.Db())
+                db.Execute("update ContractRoad set Modified = LastSync + 1 where _id = 1");
+            _app.Run(run.Folder, "set SelectedTabIndex 1\nrun JobSelectedObjectCommand JobsList[0]\nset Comments Give way placed\nrun SaveCommand\nrun ConfirmSaveCommand");
 
             Assert.Contains("] Sign - Give way, Mill Rd", run.After("> show AssetsList"));
+            Assert.Contains(_app.Server(db => db.Table<JobComment>().Where(c => c.JobID == 1).ToList()), c => c.Comment == "Give way placed");
             var asset = ServerAsset(_app, "Give way, Mill Rd");
             Assert.NotNull(asset);
             Assert.Equal(2, asset.AssetTypeID);
             Assert.Equal("Give way", asset.CustomText1);
             Assert.Equal((int)DatabaseValue.AssetStage.Planned, asset.Stage);
+            Assert.Equal((1, 494), (asset.ParentAssetID, asset.ChainageFrom));
             Assert.Equal(1, _app.Server(db => db.Table<ContractAsset>().Single(ca => ca.AssetID == asset._id).ContractID));
             var location = (NetTopologySuite.Geometries.Point)new WKBReader().Read(_app.Server(db => db.Table<AssetLocation>().Single(al => al.AssetID == asset._id)).Location);
-            Assert.Equal(144.965, location.X, 6);
-            Assert.Equal(-37.8105, location.Y, 6);
+            Assert.Equal(144.965, location.X, 5);
+            Assert.Equal(-37.81, location.Y, 5);
         }
 
         [Theory]
@@ -143,6 +150,7 @@ namespace NormeTix.Tests
                 + "set AssetAttributeGroups[0].AssetAttributes[0].CustomText Keep left\n" + lines + "\nrun SaveCommand");
 
             Assert.Contains(message, run.Output);
+            Assert.DoesNotContain("<NullReferenceException>", run.Output);
             Assert.Contains("== EditAssetTabView", run.After("> run SaveCommand"));
             Assert.Null(ServerAsset(_app, "Unplaced sign"));
         }
@@ -187,6 +195,7 @@ namespace NormeTix.Tests
             Assert.Contains("SelectedParentAsset = RD-0001 Main Street", run.Output);
             Assert.Contains("ShowChainage = True", run.Output);
             Assert.Equal(600, _app.Server(db => db.Find<Asset>(2)).ChainageFrom);
+            Assert.Empty(_app.Server(db => db.Table<AssetHierarchyItemAsset>().Where(link => link.AssetID == 2).ToList()));
             _app.Server(db => db.Execute("update Asset set ChainageFrom = 450 where _id = 2"));
         }
 

@@ -103,13 +103,9 @@ namespace NormeTix.ViewModels
 
                 List<int> ahiIDs = _allAssetHierarchyItems.ConvertAll(ahi => ahi._id);
                 _allAssetHierarchyItemAssets = new List<AssetHierarchyItemAsset>();
-                // Same chunking as for items: 500 item IDs per query, and the results are
+                // Same chunking as for items: 500 item IDs per query, and this asset's links are
                 // collected into _allAssetHierarchyItemAssets.
-                await ahiIDs.ActionPerChunk(async chunk =>
-                {
-                    var assets = await _assetHierarchyItemAssetRepository.WhereAsync(ahia => chunk.Contains(ahia.AssetHierarchyItemID));
-                    _allAssetHierarchyItemAssets.AddRange(assets);
-                }, 500);
+                await ahiIDs.ActionPerChunk(LoadHierarchyItemAssets, 500);
 
                 _allAssetHierarchyPermissions = new List<AssetHierarchyPermissions>();
                 // View and manage permissions are checked one hierarchy at a time, with two
@@ -194,7 +190,7 @@ namespace NormeTix.ViewModels
                                 });
                         }
                     }
-                    _parameter.AssetDetails.ParentAssetLocations = new List<AssetLocationAsset>();
+                    _parameter.AssetDetails.ParentAssetLocations = _parameter.ParentAssetLocations;
                 }
 
                 // For a new asset AssetID is 0, so this lookup is expected to find nothing, and
