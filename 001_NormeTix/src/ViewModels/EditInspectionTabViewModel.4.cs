@@ -344,7 +344,7 @@ namespace NormeTix.ViewModels
                 // The map receives the inspections and contract road ids as fresh lists each time.
                 // Headers without a contract road id are left out of the road id list.
                 InspectionMapViewModel.Inspections = headers.ConvertAll(h => h.InspectionWithRouteRoad.Inspection);
-                InspectionMapViewModel.InspectionContractRoadIds = headers.Where(h => h.InspectionWithRouteRoad.InspectionRouteRoad.ContractRoadID != null).Select(h => h.InspectionWithRouteRoad.InspectionRouteRoad.ContractRoadID.Value).ToList();
+                InspectionMapViewModel.InspectionContractRoadIds = headers.Where(h => h.InspectionWithRouteRoad.InspectionRouteRoad?.ContractRoadID != null).Select(h => h.InspectionWithRouteRoad.InspectionRouteRoad.ContractRoadID.Value).ToList();
             }
             await RaisePropertyChanged(() => TrackingButtonEnabled);
             SetMapViewAddJobEnabled();
