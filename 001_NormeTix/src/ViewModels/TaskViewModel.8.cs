@@ -168,7 +168,7 @@ namespace NormeTix.ViewModels
                         var parentTask = allTasks.Where(t => t.TaskID == item.ParentID && t.Modified < createdDate).OrderByDescending(t => t.Modified)
                                              .FirstOrDefault()
                                          ?? allTasks.Where(t => t.TaskID == item.ParentID).OrderBy(t => t.Modified).FirstOrDefault();
-                        if (parentTask == null) return;
+                        if (parentTask == null || parentTasksForActions.Contains(parentTask)) return;
                         // Stops the walk when a parent names itself as its own parent, so a
                         // self-referencing row cannot loop forever.
                         if (item.ParentID == parentTask.ParentID) return;
