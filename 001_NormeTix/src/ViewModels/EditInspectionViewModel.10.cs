@@ -207,15 +207,15 @@ namespace NormeTix.ViewModels
         /// <summary>
         /// Falls back to the selected asset's own extent when no from-chainage is set or the whole
         /// road is covered. Forward uses the asset's forward start; reverse starts at
-        /// ChainageToReverse, because a reverse run begins at the far end. Throws if no asset is
+        /// ChainageToReverse, because a reverse run begins at the far end. Null if no asset is
         /// selected while the fallback is taken.
         /// </summary>
-        public int? InspectionStartChainage => (ChainageFrom == null || EntireRoad) ? (Direction == Carriageway.Forward) ? _selectedAsset.ChainageFromForward : _selectedAsset.ChainageToReverse : ChainageFrom;
+        public int? InspectionStartChainage => (ChainageFrom == null || EntireRoad) ? (Direction == Carriageway.Forward) ? _selectedAsset?.ChainageFromForward : _selectedAsset?.ChainageToReverse : ChainageFrom;
         /// <summary>
         /// Mirror of the start: forward ends at ChainageToForward, reverse ends at
         /// ChainageFromReverse.
         /// </summary>
-        public int? InspectionEndChainage => (ChainageTo == null || EntireRoad) ? (Direction == Carriageway.Forward) ? _selectedAsset.ChainageToForward : _selectedAsset.ChainageFromReverse : ChainageTo;
+        public int? InspectionEndChainage => (ChainageTo == null || EntireRoad) ? (Direction == Carriageway.Forward) ? _selectedAsset?.ChainageToForward : _selectedAsset?.ChainageFromReverse : ChainageTo;
         
         public string StartDistancePastString
         {
