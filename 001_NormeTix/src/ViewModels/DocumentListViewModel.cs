@@ -529,7 +529,7 @@ namespace NormeTix.ViewModels
             _fullSyncService.Sync(true, true, null, true);
         }
 
-        public ICommand AddCommand => new MvxAsyncCommand(AddDocument);
+        public ICommand AddCommand => new MvxAsyncCommand(AddDocument, () => CanAdd);
         public ICommand OpenDocumentCommand => new MvxAsyncCommand<Tuple<int, int>>(OpenDocument);
         public ICommand ReuploadChangedFileCommand => new MvxAsyncCommand<Document>(ReuploadChangedDocument);
 

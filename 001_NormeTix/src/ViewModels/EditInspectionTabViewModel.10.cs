@@ -135,7 +135,7 @@ namespace NormeTix.ViewModels
 
 			await _inspectionDocumentRepository.InsertOrUpdateAsync(new InspectionDocument
 			{
-				InspectionID = inspectionId.Value,
+				InspectionID = EditInspectionGroupViewModel.Inspections[0].Inspection._id,
 				InspectionUniqueID = EditInspectionGroupViewModel.Inspections[0].Inspection.UniqueID,
 				DocumentID = document._id,
 				DocumentUniqueID = document.UniqueID,
