@@ -78,6 +78,7 @@ namespace NormeTix.Droid.Services
                         (oldId, newData) => UpdateChildren(inspectionDocumentRepository, "InspectionDocument", $"InspectionID={oldId}", child => child.InspectionID = newData.ID),
                         (oldId, newData) => UpdateChildren(customModuleLinkRepository, "CustomModuleLink", $"InspectionID={oldId}", child => child.InspectionID = newData.ID),
                         (oldId, newData) => UpdateChildren(customModuleParentRepository, "CustomModuleParent", $"InspectionID={oldId}", child => child.InspectionID = newData.ID),
+                        (oldId, newData) => UpdateChildren(customModuleParentRepository, "CustomModuleParent", $"SourceTableName='Inspection' and SourceTableID={oldId}", child => child.SourceTableID = newData.ID),
                         (oldId, newData) => UpdateChildren(jobRepository, "Job", $"InspectionID={oldId}", child => child.InspectionID = newData.ID),
                         (oldId, newData) => UpdateChildren(notificationRepository, "Notification", $"InspectionID={oldId}", child => child.InspectionID = newData.ID),
                         (oldId, newData) => UpdateChildren(photoRepository, "Photo", $"SourceTableName='Inspection' and SourceTableID={oldId}", child => child.SourceTableID = newData.ID),
