@@ -34,8 +34,9 @@ namespace NormeTix.ViewModels
                 if (inspection?.ParentSourceTableID!=null)
                 {
                     // The inspection is saved before documents, timesheets and planned resources,
-                    // which are then keyed by the first inspection's _id and UniqueID.
-                    await inspection.SaveAndClose(false);
+                    // which are then keyed by the first inspection's _id and UniqueID. A module not
+                    // yet started gets its Started status, which lets the group close it.
+                    await inspection.SaveAndClose(inspection.CurrentInspectionStatus == null || inspection.CurrentInspectionStatus == DatabaseValue.InspectionStatus.Planned);
                     await this.SaveNewDocuments();
 
                     await TimesheetListViewModel.Save(this.EditInspectionGroupViewModel.Inspections[0].Inspection._id, this.EditInspectionGroupViewModel.Inspections[0].Inspection.UniqueID);
