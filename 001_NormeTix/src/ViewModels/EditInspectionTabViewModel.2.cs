@@ -353,6 +353,13 @@ namespace NormeTix.ViewModels
 
                 _newlyCreated = this.EditInspectionGroupViewModel?.NewInspection ?? false;
             }
+            else if (this.ContainerContentListViewModel != null)
+            {
+                // A saved container opens as its group's headers, with no inspection to create; its
+                // list already has the container's ID from the arguments.
+                this.ContainerContentListViewModel.EnsureCreated = () => Task.FromResult(true);
+                this.ContainerContentListViewModel.ContainerInspectionUniqueID = _parameter.InspectionUniqueId;
+            }
 
             // Locations and points of the other inspections in the group are only loaded for an
             // existing group; a new inspection has none yet.
