@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using NormeTix.Models;
 using Xunit;
@@ -93,12 +94,13 @@ namespace NormeTix.Tests
             var inspection = OnlyInspection(paused);
 
             Assert.Contains($"Inspection - {inspection._id} - RD-0001 Main Street", paused.After("> show InspectionsList"));
-            var resumed = _app.Run(folder, SearchFor(inspection._id) + "run InspectionEditIndexCommand 0\nrun StartOrResumeWithConfirmCommand\nanswer OK");
+            var resumed = _app.Run(folder, SearchFor(inspection._id) + "run InspectionEditIndexCommand 0\nrun StartOrResumeWithConfirmCommand\nanswer OK\n" + FillTasks + CompleteAndClose);
 
             Assert.Contains("? Resume: Are you sure you want to resume this Road defect inspection?", resumed.Output);
+            Assert.DoesNotContain("[exception]", resumed.Output);
             using (var db = resumed.Db())
             {
-                Assert.Equal(new[] { 1, 2, 3 }, Statuses(db, inspection.UniqueID));
+                Assert.Equal(new[] { 1, 2, 3, 5 }, Statuses(db, inspection.UniqueID));
                 Assert.True(Actions(db, inspection.UniqueID).Single(a => a.InspectionTaskID == 2).CustomBit);
             }
         }
@@ -114,6 +116,7 @@ namespace NormeTix.Tests
             var run = _app.Run(_app.LoggedIn(), script);
 
             Assert.Contains($"  InvalidField = {field}\n", run.Output);
+            Assert.DoesNotContain("Chainage = \"<NullReferenceException>\"", run.Output);
             using (var db = run.Db())
                 Assert.Equal(statuses, db.Table<InspectionStatus_>().ToList().OrderBy(s => s.StatusDate).Select(s => s.InspectionStatus));
         }
@@ -201,10 +204,34 @@ namespace NormeTix.Tests
             Assert.Equal(1, _app.Server(db => db.Table<Inspection>().Single(i => i.UniqueID == inspection.UniqueID).JobID));
         }
 
+        /// <summary>A document attached to a running inspection is linked to it on the server; without the right to manage the inspection's documents, none can be added.</summary>
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void ADocumentIsAttachedToAnInspectionOnlyWithTheRightToManageItsDocuments(bool allowed)
+        {
+            var folder = _app.LoggedIn();
+            var note = Path.Combine(folder, "note.txt");
+            File.WriteAllText(note, "Cones left at the north end.");
+            if (allowed)
+                using (var db = new DeviceRun(folder, "").Db())
+                {
+                    db.Insert(new ACLItemAction { _id = 200, Name = "Device - Manage Documents", AclItemID = 2 });
+                    db.Insert(new ACLItemActionPermission { _id = 200, ACLItemActionID = 200, ACLGroupID = 1, Allowed = true });
+                }
+
+            var run = _app.Run(folder, NewRoadInspection + Start + $"run AddCommand\nanswer Just users in my organisation\nanswer Browse for file\nanswer {note}\n" + PauseAndClose);
+
+            Assert.Equal(!allowed, run.Output.Contains("AddCommand can't run now."));
+            var inspection = OnlyInspection(run);
+            Assert.Equal(allowed ? 1 : 0, _app.Server(db => db.Table<InspectionDocument>().Count(d => d.InspectionID == inspection._id)));
+        }
+
         [Fact]
         public void AModuleAddedToANewInspectionIsSavedWithItWhenItStarts()
         {
-            var run = _app.Run(_app.LoggedIn(), NewRoadInspection + "run AddNewInspectionCommand\nset InspectionName Culvert 12\nrun SaveAndCloseCommand\nshow InspectionsList\n" + Start + PauseAndClose);
+            var folder = _app.LoggedIn();
+            var run = _app.Run(folder, NewRoadInspection + "run AddNewInspectionCommand\nset InspectionName Culvert 12\nrun SaveAndCloseCommand\nshow InspectionsList\n" + Start + PauseAndClose);
 
             Assert.Contains("  Title = \"Drainage module\"", run.Output);
             Assert.Contains("- Culvert 12", run.After("> show InspectionsList"));
@@ -216,6 +243,12 @@ namespace NormeTix.Tests
                 var link = db.Table<CustomModuleParent>().Single(p => p.InspectionUniqueID == module.UniqueID);
                 Assert.Equal(("Inspection", parent.UniqueID), (link.SourceTableName, link.SourceTableUniqueID));
             }
+            Assert.Equal(parent._id, _app.Server(db => db.Table<CustomModuleParent>().Single(p => p.InspectionUniqueID == module.UniqueID).SourceTableID));
+
+            // Under the saved inspection, Save & Close saves the module and closes its editor.
+            var saved = _app.Run(folder, SearchFor(parent._id) + "run InspectionEditIndexCommand 0\nback\nrun AddNewInspectionCommand\nset InspectionName Culvert 13\nrun SaveAndCloseCommand\nanswer OK\nshow InspectionsList");
+
+            Assert.Contains("- Culvert 13", saved.After("> show InspectionsList"));
         }
 
         [Fact]
@@ -282,9 +315,11 @@ namespace NormeTix.Tests
             var module = OnlyInspection(_app.Run(folder, JobToNewModule + "run StopInspectionCommand\nrun StartSyncCommand"), 4);
 
             var run = _app.Run(folder, NewRoadInspection + Start + PauseAndClose + "run InspectionMenuByObjectCommand InspectionsList[0]\nanswer Add to Custom Module\n"
-                + "run ItemTypeSelectedCommand ItemTypes[0]\nrun AddItemCommand\nanswer Stage\nshow InspectionsList\nrun InspectionEditIndexCommand 0\nrun ConfirmSelectedInspectionsCommand\nanswer OK");
+                + "run ItemTypeSelectedCommand ItemTypes[0]\nrun AddItemCommand\nanswer Stage\nshow InspectionsList\nrun InspectionEditIndexCommand 0\nrun ConfirmSelectedInspectionsCommand\nanswer OK\n"
+                + "set SelectedTabIndex 0\nrun InspectionTypeForms[1].FormAssignedCommand true\nrun InspectionEditIndexCommand 0\nrun AddItemsCommand");
 
             Assert.Contains($"  [0] {module._id} - Stage 1", run.After("> show InspectionsList"));
+            Assert.Contains("== AddContainerItemView", run.After("> run AddItemsCommand"));
             var inspection = OnlyInspection(run);
             using (var db = run.Db())
             {
