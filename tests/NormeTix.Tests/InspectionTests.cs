@@ -142,8 +142,9 @@ namespace NormeTix.Tests
         public void PartOfARoadIsInspectedFromWhereTheUserStandsToAChainageTyped()
         {
             var run = _app.Run(_app.LoggedIn(), NewRoadInspection + PartOfTheRoad + "location -37.8100 144.9630\nrun DetermineClosestChainageFromOnSelectedAssetCommand\n"
-                + "set ChainageToString 800\n" + Start + PauseAndClose);
+                + "set ChainageToString 800\nrun PopulateStartPointFunction\nshow StartPoints\n" + Start + PauseAndClose);
 
+            Assert.Contains("  [0] Main St west end", run.After("> show StartPoints"));
             var inspection = OnlyInspection(run);
             var stored = _app.Server(db => db.Table<Inspection>().Single(i => i.UniqueID == inspection.UniqueID));
             foreach (var i in new[] { inspection, stored })
