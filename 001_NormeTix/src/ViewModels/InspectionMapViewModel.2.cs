@@ -93,9 +93,8 @@ namespace NormeTix.ViewModels
                 });
                 if (cancellationToken.IsCancellationRequested)
                     return;
-                // Sorted by descending UI status, so index 0 (used for the asset type below) is
-                // the item with the highest status. This list throws if the group has no
-                // inspections, and the catch block then reports that as a load failure.
+                // Sorted by descending UI status, so the first item (used for the asset type below)
+                // is the item with the highest status; a group with no inspections has none.
                 this.InspectionViewModelList = inspectionListItems.ConvertAll(i => new InspectionMapItemViewModel()
                 {
                     InspectionID = i.InspectionID,
@@ -136,7 +135,7 @@ namespace NormeTix.ViewModels
                 if (cancellationToken.IsCancellationRequested)
                     return;
                 List<AssetType> assetTypes = await this._assetTypeService.GetList(this.ContractId);
-                AssetType assetType = assetTypes.Find(at => at._id == this.InspectionViewModelList[0].AssetTypeId);
+                AssetType assetType = assetTypes.Find(at => at._id == this.InspectionViewModelList.FirstOrDefault()?.AssetTypeId);
                 if (cancellationToken.IsCancellationRequested)
                     return;
                 Dictionary<string, AssetType> keyAssetTypes = new Dictionary<string, AssetType>();

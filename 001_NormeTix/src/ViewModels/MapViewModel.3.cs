@@ -74,7 +74,8 @@ namespace NormeTix.ViewModels
         }
         public void RemoveItems(string key)
         {
-            var items = Items.FirstOrDefault(i => i?.Key == key);
+            // The layers change on a worker thread (AddItemsForKey), so a copy of them is searched.
+            var items = Items.ToArray().FirstOrDefault(i => i?.Key == key);
             if (items != null) Items.Remove(items);
         }
 
