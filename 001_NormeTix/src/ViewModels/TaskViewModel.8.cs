@@ -172,8 +172,6 @@ namespace NormeTix.ViewModels
                         // Stops the walk when a parent names itself as its own parent, so a
                         // self-referencing row cannot loop forever.
                         if (item.ParentID == parentTask.ParentID) return;
-                        // A parent already added for another action is not added again.
-                        if (parentTasksForActions.Any(t => t.TaskID == parentTask.TaskID)) return;
                         parentTasksForActions.Add(parentTask);
                         item = parentTask;
 
