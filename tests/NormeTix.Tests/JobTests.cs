@@ -116,11 +116,17 @@ namespace NormeTix.Tests
         [Fact]
         public void AnOpenedJobIsEditedAndTheChangeUploaded()
         {
-            var run = _app.Run(_app.LoggedIn(), OpenJob1 + "set EstimatedQuantity 3\nrun SaveCommand\nrun ConfirmSaveCommand");
+            // River Road, put on job 1's contract, is linked, removed and linked again through the link-assets list.
+            var folder = _app.LoggedIn();
+            using (var db = new SQLite.SQLiteConnection(System.IO.Path.Combine(folder, "NormeTix.db3")))
+                db.Execute("update ContractAsset set ContractID = 1 where AssetID = 3");
+            const string Link = "run ShowJobAssetsCommand\nrun AssetSelectedCommand 0\nrun ApplySelectionsCommand\n";
+            var run = _app.Run(folder, OpenJob1 + "set EstimatedQuantity 3\n" + Link + "run LinkedAssetSelectedCommand LinkedAssets[0]\nanswer Remove\n" + Link + "run SaveCommand\nrun ConfirmSaveCommand");
 
             Assert.Contains("SelectedStartPoint = Mill Rd", run.Output);
             Assert.Contains("[alert] Job Saved: Your job has been successfully saved.", run.Output);
             Assert.Equal(3m, _app.Server(db => db.Table<Job>().Single(j => j._id == 1).Quantity));
+            Assert.Contains(3, _app.Server(db => db.Table<JobAsset>().Where(a => a.JobID == 1).ToList()).Select(a => a.AssetID));
         }
 
         [Fact]

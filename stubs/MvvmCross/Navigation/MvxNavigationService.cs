@@ -1,5 +1,5 @@
-// Stand-in for MvvmCross's navigation service. A view model comes from the container (its registration
-// if it has one, else constructor injection); Prepare runs, Initialize starts as InitializeTask, and the
+// Stand-in for MvvmCross's navigation service. Each navigation constructs a new view model through the
+// container (constructor injection); Prepare runs, Initialize starts as InitializeTask, and the
 // registered IMvxViewPresenter (else a MvxViewPresenter) shows it. A navigation for a result completes
 // when Close(viewModel, result) is called, or with the default result when its view is destroyed.
 using System;
@@ -59,7 +59,7 @@ namespace MvvmCross.Navigation
         }
 
         private static TViewModel Load<TViewModel>() where TViewModel : IMvxViewModel =>
-            (TViewModel)(Mvx.IoCProvider.TryResolve(typeof(TViewModel), out var registered) ? registered : Mvx.IoCProvider.IoCConstruct(typeof(TViewModel)));
+            (TViewModel)Mvx.IoCProvider.IoCConstruct(typeof(TViewModel));
 
         private Task<bool> Show(IMvxViewModel viewModel, Action prepareWithParameter)
         {
