@@ -1,5 +1,6 @@
 // Stands in for the Android platform: Android.Content (contexts, intents, preferences, package and resource access).
-// The device's files live under the user's local data folder, in one folder for the app's package.
+// The app's own folder (its files, shared_prefs and external folders) is the user's local data folder, which
+// the device host sets to the device's data folder.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -32,7 +33,7 @@ namespace Android.Content
 
         Java.IO.File Folder(string name)
         {
-            var path = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData), PackageName, name);
+            var path = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData), name);
             Directory.CreateDirectory(path);
             return new Java.IO.File(path);
         }

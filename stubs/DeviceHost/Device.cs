@@ -179,10 +179,11 @@ namespace DeviceHost
         void Run(string name, string argument)
         {
             var (owner, property) = Member(name);
-            // A screen's parts (its pages' fragments) may come a moment after it: up to 5 seconds.
-            for (var waited = 0; property == null && waited < 100; waited++)
+            // A screen's parts (its pages' fragments), or the screen the app opens meanwhile (when a database
+            // build ends), may come a moment after it: up to 5 seconds.
+            for (var waiting = System.Diagnostics.Stopwatch.StartNew(); property == null && waiting.Elapsed.TotalSeconds < 5;)
             {
-                Thread.Sleep(50);
+                Settle();
                 (owner, property) = Member(name);
             }
             // The action a control runs when it is tapped (a drop-down's populate function) runs as a command does.

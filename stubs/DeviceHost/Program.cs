@@ -27,7 +27,7 @@ namespace DeviceHost
                     Environment.SetEnvironmentVariable("NORMETIX_INFORMATION_URL", url.EndsWith(".asmx") ? url : url + "/information.asmx");
                 }
             }
-            // Android's own folders (preferences, external files) go in the data folder too.
+            // Android's own folders (the app's files, preferences, external files) are in the data folder too.
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.GetFullPath(Plugins.Device.DataFolder));
         }
     }

@@ -43,7 +43,7 @@ namespace NormeTix.Tests
         public void OpeningAnAlertOpensItsJobAndReadsTheAlert()
         {
             var folder = _app.LoggedIn();
-            using (var db = new SQLite.SQLiteConnection(Path.Combine(folder, "NormeTix.db3")))
+            using (var db = new SQLite.SQLiteConnection(Path.Combine(folder, "files", "NormeTix.db3")))
             {
                 db.Execute("insert into Notification (_id, SystemUserID, JobID, DateCreated, Modified, ModifiedUserID, Status, Action, UniqueID) values (907, 1, 1, ?, 0, 1, 0, 1, ?)",
                     Store.Now, Guid.NewGuid().ToString());

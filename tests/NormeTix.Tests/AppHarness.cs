@@ -35,6 +35,9 @@ namespace NormeTix.Tests
         /// <summary>An address where no server answers.</summary>
         public const string NoServer = "http://127.0.0.1:1/";
 
+        /// <summary>The device where jsmith logged in first; LoggedIn() folders are copies of it.</summary>
+        public const string Device = "first-device";
+
         readonly string _root = Directory.CreateTempSubdirectory("normetix-tests-").FullName;
         WebApplication _server;
         string _loggedIn;
@@ -57,7 +60,7 @@ namespace NormeTix.Tests
             _server = SyncServer.Program.Create(new[] { "--urls", "http://127.0.0.1:0", "--data", Path.Combine(_root, "server"), "--Logging:LogLevel:Default", "Warning" });
             await _server.StartAsync();
             Url = _server.Urls.First().TrimEnd('/') + "/";
-            _loggedIn = NewFolder();
+            _loggedIn = NewFolder(Device);
             var login = Run(_loggedIn, "set Username jsmith\nset Password field123\nrun LoginCommand");
             if (!login.Output.Contains("== HomeView"))
                 throw new InvalidOperationException("jsmith's login failed:\n" + login.Output);
@@ -69,8 +72,14 @@ namespace NormeTix.Tests
             Directory.Delete(_root, true);
         }
 
-        /// <summary>An empty data folder: a device the app has never run on.</summary>
-        public string NewFolder() => Directory.CreateDirectory(Path.Combine(_root, Guid.NewGuid().ToString("N"))).FullName;
+        /// <summary>An empty data folder: a device the app has never run on, or the app new on the device with this id.</summary>
+        public string NewFolder(string deviceId = null)
+        {
+            var folder = Directory.CreateDirectory(Path.Combine(_root, Guid.NewGuid().ToString("N"))).FullName;
+            if (deviceId != null)
+                File.WriteAllText(Path.Combine(folder, "device-id"), deviceId);
+            return folder;
+        }
 
         /// <summary>
         /// A data folder of its own where jsmith has logged in, so the app starts at Home. With a
@@ -87,7 +96,8 @@ namespace NormeTix.Tests
             }
             if (deviceId != null)
             {
-                var secure = Path.Combine(folder, "securestorage.json");
+                File.WriteAllText(Path.Combine(folder, "device-id"), deviceId);
+                var secure = Path.Combine(folder, "shared_prefs", "securestorage.json");
                 var values = JsonSerializer.Deserialize<Dictionary<string, string>>(File.ReadAllText(secure));
                 values["DeviceId"] = deviceId;
                 File.WriteAllText(secure, JsonSerializer.Serialize(values));
@@ -105,6 +115,7 @@ namespace NormeTix.Tests
         {
             // What a new process starts without.
             AppStart.NavigatedToFirstViewModel = false;
+            NormeTix.LocalModels.CurrentDeviceInfo.DeviceId = null;
             NormeTix.Data.Repository.SQLiteConnection.Close().Wait();
             new MvxIoCProvider();
             typeof(App).GetField("_locator", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
@@ -165,10 +176,10 @@ namespace NormeTix.Tests
         }
 
         /// <summary>The app's database on the device (close it after use).</summary>
-        public SQLiteConnection Db() => new SQLiteConnection(Path.Combine(Folder, "NormeTix.db3"));
+        public SQLiteConnection Db() => new SQLiteConnection(Path.Combine(Folder, "files", "NormeTix.db3"));
 
         /// <summary>The device's secure storage file.</summary>
-        public string SecureStorage => File.ReadAllText(Path.Combine(Folder, "securestorage.json"));
+        public string SecureStorage => File.ReadAllText(Path.Combine(Folder, "shared_prefs", "securestorage.json"));
 
         public override string ToString() => Output;
     }

@@ -25,7 +25,7 @@ namespace NormeTix.Tests
         [Fact]
         public void LoginBuildsTheDatabaseFromTheServerAndOpensHome()
         {
-            var run = _app.Run(_app.NewFolder(), "set Username jsmith\nset Password field123\nrun LoginCommand");
+            var run = _app.Run(_app.NewFolder(AppHarness.Device), "set Username jsmith\nset Password field123\nrun LoginCommand");
 
             Assert.Contains("== DashboardView", run.After("> run LoginCommand"));
             Assert.Contains("CompanyName = \"Riverbend Road Services\"", run.Output);
@@ -50,21 +50,21 @@ namespace NormeTix.Tests
         [Fact]
         public void TheDeviceLicenceLimitRefusesAnotherDevice()
         {
-            // mlee's one licence is in use on her phone; this is another device.
-            var folder = _app.NewFolder();
-            File.WriteAllText(Path.Combine(folder, "securestorage.json"), "{\"DeviceId\":\"licence-test\"}");
-            _app.Server(db => db.Insert(new ServerDevice { SystemUserID = 2, DeviceID = "mlee-phone" }));
+            // mlee's one licence is in use on her phone, a data folder where she logged in; another data folder is another device.
+            const string Login = "set Username mlee\nset Password field123\nrun LoginCommand";
+            _app.Server(db => db.Execute("delete from ServerDevice where SystemUserID = 2"));
             try
             {
-                var run = _app.Run(folder, "set Username mlee\nset Password field123\nrun LoginCommand");
+                Assert.Contains("== HomeView", _app.Run(_app.NewFolder(), Login).Output);
+                var run = _app.Run(_app.NewFolder(), Login);
 
                 Assert.Contains("[alert] Something went wrong: All of the licenses for this user are in use. Please logout from the other devices.", run.Output);
                 Assert.DoesNotContain("== HomeView", run.Output);
-                Assert.Equal(0, _app.Server(db => db.Table<ServerDevice>().Count(d => d.DeviceID == "licence-test")));
+                Assert.Equal(1, _app.Server(db => db.Table<ServerDevice>().Count(d => d.SystemUserID == 2)));
             }
             finally
             {
-                _app.Server(db => db.Execute("delete from ServerDevice where DeviceID = 'mlee-phone'"));
+                _app.Server(db => db.Execute("delete from ServerDevice where SystemUserID = 2"));
             }
         }
 
@@ -72,9 +72,9 @@ namespace NormeTix.Tests
         public void AnOldDatabaseIsPatchedBeforeHome()
         {
             var folder = _app.LoggedIn();
-            var preferences = Path.Combine(folder, "com.normetix.droid", "shared_prefs", "Prefs.json");
+            var preferences = Path.Combine(folder, "shared_prefs", "Prefs.json");
             File.WriteAllText(preferences, File.ReadAllText(preferences).Replace("\"DatabaseVersion\":128", "\"DatabaseVersion\":120"));
-            using (var db = new SQLite.SQLiteConnection(Path.Combine(folder, "NormeTix.db3")))
+            using (var db = new SQLite.SQLiteConnection(Path.Combine(folder, "files", "NormeTix.db3")))
                 db.Execute("alter table Job drop column DueDate");
 
             var run = _app.Run(folder, "");
@@ -83,6 +83,20 @@ namespace NormeTix.Tests
             Assert.Contains("\"DatabaseVersion\":128", File.ReadAllText(preferences));
             using (var db = run.Db())
                 Assert.Equal(1, db.ExecuteScalar<int>("select count(*) from Job where DueDate is null and LiteralDescription = 'Pothole outside no. 12'"));
+
+            // A patch that fails (on a table the device cannot change) rebuilds the database, and the user stays logged in.
+            folder = _app.LoggedIn();
+            preferences = Path.Combine(folder, "shared_prefs", "Prefs.json");
+            File.WriteAllText(preferences, File.ReadAllText(preferences).Replace("\"DatabaseVersion\":128", "\"DatabaseVersion\":120"));
+            using (var db = new SQLite.SQLiteConnection(Path.Combine(folder, "files", "NormeTix.db3")))
+            {
+                db.Execute("drop table JobComment");
+                db.Execute("create view JobComment as select 1 as _id");
+            }
+            var rebuilt = _app.Run(folder, "run SettingsCommand");
+
+            Assert.Contains("== MenuView", rebuilt.After("> run SettingsCommand"));
+            Assert.Contains("\"Username\":\"jsmith\"", rebuilt.SecureStorage);
         }
 
         [Fact]
@@ -117,7 +131,7 @@ namespace NormeTix.Tests
 
             Assert.Contains("== MenuView", run.After("> answer no"));
             Assert.Contains("== LoginView", run.After("> answer YES"));
-            Assert.False(File.Exists(Path.Combine(folder, "NormeTix.db3")));
+            Assert.False(File.Exists(Path.Combine(folder, "files", "NormeTix.db3")));
             Assert.Equal(0, _app.Server(db => db.Table<ServerDevice>().Count(d => d.DeviceID == "logout-test")));
         }
 
@@ -148,7 +162,7 @@ namespace NormeTix.Tests
         {
             // The server no longer takes the password this device keeps.
             var folder = _app.LoggedIn();
-            var secure = Path.Combine(folder, "securestorage.json");
+            var secure = Path.Combine(folder, "shared_prefs", "securestorage.json");
             File.WriteAllText(secure, File.ReadAllText(secure).Replace(Store.Hash("field123"), Store.Hash("old-password")));
 
             var run = _app.Run(folder, "set SelectedTabIndex 1\nset CurrentPassword wrong1\nrun SaveCommand\nset CurrentPassword field123\nrun SaveCommand");
@@ -163,7 +177,7 @@ namespace NormeTix.Tests
         public void AUserWhoMustChangeThePasswordCannotLeaveTheChangeScreen()
         {
             var folder = _app.LoggedIn();
-            using (var db = new SQLite.SQLiteConnection(Path.Combine(folder, "NormeTix.db3")))
+            using (var db = new SQLite.SQLiteConnection(Path.Combine(folder, "files", "NormeTix.db3")))
                 db.Execute("update SystemUser set ChangePassword = 1 where _id = 1");
 
             var run = _app.Run(folder, "back");

@@ -6,7 +6,8 @@ namespace NormeTix.Tests
 {
     /// <summary>
     /// Capital works (jobs 65–67): the seed's "Mill Rd kerb upgrade" is Mary Lee's, so each test
-    /// logs her in and opens it from the Jobs tab, where it is due after the seed's job 1.
+    /// logs her in (on one device, as her one licence allows) and opens it from the Jobs tab, where
+    /// it is due after the seed's job 1.
     /// </summary>
     [Collection(AppCollection.Name)]
     public class CapitalWorkTests
@@ -26,7 +27,7 @@ namespace NormeTix.Tests
         [Fact]
         public void ACapitalWorkOpensWithItsDetailsAndTasks()
         {
-            var run = _app.Run(_app.NewFolder(), OpenCapitalWork + "show CapitalWorkTaskList");
+            var run = _app.Run(_app.NewFolder(AppHarness.Device), OpenCapitalWork + "show CapitalWorkTaskList");
 
             Assert.Contains("== CapitalWorkDetailView (CapitalWorkDetailViewModel)", run.Output);
             Assert.Contains("DescriptionName = \"Mill Rd kerb upgrade\"", run.Output);
@@ -41,7 +42,7 @@ namespace NormeTix.Tests
         [Fact]
         public void ATaskIsStartedThenCompletedWithItsTimesheet()
         {
-            var folder = _app.NewFolder();
+            var folder = _app.NewFolder(AppHarness.Device);
             var run = _app.Run(folder, OpenCapitalWork +
                 "run OpenTaskByObjectCommand CapitalWorkTaskList[0]\n" +
                 "run ChangeStatusCommand\nanswer Yes\n" +
@@ -65,7 +66,7 @@ namespace NormeTix.Tests
         [Fact]
         public void ATaskAfterAHoldPointWaitsForIt()
         {
-            var run = _app.Run(_app.NewFolder(), OpenCapitalWork + "run OpenTaskByObjectCommand CapitalWorkTaskList[1]\nrun ChangeStatusCommand");
+            var run = _app.Run(_app.NewFolder(AppHarness.Device), OpenCapitalWork + "run OpenTaskByObjectCommand CapitalWorkTaskList[1]\nrun ChangeStatusCommand");
 
             Assert.Contains("TaskName = \"Pour kerb\"", run.Output);
             Assert.Contains("[alert] Hold Point Active: You may not start this task until all previous hold points have passed.", run.Output);

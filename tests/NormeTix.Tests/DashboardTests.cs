@@ -14,7 +14,7 @@ namespace NormeTix.Tests
 
         static void Change(string folder, params string[] statements)
         {
-            using var db = new SQLite.SQLiteConnection(Path.Combine(folder, "NormeTix.db3"));
+            using var db = new SQLite.SQLiteConnection(Path.Combine(folder, "files", "NormeTix.db3"));
             foreach (var statement in statements)
                 db.Execute(statement);
         }
@@ -103,7 +103,7 @@ namespace NormeTix.Tests
             var run = _app.Run(_app.LoggedIn(), $"run UserProfilePictureChangeCommand\nanswer 2\nanswer {picture}\nanswer");
 
             Assert.Contains("UserProfilePictureFilename = \"-1.jpg\"", run.Output);
-            Assert.True(File.Exists(Path.Combine(run.Folder, "Photos", "-1.jpg")));
+            Assert.True(File.Exists(Path.Combine(run.Folder, "files", "Photos", "-1.jpg")));
             using var db = run.Db();
             Assert.Equal(1, db.ExecuteScalar<int>("select count(*) from Photo where _id = -1 and SourceTableName = 'SystemUser' and SourceTableID = 1"));
         }

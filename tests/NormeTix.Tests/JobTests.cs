@@ -118,7 +118,7 @@ namespace NormeTix.Tests
         {
             // River Road, put on job 1's contract, is linked, removed and linked again through the link-assets list.
             var folder = _app.LoggedIn();
-            using (var db = new SQLite.SQLiteConnection(System.IO.Path.Combine(folder, "NormeTix.db3")))
+            using (var db = new SQLite.SQLiteConnection(System.IO.Path.Combine(folder, "files", "NormeTix.db3")))
                 db.Execute("update ContractAsset set ContractID = 1 where AssetID = 3");
             const string Link = "run ShowJobAssetsCommand\nrun AssetSelectedCommand 0\nrun ApplySelectionsCommand\n";
             var run = _app.Run(folder, OpenJob1 + "set EstimatedQuantity 3\n" + Link + "run LinkedAssetSelectedCommand LinkedAssets[0]\nanswer Remove\n" + Link + "run SaveCommand\nrun ConfirmSaveCommand");

@@ -184,7 +184,7 @@ namespace NormeTix.Tests
 
         static Photo JobPhoto(string folder)
         {
-            using (var db = new SQLiteConnection(Path.Combine(folder, "NormeTix.db3")))
+            using (var db = new SQLiteConnection(Path.Combine(folder, "files", "NormeTix.db3")))
                 return db.Table<Photo>().Single(p => p.SourceTableName == "Job" && p.SourceTableID == 1);
         }
 
@@ -202,7 +202,7 @@ namespace NormeTix.Tests
             Document document = null;
             Eventually(() =>
             {
-                using (var db = new SQLiteConnection(Path.Combine(folder, "NormeTix.db3")))
+                using (var db = new SQLiteConnection(Path.Combine(folder, "files", "NormeTix.db3")))
                     document = db.Table<Document>().Single();
                 return document.LocalFileStatus == (int)DatabaseValue.DocumentFileStatus.UpToDate;
             });

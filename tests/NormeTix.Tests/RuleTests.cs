@@ -202,7 +202,7 @@ namespace NormeTix.Tests
         public void TheInspectionListAndItsCountKeepToTheFilter(string filterName, InspectionFilter filter, bool eachRouteInspection, int count)
         {
             var folder = _app.LoggedIn();
-            using (var db = new SQLiteConnection(Path.Combine(folder, "NormeTix.db3")))
+            using (var db = new SQLiteConnection(Path.Combine(folder, "files", "NormeTix.db3")))
             {
                 db.Execute("insert into InspectionRoute (_id, Name, ContractID, Status) values (950, 'North loop', 1, 0)");
                 db.Execute("insert into InspectionGroup (_id, InspectionTypeID, ContractID, InspectionRouteID, Status) values (951, 1, 1, 950, 0), (954, 1, 1, null, 0), (956, 1, 1, null, 0)");
@@ -232,7 +232,7 @@ namespace NormeTix.Tests
 
             _app.Run(folder, "set SelectedTabIndex 1\nrun JobEditIndexCommand 0\nrun AddPhotoCommand\nanswer Gallery\nanswer Before\nanswer " + picked + "\nanswer");
 
-            using (var db = new SQLiteConnection(Path.Combine(folder, "NormeTix.db3")))
+            using (var db = new SQLiteConnection(Path.Combine(folder, "files", "NormeTix.db3")))
             {
                 var place = (NetTopologySuite.Geometries.Point)new NetTopologySuite.IO.WKBReader().Read(db.ExecuteScalar<byte[]>("select Location from Photo"));
                 Assert.Equal((longitude, latitude), (Math.Round(place.X, 6), Math.Round(place.Y, 6)));
@@ -282,7 +282,7 @@ namespace NormeTix.Tests
         public void OpeningADocumentFollowsItsState(int? onDevice, int onServer, string url, string told)
         {
             var folder = _app.LoggedIn();
-            using (var db = new SQLiteConnection(Path.Combine(folder, "NormeTix.db3")))
+            using (var db = new SQLiteConnection(Path.Combine(folder, "files", "NormeTix.db3")))
             {
                 db.Execute("insert into Document (_id, Status, Modified, LastSync, UniqueID, Name, Type, FileExtension, FileStatus, LocalFileStatus, CompanyID, URL) values (900, 0, 1, 1, 'plan-900', 'plan', 1, '.txt', ?, ?, 1, ?)", onServer, onDevice, url);
                 db.Execute("insert into JobDocument (_id, Status, Modified, LastSync, UniqueID, JobID, DocumentID) values (900, 0, 1, 1, 'job-plan-900', 1, 900)");
@@ -304,7 +304,7 @@ namespace NormeTix.Tests
 
         static long LastSync(string folder)
         {
-            using (var db = new SQLiteConnection(Path.Combine(folder, "NormeTix.db3")))
+            using (var db = new SQLiteConnection(Path.Combine(folder, "files", "NormeTix.db3")))
                 return db.ExecuteScalar<long>("select max(LastSync) from Sync");
         }
     }

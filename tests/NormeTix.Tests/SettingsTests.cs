@@ -73,12 +73,12 @@ namespace NormeTix.Tests
         public void SupportClearsTheMapCacheAndThePhotosButTheProfilePicture()
         {
             var folder = _app.LoggedIn();
-            using (var db = new SQLite.SQLiteConnection(Path.Combine(folder, "NormeTix.db3")))
+            using (var db = new SQLite.SQLiteConnection(Path.Combine(folder, "files", "NormeTix.db3")))
                 db.Execute("insert into Photo (_id, SourceTableName, SourceTableID, FileExtension, Status) values (5, 'Job', 1, '.jpg', 0), (6, 'SystemUser', 1, '.jpg', 0)");
-            var photos = Directory.CreateDirectory(Path.Combine(folder, "Photos")).FullName;
+            var photos = Directory.CreateDirectory(Path.Combine(folder, "files", "Photos")).FullName;
             File.WriteAllText(Path.Combine(photos, "5.jpg"), "job photo");
             File.WriteAllText(Path.Combine(photos, "6.jpg"), "profile picture");
-            var mapCache = Path.Combine(Directory.CreateDirectory(Path.Combine(folder, "com.normetix.droid", "files")).FullName, "ZoomTables.data");
+            var mapCache = Path.Combine(folder, "files", "ZoomTables.data");
             File.WriteAllText(mapCache, "map tiles");
 
             var run = _app.Run(folder, Menu + "run ItemClickedCommand MenuItems[4]\nrun ClearGoogleMapsCacheCommand\nanswer OK\nrun ClearLocalPhotosCommand\nanswer OK");

@@ -18,7 +18,7 @@ namespace NormeTix.Tests
         string ChangesOnBothSides()
         {
             var folder = _app.LoggedIn();
-            using (var db = new SQLite.SQLiteConnection(Path.Combine(folder, "NormeTix.db3")))
+            using (var db = new SQLite.SQLiteConnection(Path.Combine(folder, "files", "NormeTix.db3")))
                 db.Execute("update Setting set Value = '2', Modified = LastSync + 60000 where _id = 4");
             // Made on the server: no longer the last write of a device (an earlier test's upload).
             _app.Server(db => db.Execute("update Job set LiteralDescription = 'Pothole outside no. 14', Modified = ? where _id = 1", SyncServer.Store.Now)
@@ -34,7 +34,7 @@ namespace NormeTix.Tests
         {
             // Only the sync button syncs: opening a list does not.
             var folder = ChangesOnBothSides();
-            using (var db = new SQLite.SQLiteConnection(Path.Combine(folder, "NormeTix.db3")))
+            using (var db = new SQLite.SQLiteConnection(Path.Combine(folder, "files", "NormeTix.db3")))
                 db.Execute("update Setting set Value = '0' where Name = 'Sync When Browsing Lists'");
             try
             {
@@ -97,7 +97,7 @@ namespace NormeTix.Tests
         public void ASavedChangeWaitsForTheSyncWhenUploadsOnSaveAreOff()
         {
             var folder = _app.LoggedIn();
-            using (var db = new SQLite.SQLiteConnection(Path.Combine(folder, "NormeTix.db3")))
+            using (var db = new SQLite.SQLiteConnection(Path.Combine(folder, "files", "NormeTix.db3")))
                 db.Execute("update Setting set Value = '0' where Name in ('Sync When Data Updated', 'Sync When Browsing Lists')");
 
             var run = _app.Run(folder, "set SelectedTabIndex 1\nrun JobSelectedObjectCommand JobsList[0]\nset EstimatedQuantity 7\nrun SaveCommand\nrun ConfirmSaveCommand");

@@ -1,5 +1,5 @@
 // Stand-in for Plugin.DeviceInfo: its shared instance, giving this machine's values (the platform
-// is the app's own, Android).
+// is the app's own, Android) and the device's id, made once for each data folder and kept there.
 using System;
 using System.IO;
 using Plugin.DeviceInfo.Abstractions;
@@ -16,7 +16,16 @@ namespace Plugin.DeviceInfo
         {
             private static string Read(string path, string otherwise) => File.Exists(path) ? File.ReadAllText(path).Trim() : otherwise;
 
-            public string Id { get; } = Read("/etc/machine-id", Environment.MachineName);
+            public string Id
+            {
+                get
+                {
+                    var path = Path.Combine(Plugins.Device.DataFolder, "device-id");
+                    if (!File.Exists(path))
+                        File.WriteAllText(path, Guid.NewGuid().ToString("N"));
+                    return File.ReadAllText(path);
+                }
+            }
             public string DeviceName => Environment.MachineName;
             public string Manufacturer { get; } = Read("/sys/devices/virtual/dmi/id/sys_vendor", "Unknown");
             public string Model { get; } = Read("/sys/devices/virtual/dmi/id/product_name", "Unknown");

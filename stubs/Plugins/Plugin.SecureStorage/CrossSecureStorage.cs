@@ -1,6 +1,6 @@
-// Stand-in for Plugin.SecureStorage: its shared instance, keeping the values in a file in the app's
-// data folder. As on the device, the values are read once (for each data folder) and kept in
-// memory, and each change is written to the file.
+// Stand-in for Plugin.SecureStorage: its shared instance, keeping the values in a file beside the app's
+// preferences (the data folder's shared_prefs, out of the app's files folder). As on the device, the
+// values are read once (for each data folder) and kept in memory, and each change is written to the file.
 using System.Collections.Generic;
 using System.IO;
 using System.Text.Json;
@@ -18,7 +18,7 @@ namespace Plugin.SecureStorage
             private string _folder;
             private Dictionary<string, string> _values;
 
-            private static string FilePath => Path.Combine(Device.DataFolder, "securestorage.json");
+            private static string FilePath => Path.Combine(Directory.CreateDirectory(Path.Combine(Device.DataFolder, "shared_prefs")).FullName, "securestorage.json");
 
             private Dictionary<string, string> Values
             {

@@ -1,4 +1,4 @@
-// Stand-in for Xamarin.Essentials: the app's folders, under the app's data folder.
+// Stand-in for Xamarin.Essentials: the app's folders, as on Android the app's files folder.
 using System.Threading.Tasks;
 using Plugins;
 
@@ -6,7 +6,7 @@ namespace Xamarin.Essentials
 {
     public static class FileSystem
     {
-        public static string AppDataDirectory => Device.DataFolder;
+        public static string AppDataDirectory => Android.App.Application.Context.FilesDir.AbsolutePath;
 
         /// <summary>Asks the device's user for a file, by its path.</summary>
         internal static Task<FileResult> AskForFile(string question)
