@@ -201,8 +201,20 @@ namespace DeviceHost
             if (!command.CanExecute(parameter))
                 _output.WriteLine(name + " can't run now.");
             else
-                // A command that opens a screen and awaits its result goes on while that screen is used.
-                Do(() => command.GetType().GetMethod("ExecuteAsync") is MethodInfo execute ? (Task)execute.Invoke(command, new[] { parameter }) : Execute(command, parameter), () => Context.Sent.Count > 0);
+            {
+                // A command that opens a screen and awaits its result goes on while that screen is used: a new
+                // activity, or a screen shown inside this one (a fragment) whose result is awaited.
+                var shown = Screens().Select(screen => screen.ViewModel).ToList();
+                bool Opened()
+                {
+                    var opened = Screens().Select(screen => screen.ViewModel).FirstOrDefault(viewModel => viewModel != null && !shown.Contains(viewModel)
+                        && viewModel.GetType().GetProperty("CloseCompletionSource")?.GetValue(viewModel) != null);
+                    _awaited = opened ?? _awaited;
+                    return opened != null;
+                }
+                Do(() => command.GetType().GetMethod("ExecuteAsync") is MethodInfo execute ? (Task)execute.Invoke(command, new[] { parameter }) : Execute(command, parameter),
+                    () => Context.Sent.Count > 0 || Opened());
+            }
         }
 
         static Task Execute(ICommand command, object parameter)
@@ -211,14 +223,20 @@ namespace DeviceHost
             return Task.CompletedTask;
         }
 
-        /// <summary>The screens shown: the top activity's view model, then its fragments' ones (each followed by those of the fragments inside it).</summary>
+        /// <summary>The screen a command opened inside the top activity (a fragment) and awaits.</summary>
+        IMvxViewModel _awaited;
+
+        /// <summary>
+        /// The screens shown: the top activity's view model, then its fragments' ones (each followed by those of
+        /// the fragments inside it); a screen a command opened inside it and awaits, with its parts, comes first.
+        /// </summary>
         IEnumerable<(object View, IMvxViewModel ViewModel)> Screens()
         {
             if (Top == null)
-                yield break;
-            yield return (Top, (Top as MvxActivity)?.ViewModel);
-            foreach (var screen in Fragments((Top as FragmentActivity)?.SupportFragmentManager.Fragments))
-                yield return screen;
+                return Enumerable.Empty<(object, IMvxViewModel)>();
+            var screens = Fragments((Top as FragmentActivity)?.SupportFragmentManager.Fragments).Prepend((Top, (Top as MvxActivity)?.ViewModel)).ToList();
+            var awaited = Fragments(screens.Where(screen => _awaited != null && screen.ViewModel == _awaited).Select(screen => screen.View).OfType<Fragment>().ToList()).ToList();
+            return awaited.Concat(screens.Except(awaited));
         }
 
         static IEnumerable<(object View, IMvxViewModel ViewModel)> Fragments(IList<Fragment> fragments) =>

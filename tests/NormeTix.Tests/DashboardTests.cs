@@ -56,7 +56,8 @@ namespace NormeTix.Tests
                 $"insert into InspectionStatus (_id, InspectionID, InspectionStatus, StatusDate, Status) values (963, 962, {(int)DatabaseValue.InspectionStatus.Completed}, {now}, 0), " +
                     $"(964, 961, {(int)DatabaseValue.InspectionStatus.Planned}, {now - 1}, 0), (965, 962, {(int)DatabaseValue.InspectionStatus.Planned}, {now - 1}, 0)");
 
-            var run = _app.Run(folder, "run InspectionScheduledCommand\nshow InspectionsList");
+            // Then back on the dashboard, a form's count opens that form's list.
+            var run = _app.Run(folder, "run InspectionScheduledCommand\nshow InspectionsList\nset SelectedTabIndex 0\nrun InspectionTypeForms[0].FormAssignedCommand false");
 
             Assert.Contains("InspectionScheduledCount = \"1\"", run.Output);
             Assert.Contains("InspectionCompletedCount = \"1\"", run.Output);
@@ -64,6 +65,7 @@ namespace NormeTix.Tests
             Assert.Contains("== InspectionView", list);
             Assert.Contains("InspectionCount = 1", list);
             Assert.Contains("[0] Inspection - 961 - Kerb check", run.After("> show InspectionsList"));
+            Assert.Contains("HeaderText = \"Drainage module\"", run.After("> run InspectionTypeForms[0].FormAssignedCommand false"));
         }
 
         [Fact]

@@ -222,6 +222,20 @@ namespace NormeTix.Tests
         }
 
         [Fact]
+        public void ANewJobIsMergedIntoASimilarJobNearby()
+        {
+            var run = _app.Run(_app.LoggedIn(),
+                "set SelectedTabIndex 1\nrun AddNewJobForAssetTypeCommand AssetTypes[0]\nrun RegionSelectedCommand Regions[0]\nlocation -37.8101 144.9630\nrun UseCurrentLocationCommand\n" +
+                "run ActivityCategorySelectedCommand ActivityCategories[0]\nrun InterventionSelectedCommand Interventions[0]\n" +
+                "run ShowSimilarJobsCommand\nrun JobSelectedCommand 0\nrun MergeSelectedJobsCommand\nanswer OK");
+
+            Assert.Contains("== JobView (JobViewModel)", run.After("> run ShowSimilarJobsCommand"));
+            var merged = run.After("> answer OK");
+            Assert.Contains("SimilarJobsMerged = True", merged);
+            Assert.Contains("DueDateDescription = \"Due date 20/01/2025\"", merged);
+        }
+
+        [Fact]
         public void TheJobsOnAJobsAssetAreListed()
         {
             var run = _app.Run(_app.LoggedIn(), "set SelectedTabIndex 1\nrun JobsList[0].JobMenuCommand\nanswer View All Jobs on this Asset\nshow JobsList");
