@@ -1,5 +1,6 @@
 // Stands in for the Android platform: Android.Views, Android.Views.InputMethods and Android.Util.
-// Nothing is drawn or measured; a view holds what it is given, and FindViewById makes one view per id.
+// Nothing is drawn or measured; a view holds what it is given (a fragment's view, once attached, fills the phone's
+// 1080 by 1920 screen), and FindViewById makes one view per id.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -53,10 +54,12 @@ namespace Android.Views
         public event EventHandler<LayoutChangeEventArgs> LayoutChange;
         public event EventHandler<ViewAttachedToWindowEventArgs> ViewAttachedToWindow;
 
-        /// <summary>The view goes into its window under this parent, and says so.</summary>
+        /// <summary>The view goes into its window under this parent, and says so; with no layout pass, it fills the phone's screen.</summary>
         internal void Attach(IViewParent parent)
         {
             Parent = parent;
+            Width = 1080;
+            Height = 1920;
             ViewAttachedToWindow?.Invoke(this, new ViewAttachedToWindowEventArgs(this));
         }
 
@@ -65,6 +68,24 @@ namespace Android.Views
         {
             Click?.Invoke(this, EventArgs.Empty);
             return Click != null;
+        }
+
+        /// <summary>A touch on the view: its Touch handlers take it, else its own OnTouchEvent.</summary>
+        public bool DispatchTouchEvent(MotionEvent e)
+        {
+            var touch = new TouchEventArgs(true, e);
+            Touch?.Invoke(this, touch);
+            return Touch != null && touch.Handled || OnTouchEvent(e);
+        }
+
+        /// <summary>The views made under this one, for the device stand-in to find the one it touches.</summary>
+        public IEnumerable<View> Views
+        {
+            get
+            {
+                lock (_views)
+                    return _views.Values.ToList();
+            }
         }
 
         /// <summary>The view made for this id, once; a later lookup for another type replaces it.</summary>

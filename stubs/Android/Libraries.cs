@@ -70,8 +70,14 @@ namespace SkiaSharp.Views.Android
 
     public class SKCanvasView : global::Android.Views.View
     {
-        public SKCanvasView(Context context) : base(context) { }
-        public SKCanvasView(Context context, IAttributeSet attrs) : base(context, attrs) { }
+        /// <summary>With no layout pass, a canvas fills the phone's screen, 1080 by 1920 pixels.</summary>
+        public SKCanvasView(Context context) : base(context)
+        {
+            Width = 1080;
+            Height = 1920;
+        }
+
+        public SKCanvasView(Context context, IAttributeSet attrs) : this(context) { }
 
         public SKSize CanvasSize => new SKSize(Width, Height);
 

@@ -2,6 +2,7 @@
 // (Com.Google.Maps.Android). The map draws nothing: it keeps its camera and the markers, shapes and overlays added to it.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Android.Content;
 using Android.Graphics;
 using Android.Runtime;
@@ -56,7 +57,25 @@ namespace Android.Gms.Maps
 
         public void Clear() => Added.Clear();
 
-        public void SetOnMapLoadedCallback(IOnMapLoadedCallback callback) => callback?.OnMapLoaded();
+        /// <summary>
+        /// A tap at this place, as the device's screen gives it: on the marker there (24 dp around it; its info window
+        /// when it shows one), else on the map.
+        /// </summary>
+        public void Tap(LatLng point)
+        {
+            var reach = 24 * 360 / (256 * Math.Pow(2, CameraPosition.Zoom));
+            var marker = Added.OfType<Marker>().Where(m => Math.Abs(m.Position.Latitude - point.Latitude) < reach && Math.Abs(m.Position.Longitude - point.Longitude) < reach)
+                .OrderBy(m => Math.Abs(m.Position.Latitude - point.Latitude) + Math.Abs(m.Position.Longitude - point.Longitude)).FirstOrDefault();
+            if (marker?.IsInfoWindowShown == true)
+                InfoWindowClick?.Invoke(this, new InfoWindowClickEventArgs(marker));
+            else if (marker != null)
+                MarkerClick?.Invoke(this, new MarkerClickEventArgs(false, marker));
+            else
+                MapClick?.Invoke(this, new MapClickEventArgs(point));
+        }
+
+        /// <summary>The map has loaded once it is laid out, on the main thread's next turn.</summary>
+        public void SetOnMapLoadedCallback(IOnMapLoadedCallback callback) => Android.Views.MainThread.Post(() => callback?.OnMapLoaded());
         /// <summary>The camera of a map that has loaded is idle, so the listener hears of it now and after each move.</summary>
         public void SetOnCameraIdleListener(IOnCameraIdleListener listener)
         {

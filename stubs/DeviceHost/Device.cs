@@ -2,7 +2,8 @@
 // activity, makes the activities the app asks for (the presenter's intents), runs their lifecycle and
 // keeps them in a stack; a finished activity is destroyed and the one below resumes. It prints the top
 // screen and reads lines, one at a time, as a person would type them:
-//   set Property value | run Command [argument] | show Collection | answer [text] | location lat lon | push text | back | quit
+//   set Property value | run Command [argument] | show Collection | answer [text] | location lat lon | push text
+//   | tap lat lon (on the screen's map) | stroke x,y x,y ... (a finger over the screen's drawing view) | back | quit
 // An argument or value may be Collection[i], an item of a collection property of the screen; it, a
 // property or a command may be a path from the screen, such as Collection[i].Tasks[j].Command. A drop-down's
 // populate function (a Func<Task> property) runs as a command does.
@@ -167,11 +168,21 @@ namespace DeviceHost
                 case "push" when words.Length > 1:
                     Do(() => Plugin.FirebasePushNotification.CrossFirebasePushNotification.Receive(new Dictionary<string, object> { ["body"] = rest }));
                     return true;
+                case "tap" when words.Length > 2:
+                    var map = Map() ?? throw new ArgumentException("no map");
+                    Do(() => map.Tap(new Android.Gms.Maps.Model.LatLng(double.Parse(words[1], CultureInfo.InvariantCulture), double.Parse(words[2], CultureInfo.InvariantCulture))));
+                    return true;
+                case "stroke" when words.Length > 2:
+                    var canvas = Canvas() ?? throw new ArgumentException("no drawing view");
+                    var points = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(point => point.Split(',').Select(n => float.Parse(n, CultureInfo.InvariantCulture)).ToArray()).ToList();
+                    Do(() => points.Select((point, i) => new Android.Views.MotionEvent(i == 0 ? Android.Views.MotionEventActions.Down : Android.Views.MotionEventActions.Move, point[0], point[1]))
+                        .Append(new Android.Views.MotionEvent(Android.Views.MotionEventActions.Up, points[^1][0], points[^1][1])).ToList().ForEach(touch => canvas.DispatchTouchEvent(touch)));
+                    return true;
                 case "back":
                     Do(Top.OnBackPressed);
                     return true;
                 default:
-                    _output.WriteLine("set Property value | run Command [argument] | show Collection | answer [text] | location lat lon | push text | back | quit");
+                    _output.WriteLine("set Property value | run Command [argument] | show Collection | answer [text] | location lat lon | push text | tap lat lon | stroke x,y x,y ... | back | quit");
                     return false;
             }
         }
@@ -242,6 +253,29 @@ namespace DeviceHost
         static IEnumerable<(object View, IMvxViewModel ViewModel)> Fragments(IList<Fragment> fragments) =>
             (fragments ?? new List<Fragment>()).SelectMany(fragment => new[] { ((object)fragment, (fragment as MvvmCross.Platforms.Android.Views.Fragments.MvxFragment)?.ViewModel) }
                 .Concat(Fragments(fragment.ChildFragmentManager.Fragments)));
+
+        /// <summary>The map on the top screen (its first map fragment's).</summary>
+        Android.Gms.Maps.GoogleMap Map()
+        {
+            var ready = new MapReady();
+            Screens().Select(screen => screen.View).OfType<Android.Gms.Maps.SupportMapFragment>().FirstOrDefault()?.GetMapAsync(ready);
+            return ready.Map;
+        }
+
+        class MapReady : Java.Lang.Object, Android.Gms.Maps.IOnMapReadyCallback
+        {
+            public Android.Gms.Maps.GoogleMap Map { get; private set; }
+
+            public void OnMapReady(Android.Gms.Maps.GoogleMap googleMap) => Map = googleMap;
+        }
+
+        /// <summary>The drawing view (a Skia canvas) on the top screen, under its activity's content view or a fragment's view.</summary>
+        SkiaSharp.Views.Android.SKCanvasView Canvas() =>
+            Screens().Select(screen => screen.View is Activity activity ? activity.FindViewById(Android.Resource.Id.Content) : (screen.View as Fragment)?.View)
+                .SelectMany(Descendants).OfType<SkiaSharp.Views.Android.SKCanvasView>().FirstOrDefault();
+
+        static IEnumerable<Android.Views.View> Descendants(Android.Views.View view) =>
+            view == null ? Enumerable.Empty<Android.Views.View>() : view.Views.SelectMany(Descendants).Prepend(view);
 
         /// <summary>The app's own public properties of a view model (commands among them).</summary>
         static IEnumerable<PropertyInfo> Properties(object viewModel) => viewModel == null ? Enumerable.Empty<PropertyInfo>() :

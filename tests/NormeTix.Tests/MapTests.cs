@@ -20,12 +20,15 @@ namespace NormeTix.Tests
         [Fact]
         public void TheAssetMapShowsTheAssetsInViewByAssetType()
         {
-            var run = AssetMap("show Items\nshow Items[0].ItemViewModels\nshow Items[1].ItemViewModels");
+            // A tap on the stop sign's marker, near the roads at this zoom, opens the sign.
+            var run = AssetMap("show Items\nshow Items[0].ItemViewModels\nshow Items[1].ItemViewModels\n"
+                + "tap -37.8101 144.9645\nanswer Sign - SG-0001 Stop sign, Main St / Mill Rd\nanswer Open");
 
             Assert.Contains("ShowingMap = True", run.Output);
             Assert.Contains("[0] Key=\"Assets-1\"", run.Output);
             Assert.Contains("] Road - RD-0002 River Road", run.Output);
             Assert.Contains("[0] Sign - SG-0001 Stop sign, Main St / Mill Rd", run.Output);
+            Assert.Contains("AssetCode = \"SG-0001\"", run.After("> answer Open"));
         }
 
         [Fact]

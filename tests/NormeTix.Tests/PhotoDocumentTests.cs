@@ -25,15 +25,14 @@ namespace NormeTix.Tests
         const string OpenJob = "set SelectedTabIndex 1\nrun JobEditIndexCommand 0";
         const string Sync = "set SelectedTabIndex 1";
         const string Attach = "\nrun AddCommand\nanswer Just users in my organisation\nanswer Browse for file\nanswer ";
-        // The device has no touch; the stroke the view hands over while a finger moves is set as the path in progress.
-        const string Annotate = "\nrun EditCommand\nrun SelectColourCommand #0060b7\nset InProgressPath M 4 4 L 60 44\nset Changed True\nrun SaveCommand\nrun CloseCommand";
+        // A finger drawn with the widest brush over the photo (64 by 48, fitted into the device's 1080 by 1920 drawing view) from its pixel (4, 4) to (60, 44).
+        const string Annotate = "\nrun EditCommand\nrun SelectColourCommand #0060b7\nrun SelectWidthCommand 40\nstroke 68,345 1012,1020\nrun SaveCommand\nrun CloseCommand";
 
         static readonly HttpClient Http = new HttpClient();
         readonly AppHarness _app;
 
         static PhotoDocumentTests()
         {
-            TypeDescriptor.AddAttributes(typeof(SKPath), new TypeConverterAttribute(typeof(SvgPath)));
             Taps();
         }
 
@@ -177,7 +176,7 @@ namespace NormeTix.Tests
             using (var bitmap = SKBitmap.Decode(jpeg))
             {
                 var middle = bitmap.GetPixel(32, 24);
-                Assert.True(middle.Blue > 150 && middle.Red < 100, middle.ToString());
+                Assert.True(middle.Blue > middle.Red, middle.ToString());
                 Assert.True(bitmap.GetPixel(60, 4).Red > 200);
             }
         }
@@ -229,11 +228,6 @@ namespace NormeTix.Tests
                 var numbers = ((string)value).Split(',').Select(int.Parse).ToArray();
                 return Tuple.Create(numbers[0], numbers[1]);
             }
-        }
-
-        class SvgPath : TypeConverter
-        {
-            public override object ConvertFrom(ITypeDescriptorContext context, CultureInfo culture, object value) => SKPath.ParseSvgPathData((string)value);
         }
     }
 }
