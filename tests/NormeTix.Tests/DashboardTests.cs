@@ -14,7 +14,7 @@ namespace NormeTix.Tests
 
         static void Change(string folder, params string[] statements)
         {
-            using var db = new SQLite.SQLiteConnection(Path.Combine(folder, "NormeTix.db3"));
+            using var db = new SQLite.SQLiteConnection(Path.Combine(folder, "files", "NormeTix.db3"));
             foreach (var statement in statements)
                 db.Execute(statement);
         }
@@ -56,7 +56,8 @@ namespace NormeTix.Tests
                 $"insert into InspectionStatus (_id, InspectionID, InspectionStatus, StatusDate, Status) values (963, 962, {(int)DatabaseValue.InspectionStatus.Completed}, {now}, 0), " +
                     $"(964, 961, {(int)DatabaseValue.InspectionStatus.Planned}, {now - 1}, 0), (965, 962, {(int)DatabaseValue.InspectionStatus.Planned}, {now - 1}, 0)");
 
-            var run = _app.Run(folder, "run InspectionScheduledCommand\nshow InspectionsList");
+            // Then back on the dashboard, a form's count opens that form's list.
+            var run = _app.Run(folder, "run InspectionScheduledCommand\nshow InspectionsList\nset SelectedTabIndex 0\nrun InspectionTypeForms[0].FormAssignedCommand false");
 
             Assert.Contains("InspectionScheduledCount = \"1\"", run.Output);
             Assert.Contains("InspectionCompletedCount = \"1\"", run.Output);
@@ -64,6 +65,7 @@ namespace NormeTix.Tests
             Assert.Contains("== InspectionView", list);
             Assert.Contains("InspectionCount = 1", list);
             Assert.Contains("[0] Inspection - 961 - Kerb check", run.After("> show InspectionsList"));
+            Assert.Contains("HeaderText = \"Drainage module\"", run.After("> run InspectionTypeForms[0].FormAssignedCommand false"));
         }
 
         [Fact]
@@ -103,7 +105,7 @@ namespace NormeTix.Tests
             var run = _app.Run(_app.LoggedIn(), $"run UserProfilePictureChangeCommand\nanswer 2\nanswer {picture}\nanswer");
 
             Assert.Contains("UserProfilePictureFilename = \"-1.jpg\"", run.Output);
-            Assert.True(File.Exists(Path.Combine(run.Folder, "Photos", "-1.jpg")));
+            Assert.True(File.Exists(Path.Combine(run.Folder, "files", "Photos", "-1.jpg")));
             using var db = run.Db();
             Assert.Equal(1, db.ExecuteScalar<int>("select count(*) from Photo where _id = -1 and SourceTableName = 'SystemUser' and SourceTableID = 1"));
         }

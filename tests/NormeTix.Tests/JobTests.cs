@@ -164,11 +164,17 @@ namespace NormeTix.Tests
         [Fact]
         public void AnOpenedJobIsEditedAndTheChangeUploaded()
         {
-            var run = _app.Run(_app.LoggedIn(), OpenJob1 + "set EstimatedQuantity 3\nrun SaveCommand\nrun ConfirmSaveCommand");
+            // River Road, put on job 1's contract, is linked, removed and linked again through the link-assets list.
+            var folder = _app.LoggedIn();
+            using (var db = new SQLite.SQLiteConnection(System.IO.Path.Combine(folder, "files", "NormeTix.db3")))
+                db.Execute("update ContractAsset set ContractID = 1 where AssetID = 3");
+            const string Link = "run ShowJobAssetsCommand\nrun AssetSelectedCommand 0\nrun ApplySelectionsCommand\n";
+            var run = _app.Run(folder, OpenJob1 + "set EstimatedQuantity 3\n" + Link + "run LinkedAssetSelectedCommand LinkedAssets[0]\nanswer Remove\n" + Link + "run SaveCommand\nrun ConfirmSaveCommand");
 
             Assert.Contains("SelectedStartPoint = Mill Rd", run.Output);
             Assert.Contains("[alert] Job Saved: Your job has been successfully saved.", run.Output);
             Assert.Equal(3m, _app.Server(db => db.Table<Job>().Single(j => j._id == 1).Quantity));
+            Assert.Contains(3, _app.Server(db => db.Table<JobAsset>().Where(a => a.JobID == 1).ToList()).Select(a => a.AssetID));
         }
 
         [Fact]
@@ -290,6 +296,20 @@ namespace NormeTix.Tests
             Assert.NotNull(uploaded.MadeSafeDate);
             using (var db = run.Db())
                 Assert.Equal(uploaded._id, db.Table<Job>().Single(j => j.LinkedJobUniqueID == job.UniqueID).LinkedJobID);
+        }
+
+        [Fact]
+        public void ANewJobIsMergedIntoASimilarJobNearby()
+        {
+            var run = _app.Run(_app.LoggedIn(),
+                "set SelectedTabIndex 1\nrun AddNewJobForAssetTypeCommand AssetTypes[0]\nrun RegionSelectedCommand Regions[0]\nlocation -37.8101 144.9630\nrun UseCurrentLocationCommand\n" +
+                "run ActivityCategorySelectedCommand ActivityCategories[0]\nrun InterventionSelectedCommand Interventions[0]\n" +
+                "run ShowSimilarJobsCommand\nrun JobSelectedCommand 0\nrun MergeSelectedJobsCommand\nanswer OK");
+
+            Assert.Contains("== JobView (JobViewModel)", run.After("> run ShowSimilarJobsCommand"));
+            var merged = run.After("> answer OK");
+            Assert.Contains("SimilarJobsMerged = True", merged);
+            Assert.Contains("DueDateDescription = \"Due date 20/01/2025\"", merged);
         }
 
         [Fact]
