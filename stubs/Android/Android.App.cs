@@ -129,6 +129,9 @@ namespace Android.App
     {
         public static Context Context { get; set; } = new Application();
 
+        /// <summary>The main thread's context; the device sets it.</summary>
+        public static System.Threading.SynchronizationContext SynchronizationContext { get; set; }
+
         public Application() : base(null) { }
     }
 

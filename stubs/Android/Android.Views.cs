@@ -267,7 +267,7 @@ namespace Android.Views
 
     /// <summary>
     /// Layout is not computed here: a handler added to GlobalLayout hears the next layout pass, which
-    /// comes on the main thread's next turn (at once off it).
+    /// comes on the main thread's next turn (at once where there is no main thread).
     /// </summary>
     public class ViewTreeObserver : Java.Lang.Object
     {
@@ -280,12 +280,12 @@ namespace Android.Views
         }
     }
 
-    /// <summary>Runs work on the main thread's next turn, as Android's main looper does (at once off it).</summary>
+    /// <summary>Runs work on the main thread's next turn, as Android's main looper does (at once where there is no main thread).</summary>
     internal static class MainThread
     {
         internal static void Post(Action action)
         {
-            if (System.Threading.SynchronizationContext.Current is System.Threading.SynchronizationContext mainThread)
+            if (Android.App.Application.SynchronizationContext is System.Threading.SynchronizationContext mainThread)
                 mainThread.Post(_ => action(), null);
             else
                 action();

@@ -50,6 +50,7 @@ namespace DeviceHost
             _output = TextWriter.Synchronized(output);
             _echo = echo;
             _mainThread = new MainThread(ex => _output.WriteLine("[exception] " + ex));
+            Application.SynchronizationContext = _mainThread;
         }
 
         /// <summary>The device's main thread: it runs what is posted to it in turn, and the awaits of that code come back to it.</summary>

@@ -121,6 +121,7 @@ namespace NormeTix.Tests
             typeof(App).GetField("_locator", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             AutoMapper.Mapper.Reset();
             Android.Content.Context.Sent.Clear();
+            ((System.Collections.IList)typeof(MvvmCross.Platforms.Android.Presenters.MvxAndroidViewPresenter).GetProperty("Activities", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
             Plugin.FirebasePushNotification.CrossFirebasePushNotification.Reset();
             NormeTix.LocalModels.FirebasePushNotification.Instance = null;
             DeviceHost.Program.Options(new[] { "--data", folder, "--server", server ?? Url });

@@ -66,12 +66,16 @@ namespace NormeTix.Tests
         }
 
         [Fact]
-        public void TheJobsMapShowsTheUsersJobs()
+        public void TheJobsMapShowsTheUsersJobsAndOpensATappedOne()
         {
-            var run = _app.Run(_app.LoggedIn(), "set SelectedTabIndex 1\nrun ShowMapCommand\nlocation -37.8101 144.9645\nrun MapViewModel.DefaultMapToCurrentLocationCommand\nshow MapViewModel.Items[0].ItemViewModels");
+            // A tap on job 1's line selects it (among the other tests' jobs there, if any); a tap on its info
+            // window opens the job's menu.
+            var run = _app.Run(_app.LoggedIn(), "set SelectedTabIndex 1\nrun ShowMapCommand\nlocation -37.8101 144.9645\nrun MapViewModel.DefaultMapToCurrentLocationCommand\nshow MapViewModel.Items[0].ItemViewModels\n"
+                + "tap -37.81 144.963\nanswer Job - 1 - RD-0001 - Main Street\ntap -37.81 144.963\nanswer Open\nrun ToggleCommentHistoryCommand");
 
             Assert.Contains("JobCountForMap = 1", run.Output);
             Assert.Contains("[0] Job - 1 - RD-0001 - Main Street", run.After("> show MapViewModel.Items[0].ItemViewModels"));
+            Assert.Contains("== EditJobView (EditJobViewModel)", run.After("> answer Open"));
         }
 
         [Theory]

@@ -18,7 +18,7 @@ namespace NormeTix.Tests
         {
             // The last download a day back; a full sync (the Jobs tab's) brings it to today.
             var folder = _app.LoggedIn();
-            using (var db = new SQLite.SQLiteConnection(Path.Combine(folder, "NormeTix.db3")))
+            using (var db = new SQLite.SQLiteConnection(Path.Combine(folder, "files", "NormeTix.db3")))
                 db.Execute("update Sync set LastSync = LastSync - 86400000");
             _app.Run(folder, "set SelectedTabIndex 1");
 

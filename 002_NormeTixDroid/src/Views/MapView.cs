@@ -1701,6 +1701,8 @@ namespace NormeTix.Droid.Views
             _hiddenMarker = new MarkerWithViewModel();
             await _hiddenMarker.SetLocationAndViewModel(new Coordinate(latLng.Longitude, latLng.Latitude), overlay?.ViewModel);
             _hiddenMarker.AddToMap(Map);
+            // The tag lets its info window show, and open, the shape's item.
+            _hiddenMarker.Marker.Tag = _hiddenMarker;
             _hiddenMarker.Marker.SetIcon(blankIcon);
 
             var newCameraPosition = new CameraPosition(latLng, Map.CameraPosition.Zoom, Map.CameraPosition.Tilt, Map.CameraPosition.Bearing);
