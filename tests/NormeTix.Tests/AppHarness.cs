@@ -106,6 +106,14 @@ namespace NormeTix.Tests
             return folder;
         }
 
+        /// <summary>Changes the device's database before the app starts on it.</summary>
+        public static void Change(string folder, params string[] statements)
+        {
+            using (var db = new DeviceRun(folder, "").Db())
+                foreach (var statement in statements)
+                    db.Execute(statement);
+        }
+
         /// <summary>
         /// Starts the app on the data folder as a new process would, feeds it the script's lines
         /// (then quit), waits for its syncs and uploads to end and gives what it printed. The

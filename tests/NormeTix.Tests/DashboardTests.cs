@@ -12,13 +12,6 @@ namespace NormeTix.Tests
 
         public DashboardTests(AppHarness app) => _app = app;
 
-        static void Change(string folder, params string[] statements)
-        {
-            using var db = new SQLite.SQLiteConnection(Path.Combine(folder, "files", "NormeTix.db3"));
-            foreach (var statement in statements)
-                db.Execute(statement);
-        }
-
         [Fact]
         public void HomeHasATabForEachListTheUserMayView()
         {
@@ -30,7 +23,7 @@ namespace NormeTix.Tests
 
             // Without "Device - View" on jobs and capital works, the Jobs tab goes.
             var folder = _app.LoggedIn();
-            Change(folder, "update ACLItemActionPermission set Allowed = 0 where ACLItemActionID in (1, 32)");
+            AppHarness.Change(folder, "update ACLItemActionPermission set Allowed = 0 where ACLItemActionID in (1, 32)");
             Assert.Contains("== InspectionView", _app.Run(folder, "set SelectedTabIndex 1").After("> set SelectedTabIndex 1"));
         }
 
@@ -51,7 +44,7 @@ namespace NormeTix.Tests
             // One inspection planned for now, another already done; each has the Planned status a scheduled one carries.
             var folder = _app.LoggedIn();
             var now = System.DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
-            Change(folder, "insert into InspectionGroup (_id, InspectionTypeID, ContractID, Status) values (960, 1, 1, 0)",
+            AppHarness.Change(folder, "insert into InspectionGroup (_id, InspectionTypeID, ContractID, Status) values (960, 1, 1, 0)",
                 $"insert into Inspection (_id, InspectionGroupID, InspectionTypeID, ContractID, AssetID, Status, Name, PlannedDateFrom, PlannedDateTo, AssignedUserID) values (961, 960, 1, 1, 1, 0, 'Kerb check', {now}, {now}, 1), (962, 960, 1, 1, 1, 0, 'Sign check', {now}, {now}, 1)",
                 $"insert into InspectionStatus (_id, InspectionID, InspectionStatus, StatusDate, Status) values (963, 962, {(int)DatabaseValue.InspectionStatus.Completed}, {now}, 0), " +
                     $"(964, 961, {(int)DatabaseValue.InspectionStatus.Planned}, {now - 1}, 0), (965, 962, {(int)DatabaseValue.InspectionStatus.Planned}, {now - 1}, 0)");
@@ -80,7 +73,7 @@ namespace NormeTix.Tests
         public void ChangingRoleKeepsTheRoleAndOnlyItsAndTheUsersAlerts()
         {
             var folder = _app.LoggedIn();
-            Change(folder,
+            AppHarness.Change(folder,
                 "insert into SystemUser (_id, CompanyID, Name, Firstname, Lastname, Role, Status) values (10, 1, 'northcrew', 'North', 'Crew', 1, 0)",
                 "insert into Setting (_id, CompanyID, Name, Value, Status) values (50, 1, 'Allow Assumed Roles', '', 0)",
                 "insert into SettingList (_id, SettingID, RecordID, Value, Status) values (50, 50, 10, 'true', 0)",

@@ -40,17 +40,9 @@ namespace NormeTix.Tests
                 return db.Table<Job>().Where(j => j.AssetID == assetId).ToList().Last();
         }
 
-        /// <summary>Changes the device's database before the app starts on it.</summary>
-        static void Change(string folder, params string[] statements)
-        {
-            using (var db = new DeviceRun(folder, "").Db())
-                foreach (var statement in statements)
-                    db.Execute(statement);
-        }
-
         /// <summary>Puts a copy of job 1, job 900, on the device, with the changes given.</summary>
         static void CopyJob1(string folder, string changes) =>
-            Change(folder, "create temp table Copy as select * from Job where _id = 1", $"update Copy set _id = 900, UniqueID = 'job-900', {changes}", "insert into Job select * from Copy");
+            AppHarness.Change(folder, "create temp table Copy as select * from Job where _id = 1", $"update Copy set _id = 900, UniqueID = 'job-900', {changes}", "insert into Job select * from Copy");
 
         [Fact]
         public void TheJobsTabListsTheUsersOpenJobs()
@@ -122,7 +114,7 @@ namespace NormeTix.Tests
         public void ANewJobIsSavedWithItsTaggedAssetsAssignedAndUploaded()
         {
             var folder = _app.LoggedIn();
-            Change(folder, "insert into Setting (_id, SystemUserID, CompanyID, Name, Value, Status) values (60, 1, 1, 'Prompt Surveillance On Job Save', '1', 0)",
+            AppHarness.Change(folder, "insert into Setting (_id, SystemUserID, CompanyID, Name, Value, Status) values (60, 1, 1, 'Prompt Surveillance On Job Save', '1', 0)",
                 "update Asset set Direction = 0 where _id = 2");
             var run = _app.Run(folder, SignJob.Replace("AssetTypes[1]\n", "AssetTypes[1]\nanswer Create\nrun CompleteInspectionCommand\nanswer OK\nrun CloseCommand\nanswer No Thanks\n") +
                 "run PopulateParentAssetNoProximityFunction\nshow ParentAssets\n" +
@@ -224,7 +216,7 @@ namespace NormeTix.Tests
             _app.Run(folder, OpenJob1 + "set Comments Bigger than reported\nrun SaveCommand\nrun ConfirmSaveCommand");
 
             // Job 1's three saved actions, on this device, are tasks of one group.
-            Change(folder, "insert into JobAction (_id, JobID, JobTaskID, Name, SortOrder, Status, JobDate, ActualModified, ModifiedUserID, Modified, LastSync) select 900 + JobTaskID, 1, JobTaskID, Name, SortOrder, 0, 0, 0, 1, 0, 0 from JobTaskLog where JobTaskID in (1, 2, 3)");
+            AppHarness.Change(folder, "insert into JobAction (_id, JobID, JobTaskID, Name, SortOrder, Status, JobDate, ActualModified, ModifiedUserID, Modified, LastSync) select 900 + JobTaskID, 1, JobTaskID, Name, SortOrder, 0, 0, 0, 1, 0, 0 from JobTaskLog where JobTaskID in (1, 2, 3)");
             var run = _app.Run(folder, OpenJob1 + "run ToggleCommentHistoryCommand\nshow CommentHistory");
 
             Assert.Contains("TaskGroups = 1 items", run.Output);
@@ -267,7 +259,7 @@ namespace NormeTix.Tests
         public void AHazardIsMadeSafeOnARoad()
         {
             var folder = _app.LoggedIn();
-            Change(folder, "update Point set Reverse = null", "insert into InterventionChild (_id, Status, ParentInterventionID, ChildInterventionID) values (1, 0, 2, 1)");
+            AppHarness.Change(folder, "update Point set Reverse = null", "insert into InterventionChild (_id, Status, ParentInterventionID, ChildInterventionID) values (1, 0, 2, 1)");
             var run = _app.Run(folder,
                 "set SelectedTabIndex 1\n" +
                 "run AddNewJobForAssetTypeCommand AssetTypes[0]\n" +
