@@ -37,6 +37,7 @@ namespace NormeTix.Tests
         [InlineData("run ToggleAssetTypeCommand AssetTypes[3]", new[] { "Truck - Tip truck" }, new[] { "Road - Main Street", "Sign - Stop sign" })]
         [InlineData("run ActiveStageToggleCommand", new string[0], new[] { "Road - Main Street", "Road - River Road", "Sign - Stop sign" })]
         [InlineData("run DistanceFromMeToggleCommand", new[] { "Road - Main Street" }, new[] { "Road - River Road" })]
+        [InlineData("run ResetCommand", new[] { "Road - Main Street", "Road - River Road", "Sign - Stop sign", "Truck - Tip truck" }, new string[0])]
         public void TheFilterKeepsOnlyTheTickedAssetTypesAndStages(string change, string[] listed, string[] hidden)
         {
             var run = Assets("location -37.8101 144.9645\nrun ShowFilterCommand\n" + change + "\nrun CloseCommand\nshow AssetsList");
@@ -50,6 +51,7 @@ namespace NormeTix.Tests
         public void TheFilterIsKeptForTheNextStart()
         {
             var first = Assets("run ShowFilterCommand\nrun ToggleAssetTypeCommand AssetTypes[1]\nrun CloseCommand");
+            AppHarness.Change(first.Folder, "update Asset set ParentAssetID = null, HierarchyPath = '2' where _id = 2");
 
             var list = _app.Run(first.Folder, "set SelectedTabIndex 3\nshow AssetsList").After("> show AssetsList");
             Assert.Contains("Sign - Stop sign", list);
@@ -120,13 +122,14 @@ namespace NormeTix.Tests
         [Fact]
         public void ANewSignIsCreatedAtTheDevicesLocationAndUploaded()
         {
-            var run = Assets("run AddNewAssetCommand\nrun AddNewAssetForAssetTypeCommand AssetTypes[0]\nanswer Road\nset AssetName Give way, Mill Rd\n"
+            var run = Assets("show AssetTypes\nrun AddNewAssetCommand\nanswer Road\nset AssetName Give way, Mill Rd\n"
                 + "set AssetAttributeGroups[0].AssetAttributes[0].CustomText Give way\nrun ContractAssets[0].CheckedCommand\n"
                 + "location -37.8105 144.965\nrun DetermineClosestParentAssetCommand\nrun SaveCommand\nshow AssetsList");
             using (var db = run.Db())
                 db.Execute("update ContractRoad set Modified = LastSync + 1 where _id = 1");
             _app.Run(run.Folder, "set SelectedTabIndex 1\nrun JobSelectedObjectCommand JobsList[0]\nset Comments Give way placed\nrun SaveCommand\nrun ConfirmSaveCommand");
 
+            Assert.DoesNotContain("] Sign post\n", run.Output);
             Assert.Contains("] Sign - Give way, Mill Rd", run.After("> show AssetsList"));
             Assert.Contains(_app.Server(db => db.Table<JobComment>().Where(c => c.JobID == 1).ToList()), c => c.Comment == "Give way placed");
             var asset = ServerAsset(_app, "Give way, Mill Rd");
@@ -146,7 +149,7 @@ namespace NormeTix.Tests
         [InlineData("run ContractAssets[0].CheckedCommand", "InvalidMessage = \"Please complete the location details. If drawing a shape, be sure to press the complete button once you are finished.\"")]
         public void ANewSignNeedsAContractAndALocation(string lines, string message)
         {
-            var run = Assets("run AddNewAssetCommand\nrun AddNewAssetForAssetTypeCommand AssetTypes[0]\nanswer No Parent Asset\nset AssetName Unplaced sign\n"
+            var run = Assets("run AddNewAssetCommand\nanswer No Parent Asset\nset AssetName Unplaced sign\n"
                 + "set AssetAttributeGroups[0].AssetAttributes[0].CustomText Keep left\n" + lines + "\nrun SaveCommand");
 
             Assert.Contains(message, run.Output);
@@ -158,7 +161,7 @@ namespace NormeTix.Tests
         [Fact]
         public void CancellingTheParentTypeLeavesNoNewAsset()
         {
-            var run = Assets("run AddNewAssetCommand\nrun AddNewAssetForAssetTypeCommand AssetTypes[0]\nanswer");
+            var run = Assets("run AddNewAssetCommand\nanswer");
 
             Assert.Contains("? Choose a Parent Asset Type", run.Output);
             Assert.DoesNotContain("== EditAssetTabView", run.Output);

@@ -224,10 +224,10 @@ namespace NormeTix.ViewModels
             }
             else
             {
-                // With no saved nodes, every root type starts selected and its children start
-                // cleared.
-                AssetTypes.ToList().ForEach(at => at.Selected = at.ParentAssetType == null);
-                AssetClassesAndAssetTypes.Where(vm => vm is AssetFilterAssetTypeViewModel)?.ToList()?.ForEach(at => ((AssetFilterAssetTypeViewModel)at).Selected = ((AssetFilterAssetTypeViewModel)at).ParentAssetType == null);
+                // With no saved nodes, every type starts selected, children as well as roots, since
+                // a node matches only its own path.
+                AssetTypes.ToList().ForEach(at => at.Selected = true);
+                AssetClassesAndAssetTypes.Where(vm => vm is AssetFilterAssetTypeViewModel)?.ToList()?.ForEach(at => ((AssetFilterAssetTypeViewModel)at).Selected = true);
             }
         }
 

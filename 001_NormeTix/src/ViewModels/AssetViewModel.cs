@@ -579,11 +579,13 @@ namespace NormeTix.ViewModels
 
                 if (cancelPrepare.Cancelled) return;
 
-                // Directional types and Class-category types are never offered for creation, and
-                // only types the user may create are kept.
+                // Directional types, Resource-category types and Component-category types (added
+                // from their parent's COMPONENTS tab, which gives them their parent and contracts)
+                // are never offered for creation, and only types the user may create are kept.
                 var assetTypesToCreate = allAssetTypes.Where(at => 
                         !new List<int>{ (int)AssetTypeSpatialType.MultiLineString }.Contains(at.SpatialType) && 
                         at.Category != (int) AssetTypeCategory.Resource &&
+                        at.Category != (int) AssetTypeCategory.Component &&
                         _assetTypeIDsToCreate.Contains(at._id))
                     .OrderBy(assetType => assetType.Name)
                     .ToList();

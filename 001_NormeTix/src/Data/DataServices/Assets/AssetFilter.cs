@@ -461,9 +461,9 @@ namespace NormeTix.Data.DataServices.Assets
             if (AssetFilterMode == AssetFilterMode.AssetTypes && AssetTypeNodes.IsNullOrEmpty() == false)
             {
                 // Node values are quoted but not escaped, so each node's text becomes a string
-                // literal as it stands. A node with no class (0) matches the path an asset without
-                // a class is saved with, its type ID alone.
-                wheres.Add($" and Asset.HierarchyPath in ({string.Join(",", AssetTypeNodes.Select(node => $"'{(node.AssetClassId == 0 ? node.AssetTypeId.ToString() : node.ToString())}'"))})");
+                // literal as it stands. Each node also matches the path an asset with no parent and
+                // no class is saved with, its type ID alone.
+                wheres.Add($" and Asset.HierarchyPath in ({string.Join(",", AssetTypeNodes.Select(node => $"'{node}','{node.AssetTypeId}'"))})");
             }
 
             if (AssetTypeQuickInspectionTypeNotNull == true)
