@@ -84,6 +84,18 @@ namespace NormeTix.Tests
             var (statuses, answers) = _app.Server(db => (Statuses(db, inspection.UniqueID), Actions(db, inspection.UniqueID)));
             Assert.Equal(new[] { 1, 5 }, statuses);
             Assert.Equal((3, true), (answers[0].CustomReferenceItemID, answers[1].CustomBit));
+
+            // A route chosen with no GPS fix shows its map; one of its inspections started, Complete All puts both in the route's group on the server.
+            var folder = _app.LoggedIn();
+            AppHarness.Change(folder, "insert into Setting (_id, SystemUserID, CompanyID, Name, Value, Status) values (61, 1, 1, 'Combine route inspections on map', '1', 0)");
+            var route = _app.Run(folder, "set SelectedTabIndex 2\nrun AddNewInspectionCommand\nrun AssetTypeSelectedCommand AssetTypes[0]\nrun RegionSelectedCommand Regions[1]\nrun RouteSelectedCommand Routes[1]\n"
+                + "run OpenInspectionCommand\n" + Start + "run CompleteAllCommand\nanswer Done\nrun CloseCommand");
+            Assert.DoesNotContain("Something went wrong", route.Output);
+            List<string> routeInspections;
+            using (var db = route.Db())
+                routeInspections = db.Table<Inspection>().ToList().Select(i => i.UniqueID).ToList();
+            var groups = _app.Server(db => db.Table<Inspection>().ToList().Where(i => routeInspections.Contains(i.UniqueID)).Select(i => i.InspectionGroupID).ToList());
+            Assert.True(groups.Count == 2 && groups[0] > 0 && groups[1] == groups[0], string.Join(", ", groups));
         }
 
         [Fact]
@@ -123,7 +135,7 @@ namespace NormeTix.Tests
 
         [Theory]
         [InlineData("run OpenInspectionFilterCommand\nrun AssetTypeCompleteCommand 1\nrun CloseCommand\n", true)]
-        [InlineData("run OpenInspectionSearchCommand\nset InspectionIDString {0}\nrun SearchCommand\n", false)]
+        [InlineData("run OpenInspectionSearchCommand\nrun PopulateAssetTypeFunction\nrun AssetTypeSelectedCommand AssetTypes[2]\nrun AssetSelectedCommand Assets[1]\nrun AssetTypeSelectedCommand AssetTypes[0]\nset InspectionIDString {0}\nrun SearchCommand\n", false)]
         public void ACompletedInspectionIsListedOnlyWhenTheFilterOrASearchAsksForIt(string showCompleted, bool listedAfterClearingTheSearch)
         {
             var folder = _app.LoggedIn();
@@ -142,9 +154,10 @@ namespace NormeTix.Tests
         public void PartOfARoadIsInspectedFromWhereTheUserStandsToAChainageTyped()
         {
             var run = _app.Run(_app.LoggedIn(), NewRoadInspection + PartOfTheRoad + "location -37.8100 144.9630\nrun DetermineClosestChainageFromOnSelectedAssetCommand\n"
-                + "set ChainageToString 800\nrun PopulateStartPointFunction\nshow StartPoints\n" + Start + PauseAndClose);
+                + "location -37.8100 144.9650\nrun DetermineClosestChainageToOnSelectedAssetCommand\nset ChainageToString 800\nrun PopulateStartPointFunction\nshow StartPoints\n" + Start + PauseAndClose);
 
             Assert.Contains("  [0] Main St west end", run.After("> show StartPoints"));
+            Assert.Contains("  ChainageToString = \"494\"", run.After("> run DetermineClosestChainageToOnSelectedAssetCommand"));
             var inspection = OnlyInspection(run);
             var stored = _app.Server(db => db.Table<Inspection>().Single(i => i.UniqueID == inspection.UniqueID));
             foreach (var i in new[] { inspection, stored })
@@ -189,6 +202,11 @@ namespace NormeTix.Tests
                 job = db.Table<Job>().Single(j => j.InspectionUniqueID == inspection.UniqueID);
             Assert.Equal((1, 1, 2, 2m), (job.AssetID, job.InterventionID, job.AssignedUserID, job.Quantity));
             Assert.Contains($"Job - {job._id} - RD-0001", run.After("> show JobsList"));
+
+            // A job raised from a Reverse River Road inspection takes its carriageway, where the user stands mapped across to it.
+            var reverse = _app.Run(_app.LoggedIn(), NewRoadInspectionWithoutAsset.Replace("Regions[0]", "Regions[1]") + "run PopulateAssetNoProximityFunction\nrun AssetSelectedCommand Assets[0]\nrun ReverseSelectedCommand\n" + Start
+                + "location -37.8400 144.9601\nrun AddNewJobForAssetTypeCommand JobAssetTypes[0]\n");
+            Assert.Contains("  SelectedCarriageway = Reverse", reverse.After("> run AddNewJobForAssetTypeCommand JobAssetTypes[0]"));
         }
 
         [Fact]
@@ -317,10 +335,13 @@ namespace NormeTix.Tests
 
             var run = _app.Run(folder, NewRoadInspection + Start + PauseAndClose + "run InspectionMenuByObjectCommand InspectionsList[0]\nanswer Add to Custom Module\n"
                 + "run ItemTypeSelectedCommand ItemTypes[0]\nrun AddItemCommand\nanswer Stage\nshow InspectionsList\nrun InspectionEditIndexCommand 0\nrun ConfirmSelectedInspectionsCommand\nanswer OK\n"
-                + "set SelectedTabIndex 0\nrun InspectionTypeForms[1].FormAssignedCommand true\nrun InspectionEditIndexCommand 0\nrun AddItemsCommand");
+                + "set SelectedTabIndex 0\nrun InspectionTypeForms[1].FormAssignedCommand true\nrun InspectionEditIndexCommand 0\nset InspectionName Stage 2\nrun SaveAndCloseCommand\nrun InspectionEditIndexCommand 0\nrun AddItemsCommand");
 
             Assert.Contains($"  [0] {module._id} - Stage 1", run.After("> show InspectionsList"));
             Assert.Contains("== AddContainerItemView", run.After("> run AddItemsCommand"));
+            // Reopened from the list, the module shows its name; renamed, Save & Close saves it and closes.
+            Assert.Contains("  InspectionName = \"Stage 1\"", run.Output);
+            Assert.Equal("Stage 2", OnlyInspection(run, 4).Name);
             var inspection = OnlyInspection(run);
             using (var db = run.Db())
             {

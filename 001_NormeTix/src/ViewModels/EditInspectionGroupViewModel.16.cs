@@ -75,9 +75,10 @@ namespace NormeTix.ViewModels
                 await RaisePropertyChanged(() => RouteDisabled);
             }
 
-            // A group ID loads the whole group; failing that, a single inspection loads from a
-            // temporary copy first, else by unique ID or ID.
-            if (parameter.InspectionGroupID != null)
+            // A group ID loads the whole group (a custom module is its one inspection, loaded
+            // below); failing that, a single inspection loads from a temporary copy first, else
+            // by unique ID or ID.
+            if (parameter.InspectionGroupID != null && (parameter.InspectionID == null || parameter.InspectionTypeCategory != DatabaseValue.InspectionTypeCategory.Container))
             {
                 await UpdateViewModelFromExternalBackgroundUpdate(parameter.InspectionGroupID.Value, parameter.InspectionGroupUniqueId);
             }

@@ -304,12 +304,12 @@ namespace NormeTix.ViewModels
                 if (NewInspection)
                 {
                     await _inspectionGroupRepository.InsertOrUpdateAsync(InspectionGroup);
-                    // A new group gets its _id only once it is inserted, so every header's
-                    // inspection is re-pointed at that _id here. If this step ran before the
-                    // insert, the inspections would keep the old group ID.
-                    InspectionHeaders.ToList().ForEach(header => header.InspectionWithRouteRoad.Inspection.InspectionGroupID = InspectionGroup._id);
                     NewInspection = false;
                 }
+                // A new group gets its _id only once it is inserted, and a stored one a new _id
+                // once uploaded, so every header's inspection is re-pointed at that _id here. If
+                // this step ran before the insert, the inspections would keep the old group ID.
+                InspectionHeaders.ToList().ForEach(header => header.InspectionWithRouteRoad.Inspection.InspectionGroupID = InspectionGroup._id);
 
                 try
                 {

@@ -343,9 +343,9 @@ namespace NormeTix.ViewModels
                 _crashReportingService.RecordAction($"EditInspectionGroupViewModel - SyncMessageRecordUploaded - {e?.Item?.TableName}, {e?.OriginalId}, {e?.NewId}", 
                     new List<string> {nameof(EditInspectionGroupViewModel), "OnSyncMessage"});
                 
-                // A null or negative id marks a group not yet stored on the server, so it cannot
-                // be the record whose server id changed.
-                if (InspectionGroup?._id is null || InspectionGroup?._id < 0)
+                // A null or zero id marks a group not yet stored in the database, so it cannot
+                // be the record whose id changed.
+                if (InspectionGroup?._id is null || InspectionGroup?._id == 0)
                     return; //only update if existing in database
 
                 if (e.OriginalId == InspectionGroup._id)

@@ -63,7 +63,7 @@ namespace NormeTix.ViewModels
             }
 
             DeterminingClosestChainageTo = true;
-            await UseLocationToDetermineChainage(coordinates.Latitude, coordinates.Longitude, true, MapMarkerType.Line, SelectedAsset, AssetType._id);
+            await UseLocationToDetermineChainage(coordinates.Latitude, coordinates.Longitude, true, MapMarkerType.LineEnd, SelectedAsset, AssetType._id);
             DeterminingClosestChainageTo = false;
         }
 

@@ -329,9 +329,9 @@ namespace NormeTix.ViewModels
 											latitude,
 											longitude);
 
-										//If the assets chainage was null then update it for future processing
+										//If the assets chainage was null then update it for future processing, the asset's default (an inspection's) first
 										if (SelectedCarriageway == null)
-											SelectedCarriageway = locationDetail?.Carriageway;
+											SelectedCarriageway = _defaultCarriagewaysForAssets.TryGetValue(SelectedAsset.AssetID, out var defaultCarriageway) ? defaultCarriageway : locationDetail?.Carriageway;
 									}
 									// An existing start chainage is kept.
 									if (ChainageFrom == null) //Should only update if parent linrad is setting

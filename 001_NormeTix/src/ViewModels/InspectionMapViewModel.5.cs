@@ -178,8 +178,10 @@ namespace NormeTix.ViewModels
 
 				var mainInspectionLocation = new List<BasicMapItemViewModel>();
 				// The main inspection's location is collected into its own list so it stays on a
-				// separate layer from the other inspection assets.
-				await GetDependentViewModelDataAndAddToLists(InspectionForJobs, false, inspectionAssetTypes.TryGetValue(InspectionForJobs.UniqueID, out var assetType) ? assetType : null, true, false, mainInspectionLocation, preferredPointTypeIds, jobTypeFilters);
+				// separate layer from the other inspection assets. Without a main inspection (no
+				// location to choose one by) every inspection is drawn with the others below.
+				if (InspectionForJobs != null)
+					await GetDependentViewModelDataAndAddToLists(InspectionForJobs, false, inspectionAssetTypes.TryGetValue(InspectionForJobs.UniqueID, out var assetType) ? assetType : null, true, false, mainInspectionLocation, preferredPointTypeIds, jobTypeFilters);
 				await MapViewModel.SetItemsForKey(MainInspectionMapKey, mainInspectionLocation);
 			}
 			if (reloadInspectionJobs)

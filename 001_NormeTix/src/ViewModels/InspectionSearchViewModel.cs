@@ -259,9 +259,10 @@ namespace NormeTix.ViewModels {
 		public async Task PopulateAsset(bool reload) {
 			// Asset choice depends on a real asset type being selected and no load being in
 			// progress, so the list is dropped here rather than filled with assets from every
-			// type.
+			// type; the chosen asset is dropped with it.
 			if (AssetEnabled == false) {
 				Assets = null;
+				SelectedAsset = null;
 				return;
 			}
 
