@@ -21,23 +21,34 @@ namespace NormeTix.Tests
                 Store.Now, Store.Now, Guid.NewGuid().ToString(), Store.Now, Store.Now, Guid.NewGuid().ToString()));
             try
             {
+                // Logged in on a new start (no one is logged in before it), the unread count holds at the Alerts tab's sync.
+                App.UserID = 0;
+                var login = _app.Run(_app.NewFolder(AppHarness.Device), "set Username jsmith\nset Password field123\nrun LoginCommand\nset SelectedTabIndex 4\nset SelectedTabIndex 0");
                 // Opening the Alerts tab syncs the list.
-                var folder = _app.LoggedIn();
+                var folder = _app.LoggedIn("alerts-test");
                 _app.Run(folder, "set SelectedTabIndex 4");
 
                 var run = _app.Run(folder, "set SelectedTabIndex 4\nshow AlertList\nrun ReadAllCommand\nanswer Yes");
                 // The next start's sync, the Alerts tab's, uploads the read (this start's was under way).
                 _app.Run(folder, "set SelectedTabIndex 4");
+                // Switched to mlee (her one licence freed), the device keeps her alerts alone, her older one among them.
+                _app.Server(db => db.Execute("delete from ServerDevice where SystemUserID = 2"));
+                var switched = _app.Run(folder, "run SettingsCommand\nrun SwitchUserCommand\nset Username mlee\nset Password field123\nrun LoginCommand");
 
+                Assert.Contains("UnreadNotifications = 1", login.Output);
+                Assert.DoesNotContain("UnreadNotifications = 0", login.Output);
                 Assert.Contains("UnreadNotifications = 1", run.Output);
                 Assert.Contains("] ID=901, Title=\"An unknown user has created Job 1\"", run.After("> show AlertList"));
                 Assert.Contains("UnreadNotifications = 0", run.After("> answer Yes"));
                 Assert.NotNull(_app.Server(db => db.ExecuteScalar<long?>("select DateRead from Notification where _id = 901")));
                 Assert.DoesNotContain("ID=903", run.Output);
+                using (var db = switched.Db())
+                    Assert.Equal("903", db.ExecuteScalar<string>("select group_concat(_id) from Notification"));
             }
             finally
             {
                 _app.Server(db => db.Execute("delete from Notification where _id in (901, 903)"));
+                _app.Server(db => db.Execute("delete from ServerDevice where DeviceID = 'alerts-test'"));
             }
         }
 

@@ -77,11 +77,13 @@ namespace NormeTix.Tests
         [InlineData("ResetCommand\nrun AssignedToUserIDCheckedCommand\nrun AssignedCompanyOrUserSelectedCommand CompaniesAndUsers[2]", false)]
         public void TheJobFilterNarrowsTheList(string filter, bool listed)
         {
-            var run = _app.Run(_app.LoggedIn(), $"set SelectedTabIndex 1\nrun OpenJobFilterCommand\nrun {filter}\nrun CloseCommand\nshow JobsList");
+            // Reopened, the filter shows what it filters by (jsmith's capital works stay his own).
+            var run = _app.Run(_app.LoggedIn(), $"set SelectedTabIndex 1\nrun OpenJobFilterCommand\nrun {filter}\nrun CloseCommand\nshow JobsList\nrun OpenJobFilterCommand");
 
             Assert.Contains("== JobFilterView (JobFilterViewModel)", run.Output);
             Assert.Contains("\n> show JobsList\n", run.Output);
-            Assert.Equal(listed, run.After("> show JobsList").Contains("Job - 1 - RD-0001"));
+            Assert.Equal(listed, run.After("> show JobsList").Split("> run OpenJobFilterCommand")[0].Contains("Job - 1 - RD-0001"));
+            Assert.Equal(filter.Contains("CompaniesAndUsers[2]"), run.After("> run OpenJobFilterCommand").Contains("SelectedCompanyOrUser = Mary Lee"));
         }
 
         /// <summary>Job 900 is a completed copy of job 1. "All asset types" drops the sign chosen before it.</summary>
@@ -116,7 +118,9 @@ namespace NormeTix.Tests
             var folder = _app.LoggedIn();
             AppHarness.Change(folder, "insert into Setting (_id, SystemUserID, CompanyID, Name, Value, Status) values (60, 1, 1, 'Prompt Surveillance On Job Save', '1', 0)",
                 "update Asset set Direction = 0 where _id = 2");
+            // Used again away from the sign, the location jumps to the sign's point.
             var run = _app.Run(folder, SignJob.Replace("AssetTypes[1]\n", "AssetTypes[1]\nanswer Create\nrun CompleteInspectionCommand\nanswer OK\nrun CloseCommand\nanswer No Thanks\n") +
+                "location -37.8150 144.9645\nrun UseCurrentLocationCommand\nanswer OK\n" +
                 "run PopulateParentAssetNoProximityFunction\nshow ParentAssets\n" +
                 "set Comments Sign knocked over\n" +
                 "run SaveCommand\n" +
@@ -125,6 +129,7 @@ namespace NormeTix.Tests
                 "answer Create Another\nanswer No Thanks");
 
             Assert.Contains("SelectedAsset = SG-0001 Stop sign, Main St / Mill Rd", run.Output);
+            Assert.Contains("[toast] Your location details have been entered", run.After("> answer OK"));
             Assert.Contains("SelectedParentAsset = RD-0001 Main Street", run.Output);
             Assert.Contains("[0] RD-0001 Main Street", run.After("> show ParentAssets"));
             Assert.Contains("SelectedIntervention = SGN01-1 Replace sign", run.Output);
@@ -200,13 +205,19 @@ namespace NormeTix.Tests
                 Assert.Single(db.Table<Photo>().Where(p => p.SourceTableName == "JobAction").ToList());
         }
 
+        /// <summary>
+        /// Then a fix on River Road (chainage 1110 forward), turned to its reverse carriageway and
+        /// ended at reverse chainage 1600, keeps the job at reverse chainage 1390.
+        /// </summary>
         [Fact]
         public void UsingTheLocationWithoutAGpsFixSaysSo()
         {
-            var run = _app.Run(_app.LoggedIn(), "set SelectedTabIndex 1\nrun AddNewJobForAssetTypeCommand AssetTypes[1]\nrun RegionSelectedCommand Regions[0]\nrun UseCurrentLocationCommand");
+            var run = _app.Run(_app.LoggedIn(), "set SelectedTabIndex 1\nrun AddNewJobForAssetTypeCommand AssetTypes[0]\nrun RegionSelectedCommand Regions[1]\nrun UseCurrentLocationCommand\n" +
+                "location -37.8400 144.9600\nrun UseCurrentLocationCommand\nrun CarriagewaySelectedCommand Carriageways[1]\nset ChainageTo 1600\nlocation -37.8381 144.9600\nrun DetermineClosestChainageToOnSelectedAssetCommand");
 
             Assert.Contains("[alert] Location Unknown: We can't currently determine your location", run.Output);
-            Assert.DoesNotContain("SelectedAsset = SG-0001", run.Output);
+            Assert.DoesNotContain("SelectedAsset = RD-0002", run.Output.Split("> location")[0]);
+            Assert.Contains("JobGpsLat = -37.840", run.After("> run DetermineClosestChainageToOnSelectedAssetCommand"));
         }
 
         [Fact]

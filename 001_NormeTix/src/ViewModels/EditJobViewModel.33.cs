@@ -178,7 +178,7 @@ namespace NormeTix.ViewModels
               AssetID = asset._id
             }, true);
 
-            coordinates = GetClosestCoordinate(assetLocationList, gpsLat.Value, gpsLong.Value);
+            coordinates = GetClosestCoordinate(assetLocationList, gpsLong.Value, gpsLat.Value);
           }
 
           if (coordinates == null)

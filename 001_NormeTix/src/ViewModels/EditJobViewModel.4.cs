@@ -277,6 +277,11 @@ namespace NormeTix.ViewModels
                     GetClosestCoordinate(ls.Coordinates, longitude, latitude, ref closestCoordinate,
                         ref closestDistance);
                 }
+                else if (geometry is Point pt)
+                {
+                    GetClosestCoordinate(pt.Coordinates, longitude, latitude, ref closestCoordinate,
+                        ref closestDistance);
+                }
                 else if (geometry is MultiLineString mls)
                 {
                     foreach (var lineString in mls.Geometries)

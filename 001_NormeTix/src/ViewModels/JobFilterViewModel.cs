@@ -173,12 +173,13 @@ namespace NormeTix.ViewModels
             PriorityHigh = filter.PriorityHigh ?? false;
             PriorityUrgent = filter.PriorityUrgent ?? false;
 
-            // An assignee is selected only when the job and capital work assignments match. A
-            // company match is checked before a user match. Mixed assignments leave the current
-            // selection unchanged.
+            // An assignee is selected only when the job and capital work assignments match (a
+            // capital work user locked to the current user matches any job user). A company match
+            // is checked before a user match. Mixed assignments leave the current selection
+            // unchanged.
             if (filter.JobAssignedToCompanyId == filter.CapitalWorkAssignedToCompanyId && filter.JobAssignedToCompanyId != null)
                 SelectUserOrCompany(filter.JobAssignedToCompanyId, null);
-            else if (filter.JobAssignedToUserId == filter.CapitalWorkAssignedToUserId && filter.JobAssignedToUserId != null)
+            else if ((filter.JobAssignedToUserId == filter.CapitalWorkAssignedToUserId || _capitalWorkAssignToUserIdLocked != null) && filter.JobAssignedToUserId != null)
                 SelectUserOrCompany(null, filter.JobAssignedToUserId);
             AssignedToUserEnabled = SelectedCompanyOrUser != null;
 
@@ -425,7 +426,7 @@ namespace NormeTix.ViewModels
             {
                 // Here a user match is checked before a company match, the reverse of
                 // LoadFromFilter. Both require the job and capital work assignments to agree.
-                if (_filter.JobAssignedToUserId != null && _filter.JobAssignedToUserId == _filter.CapitalWorkAssignedToUserId)
+                if (_filter.JobAssignedToUserId != null && (_filter.JobAssignedToUserId == _filter.CapitalWorkAssignedToUserId || _capitalWorkAssignToUserIdLocked != null))
                     SelectUserOrCompany(null, _filter.JobAssignedToUserId);
                 else if (_filter.JobAssignedToCompanyId != null && _filter.JobAssignedToCompanyId == _filter.CapitalWorkAssignedToCompanyId)
                     SelectUserOrCompany(_filter.JobAssignedToCompanyId, null);

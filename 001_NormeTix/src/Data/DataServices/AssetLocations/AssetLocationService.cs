@@ -696,9 +696,10 @@ namespace NormeTix.Data.DataServices.AssetLocations
         }
 
         /// <summary>
-        /// Identifiers are "AL{id}" for asset locations and "IL{id}-{assetLocationId}" for
-        /// inspection locations, prefixed with "T" when projected. For example, asset location 42
-        /// projected is "TAL42". An inspection entry is also linked to its asset location, so a
+        /// Identifiers are "AL{id}-{carriageway}" for asset locations (a location flipped onto the
+        /// other carriageway is another geometry) and "IL{id}-{assetLocationId}" for inspection
+        /// locations, prefixed with "T" when projected. For example, asset location 42 on carriageway
+        /// 0 projected is "TAL42-0". An inspection entry is also linked to its asset location, so a
         /// change to either drops it.
         /// </summary>
         private static CacheIdAndLinks GeometryIdentifierForCache(ILocationWithWkb location, bool isTransformed)
@@ -708,9 +709,9 @@ namespace NormeTix.Data.DataServices.AssetLocations
             {
                 return null;
             }
-            else if (location is AssetLocationWithWkb)
+            else if (location is AssetLocationWithWkb assetLocation)
             {
-                return new CacheIdAndLinks { Identifier = $"{(isTransformed ? "T" : "")}AL{location._id}", Links = new List<CacheLink> { new CacheLink { LinkType = typeof(AssetLocationWithWkb), LinkId = location._id, LinkUniqueId = location.UniqueID} } };
+                return new CacheIdAndLinks { Identifier = $"{(isTransformed ? "T" : "")}AL{location._id}-{assetLocation.Carriageway}", Links = new List<CacheLink> { new CacheLink { LinkType = typeof(AssetLocationWithWkb), LinkId = location._id, LinkUniqueId = location.UniqueID} } };
             }
             else if (location is InspectionLocation inspectionLocation)
             {

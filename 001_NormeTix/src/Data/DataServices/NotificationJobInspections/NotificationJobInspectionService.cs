@@ -16,10 +16,11 @@ namespace NormeTix.Data.DataServices.NotificationJobInspections
         /// <summary>
         /// Keeps a notification only when both the current user and the current company have an
         /// Active link to its contract. The contract comes from the Job, falling back to the
-        /// Inspection, so a notification with neither never matches. This is a field initialiser,
-        /// so App.UserID and App.CompanyID are read once, when the service is built.
+        /// Inspection, so a notification with neither never matches. App.UserID and App.CompanyID
+        /// are read at each use, so a service built before login or kept across a switch of user
+        /// filters for the current user.
         /// </summary>
-        private readonly string UserCompanyContractFilter =
+        private string UserCompanyContractFilter =>
             $" exists (select SystemUserContract._id from SystemUserContract where SystemUserContract.SystemUserID={App.UserID} and SystemUserContract.Status={(int)DatabaseValue.Status.Active} and SystemUserContract.ContractID=ifNull(Job.ContractID, Inspection.ContractID))" +
             $" and exists (select CompanyContract._id from CompanyContract where CompanyContract.CompanyID={App.CompanyID} and CompanyContract.Status={(int)DatabaseValue.Status.Active} and CompanyContract.ContractID=ifNull(Job.ContractID, Inspection.ContractID))";
 
