@@ -196,8 +196,10 @@ namespace NormeTix.Tests
             var actions = _app.Server(db => db.Table<JobAction>().Where(a => a.JobID == uploaded._id).ToList());
             Assert.Equal(1.5m, actions.Single(a => a.JobTaskID == 1).CustomNumber);
             Assert.True(actions.Single(a => a.JobTaskID == 3).CustomBit);
+            // The signature follows its task to the task's server id, on the device and on the server.
             using (var db = run.Db())
-                Assert.Single(db.Table<Photo>().Where(p => p.SourceTableName == "JobAction").ToList());
+                Assert.Contains(db.Table<Photo>().Single(p => p.SourceTableName == "JobAction").SourceTableID, actions.Select(a => a._id));
+            Assert.Contains(_app.Server(db => db.Table<Photo>().Where(p => p.SourceTableName == "JobAction").ToList()), p => actions.Any(a => a._id == p.SourceTableID));
         }
 
         [Fact]

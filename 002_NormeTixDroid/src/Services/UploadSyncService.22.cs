@@ -38,8 +38,8 @@ namespace NormeTix.Droid.Services
 			IWritableRepositoryAsync<JobAsset> jobAssetRepository = GetWritableRepository<JobAsset>(repositories);
 			IWritableRepositoryAsync<JobComment> jobCommentRepository = GetWritableRepository<JobComment>(repositories);
 			IWritableRepositoryAsync<Flag> flagRepository = GetWritableRepository<Flag>(repositories);
-			// The asset, job and photo repositories are fetched but not passed to any upload in
-			// this method.
+			// The asset and job repositories are fetched but not passed to any upload in this
+			// method.
 			IWritableRepositoryAsync<Photo> photoRepository = GetWritableRepository<Photo>(repositories);
 
 			// Upload JobAction
@@ -74,6 +74,7 @@ namespace NormeTix.Droid.Services
 
 							return Task.CompletedTask;
 						},
+						(oldId, newData) => UpdateChildren(photoRepository, "Photo", $"SourceTableName='JobAction' and SourceTableID={oldId}", child => child.SourceTableID = newData.ID),
 						// DEBUG: Make sure all Job Actions have been uploaded.
 						async (current, locallyModifiedObject) =>
 						{
