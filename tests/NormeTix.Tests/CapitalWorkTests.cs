@@ -50,6 +50,8 @@ namespace NormeTix.Tests
                 "set TimesheetSections[0].DisplayedTimesheetTypes[0].Multiplier 2\n" +
                 "set TimesheetSections[0].DisplayedTimesheetTypes[0].Hours 3\n" +
                 "run ConfirmCommand\nanswer OK");
+            // The capital work and its task have a place on the device (Main Street's line); it goes up with them and stays.
+            AppHarness.Change(folder, "update CapitalWork set Location = (select Location from AssetLocation where _id = 1)", "update CapitalWorkTask set Location = (select Location from AssetLocation where _id = 1) where _id = 1");
             _app.Run(folder, "set SelectedTabIndex 1");
 
             Assert.Contains("TaskStatusName = \"IN PROGRESS\"", run.Output);
@@ -58,6 +60,10 @@ namespace NormeTix.Tests
             var task = _app.Server(db => db.Table<CapitalWorkTask>().Single(t => t._id == 1));
             Assert.NotNull(task.ActualStart);
             Assert.NotNull(task.ActualFinish);
+            Assert.NotNull(task.Location);
+            Assert.NotNull(_app.Server(db => db.Table<CapitalWork>().Single(c => c._id == 1).Location));
+            using (var db = run.Db())
+                Assert.NotNull(db.Table<CapitalWork>().Single(c => c._id == 1).Location);
             var timesheet = _app.Server(db => db.Table<Timesheet>().Single(t => t.SourceTableName == "CapitalWorkTask" && t.SourceTableID == 1));
             var item = _app.Server(db => db.Table<TimesheetItem>().Single(i => i.TimesheetID == timesheet._id));
             Assert.Equal((1, 3, 2), (item.TimesheetTypeID, item.Hours, item.Multiplier));

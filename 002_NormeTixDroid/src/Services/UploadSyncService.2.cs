@@ -55,7 +55,7 @@ namespace NormeTix.Droid.Services
                 async (oldId, newData) => await AddPendingMessage("CapitalWork", oldId, newData.ID, newData.ContractID ?? 0, newData.Status,
                     newData.Modified, repositories),
                 null,
-                "select * from CapitalWork where LastSync is null or Modified > LastSync",
+                "select *, AsText(Location) as LocationWkt from CapitalWork where LastSync is null or Modified > LastSync",
                 capitalWorkWithWkt =>
                 {
                     // Writes each returned capital work back locally: first the plain row, then
@@ -163,7 +163,7 @@ namespace NormeTix.Droid.Services
                     newData.Modified, repositories);
                 },
                 null,
-                "select * from CapitalWorkTask where LastSync is null or Modified > LastSync",
+                "select *, AsText(Location) as LocationWkt from CapitalWorkTask where LastSync is null or Modified > LastSync",
                 capitalWorkTaskWithWkt =>
                 {
                     // A task is written back only as a copy of the returned row, with no separate
