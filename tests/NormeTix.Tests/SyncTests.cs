@@ -34,13 +34,23 @@ namespace NormeTix.Tests
         {
             // Only the sync button syncs: opening a list does not.
             var folder = ChangesOnBothSides();
+            // Three jobs made offline (completed copies of job 1, for Nina), each linked to the one made before it.
             using (var db = new SQLite.SQLiteConnection(Path.Combine(folder, "files", "NormeTix.db3")))
+            {
                 db.Execute("update Setting set Value = '0' where Name = 'Sync When Browsing Lists'");
+                db.Execute("create temp table Copy as select * from Job where _id = 1");
+                for (var id = 1; id <= 3; id++)
+                {
+                    db.Execute($"update Copy set _id = -{id}, UniqueID = 'c0000000-0000-0000-0000-00000000000{id}', LinkedJobID = nullif(1 - {id}, 0), AssignedUserID = 3, Completed = 1, LastSync = null");
+                    db.Execute("insert into Job select * from Copy");
+                }
+            }
             try
             {
                 var run = _app.Run(folder, "set SelectedTabIndex 1\nrun StartSyncCommand");
 
                 Assert.Equal("2", _app.Server(db => db.ExecuteScalar<string>("select Value from Setting where _id = 4")));
+                Assert.Equal(2, _app.Server(db => db.ExecuteScalar<int>("select count(*) from Job c join Job p on p._id = c.LinkedJobID where c.UniqueID like 'c0000000-%' and p.UniqueID like 'c0000000-%'")));
                 using (var db = run.Db())
                     Assert.Equal("Pothole outside no. 14", db.ExecuteScalar<string>("select LiteralDescription from Job where _id = 1"));
             }

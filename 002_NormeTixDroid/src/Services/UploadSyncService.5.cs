@@ -369,44 +369,32 @@ namespace NormeTix.Droid.Services
 
         /// <summary>
         /// This reorders the list in place. Each comparison is called as (child, candidate parent)
-        /// and returns true when the child references that parent. The cost is roughly cubic in
-        /// list size, because of the nested scans and the IndexOf calls.
+        /// and returns true when the child references that parent. Each item is placed after the
+        /// items it references, and those after theirs, so parents come before children along a
+        /// whole chain. An item met again while its own references are being placed (a loop) is
+        /// not placed twice.
         /// </summary>
         private void SortSelfReferencing<T>(List<T> items, List<Func<T, T, bool>> referenceComparisons)
             where T : ITable
         {
-            var requirements = new List<SelfReference<T>>();
+            var visited = new List<T>();
+            var ordered = new List<T>();
 
-            items.ForEach(item =>
+            void Place(T item)
             {
-                referenceComparisons.ForEach(referenceComparison =>
+                if (visited.Contains(item))
                 {
-                    // A pair is recorded only when the referenced item currently sits after the
-                    // child in the list, so already-ordered pairs add nothing. Positions are read
-                    // from the list before any moves are made.
-                    requirements.AddRange(items.Where(child => referenceComparison(child, item) && (items.IndexOf(item) > items.IndexOf(child))).Select(child =>
-                        new SelfReference<T>
-                        {
-                            Item = child,
-                            ReferencedItem = item
-                        }));
-                });
-            });
+                    return;
+                }
 
-            // Each requirement moves its child to just after the referenced item. Later moves can
-            // undo earlier ones when chains or several references overlap, so the result is not
-            // guaranteed to be fully ordered for deep or crossing references. For example, with
-            // list [C, B, A], where C references B and B references A, the requirements are (C
-            // after B) and (B after A). The first gives [B, C, A] and the second gives [C, A, B],
-            // leaving C before B again.
-            requirements.ForEach(requirement =>
-            {
-                // Remove must come before Insert so that IndexOf finds the referenced item's
-                // position with the child no longer counted. Otherwise the insert index would be
-                // off by one whenever the child preceded it.
-                items.Remove(requirement.Item);
-                items.Insert(items.IndexOf(requirement.ReferencedItem) + 1, requirement.Item);
-            });
+                visited.Add(item);
+                items.Where(parent => referenceComparisons.Any(referenceComparison => referenceComparison(item, parent))).ToList().ForEach(Place);
+                ordered.Add(item);
+            }
+
+            items.ForEach(Place);
+            items.Clear();
+            items.AddRange(ordered);
         }
 
         /// <summary>
