@@ -56,7 +56,7 @@ namespace NormeTix.Droid.Services
                     newData.Modified, repositories),
                 null,
                 "select *, AsText(Location) as LocationWkt from CapitalWork where LastSync is null or Modified > LastSync",
-                capitalWorkWithWkt =>
+                async capitalWorkWithWkt =>
                 {
                     // Writes each returned capital work back locally: first the plain row, then
                     // the geometry from its WKT text.
@@ -95,17 +95,16 @@ namespace NormeTix.Droid.Services
                             LocationLong = capitalWorkWithWkt.LocationLong,
                             LastSync = capitalWorkWithWkt.LastSync,
                         };
-                        // This call and the ones below are not awaited, so the insert and the
-                        // geometry update are only started here, in order, with no wait for either
-                        // to finish.
-                        capitalWorkRepository.InsertOrUpdateAsync(cw);
+                        // The upload does not wait for these writes, but each waits for the one
+                        // before it, so the geometry is set after the plain row is written.
+                        await capitalWorkRepository.InsertOrUpdateAsync(cw);
 
                         // SQLite-net has no column type for the geometry, so Location is set
                         // through GeomFromText in raw SQL. Single quotes in the WKT are doubled to
                         // keep the string literal intact.
                         if (capitalWorkWithWkt.LocationWkt != null)
                         {
-                            capitalWorkRepository.ExecuteCommandAsync(
+                            await capitalWorkRepository.ExecuteCommandAsync(
                                 $"update CapitalWork set Location=GeomFromText('{capitalWorkWithWkt.LocationWkt.Replace("'", "''")}') where _id={cw._id}");
                         }
                         else
@@ -113,7 +112,7 @@ namespace NormeTix.Droid.Services
                             // With no WKT, the row is written again with Location null, so no
                             // geometry is stored for it.
                             cw.Location = null;
-                            capitalWorkRepository.InsertOrUpdateAsync(cw);
+                            await capitalWorkRepository.InsertOrUpdateAsync(cw);
                         }
                     }
                 },
