@@ -276,6 +276,21 @@ namespace SyncServer
                 photo.URL = photo.ThumbnailURL = $"{c.Host}GetImage.aspx?id={photo._id}";
                 Locked(db => db.Execute("update Photo set URL = ?, ThumbnailURL = ? where _id = ?", photo.URL, photo.URL, photo._id));
             }
+            if (row is Job job)
+            {
+                // Each stored job is logged as it now stands: the app builds the job's history from its JobLog rows.
+                var logMap = _store.Table(nameof(JobLog));
+                var log = new JobLog();
+                foreach (var column in logMap.Columns)
+                    if (map.FindColumn(column.Name) is SQLite.TableMapping.Column jobColumn)
+                        column.SetValue(log, ConvertTo(jobColumn.GetValue(job), column.PropertyInfo.PropertyType, out _));
+                (log.JobID, log.ModifiedDeviceID) = (job._id, DeviceId(c));
+                Locked(db =>
+                {
+                    log._id = db.ExecuteScalar<int>("select ifnull(max(_id), 0) + 1 from JobLog");
+                    return db.Insert(log);
+                });
+            }
             var inserted = _store.ToDto(row, map, dtoType);
             Set(inserted, "ModifiedDeviceID", DeviceId(c));
             return Make(type, ("Inserted", inserted), ("Credentials", c.Credentials));

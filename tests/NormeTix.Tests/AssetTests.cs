@@ -189,6 +189,7 @@ namespace NormeTix.Tests
         [Fact]
         public void ASignIsMovedAlongItsRoadByChainage()
         {
+            var seeded = _app.Server(db => db.Table<AssetLocation>().Single(al => al.AssetID == 2)).Location;
             var run = Assets("run AssetEditCommand AssetsList[2]\nset AssetAttributeGroups[0].AssetAttributes[0].CustomText Stop\n"
                 + "set ChainageFrom 600\nrun ChainageFromChangedCommand\nrun SaveCommand");
 
@@ -196,7 +197,8 @@ namespace NormeTix.Tests
             Assert.Contains("ShowChainage = True", run.Output);
             Assert.Equal(600, _app.Server(db => db.Find<Asset>(2)).ChainageFrom);
             Assert.Empty(_app.Server(db => db.Table<AssetHierarchyItemAsset>().Where(link => link.AssetID == 2).ToList()));
-            _app.Server(db => db.Execute("update Asset set ChainageFrom = 450 where _id = 2"));
+            Assert.Equal(144.966, ((NetTopologySuite.Geometries.Point)new WKBReader().Read(_app.Server(db => db.Table<AssetLocation>().Single(al => al.AssetID == 2)).Location)).X, 3);
+            _app.Server(db => db.Execute("update Asset set ChainageFrom = 450 where _id = 2") + db.Execute("update AssetLocation set ChainageFrom = 450, ChainageTo = 450, Location = ? where AssetID = 2", seeded));
         }
 
         [Fact]

@@ -84,6 +84,10 @@ namespace NormeTix.Tests
             var (statuses, answers) = _app.Server(db => (Statuses(db, inspection.UniqueID), Actions(db, inspection.UniqueID)));
             Assert.Equal(new[] { 1, 5 }, statuses);
             Assert.Equal((3, true), (answers[0].CustomReferenceItemID, answers[1].CustomBit));
+
+            // On the South region's route, the route's inspections can be completed all at once.
+            var route = _app.Run(_app.LoggedIn(), "set SelectedTabIndex 2\nrun AddNewInspectionCommand\nrun AssetTypeSelectedCommand AssetTypes[0]\nrun RegionSelectedCommand Regions[1]\nrun RouteSelectedCommand Routes[1]");
+            Assert.Contains("ShowCompleteAllButton = True", route.After("> run RouteSelectedCommand Routes[1]"));
         }
 
         [Fact]
@@ -214,12 +218,8 @@ namespace NormeTix.Tests
             var folder = _app.LoggedIn();
             var note = Path.Combine(folder, "note.txt");
             File.WriteAllText(note, "Cones left at the north end.");
-            if (allowed)
-                using (var db = new DeviceRun(folder, "").Db())
-                {
-                    db.Insert(new ACLItemAction { _id = 200, Name = "Device - Manage Documents", AclItemID = 2 });
-                    db.Insert(new ACLItemActionPermission { _id = 200, ACLItemActionID = 200, ACLGroupID = 1, Allowed = true });
-                }
+            if (!allowed)
+                AppHarness.Change(folder, "update ACLItemActionPermission set Allowed = 0 where ACLItemActionID = (select _id from ACLItemAction where AclItemID = 2 and Name = 'Device - Manage Documents')");
 
             var run = _app.Run(folder, NewRoadInspection + Start + $"run AddCommand\nanswer Just users in my organisation\nanswer Browse for file\nanswer {note}\n" + PauseAndClose);
 
@@ -247,7 +247,7 @@ namespace NormeTix.Tests
             Assert.Equal(parent._id, _app.Server(db => db.Table<CustomModuleParent>().Single(p => p.InspectionUniqueID == module.UniqueID).SourceTableID));
 
             // Under the saved inspection, Save & Close saves the module and closes its editor.
-            var saved = _app.Run(folder, SearchFor(parent._id) + "run InspectionEditIndexCommand 0\nback\nrun AddNewInspectionCommand\nset InspectionName Culvert 13\nrun SaveAndCloseCommand\nanswer OK\nshow InspectionsList");
+            var saved = _app.Run(folder, SearchFor(parent._id) + "run InspectionEditIndexCommand 0\nback\nback\nrun AddNewInspectionCommand\nset InspectionName Culvert 13\nrun SaveAndCloseCommand\nanswer OK\nshow InspectionsList");
 
             Assert.Contains("- Culvert 13", saved.After("> show InspectionsList"));
         }
@@ -261,6 +261,7 @@ namespace NormeTix.Tests
             var run = _app.Run(folder, SearchFor(original._id) + "run InspectionMenuByObjectCommand InspectionsList[0]\nanswer Duplicate\n" + Start + PauseAndClose);
 
             Assert.Contains("[loading] Duplicating values...", run.Output);
+            Assert.Contains(". Add Planned Resource\n", run.Output);
             using (var db = run.Db())
             {
                 var copy = db.Table<Inspection>().ToList().Single(i => i.UniqueID != original.UniqueID);

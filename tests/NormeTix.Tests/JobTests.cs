@@ -80,6 +80,7 @@ namespace NormeTix.Tests
             var run = _app.Run(_app.LoggedIn(), $"set SelectedTabIndex 1\nrun OpenJobFilterCommand\nrun {filter}\nrun CloseCommand\nshow JobsList");
 
             Assert.Contains("== JobFilterView (JobFilterViewModel)", run.Output);
+            Assert.Contains("ShowPriorityFilter = True", run.Output);
             Assert.Contains("\n> show JobsList\n", run.Output);
             Assert.Equal(listed, run.After("> show JobsList").Contains("Job - 1 - RD-0001"));
         }
@@ -107,15 +108,14 @@ namespace NormeTix.Tests
         }
 
         /// <summary>
-        /// With the "Before job" preference, a surveillance is done first; the parent picker lists the road (the sign is
-        /// put on its forward carriageway, as its location is); then another job is started.
+        /// With the "Before job" preference, a surveillance is done first; the parent picker lists the road; then another
+        /// job is started.
         /// </summary>
         [Fact]
         public void ANewJobIsSavedWithItsTaggedAssetsAssignedAndUploaded()
         {
             var folder = _app.LoggedIn();
-            AppHarness.Change(folder, "insert into Setting (_id, SystemUserID, CompanyID, Name, Value, Status) values (60, 1, 1, 'Prompt Surveillance On Job Save', '1', 0)",
-                "update Asset set Direction = 0 where _id = 2");
+            AppHarness.Change(folder, "insert into Setting (_id, SystemUserID, CompanyID, Name, Value, Status) values (60, 1, 1, 'Prompt Surveillance On Job Save', '1', 0)");
             var run = _app.Run(folder, SignJob.Replace("AssetTypes[1]\n", "AssetTypes[1]\nanswer Create\nrun CompleteInspectionCommand\nanswer OK\nrun CloseCommand\nanswer No Thanks\n") +
                 "run PopulateParentAssetNoProximityFunction\nshow ParentAssets\n" +
                 "set Comments Sign knocked over\n" +
@@ -198,6 +198,10 @@ namespace NormeTix.Tests
             Assert.True(actions.Single(a => a.JobTaskID == 3).CustomBit);
             using (var db = run.Db())
                 Assert.Single(db.Table<Photo>().Where(p => p.SourceTableName == "JobAction").ToList());
+            Assert.Contains(_app.Server(db => db.Table<WorkflowItemHistory>().Where(h => h.SourceTableName == "Job" && h.SourceTableID == uploaded._id).ToList()), h => h.WorkflowItemID == 3);
+
+            var reopened = _app.Run(folder, "set SelectedTabIndex 1\nrun OpenJobSearchCommand\nrun StatusCompletedToggleCommand\nrun SearchCommand\nrun JobsList[0].JobMenuCommand\nanswer Reopen\nanswer Sign put back up");
+            Assert.Equal(0, DeviceJob(reopened, 2).Completed);
         }
 
         [Fact]
@@ -213,15 +217,17 @@ namespace NormeTix.Tests
         public void AJobsCommentIsKeptInItsHistory()
         {
             var folder = _app.LoggedIn();
-            _app.Run(folder, OpenJob1 + "set Comments Bigger than reported\nrun SaveCommand\nrun ConfirmSaveCommand");
+            _app.Run(folder, OpenJob1 + "set Comments Bigger than reported\nrun SaveCommand\nrun ConfirmSaveCommand\nrun JobSelectedObjectCommand JobsList[0]\nset EstimatedQuantity 3\nrun SaveCommand\nrun ConfirmSaveCommand");
+            _app.Run(folder, "set SelectedTabIndex 1");
 
             // Job 1's three saved actions, on this device, are tasks of one group.
             AppHarness.Change(folder, "insert into JobAction (_id, JobID, JobTaskID, Name, SortOrder, Status, JobDate, ActualModified, ModifiedUserID, Modified, LastSync) select 900 + JobTaskID, 1, JobTaskID, Name, SortOrder, 0, 0, 0, 1, 0, 0 from JobTaskLog where JobTaskID in (1, 2, 3)");
-            var run = _app.Run(folder, OpenJob1 + "run ToggleCommentHistoryCommand\nshow CommentHistory");
+            var run = _app.Run(folder, OpenJob1 + "run ToggleCommentHistoryCommand\nshow CommentHistory\nshow QuantityHistory");
 
             Assert.Contains("TaskGroups = 1 items", run.Output);
             Assert.Contains("CommentHistoryHasItems = True", run.Output);
             Assert.Contains("Bigger than reported", run.After("> show CommentHistory"));
+            Assert.Contains(" - 1.5 m2", run.After("> show QuantityHistory"));
         }
 
         /// <summary>The flag is saved on the device; the next sync (here the Jobs tab's, at a later start) uploads it.</summary>
@@ -299,9 +305,10 @@ namespace NormeTix.Tests
         {
             var run = _app.Run(_app.LoggedIn(),
                 "set SelectedTabIndex 1\nrun AddNewJobForAssetTypeCommand AssetTypes[0]\nrun RegionSelectedCommand Regions[0]\nlocation -37.8101 144.9630\nrun UseCurrentLocationCommand\n" +
-                "run ActivityCategorySelectedCommand ActivityCategories[0]\nrun InterventionSelectedCommand Interventions[0]\n" +
+                "run ActivityCategorySelectedCommand ActivityCategories[0]\nrun InterventionSelectedCommand Interventions[2]\nrun InterventionSelectedCommand Interventions[0]\n" +
                 "run ShowSimilarJobsCommand\nrun JobSelectedCommand 0\nrun MergeSelectedJobsCommand\nanswer OK");
 
+            Assert.Contains("CanEditApprovalNumber = True", run.After("> run InterventionSelectedCommand Interventions[2]").Split("> run InterventionSelectedCommand Interventions[0]")[0]);
             Assert.Contains("== JobView (JobViewModel)", run.After("> run ShowSimilarJobsCommand"));
             var merged = run.After("> answer OK");
             Assert.Contains("SimilarJobsMerged = True", merged);
