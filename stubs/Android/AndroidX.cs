@@ -161,7 +161,15 @@ namespace AndroidX.Fragment.App
             _parent = parent;
         }
 
-        public IList<Fragment> Fragments => _added.Select(a => a.Fragment).ToList();
+        /// <summary>The fragments added, read as a whole: the device lists them from its own thread while the main thread changes them.</summary>
+        public IList<Fragment> Fragments
+        {
+            get
+            {
+                lock (_added)
+                    return _added.Select(a => a.Fragment).ToList();
+            }
+        }
         public int BackStackEntryCount => 0;
 
         public FragmentTransaction BeginTransaction() => new FragmentTransaction(this);
@@ -183,7 +191,8 @@ namespace AndroidX.Fragment.App
         {
             fragment.Activity = _activity;
             fragment.Tag = tag ?? fragment.Tag;
-            _added.Add((fragment, containerViewId));
+            lock (_added)
+                _added.Add((fragment, containerViewId));
             var container = _parent?.View as ViewGroup;
             fragment.OnCreate(null);
             fragment.View = fragment.OnCreateView(LayoutInflater.From(_activity), container, null);
@@ -209,8 +218,9 @@ namespace AndroidX.Fragment.App
 
         internal void Remove(Fragment fragment)
         {
-            if (_added.RemoveAll(a => a.Fragment == fragment) == 0)
-                return;
+            lock (_added)
+                if (_added.RemoveAll(a => a.Fragment == fragment) == 0)
+                    return;
             fragment.OnPause();
             fragment.OnStop();
             fragment.OnDestroyView();
