@@ -78,6 +78,54 @@ namespace DeviceHost
             }
 
             public override void Post(SendOrPostCallback callback, object state) => _work.Add(() => callback(state));
+
+            /// <summary>Nothing is waiting for its turn.</summary>
+            public bool Idle => _work.Count == 0;
+        }
+
+        /// <summary>
+        /// The work that app code sets off, followed through the execution context that flows into all of it
+        /// (its awaits, async void handlers, tasks started and not awaited, Task.Run): it is done when no thread
+        /// runs any of it and neither the main thread nor the thread pool has work waiting, twice in a row.
+        /// </summary>
+        class Work
+        {
+            static readonly AsyncLocal<Work> Current = new AsyncLocal<Work>(change =>
+            {
+                if (change.PreviousValue != null)
+                    Interlocked.Decrement(ref change.PreviousValue._running);
+                if (change.CurrentValue != null)
+                    Interlocked.Increment(ref change.CurrentValue._running);
+            });
+
+            readonly MainThread _mainThread;
+            readonly TaskCompletionSource<bool> _done = new TaskCompletionSource<bool>();
+            /// <summary>The threads running a part of it, and the code itself until it has run.</summary>
+            int _running = 1;
+            bool _idle;
+
+            public Work(MainThread mainThread) => _mainThread = mainThread;
+
+            /// <summary>Runs the code as the start of this work; the task ends when Done has found it all done.</summary>
+            public Task Run(Action action)
+            {
+                ExecutionContext.Run(ExecutionContext.Capture(), _ =>
+                {
+                    Current.Value = this;
+                    action();
+                }, null);
+                Interlocked.Decrement(ref _running);
+                return _done.Task;
+            }
+
+            public bool Done()
+            {
+                var idle = Volatile.Read(ref _running) == 0 && _mainThread.Idle && ThreadPool.PendingWorkItemCount == 0;
+                if (idle && _idle)
+                    _done.TrySetResult(true);
+                _idle = idle;
+                return _done.Task.IsCompleted;
+            }
         }
 
         Activity Top => _stack.LastOrDefault();
@@ -164,7 +212,8 @@ namespace DeviceHost
                         Coordinates = new MvxCoordinates { Latitude = double.Parse(words[1], CultureInfo.InvariantCulture), Longitude = double.Parse(words[2], CultureInfo.InvariantCulture), Accuracy = 5 },
                         Timestamp = DateTimeOffset.Now
                     };
-                    Do(() => ((MvxLocationWatcher)Mvx.IoCProvider.Resolve<IMvxLocationWatcher>()).SendLocation(location));
+                    var work = new Work(_mainThread);
+                    Do(() => work.Run(() => ((MvxLocationWatcher)Mvx.IoCProvider.Resolve<IMvxLocationWatcher>()).SendLocation(location)), work.Done);
                     return true;
                 case "push" when words.Length > 1:
                     Do(() => Plugin.FirebasePushNotification.CrossFirebasePushNotification.Receive(new Dictionary<string, object> { ["body"] = rest }));
