@@ -317,7 +317,9 @@ namespace NormeTix.ViewModels
                     {
                         if (TrackingEnabled)
                         {
-                            StartOrPauseAndDetermineCoverage(locationMessage).DoNotAwait();
+                            // Awaited, so that the tracking upload below sends (and writes back) the
+                            // coverage this fix has set rather than the row as it was before it.
+                            await StartOrPauseAndDetermineCoverage(locationMessage);
                         }
 
                         // The running inspection is the first one that is Started or Recommenced.
