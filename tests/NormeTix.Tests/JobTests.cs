@@ -209,6 +209,11 @@ namespace NormeTix.Tests
 
             var reopened = _app.Run(folder, "set SelectedTabIndex 1\nrun OpenJobSearchCommand\nrun StatusCompletedToggleCommand\nrun SearchCommand\nrun JobsList[0].JobMenuCommand\nanswer Reopen\nanswer Sign put back up");
             Assert.Equal(0, DeviceJob(reopened, 2).Completed);
+            // Reopening moves the job back from Done to Open, on the device and, after its sync, on the server.
+            using (var db = reopened.Db())
+                Assert.Equal(1, db.Table<WorkflowItemHistory>().Where(h => h.SourceTableName == "Job" && h.SourceTableUniqueID == job.UniqueID).OrderBy(h => h.StatusDate).ToList().Last().WorkflowItemID);
+            _app.Run(folder, "set SelectedTabIndex 1");
+            Assert.Equal(1, _app.Server(db => db.Table<WorkflowItemHistory>().Where(h => h.SourceTableName == "Job" && h.SourceTableID == uploaded._id).OrderBy(h => h.StatusDate).ToList().Last().WorkflowItemID));
         }
 
         /// <summary>

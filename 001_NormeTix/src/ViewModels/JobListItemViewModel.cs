@@ -1,3 +1,4 @@
+using NormeTix.Data.DataServices;
 using NormeTix.Data.DataServices.AssetTypes;
 using NormeTix.Data.DataServices.Contracts;
 using NormeTix.Data.DataServices.InspectionList;
@@ -2131,7 +2132,8 @@ namespace NormeTix.ViewModels
 
 		/// <summary>
 		/// Reverts a completed job to not-completed locally, clearing who completed it and when,
-		/// and stamping ActualModified. A non-blank reason is stored as a job comment.
+		/// and stamping ActualModified, and moves its workflow by the JobReopen defaults. A non-blank
+		/// reason is stored as a job comment.
 		/// </summary>
 		private async Task ReopenJob()
 		{
@@ -2160,6 +2162,16 @@ namespace NormeTix.ViewModels
 				job.ActualModified = DateTime.UtcNow.ToLong();
 
 				await jobRepository.UpdateAsync(job);
+
+				// Like completion, the JobReopen defaults move the job on from its latest workflow history.
+				var workflowItemHistoryService = Mvx.IoCProvider.Resolve<IWorkflowItemHistoryService>();
+				var latestWorkflowItemHistory = (await workflowItemHistoryService.Repository.WhereAsync(wih => wih.SourceTableName == "Job" && (wih.SourceTableUniqueID == job.UniqueID || wih.SourceTableID == job._id) && wih.Status == (int)DatabaseValue.Status.Active, wih => wih.StatusDate, false)).FirstOrDefault();
+				if (latestWorkflowItemHistory != null)
+				{
+					var workflowItem = await Mvx.IoCProvider.Resolve<IReadableRepositoryAsync<WorkflowItem>>().FindAsync(latestWorkflowItemHistory.WorkflowItemID);
+					foreach (var workflowItemHistory in await workflowItemHistoryService.GetDefaultWorkflowItemHistories("Job", job._id, job.UniqueID, workflowItem.WorkflowID, workflowItem._id, null, DatabaseValue.WorkflowDefaultFor.JobReopen, _locationService?.CurrentLocation))
+						await workflowItemHistoryService.Repository.InsertOrUpdateAsync(workflowItemHistory);
+				}
 
 				if (!string.IsNullOrWhiteSpace(commentResult?.Value))
 				{
