@@ -220,7 +220,8 @@ namespace DeviceHost
                     return true;
                 case "tap" when words.Length > 2:
                     var map = Map() ?? throw new ArgumentException("no map");
-                    Do(() => map.Tap(new Android.Gms.Maps.Model.LatLng(double.Parse(words[1], CultureInfo.InvariantCulture), double.Parse(words[2], CultureInfo.InvariantCulture))));
+                    var tapped = new Work(_mainThread);
+                    Do(() => tapped.Run(() => map.Tap(new Android.Gms.Maps.Model.LatLng(double.Parse(words[1], CultureInfo.InvariantCulture), double.Parse(words[2], CultureInfo.InvariantCulture)))), tapped.Done);
                     return true;
                 case "stroke" when words.Length > 2:
                     var canvas = Canvas() ?? throw new ArgumentException("no drawing view");
