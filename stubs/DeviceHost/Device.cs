@@ -86,7 +86,8 @@ namespace DeviceHost
         /// <summary>
         /// The work that app code sets off, followed through the execution context that flows into all of it
         /// (its awaits, async void handlers, tasks started and not awaited, Task.Run): it is done when no thread
-        /// runs any of it and neither the main thread nor the thread pool has work waiting, twice in a row.
+        /// runs any of it and neither the main thread nor the thread pool has work waiting, on 20 checks in a row (a
+        /// part handed from one thread to another is briefly counted nowhere).
         /// </summary>
         class Work
         {
@@ -102,7 +103,7 @@ namespace DeviceHost
             readonly TaskCompletionSource<bool> _done = new TaskCompletionSource<bool>();
             /// <summary>The threads running a part of it, and the code itself until it has run.</summary>
             int _running = 1;
-            bool _idle;
+            int _idleChecks;
 
             public Work(MainThread mainThread) => _mainThread = mainThread;
 
@@ -121,9 +122,9 @@ namespace DeviceHost
             public bool Done()
             {
                 var idle = Volatile.Read(ref _running) == 0 && _mainThread.Idle && ThreadPool.PendingWorkItemCount == 0;
-                if (idle && _idle)
+                _idleChecks = idle ? _idleChecks + 1 : 0;
+                if (_idleChecks >= 20)
                     _done.TrySetResult(true);
-                _idle = idle;
                 return _done.Task.IsCompleted;
             }
         }
