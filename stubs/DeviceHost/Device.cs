@@ -38,7 +38,7 @@ namespace DeviceHost
         readonly TextWriter _output;
         readonly bool _echo;
         readonly Instrumentation _instrumentation = new Instrumentation();
-        readonly ConcurrentQueue<TaskCompletionSource<string>> _questions = new ConcurrentQueue<TaskCompletionSource<string>>();
+        readonly ConcurrentQueue<(TaskCompletionSource<string> Answer, Work Asker)> _questions = new ConcurrentQueue<(TaskCompletionSource<string> Answer, Work Asker)>();
         readonly MainThread _mainThread;
 
         /// <summary>The activities, the top one last.</summary>
@@ -107,25 +107,46 @@ namespace DeviceHost
 
             public Work(MainThread mainThread) => _mainThread = mainThread;
 
+            /// <summary>The work that the code on this thread belongs to, if any.</summary>
+            public static Work Running => Current.Value;
+
             /// <summary>Runs the code as the start of this work; the task ends when Done has found it all done.</summary>
             public Task Run(Action action)
             {
+                Run<object>(() =>
+                {
+                    action();
+                    return null;
+                });
+                return _done.Task;
+            }
+
+            /// <summary>Runs the code as the start of this work and gives what it returns.</summary>
+            public T Run<T>(Func<T> action)
+            {
+                T result = default;
                 ExecutionContext.Run(ExecutionContext.Capture(), _ =>
                 {
                     Current.Value = this;
-                    action();
+                    result = action();
                 }, null);
                 Interlocked.Decrement(ref _running);
-                return _done.Task;
+                return result;
             }
 
             public bool Done()
             {
-                var idle = Volatile.Read(ref _running) == 0 && _mainThread.Idle && ThreadPool.PendingWorkItemCount == 0;
-                _idleChecks = idle ? _idleChecks + 1 : 0;
-                if (_idleChecks >= 20)
+                if (Settled())
                     _done.TrySetResult(true);
                 return _done.Task.IsCompleted;
+            }
+
+            /// <summary>True once none of it has run for 20 checks in a row, counted from the last time it ran.</summary>
+            public bool Settled()
+            {
+                var idle = Volatile.Read(ref _running) == 0 && _mainThread.Idle && ThreadPool.PendingWorkItemCount == 0;
+                _idleChecks = idle ? _idleChecks + 1 : 0;
+                return _idleChecks >= 20;
             }
         }
 
@@ -204,9 +225,16 @@ namespace DeviceHost
                     return false;
                 case "answer":
                     if (!_questions.TryDequeue(out var question))
+                    {
                         _output.WriteLine("No question is waiting.");
-                    question?.SetResult(rest);
-                    return question != null;
+                        return false;
+                    }
+                    question.Answer.SetResult(rest);
+                    // The code that asked goes on with the answer: what it does next (up to 30 seconds) is waited for.
+                    var answered = System.Diagnostics.Stopwatch.StartNew();
+                    if (question.Asker != null)
+                        Wait(new TaskCompletionSource<bool>().Task, () => question.Asker.Settled() || Context.Sent.Count > 0 || answered.Elapsed.TotalSeconds > 30);
+                    return true;
                 case "location" when words.Length > 2:
                     var location = new MvxGeoLocation
                     {
@@ -214,7 +242,7 @@ namespace DeviceHost
                         Timestamp = DateTimeOffset.Now
                     };
                     var work = new Work(_mainThread);
-                    Do(() => work.Run(() => ((MvxLocationWatcher)Mvx.IoCProvider.Resolve<IMvxLocationWatcher>()).SendLocation(location)), work.Done);
+                    Do(() => work.Run(() => ((MvxLocationWatcher)Mvx.IoCProvider.Resolve<IMvxLocationWatcher>()).SendLocation(location)), () => work.Done() || Context.Sent.Count > 0);
                     return true;
                 case "push" when words.Length > 1:
                     Do(() => Plugin.FirebasePushNotification.CrossFirebasePushNotification.Receive(new Dictionary<string, object> { ["body"] = rest }));
@@ -222,7 +250,7 @@ namespace DeviceHost
                 case "tap" when words.Length > 2:
                     var map = Map() ?? throw new ArgumentException("no map");
                     var tapped = new Work(_mainThread);
-                    Do(() => tapped.Run(() => map.Tap(new Android.Gms.Maps.Model.LatLng(double.Parse(words[1], CultureInfo.InvariantCulture), double.Parse(words[2], CultureInfo.InvariantCulture)))), tapped.Done);
+                    Do(() => tapped.Run(() => map.Tap(new Android.Gms.Maps.Model.LatLng(double.Parse(words[1], CultureInfo.InvariantCulture), double.Parse(words[2], CultureInfo.InvariantCulture)))), () => tapped.Done() || Context.Sent.Count > 0);
                     return true;
                 case "stroke" when words.Length > 2:
                     var canvas = Canvas() ?? throw new ArgumentException("no drawing view");
@@ -250,9 +278,11 @@ namespace DeviceHost
                 (owner, property) = Member(name);
             }
             // The action a control runs when it is tapped (a drop-down's populate function) runs as a command does.
+            // The command runs as a Work, so that a question it asks later is answered and waited for as its work.
+            var work = new Work(_mainThread);
             if (property?.GetValue(owner) is Func<Task> action)
             {
-                Do(action, () => Context.Sent.Count > 0);
+                Do(() => work.Run(action), () => Context.Sent.Count > 0);
                 return;
             }
             if (!(property?.GetValue(owner) is ICommand command))
@@ -275,7 +305,7 @@ namespace DeviceHost
                     _awaited = opened ?? _awaited;
                     return opened != null;
                 }
-                Do(() => command.GetType().GetMethod("ExecuteAsync") is MethodInfo execute ? (Task)execute.Invoke(command, new[] { parameter }) : Execute(command, parameter),
+                Do(() => work.Run(() => command.GetType().GetMethod("ExecuteAsync") is MethodInfo execute ? (Task)execute.Invoke(command, new[] { parameter }) : Execute(command, parameter)),
                     () => Context.Sent.Count > 0 || Opened());
             }
         }
@@ -491,7 +521,7 @@ namespace DeviceHost
         string Ask(string question)
         {
             var answer = new TaskCompletionSource<string>(TaskCreationOptions.RunContinuationsAsynchronously);
-            _questions.Enqueue(answer);
+            _questions.Enqueue((answer, Work.Running));
             _output.WriteLine("? " + question);
             var text = answer.Task.Result;
             return text == "" ? null : text;
