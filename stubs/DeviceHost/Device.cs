@@ -38,7 +38,7 @@ namespace DeviceHost
         readonly TextWriter _output;
         readonly bool _echo;
         readonly Instrumentation _instrumentation = new Instrumentation();
-        readonly ConcurrentQueue<(TaskCompletionSource<string> Answer, Work Asker)> _questions = new ConcurrentQueue<(TaskCompletionSource<string> Answer, Work Asker)>();
+        readonly ConcurrentQueue<TaskCompletionSource<string>> _questions = new ConcurrentQueue<TaskCompletionSource<string>>();
         readonly MainThread _mainThread;
 
         /// <summary>The activities, the top one last.</summary>
@@ -107,46 +107,25 @@ namespace DeviceHost
 
             public Work(MainThread mainThread) => _mainThread = mainThread;
 
-            /// <summary>The work that the code on this thread belongs to, if any.</summary>
-            public static Work Running => Current.Value;
-
             /// <summary>Runs the code as the start of this work; the task ends when Done has found it all done.</summary>
             public Task Run(Action action)
             {
-                Run<object>(() =>
-                {
-                    action();
-                    return null;
-                });
-                return _done.Task;
-            }
-
-            /// <summary>Runs the code as the start of this work and gives what it returns.</summary>
-            public T Run<T>(Func<T> action)
-            {
-                T result = default;
                 ExecutionContext.Run(ExecutionContext.Capture(), _ =>
                 {
                     Current.Value = this;
-                    result = action();
+                    action();
                 }, null);
                 Interlocked.Decrement(ref _running);
-                return result;
+                return _done.Task;
             }
 
             public bool Done()
             {
-                if (Settled())
-                    _done.TrySetResult(true);
-                return _done.Task.IsCompleted;
-            }
-
-            /// <summary>True once none of it has run for 20 checks in a row, counted from the last time it ran.</summary>
-            public bool Settled()
-            {
                 var idle = Volatile.Read(ref _running) == 0 && _mainThread.Idle && ThreadPool.PendingWorkItemCount == 0;
                 _idleChecks = idle ? _idleChecks + 1 : 0;
-                return _idleChecks >= 20;
+                if (_idleChecks >= 20)
+                    _done.TrySetResult(true);
+                return _done.Task.IsCompleted;
             }
         }
 
@@ -225,16 +204,9 @@ namespace DeviceHost
                     return false;
                 case "answer":
                     if (!_questions.TryDequeue(out var question))
-                    {
                         _output.WriteLine("No question is waiting.");
-                        return false;
-                    }
-                    question.Answer.SetResult(rest);
-                    // The code that asked goes on with the answer: what it does next (up to 30 seconds) is waited for.
-                    var answered = System.Diagnostics.Stopwatch.StartNew();
-                    if (question.Asker != null)
-                        Wait(new TaskCompletionSource<bool>().Task, () => question.Asker.Settled() || Context.Sent.Count > 0 || answered.Elapsed.TotalSeconds > 30);
-                    return true;
+                    question?.SetResult(rest);
+                    return question != null;
                 case "location" when words.Length > 2:
                     var location = new MvxGeoLocation
                     {
@@ -278,11 +250,9 @@ namespace DeviceHost
                 (owner, property) = Member(name);
             }
             // The action a control runs when it is tapped (a drop-down's populate function) runs as a command does.
-            // The command runs as a Work, so that a question it asks later is answered and waited for as its work.
-            var work = new Work(_mainThread);
             if (property?.GetValue(owner) is Func<Task> action)
             {
-                Do(() => work.Run(action), () => Context.Sent.Count > 0);
+                Do(action, () => Context.Sent.Count > 0);
                 return;
             }
             if (!(property?.GetValue(owner) is ICommand command))
@@ -305,7 +275,7 @@ namespace DeviceHost
                     _awaited = opened ?? _awaited;
                     return opened != null;
                 }
-                Do(() => work.Run(() => command.GetType().GetMethod("ExecuteAsync") is MethodInfo execute ? (Task)execute.Invoke(command, new[] { parameter }) : Execute(command, parameter)),
+                Do(() => command.GetType().GetMethod("ExecuteAsync") is MethodInfo execute ? (Task)execute.Invoke(command, new[] { parameter }) : Execute(command, parameter),
                     () => Context.Sent.Count > 0 || Opened());
             }
         }
@@ -521,7 +491,7 @@ namespace DeviceHost
         string Ask(string question)
         {
             var answer = new TaskCompletionSource<string>(TaskCreationOptions.RunContinuationsAsynchronously);
-            _questions.Enqueue((answer, Work.Running));
+            _questions.Enqueue(answer);
             _output.WriteLine("? " + question);
             var text = answer.Task.Result;
             return text == "" ? null : text;
