@@ -213,16 +213,14 @@ namespace DeviceHost
                         Coordinates = new MvxCoordinates { Latitude = double.Parse(words[1], CultureInfo.InvariantCulture), Longitude = double.Parse(words[2], CultureInfo.InvariantCulture), Accuracy = 5 },
                         Timestamp = DateTimeOffset.Now
                     };
-                    var work = new Work(_mainThread);
-                    Do(() => work.Run(() => ((MvxLocationWatcher)Mvx.IoCProvider.Resolve<IMvxLocationWatcher>()).SendLocation(location)), () => work.Done() || Context.Sent.Count > 0);
+                    DoAll(() => ((MvxLocationWatcher)Mvx.IoCProvider.Resolve<IMvxLocationWatcher>()).SendLocation(location));
                     return true;
                 case "push" when words.Length > 1:
                     Do(() => Plugin.FirebasePushNotification.CrossFirebasePushNotification.Receive(new Dictionary<string, object> { ["body"] = rest }));
                     return true;
                 case "tap" when words.Length > 2:
                     var map = Map() ?? throw new ArgumentException("no map");
-                    var tapped = new Work(_mainThread);
-                    Do(() => tapped.Run(() => map.Tap(new Android.Gms.Maps.Model.LatLng(double.Parse(words[1], CultureInfo.InvariantCulture), double.Parse(words[2], CultureInfo.InvariantCulture)))), () => tapped.Done() || Context.Sent.Count > 0);
+                    DoAll(() => map.Tap(new Android.Gms.Maps.Model.LatLng(double.Parse(words[1], CultureInfo.InvariantCulture), double.Parse(words[2], CultureInfo.InvariantCulture))));
                     return true;
                 case "stroke" when words.Length > 2:
                     var canvas = Canvas() ?? throw new ArgumentException("no drawing view");
@@ -445,6 +443,13 @@ namespace DeviceHost
             action();
             return Task.CompletedTask;
         });
+
+        /// <summary>Runs the app's code as a Work and waits until all that it sets off is done, or a screen is asked for.</summary>
+        void DoAll(Action action)
+        {
+            var work = new Work(_mainThread);
+            Do(() => work.Run(action), () => work.Done() || Context.Sent.Count > 0);
+        }
 
         void Do(Func<Task> action, Func<bool> opened = null)
         {
