@@ -34,11 +34,11 @@ namespace Android.Gms.Maps
 
         IOnCameraIdleListener _cameraIdleListener;
 
-        /// <summary>The camera moves at once and is idle again, so the idle listener hears of it.</summary>
+        /// <summary>The camera moves at once and is idle again, so the idle listener hears of it on the main thread's next turn.</summary>
         public void MoveCamera(CameraUpdate update)
         {
             CameraPosition = update.Apply(CameraPosition);
-            _cameraIdleListener?.OnCameraIdle();
+            Android.Views.MainThread.Post(() => _cameraIdleListener?.OnCameraIdle());
         }
         public void AnimateCamera(CameraUpdate update) => MoveCamera(update);
 

@@ -40,6 +40,7 @@ namespace DeviceHost
         readonly Instrumentation _instrumentation = new Instrumentation();
         readonly ConcurrentQueue<TaskCompletionSource<string>> _questions = new ConcurrentQueue<TaskCompletionSource<string>>();
         readonly MainThread _mainThread;
+        readonly Work _work;
 
         /// <summary>The activities, the top one last.</summary>
         readonly List<Activity> _stack = new List<Activity>();
@@ -51,6 +52,7 @@ namespace DeviceHost
             _echo = echo;
             _mainThread = new MainThread(ex => _output.WriteLine("[exception] " + ex));
             Application.SynchronizationContext = _mainThread;
+            _work = new Work(_mainThread);
         }
 
         /// <summary>The device's main thread: it runs what is posted to it in turn, and the awaits of that code come back to it.</summary>
@@ -77,17 +79,21 @@ namespace DeviceHost
                 }) { IsBackground = true }.Start();
             }
 
-            public override void Post(SendOrPostCallback callback, object state) => _work.Add(() => callback(state));
+            /// <summary>The callback runs in the execution context of the code that posted it, so it is part of that code's Work.</summary>
+            public override void Post(SendOrPostCallback callback, object state)
+            {
+                var context = ExecutionContext.Capture();
+                _work.Add(() => ExecutionContext.Run(context, _ => callback(state), null));
+            }
 
             /// <summary>Nothing is waiting for its turn.</summary>
             public bool Idle => _work.Count == 0;
         }
 
         /// <summary>
-        /// The work that app code sets off, followed through the execution context that flows into all of it
-        /// (its awaits, async void handlers, tasks started and not awaited, Task.Run): it is done when no thread
-        /// runs any of it and neither the main thread nor the thread pool has work waiting, on 20 checks in a row (a
-        /// part handed from one thread to another is briefly counted nowhere).
+        /// The app code that the device runs and all that it sets off, followed through the execution context that
+        /// flows into it (its awaits, async void handlers, tasks started and not awaited, Task.Run, timers, what it
+        /// posts to the main thread): an AsyncLocal whose change handler counts the threads running a part of it.
         /// </summary>
         class Work
         {
@@ -100,32 +106,27 @@ namespace DeviceHost
             });
 
             readonly MainThread _mainThread;
-            readonly TaskCompletionSource<bool> _done = new TaskCompletionSource<bool>();
-            /// <summary>The threads running a part of it, and the code itself until it has run.</summary>
-            int _running = 1;
+            int _running;
             int _idleChecks;
 
             public Work(MainThread mainThread) => _mainThread = mainThread;
 
-            /// <summary>Runs the code as the start of this work; the task ends when Done has found it all done.</summary>
-            public Task Run(Action action)
+            /// <summary>Runs the code as a part of this work.</summary>
+            public void Run(Action action) => ExecutionContext.Run(ExecutionContext.Capture(), _ =>
             {
-                ExecutionContext.Run(ExecutionContext.Capture(), _ =>
-                {
-                    Current.Value = this;
-                    action();
-                }, null);
-                Interlocked.Decrement(ref _running);
-                return _done.Task;
-            }
+                Current.Value = this;
+                action();
+            }, null);
 
-            public bool Done()
+            /// <summary>
+            /// No thread runs any of it and neither the main thread nor the thread pool
+            /// has work waiting, on 20 checks in a row (a part handed from one thread to another is briefly counted nowhere).
+            /// </summary>
+            public bool Idle()
             {
                 var idle = Volatile.Read(ref _running) == 0 && _mainThread.Idle && ThreadPool.PendingWorkItemCount == 0;
                 _idleChecks = idle ? _idleChecks + 1 : 0;
-                if (_idleChecks >= 20)
-                    _done.TrySetResult(true);
-                return _done.Task.IsCompleted;
+                return _idleChecks >= 20;
             }
         }
 
@@ -213,14 +214,14 @@ namespace DeviceHost
                         Coordinates = new MvxCoordinates { Latitude = double.Parse(words[1], CultureInfo.InvariantCulture), Longitude = double.Parse(words[2], CultureInfo.InvariantCulture), Accuracy = 5 },
                         Timestamp = DateTimeOffset.Now
                     };
-                    DoAll(() => ((MvxLocationWatcher)Mvx.IoCProvider.Resolve<IMvxLocationWatcher>()).SendLocation(location));
+                    Do(() => ((MvxLocationWatcher)Mvx.IoCProvider.Resolve<IMvxLocationWatcher>()).SendLocation(location));
                     return true;
                 case "push" when words.Length > 1:
                     Do(() => Plugin.FirebasePushNotification.CrossFirebasePushNotification.Receive(new Dictionary<string, object> { ["body"] = rest }));
                     return true;
                 case "tap" when words.Length > 2:
                     var map = Map() ?? throw new ArgumentException("no map");
-                    DoAll(() => map.Tap(new Android.Gms.Maps.Model.LatLng(double.Parse(words[1], CultureInfo.InvariantCulture), double.Parse(words[2], CultureInfo.InvariantCulture))));
+                    Do(() => map.Tap(new Android.Gms.Maps.Model.LatLng(double.Parse(words[1], CultureInfo.InvariantCulture), double.Parse(words[2], CultureInfo.InvariantCulture))));
                     return true;
                 case "stroke" when words.Length > 2:
                     var canvas = Canvas() ?? throw new ArgumentException("no drawing view");
@@ -444,13 +445,6 @@ namespace DeviceHost
             return Task.CompletedTask;
         });
 
-        /// <summary>Runs the app's code as a Work and waits until all that it sets off is done, or a screen is asked for.</summary>
-        void DoAll(Action action)
-        {
-            var work = new Work(_mainThread);
-            Do(() => work.Run(action), () => work.Done() || Context.Sent.Count > 0);
-        }
-
         void Do(Func<Task> action, Func<bool> opened = null)
         {
             var started = new TaskCompletionSource<Task>();
@@ -458,7 +452,7 @@ namespace DeviceHost
             {
                 try
                 {
-                    started.SetResult(action());
+                    _work.Run(() => started.SetResult(action()));
                 }
                 catch (Exception ex)
                 {
@@ -505,8 +499,8 @@ namespace DeviceHost
         /// <summary>
         /// Acts on what the app asked for until it is quiet: the activities it started are made and
         /// shown, the finished ones destroyed, and the top view model's Initialize is waited for (until
-        /// it opens another screen), as is a screen whose view model says IsBusy or a loading dialog
-        /// that is up (for 30 seconds at most).
+        /// it opens another screen), as is a screen whose view model says IsBusy, a loading dialog
+        /// that is up or the app's work going on (for 30 seconds at most).
         /// </summary>
         void Settle()
         {
@@ -539,6 +533,13 @@ namespace DeviceHost
                 {
                     Wait(Task.Delay(250));
                     PrintChanges();
+                    changed = true;
+                }
+                else if (_questions.IsEmpty && !_work.Idle() && settling.Elapsed.TotalSeconds < 30)
+                {
+                    // The app's work goes on until it is done or asks a question, while the screens it asks for are opened and
+                    // the ones it finishes closed, as Android does between the app's turns on the main thread.
+                    Wait(new TaskCompletionSource<bool>().Task, () => !_questions.IsEmpty || _work.Idle() || Context.Sent.Count > 0 || _stack.Any(activity => activity.IsFinishing));
                     changed = true;
                 }
                 quiet = changed ? 0 : quiet + 1;
