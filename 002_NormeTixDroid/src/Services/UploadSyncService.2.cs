@@ -34,6 +34,66 @@ namespace NormeTix.Droid.Services
             var capitalWorkRepository = GetWritableRepository<CapitalWork>(repositories);
             var capitalWorkWithWktRepository = GetWritableRepository<CapitalWorkWithWkt>(repositories);
 
+            // Writes each returned capital work back locally: first the plain row, then the geometry
+            // from its WKT text. The upload does not wait for these writes, but each waits for the one
+            // before it, so the geometry is set after the plain row is written.
+            async Task WriteBack(CapitalWorkWithWkt capitalWorkWithWkt)
+            {
+                if (capitalWorkWithWkt != null)
+                {
+                    // do geometry last
+                    var cw = new CapitalWork()
+                    {
+                        _id = capitalWorkWithWkt._id,
+                        Status = capitalWorkWithWkt.Status,
+                        Modified = capitalWorkWithWkt.Modified,
+                        ModifiedUserID = capitalWorkWithWkt.ModifiedUserID,
+                        UniqueID = capitalWorkWithWkt.UniqueID,
+                        Name = capitalWorkWithWkt.Name,
+                        Description = capitalWorkWithWkt.Description,
+                        CreatedUserID = capitalWorkWithWkt.CreatedUserID,
+                        PlannedStart = capitalWorkWithWkt.PlannedStart,
+                        PlannedFinish = capitalWorkWithWkt.PlannedFinish,
+                        ActualStart = capitalWorkWithWkt.ActualStart,
+                        ActualFinish = capitalWorkWithWkt.ActualFinish,
+                        SupervisorUserID = capitalWorkWithWkt.SupervisorUserID,
+                        ClientID = capitalWorkWithWkt.ClientID,
+                        ClientReference = capitalWorkWithWkt.ClientReference,
+                        OtherReference = capitalWorkWithWkt.OtherReference,
+                        OtherReference2 = capitalWorkWithWkt.OtherReference2,
+                        CapitalWorkTypeID = capitalWorkWithWkt.CapitalWorkTypeID,
+                        ContractID = capitalWorkWithWkt.ContractID,
+                        AssetID = capitalWorkWithWkt.AssetID,
+                        RoadID = capitalWorkWithWkt.RoadID,
+                        FromTDI = capitalWorkWithWkt.FromTDI,
+                        ToTDI = capitalWorkWithWkt.ToTDI,
+                        Carriageway = capitalWorkWithWkt.Carriageway,
+                        Area = capitalWorkWithWkt.Area,
+                        MarkerID = capitalWorkWithWkt.MarkerID,
+                        LocationLat = capitalWorkWithWkt.LocationLat,
+                        LocationLong = capitalWorkWithWkt.LocationLong,
+                        LastSync = capitalWorkWithWkt.LastSync,
+                    };
+                    await capitalWorkRepository.InsertOrUpdateAsync(cw);
+
+                    // SQLite-net has no column type for the geometry, so Location is set
+                    // through GeomFromText in raw SQL. Single quotes in the WKT are doubled to
+                    // keep the string literal intact.
+                    if (capitalWorkWithWkt.LocationWkt != null)
+                    {
+                        await capitalWorkRepository.ExecuteCommandAsync(
+                            $"update CapitalWork set Location=GeomFromText('{capitalWorkWithWkt.LocationWkt.Replace("'", "''")}') where _id={cw._id}");
+                    }
+                    else
+                    {
+                        // With no WKT, the row is written again with Location null, so no
+                        // geometry is stored for it.
+                        cw.Location = null;
+                        await capitalWorkRepository.InsertOrUpdateAsync(cw);
+                    }
+                }
+            }
+
             // Only rows never synced or changed since their last sync are sent. Each row's
             // Location is nulled before upload, so the geometry travels only as its WKT text.
             var uploadResult = await UploadTable<CapitalWorkWithWkt, SynchronisationWS.CapitalWork, SynchronisationWS.InsertUpdateResponseOfCapitalWork>(thisTask,
@@ -56,66 +116,7 @@ namespace NormeTix.Droid.Services
                     newData.Modified, repositories),
                 null,
                 "select *, AsText(Location) as LocationWkt from CapitalWork where LastSync is null or Modified > LastSync",
-                async capitalWorkWithWkt =>
-                {
-                    // Writes each returned capital work back locally: first the plain row, then
-                    // the geometry from its WKT text.
-                    if (capitalWorkWithWkt != null)
-                    {
-                        // do geometry last
-                        var cw = new CapitalWork()
-                        {
-                            _id = capitalWorkWithWkt._id,
-                            Status = capitalWorkWithWkt.Status,
-                            Modified = capitalWorkWithWkt.Modified,
-                            ModifiedUserID = capitalWorkWithWkt.ModifiedUserID,
-                            UniqueID = capitalWorkWithWkt.UniqueID,
-                            Name = capitalWorkWithWkt.Name,
-                            Description = capitalWorkWithWkt.Description,
-                            CreatedUserID = capitalWorkWithWkt.CreatedUserID,
-                            PlannedStart = capitalWorkWithWkt.PlannedStart,
-                            PlannedFinish = capitalWorkWithWkt.PlannedFinish,
-                            ActualStart = capitalWorkWithWkt.ActualStart,
-                            ActualFinish = capitalWorkWithWkt.ActualFinish,
-                            SupervisorUserID = capitalWorkWithWkt.SupervisorUserID,
-                            ClientID = capitalWorkWithWkt.ClientID,
-                            ClientReference = capitalWorkWithWkt.ClientReference,
-                            OtherReference = capitalWorkWithWkt.OtherReference,
-                            OtherReference2 = capitalWorkWithWkt.OtherReference2,
-                            CapitalWorkTypeID = capitalWorkWithWkt.CapitalWorkTypeID,
-                            ContractID = capitalWorkWithWkt.ContractID,
-                            AssetID = capitalWorkWithWkt.AssetID,
-                            RoadID = capitalWorkWithWkt.RoadID,
-                            FromTDI = capitalWorkWithWkt.FromTDI,
-                            ToTDI = capitalWorkWithWkt.ToTDI,
-                            Carriageway = capitalWorkWithWkt.Carriageway,
-                            Area = capitalWorkWithWkt.Area,
-                            MarkerID = capitalWorkWithWkt.MarkerID,
-                            LocationLat = capitalWorkWithWkt.LocationLat,
-                            LocationLong = capitalWorkWithWkt.LocationLong,
-                            LastSync = capitalWorkWithWkt.LastSync,
-                        };
-                        // The upload does not wait for these writes, but each waits for the one
-                        // before it, so the geometry is set after the plain row is written.
-                        await capitalWorkRepository.InsertOrUpdateAsync(cw);
-
-                        // SQLite-net has no column type for the geometry, so Location is set
-                        // through GeomFromText in raw SQL. Single quotes in the WKT are doubled to
-                        // keep the string literal intact.
-                        if (capitalWorkWithWkt.LocationWkt != null)
-                        {
-                            await capitalWorkRepository.ExecuteCommandAsync(
-                                $"update CapitalWork set Location=GeomFromText('{capitalWorkWithWkt.LocationWkt.Replace("'", "''")}') where _id={cw._id}");
-                        }
-                        else
-                        {
-                            // With no WKT, the row is written again with Location null, so no
-                            // geometry is stored for it.
-                            cw.Location = null;
-                            await capitalWorkRepository.InsertOrUpdateAsync(cw);
-                        }
-                    }
-                },
+                capitalWorkWithWkt => WriteBack(capitalWorkWithWkt).DoNotAwait(),
                 null,
                 fullSyncService,
                 "Capital Work");
