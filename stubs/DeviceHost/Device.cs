@@ -535,11 +535,12 @@ namespace DeviceHost
                     PrintChanges();
                     changed = true;
                 }
-                else if (_questions.IsEmpty && !_work.Idle() && settling.Elapsed.TotalSeconds < 30)
+                else if (!_work.Idle() && settling.Elapsed.TotalSeconds < 30)
                 {
-                    // The app's work goes on until it is done or asks a question, while the screens it asks for are opened and
-                    // the ones it finishes closed, as Android does between the app's turns on the main thread.
-                    Wait(new TaskCompletionSource<bool>().Task, () => !_questions.IsEmpty || _work.Idle() || Context.Sent.Count > 0 || _stack.Any(activity => activity.IsFinishing));
+                    // The app's work goes on (its questions are answered meanwhile, so that what an answer sets off is waited
+                    // for too), while the screens it asks for are opened and the ones it finishes closed, as Android does
+                    // between the app's turns on the main thread.
+                    Wait(new TaskCompletionSource<bool>().Task, () => _work.Idle() || Context.Sent.Count > 0 || _stack.Any(activity => activity.IsFinishing));
                     changed = true;
                 }
                 quiet = changed ? 0 : quiet + 1;
