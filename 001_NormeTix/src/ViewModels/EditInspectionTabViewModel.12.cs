@@ -34,16 +34,16 @@ namespace NormeTix.ViewModels
                      EditInspectionGroupViewModel.Inspections?.FirstOrDefault()?.MapVisible != true)) return;
 
                 // Cancel any population that is still running before starting a new one:
+                CancellationToken cancellationToken;
                 lock (_populateMapLocker)
                 {
-                    // Cancelling the previous source makes any earlier run, which reads the shared
-                    // _cancellationToken, stop at its next check. The lock keeps two calls from
+                    // Cancelling the previous source makes any earlier run, which checks the
+                    // token it took, stop at its next check. The lock keeps two calls from
                     // each cancelling and replacing the source at once.
                     _populateMapTokenSource?.Cancel();
                     _populateMapTokenSource = new CancellationTokenSource();
-                    // The token is stored in a field, so every later check in this run sees the
-                    // token of the newest call, not only of this one.
                     _cancellationToken = _populateMapTokenSource.Token;
+                    cancellationToken = _cancellationToken;
                 }
 
                 if (inspectionGroupViewModel.NewInspection)
@@ -55,7 +55,7 @@ namespace NormeTix.ViewModels
                     {
                         foreach (var header in inspectionGroupViewModel.InspectionHeaders)
                         {
-                            if (_cancellationToken.IsCancellationRequested)
+                            if (cancellationToken.IsCancellationRequested)
                                 return;
 
                             var inspection = header.InspectionWithRouteRoad.Inspection;
@@ -105,7 +105,7 @@ namespace NormeTix.ViewModels
                         }
                     }
 
-                    if (_cancellationToken.IsCancellationRequested)
+                    if (cancellationToken.IsCancellationRequested)
                         return;
 
                     // needed as quick inspections are not headers
@@ -171,7 +171,7 @@ namespace NormeTix.ViewModels
                                 );
                             }
 
-                            if (_cancellationToken.IsCancellationRequested)
+                            if (cancellationToken.IsCancellationRequested)
                                 return;
 
                             if (otherDirectionResult != null)
@@ -216,47 +216,47 @@ namespace NormeTix.ViewModels
 
                     // Cancellation is checked before and after each await, so a run that a newer
                     // call has replaced never initialises or fills the map.
-                    if (_cancellationToken.IsCancellationRequested)
+                    if (cancellationToken.IsCancellationRequested)
                         return;
 
                     var mapViewModel = InspectionMapViewModel;
                     
                     if (mapViewModel != null)
                     {
-                        if (_cancellationToken.IsCancellationRequested)
+                        if (cancellationToken.IsCancellationRequested)
                             return;
 
                         await mapViewModel.Initialize();
 
-                        if (_cancellationToken.IsCancellationRequested)
+                        if (cancellationToken.IsCancellationRequested)
                             return;
 
                         // The collected list goes to the map together with the token, so the map's
                         // own fill can also be cancelled by a later call.
-                        await mapViewModel.PopulateMap(inspectionsWithStatus, _cancellationToken, 
+                        await mapViewModel.PopulateMap(inspectionsWithStatus, cancellationToken, 
                             disableLocationLoadingOverlay);
                     }
                 }
                 else
                 {
-                    if (_cancellationToken.IsCancellationRequested)
+                    if (cancellationToken.IsCancellationRequested)
                         return;
 
                     var mapViewModel = InspectionMapViewModel;
 
                     if (mapViewModel != null)
                     {
-                        if (_cancellationToken.IsCancellationRequested)
+                        if (cancellationToken.IsCancellationRequested)
                             return;
 
                         await mapViewModel.Initialize();
 
-                        if (_cancellationToken.IsCancellationRequested)
+                        if (cancellationToken.IsCancellationRequested)
                             return;
 
                         // An existing group is drawn from its stored group id rather than from a
                         // list built here.
-                        await mapViewModel.PopulateMap(inspectionGroupViewModel.InspectionGroup._id, _cancellationToken,
+                        await mapViewModel.PopulateMap(inspectionGroupViewModel.InspectionGroup._id, cancellationToken,
                             disableLocationLoadingOverlay);
                     }
                 }
