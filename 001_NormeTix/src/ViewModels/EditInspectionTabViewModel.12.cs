@@ -42,8 +42,7 @@ namespace NormeTix.ViewModels
                     // each cancelling and replacing the source at once.
                     _populateMapTokenSource?.Cancel();
                     _populateMapTokenSource = new CancellationTokenSource();
-                    _cancellationToken = _populateMapTokenSource.Token;
-                    cancellationToken = _cancellationToken;
+                    cancellationToken = _populateMapTokenSource.Token;
                 }
 
                 if (inspectionGroupViewModel.NewInspection)

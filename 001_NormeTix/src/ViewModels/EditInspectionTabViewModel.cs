@@ -185,7 +185,6 @@ namespace NormeTix.ViewModels
         bool _handlersAdded;
         bool _initialized;
         CancellationTokenSource? _populateMapTokenSource;
-        CancellationToken _cancellationToken;
         private bool _inspectionGroupViewModelInitialised;
 
         /// <summary>
