@@ -21,13 +21,13 @@ namespace NormeTix.Tests
             using (var db = new SQLite.SQLiteConnection(Path.Combine(folder, "files", "NormeTix.db3")))
                 db.Execute("update Setting set Value = '2', Modified = LastSync + 60000 where _id = 4");
             // Made on the server: no longer the last write of a device (an earlier test's upload).
-            _app.Server(db => db.Execute("update Job set LiteralDescription = 'Pothole outside no. 14', Modified = ? where _id = 1", SyncServer.Store.Now)
+            _app.Server(db => db.Execute("update Job set LiteralDescription = 'Pothole outside no. 14', Modified = ?, ModifiedUserID = 2 where _id = 1", SyncServer.Store.Now)
                 + db.Execute("delete from ServerChange where TableName = 'Job' and RowID = 1"));
             return folder;
         }
 
         void ServerAsSeeded() => _app.Server(db => db.Execute("update Setting set Value = '1' where _id = 4")
-            + db.Execute("update Job set LiteralDescription = 'Pothole outside no. 12' where _id = 1"));
+            + db.Execute("update Job set LiteralDescription = 'Pothole outside no. 12', ModifiedUserID = null where _id = 1"));
 
         [Fact]
         public void FullSyncUploadsTheDevicesChangesThenDownloadsTheServers()
@@ -51,8 +51,14 @@ namespace NormeTix.Tests
 
                 Assert.Equal("2", _app.Server(db => db.ExecuteScalar<string>("select Value from Setting where _id = 4")));
                 Assert.Equal(2, _app.Server(db => db.ExecuteScalar<int>("select count(*) from Job c join Job p on p._id = c.LinkedJobID where c.UniqueID like 'c0000000-%' and p.UniqueID like 'c0000000-%'")));
+                // Downloaded as mlee's change, not as a change of this device's user.
+                var userId = _app.Server(db => db.ExecuteScalar<int>("select ModifiedUserID from Job where _id = 1"));
                 using (var db = run.Db())
+                {
                     Assert.Equal("Pothole outside no. 14", db.ExecuteScalar<string>("select LiteralDescription from Job where _id = 1"));
+                    Assert.Equal(userId, db.ExecuteScalar<int>("select ModifiedUserID from Job where _id = 1"));
+                    Assert.True(db.ExecuteScalar<bool>("select Modified <= LastSync from Job where _id = 1"));
+                }
             }
             finally
             {

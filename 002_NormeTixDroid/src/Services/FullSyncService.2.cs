@@ -99,7 +99,7 @@ namespace NormeTix.Droid.Services
 					withUploadable.LastSync = currentTimeMs;
 				}
 
-				var insertOrUpdateResult = await repository.InsertOrUpdateAsync(dataItem);
+				var insertOrUpdateResult = await repository.InsertOrUpdateAsync(dataItem, false);
 				// Zero affected rows is treated as a failed write. It aborts the whole download,
 				// including any later pages.
 				if (insertOrUpdateResult == 0)
