@@ -31,9 +31,11 @@ namespace NormeTix.Tests
                 var run = _app.Run(folder, "set SelectedTabIndex 4\nshow AlertList\nrun ReadAllCommand\nanswer Yes");
                 // The next start's sync, the Alerts tab's, uploads the read (this start's was under way).
                 _app.Run(folder, "set SelectedTabIndex 4");
-                // Switched to mlee (her one licence freed), the device keeps her alerts alone, her older one among them.
-                _app.Server(db => db.Execute("delete from ServerDevice where SystemUserID = 2"));
-                var switched = _app.Run(folder, "run SettingsCommand\nrun SwitchUserCommand\nset Username mlee\nset Password field123\nrun LoginCommand");
+                // Switched to mlee (her one licence freed), the device keeps her alerts alone, her older one among them;
+                // switched back to jsmith (his other licences freed but the first device's), his read one comes back.
+                _app.Server(db => db.Execute("delete from ServerDevice where SystemUserID = 2 or SystemUserID = 1 and DeviceID not in ('alerts-test', ?)", AppHarness.Device));
+                var switched = _app.Run(folder, "run SettingsCommand\nrun SwitchUserCommand\nset Username mlee\nset Password field123\nrun LoginCommand"
+                    + "\nrun SettingsCommand\nrun SwitchUserCommand\nset Username jsmith\nset Password field123\nrun LoginCommand");
 
                 Assert.Contains("UnreadNotifications = 1", login.Output);
                 Assert.DoesNotContain("UnreadNotifications = 0", login.Output);
@@ -42,8 +44,9 @@ namespace NormeTix.Tests
                 Assert.Contains("UnreadNotifications = 0", run.After("> answer Yes"));
                 Assert.NotNull(_app.Server(db => db.ExecuteScalar<long?>("select DateRead from Notification where _id = 901")));
                 Assert.DoesNotContain("ID=903", run.Output);
+                Assert.Contains("UnreadNotifications = 1", switched.Output.Split("> set Username jsmith")[0]);
                 using (var db = switched.Db())
-                    Assert.Equal("903", db.ExecuteScalar<string>("select group_concat(_id) from Notification"));
+                    Assert.Equal("901", db.ExecuteScalar<string>("select group_concat(_id) from Notification"));
             }
             finally
             {

@@ -464,10 +464,10 @@ namespace NormeTix.Services
             _crashReportingService.UserId = newUser._id;
             AddSystemUserIdToSwitchUserList(newUser._id);
             _cacheService.ClearCache();
-            // Notifications are kept only for the current user, as on a change of role, and their
-            // last download is cleared so the sync below brings all of the new user's.
+            // Notifications are kept only for the current user, as on a change of role, and all of
+            // the new user's are downloaded again, those this device last wrote among them.
             await Mvx.IoCProvider.Resolve<IWritableRepositoryAsync<Models.Notification>>().DeleteWhereAsync(n => n.SystemUserID != newUser._id);
-            await Mvx.IoCProvider.Resolve<Data.DataServices.Sync.ISyncService>().Repository.ExecuteQuery("update Sync set LastSync=0, LastSyncID=null where Name=?", nameof(Models.Notification));
+            await _downloadSyncService.DownloadSingleTableAsync(nameof(Models.Notification), true, includeRowsModifiedByThisDevice: true);
 
             progressAction?.Invoke(new SwitchAppProgress { CurrentProgress = 80 });
 
