@@ -63,7 +63,15 @@ namespace NormeTix.Tests
             Assert.NotNull(task.Location);
             Assert.NotNull(_app.Server(db => db.Table<CapitalWork>().Single(c => c._id == 1).Location));
             using (var db = run.Db())
-                Assert.NotNull(db.Table<CapitalWork>().Single(c => c._id == 1).Location);
+            {
+                var capitalWork = db.Table<CapitalWork>().Single(c => c._id == 1);
+                var deviceTask = db.Table<CapitalWorkTask>().Single(t => t._id == 1);
+                Assert.NotNull(capitalWork.Location);
+                // The task keeps its geometry (not an empty blob), and neither goes up again at the next sync.
+                Assert.NotEmpty(deviceTask.Location);
+                Assert.True(capitalWork.Modified <= capitalWork.LastSync, $"capital work Modified {capitalWork.Modified} > LastSync {capitalWork.LastSync}");
+                Assert.True(deviceTask.Modified <= deviceTask.LastSync, $"task Modified {deviceTask.Modified} > LastSync {deviceTask.LastSync}");
+            }
             var timesheet = _app.Server(db => db.Table<Timesheet>().Single(t => t.SourceTableName == "CapitalWorkTask" && t.SourceTableID == 1));
             var item = _app.Server(db => db.Table<TimesheetItem>().Single(i => i.TimesheetID == timesheet._id));
             Assert.Equal((1, 3, 2), (item.TimesheetTypeID, item.Hours, item.Multiplier));

@@ -74,7 +74,7 @@ namespace NormeTix.Droid.Services
                         LocationLong = capitalWorkWithWkt.LocationLong,
                         LastSync = capitalWorkWithWkt.LastSync,
                     };
-                    await capitalWorkRepository.InsertOrUpdateAsync(cw);
+                    await capitalWorkRepository.InsertOrUpdateAsync(cw, false);
 
                     // SQLite-net has no column type for the geometry, so Location is set
                     // through GeomFromText in raw SQL. Single quotes in the WKT are doubled to
@@ -89,7 +89,7 @@ namespace NormeTix.Droid.Services
                         // With no WKT, the row is written again with Location null, so no
                         // geometry is stored for it.
                         cw.Location = null;
-                        await capitalWorkRepository.InsertOrUpdateAsync(cw);
+                        await capitalWorkRepository.InsertOrUpdateAsync(cw, false);
                     }
                 }
             }
@@ -137,6 +137,19 @@ namespace NormeTix.Droid.Services
             // plain type for the local write-back.
             var capitalWorkTaskWithWktRepository = GetWritableRepository<CapitalWorkTaskWithWkt>(repositories);
 
+            // Writes each returned task back as WriteBack does a capital work: the plain row, then its geometry.
+            async Task WriteBackTask(CapitalWorkTaskWithWkt capitalWorkTaskWithWkt)
+            {
+                if (capitalWorkTaskWithWkt != null)
+                {
+                    await capitalWorkTaskRepository.InsertOrUpdateAsync(capitalWorkTaskWithWkt.CopyInstance(), false);
+                    if (capitalWorkTaskWithWkt.LocationWkt != null)
+                    {
+                        await capitalWorkTaskRepository.ExecuteQuery("update CapitalWorkTask set Location=GeomFromText(?) where _id=?", capitalWorkTaskWithWkt.LocationWkt, capitalWorkTaskWithWkt._id);
+                    }
+                }
+            }
+
             uploadResult = await UploadTable<CapitalWorkTaskWithWkt, SynchronisationWS.CapitalWorkTask, SynchronisationWS.InsertUpdateResponseOfCapitalWorkTask>(thisTask,
                 credentials,
                 capitalWorkTaskWithWktRepository,
@@ -164,16 +177,7 @@ namespace NormeTix.Droid.Services
                 },
                 null,
                 "select *, AsText(Location) as LocationWkt from CapitalWorkTask where LastSync is null or Modified > LastSync",
-                capitalWorkTaskWithWkt =>
-                {
-                    // A task is written back only as a copy of the returned row, with no separate
-                    // geometry update like the one for capital works.
-                    if (capitalWorkTaskWithWkt != null)
-                    {
-                        var capitalWorkTask = capitalWorkTaskWithWkt.CopyInstance();
-                        capitalWorkTaskRepository.InsertOrUpdateAsync(capitalWorkTask);
-                    }
-                },
+                capitalWorkTaskWithWkt => WriteBackTask(capitalWorkTaskWithWkt).DoNotAwait(),
                 null,
                 fullSyncService,
                 "Capital Work Task");
