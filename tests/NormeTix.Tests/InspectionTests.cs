@@ -203,10 +203,13 @@ namespace NormeTix.Tests
             Assert.Equal((1, 1, 2, 2m), (job.AssetID, job.InterventionID, job.AssignedUserID, job.Quantity));
             Assert.Contains($"Job - {job._id} - RD-0001", run.After("> show JobsList"));
 
-            // A job raised from a Reverse River Road inspection takes its carriageway, where the user stands mapped across to it.
-            var reverse = _app.Run(_app.LoggedIn(), NewRoadInspectionWithoutAsset.Replace("Regions[0]", "Regions[1]") + "run PopulateAssetNoProximityFunction\nrun AssetSelectedCommand Assets[0]\nrun ReverseSelectedCommand\n" + Start
+            // A Reverse River Road inspection takes the Reverse chainages closest to the fixes; a job raised from it takes
+            // its carriageway, where the user stands mapped across to it.
+            var reverse = _app.Run(_app.LoggedIn(), NewRoadInspectionWithoutAsset.Replace("Regions[0]", "Regions[1]") + "run PopulateAssetNoProximityFunction\nrun AssetSelectedCommand Assets[0]\nrun ReverseSelectedCommand\n" + PartOfTheRoad
+                + "location -37.8440 144.9600\nrun DetermineClosestChainageFromOnSelectedAssetCommand\nlocation -37.8340 144.9600\nrun DetermineClosestChainageToOnSelectedAssetCommand\n" + Start
                 + "location -37.8400 144.9601\nrun AddNewJobForAssetTypeCommand JobAssetTypes[0]\n");
             Assert.Contains("  SelectedCarriageway = Reverse", reverse.After("> run AddNewJobForAssetTypeCommand JobAssetTypes[0]"));
+            Assert.Contains("  ChainageDescription = \"Chainage from 943 to 2056 Reverse\"", reverse.After("> run DetermineClosestChainageToOnSelectedAssetCommand"));
         }
 
         [Fact]

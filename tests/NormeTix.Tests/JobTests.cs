@@ -218,7 +218,7 @@ namespace NormeTix.Tests
 
         /// <summary>
         /// Then a fix on River Road (chainage 1110 forward), turned to its reverse carriageway and
-        /// ended at reverse chainage 1600, keeps the job at reverse chainage 1390.
+        /// ended at the reverse chainage closest to a later fix (1601), keeps the job at reverse chainage 1390.
         /// </summary>
         [Fact]
         public void UsingTheLocationWithoutAGpsFixSaysSo()
