@@ -60,6 +60,9 @@ namespace NormeTix.Droid.Views
             }, () => {
                 ViewModel.DetailInitializeCompleted -= ViewModel_DetailInitializeCompleted;
             }));
+
+            // Initialize may have raised TabsUpdated before OnResume attached the handler, as EditJobTabView allows for.
+            ViewModel_TabsUpdated(this, EventArgs.Empty);
         }
 
         /// <summary>

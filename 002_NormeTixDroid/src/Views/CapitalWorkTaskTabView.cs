@@ -74,6 +74,9 @@ namespace NormeTix.Droid.Views
             {
                 ViewModel.AlertsUpdated -= ViewModel_AlertsUpdated;
             }));
+
+            // Initialize may have added the tabs before OnResume attached the handler, as EditJobTabView allows for.
+            ViewModel_TabsUpdated(this, EventArgs.Empty);
         }
 
         private void SetupViews()
