@@ -52,11 +52,10 @@ namespace NormeTix.Tests
                 Assert.Equal("2", _app.Server(db => db.ExecuteScalar<string>("select Value from Setting where _id = 4")));
                 Assert.Equal(2, _app.Server(db => db.ExecuteScalar<int>("select count(*) from Job c join Job p on p._id = c.LinkedJobID where c.UniqueID like 'c0000000-%' and p.UniqueID like 'c0000000-%'")));
                 // Downloaded as mlee's change, not as a change of this device's user.
-                var userId = _app.Server(db => db.ExecuteScalar<int>("select ModifiedUserID from Job where _id = 1"));
                 using (var db = run.Db())
                 {
                     Assert.Equal("Pothole outside no. 14", db.ExecuteScalar<string>("select LiteralDescription from Job where _id = 1"));
-                    Assert.Equal(userId, db.ExecuteScalar<int>("select ModifiedUserID from Job where _id = 1"));
+                    Assert.Equal(2, db.ExecuteScalar<int>("select ModifiedUserID from Job where _id = 1"));
                     Assert.True(db.ExecuteScalar<bool>("select Modified <= LastSync from Job where _id = 1"));
                 }
             }
