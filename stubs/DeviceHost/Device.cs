@@ -59,14 +59,17 @@ namespace DeviceHost
         class MainThread : SynchronizationContext
         {
             readonly BlockingCollection<Action> _work = new BlockingCollection<Action>();
+            readonly Thread _thread;
 
             public MainThread(Action<Exception> failed)
             {
-                new Thread(() =>
+                _thread = new Thread(() =>
                 {
                     SetSynchronizationContext(this);
                     foreach (var work in _work.GetConsumingEnumerable())
                     {
+                        if (_work.IsAddingCompleted)
+                            continue;
                         try
                         {
                             work();
@@ -76,14 +79,25 @@ namespace DeviceHost
                             failed(ex);
                         }
                     }
-                }) { IsBackground = true }.Start();
+                }) { IsBackground = true };
+                _thread.Start();
             }
 
             /// <summary>The callback runs in the execution context of the code that posted it, so it is part of that code's Work.</summary>
             public override void Post(SendOrPostCallback callback, object state)
             {
                 var context = ExecutionContext.Capture();
-                _work.Add(() => ExecutionContext.Run(context, _ => callback(state), null));
+                lock (_work)
+                    if (!_work.IsAddingCompleted)
+                        _work.Add(() => ExecutionContext.Run(context, _ => callback(state), null));
+            }
+
+            /// <summary>It runs nothing more once what it runs now is done (30 seconds at most): neither what waits for its turn nor what is posted later.</summary>
+            public void End()
+            {
+                lock (_work)
+                    _work.CompleteAdding();
+                _thread.Join(TimeSpan.FromSeconds(30));
             }
 
             /// <summary>Nothing is waiting for its turn.</summary>
@@ -132,6 +146,17 @@ namespace DeviceHost
 
         Activity Top => _stack.LastOrDefault();
 
+        /// <summary>
+        /// The app's process ends, as it does on Android after the app has quit: its main thread runs nothing more, and the
+        /// app's work that still runs (its queries among it) is waited for (30 seconds at most).
+        /// </summary>
+        public void End()
+        {
+            _mainThread.End();
+            for (var waiting = System.Diagnostics.Stopwatch.StartNew(); !_work.Idle() && waiting.Elapsed.TotalSeconds < 30;)
+                Thread.Sleep(1);
+        }
+
         /// <summary>Starts the launcher, then takes lines until quit, the end of the input or the last activity closing.</summary>
         public void Run()
         {
@@ -163,6 +188,10 @@ namespace DeviceHost
                     _output.WriteLine("[exception] " + ex);
                 }
             }
+            // Quitting leaves the app as Android does: its activities are finished and destroyed, so that their view models
+            // clean up, and the app's work that goes on meanwhile is waited for.
+            Do(() => _stack.ForEach(activity => activity.Finish()));
+            Settle();
         }
 
         string ReadLine()

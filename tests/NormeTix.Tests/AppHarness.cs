@@ -116,7 +116,8 @@ namespace NormeTix.Tests
 
         /// <summary>
         /// Starts the app on the data folder as a new process would, feeds it the script's lines
-        /// (then quit), waits for its syncs and uploads to end and gives what it printed. The
+        /// (then quit), waits for its syncs and uploads to end, ends it as its process would end (so
+        /// that none of its work reaches the next run's database) and gives what it printed. The
         /// server is this harness's unless another address is given.
         /// </summary>
         public DeviceRun Run(string folder, string script, string server = null)
@@ -140,11 +141,12 @@ namespace NormeTix.Tests
             var console = Console.Out;
             Console.SetOut(output);
             Exception failed = null;
+            var host = new DeviceHost.Device(new StringReader(script + "\nquit\n"), output, true);
             var device = new Thread(() =>
             {
                 try
                 {
-                    new DeviceHost.Device(new StringReader(script + "\nquit\n"), output, true).Run();
+                    host.Run();
                 }
                 catch (Exception ex)
                 {
@@ -160,6 +162,7 @@ namespace NormeTix.Tests
             var upload = typeof(NormeTix.Droid.Services.UploadSyncService).GetField("_syncTask", BindingFlags.NonPublic | BindingFlags.Static);
             for (var i = 0; i < 600 && (sync.IsSyncing() || upload.GetValue(null) is TaskCancel { CancelCompleted: false }); i++)
                 Thread.Sleep(50);
+            host.End();
             NormeTix.Data.Repository.SQLiteConnection.Close().Wait();
             return new DeviceRun(folder, text.ToString());
         }
