@@ -54,7 +54,14 @@ namespace Android.App
         public View FindViewById(int id) => id == Android.Resource.Id.Content ? Content : Content.FindViewById(id);
         public T FindViewById<T>(int id) where T : View => Content.FindViewById<T>(id);
 
-        public void RunOnUiThread(Action action) => action();
+        /// <summary>At once on the main thread; from another thread, on the main thread's next turn, as on Android.</summary>
+        public void RunOnUiThread(Action action)
+        {
+            if (System.Threading.SynchronizationContext.Current == Application.SynchronizationContext)
+                action();
+            else
+                Android.Views.MainThread.Post(action);
+        }
 
         public void InvalidateOptionsMenu() => OnCreateOptionsMenu(new Menu());
 

@@ -14,6 +14,7 @@ using System.Collections;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Diagnostics.Tracing;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -119,6 +120,9 @@ namespace DeviceHost
                     Interlocked.Increment(ref change.CurrentValue._running);
             });
 
+            /// <summary>Follows the delays that the work awaits.</summary>
+            static readonly Delays Awaited = new Delays();
+
             readonly MainThread _mainThread;
             int _running;
             int _idleChecks;
@@ -133,7 +137,7 @@ namespace DeviceHost
             }, null);
 
             /// <summary>
-            /// No thread runs any of it and neither the main thread nor the thread pool
+            /// No thread runs any of it, none of its delays waits, and neither the main thread nor the thread pool
             /// has work waiting, on 20 checks in a row (a part handed from one thread to another is briefly counted nowhere).
             /// </summary>
             public bool Idle()
@@ -141,6 +145,31 @@ namespace DeviceHost
                 var idle = Volatile.Read(ref _running) == 0 && _mainThread.Idle && ThreadPool.PendingWorkItemCount == 0;
                 _idleChecks = idle ? _idleChecks + 1 : 0;
                 return _idleChecks >= 20;
+            }
+
+            /// <summary>
+            /// A Task.Delay that a part of the work starts (a debounce, a poll) counts as one of its running parts until it ends,
+            /// though no thread runs it meanwhile; the runtime's task events (TplEventSource, raised on the thread that starts or
+            /// ends the delay) tell both.
+            /// </summary>
+            class Delays : EventListener
+            {
+                readonly ConcurrentDictionary<int, Work> _waiting = new ConcurrentDictionary<int, Work>();
+
+                protected override void OnEventSourceCreated(EventSource source)
+                {
+                    // Keyword 8, AsyncCausalityOperation: TraceOperationBegin(TaskID, OperationName) and TraceOperationEnd(TaskID).
+                    if (source.Name == "System.Threading.Tasks.TplEventSource")
+                        EnableEvents(source, EventLevel.Informational, (EventKeywords)8);
+                }
+
+                protected override void OnEventWritten(EventWrittenEventArgs e)
+                {
+                    if (e.EventName == "TraceOperationBegin" && e.Payload[1] as string == "Task.Delay" && Current.Value is Work work && _waiting.TryAdd((int)e.Payload[0], work))
+                        Interlocked.Increment(ref work._running);
+                    else if (e.EventName == "TraceOperationEnd" && _waiting.TryRemove((int)e.Payload[0], out var ended))
+                        Interlocked.Decrement(ref ended._running);
+                }
             }
         }
 
@@ -188,10 +217,6 @@ namespace DeviceHost
                     _output.WriteLine("[exception] " + ex);
                 }
             }
-            // Quitting leaves the app as Android does: its activities are finished and destroyed, so that their view models
-            // clean up, and the app's work that goes on meanwhile is waited for.
-            Do(() => _stack.ForEach(activity => activity.Finish()));
-            Settle();
         }
 
         string ReadLine()

@@ -85,6 +85,8 @@ namespace NormeTix.Tests
             Assert.Contains("TaskName = \"Pour kerb\"", run.Output);
             Assert.Contains("[alert] Hold Point Active: You may not start this task until all previous hold points have passed.", run.Output);
             Assert.Null(_app.Server(db => db.Table<CapitalWorkTask>().Single(t => t._id == 2).ActualStart));
+            // Quitting with the task open ends the app as its process ends: no result comes back to the task list.
+            Assert.DoesNotContain("[exception]", run.Output);
         }
     }
 }

@@ -1172,17 +1172,17 @@ namespace NormeTix.Droid.Views
 
         private void ViewModel_MapItemUpdated(object sender, MapItemUpdatedEventArgs e)
         {
-            if (!_markersAndOverlays.ContainsKey(e.ListKey))
-                return;
-
-            var list = _markersAndOverlays[e.ListKey];
-            var markersOrOverlays = list.Where(m => m.ViewModel == e.ViewModel).ToList();
-
-            if (markersOrOverlays.IsNullOrEmpty())
-                return;
-
             Activity?.RunOnUiThread(() =>
             {
+                if (!_markersAndOverlays.ContainsKey(e.ListKey))
+                    return;
+
+                var list = _markersAndOverlays[e.ListKey];
+                var markersOrOverlays = list.Where(m => m.ViewModel == e.ViewModel).ToList();
+
+                if (markersOrOverlays.IsNullOrEmpty())
+                    return;
+
                 if (_selectedPolylines.Any(l => l.ViewModel == e.ViewModel) || _selectedPolygons.Any(p => p.ViewModel == e.ViewModel))
                 {
                     DeselectPolylinesAndPolygons();
