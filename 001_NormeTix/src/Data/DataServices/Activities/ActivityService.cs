@@ -82,7 +82,8 @@ namespace NormeTix.Data.DataServices.Activities
                 ProvisionalMustHaveResponseForRoadClass.HasValue ||
                 ProgrammedMustHaveResponseForRoadClass.HasValue ||
                 IncludeOnlyForChildJobs.HasValue ||
-                IncludeNotForChildJobs.HasValue))
+                IncludeNotForChildJobs.HasValue ||
+                ExcludeWhereNoPriorityForRoadClass.HasValue))
             {
                 needDistinctKeyword = true;
             }
@@ -102,7 +103,8 @@ namespace NormeTix.Data.DataServices.Activities
                 ProvisionalMustHaveResponseForRoadClass.HasValue ||
                 ProgrammedMustHaveResponseForRoadClass.HasValue ||
                 IncludeOnlyForChildJobs.HasValue ||
-                IncludeNotForChildJobs.HasValue)
+                IncludeNotForChildJobs.HasValue ||
+                ExcludeWhereNoPriorityForRoadClass.HasValue)
             {
                 query += String.Format(@" left outer join Intervention on Intervention.ActivityID = Activity._id and Intervention.Status={0}", (int)Status.Active);
             }
@@ -112,7 +114,7 @@ namespace NormeTix.Data.DataServices.Activities
                 ProgrammedMustHaveResponseForRoadClass.HasValue ||
                 ExcludeWhereNoPriorityForRoadClass.HasValue)
             {
-                // Unlike the category filter, ExcludeWhereNoPriorityForRoadClass is the last
+                // As in the category filter, ExcludeWhereNoPriorityForRoadClass is the last
                 // fallback here, so it also sets the road class.
                 var roadClass = RoutineMustHaveResponseForRoadClass ?? ProvisionalMustHaveResponseForRoadClass ?? ProgrammedMustHaveResponseForRoadClass ?? ExcludeWhereNoPriorityForRoadClass;
                 query += String.Format(@" left outer join Response on Response.InterventionID=Intervention._id and Response.Status={0} and Response.RoadClass={1}",

@@ -61,7 +61,8 @@ namespace NormeTix.Data.DataServices.ActivityCategories
                 ProvisionalMustHaveResponseForRoadClass.HasValue ||
                 ProgrammedMustHaveResponseForRoadClass.HasValue ||
                 IncludeOnlyForChildJobs.HasValue ||
-                IncludeNotForChildJobs.HasValue))
+                IncludeNotForChildJobs.HasValue ||
+                ExcludeWhereNoPriorityForRoadClass.HasValue))
             {
                 needDistinctKeyword = true;
             }
@@ -82,23 +83,24 @@ namespace NormeTix.Data.DataServices.ActivityCategories
                 ProvisionalMustHaveResponseForRoadClass.HasValue ||
                 ProgrammedMustHaveResponseForRoadClass.HasValue ||
                 IncludeOnlyForChildJobs.HasValue ||
-                IncludeNotForChildJobs.HasValue)
+                IncludeNotForChildJobs.HasValue ||
+                ExcludeWhereNoPriorityForRoadClass.HasValue)
             {
                 query += String.Format(@" left outer join Activity on Activity.ActivityCategoryID = ActivityCategory._id and Activity.Status={0}
                              left outer join Intervention on Intervention.ActivityID = Activity._id and Intervention.Status={1}",
                              (int)Status.Active, (int)Status.Active);
             }
 
-            // When only ExcludeWhereNoPriorityForRoadClass is set, Intervention is not joined
-            // here, yet this join refers to it.
+            // This join refers to Intervention, which is joined above whenever any of these
+            // options is set.
             if (RoutineMustHaveResponseForRoadClass.HasValue ||
                 ProvisionalMustHaveResponseForRoadClass.HasValue ||
                 ProgrammedMustHaveResponseForRoadClass.HasValue ||
                 ExcludeWhereNoPriorityForRoadClass.HasValue)
             {
-                // The first set road class wins; if the three response options are all null this
-                // yields 0, not the ExcludeWhereNoPriority value.
-                var roadClass = RoutineMustHaveResponseForRoadClass ?? ProvisionalMustHaveResponseForRoadClass ?? ProgrammedMustHaveResponseForRoadClass.GetValueOrDefault();
+                // The first set road class wins; if the three response options are all null the
+                // ExcludeWhereNoPriority value is used.
+                var roadClass = RoutineMustHaveResponseForRoadClass ?? ProvisionalMustHaveResponseForRoadClass ?? ProgrammedMustHaveResponseForRoadClass ?? ExcludeWhereNoPriorityForRoadClass.GetValueOrDefault();
                 query += String.Format(@" left outer join Response on Response.InterventionID=Intervention._id and Response.Status={0} and Response.RoadClass={1}",
                         (int)Status.Active, roadClass);
             }
