@@ -172,7 +172,7 @@ namespace NormeTix.Data.DataServices.AssetLocationAssets
         {
             // Non-integer entries are dropped and the rest sorted ascending, so the joined list
             // has a fixed order. For example "7,3,x" becomes 3,7, which is joined as '3,7'.
-            List<int?> ids = conditionalStyling.Value1.Split(',').ToList().ConvertAll(idString => int.TryParse(idString, out var id) ? (int?)id : null).Where(id => id.HasValue).OrderBy(id => id).ToList();
+            List<int?> ids = (conditionalStyling.Value1 ?? string.Empty).Split(',').ToList().ConvertAll(idString => int.TryParse(idString, out var id) ? (int?)id : null).Where(id => id.HasValue).OrderBy(id => id).ToList();
 
             // Generate the whenClause for the query
             List<string> whereClauses = new List<string>();
@@ -187,20 +187,20 @@ namespace NormeTix.Data.DataServices.AssetLocationAssets
 
             string clause = conditionalStyling.Operator switch
             {
-                "Is equal to" => $@"(select group_concat(ReferenceItemID)
+                "Is equal to" => $@"(select group_concat(ReferenceItemID) from (select ReferenceItemID
                                      from AssetReferenceItem
                                      where AssetReferenceItem.AssetID = Asset._id
                                      and Status = {(int)Status.Active}
-                                     order by ReferenceItemID asc) = '{string.Join(",", ids)}'",
-                "Is not equal to" => $@"(select group_concat(ReferenceItemID)
+                                     order by ReferenceItemID asc)) = '{string.Join(",", ids)}'",
+                "Is not equal to" => $@"(select group_concat(ReferenceItemID) from (select ReferenceItemID
                                      from AssetReferenceItem
                                      where AssetReferenceItem.AssetID = Asset._id
                                      and Status = {(int)Status.Active}
-                                     order by ReferenceItemID asc) <> '{string.Join(",", ids)}'",
+                                     order by ReferenceItemID asc)) <> '{string.Join(",", ids)}'",
                 "Is null" => $"not exists (select 1 from AssetReferenceItem where AssetReferenceItem.AssetID = Asset._id and Status = {(int)Status.Active})",
                 "Is not null" => $"exists (select 1 from AssetReferenceItem where AssetReferenceItem.AssetID = Asset._id and Status = {(int)Status.Active})",
-                "Contains" => "(" + string.Join(" OR ", whereClauses) + ")",
-                "Does not contain" => "(" + string.Join(" AND ", notWhereClauses) + ")",
+                "Contains" when whereClauses.Count > 0 => "(" + string.Join(" OR ", whereClauses) + ")",
+                "Does not contain" when notWhereClauses.Count > 0 => "(" + string.Join(" AND ", notWhereClauses) + ")",
                 _ => string.Empty,
             };
 
@@ -304,7 +304,7 @@ namespace NormeTix.Data.DataServices.AssetLocationAssets
                                                     and RoadClass.Status = {7}
                                                     order by Classification.SortOrder limit 1                                                    
                                                 )
-                                                GROUP BY Asset._id) GroupedAssetLocation on GroupedAssetLocation.AssetID = AssetDetail.AssetID and (GroupedAssetLocation.Carriageway is null or GroupedAssetLocation.Carriageway=AssetDetail.PerDirectionCarriageway)
+                                                GROUP BY Asset._id, ContractAsset.ContractID, AssetLocation.Carriageway) GroupedAssetLocation on GroupedAssetLocation.AssetID = AssetDetail.AssetID and (GroupedAssetLocation.Carriageway is null or GroupedAssetLocation.Carriageway=AssetDetail.PerDirectionCarriageway)
                                                                   and GroupedAssetLocation.ContractID=ContractAssetContractID
                             {8}",
                             selectClausePtOne, (int)Status.Active, queryBackgroundColour, queryForegroundColour, (int)Status.Active, (int)Status.Active,
