@@ -84,8 +84,9 @@ namespace NormeTix.Data.DataServices.AssetLocations
                     // Each range is grouped in its own parentheses and joined with "or", so a
                     // location matching any one range passes.
                     sql += $" and (";
-                    foreach (var range in cRanges)
+                    for (int i = 0; i < cRanges.Count; i++)
                     {
+                        var range = cRanges[i];
                         sql += $"(AssetLocation.Carriageway={(int)range.Carriageway}";
                         if (range.MinChainage != null)
                         {
@@ -96,7 +97,7 @@ namespace NormeTix.Data.DataServices.AssetLocations
                             sql += $" and AssetLocation.ChainageFrom <= {range.MaxChainage}";
                         }
                         sql += $")";
-                        if (cRanges.IndexOf(range) < cRanges.Count - 1) { sql += $" or "; };
+                        if (i < cRanges.Count - 1) { sql += $" or "; };
                     }
                     sql += $")";
                 }

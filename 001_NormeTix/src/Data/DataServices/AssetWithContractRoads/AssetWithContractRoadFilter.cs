@@ -241,8 +241,9 @@ namespace NormeTix.Data.DataServices.AssetWithContractRoads
                     // SQL.
                     var rangeSql = " and (";
 
-                    foreach (var chainageRange in ChainageRanges)
+                    for (int i = 0; i < ChainageRanges.Count; i++)
                     {
+                        var chainageRange = ChainageRanges[i];
                         rangeSql += "(";
 
                         var conditions = new List<string>();
@@ -282,9 +283,7 @@ namespace NormeTix.Data.DataServices.AssetWithContractRoads
 
                         rangeSql += ")";
 
-                        // IndexOf finds the first equal item, so duplicate ranges in the list can
-                        // change where " or " goes.
-                        if (ChainageRanges.IndexOf(chainageRange) < ChainageRanges.Count - 1)
+                        if (i < ChainageRanges.Count - 1)
                         {
                             rangeSql += " or ";
                         }

@@ -356,8 +356,9 @@ namespace NormeTix.Data.DataServices.Assets
             {
                 // Overlaps one of the ranges
                 string orFilter = " and (";
-                foreach (var range in AssetChainageRanges)
+                for (int i = 0; i < AssetChainageRanges.Count; i++)
                 {
+                    var range = AssetChainageRanges[i];
                     orFilter += "(";
                     var filters = new List<string>();
                     if (range.MinChainage != null)
@@ -387,9 +388,7 @@ namespace NormeTix.Data.DataServices.Assets
 
                     orFilter += string.Join(" and ", filters);
                     orFilter += ")";
-                    // IndexOf finds the first equal item, so if the same range object appears
-                    // twice in the list a stray " or " can be left before the closing bracket.
-                    if (AssetChainageRanges.IndexOf(range) < AssetChainageRanges.Count - 1)
+                    if (i < AssetChainageRanges.Count - 1)
                     {
                         orFilter += " or ";
                     }
