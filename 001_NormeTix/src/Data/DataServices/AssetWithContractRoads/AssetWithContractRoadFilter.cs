@@ -237,8 +237,7 @@ namespace NormeTix.Data.DataServices.AssetWithContractRoads
                 if (subquery ?? true)
                 {
                     // Ranges are joined with or, and the conditions inside each range with and. A
-                    // range with no min, max or carriageway would give "()", which is not valid
-                    // SQL.
+                    // range with no min, max or carriageway matches every asset.
                     var rangeSql = " and (";
 
                     for (int i = 0; i < ChainageRanges.Count; i++)
@@ -279,7 +278,7 @@ namespace NormeTix.Data.DataServices.AssetWithContractRoads
                             conditions.Add($"Asset.Direction = {(int)chainageRange.Carriageway}");
                         }
 
-                        rangeSql += string.Join(" and ", conditions);
+                        rangeSql += conditions.Any() ? string.Join(" and ", conditions) : "1 = 1";
 
                         rangeSql += ")";
 

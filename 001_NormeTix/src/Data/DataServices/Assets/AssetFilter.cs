@@ -351,7 +351,7 @@ namespace NormeTix.Data.DataServices.Assets
 
             // Each range becomes one bracketed group of anded tests and the groups are ored, so an
             // asset passes when it overlaps any one range. A range with no bounds and no
-            // carriageway yields an empty "()" group.
+            // carriageway matches every asset.
             if (!AssetChainageRanges.IsNullOrEmpty())
             {
                 // Overlaps one of the ranges
@@ -386,7 +386,7 @@ namespace NormeTix.Data.DataServices.Assets
                         filters.Add($"Asset.Direction = {(int)range.Carriageway}");
                     }
 
-                    orFilter += string.Join(" and ", filters);
+                    orFilter += filters.Any() ? string.Join(" and ", filters) : "1 = 1";
                     orFilter += ")";
                     if (i < AssetChainageRanges.Count - 1)
                     {
