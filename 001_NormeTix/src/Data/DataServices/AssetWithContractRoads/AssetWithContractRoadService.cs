@@ -135,7 +135,7 @@ namespace NormeTix.Data.DataServices.AssetWithContractRoads
             var dataStatus = (int)DatabaseValue.Status.Active;
             var where = await filter.WhereClause();
 
-            var sql = $@"select distinct count(((Asset._id + ifNull(ContractRoad._id, 0)) * (Asset._id + ifNull(ContractRoad._id, 0) + 1) / 2) + ifNull(ContractRoad._id, 0))
+            var sql = $@"select count(distinct ((Asset._id + ifNull(ContractRoad._id, 0)) * (Asset._id + ifNull(ContractRoad._id, 0) + 1) / 2) + ifNull(ContractRoad._id, 0))
                                                     from Asset 
                                                     inner join AssetType on Asset.AssetTypeID = AssetType._id
                                                     left outer join Road on Road.AssetID=Asset._id and Road.Status={(int)DatabaseValue.Status.Active}
