@@ -157,7 +157,7 @@ namespace NormeTix.Data.DataServices.Assets
         {
             return new AssetFilter
             {
-                AllAssetTypeNodes = ListMerge(filterA.AssetTypeNodes, filterB.AssetTypeNodes),
+                AllAssetTypeNodes = ListMerge(filterA.AllAssetTypeNodes, filterB.AllAssetTypeNodes),
                 AssetChainageRanges = ListMerge(filterA.AssetChainageRanges, filterB.AssetChainageRanges),
                 AssetHierarchyItemIDs = ListMerge(filterA.AssetHierarchyItemIDs, filterB.AssetHierarchyItemIDs),
                 AssetIds = ListMerge(filterA.AssetIds, filterB.AssetIds),
