@@ -28,7 +28,7 @@ namespace NormeTix.Data.DataServices.CapitalWorkTasks
         /// <summary>
         /// The supervisor join is needed only by the company/contract exclusions in Where(). Both
         /// methods check the same list, so the alias exists exactly when it is referenced. Because
-        /// it is an inner join, works without a matching supervisor drop out of the results.
+        /// it is a left join, works without a matching supervisor stay in the results.
         /// </summary>
         public string Joins()
         {
@@ -36,7 +36,7 @@ namespace NormeTix.Data.DataServices.CapitalWorkTasks
             
             if (!NotCompanyIdContractIds.IsNullOrEmpty())
             {
-                joins.Add("inner join SystemUser SupervisorUser on CapitalWork.SupervisorUserID=SupervisorUser._id");
+                joins.Add("left join SystemUser SupervisorUser on CapitalWork.SupervisorUserID=SupervisorUser._id");
             }
 
             return string.Join("\n", joins);
@@ -87,7 +87,7 @@ namespace NormeTix.Data.DataServices.CapitalWorkTasks
                 foreach (var companyIdContractId in NotCompanyIdContractIds)
                 {
                     companyContractConditions.Add(
-                        $"(CapitalWork.ContractID <> {companyIdContractId.ContractId} or SupervisorUser.CompanyID <> {companyIdContractId.CompanyId})");                                                        
+                        $"(CapitalWork.ContractID <> {companyIdContractId.ContractId} or SupervisorUser.CompanyID is null or SupervisorUser.CompanyID <> {companyIdContractId.CompanyId})");                                                        
                 }
                 
                 sb.Append(" and " + string.Join(" and ", companyContractConditions));
