@@ -259,6 +259,7 @@ namespace NormeTix.Data.DataServices.Classifications
             // This offset is the chainage at which the current child starts on its parent. Each
             // hop adds it, so that chainage moves from the child's frame into the parent's frame.
             int nextAssetChainageFrom = asset.ChainageFrom ?? 0;
+            IAssetCore nextChildAsset = asset;
             Classification classification = null;
 
             // The loop walks up the parent chain until a classification is found or the chain
@@ -274,7 +275,7 @@ namespace NormeTix.Data.DataServices.Classifications
                 {
                     var classificationResult = await
                         GetClassificationFromLinearParent(
-                            asset,
+                            nextChildAsset,
                             contractId,
                             assetType,
                             roadId.GetValueOrDefault(),
@@ -312,6 +313,7 @@ namespace NormeTix.Data.DataServices.Classifications
                 if (classification == null)
                 {
                     nextAssetChainageFrom = parentAsset?.ChainageFrom ?? 0;
+                    nextChildAsset = parentAsset;
                     nextParentAssetId = parentAsset?.ParentAssetID;
                 }
             }
