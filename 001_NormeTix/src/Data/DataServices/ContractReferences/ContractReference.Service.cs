@@ -130,9 +130,9 @@ namespace NormeTix.Data.DataServices.ContractReferences
 				return primaryReferences;
 			}
 			
-			// Unlike the other asset levels this has no null guard, so when assetId is null it
-			// matches references with no asset, road or classification.
-			primaryReferences = FilterAndSortByQuantity(contractReferences.Where(cr => mainProperty(cr) == mainValue).Where(cr => cr.AssetID == assetId && cr.ContractRoadID == null && cr.ClassificationID == null), quantity);
+			// Like the other asset levels this requires an asset, so references with no asset,
+			// road or classification are left to the later levels.
+			primaryReferences = FilterAndSortByQuantity(contractReferences.Where(cr => mainProperty(cr) == mainValue).Where(cr => cr.AssetID != null && cr.AssetID == assetId && cr.ContractRoadID == null && cr.ClassificationID == null), quantity);
 
 			if (primaryReferences.Count > 0)
 			{
@@ -305,7 +305,7 @@ namespace NormeTix.Data.DataServices.ContractReferences
 
 			// Only one level of child tasks is flattened in; grandchildren reached only through
 			// ChildTasks are not added.
-			allTasks.AddRange(allTasks.SelectMany(t => t.ChildTasks));
+			allTasks.AddRange(allTasks.SelectMany(t => t.ChildTasks).ToList());
 
 			var referenceIDsForTasks = allTasks.ConvertAll(task => task.ReferenceID);
 
