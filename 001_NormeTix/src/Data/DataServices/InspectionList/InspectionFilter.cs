@@ -102,8 +102,7 @@ namespace NormeTix.Data.DataServices.InspectionList
 
 			if (!CustomModuleParentSourceTableName.IsNullOrEmpty())
 			{
-				// Joined only when an ID or unique ID is given, matching the where clause below,
-				// which needs the ID set.
+				// Joined only when an ID or unique ID is given, matching the where clause below.
 				if (CustomModuleParentSourceTableID != null || !string.IsNullOrWhiteSpace(CustomModuleParentSourceTableUniqueID))
 					joins.Add($"left outer join CustomModuleParent on CustomModuleParent.InspectionID = Inspection._id");
 			}
@@ -316,6 +315,8 @@ namespace NormeTix.Data.DataServices.InspectionList
 						where.Append($" and CustomModuleParent.SourceTableName = '{EscapeSqlString(CustomModuleParentSourceTableName)}' and (CustomModuleParent.SourceTableUniqueID = '{EscapeSqlString(CustomModuleParentSourceTableUniqueID)}' or CustomModuleParent.SourceTableID = {CustomModuleParentSourceTableID})");
 					else if (CustomModuleParentSourceTableID != null)
 						where.Append($" and CustomModuleParent.SourceTableName = '{EscapeSqlString(CustomModuleParentSourceTableName)}' and CustomModuleParent.SourceTableID = {CustomModuleParentSourceTableID}");
+					else if (!string.IsNullOrWhiteSpace(CustomModuleParentSourceTableUniqueID))
+						where.Append($" and CustomModuleParent.SourceTableName = '{EscapeSqlString(CustomModuleParentSourceTableName)}' and CustomModuleParent.SourceTableUniqueID = '{EscapeSqlString(CustomModuleParentSourceTableUniqueID)}'");
 				}
 					
 				// Matches inspections where the user is either creator or last modifier.
@@ -638,8 +639,8 @@ namespace NormeTix.Data.DataServices.InspectionList
 
 		/// <summary>
 		/// Each contract keeps only inspections created by, or assigned to users of, companies
-		/// allowed for it. Contracts in NotContractIds are skipped. If all are skipped, " and ()"
-		/// is produced.
+		/// allowed for it. Contracts in NotContractIds are skipped. If all are skipped, nothing
+		/// matches.
 		/// </summary>
 		private bool AddCompanyContractClauseForInspectionGroup(StringBuilder where)
 		{
@@ -658,7 +659,7 @@ namespace NormeTix.Data.DataServices.InspectionList
 						$"and ((CreatedCompany._id is null or CreatedCompany._id in (" + string.Join(",", contractIdGroup.Select(c=>c.CompanyId)) + ")) " +
 						$"or (AssignedUser.CompanyID is not null and AssignedUser.CompanyID in (" + string.Join(",", contractIdGroup.Select(c=>c.CompanyId)) + "))))");
 				}
-				where.Append(" and (" + string.Join(" or ", contractIdClauses) + ")");
+				where.Append(contractIdClauses.Count > 0 ? " and (" + string.Join(" or ", contractIdClauses) + ")" : " and 1=0");
 				return true;
 			}
 
@@ -680,7 +681,7 @@ namespace NormeTix.Data.DataServices.InspectionList
 						$"and (CreatedUser.CompanyID in (" + string.Join(",", contractIdGroup.Select(c=>c.CompanyId)) + ") or " +
 						$"(AssignedUser.CompanyID is not null and AssignedUser.CompanyID in (" + string.Join(",", contractIdGroup.Select(c=>c.CompanyId)) + "))))");
 				}
-				where.Append(" and (" + string.Join(" or ", contractIdClauses) + ")");
+				where.Append(contractIdClauses.Count > 0 ? " and (" + string.Join(" or ", contractIdClauses) + ")" : " and 1=0");
 				return true;
 			}
 
