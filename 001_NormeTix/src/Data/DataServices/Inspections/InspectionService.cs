@@ -197,9 +197,9 @@ namespace NormeTix.Data.DataServices.Inspections
 
         public async Task<int> GetModifiedInspectionCount()
         {
-            // This query returns one row holding the count, so Count here is the number of rows
-            // returned, not the count value itself.
-            return (await Repository.ExecuteQuery("select count(*) from Inspection where Modified > LastSync or LastSync is null")).Count;
+            // This query returns one row per modified inspection, so Count here is the number of
+            // modified inspections.
+            return (await Repository.ExecuteQuery("select Inspection.* from Inspection where Modified > LastSync or LastSync is null")).Count;
         }
 
         public async Task UpdateLastLocationInspectionStatus(MvxCoordinates coordinates, int? inspectionID)
