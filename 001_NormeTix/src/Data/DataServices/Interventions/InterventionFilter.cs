@@ -54,7 +54,11 @@ namespace NormeTix.Data.DataServices.Interventions
             bool needsDistinct = false;
             if (!needsDistinct)
             {
-                if (this.RoutineMustHaveResponseForRoadClass != null)
+                if (this.RoutineMustHaveResponseForRoadClass != null ||
+                    this.ProvisionalMustHaveResponseForRoadClass != null ||
+                    this.ProgrammedMustHaveResponseForRoadClass != null ||
+                    this.DisallowHazardForRoadClass != null ||
+                    this.ExcludeWhereNoPriorityForRoadClass != null)
                 {
                     needsDistinct = true;
                 }
