@@ -87,12 +87,12 @@ namespace NormeTix.Data.DataServices.Location
                             if (!filter.ContractRoadIds.IsNullOrEmpty())
                             {
                                 var allCachedContractRoads = _cacheService.GetAllCached<ContractRoad>();
-                                // The cache is used only when every cached contract road is among
-                                // the requested ids. Otherwise the repository is queried. Unlike
-                                // the repository query, this cache path does not filter by road.
-                                if (allCachedContractRoads.All(cr => filter.ContractRoadIds.Contains(cr._id)))
+                                // The cache is used only when every requested id is among the
+                                // cached contract roads. Otherwise the repository is queried. Like
+                                // the repository query, this cache path filters by road.
+                                if (filter.ContractRoadIds.All(id => allCachedContractRoads.Any(cr => cr._id == id)))
                                 {
-                                    contractRoads = allCachedContractRoads.Where(cr => filter.ContractRoadIds.Contains(cr._id)).ToList();
+                                    contractRoads = allCachedContractRoads.Where(cr => filter.ContractRoadIds.Contains(cr._id) && cr.RoadID == road._id).ToList();
                                 }
                                 else
                                 {
@@ -535,7 +535,7 @@ namespace NormeTix.Data.DataServices.Location
                 result.Carriageway = (DatabaseValue.Carriageway)result.AssetLocation.Carriageway.Value;
             }
 
-            if (loadedPoints != null)
+            if (loadedPoints != null && result.Road != null)
             {
                 // An explicit filter chainage wins. Otherwise the chainage is worked out from the
                 // location point, using the preloaded points when there are any. This path reads
@@ -574,7 +574,7 @@ namespace NormeTix.Data.DataServices.Location
 
             if (result.Chainage != null)
             {
-                if (loadedPoints != null)
+                if (loadedPoints != null && result.Road != null)
                 {
                     result.Coordinate = (await _assetLocationService.GetPointForChainage(result.AssetLocation, loadedPoints, result.Road._id, result.Chainage.Value, nearbyPoint))?.Coordinate;
                 }
@@ -639,10 +639,8 @@ namespace NormeTix.Data.DataServices.Location
         private void SetChainageToClosestWithinRanges(LocationDetail locationDetail, List<ChainageRange> chainageRanges)
         {
             // Both ends are compared inclusively, and no change is made when the chainage is
-            // already inside a range. A null bound makes that range count as "not inside".
-            var insideChainageRanges = chainageRanges.Any(range =>
-                range.MinChainage <= locationDetail.Chainage
-                && range.MaxChainage >= locationDetail.Chainage);
+            // already inside a range. A null bound leaves that side of the range open.
+            var insideChainageRanges = chainageRanges.Any(range => range.IsInRange(locationDetail.Chainage.Value));
 
             if (!insideChainageRanges)
             {
@@ -650,9 +648,17 @@ namespace NormeTix.Data.DataServices.Location
                 foreach (var range in chainageRanges)
                 {
                     int? rangeChainage = null;
-                    // Throws when a range has a null bound. That exception reaches the catch in
-                    // GetLocationDetail.
-                    if (Math.Abs(range.MinChainage.Value - locationDetail.Chainage.Value) <
+                    // A range with one null bound snaps to its other bound, and a range with no
+                    // bounds is skipped.
+                    if (range.MinChainage == null || range.MaxChainage == null)
+                    {
+                        rangeChainage = range.MinChainage ?? range.MaxChainage;
+                        if (rangeChainage == null)
+                        {
+                            continue;
+                        }
+                    }
+                    else if (Math.Abs(range.MinChainage.Value - locationDetail.Chainage.Value) <
                         Math.Abs(range.MaxChainage.Value - locationDetail.Chainage.Value))
                     {
                         rangeChainage = range.MinChainage.Value;
