@@ -97,7 +97,8 @@ namespace NormeTix.Data.DataServices.NotificationJobInspections
             var orFilterList = new List<string>();
             foreach (var filter in orFilters)
             {
-                orFilterList.Add("(" + GetWhereClause(filter, false) + ")");
+                var filterClause = GetWhereClause(filter, false);
+                orFilterList.Add("(" + (filterClause != "" ? filterClause : "1 = 1") + ")");
             }
 
             // With no or-filters the whole OR group is dropped rather than left as an empty
@@ -180,13 +181,13 @@ namespace NormeTix.Data.DataServices.NotificationJobInspections
 
             // Each listed action is tested as a bit flag. For example, action 4 against Action 6
             // gives 6 & 4 = 4, which is above 0, so it matches.
-            if (filter.ActiveActions != null)
+            if (filter.ActiveActions != null && filter.ActiveActions.Any())
             {
                 whereClauses.Add(string.Join(" and ",
                     filter.ActiveActions.Select(action => $"Notification.Action & {action} > 0")));
             }
 
-            if (filter.InactiveActions != null)
+            if (filter.InactiveActions != null && filter.InactiveActions.Any())
             {
                 whereClauses.Add(string.Join(" and ",
                     filter.InactiveActions.Select(action => $"Notification.Action & {action} = 0")));
