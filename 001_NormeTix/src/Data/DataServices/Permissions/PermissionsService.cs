@@ -252,7 +252,7 @@ namespace NormeTix.Data.DataServices.Permissions
                 // Builds the chain from the given company up through its parents; with no contract
                 // a company can have several parent links, so the walk branches and can visit a
                 // parent more than once.
-                AddToList(sourceList, sourceList.FirstOrDefault(cc => cc.CompanyID == companyId), ref resultList);
+                foreach (var startContract in sourceList.Where(cc => cc.CompanyID == companyId).ToList()) AddToList(sourceList, startContract, ref resultList);
 
                 // Each chain entry contributes its parent, so the given company itself is never an
                 // owner here; only companies above it are asked.
@@ -286,7 +286,7 @@ namespace NormeTix.Data.DataServices.Permissions
                         // company-to-company settings.
                         permissions.AddRange(await GetPermissionsBetweenCompanies(companyContract.ParentCompanyID.Value, companyContract.CompanyID, aclItemName, actions.Where(a => a.AclItemID == item._id).Select(a => a._id).ToList(), defaultValue, sourceTableName, sourceTableId));
 
-                        foreach (var action in actions)
+                        foreach (var action in actions.Where(a => a.AclItemID == item._id))
                         {
                             // Skips an action already recorded for this parent; with no contract
                             // the contract id is ignored, so one record per parent and action is
@@ -360,7 +360,7 @@ namespace NormeTix.Data.DataServices.Permissions
 
                         permissions.AddRange(await GetPermissionsBetweenCompanies(companyContract.ParentCompanyID.Value, companyContract.CompanyID, aclItemName, actions.Where(a => a.AclItemID == item._id).Select(a=>a._id).ToList(), defaultValue, sourceTableName, sourceTableId));
 
-                        foreach (var action in actions)
+                        foreach (var action in actions.Where(a => a.AclItemID == item._id))
                         {
                             // With a contract given, the condition compares each record's contract
                             // id to this contract link.
