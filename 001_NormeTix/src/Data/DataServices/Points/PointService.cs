@@ -290,7 +290,7 @@ namespace NormeTix.Data.DataServices.Points
         public string Joins()
         {
             string sql = "";
-            if (PointTypeCode != null || PreferredPointTypeSettingContractID != null)
+            if (PointTypeCode != null || PreferredPointTypeSettingContractID != null || !PreferredPointTypeIds.IsNullOrEmpty())
             {
                 sql += @" inner join PointType on Point.PointTypeID = PointType._id";
             }
@@ -387,8 +387,8 @@ namespace NormeTix.Data.DataServices.Points
                 where += " and (" + preferredPointTypes + "PointType.AssetTypeID is not null)";
             }
 
-            // This clause refers to PointType, which Joins adds only for PointTypeCode or
-            // PreferredPointTypeSettingContractID.
+            // This clause refers to PointType, which Joins adds for PointTypeCode,
+            // PreferredPointTypeSettingContractID or PreferredPointTypeIds.
             if (!PreferredPointTypeIds.IsNullOrEmpty())
             {
                 where += " and (Point.PointTypeID in (" + string.Join(",", PreferredPointTypeIds) + ") or PointType.AssetTypeID is not null)";
