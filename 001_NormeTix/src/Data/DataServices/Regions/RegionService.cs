@@ -74,9 +74,11 @@ namespace NormeTix.Data.DataServices.Regions
         public string Joins()
         {
             string sql = "";
-            // This check does not include AssetTypeCompanyIds, yet the CompanyContract join below
-            // refers to Contract, so that filter needs one of these fields set too.
+            // This check includes every field whose join or where clause refers to Contract.
             if (ContainsAssetId != null ||
+                RegionId != null ||
+                SpecificationId != null ||
+                !AssetTypeCompanyIds.IsNullOrEmpty() ||
                 CompanyId != null ||
                 UserId != null ||
                 FilterOutNotPreferred != null ||
