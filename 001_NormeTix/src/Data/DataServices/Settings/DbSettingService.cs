@@ -437,8 +437,8 @@ namespace NormeTix.Data.DataServices.Settings
         {
             // The parent setting is created if it is missing, so this call can insert two rows.
             Setting setting = await GetOrCreateSetting(settingName);
-            // The lookup ignores Status, so a soft-deleted item is found and its value updated.
-            // But its Status stays 1, so it remains hidden from the getters.
+            // The lookup ignores Status, so a soft-deleted item is found, its value updated and
+            // it is made active again.
             SettingList settingList = await SettingListRepository.FindAsync(sl => sl.SettingID == setting._id && sl.RecordID == recordId);
             if (settingList == null)
             {
@@ -455,6 +455,7 @@ namespace NormeTix.Data.DataServices.Settings
             else
             {
                 settingList.Value = value;
+                settingList.Status = 0;
             }
 
             await SettingListRepository.InsertOrUpdateAsync(settingList, true);
@@ -495,9 +496,9 @@ namespace NormeTix.Data.DataServices.Settings
             {
                 return null;
             }
-            // This ignores Status, so it can return the value of a soft-deleted item. When several
-            // items share the RecordID, whichever one the repository returns is used.
-            SettingList settingList = await SettingListRepository.FindAsync(sl => sl.SettingID == setting._id && sl.RecordID == recordId);
+            // Only active items are matched. When several active items share the RecordID,
+            // whichever one the repository returns is used.
+            SettingList settingList = await SettingListRepository.FindAsync(sl => sl.SettingID == setting._id && sl.RecordID == recordId && sl.Status == 0);
             return settingList?.Value;
         }
 
