@@ -80,7 +80,7 @@ namespace NormeTix.Data.DataServices.TimesheetItems
                 var contractInQuery = $"{ColumnNames.ContractID} in ({string.Join(",", ContractIds)})";
                 // The bare table names here need the CapitalWorks, Inspections and Jobs tables in
                 // the query. Joins() never adds them, so only GetTimesheetItemSums supplies them.
-                result += $"and ({TableNames.CapitalWorks}.{contractInQuery} or {TableNames.Inspections}.{contractInQuery} or {TableNames.Jobs}.{contractInQuery})";
+                result += $" and ({TableNames.CapitalWorks}.{contractInQuery} or {TableNames.Inspections}.{contractInQuery} or {TableNames.Jobs}.{contractInQuery})";
             }
 
             return result;

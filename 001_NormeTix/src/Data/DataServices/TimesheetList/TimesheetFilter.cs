@@ -86,7 +86,7 @@ namespace NormeTix.Data.DataServices.TimesheetList
                 var contractInQuery = $"{ColumnNames.ContractID} in ({string.Join(",", ContractIds)})";
                 // A timesheet matches if whichever source it joins to (capital work, inspection or
                 // job) has one of the contracts. The left outer joins leave the other two null.
-                result += $"and ({TableNames.CapitalWorks}.{contractInQuery} or {TableNames.Inspections}.{contractInQuery} or {TableNames.Jobs}.{contractInQuery})";
+                result += $" and ({TableNames.CapitalWorks}.{contractInQuery} or {TableNames.Inspections}.{contractInQuery} or {TableNames.Jobs}.{contractInQuery})";
             }
 
             return result;
