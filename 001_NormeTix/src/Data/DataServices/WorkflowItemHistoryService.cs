@@ -59,10 +59,10 @@ namespace NormeTix.Data.DataServices
 
                         WorkflowItem nextItem = workflowItems?.FirstOrDefault(wi => wi._id == nextMovement.WorkflowItemToID);
                         // The walk stops when a movement points to an item that is not in
-                        // workflowItems, or when no movement leaves the current item. Nothing here
-                        // tracks visited items, so movements that form a cycle keep this loop
-                        // running.
-                        while (nextItem != null)
+                        // workflowItems, or when no movement leaves the current item. It also stops
+                        // when a movement leads back to an item already visited in this walk.
+                        HashSet<WorkflowItem> visitedItems = new HashSet<WorkflowItem>();
+                        while (nextItem != null && visitedItems.Add(nextItem))
                         {
                             // Latitude and longitude stay null when location or its coordinates
                             // are null, so entries can still be built without a position fix.
