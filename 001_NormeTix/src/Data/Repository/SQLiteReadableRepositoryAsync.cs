@@ -140,7 +140,7 @@ namespace NormeTix.Data.Repository
 			{
 				// Only the Where part becomes SQL; the Select delegate runs in memory over the
 				// rows that are read.
-				return ReadAsync<IEnumerable<V>>( conn => _innerQuery.Where( predicate ).Select( scalar ) );
+				return ReadAsync<IEnumerable<V>>( conn => _innerQuery.Where( predicate ).Select( scalar ).ToList() );
 			}
 
 			private Task<V> ReadAsync<V>( Func<SQLiteConnectionWithLock, V> read )
