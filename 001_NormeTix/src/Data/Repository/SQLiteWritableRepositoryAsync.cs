@@ -51,13 +51,12 @@ namespace NormeTix.Data.Repository
 				foreach( var indexSchema in indexSchemas )
 				{
 					var index = ( indexSchema[ 1 ] as string ).ToLower();
-					// Only plain "create index" statements are dropped; unique indexes are not
-					// matched and stay on the table through the rename.
-					if( index.StartsWith( "create index" ) )
+					// Both plain and unique "create index" statements are dropped.
+					if( index.StartsWith( "create index" ) || index.StartsWith( "create unique index" ) )
 					{
 						// Turns "create index name on t(...)" into "drop index name". The text is
 						// lowercased, so the name is dropped in lowercase.
-						var indexName = index.Substring( 0, index.IndexOf( " on " ) ).Replace( "create", "drop" );
+						var indexName = index.Substring( 0, index.IndexOf( " on " ) ).Replace( "create unique index", "drop index" ).Replace( "create", "drop" );
 						connection.Execute( indexName );
 					}
 				}
