@@ -47,7 +47,7 @@ namespace NormeTix.Extras
             }
 
             var localDate = TimeUtility.DateFromUnixTime(millis);
-            return TimeZoneInfo.ConvertTimeToUtc(localDate.Value, TimeZoneInfo.Utc);
+            return TimeZoneInfo.ConvertTimeToUtc(DateTime.SpecifyKind(localDate.Value, DateTimeKind.Unspecified), TimeZoneInfo.Local);
         }
 
         public static long GetLocalTime()
