@@ -124,34 +124,34 @@ namespace NormeTix {
                         if (DateTime.Now.TimeOfDay > shiftStart && DateTime.Now.TimeOfDay < shiftEnd && shiftEnd > shiftStart)
                         {
                             fromDate = date1.AddMinutes(shiftStart.Value.TotalMinutes).ToLong();
-                            toDate = date2.AddMinutes(shiftEnd.Value.TotalMinutes).ToLong();
+                            toDate = date1.AddMinutes(shiftEnd.Value.TotalMinutes).ToLong();
                         }
                         else if (DateTime.Now.TimeOfDay < shiftStart && shiftEnd > shiftStart)
                         {
                             fromDate = date1.AddMinutes(shiftStart.Value.TotalMinutes).ToLong();
-                            toDate = date2.AddMinutes(shiftEnd.Value.TotalMinutes).ToLong();
+                            toDate = date1.AddMinutes(shiftEnd.Value.TotalMinutes).ToLong();
                         }
                         else if (DateTime.Now.TimeOfDay > shiftEnd && shiftEnd > shiftStart)
                         {
                             fromDate = date1.AddMinutes(shiftStart.Value.TotalMinutes).ToLong();
-                            toDate = date2.AddMinutes(shiftEnd.Value.TotalMinutes).ToLong();
+                            toDate = date1.AddMinutes(shiftEnd.Value.TotalMinutes).ToLong();
                         }
                         else if (DateTime.Now.TimeOfDay > shiftStart && DateTime.Now.TimeOfDay > shiftEnd && shiftEnd < shiftStart)
                         {
                             fromDate = date1.AddMinutes(shiftStart.Value.TotalMinutes).ToLong();
-                            toDate = date2.AddDays(1).AddMinutes(shiftEnd.Value.TotalMinutes).ToLong();
+                            toDate = date1.AddDays(1).AddMinutes(shiftEnd.Value.TotalMinutes).ToLong();
                         }
                         else if (DateTime.Now.TimeOfDay < shiftStart && DateTime.Now.TimeOfDay < shiftEnd && shiftEnd < shiftStart)
                         {
                             // Before both times of an overnight shift, the shift began yesterday,
                             // so the start moves back a day.
                             fromDate = date1.AddDays(-1).AddMinutes(shiftStart.Value.TotalMinutes).ToLong();
-                            toDate = date2.AddMinutes(shiftEnd.Value.TotalMinutes).ToLong();
+                            toDate = date1.AddMinutes(shiftEnd.Value.TotalMinutes).ToLong();
                         }
                         else if (DateTime.Now.TimeOfDay < shiftStart && DateTime.Now.TimeOfDay > shiftEnd && shiftEnd < shiftStart)
                         {
                             fromDate = date1.AddDays(-1).AddMinutes(shiftStart.Value.TotalMinutes).ToLong();
-                            toDate = date2.AddMinutes(shiftEnd.Value.TotalMinutes).ToLong();
+                            toDate = date1.AddMinutes(shiftEnd.Value.TotalMinutes).ToLong();
                         }
                     }
                     else

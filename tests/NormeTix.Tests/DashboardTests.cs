@@ -41,16 +41,17 @@ namespace NormeTix.Tests
         [Fact]
         public void TheInspectionCountsOpenTheInspectionList()
         {
-            // One inspection planned for now, another already done; each has the Planned status a scheduled one carries.
+            // One inspection planned for now, another already done, a third planned for tomorrow; each has the Planned status a scheduled one carries.
             var folder = _app.LoggedIn();
             var now = System.DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
             AppHarness.Change(folder, "insert into InspectionGroup (_id, InspectionTypeID, ContractID, Status) values (960, 1, 1, 0)",
-                $"insert into Inspection (_id, InspectionGroupID, InspectionTypeID, ContractID, AssetID, Status, Name, PlannedDateFrom, PlannedDateTo, AssignedUserID) values (961, 960, 1, 1, 1, 0, 'Kerb check', {now}, {now}, 1), (962, 960, 1, 1, 1, 0, 'Sign check', {now}, {now}, 1)",
+                $"insert into Inspection (_id, InspectionGroupID, InspectionTypeID, ContractID, AssetID, Status, Name, PlannedDateFrom, PlannedDateTo, AssignedUserID) values (961, 960, 1, 1, 1, 0, 'Kerb check', {now}, {now}, 1), (962, 960, 1, 1, 1, 0, 'Sign check', {now}, {now}, 1), (966, 960, 1, 1, 1, 0, 'Drain check', {now + 86400000}, {now + 86400000}, 1)",
                 $"insert into InspectionStatus (_id, InspectionID, InspectionStatus, StatusDate, Status) values (963, 962, {(int)DatabaseValue.InspectionStatus.Completed}, {now}, 0), " +
-                    $"(964, 961, {(int)DatabaseValue.InspectionStatus.Planned}, {now - 1}, 0), (965, 962, {(int)DatabaseValue.InspectionStatus.Planned}, {now - 1}, 0)");
+                    $"(964, 961, {(int)DatabaseValue.InspectionStatus.Planned}, {now - 1}, 0), (965, 962, {(int)DatabaseValue.InspectionStatus.Planned}, {now - 1}, 0), (967, 966, {(int)DatabaseValue.InspectionStatus.Planned}, {now - 1}, 0)",
+                "insert into Setting (_id, SystemUserID, CompanyID, Name, Value, Status) values (60, 1, 1, 'ShiftStart', '00:00', 0), (61, 1, 1, 'ShiftEnd', '23:59:59', 0)");
 
-            // Then back on the dashboard, a form's count opens that form's list.
-            var run = _app.Run(folder, "run InspectionScheduledCommand\nshow InspectionsList\nset SelectedTabIndex 0\nrun InspectionTypeForms[0].FormAssignedCommand false");
+            // The shift range (today's shift, not tomorrow's) lists the scheduled one; then back on the dashboard, a form's count opens that form's list.
+            var run = _app.Run(folder, "run InspectionRangeCommand RangeValues[1]\nrun InspectionScheduledCommand\nshow InspectionsList\nset SelectedTabIndex 0\nrun InspectionTypeForms[0].FormAssignedCommand false");
 
             Assert.Contains("InspectionScheduledCount = \"1\"", run.Output);
             Assert.Contains("InspectionCompletedCount = \"1\"", run.Output);
