@@ -126,7 +126,7 @@ public class InspectionTypeFormViewModel
         {
             return new MvxAsyncCommand<CompanyOrSystemUser>((user) =>
             {
-                return AssignedCompanyOrUserChanged?.Invoke(user);
+                return AssignedCompanyOrUserChanged?.Invoke(user) ?? Task.CompletedTask;
             });
         }
     }
