@@ -157,7 +157,7 @@ namespace NormeTix.Maps
                 // Falls back to the first ResourceURL of any format when no PNG template exists or
                 // its template is blank.
                 if (string.IsNullOrWhiteSpace(resourceURL))
-                    resourceURL = xLayer.Descendants(wmts + "ResourceURL").FirstOrDefault().Attribute("template")?.Value;
+                    resourceURL = xLayer.Descendants(wmts + "ResourceURL").FirstOrDefault()?.Attribute("template")?.Value;
 
 
                 // Get the default style.
