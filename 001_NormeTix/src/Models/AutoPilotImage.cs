@@ -36,7 +36,7 @@ namespace NormeTix.Models
         {
             // Parses the JSON text again on every read, so changes made to the returned dictionary
             // are lost unless it is assigned back.
-            get { return JsonConvert.DeserializeObject<Dictionary<string, string>>(Metadata); }
+            get { return Metadata == null ? null : JsonConvert.DeserializeObject<Dictionary<string, string>>(Metadata); }
             // Assigning the property rewrites the stored Metadata JSON from the given dictionary.
             set { Metadata = JsonConvert.SerializeObject(value); }
         }
