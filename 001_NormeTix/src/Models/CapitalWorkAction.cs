@@ -78,10 +78,10 @@ namespace NormeTix.Models
 		{
 			var config = new MapperConfiguration(cfg =>
 			{
-				cfg.CreateMap<JobAction, JobAction>();
+				cfg.CreateMap<CapitalWorkAction, CapitalWorkAction>();
 			});
 			IMapper iMapper = config.CreateMapper();
-			IAction newAction = new JobAction();
+			var newAction = new CapitalWorkAction();
 			iMapper.Map(this, newAction);
 			return newAction;
 		}
