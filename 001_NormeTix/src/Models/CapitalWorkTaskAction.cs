@@ -78,10 +78,10 @@ namespace NormeTix.Models
 		{
 			var config = new MapperConfiguration(cfg =>
 			{
-				cfg.CreateMap<JobAction, JobAction>();
+				cfg.CreateMap<CapitalWorkTaskAction, CapitalWorkTaskAction>();
 			});
 			IMapper iMapper = config.CreateMapper();
-			IAction newAction = new JobAction();
+			CapitalWorkTaskAction newAction = new CapitalWorkTaskAction();
 			iMapper.Map(this, newAction);
 			return newAction;
 		}
