@@ -20,19 +20,18 @@ namespace NormeTix.Models
         }
 
         /// <summary>
-        /// Labels come from Description attributes, or enum names when no field has one.
+        /// Labels come from Description attributes, or the enum name for a field without one.
         /// </summary>
         public static List<EnumerationModel> GetObjectsFromEnumeration(Type enumerationType)
         {
             var result = new List<EnumerationModel>();
-            // Only fields with a Description attribute are collected, so labels line up by
-            // position with the enum values.
-            var names = (from f in enumerationType.GetFields()
+            // One label per enum value, in the same order as the enum values: the Description
+            // attribute when present, otherwise the member name.
+            var names = (from object v in Enum.GetValues(enumerationType)
+                         let f = enumerationType.GetField(Enum.GetName(enumerationType, v))
                          let a = (DescriptionAttribute)f.GetCustomAttribute(typeof(DescriptionAttribute))
-                         where a != null
-                         select a.Description).ToList();
-            // Assumes every member has a description or none does; with 3 values and 2
-            // descriptions, names[2] throws.
+                         select a != null ? a.Description : f.Name).ToList();
+            // Falls back to the enum names when no label was produced.
             if (names == null || names.Count == 0)
                 names = Enum.GetNames(enumerationType).ToList();
             var index = 0;
