@@ -49,6 +49,9 @@ namespace NormeTix.Services
 
         private readonly object _uploadFailedLocker = new object();
 
+        //last tick value handed out as a photo file name
+        private static long _lastNameTicks;
+
         //reduce the number of error messages sent to the server when credentials are out of date, log no more than 1 a minute
         private DateTime? _errorLogAdded = null;
 
@@ -81,6 +84,19 @@ namespace NormeTix.Services
             _thirdPartyInfoMessage = _messenger.Subscribe<ThirdPartyInfoService.ThirdPartyInfoMessage>(ThirdPartyInfoMessageReceived);
         }
 
+        private static string NextUniqueName()
+        {
+            long ticks = DateTime.UtcNow.Ticks;
+            long last;
+            do
+            {
+                last = Interlocked.Read(ref _lastNameTicks);
+                if (ticks <= last)
+                { ticks = last + 1; }
+            } while (Interlocked.CompareExchange(ref _lastNameTicks, ticks, last) != last);
+            return ticks.ToString();
+        }
+
         public async Task ConfirmStorageExists()
         {
             await _autoPilotImageRepository.CreateRepositoryAsync();
@@ -101,10 +117,9 @@ namespace NormeTix.Services
                     pictures.Where(p => !p.Bytes.IsNullOrEmpty())
                         .Select(bytesAndMetadata =>
                         {
-                            // The file name is the current UTC tick count. Two images written
-                            // within the same tick would get the same name, and the second would
-                            // overwrite the first.
-                            string uniqueName = DateTime.UtcNow.Ticks.ToString();
+                            // The file name is the current UTC tick count, moved past the last
+                            // name handed out so images written within the same tick differ.
+                            string uniqueName = NextUniqueName();
                             _fileSystem.File.WriteAllBytes(Path.Combine(_fileService.AutoPilotPendingPhotosFolder, uniqueName + ".jpg"), bytesAndMetadata.Bytes);
                             return new AutoPilotImage
                             {
@@ -364,16 +379,16 @@ namespace NormeTix.Services
                     //inspectionId caused by a user opening an inspection, taking photos, but not changing data; a new one isn't saved until a change is made.  remove the value here so it doesn't error
                     if (inspection?._id > 0)
                     {
-                        //sets the _id value so when the normal _inspectionTask gets bulk upserted all at once, it has a base value to save to
+                        //sets the InspectionId value so when the normal _inspectionTask gets bulk upserted all at once, it has a base value to save to
                         images.Where(p => p.InspectionUniqueId == uniqueId)
                             .ToList()
-                            .ForEach(p => p._id = inspection._id);
+                            .ForEach(p => p.InspectionId = inspection._id);
 
-                        // Queued photos for the same inspection get the same _id now, so later
+                        // Queued photos for the same inspection get the same InspectionId now, so later
                         // batches agree with this one.
                         _pendingUploads.Where(p => p.InspectionUniqueId == uniqueId)
                             .ToList()
-                            .ForEach(p => p._id = inspection._id);
+                            .ForEach(p => p.InspectionId = inspection._id);
                     }
                     else
                     { images.RemoveAll(p => p.InspectionUniqueId == uniqueId); }
