@@ -309,7 +309,7 @@ namespace NormeTix.Services
 				if (cacheLinks != null)
 				{
 					// Links are processed in parallel, and the inner lists are plain List objects,
-					// so two links of the same type and id can add to one list at once.
+					// so each list is locked while it is read or added to.
 					cacheLinks.AsParallel().ForAll(link =>
 					{
 						if (link.GetLinkId != null || link.GetLinkUniqueId != null)
@@ -321,20 +321,19 @@ namespace NormeTix.Services
 							{
 								if (!_linkedIdReverseLookup.TryGetValue(link.LinkType, out ConcurrentDictionary<int, List<string>> idCacheKeys))
 								{
-									idCacheKeys = new ConcurrentDictionary<int, List<string>>();
-									_linkedIdReverseLookup[link.LinkType] = idCacheKeys;
+									idCacheKeys = _linkedIdReverseLookup.GetOrAdd(link.LinkType, new ConcurrentDictionary<int, List<string>>());
 								}
 
 								if (!idCacheKeys.TryGetValue(linkId.Value, out List<string> cacheKeys))
 								{
-									cacheKeys = new List<string>();
-									idCacheKeys[linkId.Value] = cacheKeys;
+									cacheKeys = idCacheKeys.GetOrAdd(linkId.Value, new List<string>());
 								}
 
 								// Avoids listing a key twice when the same entry is fetched again
 								// with the same links.
-								if (!cacheKeys.Contains(customKey))
-									cacheKeys.Add(customKey);
+								lock (cacheKeys)
+									if (!cacheKeys.Contains(customKey))
+										cacheKeys.Add(customKey);
 							}
 
 							var linkUniqueId = link.GetLinkUniqueId?.Invoke(cached.Item);
@@ -342,18 +341,17 @@ namespace NormeTix.Services
 							{
 								if (!_linkedUniqueIdReverseLookup.TryGetValue(link.LinkType, out ConcurrentDictionary<string, List<string>> uniqueIdCacheKeys))
 								{
-									uniqueIdCacheKeys = new ConcurrentDictionary<string, List<string>>();
-									_linkedUniqueIdReverseLookup[link.LinkType] = uniqueIdCacheKeys;
+									uniqueIdCacheKeys = _linkedUniqueIdReverseLookup.GetOrAdd(link.LinkType, new ConcurrentDictionary<string, List<string>>());
 								}
 
 								if (!uniqueIdCacheKeys.TryGetValue(linkUniqueId, out List<string> cacheKeys))
 								{
-									cacheKeys = new List<string>();
-									uniqueIdCacheKeys[linkUniqueId] = cacheKeys;
+									cacheKeys = uniqueIdCacheKeys.GetOrAdd(linkUniqueId, new List<string>());
 								}
 
-								if (!cacheKeys.Contains(customKey))
-									cacheKeys.Add(customKey);
+								lock (cacheKeys)
+									if (!cacheKeys.Contains(customKey))
+										cacheKeys.Add(customKey);
 							}
 						}
 					});
@@ -403,8 +401,9 @@ namespace NormeTix.Services
 				{
 					// Only the custom-key entries are removed; the key lists in the reverse lookup
 					// are kept, so a later clear may try keys that are already gone.
-					foreach (var cacheKey in cacheKeys)
-						_customCache.TryRemove(cacheKey, out _);
+					lock (cacheKeys)
+						foreach (var cacheKey in cacheKeys)
+							_customCache.TryRemove(cacheKey, out _);
 				}
 			}
 
@@ -414,8 +413,9 @@ namespace NormeTix.Services
 				if (_linkedUniqueIdReverseLookup.TryGetValue(typeof(U), out ConcurrentDictionary<string, List<string>> uniqueIdCacheKeys) &&
 					uniqueIdCacheKeys.TryGetValue(uniqueId, out List<string> cacheKeys))
 				{
-					foreach (var cacheKey in cacheKeys)
-						_customCache.TryRemove(cacheKey, out _);
+					lock (cacheKeys)
+						foreach (var cacheKey in cacheKeys)
+							_customCache.TryRemove(cacheKey, out _);
 				}
 			}
 
