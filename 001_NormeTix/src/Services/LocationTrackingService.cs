@@ -166,7 +166,7 @@ namespace NormeTix.Services
             if (inspectionHeaders?.Any() == true)
             {
                 selectedAsset = inspectionHeaders.ToList().Find(i => i.InspectionWithRouteRoad?.Inspection?.UniqueID == mainInspectionUniqueID
-                    || (mainInspectionID != 0 && i.InspectionWithRouteRoad?.Inspection?._id == mainInspectionID)).SelectedAsset;
+                    || (mainInspectionID != 0 && i.InspectionWithRouteRoad?.Inspection?._id == mainInspectionID))?.SelectedAsset;
             }
             else
             {
