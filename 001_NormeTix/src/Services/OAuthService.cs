@@ -123,10 +123,11 @@ namespace NormeTix.Services
                     // Uses the access token from the token response to read the Graph profile.
                     request.Headers.Authorization = new AuthenticationHeaderValue("bearer", e.Account.Properties["access_token"]);
                     var response = await client.SendAsync(request);
+                    response.EnsureSuccessStatusCode();
                     var content = await response.Content.ReadAsStringAsync();
                     var userInfo = JsonConvert.DeserializeObject<OAuthUserInfo>(content);
-                    // Sign-in uses the UPN as the user name. A non-success response still
-                    // deserializes, so this can be null instead of throwing.
+                    // Sign-in uses the UPN as the user name. A non-success response throws
+                    // above and is handled as a failure.
                     e.Account.Username = userInfo.userPrincipalName;
 
                     if (_successAction != null)
