@@ -294,7 +294,7 @@ namespace NormeTix.Services
 
                             failedAction?.Invoke(photo._id);
 
-                            return;
+                            continue;
                         }
 
                         // ConfigureAwait(false) means the file writing and the callbacks below may
