@@ -86,13 +86,13 @@ namespace NormeTix.Services
 			var endPoint =
 				await _pointService.GetEndPoint(roadId, oppositeCarriageway, null, null, null, null, contractId);
 
-			// The chainage is read from the side that was passed in, not the opposite side, even
-			// though the point was looked up on the opposite carriageway.
+			// The chainage is read from the opposite side, the same carriageway the point was
+			// looked up on.
 			pointsAndChainage.StartPointAndChainage = startPoint != null
 				? new PointAndChainage
 				{
 					Point = startPoint,
-					Chainage = carriageway == DatabaseValue.Carriageway.Forward
+					Chainage = oppositeCarriageway == DatabaseValue.Carriageway.Forward
 						? startPoint.Forward
 						: startPoint.Reverse
 				}
@@ -101,7 +101,7 @@ namespace NormeTix.Services
 				? new PointAndChainage
 				{
 					Point = endPoint,
-					Chainage = carriageway == DatabaseValue.Carriageway.Forward
+					Chainage = oppositeCarriageway == DatabaseValue.Carriageway.Forward
 						? endPoint.Forward
 						: endPoint.Reverse
 				}
