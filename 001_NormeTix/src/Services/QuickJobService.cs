@@ -1094,10 +1094,11 @@ namespace NormeTix.Services
                 }
                 else
                 {
-                    // When no other-direction asset is linked, an active job asset for the same
-                    // asset on another carriageway is set to Status 1 so only one direction stays
-                    // active.
-                    var otherDirectionAsset = await _jobAssetRepository.FindAsync(ja => ja.AssetID == job.AssetID && ja.Carriageway != job.Carriageway && ja.Status == 0);
+                    // When no other-direction asset is linked, an active job asset of this job for
+                    // the same asset on another carriageway is set to Status 1 so only one direction
+                    // stays active.
+                    var jobAssetJobId = linkedJobAsset.JobAsset.JobID;
+                    var otherDirectionAsset = await _jobAssetRepository.FindAsync(ja => ja.JobID == jobAssetJobId && ja.AssetID == job.AssetID && ja.Carriageway != job.Carriageway && ja.Status == 0);
                     if (otherDirectionAsset != null)
                     {
                         otherDirectionAsset.Status = 1;
