@@ -46,10 +46,15 @@ namespace NormeTix.Services
 
         public async Task<ThirdPartyInfoStatus> RefreshThirdPartyInfo(string host = null)
         {
+            var acquired = false;
             try
             {
                 // Waits at most one minute for a refresh already in progress.
-                await _getTokenSemaphore.WaitAsync(new TimeSpan(0, 1, 0));
+                acquired = await _getTokenSemaphore.WaitAsync(new TimeSpan(0, 1, 0));
+                if (!acquired)
+                {
+                    return ThirdPartyInfoStatus.UnableToRefresh;
+                }
 
                 // Only the photo expiry decides whether the cached pair is still fresh; the
                 // document expiry isn't checked here.
@@ -140,7 +145,10 @@ namespace NormeTix.Services
             }
             finally
             {
-                _getTokenSemaphore.Release();
+                if (acquired)
+                {
+                    _getTokenSemaphore.Release();
+                }
             }
 
             return ThirdPartyInfoStatus.UnableToRefresh;
