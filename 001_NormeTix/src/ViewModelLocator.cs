@@ -20,8 +20,7 @@ namespace NormeTix
 
         /// <summary>
         /// Resets the fields listed below to null, so the next get of each matching property builds
-        /// a fresh instance. _jobAssetViewModel is not reset here, so JobAssetViewModel keeps
-        /// returning its existing instance.
+        /// a fresh instance.
         /// </summary>
         public void ClearAllViewModels()
         {
@@ -29,6 +28,7 @@ namespace NormeTix
             _jobViewModel = null;
             _inspectionViewModel = null;
             _assetViewModel = null;
+            _jobAssetViewModel = null;
             _alertsViewModel = null;
         }
 
