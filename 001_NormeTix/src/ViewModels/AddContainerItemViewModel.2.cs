@@ -988,6 +988,12 @@ namespace NormeTix.ViewModels
                                           ToList().ConvertAll(branch => new CompanyIdContractId() { CompanyId = branch.CompanyId, ContractId = branch.ContractId }),
                 JobAssignedToMyCompanyOnly = !_jobAllowedToViewOtherCompanies ? true : default(bool?),
                 JobAssignedToUserId = _jobAllowedToViewOthers ? _jobFilter.JobAssignedToUserId : App.UserID,
+                CapitalWorkCompanyIdContractIds = _capitalWorksAllowedToViewOtherCompaniesInterCompany.Where(branch => branch.Allowed).
+                                          ToList().ConvertAll(branch => new CompanyIdContractId() { CompanyId = branch.CompanyId, ContractId = branch.ContractId }),
+                CapitalWorkTasksCompanyIdContractIds = _capitalWorksTasksAllowedToViewOtherCompaniesInterCompany.Where(branch => branch.Allowed).
+                                          ToList().ConvertAll(branch => new CompanyIdContractId() { CompanyId = branch.CompanyId, ContractId = branch.ContractId }),
+                CapitalWorkAssignedToMyCompanyOnly = !_capitalWorksAllowedToViewOtherCompanies ? true : default(bool?),
+                CapitalWorkAssignedToUserId = _capitalWorksAllowedToViewOthers ? _capitalWorkFilter.CapitalWorkAssignedToUserId : App.UserID,
                 SavedOpenSearch = jobSearchResult.Open ?? default,
                 SavedApprovedSearch = jobSearchResult.Approved ?? default,
                 SavedCompletedSearch = jobSearchResult.Completed ?? default,
