@@ -619,7 +619,13 @@ namespace NormeTix.Services
             {
                 _crashReportingService.RecordAction("GetActionToApplyPermissionsFilter failed", "PushNotificationService");
                 await _logService.AddLog(LogLevel.Critical, "PushNotificationService", "Failed to load permissions", ex);
-                return new Action<INotificationJobInspectionFilter>(filter => { });
+                return new Action<INotificationJobInspectionFilter>(filter =>
+                {
+                    filter.JobAssignedToCurrentCompany = true;
+                    filter.JobAssignedToCurrentUser = true;
+                    filter.InspectionUserInCurrentCompany = true;
+                    filter.InspectionUserIsCurrentUser = true;
+                });
             }
         }
     }

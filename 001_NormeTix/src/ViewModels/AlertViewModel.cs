@@ -468,10 +468,10 @@ namespace NormeTix.ViewModels
         }
 
         /// <summary>
-        /// Returns null when the user may see jobs and inspections of other users and companies, or
-        /// when the permission check throws. In both cases the caller falls back to an unrestricted
-        /// filter. Each restriction is either true or null, never false, so a null means "do not
-        /// restrict".
+        /// Returns null when the user may see jobs and inspections of other users and companies, in
+        /// which case the caller falls back to an unrestricted filter. When the permission check
+        /// throws, every restriction is applied. Each restriction is either true or null, never
+        /// false, so a null means "do not restrict".
         /// </summary>
         private async Task<INotificationJobInspectionFilter> GetPermissionFilter()
         {
@@ -507,7 +507,13 @@ namespace NormeTix.ViewModels
             {
                 _crashReportingService.RecordAction("AlertViewModel - GetPermissionFilter failed", "AlertViewModel");
                 await _logService.AddLog(LogLevel.Critical, "AlertViewModel", "Failed to load permissions", e);
-                return null;
+                return new NotificationJobInspectionFilter()
+                {
+                    JobAssignedToCurrentCompany = true,
+                    JobAssignedToCurrentUser = true,
+                    InspectionUserInCurrentCompany = true,
+                    InspectionUserIsCurrentUser = true
+                };
             }
         }
 
@@ -828,9 +834,9 @@ namespace NormeTix.ViewModels
         {
             if (_notificationChangedAfterSync)
             {
-                // The refresh after a sync always loads AllNotifications and does not reuse
-                // _alertFilter, so the list can end up differing from the selected filter option.
-                LoadAlerts("Refreshing list after sync...", NotificationFilter.AllNotifications).DoNotAwait();
+                // The refresh after a sync reuses _alertFilter, so the list matches the selected
+                // filter option.
+                LoadAlerts("Refreshing list after sync...", _alertFilter).DoNotAwait();
             }
             // The flag is cleared after every finished sync, whether or not a refresh was started.
             _notificationChangedAfterSync = false;

@@ -278,7 +278,7 @@ namespace NormeTix.ViewModels
         /// Each restriction is set to true only when the user lacks the matching "view others"
         /// permission. Otherwise it stays null, which applies no restriction. For example, a user
         /// without "View Jobs Assigned To Others" gets JobAssignedToCurrentUser = true. If any
-        /// permission lookup fails, only Read = false is kept, so the count is not limited.
+        /// permission lookup fails, every restriction is applied.
         /// </summary>
         private async Task<INotificationJobInspectionFilter> GetUnreadNotificationFilter()
         {
@@ -323,7 +323,11 @@ namespace NormeTix.ViewModels
 
                 var filter = new NotificationJobInspectionFilter
                 {
-                    Read = false
+                    Read = false,
+                    JobAssignedToCurrentCompany = true,
+                    JobAssignedToCurrentUser = true,
+                    InspectionUserInCurrentCompany = true,
+                    InspectionUserIsCurrentUser = true
                 };
 
                 return filter;
