@@ -690,6 +690,7 @@ namespace NormeTix.ViewModels
             AssetFilterMode = (AssetFilterMode)(await _dbSettingService.GetIntValue("Asset Filter Mode") ?? 0);
             var assetTypesCommaList = await _dbSettingService.GetValueList("Show Asset Type Nodes", null);
             _filter.AssetTypeNodes = assetTypesCommaList.Select(AssetTypeNode.FromString).ToList();
+            _filter.AssetHierarchyID = await _dbSettingService.GetIntValue("Asset Hierarchy ID");
             _filter.AssetHierarchyItemIDs = await _dbSettingService.GetIDList("Asset Hierarchy IDs", null);
             _filter.NotContractIds = await _dbSettingService.GetIDList("Preferred Contracts", "0");
             _filter.AssetTypeIds = _parameter.AssetTypeIDsToView;
