@@ -186,6 +186,17 @@ namespace NormeTix.ViewModels
         {
             await base.Initialize();
 
+            // A hierarchy passed in the arguments was already applied in Prepare, so the stored
+            // hierarchy, levels, items and selections are not loaded here.
+            if (_parameters?.AssetHierarchy != null)
+            {
+                if (AllowCollapse)
+                {
+                    Expanded = await _dbSettingService.GetBooleanValue("Hierarchy Section Expanded");
+                }
+                return;
+            }
+
             //Don't allow non-Preferred contractors to show assets
             List<int> visibleContractIds = _parameters?.ContractIDs ?? (await _contractService.GetContracts(new ContractFilter() { CompanyId = App.CompanyID, UserId = App.UserID, FilterOutNotPreferred = true })).Select(contract => contract._id).ToList();
 
