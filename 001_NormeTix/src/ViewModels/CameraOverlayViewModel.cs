@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Globalization;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
 using NormeTix.Data.DataServices.Settings;
@@ -196,7 +197,7 @@ namespace NormeTix.ViewModels
             if (saveLocationTask.Cancelled) { return; }
 
             // Stored as "X,Y,Width,Height", e.g. "20,20,100,100", the format LoadLocation splits.
-            await _dbSettingService.Save("Camera Overlay Location", string.Format("{0},{1},{2},{3}", X, Y, Width, Height));
+            await _dbSettingService.Save("Camera Overlay Location", string.Format(CultureInfo.InvariantCulture, "{0},{1},{2},{3}", X, Y, Width, Height));
         }
 
         public async Task LoadLocation()
@@ -227,10 +228,10 @@ namespace NormeTix.ViewModels
             {
                 // Backing fields are written directly so only one change is raised; a part that
                 // fails to parse becomes 0.
-                float.TryParse(cords[0], out _x);
-                float.TryParse(cords[1], out _y);
-                float.TryParse(cords[2], out _width);
-                float.TryParse(cords[3], out _height);
+                float.TryParse(cords[0], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out _x);
+                float.TryParse(cords[1], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out _y);
+                float.TryParse(cords[2], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out _width);
+                float.TryParse(cords[3], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out _height);
 
                 // Only X is raised; the view is expected to redraw the whole frame from it.
                 await RaisePropertyChanged(() => X);
