@@ -657,7 +657,7 @@ namespace NormeTix.ViewModels
 
                 var capitalWorkType = await _capitalWorkTypeRepository.FindAsync(_capitalWork.CapitalWorkTypeID);
                 
-                CapitalWorkTypeName = capitalWorkType.Name;
+                CapitalWorkTypeName = capitalWorkType?.Name;
 
                 DescriptionName = _capitalWork.Name;
                 DescriptionDetail = _capitalWork.Description;
