@@ -269,7 +269,7 @@ namespace NormeTix.ViewModels
 
                 Tabs.ReplaceWith(tabViewModels);
 
-                Parallel.ForEach(loadingTasks, async t => await t);
+                await Task.WhenAll(loadingTasks);
 
                 TabsUpdated?.Invoke(this, new EventArgs());
                 CustomModuleLists.AddRange(customModuleLists);
