@@ -551,6 +551,22 @@ namespace NormeTix.ViewModels
                 return null;
             }
 
+            bool tasksSaved = true;
+
+            if (this._taskGroups != null)
+            {
+                foreach (var taskGroup in this._taskGroups)
+                {
+                    tasksSaved = tasksSaved & await taskGroup.SaveTasks(_task._id, _task.UniqueID, false);
+                }
+            }
+
+            if (!tasksSaved)
+            {
+                await _userDialogService.AlertAsync("Failed to save task fields");
+                return null;
+            }
+
             if (TimesheetTypes != null && TimesheetTypes.Count > 0 && this.TaskStatus == ViewLogic.Enumerations.CapitalWorkTaskStatus.InProgress && CanCreateTimesheets)
             {
                 await _navigationService.Navigate<TimesheetTabViewModel, TimesheetViewArguments, TimesheetViewResult>(new TimesheetViewArguments
@@ -566,14 +582,6 @@ namespace NormeTix.ViewModels
             else
             {
                 await SaveCommentAndClose();
-            }
-
-            if (this._taskGroups != null)
-            {
-                foreach (var taskGroup in this._taskGroups)
-                {
-                    await taskGroup.SaveTasks(_task._id, _task.UniqueID, false);
-                }
             }
 
             return this._task == null ? null : new List<ITableUploadable>() { this._task };
