@@ -252,7 +252,7 @@ namespace NormeTix.ViewModels
                         || (!_canSeeTasksFromOtherCompanies && task.AssignedCompanyID != App.CompanyID)
                         || (_cannotSeeTasksFromCompanyIdAndContractId?.Any((cc => 
                                 cc.CompanyId == task.AssignedCompanyID 
-                                && cc.ContractId == _capitalWork.ContractID)) ?? false))
+                                && cc.ContractId == task.ContractID)) ?? false))
                     {
                         listItemModel.UserCanView = false;
                         continue;
@@ -528,24 +528,25 @@ namespace NormeTix.ViewModels
                 // need to complete the Capital Work.  
                 bool allCompleted = true;
                 // When the screen was opened from a filter rather than one capital work,
-                // CapitalWorkID is zero and is taken from the edited task. Once set, later edits
-                // reuse it without another lookup.
-                if (CapitalWorkID <= 0)
+                // CapitalWorkID is zero and the ID is taken from the edited task. The lookup runs
+                // for each edit.
+                var capitalWorkID = CapitalWorkID;
+                if (capitalWorkID <= 0)
                 {
                     var task = await _capitalWorkTaskService.GetCapitalWorkTask(arguments.CapitalWorkTaskID.GetValueOrDefault());
-                    CapitalWorkID = task?.CapitalWorkID ?? 0;
+                    capitalWorkID = task?.CapitalWorkID ?? 0;
                 }
                 
                 // A single task with no ActualFinish leaves allCompleted false; an empty task list
                 // leaves it true, so a capital work with no tasks is marked finished here.
-                foreach (var task in await _capitalWorkTaskService.GetTasksForCapitalWorkList(CapitalWorkID))
+                foreach (var task in await _capitalWorkTaskService.GetTasksForCapitalWorkList(capitalWorkID))
                 {
                     allCompleted &= task.ActualFinish != null;
                 }
 
                 // after we have loaded the tasks, we know whether the target Capital Work has
                 // a start date and/or finish date, and we can set it if need be.
-                var capitalWork = await _capitalWorkRepository.FindAsync(CapitalWorkID);
+                var capitalWork = await _capitalWorkRepository.FindAsync(capitalWorkID);
                 if (capitalWork != null)
                 {
                     // The record is written only when something changes: a finish date when every
