@@ -337,7 +337,7 @@ namespace NormeTix.ViewModels
                 //Possibility to unselect position
                 if (value == null)
                 {
-                    SelectedPosition = null;
+                    _selectedPosition = null;
                 }
             }
         }
@@ -388,7 +388,7 @@ namespace NormeTix.ViewModels
         {
             // Returns null while no position is selected.
             get => Positions?.Find(c => c.Value == (int?)SelectedPosition);
-            set => SelectedPosition = (QuickJobPreviewPosition)value.Value;
+            set => SelectedPosition = (QuickJobPreviewPosition?)value?.Value;
         }
 
         public void PositionSelected(EnumerationModel position)
