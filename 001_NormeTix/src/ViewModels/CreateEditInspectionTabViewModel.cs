@@ -132,6 +132,11 @@ namespace NormeTix.ViewModels
 				};
 				tabs.Add(item);
 				List<TabViewModel> timesheetTabs = await SetupTimesheetTabs(false);
+				token = cancellationTokenSource.Token;
+				if (token.IsCancellationRequested)
+				{
+					return;
+				}
 				if (timesheetTabs != null && timesheetTabs.Any())
 				{
 					tabs.AddRange(timesheetTabs);
