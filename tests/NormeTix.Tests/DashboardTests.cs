@@ -50,9 +50,11 @@ namespace NormeTix.Tests
                     $"(964, 961, {(int)DatabaseValue.InspectionStatus.Planned}, {now - 1}, 0), (965, 962, {(int)DatabaseValue.InspectionStatus.Planned}, {now - 1}, 0), (967, 966, {(int)DatabaseValue.InspectionStatus.Planned}, {now - 1}, 0)",
                 "insert into Setting (_id, SystemUserID, CompanyID, Name, Value, Status) values (60, 1, 1, 'ShiftStart', '00:00', 0), (61, 1, 1, 'ShiftEnd', '23:59:59', 0)");
 
-            // The shift range (today's shift, not tomorrow's) lists the scheduled one; then back on the dashboard, a form's count opens that form's list.
-            var run = _app.Run(folder, "run InspectionRangeCommand RangeValues[1]\nrun InspectionScheduledCommand\nshow InspectionsList\nset SelectedTabIndex 0\nrun InspectionTypeForms[0].FormAssignedCommand false");
+            // The shift range (today's shift, not tomorrow's) lists the scheduled one; a custom range whose date prompt is
+            // cancelled leaves the card's range as it was. Then back on the dashboard, a form's count opens that form's list.
+            var run = _app.Run(folder, "run InspectionRangeCommand RangeValues[1]\nrun InspectionRangeCommand RangeValues[5]\nanswer\nrun InspectionScheduledCommand\nshow InspectionsList\nset SelectedTabIndex 0\nrun InspectionTypeForms[0].FormAssignedCommand false");
 
+            Assert.DoesNotContain("InspectionRangeTitle = \"CUSTOM\"", run.Output);
             Assert.Contains("InspectionScheduledCount = \"1\"", run.Output);
             Assert.Contains("InspectionCompletedCount = \"1\"", run.Output);
             var list = run.After("> run InspectionScheduledCommand");

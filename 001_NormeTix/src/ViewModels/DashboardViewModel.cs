@@ -2442,7 +2442,7 @@ namespace NormeTix.ViewModels
                     filter.ShowCapitalWorksInProgress =
                         filter.ShowCapitalWorksCompleted = true;
 
-                filter.CapitalWorkAssignedToUserId = _jobAndCapitalWorkFilter.JobAssignedToUserId ?? App.UserID;
+                filter.CapitalWorkAssignedToUserId = _jobAndCapitalWorkFilter.CapitalWorkAssignedToUserId ?? App.UserID;
 
                 filter.ShowAllJobTypes = false;
             }, null, false);
@@ -2672,6 +2672,11 @@ namespace NormeTix.ViewModels
                     startDate => _settingsService.DashboardInspectionStartDate = startDate, 
                     endDate => _settingsService.DashboardInspectionEndDate = endDate);
 
+                if (!value.StartDate.HasValue || !value.EndDate.HasValue)
+                {
+                    return;
+                }
+
                 await RaisePropertyChanged(() => InspectionRangeTitle);
             }
 
@@ -2696,6 +2701,11 @@ namespace NormeTix.ViewModels
                     startDate => _settingsService.DashboardSurveillanceStartDate = startDate, 
                     endDate => _settingsService.DashboardSurveillanceEndDate = endDate);
 
+                if (!value.StartDate.HasValue || !value.EndDate.HasValue)
+                {
+                    return;
+                }
+
                 await RaisePropertyChanged(() => SurveillanceRangeTitle);
             }
 
@@ -2719,6 +2729,11 @@ namespace NormeTix.ViewModels
                 await ShowCardDatePicker(value, TimesheetRange.StartDate, TimesheetRange.EndDate,
                     startDate => _settingsService.DashboardTimesheetStartDate = startDate,
                     endDate => _settingsService.DashboardTimesheetEndDate = endDate);
+
+                if (!value.StartDate.HasValue || !value.EndDate.HasValue)
+                {
+                    return;
+                }
 
                 await RaisePropertyChanged(() => TimesheetRangeTitle);
             }
