@@ -52,8 +52,8 @@ namespace NormeTix.ViewModels
             _messenger = messenger;
             _hardwareService = hardwareService;
 
-            // These handlers drive the whole screen; they are never unsubscribed here, so the
-            // service keeps this view model reachable.
+            // These handlers drive the whole screen; they are unsubscribed when the view is
+            // destroyed for good.
             _dbBuildService.DatabaseBuildStatusUpdate += DatabaseBuild_StatusUpdate;
             _dbBuildService.DatabaseBuildProgressUpdate += DatabaseBuild_ProgressUpdate;
             _dbBuildService.DatabaseBuildDatabaseExtracted += DatabaseBuild_DatabaseExtracted;
@@ -65,6 +65,19 @@ namespace NormeTix.ViewModels
             base.Prepare();
 
             _parameter = parameter;
+        }
+
+        public override void ViewDestroy(bool viewFinishing = true)
+        {
+            if (viewFinishing)
+            {
+                _dbBuildService.DatabaseBuildStatusUpdate -= DatabaseBuild_StatusUpdate;
+                _dbBuildService.DatabaseBuildProgressUpdate -= DatabaseBuild_ProgressUpdate;
+                _dbBuildService.DatabaseBuildDatabaseExtracted -= DatabaseBuild_DatabaseExtracted;
+                _dbBuildService.DatabaseBuildComplete -= DatabaseBuild_Complete;
+            }
+
+            base.ViewDestroy(viewFinishing);
         }
 
         public override async Task Initialize()
