@@ -222,12 +222,12 @@ namespace NormeTix.ViewModels
             catch (Exception ex)
             {
                 var fullSyncService = Mvx.IoCProvider.Resolve<IFullSyncService>();
-                // This call is not awaited because the method is synchronous. Reading bundle.Data
-                // here throws if the key was never written.
+                // This call is not awaited because the method is synchronous. The saved value is
+                // logged only if the key was written.
                 _logService.AddServerAndLocalLog(
                     LogLevel.Critical,
                     nameof(EditInspectionTabViewModel),
-                    "Failed to save state " + bundle.Data[nameof(_parameter)],
+                    "Failed to save state " + (bundle?.Data != null && bundle.Data.TryGetValue(nameof(_parameter), out var savedParameter) ? savedParameter : null),
                     ex,
                     fullSyncService.LastUsedHost,
                     false);
@@ -518,13 +518,16 @@ namespace NormeTix.ViewModels
 
             await _cloudService.SaveDocumentForUpload(document, fileStream, _fullSyncService.LastUsedHost);
 
-            // New documents always go into the last section. This throws when there are no
-            // sections.
-            var section = DocumentSections[DocumentSections.Count - 1];
-            section.Documents.Add(new DocumentViewModel(_fileService, _fileSystem, document, DeleteDocument, ChangeSharing, null, OpenDocument));
+            // New documents always go into the last section. When there are no sections the
+            // document is saved but not listed.
+            if (DocumentSections.Count > 0)
+            {
+                var section = DocumentSections[DocumentSections.Count - 1];
+                section.Documents.Add(new DocumentViewModel(_fileService, _fileSystem, document, DeleteDocument, ChangeSharing, null, OpenDocument));
 
-            await RaisePropertyChanged(() => DocumentSections);
-            await section.RefreshTitle();
+                await RaisePropertyChanged(() => DocumentSections);
+                await section.RefreshTitle();
+            }
 
             _fullSyncService.Sync(true, true, null, true);
         }
@@ -912,7 +915,7 @@ namespace NormeTix.ViewModels
             }
 
             var sharing = await _userDialogService.ActionSheetAsync("Who should be able to see the copy of " + documentViewModel.Name + "?", "Cancel", null, null, new[] { thisCompany, anyCompany });
-            if (sharing != cancel)
+            if (sharing != cancel && (sharing == thisCompany || sharing == anyCompany))
             {
                 using (_userDialogService.LoadingWithCatch(copying))
                 {

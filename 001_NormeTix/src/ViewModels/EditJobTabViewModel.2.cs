@@ -548,7 +548,7 @@ namespace NormeTix.ViewModels
             }
             catch (Exception ex) {
                 var _fullSyncService = Mvx.IoCProvider.Resolve<IFullSyncService>();
-                _logService.AddServerAndLocalLog(LogLevel.Critical, nameof(EditJobTabViewModel), $"Failed to save state {bundle.Data[nameof(_parameter)]}", ex, _fullSyncService.LastUsedHost);
+                _logService.AddServerAndLocalLog(LogLevel.Critical, nameof(EditJobTabViewModel), $"Failed to save state {(bundle?.Data != null && bundle.Data.TryGetValue(nameof(_parameter), out var savedParameter) ? savedParameter : null)}", ex, _fullSyncService.LastUsedHost);
             }
         }
 
