@@ -114,7 +114,7 @@ namespace NormeTix.ViewModels
             // Null when ComponentAssetTypes is null; the later filter keeps it null, and
             // GroupAssetTypes then needs a non-null list.
             List<AssetType> assetTypesToCreate = parameter.ComponentAssetTypes?
-                .Where(at => _parameter.AssetTypeIDsToCreate.Contains(at._id))
+                .Where(at => _parameter.AssetTypeIDsToCreate?.Contains(at._id) == true)
                 .OrderBy(assetType => assetType.Name).ToList();
                 
             List<ChildAndParentAssetType> childAndParentAssetTypes =
@@ -127,7 +127,7 @@ namespace NormeTix.ViewModels
                 foreach (ChildAndParentAssetType childAndParentAssetType in childAndParentAssetTypes)
                 {
                     AssetType childAssetTypeToCreate =
-                        parameter.ComponentAssetTypes.Find(at => at._id == childAndParentAssetType.ChildAssetTypeID);
+                        parameter.ComponentAssetTypes?.Find(at => at._id == childAndParentAssetType.ChildAssetTypeID);
 
                     if (childAssetTypeToCreate == null)
                     {
@@ -149,7 +149,7 @@ namespace NormeTix.ViewModels
             
             assetTypesToCreate = assetTypesToCreate?.Where(at => !idsToDisallowCreation.Contains(at._id)).ToList();
             
-            List<AssetTypeGroupedByName> assetTypes = GroupAssetTypes(assetTypesToCreate);
+            List<AssetTypeGroupedByName> assetTypes = GroupAssetTypes(assetTypesToCreate ?? new List<AssetType>());
             AssetTypes.Clear();
             AssetTypes.AddRange(assetTypes);
             // The add button is enabled only when at least one name group survives the filtering.
@@ -227,9 +227,8 @@ namespace NormeTix.ViewModels
                 return await HandleAddEditJobResult(result);
             }
 
-            // result is dereferenced here without the null checks used above, so a null result
-            // from navigation reaches this line and throws.
-            string goUniqueID = result.OpenJobUniqueID;
+            // A null result from navigation gives no job to open.
+            string goUniqueID = result?.OpenJobUniqueID;
             if (goUniqueID != null)
             {
                 EditJobTabViewModelArguments args = new EditJobTabViewModelArguments()
@@ -516,9 +515,8 @@ namespace NormeTix.ViewModels
                 AssetTypeIDsToEditLocation = _parameter.AssetTypeIDsToEditLocation,
             };
             EditAssetViewResult result = await _navigationService.Navigate<EditAssetTabViewModel, EditAssetViewArguments, EditAssetViewResult>(arguments);
-            // result is used without a null check; the list is reloaded only when the child screen
-            // reports a change.
-            if (result.Changed)
+            // The list is reloaded only when the child screen reports a change.
+            if (result?.Changed == true)
             {
                 await LoadAssets("Loading assets...");
             }
