@@ -110,8 +110,8 @@ namespace NormeTix.ViewModels
             // CoreFields are switched on.
             SetFieldDisplayFromDefinitions(_parameter.AssetDetails.CoreFields);
 
-            // ShowRemainingLife and RemainingLife read AssetDetails directly and no setter raises
-            // them during loading, so they are raised here once.
+            // ShowRemainingLife and RemainingLife read AssetDetails directly, so they are raised
+            // here once more after all fields are loaded.
             RaisePropertyChanged(() => ShowRemainingLife);
             RaisePropertyChanged(() => RemainingLife);
 
@@ -432,6 +432,8 @@ namespace NormeTix.ViewModels
 
                 RaisePropertyChanged(() => ConstructionDateString);
                 RaisePropertyChanged(() => ShowConstructionDatePlaceholder);
+                RaisePropertyChanged(() => ShowRemainingLife);
+                RaisePropertyChanged(() => RemainingLife);
             }
         }
 
