@@ -344,8 +344,8 @@ namespace NormeTix.ViewModels
          // rebuilt geometry.
          this.MapViewModel.RemoveItems("ConstructingAssetShape");//So it doesn't pick up the original constructed shape and add it again as well to the map.
          // The shape in progress is shown as an extra polygon next to the completed ones.
-         // LinearRing needs a closed ring, so too few points or an open ring may throw here.
-         var polygon = new MultiPolygon(_allPolygons.Concat(new[] { new Polygon(new LinearRing(_currentPolygon.ToArray())) }).ToArray());
+         // It is closed for the preview once it has at least three points.
+         var polygon = BuildPreviewMultiPolygon();
 
          if (_assetLocations.Count == 0)
             AddAssetMapItem(polygon);
@@ -353,6 +353,14 @@ namespace NormeTix.ViewModels
             _assetLocations[0].LocationGeometry = polygon;
          await this.MapViewModel.SetItemsForKey(AssetLocationsMapKey, _assetLocations, false, resetMapBounds);
       }
+      private MultiPolygon BuildPreviewMultiPolygon()
+      {
+         List<Polygon> polygons = new List<Polygon>(_allPolygons);
+         if (_currentPolygon.Count >= 3)
+            polygons.Add(new Polygon(new LinearRing(_currentPolygon.Concat(new[] { new Coordinate(_currentPolygon[0].X, _currentPolygon[0].Y) }).ToArray())));
+         return new MultiPolygon(polygons.ToArray());
+      }
+
       #region Polygon draw controls
       public void SetShapeEditMode()
       {
@@ -396,9 +404,9 @@ namespace NormeTix.ViewModels
             // ring made from only the remaining points may not be valid.
             if (_allPolygons.Count > 0)
             {
-               // This rebuild uses the remaining, unclosed points. A ring that is too short or
-               // open can throw, and this method has no catch.
-               MultiPolygon polygon = new MultiPolygon(_allPolygons.Concat(new[] { new Polygon(new LinearRing(_currentPolygon.ToArray())) }).ToArray());
+               // This rebuild closes the remaining points for the preview when there are enough
+               // of them.
+               MultiPolygon polygon = BuildPreviewMultiPolygon();
                _assetLocations[0].LocationGeometry = polygon;
                await this.MapViewModel.SetItemsForKey(AssetLocationsMapKey, _assetLocations, false);
             }
@@ -470,20 +478,20 @@ namespace NormeTix.ViewModels
             if (ls.Length < double.Epsilon) //if the current line has no coordinates or has length equal to zero then ignore it and continue with next line.
                continue;
 
-            // lastEnd is set only from the first non-empty line and is never moved forward, so
-            // every later line is measured against that first line's end, not against the previous
-            // line appended.
+            // lastEnd is moved forward to the end of each line appended, so every later line is
+            // measured against the previous line appended.
             if (lastEnd != null)
             {
 
                LineString ls2 = new LineString(new Coordinate[2] { ls.Coordinates[0], lastEnd });
                // 87000 converts the gap from coordinate units to metres; a following line is
-               // appended only when its first point lies within 5 metres of the first line's end.
+               // appended only when its first point lies within 5 metres of the previous line's end.
                // For example, a gap of 0.00005 gives 4.35 and is kept, while 0.0001 gives 8.7 and
                // the whole line is skipped.
                if (ls2.Length * 87000d < 5d)
                {
                   items.AddRange(ls.Coordinates.ToList()); //add all coordinates of currect line string (current chain)
+                  lastEnd = ls[ls.Count - 1];
                }
             }
             else
@@ -579,11 +587,14 @@ namespace NormeTix.ViewModels
       private async Task DetermineClosestParentAsset()
       {
          _crashReportingService.RecordAction($"{nameof(EditAssetLocationViewModel)} - {nameof(DetermineClosestParentAsset)}", nameof(EditAssetLocationViewModel));
-         // If there is no device location, this returns early and the flag stays true.
+         // If there is no device location, this clears the flag and returns early.
          DeterminingClosestParentAsset = true;
          MvxCoordinates loc = _locationTrackingService?.CurrentLocation?.Coordinates;
          if (loc == null)
+         {
+            DeterminingClosestParentAsset = false;
             return;
+         }
 
          // Polygon assets are not handled here, so no parent is determined for them.
          switch (_parameter.AssetDetails.SpatialType)
