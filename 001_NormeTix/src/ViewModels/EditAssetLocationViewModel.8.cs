@@ -203,7 +203,7 @@ namespace NormeTix.ViewModels
                                         // retry is made on the other carriageway.
                                         Carriageway fallbackCarriageway = carriageway == Carriageway.Forward ? Carriageway.Reverse : Carriageway.Forward;
 
-                                        List<AssetLocationWithWkb> assetLocations = await _assetLocationService.GetAssetLocations(new AssetLocationFilter { AssetID = locationDetail.Asset._id }, true);
+                                        List<AssetLocationWithWkb> assetLocations = await _assetLocationService.GetAssetLocations(new AssetLocationFilter { AssetID = SelectedParentAsset._id }, true);
 
                                         // The parent's full extent is the lowest ChainageFrom and
                                         // highest ChainageTo across all its locations; with no
