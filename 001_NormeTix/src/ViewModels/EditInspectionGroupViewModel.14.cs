@@ -93,7 +93,7 @@ namespace NormeTix.ViewModels
                         ContractIDs = new List<int> { item.ContractID.GetValueOrDefault() },
                         ChainageRange = new ChainageRange
                         {
-                            Carriageway = (DatabaseValue.Carriageway?)item.Carriageway.Value,
+                            Carriageway = (DatabaseValue.Carriageway?)item.Carriageway,
                             MinChainage = item.ChainageFrom,
                             MaxChainage = item.ChainageTo
                         }
@@ -186,8 +186,8 @@ namespace NormeTix.ViewModels
 
                     // The other-direction inspection is looked up among the non-primary
                     // inspections only.
-                    var otherDirectionInspection = nonPrimaryInspectionsInGroup?.FirstOrDefault(oi => oi._id == inspection.OtherDirectionInspectionID);
-                    if (otherDirectionInspection != null)
+                    var otherDirectionInspection = nonPrimaryInspectionsInGroup?.FirstOrDefault(oi => oi.OtherDirectionInspectionID == inspection._id);
+                    if (otherDirectionInspection != null && inspectionHeaderViewModel != null)
                         inspectionHeaderViewModel.OtherDirectionInspection = otherDirectionInspection;
                 }
                 InspectionHeaders.ReplaceWith(inspectionHeaderViewModels);
