@@ -125,7 +125,7 @@ namespace NormeTix.ViewModels
                 if (_stasisComments?.IsNullOrEmpty() == false)
                 {
                     // variable is here for debugging
-                    var stasisComment = _stasisComments[inspectionUniqueId];
+                    _stasisComments.TryGetValue(inspectionUniqueId, out var stasisComment);
                     // A null saved comment leaves the loaded comment in place, so a null can never
                     // erase a stored comment.
                     if (stasisComment != null && stasisComment != inspection.Comments)
@@ -136,9 +136,10 @@ namespace NormeTix.ViewModels
 
                 if (_stasisInspectionTasks?.IsNullOrEmpty() == false)
                 {
-                    // The same indexer rule as for comments applies; tasks with no saved entry
+                    // The same lookup rule as for comments applies; tasks with no saved entry
                     // keep their loaded values.
-                    var stasisInspectionTasks = _stasisInspectionTasks[inspectionUniqueId];
+                    var stasisInspectionTasks = _stasisInspectionTasks.TryGetValue(inspectionUniqueId, out var savedTasks) && savedTasks != null
+                        ? savedTasks : new List<InspectionTaskInStasis>();
                     foreach (var taskGroup in inspection.TaskGroups)
                     {
                         foreach (var task in taskGroup.Tasks)
@@ -252,10 +253,9 @@ namespace NormeTix.ViewModels
                 }
                 else
                 {
-                    // ForEach with an async lambda does not await the lambdas, so this method can
-                    // return, and the loading dialog close, before every header has its
-                    // InspectionIdToCopy set.
-                    InspectionHeaders.ToList().ForEach(async ih =>
+                    // Each header is awaited in turn, so every header has its InspectionIdToCopy
+                    // set before this method returns and the loading dialog closes.
+                    foreach (var ih in InspectionHeaders.ToList())
                     {
                         var inspectionsShortlist = inspectionsToCopy.Where(i => i.AssetID == ih.SelectedAsset?.AssetID);
                         // When several inspections share the asset, the route road's contract road
@@ -269,8 +269,8 @@ namespace NormeTix.ViewModels
                                 var contractRoad = await _contractRoadService
                                     .Repository.FindAsync(cr => cr._id == inspectionRouteRoadToCopy.ContractRoadID);
                                 // contractRoad can be null if the road row is missing, and then
-                                // this filter throws when it is enumerated.
-                                inspectionsShortlist = inspectionsShortlist.Where(i =>
+                                // the shortlist is left unfiltered.
+                                if (contractRoad != null) inspectionsShortlist = inspectionsShortlist.Where(i =>
                                     (i.Carriageway == 0 && i.ChainageFrom == contractRoad.ChainageFromForward) ||
                                     (i.Carriageway == 1 && i.ChainageFrom == contractRoad.ChainageToReverse));
                             }
@@ -288,7 +288,7 @@ namespace NormeTix.ViewModels
                                 i.CopyTaskValuesFromInspectionId = inspectionToCopy?._id;
                                 i.CopyTaskValuesFromInspectionUniqueId = inspectionToCopy?.UniqueID;
                             });
-                    });
+                    }
                 }
             }
         }
