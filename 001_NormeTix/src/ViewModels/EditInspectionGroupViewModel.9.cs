@@ -41,6 +41,7 @@ namespace NormeTix.ViewModels
                                 // for saved inspections whose blank comment was just filled.
                                 if (header.InspectionWithRouteRoad.Inspection._id == 0)
                                 {
+                                    otherInspectionTypeIDs = null;
                                     if (!header.InspectionTypeIDs.IsNullOrEmpty())
                                     {
                                         // The header's own primary type is left out; the remaining
