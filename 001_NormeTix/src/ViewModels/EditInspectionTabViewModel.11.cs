@@ -179,12 +179,12 @@ namespace NormeTix.ViewModels
                     _completeOnPause[inspection.UniqueID] = false;
                     await CompleteInspection(inspection._id);
                     // Find returns null when no map item matches this inspection, and the toast
-                    // then dereferences AssetTitle on it.
-                    var assetToTick = InspectionMapViewModel.InspectionViewModelList.Find(
+                    // then shows no asset title.
+                    var assetToTick = InspectionMapViewModel?.InspectionViewModelList.Find(
                         inspectionOnAsset => inspectionOnAsset.Inspection?.UniqueID ==
                                              inspection.UniqueID);
                     _userDialogService.Toast(
-                        new ToastConfig("Successfully completed Inspection on " + assetToTick.AssetTitle)
+                        new ToastConfig("Successfully completed Inspection on " + assetToTick?.AssetTitle)
                         {
                             Duration =
                                 TimeSpan.FromSeconds(4)
