@@ -76,10 +76,10 @@ namespace NormeTix.ViewModels
                         var assignedCompany = await this._companyRepository.FindAsync(assignedSystemUser?.CompanyID);
 
 
-                        // Unlike the assigned user, the creator is dereferenced without a null
-                        // check, so a missing creator throws here.
+                        // Like the assigned user, the creator and its company may be missing;
+                        // their list fields then stay null.
                         var createdSystemUser = await this._systemUserRepository.FindAsync(inspection.Inspection.CreatedUserID);
-                        var createdCompany = await this._companyRepository.FindAsync(createdSystemUser.CompanyID);
+                        var createdCompany = await this._companyRepository.FindAsync(createdSystemUser?.CompanyID);
 
                         // This summary lets the list screen show the timesheet without re-reading
                         // it from storage.
@@ -89,7 +89,7 @@ namespace NormeTix.ViewModels
                             AssignedUserName = assignedSystemUser == null ? null : $"{assignedSystemUser.Firstname} {assignedSystemUser.Lastname}".Trim(),
                             Comments = inspection.Comments,
                             ContractID = inspection.SelectedContract._id,
-                            CreatedCompanyAbbreviation = createdCompany.Abbreviation,
+                            CreatedCompanyAbbreviation = createdCompany?.Abbreviation,
                             CreatedDate = inspection.Inspection.CreatedDate,
                             InspectionCount = 1,
                             InspectionGroupID = inspection.Inspection.InspectionGroupID,
