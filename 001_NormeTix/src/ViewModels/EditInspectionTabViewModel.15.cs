@@ -40,11 +40,11 @@ namespace NormeTix.ViewModels
 
                 // Tabs are kept only when there are timesheet types, a saved contract, and a
                 // company ID taken from the selected inspection type or, failing that, from the
-                // first header. Note that the header fallback needs more than one header.
+                // first header. Note that the header fallback needs at least one header.
                 if (EditInspectionGroupViewModel?.TimesheetTypes?.IsNullOrEmpty() == false
                     && EditInspectionGroupViewModel?.SelectedContract?._id != null
                     && (EditInspectionGroupViewModel.SelectedInspectionType?.CompanyID != null
-                        || (EditInspectionGroupViewModel?.InspectionHeaders?.Count > 1
+                        || (EditInspectionGroupViewModel?.InspectionHeaders?.Count > 0
                             && EditInspectionGroupViewModel.InspectionHeaders[0]?.InspectionTypeCompanyId != null)))
                 {
                     // Preferred over SelectedInspectionType.CompanyID. When that is null, the
