@@ -201,7 +201,7 @@ namespace NormeTix.ViewModels
                         var speed = _locationTrackingService.CurrentLocation.Coordinates.Speed;
                         // Converts metres per second to km/h, so 10 m/s gives 10 * 3600 / 1000 =
                         // 36.
-                        var speedKm = speed.Value * 60 * 60 / 1000;
+                        var speedKm = speed * 60 * 60 / 1000;
                         var chainageString = chainage?.ToString();
                         var latitude = currentLocation?.Latitude.ToString();
                         var longitude = currentLocation?.Longitude.ToString();
@@ -221,7 +221,7 @@ namespace NormeTix.ViewModels
                             , { "Latitude", latitude }
                             , { "Longitude", longitude }
                             , { "Date", DateTime.Now.ToString(Constants.IsoDateFormat) }
-                            , { "Speed", speedKm.ToString() }
+                            , { "Speed", speedKm?.ToString() }
                             , { "Heading", currentLocation?.Heading?.ToString() }
                             , { "Accuracy", currentLocation?.Accuracy?.ToString() }
                             , { "id",  mediaID}
