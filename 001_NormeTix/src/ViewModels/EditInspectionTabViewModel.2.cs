@@ -383,7 +383,7 @@ namespace NormeTix.ViewModels
                 {
                     // Matches on either the unique ID or the numeric ID, because a group may have
                     // only one of them set.
-                    var inspectionsInGroup = await _inspectionService.Repository.WhereAsync(i => i.InspectionGroupUniqueID == inspectionGroupUniqueID || i.InspectionGroupID == inspectionGroupID);
+                    var inspectionsInGroup = await _inspectionService.Repository.WhereAsync(i => (inspectionGroupUniqueID != null && i.InspectionGroupUniqueID == inspectionGroupUniqueID) || (inspectionGroupID != null && i.InspectionGroupID == inspectionGroupID));
                     _allInspectionsInGroup = inspectionsInGroup;
 
                     var roadIDs = _allInspectionsInGroup.Where(i => i.RoadID.HasValue).Select(i => i.RoadID.Value).ToList();

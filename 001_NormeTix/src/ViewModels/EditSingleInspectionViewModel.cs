@@ -346,7 +346,7 @@ namespace NormeTix.ViewModels
             // re-queried here.
             if (_allInspectionsInGroup == null)
             {
-                _allInspectionsInGroup = await _inspectionService.Repository.WhereAsync(i => i.InspectionGroupUniqueID == inspection.InspectionGroupUniqueID || i.InspectionGroupID == inspection.InspectionGroupID);
+                _allInspectionsInGroup = await _inspectionService.Repository.WhereAsync(i => (inspection.InspectionGroupUniqueID != null && i.InspectionGroupUniqueID == inspection.InspectionGroupUniqueID) || (inspection.InspectionGroupID != null && i.InspectionGroupID == inspection.InspectionGroupID));
             }
 
             // Inspections without a road are skipped, so they contribute neither points nor
