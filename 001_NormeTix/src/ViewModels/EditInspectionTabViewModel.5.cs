@@ -149,6 +149,9 @@ namespace NormeTix.ViewModels
         private async void EditInspectionGroupViewModel_JobAddedToInspection(object? sender, InspectionMapViewModel.JobAddedToInspectionEventArgs e)
         {
             // A missing InspectionId becomes 0 through GetValueOrDefault.
+            if (this.InspectionMapViewModel == null)
+                return;
+
             await this.InspectionMapViewModel.UpdateInspectionJobOnMap(e.InspectionId.GetValueOrDefault());
         }
         public async Task ShowAlerts()
