@@ -36,11 +36,10 @@ namespace NormeTix.ViewModels
             var currentLocation = CameraOverlayViewModel.CurrentLocation;
             var chainage = await GetNearestChainage(inspectionUniqueId, currentLocation);
             QuickJobRequest request = new QuickJobRequest();
-            double? speed = _locationTrackingService.CurrentLocation.Coordinates.Speed;
+            double? speed = _locationTrackingService.CurrentLocation?.Coordinates?.Speed;
             // Speed arrives in metres per second; multiplying by 3600 and dividing by 1000 gives
-            // km/h, so 10 m/s becomes 36 km/h. The value must be present here, since a null speed
-            // throws before any photo is taken.
-            double speedKmPerHr = speed.Value * 60 * 60 / 1000;
+            // km/h, so 10 m/s becomes 36 km/h. A missing speed stays null and is stored as such.
+            double? speedKmPerHr = speed * 60 * 60 / 1000;
             CameraOverlayViewModel.TakePhoto(
                         new Dictionary<string, string> {
                             {"InspectionUniqueID",(inspectionUniqueId) },
@@ -51,7 +50,7 @@ namespace NormeTix.ViewModels
                             {"Latitude",currentLocation?.Latitude.ToString() },
                             {"Longitude",currentLocation?.Longitude.ToString() },
                             {"Date",DateTime.Now.ToString(Constants.IsoDateFormat) },
-                            {"Speed", speedKmPerHr.ToString() },
+                            {"Speed", speedKmPerHr?.ToString() },
                             {"Heading",currentLocation?.Heading?.ToString() },
                             {"Accuracy",currentLocation?.Accuracy?.ToString() } },
                         true, 4, uris =>
