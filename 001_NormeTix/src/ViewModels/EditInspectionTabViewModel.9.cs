@@ -178,7 +178,7 @@ namespace NormeTix.ViewModels
                     int? contractID = EditInspectionGroupViewModel?.SelectedContract?._id;
                     // The company falls back from the selected inspection type to the first
                     // header, then to 0.
-                    int inspectionTypeCompanyID = EditInspectionGroupViewModel.SelectedInspectionType?.CompanyID ?? EditInspectionGroupViewModel.InspectionHeaders[0]?.InspectionTypeCompanyId ?? 0;
+                    int inspectionTypeCompanyID = EditInspectionGroupViewModel.SelectedInspectionType?.CompanyID ?? EditInspectionGroupViewModel.InspectionHeaders.FirstOrDefault()?.InspectionTypeCompanyId ?? 0;
                     string overridingACIItem = null;
                     string overridingACIItemTypeName = null;
                     int? overridingACIItemTypeID = null;
