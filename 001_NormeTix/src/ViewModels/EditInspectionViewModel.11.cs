@@ -284,7 +284,7 @@ namespace NormeTix.ViewModels
         /// </summary>
         public string ViewPhotoLabelText => $"View {_photos.Count} Photo" + (_photos.Count == 1 ? string.Empty : "s");
         public bool HasPhotos => _photos.Count > 0;
-        public bool CanAddPhotos => UIInspectionStatus != InspectionStatus.Running && !InspectionTypeCategory.HasValue && InspectionTypeCategory == DatabaseValue.InspectionTypeCategory.Asset ? false : CanEditInspection;
+        public bool CanAddPhotos => UIInspectionStatus != InspectionStatus.Running && InspectionTypeCategory.HasValue && InspectionTypeCategory == DatabaseValue.InspectionTypeCategory.Asset ? false : CanEditInspection;
         public bool PhotosVisible => CanAddPhotos || HasPhotos;
 
         public string AssetTypeName => AssetType?.Name;
