@@ -154,8 +154,13 @@ namespace NormeTix.ViewModels
 
             var job = await _jobRepository.FindAsync(jobResult.JobID.GetValueOrDefault());
 
-            // This also runs when FindAsync returns no job, and then the assignments below
-            // dereference null. When a job is found, it is relinked to this inspection and a
+            if (job == null)
+            {
+                return;
+            }
+
+            // When FindAsync returns no job, nothing is added to the list. When a job is found
+            // with another inspection ID, it is relinked to this inspection and a
             // critical log is written to both the server and the local store before the job is
             // listed.
             if (job?.InspectionID != Inspection._id)
