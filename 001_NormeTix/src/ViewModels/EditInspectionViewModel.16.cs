@@ -129,7 +129,7 @@ namespace NormeTix.ViewModels
             {
                 PointsAndChainage pointsAndChainage =
                     await _inspectionService.GetPointsAndTdisForOtherDirection(Inspection, ApplicableCouncilChainageRanges,
-                        ApplicableContractChainageRanges, AllowedCouncilIds, new List<int>() { Inspection.ContractID.Value },
+                        ApplicableContractChainageRanges, AllowedCouncilIds, new List<int>() { (SelectedContract?._id ?? Inspection.ContractID).Value },
                         InspectionStartChainage, InspectionEndChainage);
                 if (pointsAndChainage != null &&
                     pointsAndChainage.StartPointAndChainage?.Chainage != null &&
