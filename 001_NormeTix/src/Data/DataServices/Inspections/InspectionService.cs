@@ -564,9 +564,9 @@ namespace NormeTix.Data.DataServices.Inspections
             }
 
             var chainageRanges = new List<ChainageRange>();
-            // Filters council roads on the same road whose _id is in allowedCouncilIds, and only
-            // live rows with Status 0.
-            var councilRoads = await _councilRoadRepository.WhereAsync(cr => allowedCouncilIds.Contains(cr._id) && assetWithContractRoad.RoadID == cr.RoadID && cr.Status == 0);
+            // Filters council roads on the same road whose council is in allowedCouncilIds, and
+            // only live rows with Status 0.
+            var councilRoads = await _councilRoadRepository.WhereAsync(cr => allowedCouncilIds.Contains(cr.CouncilID) && assetWithContractRoad.RoadID == cr.RoadID && cr.Status == 0);
             foreach (var councilRoad in councilRoads)
             {
                 var chainageRange = ChainageRange.CreateFromChainage(carriageway, councilRoad.ChainageFromForward, councilRoad.ChainageToForward, councilRoad.ChainageFromReverse, councilRoad.ChainageToReverse);
