@@ -106,7 +106,7 @@ namespace NormeTix.ViewModels
                     // its UniqueID or its local _id matches the link on the inspection being
                     // saved.
                     if ((Inspection.UniqueID != null && Inspection.UniqueID == inspection.OtherDirectionInspectionUniqueID) ||
-                        Inspection._id == inspection.OtherDirectionInspectionID)
+                        (Inspection._id != 0 && Inspection._id == inspection.OtherDirectionInspectionID))
                     {
                         otherDirectionInspection = Inspection;
                     }
@@ -182,7 +182,8 @@ namespace NormeTix.ViewModels
                         !string.IsNullOrWhiteSpace(inspection.OtherDirectionInspectionUniqueID))
                     {
                         Inspection ourOtherDirection = await _inspectionService.Repository.FindAsync(i => i.UniqueID == inspection.OtherDirectionInspectionUniqueID);
-                        inspection.OtherDirectionInspectionID = ourOtherDirection._id;
+                        if (ourOtherDirection != null)
+                            inspection.OtherDirectionInspectionID = ourOtherDirection._id;
                     }
 
                     // The module parent step below runs after this save so that it can use the _id
