@@ -491,10 +491,9 @@ namespace NormeTix.ViewModels
                 // two must keep this order.
                 await AddInspectionToMapForDirectionByChainage(SelectedAsset.AssetID, Inspection._id, Inspection.UniqueID, Inspection.InspectionGroupID.GetValueOrDefault(), UIInspectionStatus, Direction.Value, fromChainage, toChainage, true, resetBounds);
 
-                // The && binds tighter than ||, so a child whose OtherDirectionInspectionUniqueID
-                // matches is taken whatever its status; the Completed check only limits the match
-                // on OtherDirectionInspectionID.
-                var otherDirectionInspection = ChildInspections.Find(i => i.OtherDirectionInspectionUniqueID == Inspection.UniqueID || i.OtherDirectionInspectionID == Inspection._id && i.Status == (int)InspectionStatus.Completed);
+                // Both ID matches are grouped, so either one counts only when the child's Status
+                // is 0.
+                var otherDirectionInspection = ChildInspections.Find(i => (i.OtherDirectionInspectionUniqueID == Inspection.UniqueID || i.OtherDirectionInspectionID == Inspection._id) && i.Status == 0);
                 if (otherDirectionInspection != null)
                 {
                     // Just show the section not covered by the current direction
@@ -648,7 +647,7 @@ namespace NormeTix.ViewModels
 
                 await AddInspectionToMapForDirectionByChainage(SelectedAsset.AssetID, Inspection._id, Inspection.UniqueID, Inspection.InspectionGroupID.GetValueOrDefault(), UIInspectionStatus, Direction.Value, fromChainage, toChainage, true, resetBounds);
 
-                // Unlike UpdateInspectionLinesOnMap, both ID matches are grouped here, so either
+                // As in UpdateInspectionLinesOnMap, both ID matches are grouped here, so either
                 // one counts only when the child's Status is 0.
                 var otherDirectionInspection = ChildInspections.Find(i => (i.OtherDirectionInspectionUniqueID == Inspection.UniqueID || i.OtherDirectionInspectionID == Inspection._id) && i.Status == 0);
                 if (otherDirectionInspection != null)
