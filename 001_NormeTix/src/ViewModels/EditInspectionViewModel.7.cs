@@ -86,7 +86,7 @@ namespace NormeTix.ViewModels
                     // check.
                     if (!setInspectionToNotify &&
                         (taskGroup.Tasks.Any(t => t.SpecialistWorkRequired && t.SpecialistWorkRequiredChanged) ||
-                        taskGroup.Tasks.SelectMany(t => t.ChildTasks)?.Any(t => t.SpecialistWorkRequired && t.SpecialistWorkRequiredChanged) == true))
+                        taskGroup.Tasks.Where(t => t.ChildTasks != null).SelectMany(t => t.ChildTasks).Any(t => t.SpecialistWorkRequired && t.SpecialistWorkRequiredChanged)))
                     {
                         setInspectionToNotify = true;
                     }
