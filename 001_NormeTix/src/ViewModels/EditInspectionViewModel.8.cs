@@ -40,7 +40,7 @@ namespace NormeTix.ViewModels
             _crashReportingService.RecordAction("EditInspectionViewModel - SelectAllQuickInspections",
                 nameof(EditInspectionViewModel));
 
-            if (_quickInspections.IsNullOrEmpty() || _quickInspections.Any(i => !i.Selected))
+            if (!_quickInspections.IsNullOrEmpty() && _quickInspections.Any(i => !i.Selected))
             {
                 using (_userDialogService.Loading("Loading tasks for quick inspections...")) 
                 {
@@ -58,7 +58,7 @@ namespace NormeTix.ViewModels
                     _disableLocationLoading = false;
                 }
             }
-            else
+            else if (_quickInspections != null)
             {
                 foreach (var quickInspection in _quickInspections)
                 {
@@ -227,8 +227,7 @@ namespace NormeTix.ViewModels
                 case Job _:
                     if (!_taskGroups.IsNullOrEmpty())
                         _taskGroups.AsParallel().ForAll(taskGroup =>
-                            taskGroup.Tasks.Where(task => task.Action?.ActionJobID == e.OriginalId).AsParallel()
-                                .ForAll(task => { task.Action.ActionJobID = e.NewId; }));
+                            UpdateJobIdInInspectionActions(taskGroup.Tasks, e.OriginalId, e.NewId));
                     
                     if (JobID == e.OriginalId)
                         JobID = e.NewId;
@@ -277,6 +276,24 @@ namespace NormeTix.ViewModels
                 if(!task.ChildTasks.IsNullOrEmpty())
                 {
                     UpdateIdInInspectionActions(task.ChildTasks, originalId, newId);
+                }
+            });
+        }
+
+        private void UpdateJobIdInInspectionActions(List<TaskViewModel> tasks, int originalId, int newId)
+        {
+            if (tasks.IsNullOrEmpty()) return;
+
+            tasks.AsParallel().ForAll(task =>
+            {
+                if (task.Action?.ActionJobID == originalId)
+                {
+                    task.Action.ActionJobID = newId;
+                }
+
+                if (!task.ChildTasks.IsNullOrEmpty())
+                {
+                    UpdateJobIdInInspectionActions(task.ChildTasks, originalId, newId);
                 }
             });
         }
