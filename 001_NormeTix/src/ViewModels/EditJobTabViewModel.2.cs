@@ -143,14 +143,14 @@ namespace NormeTix.ViewModels
                 Title = (_parameter.JobID != null || _parameter.JobUniqueID != null) ? "Edit Job" : "New Job";
                 CreatingLinkedJob = _parameter.CreatingLinkedJob;
 
-                // After a restore the existing child view models are kept; only the restore path
-                // waits for the document list and reloads it.
-                if (!_reloadingFromStasis) {
+                // After a restore the existing child view models are kept and missing ones are
+                // built; only a restore with an existing document list reloads it.
+                if (!_reloadingFromStasis || EditJobViewModel == null) {
                     EditJobViewModel = Mvx.IoCProvider.IoCConstruct<EditJobViewModel>();
                     EditJobViewModel?.Prepare(GetEditJobViewArguments());
                 }
 
-                if (!_reloadingFromStasis) {
+                if (!_reloadingFromStasis || _documentListViewModel == null) {
                     _documentListViewModel = new DocumentListViewModel();
                     _documentListViewModel.Prepare(new DocumentListViewModelArguments {
                         CanAdd = false,
@@ -166,7 +166,7 @@ namespace NormeTix.ViewModels
                     await ReloadDocuments();
                 }
 
-                if (!_reloadingFromStasis) {
+                if (!_reloadingFromStasis || _timesheetListViewModel == null) {
                     _timesheetListViewModel = new TimesheetListViewModel();
                     _plannedResourcesViewModel = new TimesheetListViewModel();
                 }
@@ -215,6 +215,10 @@ namespace NormeTix.ViewModels
 
         public override void ViewCreated() {
             base.ViewCreated();
+
+            if (EditJobViewModel != null) {
+                AttachEditJobViewModel(EditJobViewModel);
+            }
 
             lock (_handlersAddedLocker) {
                 if (!_handlersAdded && _initialized) {
@@ -355,9 +359,8 @@ namespace NormeTix.ViewModels
             }
 
             // Each Android Initialize task was started when it was added; this only awaits them.
-            // The lambda is async void, so this call returns before they finish, and their
-            // exceptions are not observed here.
-            Parallel.ForEach(androidInitialise, async t => await t);
+            // Their exceptions are passed on to the caller of UpdateTabs.
+            await Task.WhenAll(androidInitialise.Where(t => t != null));
 
             // Set these after other initialisation, to ensure that EditJobViewModel settings aren't wiped by other viewModel Initialize() calls
             Tabs.ReplaceWith(tabsList);
