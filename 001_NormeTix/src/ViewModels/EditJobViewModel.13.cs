@@ -409,6 +409,7 @@ namespace NormeTix.ViewModels
                 return false;
             }
 
+            var isTopLevel = checkedLinkedAssets == null;
             checkedLinkedAssets ??= new List<LinkedAssetViewModel>();
             checkedLinkedAssets.Add(linkedAsset);
             if (linkedAsset.Asset.ParentAssetID != null)
@@ -425,14 +426,18 @@ namespace NormeTix.ViewModels
             for (var i = 0; i < children.Count; i++)
             {
                 var child = children[i];
-                // The Contains check skips children already removed by an earlier recursive call.
+                // The Contains check skips children no longer in the linked assets.
                 if (LinkedAssets.Contains(child) && !checkedLinkedAssets.Contains(child) && !PruneAssetIfNotConnectedToMainAsset(child, checkedLinkedAssets))
                 {
                     return false;
                 }
             }
-            LinkedAssets.Remove(linkedAsset);
-            DisplayedLinkedAssets.Remove(linkedAsset);
+            // Every visited asset was found unconnected, so the whole group is removed once at the top.
+            if (isTopLevel)
+            {
+                LinkedAssets.RemoveAll(linked => checkedLinkedAssets.Contains(linked));
+                DisplayedLinkedAssets.RemoveItems(checkedLinkedAssets);
+            }
             return true;
         }
     }
