@@ -442,6 +442,7 @@ namespace NormeTix.ViewModels
             {
                 SetProperty(ref _parentJob, value);
                 RaisePropertyChanged(() => ShowParentJob);
+                RaisePropertyChanged(() => ShowLinksCard);
             }
         }
 
