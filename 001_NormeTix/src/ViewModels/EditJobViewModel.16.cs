@@ -327,11 +327,11 @@ namespace NormeTix.ViewModels
                     {
                         JobStatus = "Approved";
                         JobStatusColour = Colour.ColourGood;
-                        // The approver's name is looked up locally, and approveUser is used
-                        // without a null check.
+                        // The approver's name is looked up locally; a user missing locally
+                        // leaves the name blank.
                         var approveSysUser = await _systemUserRepository.WhereAsync(user => user._id == Job.ApprovedUserID);
                         var approveUser = approveSysUser?.FirstOrDefault();
-                        JobStatusDetails = GetDateActionString(Job.ApprovedDate,"approved",$"{approveUser.Firstname} {approveUser.Lastname}");
+                        JobStatusDetails = GetDateActionString(Job.ApprovedDate,"approved",$"{approveUser?.Firstname} {approveUser?.Lastname}");
                         // StatusTimeSpent is not reset in this branch.
                         ReadOnlyApprovalNumber = $"Approval Number {Job.ApprovedNumber}";
                     }
