@@ -552,6 +552,8 @@ namespace NormeTix.ViewModels {
 
         private bool _tasksAllExpanded = true;
 
+        private bool _locationTrackingStopped;
+
         /// <summary>
         /// Starts location tracking as soon as the screen is being prepared. It is stopped again in
         /// ViewDisappearing.
@@ -582,6 +584,11 @@ namespace NormeTix.ViewModels {
         public override async void ViewAppearing() {
             base.ViewAppearing();
 
+            if(_locationTrackingStopped) {
+                _locationTrackingStopped = false;
+                _locationTrackingService.Start();
+            }
+
             if(_runOnAppear != null) {
                 await _runOnAppear();
                 _runOnAppear = null;
@@ -595,6 +602,7 @@ namespace NormeTix.ViewModels {
         public override void ViewDisappearing() {
             base.ViewDisappearing();
             _locationTrackingService.Stop();
+            _locationTrackingStopped = true;
         }
 
         /// <summary>
