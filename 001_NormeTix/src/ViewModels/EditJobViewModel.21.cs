@@ -246,7 +246,7 @@ namespace NormeTix.ViewModels
             List<CompanyRate> companyRates = await _companyRateRepository.WhereAsync(cr =>
                 cr.Status == (int)DatabaseValue.Status.Active &&
                 (
-                    (cr.CompanyID == App.CompanyID && quantityTypeCompanyIds.Contains(cr.CompanyID)) ||
+                    (cr.CompanyID == App.CompanyID || quantityTypeCompanyIds.Contains(cr.CompanyID)) ||
                     quantityTypeChildCompanyRateIds.Contains(cr._id)
                 )
             );
