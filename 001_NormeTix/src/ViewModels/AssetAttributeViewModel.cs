@@ -216,8 +216,8 @@ namespace NormeTix.ViewModels
         {
             if (CustomText == null) return;
 
-            var regex = new System.Text.RegularExpressions.Regex("(https?|ftp|file)://[-a-zA-Z0-9+&@#/%?=~_|!:,.;]*[-a-zA-Z0-9+&@#/%=~_|]");
-            var matches = regex.Matches(CustomText.ToLower());
+            var regex = new System.Text.RegularExpressions.Regex("(https?|ftp|file)://[-a-zA-Z0-9+&@#/%?=~_|!:,.;]*[-a-zA-Z0-9+&@#/%=~_|]", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+            var matches = regex.Matches(CustomText);
 
             // Several links are offered in an action sheet; a single link opens directly; no link
             // does nothing.
@@ -229,8 +229,6 @@ namespace NormeTix.ViewModels
                 // The action sheet returns the cancel button's text when cancelled.
                 if (selectedItemResult != "Cancel")
                 {
-                    // Opens the lower-cased match, so the URL the browser gets may differ in case
-                    // from the typed text.
                     await BrowserUtility.OpenAsync(selectedItemResult, BrowserLaunchMode.External);
                 }
             }

@@ -513,10 +513,10 @@ public partial class EditJobViewModel : MvxViewModel<EditJobViewArguments?, Edit
         {
             return;
         }
-        // Matching runs on a lower-cased copy, so opened links come back lower-cased as well, and
-        // the scheme check is in effect case-insensitive.
-        var regex = new System.Text.RegularExpressions.Regex(@"(https?|ftp|file)://[-a-zA-Z0-9+&@#/%?=~_|!:,.;]*[-a-zA-Z0-9+&@#/%=~_|]");
-        var matches = regex.Matches(ConcernDescription.ToLower());
+        // Matching ignores case, so opened links keep their original casing, and the scheme
+        // check is case-insensitive.
+        var regex = new System.Text.RegularExpressions.Regex(@"(https?|ftp|file)://[-a-zA-Z0-9+&@#/%?=~_|!:,.;]*[-a-zA-Z0-9+&@#/%=~_|]", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+        var matches = regex.Matches(ConcernDescription);
         // With several links the user picks one from an action sheet, and cancelling opens
         // nothing. A single link opens straight away, and no links does nothing.
         if (matches.Count > 1)

@@ -87,10 +87,9 @@ namespace NormeTix.ViewModels
         */
         public async Task GoToHyperlink()
         {
-            var urlRegex = new Regex(@"(https?|ftp|file)://[-a-zA-Z0-9+&@#/%?=~_|!:,.;]*[-a-zA-Z0-9+&@#/%=~_|]");
-            // The URL is lower-cased before matching, so the opened link is lower-case too,
-            // including any case-sensitive path or query.
-            var matches = urlRegex.Matches(HyperlinkURL.ToLower());
+            var urlRegex = new Regex(@"(https?|ftp|file)://[-a-zA-Z0-9+&@#/%?=~_|!:,.;]*[-a-zA-Z0-9+&@#/%=~_|]", RegexOptions.IgnoreCase);
+            // Matching ignores case, so the opened link keeps its original casing.
+            var matches = urlRegex.Matches(HyperlinkURL);
             
             if (matches.Count > 0)
             {
@@ -103,8 +102,8 @@ namespace NormeTix.ViewModels
             if (CustomText == null)
                 return;
 
-            var urlRegex = new Regex(@"(https?|ftp|file)://[-a-zA-Z0-9+&@#/%?=~_|!:,.;]*[-a-zA-Z0-9+&@#/%=~_|]");
-            var matches = urlRegex.Matches(CustomText.ToLower());
+            var urlRegex = new Regex(@"(https?|ftp|file)://[-a-zA-Z0-9+&@#/%?=~_|!:,.;]*[-a-zA-Z0-9+&@#/%=~_|]", RegexOptions.IgnoreCase);
+            var matches = urlRegex.Matches(CustomText);
             
             // Two or more links present a chooser. One link opens directly. Text with no link does
             // nothing.
