@@ -75,7 +75,7 @@ namespace NormeTix.ViewModels
                 if (BothDirections || (!roadCarriageways.Any() && _allowedChainageRanges != null))
                 {
                     carriageway = null;
-                    foreach (var range in _allowedChainageRanges)
+                    foreach (var range in _allowedChainageRanges ?? Enumerable.Empty<ChainageRange>())
                     {
                         if(cancel.Cancelled)
                             return;
