@@ -254,9 +254,9 @@ namespace NormeTix.ViewModels
                 }
                 catch (Exception e)
                 {
-                    // If the failure came before a job was found, Job is null here and building
-                    // the message throws in turn.
-                    await _logService?.AddLog(LogLevel.Critical, nameof(EditJobViewModel), $"Error loading job {Job._id}", e);
+                    // If the failure came before a job was found, Job is null here and the
+                    // message leaves the id out.
+                    await _logService?.AddLog(LogLevel.Critical, nameof(EditJobViewModel), $"Error loading job {Job?._id}", e);
                     ShowAlert(StandardErrorTitle, StandardErrorMessage, true);
                 }
             }
