@@ -76,8 +76,11 @@ namespace NormeTix.ViewModels
                     var parentAsset = await _assetService.Repository.FindAsync(asset => asset._id == parentAssetId);
                     parentAssetId = parentAsset?.ParentAssetID;
 
-                    // If no asset has parentAssetId, parentAsset is null here and dereferencing
-                    // AssetTypeID throws.
+                    // If no asset has parentAssetId, the walk stops and the last type found is kept.
+                    if (parentAsset == null)
+                    {
+                        break;
+                    }
                     parentAssetType = await _assetTypeService.Repository.FindAsync(assetType => assetType._id == parentAsset.AssetTypeID);
                 }
 
