@@ -103,7 +103,7 @@ namespace NormeTix.ViewModels
                         // Resets only when the job moves to a company that has never held it
                         // before, judged by the distinct assignees in its log; returning to an
                         // earlier company keeps both dates.
-                        if (job != null && previousSystemUser != null && currentSystemUser.CompanyID != previousSystemUser.CompanyID)
+                        if (job != null && previousSystemUser != null && currentSystemUser != null && currentSystemUser.CompanyID != previousSystemUser.CompanyID)
                         {
                             bool found = false;
                             foreach (int? assignedUserID in (await _jobLogRepository.WhereAsync(log => log.JobID == Job._id)).Select(log => log.AssignedUserID).Distinct())
@@ -125,7 +125,7 @@ namespace NormeTix.ViewModels
                     case DueDateReassignmentMode.AssignedByAssetOwner:
                         // Applies only when the asset type belongs to the app's own company and
                         // the assignee's company differs from the stored one.
-                        if (AssetType?.CompanyID == App.CompanyID && currentSystemUser.CompanyID != previousSystemUser.CompanyID)
+                        if (AssetType?.CompanyID == App.CompanyID && currentSystemUser != null && previousSystemUser != null && currentSystemUser.CompanyID != previousSystemUser.CompanyID)
                         {
                             changeDate.Assigned = true;
                             changeDate.Due = true;
