@@ -167,8 +167,8 @@ namespace NormeTix.ViewModels
 									var chainage = locationDetail.Chainage.Value;
 
 									SelectedAsset = locationDetail.Carriageway == DatabaseValue.Carriageway.Forward
-										? Assets.Where(asset => asset.ChainageFromForward <= chainage).OrderByDescending(asset => asset.ChainageFromForward).OrderBy(asset => asset.ContractRoadSectionName).FirstOrDefault()
-										: Assets.Where(asset => asset.ChainageToReverse <= chainage).OrderByDescending(asset => asset.ChainageToReverse).OrderBy(asset => asset.ContractRoadSectionName).FirstOrDefault();
+										? Assets.Where(asset => asset.ChainageFromForward <= chainage).OrderByDescending(asset => asset.ChainageFromForward).ThenBy(asset => asset.ContractRoadSectionName).FirstOrDefault()
+										: Assets.Where(asset => asset.ChainageToReverse <= chainage).OrderByDescending(asset => asset.ChainageToReverse).ThenBy(asset => asset.ContractRoadSectionName).FirstOrDefault();
 								}
 							}
 
