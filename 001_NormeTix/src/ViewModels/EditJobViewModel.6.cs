@@ -485,9 +485,9 @@ namespace NormeTix.ViewModels
                     return;
                 }
 
-                // When an end chainage already exists, the location is used with the AssetEnd
-                // marker type. Otherwise it is used with AssetStart.
-                var mapMarkerType = ChainageTo.HasValue ? MapMarkerType.AssetEnd : MapMarkerType.AssetStart;
+                // The location is always used with the AssetStart marker type, whether or not an
+                // end chainage already exists.
+                var mapMarkerType = MapMarkerType.AssetStart;
                 await UseLocationToFillAssetDetails(coordinates.Latitude, coordinates.Longitude, false, true, null, null, new List<int> {SelectedAsset?.AssetID ?? 0}, mapMarkerType, true);
             } finally {
                 DeterminingClosestChainageFrom = false;
