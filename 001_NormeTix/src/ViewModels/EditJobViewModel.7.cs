@@ -125,7 +125,7 @@ namespace NormeTix.ViewModels
 
                 // Assets are re-tagged only when the point changed, because selecting the same
                 // point again would recreate identical job assets.
-                if (newStart)
+                if (newStart && SelectedAsset != null)
                 {
                     using (_userDialogService.LoadingWithCatch("Tagging assets for job..."))
                         await CreateAutomaticJobAssets(SelectedAsset.AssetID);
@@ -182,7 +182,7 @@ namespace NormeTix.ViewModels
 
             if (determineLocationAndJobAssets)
             {
-                if (newEnd)
+                if (newEnd && SelectedAsset != null)
                 {
                     using (_userDialogService.LoadingWithCatch("Tagging assets for job..."))
                         await CreateAutomaticJobAssets(SelectedAsset.AssetID);
