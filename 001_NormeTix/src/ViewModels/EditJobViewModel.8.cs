@@ -399,9 +399,9 @@ namespace NormeTix.ViewModels
                 minChainageAcrossRanges ?? default);
 
             // The end is the earlier of the road's end and the highest range maximum. A missing
-            // road end falls back to 0, not Int32.MaxValue, unlike UpdateEndPointAndDistancePast.
+            // road end falls back to Int32.MaxValue, as in UpdateEndPointAndDistancePast.
             int? chainageTo = Math.Min(
-                (SelectedCarriageway == Carriageway.Reverse ? SelectedAsset.ChainageFromReverse : SelectedAsset.ChainageToForward) ?? default,
+                (SelectedCarriageway == Carriageway.Reverse ? SelectedAsset.ChainageFromReverse : SelectedAsset.ChainageToForward) ?? Int32.MaxValue,
                 maxChainageAcrossRanges ?? Int32.MaxValue);
             
             // The check for too many tagged assets runs before the loading dialog. If it returns
