@@ -431,7 +431,7 @@ namespace NormeTix.ViewModels
                 else
                 {
                     // Get list of asset types with the role id list
-                    possibleAssetTypes = SelectedAssetTypeGroup.AssetTypes.Where(at => at.CompanyID == companyId).ToList();
+                    possibleAssetTypes = SelectedAssetTypeGroup.AssetTypes.Where(at => at.CompanyID == null || at.CompanyID == companyId).ToList();
                 }
             }
 
