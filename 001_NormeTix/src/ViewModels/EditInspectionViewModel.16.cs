@@ -66,9 +66,8 @@ namespace NormeTix.ViewModels
                     foreach (EditQuickInspectionViewModel quickInspection in QuickInspections)
                     {
                         // Initialisation is awaited one at a time, in the order of the drafts read
-                        // from the repository.
-                        await quickInspection.Initialize(allApplicableQuickInspections);
-                        quickInspection.Selected = true;
+                        // from the repository. A draft that fails to load is left unselected.
+                        quickInspection.Selected = await quickInspection.Initialize(allApplicableQuickInspections);
                         quickInspection.Indent = 8;
                     }
 

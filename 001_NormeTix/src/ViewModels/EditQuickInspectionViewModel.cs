@@ -482,10 +482,10 @@ namespace NormeTix.ViewModels
 	        
 	        foreach (var quickInspection in QuickInspections)
 	        {
-		        await quickInspection.Initialize(allQuickInspections);
-		        // Saved child inspections start selected, so saving and status changes carry on
-		        // into them.
-		        quickInspection.Selected = true;
+		        var initialized = await quickInspection.Initialize(allQuickInspections);
+		        // Saved child inspections that load start selected, so saving and status changes
+		        // carry on into them.
+		        quickInspection.Selected = initialized;
 		        quickInspection.Indent = Indent + 8;
 			}
 
