@@ -88,8 +88,11 @@ namespace NormeTix.Tests
             _app.Run(folder, OpenJob + AddPhoto(picked));
             _app.Run(folder, Sync);
 
-            _app.Run(folder, OpenJob + "\nrun ViewPhotosCommand\nrun OpenPhotosCommand 0,0" + Annotate);
+            // Drawn on again after the save, the photo asks to be saved again when closed.
+            var edit = _app.Run(folder, OpenJob + "\nrun ViewPhotosCommand\nrun OpenPhotosCommand 0,0" + Annotate.Replace("run CloseCommand", "run EditCommand\nstroke 68,345 1012,1020\nrun CloseCommand\nanswer Save"));
             _app.Run(folder, Sync);
+
+            Assert.Contains("? Would you like to save your changes?", edit.Output);
 
             var photo = JobPhoto(folder);
             var saved = File.ReadAllBytes(Files(photo).Full);

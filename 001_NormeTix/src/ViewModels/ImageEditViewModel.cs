@@ -467,9 +467,9 @@ namespace NormeTix.ViewModels
             // divided by the bitmap width is the fit scale. For example, a 1920-wide image in a
             // 960-wide rectangle gives a scale of 0.5.
             var bitmapRec = canvasRec.AspectFit(_bitmapSize);
-            // _matrix is passed as the start matrix. It is identity only if no pan or zoom has
-            // happened yet, so calling this again after panning compounds the transform.
-            DoPanZoom(_matrix, new SKPoint(0, 0), new SKPoint(bitmapRec.Left, bitmapRec.Top / 2f),
+            // The identity matrix is passed as the start matrix, so calling this again after
+            // panning or a canvas size change rebuilds the fit rather than compounding it.
+            DoPanZoom(SKMatrix.CreateIdentity(), new SKPoint(0, 0), new SKPoint(bitmapRec.Left, bitmapRec.Top / 2f),
                       bitmapRec.Width / _bitmapSize.Width);
             // This is stored as the fitted starting view. It is taken after DoPanZoom has written
             // _matrix.
@@ -587,6 +587,7 @@ namespace NormeTix.ViewModels
             if (InProgressPath != null)
             {
                 Changed = true;
+                _changesSaved = false;
                 InProgressPath.LineTo(point);
                 _invalidateCanvasInteraction.Raise(null);
             }
