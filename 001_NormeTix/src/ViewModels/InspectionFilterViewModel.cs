@@ -651,9 +651,12 @@ namespace NormeTix.ViewModels
                 SetProperty(ref _dateDuration, value);
                 if (!_loading)
                 {
-                    // The duration is saved and the bounds rebuilt even while DateEnabled is off.
-                    _settingsService.InspectionDateDuration = value;
-                    SetFilterDateFields();
+                    // The duration is saved and the bounds rebuilt only while DateEnabled is on.
+                    if (_dateEnabled)
+                    {
+                        _settingsService.InspectionDateDuration = value;
+                        SetFilterDateFields();
+                    }
                     _changed = true;
                 }
 
@@ -674,8 +677,11 @@ namespace NormeTix.ViewModels
                 SetProperty(ref _dateField, value);
                 if (!_loading)
                 {
-                    _settingsService.InspectionDateField = value;
-                    SetFilterDateFields();
+                    if (_dateEnabled)
+                    {
+                        _settingsService.InspectionDateField = value;
+                        SetFilterDateFields();
+                    }
                     _changed = true;
                     // Same status forcing as in DateEnabled, so switching the field keeps matching
                     // inspections visible.
