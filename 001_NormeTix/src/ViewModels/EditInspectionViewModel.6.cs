@@ -500,7 +500,7 @@ namespace NormeTix.ViewModels
                             await postSaveAction();
                     })
 
-                }, false)).Confirm;
+                }, false))?.Confirm == true;
             }
             else
             {

@@ -916,7 +916,7 @@ namespace NormeTix.ViewModels
                 }
                 else if (result?.RefreshList ?? false)
                 {
-                    await (_refreshListFunction?.Invoke());
+                    await (_refreshListFunction?.Invoke() ?? Task.CompletedTask);
                 }
             }
         }
@@ -1100,7 +1100,7 @@ namespace NormeTix.ViewModels
                 PlannedResource = plannedResource
             }, false);
 
-            if (result.Confirm)
+            if (result?.Confirm == true)
             {
                 // Confirming an existing timesheet updates the parent inspection's modified time
                 // so it is picked up as changed.
