@@ -46,13 +46,7 @@ namespace NormeTix.ViewModels
                     IncludeOtherDirectionInspections = true,
                     IncludeQuickInspections = true
                 };
-                if (!disableLocationLoadingOverlay)
-                {
-                    // The dialog is disposed as soon as the empty using statement ends, so it does
-                    // not stay visible while the data loads below.
-                    using (IProgressDialog progressDialog = this._userDialogService.Loading("Loading locations...", maskType: new MaskType?()))
-                        ;
-                }
+                using IProgressDialog progressDialog = !disableLocationLoadingOverlay ? this._userDialogService.Loading("Loading locations...", maskType: new MaskType?()) : null;
                 if (cancellationToken.IsCancellationRequested)
                     return;
                 List<InspectionListItem> inspectionListItems = await this._inspectionForListService.GetSingleInspections(inspectionFilter, false);

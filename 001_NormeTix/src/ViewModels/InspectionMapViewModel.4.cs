@@ -238,11 +238,11 @@ namespace NormeTix.ViewModels
             foreach (var inspectionWithStatus in inspections)
             {
                 var asset = assets.Find(a => a._id == inspectionWithStatus.Inspection.AssetID);
-                // A single inspection whose asset is missing makes the whole result empty, so the
-                // map shows no inspections at all rather than a partial set.
+                // An inspection whose asset is missing is skipped, so the map still shows the
+                // other inspections.
                 if (asset == null)
                 {
-                    return new List<InspectionMapItemViewModel>();
+                    continue;
                 }
                 // The asset type is assumed to be present. If it is not found, the property reads
                 // that follow throw.
@@ -291,12 +291,7 @@ namespace NormeTix.ViewModels
                 {
                     return;
                 }
-                if (!disableLocationLoadingOverlay)
-                {
-                    using var loading = _userDialogService.Loading("Loading locations...");
-
-
-                }
+                using var loading = !disableLocationLoadingOverlay ? _userDialogService.Loading("Loading locations...") : null;
                 var roadIDs = inspections.Where(i => i.Inspection.RoadID != null).Select(i => (int)i.Inspection.RoadID).ToList();
                 var assetIDs = inspections.Where(i => i.Inspection.AssetID != null).Select(i => (int)i.Inspection.AssetID).ToList();
                 var assetTypes = await _assetTypeService.GetList(ContractId);
