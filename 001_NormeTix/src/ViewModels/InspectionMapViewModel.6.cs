@@ -308,12 +308,7 @@ namespace NormeTix.ViewModels
             // shown and the choice comes in through AddJobToAssetTypeCommand.
             if (AssetTypes.Count == 1)
             {
-                await AddJob(
-                    AssetTypes[0],
-                    true,
-                    null,
-                    null,
-                    null);
+                await AddJobToAssetTypeCommandAction(AssetTypes[0]);
             }
             else
             {
