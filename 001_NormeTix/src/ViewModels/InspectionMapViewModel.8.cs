@@ -56,10 +56,8 @@ namespace NormeTix.ViewModels
 					}
 
 					List<Geometry> geometries;
-					// Checks every range, not only the current one, so a single range with
-					// MaxChainage turns all ranges into substring lookups, with a missing
-					// MaxChainage treated as 0.
-					if (ranges.Any(range => range.MaxChainage != null))
+					// Only a range with a MaxChainage is turned into a substring lookup.
+					if (range.MaxChainage != null)
 					{
 						// "R" is passed only when the locations were flipped to the requested
 						// carriageway.
