@@ -93,8 +93,8 @@ namespace NormeTix.ViewModels
             // Returns null when there is no action or the copy is not an InspectionAction.
             if(oldAction?.CopyInstance() is InspectionAction action)
             {
-                // Inspection date uses local time here, while the modified stamps use UTC.
-                action.InspectionDate = DateTime.Now.ToLong();
+                // Inspection date and the modified stamps use UTC.
+                action.InspectionDate = DateTime.UtcNow.ToLong();
                 action.ModifiedUserID = App.UserID;
                 action.ActualModified = DateTime.UtcNow.ToLong();
                 return action;
