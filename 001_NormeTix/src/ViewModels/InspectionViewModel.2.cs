@@ -461,7 +461,7 @@ namespace NormeTix.ViewModels
                     {
                         // Reached also when parameter or its filter is null, and the category then
                         // falls to null.
-                        _inspectionTypeCategory = parameter?.Filter.InspectionTypeCategory;
+                        _inspectionTypeCategory = parameter?.Filter?.InspectionTypeCategory;
                     }
                 }
 
