@@ -847,12 +847,17 @@ namespace NormeTix.ViewModels
                 _changed = _changed ||  _workflowEnabled != value;
                 SetProperty(ref _workflowEnabled, value);
                 RaisePropertyChanged(() => WorkflowDisabled);
-                // Turning the option off clears the code. Turning it back on does not restore it
-                // until an item is selected again.
+                // Turning the option off clears the code. Turning it back on restores the code of
+                // the item still shown; while loading, it is left for the selection that follows.
                 if (!value)
                 {
                     _filter.WorkflowItemCode = null;
                     _settingsService.InspectionWorkflowItemCode = null;
+                }
+                else if (!_loading)
+                {
+                    _filter.WorkflowItemCode = _selectedWorkflowItem?.Code;
+                    _settingsService.InspectionWorkflowItemCode = _selectedWorkflowItem?.Code;
                 }
             }
         }

@@ -702,9 +702,9 @@ namespace NormeTix.ViewModels
             {
                 SetProperty(ref _dateField, value);
                 _settingsService.JobDateField = value;
-                // Rebuilds the range even while the date filter is off. That leaves dates in the
-                // filter, which only DateEnabled = false clears.
-                SetFilterDateFields();
+                // Rebuilds the range only while the date filter is on.
+                if (_dateEnabled)
+                    SetFilterDateFields();
                 _changed = true;
                 RaisePropertyChanged(() => OpenSelected);
                 RaisePropertyChanged(() => DueSelected);
@@ -727,7 +727,8 @@ namespace NormeTix.ViewModels
             {
                 SetProperty(ref _dateDuration, value);
                 _settingsService.JobDateDuration = value;
-                SetFilterDateFields();
+                if (_dateEnabled)
+                    SetFilterDateFields();
                 _changed = true;
                 RaisePropertyChanged(() => TodaySelected);
                 RaisePropertyChanged(() => ThisWeekSelected);
@@ -764,12 +765,17 @@ namespace NormeTix.ViewModels
                 SetProperty(ref _workflowEnabled, value);
                 RaisePropertyChanged(() => WorkflowDisabled);
                 // Turning it off clears the code but keeps SelectedWorkflowItem, so turning it
-                // back on shows the old item. The code returns only when an item is selected
-                // again.
+                // back on shows the old item and restores its code. While loading, the code is
+                // left for LoadFromFilter to select its item.
                 if (!value)
                 {
                     _filter.WorkflowItemCode = null;
                     _settingsService.JobWorkflowItemCode = null;
+                }
+                else if (!_loading)
+                {
+                    _filter.WorkflowItemCode = _selectedWorkflowItem?.Code;
+                    _settingsService.JobWorkflowItemCode = _selectedWorkflowItem?.Code;
                 }
             }
         }
