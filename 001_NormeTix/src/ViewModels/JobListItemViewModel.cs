@@ -2009,7 +2009,7 @@ namespace NormeTix.ViewModels
 
 			// Editing an existing timesheet bumps its parent's Modified time so the parent is
 			// picked up as changed. The FindByUniqueIdOrId result must not be null.
-			if (result.Confirm && timesheet != null)
+			if (result?.Confirm == true && timesheet != null)
 			{
 				switch (timesheet.SourceTableName)
 				{
