@@ -233,9 +233,11 @@ namespace NormeTix.ViewModels
             OverviewItems.Clear();
             await LoadJob(_parameters.JobID.GetValueOrDefault(), _parameters.JobUniqueID);
             await MapViewModel.Initialize();
+            if (Job == null)
+                return;
 
             // Runs after LoadJob because it needs the job's contract; a failed load leaves Job
-            // null and this throws.
+            // null and the rest is skipped.
             IEnumerable<PublicHolidayContract> publicHolidayContractsForCompany = await _publicHolidayContractRepository.WhereAsync(phc => phc.ContractID == Job.ContractID);
             List<int> publicHolidayIDs = publicHolidayContractsForCompany.ToList().ConvertAll(phc => phc.PublicHolidayID);
             List<PublicHoliday> publicHolidays = await _publicHolidayRepository.WhereAsync(phc => publicHolidayIDs.Contains(phc._id));
@@ -244,7 +246,7 @@ namespace NormeTix.ViewModels
 
             // Repeats the lookup done in SetJobType, using the intervention loaded by
             // LoadActivityDetails.
-            JobType = await _jobTypeRepository.FindAsync(Intervention.JobTypeID);
+            JobType = await _jobTypeRepository.FindAsync(Intervention?.JobTypeID);
             HazardJobType = await _jobTypeRepository.FindAsync(JobType?.HazardJobTypeID);
 
             // Thumbnail downloads run in the background so the screen does not wait on them.
@@ -354,6 +356,7 @@ namespace NormeTix.ViewModels
             {
                 if (photoViewModel != null)
                     photoViewModel.DownloadProgress = null;
+                _currentlyDownloadingPhotos.Remove(photoViewModel);
 
                 string message = complete.Message
                     ?? "We were unable to download your image. Please check your Internet connection and try again.";
