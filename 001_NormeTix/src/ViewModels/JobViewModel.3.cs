@@ -184,7 +184,7 @@ namespace NormeTix.ViewModels
                     j.ItemType == ListItemType.CapitalWork || j.Locations.IsNullOrEmpty() == false ||
                     j.LocationGeometry != null).Select(j => j.ID)
                 .ToList();
-            JobCountForMap = jobs.Where(j => j.JobID == null || idsToInclude.Contains(j.JobID.Value))?.Count();
+            JobCountForMap = jobs?.Where(j => j.JobID == null || idsToInclude.Contains(j.JobID.Value)).Count() ?? 0;
             _lastSuccessfulJobCount = JobCountForMap;
             LoadingJobsForMap = false;
         }
@@ -403,7 +403,7 @@ namespace NormeTix.ViewModels
                 await LoadJobsAction();
             }
 
-            _currentLoadJobs = null;
+            if (_currentLoadJobs == thisLoadJobsCall) _currentLoadJobs = null;
         }
     }    
 }
