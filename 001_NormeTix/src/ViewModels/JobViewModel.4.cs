@@ -68,11 +68,11 @@ namespace NormeTix.ViewModels
 
                 assetTypes = assetTypes.Where(at =>
                 {
-                    // Only the first entry of the group decides: the lambda returns on its first
-                    // iteration, so other asset types sharing the name are never checked against
-                    // the contract. An empty group is dropped.
+                    // A group is kept if any asset type sharing the name belongs to the
+                    // contract. An empty group is dropped.
                     foreach (var allowedAssetType in at.AssetTypes)
-                        return assetTypeIDsForContract.Contains(allowedAssetType._id);
+                        if (assetTypeIDsForContract.Contains(allowedAssetType._id))
+                            return true;
 
                     return false;
                 }).ToList();
