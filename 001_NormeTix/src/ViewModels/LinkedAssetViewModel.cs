@@ -318,6 +318,11 @@ namespace NormeTix.ViewModels
                     // direction.
                     var parentLinkedAsset = await Create(job, parentAsset, false, true, null, null, linkedAsset.JobAsset, _assetService, _assetLocationService, _assetTypeRepository, _assetTypeParentRepository, cancellationToken, null);
 
+                    if (parentLinkedAsset == null)
+                    {
+                        return;
+                    }
+
                     await parentLinkedAsset.AddFamilyTree(job, cancellationToken, relations);
                 }
             }
@@ -414,9 +419,8 @@ namespace NormeTix.ViewModels
                 return;
             }
 
-            // Creating a child with a null result after cancellation would make AddFamilyTree
-            // throw. Each child recurses before the next one is created, so the tree is
-            // depth-first.
+            // A null child from Create after cancellation ends the walk. Each child recurses
+            // before the next one is created, so the tree is depth-first.
             for (var i = 0; i < children.Count; i++)
             {
                 var child = children[i];
@@ -432,6 +436,11 @@ namespace NormeTix.ViewModels
                 else
                 {
                     joinedChild = await Create(job, child, false, true, linkedAsset.JobAsset, linkedAsset.OtherDirectionJobAsset, null, _assetService, _assetLocationService, _assetTypeRepository, _assetTypeParentRepository, cancellationToken, null);
+                }
+
+                if (joinedChild == null)
+                {
+                    return;
                 }
 
                 await joinedChild.AddFamilyTree(job, cancellationToken, relations);
