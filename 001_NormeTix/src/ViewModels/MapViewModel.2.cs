@@ -171,7 +171,7 @@ namespace NormeTix.ViewModels
 
                         foreach (var location in locations)
                         {
-                            if (location.Geometry.Intersects(bufferedPoint.Geometry))
+                            if (location.Geometry != null && location.Geometry.Intersects(bufferedPoint.Geometry))
                             {
                                 availableLocations.Add(location);
                             }
