@@ -359,7 +359,7 @@ namespace NormeTix.ViewModels
                 return await HandleAddEditJobResult(await AddLinkedJob(new List<int>{result?.AssetTypeID ?? 0}, true, result?.JobID, result?.JobUniqueID, copyFromJobUniqueId: result?.JobUniqueID, makingSafe: result?.MadeSafe ?? false));
             }
 
-            var openJobUniqueId = result.OpenJobUniqueID;
+            var openJobUniqueId = result?.OpenJobUniqueID;
             if (openJobUniqueId != null)
             {
                 var editArguments = new EditJobTabViewModelArguments
@@ -410,7 +410,7 @@ namespace NormeTix.ViewModels
             var result = await HandleAddEditJobResult(editResult);
             await ShowingMap();
             // JobAdded carries the final result of the chain, not only the first page's result.
-            if (result.Changed)
+            if (result?.Changed == true)
             {
                 JobAdded?.Invoke(this, new JobAddedEventArgs {EditJobTabViewModelArguments = arguments, EditJobTabViewModelResult = result });
             }
