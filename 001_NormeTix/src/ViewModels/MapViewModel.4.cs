@@ -351,8 +351,14 @@ namespace NormeTix.ViewModels
 				await _logService.AddLog(LogLevel.Debug, nameof(MapViewModel), $"{nameof(LoadCurrentLocationInfo)} {nameof(LoadNearbyAssets)}", LogKeyList);
 
 				//OPTIMIZATION: this assumes that all assets with the same asset type are loaded together
-				await LoadNearbyAssets(currentPoint);
-				_loadingNearbyAssets = false;
+				try
+				{
+					await LoadNearbyAssets(currentPoint);
+				}
+				finally
+				{
+					_loadingNearbyAssets = false;
+				}
 				_nearbyAssetsInitialised = true;
 			}
 			else
