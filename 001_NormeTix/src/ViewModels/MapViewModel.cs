@@ -263,6 +263,13 @@ namespace NormeTix.ViewModels
             _assetConditionalStylingRepository = Mvx.IoCProvider.Resolve<IReadableRepositoryAsync<AssetConditionalStyling>>();
             _contractService = Mvx.IoCProvider.Resolve<IContractService>();
             _screenOnToken = _hardwareService.GetScreenOnToken();
+            MatchingFeaturesObservable.CollectionChanged += (sender, e) =>
+            {
+                MatchingFeatures.Clear();
+                MatchingFeatures.AddRange(MatchingFeaturesObservable);
+                RaisePropertyChanged(() => MatchingFeatures);
+                RaisePropertyChanged(() => ShowMatchingFeatures);
+            };
         }
 
         public MapViewModel(
