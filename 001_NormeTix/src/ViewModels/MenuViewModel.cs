@@ -557,8 +557,8 @@ namespace NormeTix.ViewModels
 
         /// <summary>
         /// Only a change from showing to hidden runs the pending action. A repeated "hidden"
-        /// message does nothing. The pending action is not cleared after it runs, so it would run
-        /// again on the next alert close.
+        /// message does nothing. The pending action is cleared before it runs, so it runs only
+        /// once.
         /// </summary>
         private void PushNotificationMessageReceived(PushNotificationMessage message)
         {
@@ -570,7 +570,9 @@ namespace NormeTix.ViewModels
             {
                 _notificationAlertShowing = false;
 
-                _pendingNotificationAlertClose?.Invoke();
+                var pendingAction = _pendingNotificationAlertClose;
+                _pendingNotificationAlertClose = null;
+                pendingAction?.Invoke();
             }
         }
 
