@@ -551,7 +551,7 @@ namespace NormeTix.ViewModels
                 var foundPhoto = _photoModels.Find(p => p.UniqueID == photoViewModel.UniqueId) ??
                     await _photoService.Repository.FindAsync(p => p.UniqueID == photoViewModel.UniqueId);
 
-                var foundInTemp = false;
+                var foundInTemp = _tempPhotos.Any(p => p.UniqueID == photoViewModel.UniqueId);
 
                 if (foundPhoto == null)
                 {
@@ -577,12 +577,10 @@ namespace NormeTix.ViewModels
 
                     if (foundInTemp)
                     {
-                        _tempPhotos.Remove(foundPhoto);
+                        _tempPhotos.RemoveAll(p => p.UniqueID == photoViewModel.UniqueId);
                     }
-                    else
-                    {
-                        _photoModels.Remove(foundPhoto);
-                    }
+
+                    _photoModels.Remove(foundPhoto);
 
                     // Remove the photo from its group, and remove the group if it is now empty
                     var group = Photos.Find(list => list.Any(photo => photo.UniqueId == photoViewModel.UniqueId));
@@ -931,6 +929,17 @@ namespace NormeTix.ViewModels
                 foreach (var photo in newPhotos)
                 {
                     var photoViewModel = new PhotoViewModel(photo as Photo, _fileService, DeletePhoto, null, false, true) { LoadFromTemp = LoadAndSaveToTemp };
+
+                    if (photo is Photo newLocalPhoto)
+                    {
+                        _photoModels.Add(newLocalPhoto);
+                    }
+
+                    if (Photos.Count == 0)
+                    {
+                        Headers = new List<string> { BeforeOption };
+                        Photos = new List<MvxObservableCollection<PhotoViewModel>> { new MvxObservableCollection<PhotoViewModel>() };
+                    }
 
                     // Photos are added to the first section, whatever stage that section shows.
                     Photos[0].Add(photoViewModel);
