@@ -166,9 +166,9 @@ namespace NormeTix.ViewModels
         /// </summary>
         public override void ViewDisappearing()
         {
-            // Contracts is null if Initialize failed before assigning it, so the foreach would
-            // throw here in that case.
-            foreach (SettingsCheckBoxCellViewModel item in Contracts)
+            // Contracts is null if Initialize failed before assigning it, so an empty sequence
+            // is used in that case.
+            foreach (SettingsCheckBoxCellViewModel item in Contracts ?? Enumerable.Empty<SettingsCheckBoxCellViewModel>())
             {
                 if (item is SettingsCheckBoxAndRadioCellViewModel RadioCheckBoxCell)
                 {
