@@ -285,7 +285,7 @@ namespace NormeTix.ViewModels
             else
             {
                 styledDetails.AddRange(childDetails);
-                if (isMain)
+                if (isMain && childDetails.Count > 0)
                 {
                     // A child table keyed by _stylingObjectName supplies the main section when it
                     // is not flattened.
