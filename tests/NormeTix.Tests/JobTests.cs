@@ -189,6 +189,8 @@ namespace NormeTix.Tests
                 "set TaskGroups[0].Tasks[0].CustomNumberString 1.5\n" +
                 "set TaskGroups[0].Tasks[1].CustomBit True\n" +
                 "run TaskGroups[0].Tasks[3].CreateSignatureCommand\nset Changed True\nrun SaveCommand\n" +
+                // Signed again: the new signature replaces the first.
+                "run TaskGroups[0].Tasks[3].CreateSignatureCommand\nset Changed True\nrun SaveCommand\n" +
                 "run CompleteCommand\n" +
                 "run ConfirmSaveCommand\n" +
                 "answer No Thanks");

@@ -676,7 +676,7 @@ namespace NormeTix.ViewModels
                                 }
                             });
 
-                            if (result.Changed)
+                            if (result?.Changed == true)
                             {
                                 ReuploadChangedDocument(document.Document).DoNotAwait();
                                 document.ThumbnailExists = true;
@@ -728,7 +728,7 @@ namespace NormeTix.ViewModels
                         }
                     });
 
-                    if (result.Changed)
+                    if (result?.Changed == true)
                     {
                         ReuploadChangedDocument(document.Document).DoNotAwait();
                         document.ThumbnailExists = true;

@@ -164,7 +164,7 @@ namespace NormeTix.ViewModels
                     BlankCanvas = true,
                     Title = "Signature",
                 });
-            if(signature.Changed)
+            if(signature?.Changed == true)
             {
                 // An existing signature is passed to AddActionPhoto along with the new image
                 // stream.
@@ -383,6 +383,25 @@ namespace NormeTix.ViewModels
                     {
                         ActionPhotos.Add(photo as Photo);
                     }, !CommitPhotosImmediately);
+
+                if (photo != null)
+                {
+                    ActionPhotos.Remove(photo);
+                    var photoRepository = Mvx.IoCProvider.Resolve<IWritableRepositoryAsync<Photo>>();
+                    var existingPhoto = await photoRepository.FindAsync(photo._id);
+                    if (existingPhoto != null)
+                    {
+                        if (existingPhoto._id < 0)
+                        {
+                            await photoRepository.DeleteAsync(existingPhoto);
+                        }
+                        else
+                        {
+                            existingPhoto.Status = (int)DatabaseValue.Status.Deleted;
+                            await photoRepository.InsertOrUpdateAsync(existingPhoto);
+                        }
+                    }
+                }
             }
             catch (Exception ex)
             {
@@ -412,11 +431,14 @@ namespace NormeTix.ViewModels
             {
                 var existingPhotos = ActionPhotos.ToList().ConvertAll(p => p as IPhoto);
                 var newPhotoIds = result.Photos.ConvertAll(photo => photo._id);
+                var newPhotoUniqueIds = result.Photos.ConvertAll(photo => (photo as Photo)?.UniqueID);
                 // Photos that the gallery result no longer contains are removed here. Photos added
                 // in the gallery are not added to ActionPhotos by this loop.
                 foreach (var existingPhoto in existingPhotos)
                 {
-                    if(!newPhotoIds.Contains(existingPhoto._id))
+                    if(existingPhoto._id == 0
+                        ? !newPhotoUniqueIds.Contains((existingPhoto as Photo)?.UniqueID)
+                        : !newPhotoIds.Contains(existingPhoto._id))
                     {
                         ActionPhotos.Remove(existingPhoto);
                     }
