@@ -312,7 +312,7 @@ namespace NormeTix.ViewModels
             {
                 // Parent tasks whose TaskID leaves the same remainder modulo SAFE_ROW_COUNT share
                 // one query, so there are at most SAFE_ROW_COUNT queries. The chunk is formed by
-                // TaskID, but the query matches each item's _id against AssetDefinition._id.
+                // TaskID, and the query matches each item's AssetDefinitionID against AssetDefinition._id.
                 var chunkedParents =
                     from item in originalParentTasks
                     group item by item.TaskID % MobileDatabase.SAFE_ROW_COUNT
@@ -325,7 +325,7 @@ namespace NormeTix.ViewModels
 
                     foreach (var item in chunk)
                     {
-                        chunkOfIds.Add(item._id);
+                        chunkOfIds.Add(item.AssetDefinitionID);
                     }
 
                     var queryResults = await
@@ -411,9 +411,9 @@ namespace NormeTix.ViewModels
                 }
             }
 
-            // This dereferences args.ParentTasks, so it needs a non-null list even though the
-            // chunking above accepts null.
-            var validParentIDs = originalParentTasks.Select(ot => ot._id).ToList();
+            // A null args.ParentTasks gives an empty list of parent IDs, as the chunking above
+            // also accepts null.
+            var validParentIDs = originalParentTasks?.Select(ot => ot._id).ToList() ?? new();
 
             // A task is kept if its AssetDefinition is unknown, or if the AssetDefinition
             // references the asset type of the current asset or its parent asset type.
@@ -577,11 +577,10 @@ namespace NormeTix.ViewModels
 
                 if (AssetTypeMenus.Any())
                 {
-                    // First throws when no menu is selected, so a non-empty AssetTypeMenus needs
-                    // at least one selected entry here.
+                    // With no selected menu, selectedIds is null and no photo is counted here.
                     var selectedIds = AssetTypeMenus
                         .ToList()
-                        .First(atm => atm.IsSelected)
+                        .FirstOrDefault(atm => atm.IsSelected)
                         ?.Item
                         ?.AssetTypes
                         ?.Select(at => at._id)
@@ -594,7 +593,7 @@ namespace NormeTix.ViewModels
                     mappedAction.Photos
                     .Where(p =>
                     p.AssetDefinition != null
-                    && selectedIds.Contains(p.AssetDefinition._id))
+                    && selectedIds != null && selectedIds.Contains(p.AssetDefinition._id))
                     .DistinctBy(p => p._id)
                     .GroupBy(p => p.AssetDefinition._id)
                     .Select(p => p.ToList())
@@ -778,7 +777,7 @@ namespace NormeTix.ViewModels
             ReferenceItemGroup referenceItemGroup)
         {
             var referenceItem =
-                ReferenceItemGroups.First()?.ReferenceItems.FirstOrDefault();
+                referenceItemGroup;
             await ExpandCollapseReferenceItem(referenceItem);
         }
 
@@ -1038,14 +1037,14 @@ namespace NormeTix.ViewModels
                     checkAssetTypes = (ti) =>
                     {
                         var matchingADWithTask =
-                            assetDefinitions.Find(ad => ad.ReferenceDefinitionID == ti.AssetDefinitionID);
+                            assetDefinitions.Find(ad => ad._id == ti.AssetDefinitionID);
                         // A task whose definition is not found is compared as asset type 0.
                         return new[] { Asset.AssetType._id, ParentTask?.AssetDefinition?.AssetType?._id ?? -1 }.Contains(matchingADWithTask?.AssetTypeID ?? 0);
                     };
                 }
                 ;
                 var rawTasks = (await allTasks.WhereAsync(filterTasks)).ToList();
-                rawTasks.ForEach(t => t.AssetDefinition = assetDefinitions.Find(ad => ad.ReferenceDefinitionID == t.AssetDefinitionID));
+                rawTasks.ForEach(t => t.AssetDefinition = assetDefinitions.Find(ad => ad._id == t.AssetDefinitionID));
                 // One task per title: the most recently modified one, with a null Modified ordered
                 // as DateTime.MaxValue so it wins.
                 var tasks = rawTasks
@@ -1200,7 +1199,7 @@ namespace NormeTix.ViewModels
                 var assetDefinitions =
                     possibleAssetDefinitions
                     .OrderBy(ri => ri.ReferenceDefinitionID)
-                    .ThenBy(ri => definitionsForAsset.First(ad => ad._id == ri._id).Position)
+                    .ThenBy(ri => definitionsForAsset.FirstOrDefault(ad => ad._id == ri._id)?.Position)
                     .DistinctBy(ri => ri.ReferenceDefinitionID)
                     .Distinct()
                     .ToList();
@@ -1230,7 +1229,7 @@ namespace NormeTix.ViewModels
                                 .Where(addv => takeSettingType(ri) != null)
                                 .FirstOrDefault(addv =>
                                     addv?.Setting == Job?.SettingType
-                                    && takeSettingType(ri) != null)
+                                    && addv.ReferenceDefinitionID == ri.ReferenceDefinitionID)
                                 ?? assetDefinitions
                                 .FirstOrDefault(addv => addv?.Setting == takeSettingType(ri)?.Setting)
                                 ?? assetDefinitions
