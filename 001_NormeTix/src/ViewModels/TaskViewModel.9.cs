@@ -125,7 +125,7 @@ namespace NormeTix.ViewModels
 
                                     task.SelectedReferenceItem = new ReferenceItem() { _id = assetCriticality._id, Code = assetCriticality._id + "", Value = assetCriticality.Name };
 
-                                } else
+                                } else if (selectedId != null)
 
                                     task.SelectedReferenceItem = await reffRepo.FindAsync(selectedId.GetValueOrDefault());
                                 break;
