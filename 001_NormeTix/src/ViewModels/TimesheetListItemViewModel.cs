@@ -65,6 +65,7 @@ namespace NormeTix.ViewModels
             SourceTableId = item.SourceTableID;
             SourceTableUniqueId = item.SourceTableUniqueID;
             SourceTableName = item.SourceTableName;
+            CapitalWorkId = item.SourceTableName == "CapitalWork" ? item.SourceTableID : item.CapitalWorkID;
             CreatedDate = item.TimesheetCreatedDate.AsUnixTime().ToString(CompanySettings.DateFormat);
             CreatedUser = item.CreatedUserName;
             // Each type count renders as "count name", comma separated. For example, two Labour
@@ -111,6 +112,7 @@ namespace NormeTix.ViewModels
             SourceTableId = timesheet.SourceTableID;
             SourceTableUniqueId = timesheet.SourceTableUniqueID;
             SourceTableName = timesheet.SourceTableName;
+            CapitalWorkId = timesheet.SourceTableName == "CapitalWork" ? timesheet.SourceTableID : capitalWorkId;
             CreatedDate = timesheet.CreatedDate.AsUnixTime().ToString(CompanySettings.DateFormat);
             CreatedUser = createdUser.Firstname + " " + createdUser.Lastname;
 
@@ -261,7 +263,7 @@ namespace NormeTix.ViewModels
                  && !capitalWorkTasks.Any(cwt => cwt.AssignedUserID == App.UserID)
                  && !await permissionsService.IsCompanyAndUserAllowed(capitalWorkType?.CompanyID ?? 0, capitalWork.ContractID,
                      "Capital Work", "Device - View Capital Work Assigned To Others", false, false, null, null))
-                || (supervisorUser.CompanyID != App.CompanyID
+                || (supervisorUser != null && supervisorUser.CompanyID != App.CompanyID
                     && !await permissionsService.IsCompanyAndUserAllowed(capitalWorkType?.CompanyID ?? 0, capitalWork.ContractID,
                         "Capital Work", "Device - View Capital Work Assigned To Other Companies", false, false, null, null));
 
@@ -405,7 +407,7 @@ namespace NormeTix.ViewModels
                 var assetTypeRepository = Mvx.IoCProvider.Resolve<IReadableRepositoryAsync<AssetType>>();
                 var asset = await assetRepository.FindAsync(inspection.AssetID);
                 var assetType = await assetTypeRepository.FindAsync(asset?.AssetTypeID ?? 0);
-                companyId = assetType.CompanyID;
+                companyId = assetType?.CompanyID;
                 module = "Inspection";
                 checkAssignment = true;
             }
@@ -518,7 +520,7 @@ namespace NormeTix.ViewModels
 
             var asset = await assetRepository.FindAsync(job.AssetID);
             var assetType = await assetTypeRepository.FindAsync(asset?.AssetTypeID ?? 0);
-            int? ownerCompanyId = assetType.CompanyID;
+            int? ownerCompanyId = assetType?.CompanyID;
             var assignedUser = await userRepository.FindAsync(job.AssignedUserID);
             var permissionsService = Mvx.IoCProvider.Resolve<IPermissionsService>();
 
@@ -531,7 +533,7 @@ namespace NormeTix.ViewModels
                 || (job.AssignedUserID != App.UserID
                     && !await permissionsService.IsCompanyAndUserAllowed(ownerCompanyId.GetValueOrDefault(), job.ContractID,
                         "Job", "Device - View Jobs Assigned To Others", false, false, null, null))
-                || (assignedUser.CompanyID != App.CompanyID
+                || (assignedUser != null && assignedUser.CompanyID != App.CompanyID
                     && !await permissionsService.IsCompanyAndUserAllowed(ownerCompanyId.GetValueOrDefault(), job.ContractID,
                         "Job", "Device - View Jobs Assigned To Other Companies", false, false, null, null));
 
