@@ -464,7 +464,7 @@ namespace NormeTix.ViewModels
 
                     CommitChanges = Parameter.CommitTimesheetChanges
                 });
-            if (result.Confirm)
+            if (result?.Confirm == true)
             {
                 // After a save, the parent's Modified stamp is moved forward so sync sends it, and
                 // the list is reloaded from storage.
@@ -641,14 +641,19 @@ namespace NormeTix.ViewModels
         }
 
         /// <summary>
-        /// Sets the parent's Modified time to now so the change is picked up. Capital work entries
-        /// stamp the task record, read by unique id first then id.
+        /// Sets the parent's Modified time to now so the change is picked up. Capital work task entries
+        /// stamp the task record and capital work entries the capital work, read by unique id first then id.
         /// </summary>
         private async Task TouchParent(string sourceTableName, string sourceTableUniqueId, int sourceTableId)
         {
             switch (sourceTableName)
             {
                 case "CapitalWork":
+                    var capitalWorkRepository = Mvx.IoCProvider.Resolve<IWritableRepositoryAsync<CapitalWork>>();
+                    var capitalWork = await capitalWorkRepository.FindByUniqueIdOrId<CapitalWork>(sourceTableUniqueId, sourceTableId);
+                    capitalWork.Modified = TimeUtility.UnixTime;
+                    await capitalWorkRepository.UpdateAsync(capitalWork);
+                    break;
                 case "CapitalWorkTask":
                     var capitalWorkTaskRepository = Mvx.IoCProvider.Resolve<IWritableRepositoryAsync<CapitalWorkTask>>();
                     var capitalWorkTask = await capitalWorkTaskRepository.FindByUniqueIdOrId<CapitalWorkTask>(sourceTableUniqueId, sourceTableId);
@@ -699,6 +704,8 @@ namespace NormeTix.ViewModels
 
                 var inspection = await inspectionRepository.FindAsync(sourceTableId);
                 var inspectionType = await inspectionTypeRepository.FindAsync(inspection?.InspectionTypeID ?? 0);
+                inspectionTypeCategory = inspectionType?.Category;
+                inspectionTypeName = inspectionType?.Name;
             }
 
             // The current user is read once and kept, since each row built here shows it as the
@@ -832,13 +839,13 @@ namespace NormeTix.ViewModels
 
         /// <summary>
         /// Marks the list for reload when a downloaded entry belongs to one of the shown source
-        /// records of the same table, or when the list is not tied to source records at all. Each
-        /// download overwrites the flag, so a later unrelated entry can clear it.
+        /// records of the same table, or when the list is not tied to source records at all. Once
+        /// set, the flag stays set until the sync finishes.
         /// </summary>
         private void SyncMessageRecordDownloaded(SyncMessage.SyncRecordDownload e)
         {
             if (e?.Item is Timesheet timesheet)
-                _timesheetsChangedDuringSync = Parameter?.SourceTableIds?.Contains(timesheet.SourceTableID) == true && Parameter.SourceTableName != null && Parameter.SourceTableName == timesheet.SourceTableName || Parameter?.SourceTableIds.IsNullOrEmpty() == true;
+                _timesheetsChangedDuringSync = _timesheetsChangedDuringSync || Parameter?.SourceTableIds?.Contains(timesheet.SourceTableID) == true && Parameter.SourceTableName != null && Parameter.SourceTableName == timesheet.SourceTableName || Parameter?.SourceTableIds.IsNullOrEmpty() == true;
         }
 
         /// <summary>
