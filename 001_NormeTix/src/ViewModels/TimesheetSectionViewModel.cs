@@ -311,7 +311,7 @@ namespace NormeTix.ViewModels
 				}
 
 				// Timesheet Types may not have yet been rebuilt to include the changes to Company counts
-				TimesheetTypeViewModel foundType = flattenedTypes[foundIndex];
+				TimesheetTypeViewModel foundType = flattenedTypes[forceIndex ?? foundIndex];
 				
 				if (foundType == null)
 				{
