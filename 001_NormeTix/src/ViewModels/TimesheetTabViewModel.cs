@@ -577,6 +577,7 @@ namespace NormeTix.ViewModels
                 // tables can be equal.
                 if (e?.Item is Inspection && _sourceTableName == nameof(Inspection)
                     || e?.Item is CapitalWorkTask && _sourceTableName == nameof(CapitalWorkTask)
+                    || e?.Item is CapitalWork && _sourceTableName == nameof(CapitalWork)
                     || e?.Item is Job && _sourceTableName == nameof(Job))
                 {
                     _sourceTableID = e.NewId;
