@@ -372,13 +372,13 @@ namespace NormeTix.ViewModels
 
                 // A timesheet that belongs to a related group is opened together with every active
                 // (Status 0) member of that group, not on its own.
-                if (timesheet.RelatedTimesheetUniqueID != null)
+                if (timesheet?.RelatedTimesheetUniqueID != null)
                 {
                     _timesheets =
                         await _timesheetRepository.WhereAsync(ts =>
                             ts.RelatedTimesheetUniqueID == timesheet.RelatedTimesheetUniqueID && ts.Status == 0);
                 }
-                else
+                else if (timesheet != null)
                 {
                     _timesheets = new List<Timesheet> {timesheet};
                 }
@@ -389,13 +389,13 @@ namespace NormeTix.ViewModels
                 var timesheet =
                     await _timesheetRepository.FindAsync(id);
 
-                if (timesheet.RelatedTimesheetUniqueID != null)
+                if (timesheet?.RelatedTimesheetUniqueID != null)
                 {
                     _timesheets =
                         await _timesheetRepository.WhereAsync(ts =>
                             ts.RelatedTimesheetUniqueID == timesheet.RelatedTimesheetUniqueID && ts.Status == 0);
                 }
-                else
+                else if (timesheet != null)
                 {
                     _timesheets = new List<Timesheet> {timesheet};
                 }
