@@ -30,10 +30,10 @@ namespace NormeTix.Droid.Binding
         {
             // Get matching resource by name
             var context = Application.Context;
-            // GetIdentifier returns 0 when no drawable has that name, and this code passes the 0
-            // straight to GetDrawable without checking it.
-            var resourceId = context.Resources.GetIdentifier((value as string), "drawable", context.PackageName);
-            ((MaterialButton)target).Icon = context.GetDrawable(resourceId);
+            // GetIdentifier returns 0 when no drawable has that name, in which case the icon is
+            // cleared.
+            var resourceId = string.IsNullOrEmpty(value as string) ? 0 : context.Resources.GetIdentifier((value as string), "drawable", context.PackageName);
+            ((MaterialButton)target).Icon = resourceId == 0 ? null : context.GetDrawable(resourceId);
         }
     }
 }
