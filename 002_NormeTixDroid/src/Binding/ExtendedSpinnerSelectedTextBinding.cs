@@ -7,7 +7,7 @@ namespace NormeTix.Droid.Binding
 {
     /// <summary>
     /// Two-way binding between an ExtendedSpinner's SelectedText and a view-model string, pushing
-    /// the selected item back when the user picks an entry.
+    /// the selected text back when the user picks an entry.
     /// </summary>
     public class ExtendedSpinnerSelectedTextBinding : MvxPropertyInfoTargetBinding<ExtendedSpinner>
     {
@@ -57,9 +57,8 @@ namespace NormeTix.Droid.Binding
                 return;
             }
 
-            // Sends SelectedItem rather than the event args, so the source gets whatever the
-            // spinner holds after selection.
-            FireValueChanged(extendedSpinner.SelectedItem);
+            // Sends the picked item's text (null when cleared), as the spinner shows an item.
+            FireValueChanged(e.Item?.ToString());
         }
 
         protected override void Dispose(bool isDisposing)
