@@ -30,10 +30,9 @@ namespace NormeTix.Droid.Binding
         {
             // Get matching resource by name
             var context = Application.Context;
-            // GetIdentifier returns 0 for an unknown name, and the 0 is passed on to GetDrawable
-            // without checking it.
-            var resourceId = context.Resources.GetIdentifier((value as string), "drawable", context.PackageName);
-            ((ImageView)target).SetImageDrawable(context.GetDrawable(resourceId));
+            // GetIdentifier returns 0 for an unknown name; in that case the image is cleared.
+            var resourceId = string.IsNullOrEmpty(value as string) ? 0 : context.Resources.GetIdentifier((value as string), "drawable", context.PackageName);
+            ((ImageView)target).SetImageDrawable(resourceId == 0 ? null : context.GetDrawable(resourceId));
         }
     }
 }
