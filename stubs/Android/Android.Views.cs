@@ -27,6 +27,7 @@ namespace Android.Views
         public int Id { get; set; }
         public IViewParent Parent { get; internal set; }
         public ViewStates Visibility { get; set; }
+        public void RequestLayout() { }
         public virtual bool Enabled { get; set; } = true;
         public virtual bool IsFocused { get; private set; }
         public bool Clickable { get; set; }

@@ -27,9 +27,10 @@ namespace NormeTix.Droid.Binding
         {
             if (value is int stringValue)
             {
-                // The new width is written into the existing layout params but no layout request
+                // The new width is written into the existing layout params and a layout request
                 // is made here.
                 View.LayoutParameters.Width = stringValue * DisplayHelper.DpiMultiplier; 
+                View.RequestLayout();
             }
         }
     }
