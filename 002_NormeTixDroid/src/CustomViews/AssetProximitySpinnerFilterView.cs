@@ -113,6 +113,8 @@ namespace NormeTix.Droid.CustomViews
                 await Spinner.FilterManagerWithDataSource.LoadFromDataSource(true);
             }
 
+            UpdateViewsFromViewModel();
+
             // The seek bar comes back only if proximity is still on; the checkbox always comes
             // back enabled.
             _seekRange.Enabled = ViewModel?.ProximityEnabled ?? false;
@@ -121,8 +123,8 @@ namespace NormeTix.Droid.CustomViews
 
         public void Enable(bool enable)
         {
-            _chkEnabled.Enabled = ViewModel?.SelectionEnabled ?? false;
-            _seekRange.Enabled = ViewModel?.SelectionEnabled ?? false;
+            _chkEnabled.Enabled = enable && (ViewModel?.SelectionEnabled ?? false);
+            _seekRange.Enabled = enable && (ViewModel?.SelectionEnabled ?? false) && (ViewModel?.ProximityEnabled ?? false);
         }
 
         AssetProximityDropDownFilterViewModel ViewModel => DataSourceViewModel as AssetProximityDropDownFilterViewModel;
@@ -131,7 +133,17 @@ namespace NormeTix.Droid.CustomViews
 
         #region Properties
 
-        public IDropDownCustomFilterDataSourceViewModel<int, AssetCore, AssetFilter> DataSourceViewModel { get; set; }
+        IDropDownCustomFilterDataSourceViewModel<int, AssetCore, AssetFilter> _dataSourceViewModel;
+
+        public IDropDownCustomFilterDataSourceViewModel<int, AssetCore, AssetFilter> DataSourceViewModel
+        {
+            get => _dataSourceViewModel;
+            set
+            {
+                _dataSourceViewModel = value;
+                UpdateViewsFromViewModel();
+            }
+        }
         public View View => this;
         public ExtendedSpinner Spinner { get; set; }
 

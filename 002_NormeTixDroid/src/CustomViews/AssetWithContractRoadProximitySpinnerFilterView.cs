@@ -110,6 +110,7 @@ namespace NormeTix.Droid.CustomViews
             _chkEnabled.Enabled = false;
             if (Spinner != null)
                 await Spinner.FilterManagerWithDataSource.LoadFromDataSource(true);
+            UpdateViewsFromViewModel();
             _seekRange.Enabled = ViewModel.ProximityEnabled;
             _chkEnabled.Enabled = true;
         }
@@ -124,7 +125,17 @@ namespace NormeTix.Droid.CustomViews
 
         AssetWithContractRoadProximityDropDownFilterViewModel ViewModel => DataSourceViewModel as AssetWithContractRoadProximityDropDownFilterViewModel;
 
-        public IDropDownCustomFilterDataSourceViewModel<int, AssetWithContractRoad, AssetWithContractRoadFilter> DataSourceViewModel { get; set ; }
+        IDropDownCustomFilterDataSourceViewModel<int, AssetWithContractRoad, AssetWithContractRoadFilter> _dataSourceViewModel;
+
+        public IDropDownCustomFilterDataSourceViewModel<int, AssetWithContractRoad, AssetWithContractRoadFilter> DataSourceViewModel
+        {
+            get => _dataSourceViewModel;
+            set
+            {
+                _dataSourceViewModel = value;
+                UpdateViewsFromViewModel();
+            }
+        }
 
         public View View => this;
 
