@@ -259,6 +259,9 @@ namespace Android.Widget
         public AdapterView(Context context, IAttributeSet attrs) : base(context, attrs) { }
         public AdapterView(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
+        // Nothing scrolls on this device: the first row is always the first visible one.
+        public int FirstVisiblePosition => 0;
+
         public event EventHandler<ItemClickEventArgs> ItemClick;
 
         public class ItemClickEventArgs : EventArgs

@@ -28,7 +28,7 @@ namespace NormeTix.Droid.CustomViews
             // children can move.
             checkBox.CheckedChange += (sender, e) =>
             {
-                var index = IndexOfChild(child);
+                var index = FirstVisiblePosition + IndexOfChild(child);
 
                 ICheckableViewModel item = null;
                 int i = 0;
