@@ -343,7 +343,7 @@ namespace NormeTix.Droid.CustomViews
 				}
 				else
 				{
-					builder.Insert(dstart, source.SubSequence(start, end));
+					builder.Replace(dstart, dend, source.SubSequence(start, end).ToString());
 				}
 				var final = builder.ToString();
 
