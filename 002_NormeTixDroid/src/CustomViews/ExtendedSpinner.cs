@@ -542,7 +542,7 @@ namespace NormeTix.Droid.CustomViews
             var items = new List<ICheckableViewModel>();
             // Checked items are gathered from the full source, not the filtered view, so
             // selections hidden by a filter are kept.
-            foreach (var item in (FilterManager != null ? FilterManager.FullItemsSource : ItemsSource))
+            foreach (var item in (FilterManager != null ? FilterManager.FullItemsSource : ItemsSource) ?? new ArrayList())
             {
                 if (item is ICheckableViewModel c && c.Checked)
                     items.Add(c);
@@ -564,6 +564,7 @@ namespace NormeTix.Droid.CustomViews
             if (IsMultiSelect)
             {
                 CheckedItems.Clear();
+                SetTextviewFromCheckedItems();
                 MultipleItemsSelected?.Invoke(this, new ExtendedSpinnerMultipleItemsSelectedEventArgs { Items = CheckedItems.ToArray() });
                 HandleMultipleItemsAccepted?.Execute(CheckedItems.ToArray());
             }
@@ -602,9 +603,10 @@ namespace NormeTix.Droid.CustomViews
             if (IsMultiSelect)
             {
                 _previousCheckedItems = new List<ICheckableViewModel>();
-                if (ItemsSource != null)
+                var source = FilterManager != null ? FilterManager.FullItemsSource : ItemsSource;
+                if (source != null)
                 {
-                    foreach (var item in ItemsSource)
+                    foreach (var item in source)
                     {
                         if (item is ICheckableViewModel checkable)
                         {
@@ -626,15 +628,16 @@ namespace NormeTix.Droid.CustomViews
             PopulateAction?.Invoke();
             if (ShowAsDropDown)
             {
-                Popup.Width = _dropdownWidth ?? TextView.Width;
+                View anchor = TextView.Visibility == ViewStates.Visible ? TextView : (IsFixedLabel ? FixedLabelView : UnselectedTextView);
+                Popup.Width = _dropdownWidth ?? anchor.Width;
 
                 if (EndAlign)
                 {
-                    Popup.ShowAsDropDown(TextView, 0, 0, GravityFlags.End);
+                    Popup.ShowAsDropDown(anchor, 0, 0, GravityFlags.End);
                 }
                 else
                 {
-                    Popup.ShowAsDropDown(TextView, 0, 0);
+                    Popup.ShowAsDropDown(anchor, 0, 0);
                 }
             }
             else
@@ -807,13 +810,14 @@ namespace NormeTix.Droid.CustomViews
                     _spinner.Context?.GetActivity()?.RunOnUiThread(() =>
                     {
                         focused = Filters.FirstOrDefault(f => f.IsFocused);
-                        _spinner.ConLoading.Visibility = ViewStates.Visible;
+                        if (_spinner.ConLoading != null)
+                            _spinner.ConLoading.Visibility = ViewStates.Visible;
                         Filters.ToList().ForEach((filter) => filter.Enable(false));
                     });
                 }
 
                 // With no filters, the full list is shown as it is.
-                if (Filters.ToList().Count == 0)
+                if (Filters == null || Filters.ToList().Count == 0)
                 {
                     FilteredItemsSource = FullItemsSource;
                     _spinner.PopupListView.ItemsSource = FilteredItemsSource;
@@ -849,7 +853,8 @@ namespace NormeTix.Droid.CustomViews
                 {
                     _spinner.Context?.GetActivity()?.RunOnUiThread(() =>
                     {
-                        _spinner.ConLoading.Visibility = ViewStates.Gone;
+                        if (_spinner.ConLoading != null)
+                            _spinner.ConLoading.Visibility = ViewStates.Gone;
                         Filters.ToList().ForEach((filter) => filter.Enable(true));
                         focused?.RequestFocus();
                     });
@@ -925,7 +930,8 @@ namespace NormeTix.Droid.CustomViews
                     _spinner.Context?.GetActivity()?.RunOnUiThread(() =>
                     {
                         focused = Filters.FirstOrDefault(f => f.IsFocused);
-                        _spinner.ConLoading.Visibility = ViewStates.Visible;
+                        if (_spinner.ConLoading != null)
+                            _spinner.ConLoading.Visibility = ViewStates.Visible;
                         Filters.ToList().ForEach((filter) => filter.Enable(false));
                     });
                 }
@@ -981,7 +987,8 @@ namespace NormeTix.Droid.CustomViews
                 {
                     _spinner.Context?.GetActivity()?.RunOnUiThread(() =>
                     {
-                        _spinner.ConLoading.Visibility = ViewStates.Gone;
+                        if (_spinner.ConLoading != null)
+                            _spinner.ConLoading.Visibility = ViewStates.Gone;
                         Filters.ToList().ForEach((filter) => filter.Enable(true));
                         focused?.RequestFocus();
                     });
