@@ -50,7 +50,7 @@ namespace NormeTix.Droid.CustomViews
                     // the offset call below requires a descendant.
                     if (ViewIsDescendant(view))
                     {
-                        view.GetHitRect(r);
+                        view.GetDrawingRect(r);
 
                         this.OffsetDescendantRectToMyCoords(view, r);
 
