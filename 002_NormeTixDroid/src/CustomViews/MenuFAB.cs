@@ -123,9 +123,9 @@ namespace NormeTix.Droid.CustomViews
             if (ShouldShowItemListAction != null && !await ShouldShowItemListAction())
                 return;
 
-            // PopulateAction is not awaited, so items it adds asynchronously may not be counted
+            // PopulateAction is awaited, so items it adds asynchronously are counted
             // below.
-            PopulateAction?.Invoke();
+            await (PopulateAction?.Invoke() ?? Task.CompletedTask);
 
             var count = 0;
 
