@@ -453,6 +453,7 @@ namespace AndroidX.RecyclerView.Widget
         public abstract class Adapter : Java.Lang.Object
         {
             public abstract void OnBindViewHolder(ViewHolder holder, int position);
+            public abstract int ItemCount { get; }
             public virtual int GetItemViewType(int position) => 0;
         }
     }

@@ -17,9 +17,8 @@ namespace NormeTix.Droid.CustomViews
         {
             base.OnBindViewHolder(holder, position);
 
-            // Fires when the last item is bound; ItemsSource must be a List of T or the cast gives
-            // null and this throws.
-            if (position == (ItemsSource as List<T>).Count - 1)
+            // Fires when the last item is bound; works for any ItemsSource the adapter can count.
+            if (position == ItemCount - 1)
                 EndOfList?.Invoke(this, new EndOfListEventArgs());
         }
 
