@@ -43,7 +43,7 @@ namespace NormeTix.Droid.CustomViews
             if (source.IsNullOrEmpty())
                 builder.Replace(dstart, dend, "");
             else
-                builder.Insert(dstart, source.SubSequence(start, end));
+                builder.Replace(dstart, dend, source.SubSequence(start, end).ToString());
 
             if (!builder.ToString().IsNumericFormat(_negativeAllowed, _allowedIntegerDigits, _allowedDecimalDigits))
             {
