@@ -125,6 +125,10 @@ namespace NormeTix.Droid.CustomViews
                             new NumericFilter("-" + new string('0', 10) + "." + new string('0', allowedDecimalPlaces.GetValueOrDefault())),
                         });
                     }
+                    else
+                    {
+                        editText.SetFilters(new IInputFilter[0]);
+                    }
                 }
             }
 
