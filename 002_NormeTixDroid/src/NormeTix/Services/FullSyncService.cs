@@ -20,9 +20,8 @@ namespace NormeTix.Services
     {
         public int Compare(int n1, int n2)
         {
-            // Any comparison against 1 returns -1, so id 1 sorts after every other id; the
-            // ordering is not symmetric when both ids are 1.
-            return n2 == 1 ? -1 : n1.CompareTo(n2);
+            // Id 1 sorts after every other id; equal ids compare as equal.
+            return n1 == n2 ? 0 : n1 == 1 ? 1 : n2 == 1 ? -1 : n1.CompareTo(n2);
         }
     }
 
