@@ -63,14 +63,16 @@ namespace NormeTix.Droid.Services
             // File.Create needs the parent folder to exist, so it is created before the zip is
             // opened.
             Directory.CreateDirectory(Path.GetDirectoryName(destinationZipFilePath));
-            AddFilesToZip(new[] { filePath }, destinationZipFilePath, deleteExisting);
+            if (!AddFilesToZip(new[] { filePath }, destinationZipFilePath, deleteExisting))
+                throw new System.IO.IOException("Could not write archive: " + destinationZipFilePath);
         }
 
         public override void CompressFiles(string destinationZipFilePath, string[] filePaths, bool deleteExisting = true)
         {
             this.CreateDirectoryOrDeleteFile(destinationZipFilePath, deleteExisting);
 
-            AddFilesToZip(filePaths, destinationZipFilePath, deleteExisting);
+            if (!AddFilesToZip(filePaths, destinationZipFilePath, deleteExisting))
+                throw new System.IO.IOException("Could not write archive: " + destinationZipFilePath);
         }
 
         public override void CompressFiles(string destinationZipFilePath, List<ZipFileEntry> entries, bool deleteExisting = true)
@@ -138,7 +140,7 @@ namespace NormeTix.Droid.Services
         }
 
         /// <summary>
-        /// createNew picks File.Create over File.OpenWrite. Any exception while writing is reported
+        /// createNew picks File.Create over a truncating FileStream. Any exception while writing is reported
         /// only as a false result.
         /// </summary>
         private static bool AddFilesToZip(Action<ZipOutputStream> addFilesToStream, string zipFile, bool createNew)
@@ -153,7 +155,7 @@ namespace NormeTix.Droid.Services
                 }
                 else
                 {
-                    fileStreamOut = File.OpenWrite(zipFile);
+                    fileStreamOut = new FileStream(zipFile, FileMode.Create, FileAccess.Write);
                 }
 
                 var zipOutputStream = new ZipOutputStream(fileStreamOut);
@@ -210,10 +212,11 @@ namespace NormeTix.Droid.Services
                     else
                     {
                         var inputStream = zipFile.GetInputStream(entry);
-                        // FileMode.Create overwrites existing files. The parent folder must
-                        // already exist or have come from an earlier directory entry, otherwise
-                        // this throws.
-                        var fileStreamOut = new FileStream(GetEntryPath(destinationFolder, entry.Name), FileMode.Create, FileAccess.ReadWrite);
+                        // FileMode.Create overwrites existing files. The parent folder is
+                        // created first if it does not exist yet.
+                        var entryPath = GetEntryPath(destinationFolder, entry.Name);
+                        Directory.CreateDirectory(Path.GetDirectoryName(entryPath));
+                        var fileStreamOut = new FileStream(entryPath, FileMode.Create, FileAccess.ReadWrite);
                         inputStream.CopyTo(fileStreamOut);
                         fileStreamOut.Close();
                         inputStream.Close();
