@@ -225,7 +225,7 @@ namespace NormeTix.Droid.Services
                 if (serverAssetLocation.Location != null)
                 {
                     // must update spatial data with raw sql because sqlite-net doesn't support it
-                    Mvx.IoCProvider.Resolve<IWritableRepositoryAsync<NormeTix.Models.AssetLocation>>().ExecuteCommandAsync(string.Format("update AssetLocation set Location=GeomFromText('{0}') where _id={1}", serverAssetLocation.Location.ToString().Replace("'", "''"), localAssetLocation._id));
+                    Mvx.IoCProvider.Resolve<IWritableRepositoryAsync<NormeTix.Models.AssetLocation>>().ExecuteCommandAsync(string.Format("update AssetLocation set Location=GeomFromText('{0}') where _id={1}", serverAssetLocation.Location.ToString().Replace("'", "''"), localAssetLocation._id)).GetAwaiter().GetResult();
                 }
 
                 // The cache entry is cleared whether or not a location arrived, so readers reload
@@ -433,7 +433,7 @@ namespace NormeTix.Droid.Services
                     }
 
                     // must update spatial data with raw sql because sqlite-net doesn't support it
-                    Mvx.IoCProvider.Resolve<IWritableRepositoryAsync<NormeTix.Models.AssetLocation>>().ExecuteCommandAsync($"update ContractRoad set {string.Join(", ", updates)} where _id={localContractRoad._id}");
+                    Mvx.IoCProvider.Resolve<IWritableRepositoryAsync<NormeTix.Models.AssetLocation>>().ExecuteCommandAsync($"update ContractRoad set {string.Join(", ", updates)} where _id={localContractRoad._id}").GetAwaiter().GetResult();
                 }
 
                 // This clears the cached ContractRoad even when no geometry was written, because

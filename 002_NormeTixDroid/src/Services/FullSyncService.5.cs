@@ -108,10 +108,10 @@ namespace NormeTix.Droid.Services
 					{
 						var _repository = Mvx.IoCProvider.Resolve<IWritableRepositoryAsync<Photo>>();
 						// Single quotes are doubled so the text stays one SQL string literal. For
-						// example, O'Brien becomes O''Brien. The returned task is not awaited, so
-						// the update may finish after this method returns.
+						// example, O'Brien becomes O''Brien. The update is waited for before this
+						// method returns.
 						_repository.ExecuteCommandAsync(
-							string.Format("update Photo set Location=GeomFromText('{0}') where _id={1}", Convert.ToString(serviceItem.Location).Replace("'", "''"), dataItem._id));
+							string.Format("update Photo set Location=GeomFromText('{0}') where _id={1}", Convert.ToString(serviceItem.Location).Replace("'", "''"), dataItem._id)).GetAwaiter().GetResult();
 					}
 				}
 				internal GetModifiedResponseOfPlanner GetModifiedPlanners(ModifiedParameters modParams) { return sync.GetModifiedPlanners(credentials.GetWebserviceCredentials(), modParams); }
