@@ -202,9 +202,22 @@ namespace NormeTix.Droid.Services
                 
                 TaskCancel thisTask = new TaskCancel();
 
-                // Set outside the lock, so a concurrent caller could pass the wait above between
-                // the clear and this assignment.
-                _syncTask = thisTask;
+                // Installed through the locked wait, so a concurrent caller cannot take the slot
+                // between the clear and this assignment.
+                if (!await TaskCancelUtility.WaitToFinishThenSet(new TaskCancelUtility.WaitToFinishThenSetParameters
+                {
+                    MaximumTimeToWait = 30 * 1000,
+                    NewTask = thisTask,
+                    NewTaskCancelled = (TaskCancel taskCancel) => ClearSyncFlags(taskCancel),
+                    GetRunningTask = () => _syncTask,
+                    RunningTaskLock = _syncTaskLock,
+                    SetRunningTask = (TaskCancel taskCancel) => _syncTask = taskCancel,
+                    WaitTimeElapsed = () => _logService.AddServerAndLocalLog(LogLevel.Critical, "FullSyncService", "Sync has been locked for too long, I give up.",
+                        LastHost)
+                }))
+                {
+                    return;
+                };
 
                 await _logService.AddLog(LogLevel.Debug, LogKey, $"RunFullSync starting existing sync task.");
 
@@ -388,10 +401,16 @@ namespace NormeTix.Droid.Services
                     return;
                 }
 
-                // Without internet the method returns without clearing flags, so _syncTask stays
-                // set to this task.
+                // Without internet the flags are cleared and this task is released from the
+                // running-task slot before returning.
                 if (!await _connectivityService.IsInternetAvailable())
                 {
+                    ClearSyncFlags(thisTask);
+                    lock (_syncTaskLock)
+                    {
+                        if (_syncTask == thisTask)
+                            _syncTask = null;
+                    }
                     return;
                 };
 
