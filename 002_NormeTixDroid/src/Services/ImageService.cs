@@ -37,7 +37,8 @@ namespace NormeTix.Droid.Services
 
             var data = originalImageStream.ToArray();
             
-            var bitmapImage = Bitmap.CreateScaledBitmap(BitmapFactory.DecodeByteArray(data, 0, data.Length), (int)width, (int)height, false);
+            using (var sourceImage = BitmapFactory.DecodeByteArray(data, 0, data.Length))
+            using (var bitmapImage = Bitmap.CreateScaledBitmap(sourceImage, (int)width, (int)height, false))
 
             using (var ms = new MemoryStream())
             {
@@ -78,6 +79,7 @@ namespace NormeTix.Droid.Services
                 return null;
             }
 
+            using (originalImage)
             using (var ms = new MemoryStream())
             {
                 originalImage.Compress(Bitmap.CompressFormat.Jpeg, 80, ms);
