@@ -39,9 +39,9 @@ namespace NormeTix.Data.DataServices.CapitalWorks
         /// </summary>
         public async Task<int> GetModifiedJobCount()
         {
-            var query = "select CapitalWork.* from CapitalWork where (Modified > LastSync or LastSync is null)";
+            var query = "select count(*) from CapitalWork where (Modified > LastSync or LastSync is null)";
 
-            return (await _capitalWorkRepository.ExecuteQuery(query)).Count;
+            return await _capitalWorkRepository.ExecuteScalarAsync<int>(query);
         }
     }
 }

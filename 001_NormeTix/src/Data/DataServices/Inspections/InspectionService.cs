@@ -197,9 +197,7 @@ namespace NormeTix.Data.DataServices.Inspections
 
         public async Task<int> GetModifiedInspectionCount()
         {
-            // This query returns one row per modified inspection, so Count here is the number of
-            // modified inspections.
-            return (await Repository.ExecuteQuery("select Inspection.* from Inspection where Modified > LastSync or LastSync is null")).Count;
+            return await Repository.ExecuteScalarAsync<int>("select count(*) from Inspection where Modified > LastSync or LastSync is null");
         }
 
         public async Task UpdateLastLocationInspectionStatus(MvxCoordinates coordinates, int? inspectionID)

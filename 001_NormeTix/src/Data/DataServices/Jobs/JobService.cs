@@ -26,11 +26,10 @@ namespace NormeTix.Data.DataServices.Jobs {
         /// its last sync.
         /// </summary>
         public async Task<int> GetModifiedJobCount() {
-            var sql = "select * from Job where (Modified > LastSync or LastSync is null)";
+            var sql = "select count(*) from Job where (Modified > LastSync or LastSync is null)";
 
-            // The result is the number of rows the query returns, one per modified job.
             return
-            (await _jobrepository.ExecuteQuery(sql)).Count;
+            await _jobrepository.ExecuteScalarAsync<int>(sql);
         }
     }
 }
