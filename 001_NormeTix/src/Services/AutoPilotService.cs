@@ -51,6 +51,7 @@ namespace NormeTix.Services
 
         //last tick value handed out as a photo file name
         private static long _lastNameTicks;
+        private static readonly object _nameTicksLocker = new object();
 
         //reduce the number of error messages sent to the server when credentials are out of date, log no more than 1 a minute
         private DateTime? _errorLogAdded = null;
@@ -86,15 +87,11 @@ namespace NormeTix.Services
 
         private static string NextUniqueName()
         {
-            long ticks = DateTime.UtcNow.Ticks;
-            long last;
-            do
+            lock (_nameTicksLocker)
             {
-                last = Interlocked.Read(ref _lastNameTicks);
-                if (ticks <= last)
-                { ticks = last + 1; }
-            } while (Interlocked.CompareExchange(ref _lastNameTicks, ticks, last) != last);
-            return ticks.ToString();
+                _lastNameTicks = Math.Max(DateTime.UtcNow.Ticks, _lastNameTicks + 1);
+                return _lastNameTicks.ToString();
+            }
         }
 
         public async Task ConfirmStorageExists()

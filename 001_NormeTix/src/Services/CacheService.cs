@@ -319,15 +319,8 @@ namespace NormeTix.Services
 							var linkId = link.GetLinkId?.Invoke(cached.Item);
 							if (linkId != null)
 							{
-								if (!_linkedIdReverseLookup.TryGetValue(link.LinkType, out ConcurrentDictionary<int, List<string>> idCacheKeys))
-								{
-									idCacheKeys = _linkedIdReverseLookup.GetOrAdd(link.LinkType, new ConcurrentDictionary<int, List<string>>());
-								}
-
-								if (!idCacheKeys.TryGetValue(linkId.Value, out List<string> cacheKeys))
-								{
-									cacheKeys = idCacheKeys.GetOrAdd(linkId.Value, new List<string>());
-								}
+								var idCacheKeys = _linkedIdReverseLookup.GetOrAdd(link.LinkType, _ => new ConcurrentDictionary<int, List<string>>());
+								var cacheKeys = idCacheKeys.GetOrAdd(linkId.Value, _ => new List<string>());
 
 								// Avoids listing a key twice when the same entry is fetched again
 								// with the same links.
@@ -339,15 +332,8 @@ namespace NormeTix.Services
 							var linkUniqueId = link.GetLinkUniqueId?.Invoke(cached.Item);
 							if (linkUniqueId != null)
 							{
-								if (!_linkedUniqueIdReverseLookup.TryGetValue(link.LinkType, out ConcurrentDictionary<string, List<string>> uniqueIdCacheKeys))
-								{
-									uniqueIdCacheKeys = _linkedUniqueIdReverseLookup.GetOrAdd(link.LinkType, new ConcurrentDictionary<string, List<string>>());
-								}
-
-								if (!uniqueIdCacheKeys.TryGetValue(linkUniqueId, out List<string> cacheKeys))
-								{
-									cacheKeys = uniqueIdCacheKeys.GetOrAdd(linkUniqueId, new List<string>());
-								}
+								var uniqueIdCacheKeys = _linkedUniqueIdReverseLookup.GetOrAdd(link.LinkType, _ => new ConcurrentDictionary<string, List<string>>());
+								var cacheKeys = uniqueIdCacheKeys.GetOrAdd(linkUniqueId, _ => new List<string>());
 
 								lock (cacheKeys)
 									if (!cacheKeys.Contains(customKey))

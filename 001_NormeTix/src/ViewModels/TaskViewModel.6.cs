@@ -776,9 +776,7 @@ namespace NormeTix.ViewModels
         public async Task ExpandCollapseReferenceItemGroups(
             ReferenceItemGroup referenceItemGroup)
         {
-            var referenceItem =
-                referenceItemGroup;
-            await ExpandCollapseReferenceItem(referenceItem);
+            await ExpandCollapseReferenceItem(referenceItemGroup);
         }
 
         public void UpdateReferenceItemListProperties()
