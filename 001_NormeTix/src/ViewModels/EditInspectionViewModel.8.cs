@@ -179,11 +179,12 @@ namespace NormeTix.ViewModels
                     // task.
                     if (!_taskGroups.IsNullOrEmpty())
                         _taskGroups.AsParallel().ForAll(taskGroup =>
-                            UpdateInspectionIdInInspectionActions(
+                            UpdateInspectionActions(
                                 taskGroup.Tasks.Where(task =>
                                     task.Action?.OwnerID == e.OriginalId
                                     || task.ChildTasks != null &&
-                                    task.ChildTasks.Any(childTask => childTask.Action?.OwnerID == e.OriginalId)).ToList(), e.OriginalId, e.NewId));
+                                    task.ChildTasks.Any(childTask => childTask.Action?.OwnerID == e.OriginalId)).ToList(),
+                                task => { if (task.Action?.OwnerID == e.OriginalId) task.Action.OwnerID = e.NewId; }));
 
                     if (!_jobs.IsNullOrEmpty())
                         _jobs.Where(job => job.InspectionID == e.OriginalId).AsParallel()
@@ -203,7 +204,7 @@ namespace NormeTix.ViewModels
                 case InspectionAction _:
                     if (!_taskGroups.IsNullOrEmpty())
                         _taskGroups.AsParallel().ForAll(taskGroup =>
-                            UpdateIdInInspectionActions(taskGroup.Tasks, e.OriginalId, e.NewId));
+                            UpdateInspectionActions(taskGroup.Tasks, task => { if (task.Action?._id == e.OriginalId) task.Action._id = e.NewId; }));
 
                     if (!_jobs.IsNullOrEmpty())
                         _jobs.Where(job => job.InspectionActionID == e.OriginalId).AsParallel()
@@ -227,7 +228,7 @@ namespace NormeTix.ViewModels
                 case Job _:
                     if (!_taskGroups.IsNullOrEmpty())
                         _taskGroups.AsParallel().ForAll(taskGroup =>
-                            UpdateJobIdInInspectionActions(taskGroup.Tasks, e.OriginalId, e.NewId));
+                            UpdateInspectionActions(taskGroup.Tasks, task => { if (task.Action?.ActionJobID == e.OriginalId) task.Action.ActionJobID = e.NewId; }));
                     
                     if (JobID == e.OriginalId)
                         JobID = e.NewId;
@@ -236,64 +237,21 @@ namespace NormeTix.ViewModels
         }
 
         /// <summary>
-        /// Walks the task tree recursively and moves each action's owner from the old inspection id
-        /// to the new one. Sibling tasks are handled in parallel, so each task must own its own
-        /// action object.
+        /// Walks the task tree recursively and applies the change to each task's action: its owner
+        /// moved to a new inspection id, its own id or its job id renumbered after an upload.
+        /// Sibling tasks are handled in parallel, so each task must own its own action object.
         /// </summary>
-        private void UpdateInspectionIdInInspectionActions(List<TaskViewModel> tasks, int originalId, int newId)
+        private void UpdateInspectionActions(List<TaskViewModel> tasks, Action<TaskViewModel> update)
         {
             if (tasks.IsNullOrEmpty()) return;
             
             tasks.AsParallel().ForAll(task =>
             {
-                if (task.Action?.OwnerID == originalId)
-                {
-                    task.Action.OwnerID = newId;
-                }
+                update(task);
 
                 if(!task.ChildTasks.IsNullOrEmpty())
                 {
-                    UpdateInspectionIdInInspectionActions(task.ChildTasks, originalId, newId);
-                }
-            });
-        }
-
-        /// <summary>
-        /// Same walk as above, but it renumbers the action's own id, for when the action record
-        /// itself was uploaded.
-        /// </summary>
-        private void UpdateIdInInspectionActions(List<TaskViewModel> tasks, int originalId, int newId)
-        {
-            if (tasks.IsNullOrEmpty()) return;
-            
-            tasks.AsParallel().ForAll(task =>
-            {
-                if (task.Action?._id == originalId)
-                {
-                    task.Action._id = newId;
-                }
-
-                if(!task.ChildTasks.IsNullOrEmpty())
-                {
-                    UpdateIdInInspectionActions(task.ChildTasks, originalId, newId);
-                }
-            });
-        }
-
-        private void UpdateJobIdInInspectionActions(List<TaskViewModel> tasks, int originalId, int newId)
-        {
-            if (tasks.IsNullOrEmpty()) return;
-
-            tasks.AsParallel().ForAll(task =>
-            {
-                if (task.Action?.ActionJobID == originalId)
-                {
-                    task.Action.ActionJobID = newId;
-                }
-
-                if (!task.ChildTasks.IsNullOrEmpty())
-                {
-                    UpdateJobIdInInspectionActions(task.ChildTasks, originalId, newId);
+                    UpdateInspectionActions(task.ChildTasks, update);
                 }
             });
         }
