@@ -114,6 +114,25 @@ namespace NormeTix.Droid.Services
             return _syncTask != null;
         }
 
+        /// <summary>
+        /// Waits up to 30 seconds for the running sync to finish, then puts newTask in the
+        /// running-task slot (null clears it). False when it gave up, or newTask was cancelled
+        /// while it waited.
+        /// </summary>
+        private Task<bool> WaitToFinishThenSetSyncTask(TaskCancel newTask, string giveUpMessage)
+        {
+            return TaskCancelUtility.WaitToFinishThenSet(new TaskCancelUtility.WaitToFinishThenSetParameters
+            {
+                MaximumTimeToWait = 30 * 1000,
+                NewTask = newTask,
+                NewTaskCancelled = (TaskCancel taskCancel) => ClearSyncFlags(taskCancel),
+                GetRunningTask = () => _syncTask,
+                RunningTaskLock = _syncTaskLock,
+                SetRunningTask = (TaskCancel taskCancel) => _syncTask = taskCancel,
+                WaitTimeElapsed = () => _logService.AddServerAndLocalLog(LogLevel.Critical, "FullSyncService", giveUpMessage, LastHost)
+            });
+        }
+
         public async Task Stop(bool waitUntilStopped)
         {
             await _logService.AddLog(LogLevel.Info, ServerLogName, "Download sync being stopped");
@@ -123,17 +142,7 @@ namespace NormeTix.Droid.Services
                 await _uploadSyncService.Stop(true);
 
                 // Waits up to 30 seconds for the running sync to end, then clears the slot.
-                await TaskCancelUtility.WaitToFinishThenSet(new TaskCancelUtility.WaitToFinishThenSetParameters
-                {
-                    MaximumTimeToWait = 30 * 1000,
-                    NewTask = null,
-                    NewTaskCancelled = null,
-                    GetRunningTask = () => _syncTask,
-                    RunningTaskLock = _syncTaskLock,
-                    SetRunningTask = (TaskCancel taskCancel) => _syncTask = taskCancel,
-                    WaitTimeElapsed = () => _logService.AddServerAndLocalLog(LogLevel.Critical, "FullSyncService", "Download sync has been locked for too long, I give up.",
-                        LastHost)
-                });
+                await WaitToFinishThenSetSyncTask(null, "Download sync has been locked for too long, I give up.");
             }
             else
             {
@@ -175,17 +184,7 @@ namespace NormeTix.Droid.Services
 
                 // With NewTask null this only waits up to 30 seconds for the previous sync to
                 // finish and clears the slot.
-                await TaskCancelUtility.WaitToFinishThenSet(new TaskCancelUtility.WaitToFinishThenSetParameters
-                {
-                    MaximumTimeToWait = 30 * 1000,
-                    NewTask = null,
-                    NewTaskCancelled = null,
-                    GetRunningTask = () => _syncTask,
-                    RunningTaskLock = _syncTaskLock,
-                    SetRunningTask = (TaskCancel taskCancel) => _syncTask = taskCancel,
-                    WaitTimeElapsed = () => _logService.AddServerAndLocalLog(LogLevel.Critical, "FullSyncService", "Sync has been locked for too long, I give up.",
-                        LastHost)
-                });
+                await WaitToFinishThenSetSyncTask(null, "Sync has been locked for too long, I give up.");
 
                 await _logService.AddLog(LogLevel.Debug, LogKey, $"RunFullSync Cancelling existing Sync and Upload tasks.");
 
@@ -204,17 +203,7 @@ namespace NormeTix.Droid.Services
 
                 // Installed through the locked wait, so a concurrent caller cannot take the slot
                 // between the clear and this assignment.
-                if (!await TaskCancelUtility.WaitToFinishThenSet(new TaskCancelUtility.WaitToFinishThenSetParameters
-                {
-                    MaximumTimeToWait = 30 * 1000,
-                    NewTask = thisTask,
-                    NewTaskCancelled = (TaskCancel taskCancel) => ClearSyncFlags(taskCancel),
-                    GetRunningTask = () => _syncTask,
-                    RunningTaskLock = _syncTaskLock,
-                    SetRunningTask = (TaskCancel taskCancel) => _syncTask = taskCancel,
-                    WaitTimeElapsed = () => _logService.AddServerAndLocalLog(LogLevel.Critical, "FullSyncService", "Sync has been locked for too long, I give up.",
-                        LastHost)
-                }))
+                if (!await WaitToFinishThenSetSyncTask(thisTask, "Sync has been locked for too long, I give up."))
                 {
                     return;
                 };
@@ -377,17 +366,7 @@ namespace NormeTix.Droid.Services
                 // Waits up to 30 seconds (30 * 1000 ms) for any running sync to finish, then
                 // installs thisTask as the running task; a false result means it gave up and
                 // nothing is downloaded.
-                if (!await TaskCancelUtility.WaitToFinishThenSet(new TaskCancelUtility.WaitToFinishThenSetParameters
-                {
-                    MaximumTimeToWait = 30 * 1000,
-                    NewTask = thisTask,
-                    NewTaskCancelled = (TaskCancel taskCancel) => ClearSyncFlags(taskCancel),
-                    GetRunningTask = () => _syncTask,
-                    RunningTaskLock = _syncTaskLock,
-                    SetRunningTask = (TaskCancel taskCancel) => _syncTask = taskCancel,
-                    WaitTimeElapsed = () => _logService.AddServerAndLocalLog(LogLevel.Critical, "FullSyncService", "Download sync has been locked for too long before doing single table download, I give up.",
-                        LastHost)
-                }))
+                if (!await WaitToFinishThenSetSyncTask(thisTask, "Download sync has been locked for too long before doing single table download, I give up."))
                 {
                     return;
                 };
