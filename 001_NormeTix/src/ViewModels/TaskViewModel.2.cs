@@ -127,24 +127,8 @@ namespace NormeTix.ViewModels
 
             if (await Mvx.IoCProvider.Resolve<IUserDialogs>().ConfirmAsync("Are you sure you want to delete this signature?"))
             {
-                var photoRepository = Mvx.IoCProvider.Resolve<IWritableRepositoryAsync<Photo>>();
                 // The signature is always the first photo in ActionPhotos.
-                var photo = await photoRepository.FindAsync(ActionPhotos[0]._id);
-
-                if (photo != null)
-                {
-                    // A negative _id is treated as a row that exists only on the device, so it is
-                    // deleted outright. Other rows are kept and marked Deleted instead.
-                    if (photo._id < 0)
-                    {
-                        await photoRepository.DeleteAsync(photo);
-                    }
-                    else
-                    {
-                        photo.Status = (int)DatabaseValue.Status.Deleted;
-                        await photoRepository.InsertOrUpdateAsync(photo);
-                    }
-                }
+                await DeletePhotoRecord(ActionPhotos[0]._id);
 
                 ActionPhotos.Clear();
 
@@ -153,6 +137,27 @@ namespace NormeTix.ViewModels
             // This is raised even when the user declines, so the bound view refreshes in either
             // case.
             await RaisePropertyChanged(() => SignatureFilename);
+        }
+
+        private static async Task DeletePhotoRecord(int photoId)
+        {
+            var photoRepository = Mvx.IoCProvider.Resolve<IWritableRepositoryAsync<Photo>>();
+            var photo = await photoRepository.FindAsync(photoId);
+
+            if (photo != null)
+            {
+                // A negative _id is treated as a row that exists only on the device, so it is
+                // deleted outright. Other rows are kept and marked Deleted instead.
+                if (photo._id < 0)
+                {
+                    await photoRepository.DeleteAsync(photo);
+                }
+                else
+                {
+                    photo.Status = (int)DatabaseValue.Status.Deleted;
+                    await photoRepository.InsertOrUpdateAsync(photo);
+                }
+            }
         }
 
         public async Task CreateSignature()
@@ -384,23 +389,11 @@ namespace NormeTix.ViewModels
                         ActionPhotos.Add(photo as Photo);
                     }, !CommitPhotosImmediately);
 
+                // The photo it replaces (an existing signature) leaves the list and is deleted.
                 if (photo != null)
                 {
                     ActionPhotos.Remove(photo);
-                    var photoRepository = Mvx.IoCProvider.Resolve<IWritableRepositoryAsync<Photo>>();
-                    var existingPhoto = await photoRepository.FindAsync(photo._id);
-                    if (existingPhoto != null)
-                    {
-                        if (existingPhoto._id < 0)
-                        {
-                            await photoRepository.DeleteAsync(existingPhoto);
-                        }
-                        else
-                        {
-                            existingPhoto.Status = (int)DatabaseValue.Status.Deleted;
-                            await photoRepository.InsertOrUpdateAsync(existingPhoto);
-                        }
-                    }
+                    await DeletePhotoRecord(photo._id);
                 }
             }
             catch (Exception ex)
