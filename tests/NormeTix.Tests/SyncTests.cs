@@ -44,6 +44,8 @@ namespace NormeTix.Tests
                     db.Execute($"update Copy set _id = -{id}, UniqueID = 'c0000000-0000-0000-0000-00000000000{id}', LinkedJobID = nullif(1 - {id}, 0), AssignedUserID = 3, Completed = 1, LastSync = null");
                     db.Execute("insert into Job select * from Copy");
                 }
+                // An inspection made offline on the first of them: it goes up before the job, so its job's server ID needs a second pass.
+                db.Execute("insert into Inspection (_id, InspectionTypeID, ContractID, AssetID, Status, JobID, UniqueID, Modified) values (-1, 1, 1, 1, 0, -1, 'c1000000-0000-0000-0000-000000000001', 1)");
             }
             try
             {
@@ -51,6 +53,7 @@ namespace NormeTix.Tests
 
                 Assert.Equal("2", _app.Server(db => db.ExecuteScalar<string>("select Value from Setting where _id = 4")));
                 Assert.Equal(2, _app.Server(db => db.ExecuteScalar<int>("select count(*) from Job c join Job p on p._id = c.LinkedJobID where c.UniqueID like 'c0000000-%' and p.UniqueID like 'c0000000-%'")));
+                Assert.Equal(1, _app.Server(db => db.ExecuteScalar<int>("select count(*) from Inspection i join Job j on j._id = i.JobID where i.UniqueID = 'c1000000-0000-0000-0000-000000000001' and j.UniqueID = 'c0000000-0000-0000-0000-000000000001'")));
                 // Downloaded as mlee's change, not as a change of this device's user.
                 using (var db = run.Db())
                 {
@@ -61,6 +64,7 @@ namespace NormeTix.Tests
             }
             finally
             {
+                _app.Server(db => db.Execute("delete from Inspection where UniqueID = 'c1000000-0000-0000-0000-000000000001'"));
                 ServerAsSeeded();
             }
         }

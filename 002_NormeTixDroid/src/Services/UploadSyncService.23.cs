@@ -53,8 +53,8 @@ namespace NormeTix.Droid.Services
             var recursionCount = 0;
 
             // The loop never runs more than recursionLimit passes: tryInspectionsAndJobsAgain is
-            // cleared at the top of each pass and nothing in the loop body sets it back to true,
-            // so as written it makes exactly one pass unless that assignment is added elsewhere.
+            // cleared at the top of each pass and set back to true at the end of a pass only while
+            // unsynced inspections remain.
             while (tryInspectionsAndJobsAgain)
             {
                 tryInspectionsAndJobsAgain = false;
@@ -159,6 +159,8 @@ namespace NormeTix.Droid.Services
                 }
 
                 AddSyncProgressStepAndPublish(syncProgress, 1);
+
+                tryInspectionsAndJobsAgain = await inspectionRepository.CountAsync(inspection => inspection.LastSync == null || inspection.Modified > inspection.LastSync) > 0;
 
                 // We don't want a potentially infinite number of recursive passes, so limit them the 10
                 recursionCount += 1;
