@@ -76,7 +76,7 @@ namespace NormeTix.Droid.Services
                                                                                                    selectStatement: $"select *, AsText(Location) as LocationWkt from {photoTableName} where LastSync is null or Modified > LastSync",
                                                                                                    additionalFieldSetting: (photoWithWkt, photo) =>
                                                                                                    {
-                                                                                                       var fileExtension = photo.FileExtension ?? ".jpg";
+                                                                                                       var fileExtension = photo.FileExtension;
                                                                                                        photo.Image = _pathService.GetImageBase64(ImageType.FullSize, $"{photoWithWkt._id}{fileExtension}");
                                                                                                        photo.Thumbnail = _pathService.GetImageBase64(ImageType.Thumbnails, $"{photoWithWkt._id}{fileExtension}");
                                                                                                    },
