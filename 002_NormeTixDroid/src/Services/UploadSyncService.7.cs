@@ -708,8 +708,8 @@ namespace NormeTix.Droid.Services
                     }
 
                     var result = SynchronisationClient.InsertOrUpdateFlag(flag,
-                         flag.MediaID, flag.MediaUniqueID, false, "Media", flag.FlagID,
-                         flag.FlagUniqueID, false, sourcetableName, sourcetableId, sourcetableUID,
+                         flag.MediaID, flag.MediaUniqueID, false, "Media", flag.MediaID,
+                         flag.MediaUniqueID, false, sourcetableName, sourcetableId, sourcetableUID,
                          true, url);
 
                     var res = result.GetAwaiter().GetResult();
@@ -1219,16 +1219,16 @@ namespace NormeTix.Droid.Services
             catch
             {
                 // Any exception raised outside the inner try, including a null document, is
-                // swallowed here and reported as success, so callers cannot tell a crash from a
-                // real upload; the finally block still runs its link cleanup afterwards.
-                success = true;
+                // swallowed here and reported as a failure, so the finally block skips its link
+                // cleanup afterwards.
+                success = false;
             }
             finally
             {
-                // Cleanup runs whether the upload worked or not. For any source table other than
+                // Cleanup runs only when the upload worked. For any source table other than
                 // "Document", this record's upload link is removed, and the local document row is
                 // deleted once no links to it remain.
-                if (sourceTableName != "Document")
+                if (success && sourceTableName != "Document")
                 {
                     _documentUploadLinkDataAccess.DeleteDocumentUploadLink(document.SourceTableName, document.SourceTableID, document.SourceTableUniqueID, document._id);
                     // The count is checked after the delete, so a document shared by several
