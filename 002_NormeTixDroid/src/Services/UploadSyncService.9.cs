@@ -163,9 +163,6 @@ namespace NormeTix.Droid.Services
                                     , (int oldId, SynchronisationWS.Job newData) => { return UpdateChildren(jobActionRepository, "JobAction", $"JobID={oldId}", (JobAction child) => { child.JobID = newData.ID; }); }
                                     , (int oldId, SynchronisationWS.Job newData) => { return UpdateChildren(photoRepository, "Photo", $"SourceTableName == 'Job' and SourceTableID == {oldId}", (Photo child) => { child.SourceTableID = newData.ID; }); }
 
-                                    , (int oldId, SynchronisationWS.Job newData) => { return UpdateChildren(inspectionRepository, "Inspection", $"PointID={oldId}", (Inspection child) => { child.PointID = newData.ID; }); }
-                                    , (int oldId, SynchronisationWS.Job newData) => { return UpdateChildren(capitalWorkRepository, "CapitalWork", $"PointID={oldId}", (CapitalWork child) => { child.PointID = newData.ID; }); }
-
                                     , (int oldId, SynchronisationWS.Job newData) => { return UpdateChildren(customModuleParentRepository, "CustomModuleParent", $"JobID={oldId}", (CustomModuleParent child) => { child.JobID = newData.ID; }); }
 
                                     , (int oldId, SynchronisationWS.Job newData) => { return UpdateChildren(autoPilotImageRepository, "AutoPilotImage", $"GeometryType == 'Job' and GeometryID == {oldId}", (AutoPilotImage child) => { child.GeometryID = newData.ID; }); }
@@ -242,7 +239,8 @@ namespace NormeTix.Droid.Services
                             );
             
             // Points are uploaded before the inspections and jobs that reference them. The new
-            // point ID replaces PointID on jobs, and StartPointID and EndPointID on inspections.
+            // point ID replaces PointID on jobs, inspections and capital works, and StartPointID and
+            // EndPointID on inspections.
             await static_UploadInsert(sync, typeof(Point), () => { return credentials.GetWebserviceCredentials(); }
                                 , _factory.GetRepository<Point>(typeof(Point)), Point.convertToServiceObject1
                                 , (Point dataItem, SynchronisationWS.Point serviceItem) => { return sync.InsertUpdatePoint(credentials.GetWebserviceCredentials(), serviceItem); }
@@ -250,6 +248,8 @@ namespace NormeTix.Droid.Services
                                     (int oldId, SynchronisationWS.Point newData) => { return UpdateChildren(jobRepository, "Job", $"PointID={oldId}", (Job child) => { child.PointID = newData.ID; }); }
                                     , (int oldId, SynchronisationWS.Point newData) => { return UpdateChildren(inspectionRepository, "Inspection", $"StartPointID={oldId}", (Inspection child) => { child.StartPointID = newData.ID; }); }
                                     , (int oldId, SynchronisationWS.Point newData) => { return UpdateChildren(inspectionRepository, "Inspection", $"EndPointID={oldId}", (Inspection child) => { child.EndPointID = newData.ID; }); }
+                                    , (int oldId, SynchronisationWS.Point newData) => { return UpdateChildren(inspectionRepository, "Inspection", $"PointID={oldId}", (Inspection child) => { child.PointID = newData.ID; }); }
+                                    , (int oldId, SynchronisationWS.Point newData) => { return UpdateChildren(capitalWorkRepository, "CapitalWork", $"PointID={oldId}", (CapitalWork child) => { child.PointID = newData.ID; }); }
                                   }
                                 , async (Point dataItem, string uniqueId) => { return await _bulkRepository.GetPointForUploadAsync(uniqueId); }
                             );
