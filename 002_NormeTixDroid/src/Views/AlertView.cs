@@ -75,6 +75,7 @@ namespace NormeTix.Droid.Views
             // Without this, the activity toolbar would keep references to this fragment and fire
             // its handlers after the view is gone.
             _handlers.ForEach(handler => handler.RemoveHandler());
+            _handlers.Clear();
         }
         public override void OnCreateOptionsMenu(IMenu menu, MenuInflater inflater)
         {
