@@ -145,6 +145,7 @@ namespace NormeTix.Droid.Views
             base.OnDestroyView();
 
             _handlers.ForEach(handler => handler.RemoveHandler());
+            _handlers.Clear();
         }
         private void ViewModel_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
