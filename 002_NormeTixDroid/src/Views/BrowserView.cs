@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Text;
 using Android.App;
@@ -31,8 +32,8 @@ namespace NormeTix.Droid.Views
 
             WebView webView = FindViewById<WebView>(Resource.Id.webView);
 
-            // Lets an HTTPS page load HTTP resources, and enables scripts.
-            webView.Settings.MixedContentMode = MixedContentHandling.AlwaysAllow;
+            // Blocks HTTP resources on an HTTPS page, and enables scripts.
+            webView.Settings.MixedContentMode = MixedContentHandling.NeverAllow;
             webView.Settings.JavaScriptEnabled = true;
             // Setting a plain WebViewClient keeps link navigation inside this WebView.
             webView.SetWebViewClient(new WebViewClient());
@@ -41,9 +42,9 @@ namespace NormeTix.Droid.Views
 
             foreach (KeyValuePair<string, string> kvp in ViewModel.Properties)
             {
-                // Keys and values are joined unencoded, so for example {a: "1", b: "2"} becomes
+                // Keys and values are percent-encoded and joined, so for example {a: "1", b: "2"} becomes
                 // "a=1&b=2".
-                properties.Add(kvp.Key + '=' + kvp.Value);
+                properties.Add(Uri.EscapeDataString(kvp.Key ?? string.Empty) + '=' + Uri.EscapeDataString(kvp.Value ?? string.Empty));
             }
 
             switch (ViewModel.Method)
