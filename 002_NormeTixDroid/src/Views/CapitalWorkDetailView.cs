@@ -78,15 +78,12 @@ namespace NormeTix.Droid.Views
             // Subscriptions are attached only after every view they touch has been looked up.
             _handlers.ForEach(handler => handler.AddHandler());
 
-            // Overview items are built only on a first creation; they wait for the view model's
-            // initialize task because the items are not ready before then.
-            if (savedInstanceState == null)
+            // Overview items are built on every creation, since the container is freshly inflated;
+            // they wait for the view model's initialize task because the items are not ready before then.
+            ViewModel.RunOnInitializeTaskCompleted(() =>
             {
-                ViewModel.RunOnInitializeTaskCompleted(() =>
-                {
-                    SetupOverviewItems();
-                });
-            }
+                SetupOverviewItems();
+            });
 
             // Runs on every creation so a map fragment restored by the child fragment manager gets
             // the current view model again.
@@ -188,6 +185,7 @@ namespace NormeTix.Droid.Views
             // Runs after the base call; every event attached in OnCreateView is detached, so a
             // recreated view does not receive events twice.
             _handlers.ForEach(handler => handler.RemoveHandler());
+            _handlers.Clear();
         }
 
         /// <summary>

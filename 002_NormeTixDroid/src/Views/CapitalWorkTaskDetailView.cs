@@ -144,6 +144,7 @@ namespace NormeTix.Droid.Views
             // Detaches what OnCreateView attached, so a recreated view does not receive events
             // twice.
             _handlers.ForEach(handler => handler.RemoveHandler());
+            _handlers.Clear();
         }
 
         private void SetupMap()
