@@ -423,7 +423,7 @@ namespace NormeTix.Droid.Views
             _imgUserProfile = _rootView.FindViewById<ImageButton>(Resource.Id.imgUserProfile);
             // This subscription is not kept in _handlers, so it is not removed in OnDestroyView.
             ViewModel.PropertyChanged += ViewModelPropertyChanged;
-            SetUserProfileImage(forceReload: false);
+            SetUserProfileImage(forceReload: true);
 
             AndroidX.AppCompat.Widget.Toolbar toolbar = Activity.FindViewById<AndroidX.AppCompat.Widget.Toolbar>(Resource.Id.toolbar);
             toolbar.Title = "Home";
@@ -459,6 +459,7 @@ namespace NormeTix.Droid.Views
             // Only _handlers are detached here; the label click handlers stay attached until the
             // next rebuild.
             _handlers.ForEach(handler => handler.RemoveHandler());
+            _handlers.Clear();
         }
 
         /// <summary>
