@@ -63,8 +63,8 @@ namespace NormeTix.Droid.Views
     public class DocumentListView : MvxFragment<DocumentListViewModel>
     {
         /// <summary>
-        /// Subscriptions that are attached in OnCreateView and detached in OnDestroy, kept together
-        /// so each add has a matching remove.
+        /// Subscriptions that are attached in OnCreateView and detached in OnDestroyView, kept
+        /// together so each add has a matching remove.
         /// </summary>
         private readonly List<Handler> _handlers = new List<Handler>();
         private MvxValueEventSubscription<DocumentListViewModel.OpenFileNativeInteraction> _openFileSubscription;
@@ -93,10 +93,11 @@ namespace NormeTix.Droid.Views
             return view;
         }
 
-        public override void OnDestroy()
+        public override void OnDestroyView()
         {
-            base.OnDestroy();
+            base.OnDestroyView();
             _handlers.ForEach(handler => handler.RemoveHandler());
+            _handlers.Clear();
         }
 
         /// <summary>

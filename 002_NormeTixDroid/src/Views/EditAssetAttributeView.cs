@@ -51,10 +51,11 @@ namespace NormeTix.Droid.Views
             _handlers.ForEach(handler => handler.AddHandler());
         }
 
-        public override void OnDestroy()
+        public override void OnDestroyView()
         {
-            base.OnDestroy();
+            base.OnDestroyView();
             _handlers.ForEach(handler => handler.RemoveHandler());
+            _handlers.Clear();
         }
 
         private void ViewModel_Validated(object sender, ValidationEventArgs e)

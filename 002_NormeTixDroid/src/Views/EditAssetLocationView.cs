@@ -108,6 +108,7 @@ namespace NormeTix.Droid.Views
             ViewModel.PopulateAssetRequest -= ViewModel_PopulateAssetRequest;
 
             _handlers.ForEach(handler => handler.RemoveHandler());
+            _handlers.Clear();
         }
 
         private void ViewModel_PropertyChanged(object sender, PropertyChangedEventArgs e)
