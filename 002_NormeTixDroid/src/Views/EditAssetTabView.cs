@@ -245,9 +245,9 @@ namespace NormeTix.Droid.Views
         private void ViewModel_TabIndexChanged(object sender, TabIndexChangedEventArgs e)
         {
             var tabLayout = FindViewById<TabLayout>(Resource.Id.tabLayout);
-            // GetTabAt returns null for an index outside the current tabs, which would make Select
-            // throw.
-            tabLayout.GetTabAt(e.TabIndex).Select();
+            // GetTabAt returns null for an index outside the current tabs, and then no tab is
+            // selected.
+            tabLayout.GetTabAt(e.TabIndex)?.Select();
         }
 
         private void Toolbar_MenuItemClick(object sender, AndroidX.AppCompat.Widget.Toolbar.MenuItemClickEventArgs e)
