@@ -115,6 +115,7 @@ namespace NormeTix.Droid.Views
             base.OnDestroyView();
 
             RemoveBindings();
+            _handlers.Clear();
         }
 
         #region Filters
