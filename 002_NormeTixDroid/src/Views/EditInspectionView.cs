@@ -254,6 +254,7 @@ namespace NormeTix.Droid.Views
             // Event subscriptions are removed here so that the view model and the task layouts no
             // longer reach this destroyed view.
             _handlers.ForEach(h => h.RemoveHandler());
+            _handlers.Clear();
 
             if(_proximityFilterPropertyListener != null)
             {
@@ -430,15 +431,22 @@ namespace NormeTix.Droid.Views
             TextSpinnerFilterView<int, AssetWithContractRoad, Data.DataServices.AssetWithContractRoads.AssetWithContractRoadFilter> textFilter = new TextSpinnerFilterView<int, AssetWithContractRoad, Data.DataServices.AssetWithContractRoads.AssetWithContractRoadFilter>(this.Context)
             {
                 FilterViewModel = ViewModel.AssetTextFilterViewModel,
-                ApplyFilterOnChange = !ViewModel.AssetProximityFilterViewModel.TooManyItems,
+                ApplyFilterOnChange = ViewModel.AssetProximityFilterViewModel?.TooManyItems != true,
             };
 
             // When the proximity filter reports too many items, filtering on every keystroke is
-            // turned off to avoid heavy reloads.
-            _tooManyAssetsListener = new MvxPropertyChangedListener(ViewModel.AssetProximityFilterViewModel).Listen(() => ViewModel.AssetProximityFilterViewModel.TooManyItems, () =>
+            // turned off to avoid heavy reloads. A proximity view model not made yet is listened
+            // to when it appears.
+            void listenTooManyAssets()
             {
-                textFilter.ApplyFilterOnChange = !ViewModel.AssetProximityFilterViewModel.TooManyItems;
-            });
+                if (ViewModel.AssetProximityFilterViewModel == null)
+                    return;
+                _tooManyAssetsListener = new MvxPropertyChangedListener(ViewModel.AssetProximityFilterViewModel).Listen(() => ViewModel.AssetProximityFilterViewModel.TooManyItems, () =>
+                {
+                    textFilter.ApplyFilterOnChange = !ViewModel.AssetProximityFilterViewModel.TooManyItems;
+                });
+            }
+            listenTooManyAssets();
 
             _spinInspectionAsset.AddFilterView(textFilter);
             
@@ -450,7 +458,11 @@ namespace NormeTix.Droid.Views
                 {
                     // The proximity view model may not exist yet, so the filter is attached when
                     // that property changes.
-                    _proximityFilterPropertyListener = new MvxPropertyChangedListener(ViewModel).Listen(() => ViewModel.AssetProximityFilterViewModel, ViewModel_AssetProximityFilterViewModel_Changed);
+                    _proximityFilterPropertyListener = new MvxPropertyChangedListener(ViewModel).Listen(() => ViewModel.AssetProximityFilterViewModel, () =>
+                    {
+                        listenTooManyAssets();
+                        ViewModel_AssetProximityFilterViewModel_Changed();
+                    });
                 }
                 else
                 {
@@ -542,12 +554,12 @@ namespace NormeTix.Droid.Views
         {
             FrameLayout layout = _rootView.FindViewById<FrameLayout>(Resource.Id.assetHierarchyContainer);
             // Any previous hierarchy fragments are removed and replaced, so none are left over
-            // from before re-creation. Every child fragment is removed, not only the hierarchy.
+            // from before re-creation. Only the hierarchy fragments are removed.
             layout.RemoveAllViews();
             FragmentTransaction ft = base.ChildFragmentManager?.BeginTransaction();
             if(ft != null)
             {
-                foreach (Fragment child in base.ChildFragmentManager.Fragments)
+                foreach (Fragment child in base.ChildFragmentManager.Fragments.OfType<AssetHierarchyView>().ToList())
                 {
                     ft.Remove(child);
                 }
