@@ -89,6 +89,8 @@ namespace NormeTix.Droid.Views
         {
             base.OnDestroyView();
             _handlers.ForEach(handler => handler.RemoveHandler());
+            _handlers.Clear();
+            _scrollInterceptSet = false;
         }
 
         private void ViewModel_AssetTypeSet(object sender, System.EventArgs e)
@@ -125,7 +127,7 @@ namespace NormeTix.Droid.Views
         private void SetupAssetHierarchy()
         {
             var frameLayout = _view.FindViewById<FrameLayout>(Resource.Id.frameLayout_assetHierarchyView_hierarchy);
-            // Clears the container and removes every existing child fragment before adding a new
+            // Clears the container and removes any existing hierarchy fragment before adding a new
             // hierarchy fragment, so hierarchies are not stacked across view recreation.
             frameLayout.RemoveAllViews();
 
@@ -133,9 +135,8 @@ namespace NormeTix.Droid.Views
 
             if (fragTrans != null)
             {
-                // This removes all child fragments, including the workflow and map fragments. The
-                // order of calls in OnCreateView matters here.
-                foreach (var f in ChildFragmentManager.Fragments)
+                // Only hierarchy fragments are removed, so the workflow and map fragments stay.
+                foreach (var f in ChildFragmentManager.Fragments.OfType<AssetHierarchyView>())
                     fragTrans.Remove(f);
 
                 var fragment = new AssetHierarchyView { ViewModel = ViewModel.AssetHierarchyViewModel };
@@ -291,10 +292,10 @@ namespace NormeTix.Droid.Views
             var parentAssetTextFilter = _spinJobParentAsset.FilterManager.Filters.FirstOrDefault(f => f is TextSpinnerFilterView<int, AssetWithContractRoad, NormeTix.Data.DataServices.AssetWithContractRoads.AssetWithContractRoadFilter>)
                 as TextSpinnerFilterView<int, AssetWithContractRoad, NormeTix.Data.DataServices.AssetWithContractRoads.AssetWithContractRoadFilter>;
 
-            _tooManyParentAssetsListener = new MvxPropertyChangedListener(ViewModel.AssetProximityFilterViewModel)
-                .Listen(() => ViewModel.AssetProximityFilterViewModel.TooManyItems, () =>
+            _tooManyParentAssetsListener = new MvxPropertyChangedListener(ViewModel.ParentAssetProximityFilterViewModel)
+                .Listen(() => ViewModel.ParentAssetProximityFilterViewModel.TooManyItems, () =>
                 {
-                    parentAssetTextFilter.ApplyFilterOnChange = !ViewModel.AssetProximityFilterViewModel.TooManyItems;
+                    parentAssetTextFilter.ApplyFilterOnChange = !ViewModel.ParentAssetProximityFilterViewModel.TooManyItems;
                 });
         }
 
@@ -314,7 +315,7 @@ namespace NormeTix.Droid.Views
 
             // Live filtering while typing is turned off when the proximity filter reports too many
             // items, so that each keystroke does not reload a large list.
-            var textFilterView = new TextSpinnerFilterView<int, AssetWithContractRoad, NormeTix.Data.DataServices.AssetWithContractRoads.AssetWithContractRoadFilter>(Activity) { FilterViewModel = textFilterViewModel, ApplyFilterOnChange = !ViewModel.AssetProximityFilterViewModel.TooManyItems };
+            var textFilterView = new TextSpinnerFilterView<int, AssetWithContractRoad, NormeTix.Data.DataServices.AssetWithContractRoads.AssetWithContractRoadFilter>(Activity) { FilterViewModel = textFilterViewModel, ApplyFilterOnChange = !proximityFilterViewModel.TooManyItems };
             spinner.AddFilterView(textFilterView);
 
             // Asset types whose SpatialType is -1 get no proximity data source and are populated
