@@ -195,6 +195,7 @@ namespace NormeTix.Droid.Views
         public override void OnDestroyView()
         {
             _handlers.ForEach(handler => handler.RemoveHandler());
+            _handlers.Clear();
             base.OnDestroyView();
         }
 
