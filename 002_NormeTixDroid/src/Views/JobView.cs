@@ -163,6 +163,7 @@ namespace NormeTix.Droid.Views
 
             // they will get added back in onCreateView
             ViewModel.WaitUntilTopmost = null;
+            _handlers.Clear();
         }
 
         #region Map setup

@@ -89,6 +89,13 @@ namespace NormeTix.Droid.Views
             _handlers.ForEach(handler => handler.RemoveHandler());
         }
 
+        public override void OnDestroyView()
+        {
+            base.OnDestroyView();
+            // OnCreateView adds the handlers anew for the next view.
+            _handlers.Clear();
+        }
+
         public override bool OnBackPressed()
         {
             // Restores the host's title only when a parent title was recorded.
