@@ -116,8 +116,7 @@ namespace NormeTix.Droid.Views
 
                 // Map scale denominator per integer zoom level, used to turn a tap into a search
                 // tolerance. Each level halves the one before. A key exists only for zooms 1 to
-                // 21, so a rounded zoom outside that range throws KeyNotFoundException in the tap
-                // handlers.
+                // 21, so the tap handlers cap the rounded zoom at 21.
                 _zoomScales[1] = 591657550.500000;
                 _zoomScales[2] = 295828775.250000;
                 _zoomScales[3] = 147914387.625000;
@@ -420,6 +419,7 @@ namespace NormeTix.Droid.Views
 
         private void ViewModel_MapShown(object sender, EventArgs args)
         {
+            AddCapabilitiesToMap();
             var itemsToAdd = ViewModel.Items.ToList();
             AddItemsForKeys(itemsToAdd, null).DoNotAwait();
         }
@@ -493,7 +493,7 @@ namespace NormeTix.Droid.Views
 
         private void Map_MapClick(object sender, GoogleMap.MapClickEventArgs e)
         {
-            var roundedZoom = (int)Math.Round(Map.CameraPosition.Zoom);
+            var roundedZoom = Math.Min((int)Math.Round(Map.CameraPosition.Zoom), 21);
             // Tap tolerance in metres is 0.3% of the zoom scale, cast to int. For example, zoom 15
             // gives 36111.91 * 0.003 = 108 and zoom 21 gives 1.
             var toleranceRange = (int)(_zoomScales[roundedZoom] * 0.003);
@@ -741,12 +741,12 @@ namespace NormeTix.Droid.Views
 
         private async Task AddItemsForKeys(IList lists, TaskCancel taskCancel)
         {
+            if (lists == null)
+                return;
+
             try
             {
-                if (lists == null)
-                    return;
-
-                // LoadingAssets is reset after the try block, so it is cleared on success, on
+                // LoadingAssets is reset in the finally block, so it is cleared on success, on
                 // exception, and on an early return inside the try.
                 ViewModel.LoadingAssets = true;
 
@@ -772,8 +772,10 @@ namespace NormeTix.Droid.Views
             {
                 ViewModel.AddLogCommand.Execute("AddItemsForKeys: " + ex.Message);
             }
-
-            ViewModel.LoadingAssets = false;
+            finally
+            {
+                ViewModel.LoadingAssets = false;
+            }
         }
 
         private async Task AddListToMap(MapViewModel.MapList list, List<TaskCancel> taskCancels = null)
@@ -821,7 +823,7 @@ namespace NormeTix.Droid.Views
                         Longitude = marker.Position.Longitude,
                     };
 
-                    var roundedZoom = (int)Math.Round(Map.CameraPosition.Zoom);
+                    var roundedZoom = Math.Min((int)Math.Round(Map.CameraPosition.Zoom), 21);
                     // Same tolerance rule as a map tap: 0.3% of the scale for the rounded zoom,
                     // truncated to int.
                     var toleranceRange = (int)(_zoomScales[roundedZoom] * 0.003);
@@ -1674,7 +1676,7 @@ namespace NormeTix.Droid.Views
                 Longitude = e.Marker.Position.Longitude,
             };
 
-            var roundedZoom = (int)Math.Round(Map.CameraPosition.Zoom);
+            var roundedZoom = Math.Min((int)Math.Round(Map.CameraPosition.Zoom), 21);
             // Same tolerance rule as a map tap. Zoom 9.6 rounds to 10, which gives 1155581.15 *
             // 0.003 = 3466 metres.
             var toleranceRange = (int)(_zoomScales[roundedZoom] * 0.003);
