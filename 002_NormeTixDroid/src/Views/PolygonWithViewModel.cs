@@ -89,11 +89,17 @@ namespace NormeTix.Droid.Views
 		}
 
 		/// <summary>
-		/// Only the shape is removed here. A marker added through AddMarkerToMap stays on the map.
+		/// Removes the shape and any marker added through AddMarkerToMap.
 		/// </summary>
 		public void Remove()
 		{
 			RemoveShapeOnly();
+			if (Marker != null)
+			{
+				Marker.Remove();
+				Marker.Dispose();
+				Marker = null;
+			}
 		}
 
 		private float _zIndex;
