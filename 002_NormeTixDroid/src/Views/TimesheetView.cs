@@ -54,12 +54,15 @@ namespace NormeTix.Droid.Views
                 view.Click += (sender, e) => {
                     InputHelper.CloseKeyboard(Activity);
                     // Clearing focus may hand it to another view, so this repeats until nothing
-                    // under the root holds focus.
+                    // under the root holds focus or focus returns to the view just cleared.
                     View currentFocus = _view?.FindFocus();
                     while (currentFocus != null)
                     {
                         currentFocus?.ClearFocus();
-                        currentFocus = _view?.FindFocus();
+                        View nextFocus = _view?.FindFocus();
+                        if (nextFocus == currentFocus)
+                            break;
+                        currentFocus = nextFocus;
                     }
                 };
             }
