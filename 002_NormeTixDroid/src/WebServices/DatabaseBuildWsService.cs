@@ -54,12 +54,12 @@ namespace NormeTix.Droid.WebServices
                     dbBuild.Timeout = Constants.WebServiceTimeout;
 
                     // This await completes on the calling context, so the synchronous SOAP call
-                    // below still runs on that thread rather than in the background.
+                    // below is run on a pool thread to keep that thread free.
                     await Task.Delay(10);
 
-                    var response = dbBuild.RegisterDevice(
+                    var response = await Task.Run(() => dbBuild.RegisterDevice(
                         new Credentials { user = user, pwHash = pass, deviceId = deviceId, refreshToken = refreshToken, accessToken = accessToken, scheme = tokenScheme },
-                        model, platform, os);
+                        model, platform, os));
                     // The registered user name is stored only on plain Success, not on
                     // SuccessWithChangePassword.
                     if (response == DatabaseBuildWS.RegistrationResponse.Success) _settingsService.RegisteredUserName = user;
@@ -102,11 +102,11 @@ namespace NormeTix.Droid.WebServices
 
                     var appInfo = Mvx.IoCProvider.Resolve<IAppInfoService>();
 
-                    // Despite the name, the proxy method is called synchronously and its result is
-                    // returned directly.
-                    return dbBuild.CreateDatabaseInCloudAsync(
+                    // Despite the name, the proxy method is synchronous, so it is run on a pool
+                    // thread and its result is returned.
+                    return await Task.Run(() => dbBuild.CreateDatabaseInCloudAsync(
                         new Credentials { user = user, pwHash = pass, deviceId = deviceId, refreshToken = refreshToken, accessToken = accessToken, scheme = tokenScheme },
-                        new FileInfo { id = databasefilename, AppVersion = appInfo.Version });
+                        new FileInfo { id = databasefilename, AppVersion = appInfo.Version }));
                 }
             }
             catch (SoapException e) { return e.Message; }
