@@ -491,12 +491,20 @@ namespace NormeTix.Droid.Views
             }
         }
 
-        private void Map_MapClick(object sender, GoogleMap.MapClickEventArgs e)
+        /// <summary>
+        /// Tap tolerance in metres: 0.3% of the scale for the rounded zoom, capped at 21, cast to
+        /// int. For example, zoom 15 gives 36111.91 * 0.003 = 108, zoom 9.6 rounds to 10 and gives
+        /// 3466, and zoom 21 gives 1.
+        /// </summary>
+        private int TapToleranceRange()
         {
             var roundedZoom = Math.Min((int)Math.Round(Map.CameraPosition.Zoom), 21);
-            // Tap tolerance in metres is 0.3% of the zoom scale, cast to int. For example, zoom 15
-            // gives 36111.91 * 0.003 = 108 and zoom 21 gives 1.
-            var toleranceRange = (int)(_zoomScales[roundedZoom] * 0.003);
+            return (int)(_zoomScales[roundedZoom] * 0.003);
+        }
+
+        private void Map_MapClick(object sender, GoogleMap.MapClickEventArgs e)
+        {
+            var toleranceRange = TapToleranceRange();
             var args = new PointAndRange
             {
                 Coordinates = new MvxCoordinates
@@ -823,10 +831,7 @@ namespace NormeTix.Droid.Views
                         Longitude = marker.Position.Longitude,
                     };
 
-                    var roundedZoom = Math.Min((int)Math.Round(Map.CameraPosition.Zoom), 21);
-                    // Same tolerance rule as a map tap: 0.3% of the scale for the rounded zoom,
-                    // truncated to int.
-                    var toleranceRange = (int)(_zoomScales[roundedZoom] * 0.003);
+                    var toleranceRange = TapToleranceRange();
                     ViewModel.MarkerOrOverlayTappedCommand.Execute(new PointAndRange
                     {
                         Coordinates = args,
@@ -1676,10 +1681,7 @@ namespace NormeTix.Droid.Views
                 Longitude = e.Marker.Position.Longitude,
             };
 
-            var roundedZoom = Math.Min((int)Math.Round(Map.CameraPosition.Zoom), 21);
-            // Same tolerance rule as a map tap. Zoom 9.6 rounds to 10, which gives 1155581.15 *
-            // 0.003 = 3466 metres.
-            var toleranceRange = (int)(_zoomScales[roundedZoom] * 0.003);
+            var toleranceRange = TapToleranceRange();
             ViewModel.MarkerOrOverlayTappedCommand.Execute(new PointAndRange
             {
                 Coordinates = args,
