@@ -51,6 +51,7 @@ namespace NormeTix.Droid.Services
             var tryInspectionsAndJobsAgain = true;
             const int recursionLimit = 10;
             var recursionCount = 0;
+            var unsyncdInspections = 0;
 
             // The loop never runs more than recursionLimit passes: tryInspectionsAndJobsAgain is
             // cleared at the top of each pass and set back to true at the end of a pass only while
@@ -160,7 +161,8 @@ namespace NormeTix.Droid.Services
 
                 AddSyncProgressStepAndPublish(syncProgress, 1);
 
-                tryInspectionsAndJobsAgain = await inspectionRepository.CountAsync(inspection => inspection.LastSync == null || inspection.Modified > inspection.LastSync) > 0;
+                unsyncdInspections = await inspectionRepository.CountAsync(inspection => inspection.LastSync == null || inspection.Modified > inspection.LastSync);
+                tryInspectionsAndJobsAgain = unsyncdInspections > 0;
 
                 // We don't want a potentially infinite number of recursive passes, so limit them the 10
                 recursionCount += 1;
@@ -178,7 +180,6 @@ namespace NormeTix.Droid.Services
             // A record counts as unsynced when it has never been synced or was modified after its
             // last sync, the same rule the custom queries above use for selecting rows.
             var unsyncdJobs = await jobRepository.CountAsync(job => job.LastSync == null || job.Modified > job.LastSync);
-            var unsyncdInspections = await inspectionRepository.CountAsync(inspection => inspection.LastSync == null || inspection.Modified > inspection.LastSync);
 
             await _logService.AddServerLog(LogLevel.Verbose, "Upload", $"Unsync'd Local Jobs: {unsyncdJobs}", host, true, credentials);
             await _logService.AddServerLog(LogLevel.Verbose, "Upload", $"Unsync'd Local Inspections: {unsyncdInspections}", host, true, credentials);
