@@ -5,7 +5,7 @@ using Xunit;
 
 namespace NormeTix.Tests
 {
-    /// <summary>Notifications and alerts (jobs 81-84).</summary>
+    /// <summary>Notifications and alerts.</summary>
     [Collection(AppCollection.Name)]
     public class AlertTests
     {

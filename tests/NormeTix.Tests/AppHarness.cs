@@ -26,7 +26,7 @@ namespace NormeTix.Tests
     }
 
     /// <summary>
-    /// The job tests' world: the server stand-in, started once on 127.0.0.1 with a store of its own,
+    /// The tests' world: the server stand-in, started once on 127.0.0.1 with a store of its own,
     /// and devices started on it one after another, each on its own data folder and driven by the
     /// device host's lines. LoggedIn() gives a data folder where jsmith has logged in.
     /// </summary>

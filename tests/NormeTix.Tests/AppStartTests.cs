@@ -4,7 +4,7 @@ using Xunit;
 
 namespace NormeTix.Tests
 {
-    /// <summary>Start, login and account (jobs 1-9), and the device licence rule.</summary>
+    /// <summary>Start, login and account, and the device licence rule.</summary>
     [Collection(AppCollection.Name)]
     public class AppStartTests
     {

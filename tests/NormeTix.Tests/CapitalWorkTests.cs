@@ -5,7 +5,7 @@ using Xunit;
 namespace NormeTix.Tests
 {
     /// <summary>
-    /// Capital works (jobs 65–67): the seed's "Mill Rd kerb upgrade" is Mary Lee's, so each test
+    /// Capital works: the seed's "Mill Rd kerb upgrade" is Mary Lee's, so each test
     /// logs her in (on one device, as her one licence allows) and opens it from the Jobs tab, where
     /// it is due after the seed's job 1.
     /// </summary>

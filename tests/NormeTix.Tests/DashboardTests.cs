@@ -4,7 +4,7 @@ using Xunit;
 
 namespace NormeTix.Tests
 {
-    /// <summary>Home and the dashboard (jobs 14-19).</summary>
+    /// <summary>Home and the dashboard.</summary>
     [Collection(AppCollection.Name)]
     public class DashboardTests
     {

@@ -7,8 +7,8 @@ using Xunit;
 namespace NormeTix.Tests
 {
     /// <summary>
-    /// Jobs 39–51 (inspections) as jsmith does them on the device. Jobs 52 (CoPilot quick job) and
-    /// 53 (AutoPilot camera) rest on iOS services (the Flic button, speech to text, the camera
+    /// Inspections as jsmith does them on the device. The CoPilot quick job and the AutoPilot
+    /// camera rest on iOS services (the Flic button, speech to text, the camera
     /// overlay) that the Android app has no view or service for, so they have no test.
     /// </summary>
     [Collection(AppCollection.Name)]

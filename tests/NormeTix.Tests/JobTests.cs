@@ -7,7 +7,7 @@ using Xunit;
 namespace NormeTix.Tests
 {
     /// <summary>
-    /// The Jobs tab and the job editor, driven as a user drives the device (jobs 20–38). New jobs
+    /// The Jobs tab and the job editor, driven as a user drives the device. New jobs
     /// go to Nina Newstart or are completed, so jsmith's open jobs stay the seed's job 1.
     /// </summary>
     [Collection(AppCollection.Name)]

@@ -16,7 +16,7 @@ using Xunit;
 namespace NormeTix.Tests
 {
     /// <summary>
-    /// Photos and documents (jobs 75-80) on the seed's job, through the device: the media and file
+    /// Photos and documents on the seed's job, through the device: the media and file
     /// picker stand-ins take the path of a file the test writes.
     /// </summary>
     [Collection(AppCollection.Name)]

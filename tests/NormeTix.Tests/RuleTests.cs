@@ -14,7 +14,7 @@ using Xunit;
 namespace NormeTix.Tests
 {
     /// <summary>
-    /// The rules, branches and error paths the jobs rest on, grouped by the part of the app they
+    /// The rules, branches and error paths the screens rest on, grouped by the part of the app they
     /// belong to, each through the app's own code (a running device, or its services resolved from
     /// the IoC of the last run).
     /// </summary>
@@ -33,7 +33,7 @@ namespace NormeTix.Tests
             _app = app;
         }
 
-        // ---- A. Account and B. Sync: the server refusing a sync, through CredentialFailureService and the version gate ----
+        // ---- Account and sync: the server refusing a sync, through CredentialFailureService and the version gate ----
 
         [Theory]
         [InlineData("delete from ServerDevice where DeviceID = 'refused-test'", null, "[alert] Device not registered: Your device is no longer registered. Changes you make will not be synchronised")]
@@ -110,7 +110,7 @@ namespace NormeTix.Tests
             Assert.Equal((5, created, (long?)null, created + 1500), (back._id, back.CreatedDate, back.DueDate, back.Modified));
         }
 
-        // ---- D. Jobs: the list's filters and counts (the seed's one job: jsmith's, Routine, open, Medium, due in January 2025) ----
+        // ---- Jobs: the list's filters and counts (the seed's one job: jsmith's, Routine, open, Medium, due in January 2025) ----
 
         public static TheoryData<string, JobAndCapitalWorkFilter, int> JobFilters => new TheoryData<string, JobAndCapitalWorkFilter, int>
         {
@@ -186,7 +186,7 @@ namespace NormeTix.Tests
             Assert.Equal(count, ChainageRange.MergeChainageRanges(ranges).Count);
         }
 
-        // ---- E. Inspections: the list's filters and counts (a route of two inspections, a completed and a scheduled one) ----
+        // ---- Inspections: the list's filters and counts (a route of two inspections, a completed and a scheduled one) ----
 
         public static TheoryData<string, InspectionFilter, bool, int> InspectionFilters => new TheoryData<string, InspectionFilter, bool, int>
         {
@@ -219,7 +219,7 @@ namespace NormeTix.Tests
                 Assert.True(count == list.Count, filterName);
         }
 
-        // ---- K. Photos and documents: where a picked photo was taken, and what opening a document does with its state ----
+        // ---- Photos and documents: where a picked photo was taken, and what opening a document does with its state ----
 
         [Theory]
         [InlineData('S', 'E', -37.81, 144.96)]

@@ -3,7 +3,7 @@ using Xunit;
 
 namespace NormeTix.Tests
 {
-    /// <summary>The side menu, settings and support (jobs 85-87, 89-91; 88, AutoPilot and CoPilot, is iOS only).</summary>
+    /// <summary>The side menu, settings and support (AutoPilot and CoPilot are iOS only).</summary>
     [Collection(AppCollection.Name)]
     public class SettingsTests
     {

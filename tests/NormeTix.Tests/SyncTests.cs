@@ -3,7 +3,7 @@ using Xunit;
 
 namespace NormeTix.Tests
 {
-    /// <summary>Sync (jobs 10-13).</summary>
+    /// <summary>Sync.</summary>
     [Collection(AppCollection.Name)]
     public class SyncTests
     {
@@ -90,7 +90,7 @@ namespace NormeTix.Tests
             }
         }
 
-        /// <summary>A push downloads the alerts alone (jobs 12 and 83); the job changed on the server waits for a sync.</summary>
+        /// <summary>A push downloads the alerts alone; the job changed on the server waits for a sync.</summary>
         [Fact]
         public void APushDownloadsTheNotificationTableAlone()
         {
@@ -111,7 +111,7 @@ namespace NormeTix.Tests
             }
         }
 
-        /// <summary>A rebuild the server asks for runs at the device's next sync, which then clears the server's flag (job 4).</summary>
+        /// <summary>A rebuild the server asks for runs at the device's next sync, which then clears the server's flag.</summary>
         [Fact]
         public void ARebuildTheServerAsksForRunsAtTheNextSync()
         {
