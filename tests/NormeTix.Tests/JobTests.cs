@@ -219,6 +219,7 @@ namespace NormeTix.Tests
         }
 
         /// <summary>
+        /// Without a GPS fix, using the location says so.
         /// Then a fix on River Road (chainage 1110 forward), turned to its reverse carriageway and
         /// ended at the reverse chainage closest to a later fix (1601), keeps the job at reverse chainage 1390.
         /// </summary>
@@ -280,8 +281,8 @@ namespace NormeTix.Tests
 
         /// <summary>
         /// The road's points have no reverse chainage on this device; the hazard's contract has no
-        /// workflow for it, so No Action is allowed. Made offline with a linked job; the linked job went
-        /// up before its new parent (as it once did, with the parent's device id), so the parent's
+        /// workflow for it, so No Action is allowed. Made offline with a linked job; the linked job is
+        /// marked as gone up before its new parent, with the parent's device id, so the parent's
         /// upload moves it to the parent's id.
         /// </summary>
         [Fact]
