@@ -1,4 +1,5 @@
 using System.IO;
+using NormeTix.Extras;
 using SkiaSharp;
 using Xunit;
 
@@ -45,7 +46,7 @@ namespace NormeTix.Tests
             var folder = _app.LoggedIn();
             var now = System.DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
             AppHarness.Change(folder, "insert into InspectionGroup (_id, InspectionTypeID, ContractID, Status) values (960, 1, 1, 0)",
-                $"insert into Inspection (_id, InspectionGroupID, InspectionTypeID, ContractID, AssetID, Status, Name, PlannedDateFrom, PlannedDateTo, AssignedUserID) values (961, 960, 1, 1, 1, 0, 'Kerb check', {now}, {now}, 1), (962, 960, 1, 1, 1, 0, 'Sign check', {now}, {now}, 1), (966, 960, 1, 1, 1, 0, 'Drain check', {now + 86400000}, {now + 86400000}, 1)",
+                $"insert into Inspection (_id, InspectionGroupID, InspectionTypeID, ContractID, AssetID, Status, Name, PlannedDateFrom, PlannedDateTo, AssignedUserID) values (961, 960, 1, 1, 1, 0, 'Kerb check', {now}, {now}, 1), (962, 960, 1, 1, 1, 0, 'Sign check', {now}, {now}, 1), (966, 960, 1, 1, 1, 0, 'Drain check', {now + TimeUtility.MillisecondsPerDay}, {now + TimeUtility.MillisecondsPerDay}, 1)",
                 $"insert into InspectionStatus (_id, InspectionID, InspectionStatus, StatusDate, Status) values (963, 962, {(int)DatabaseValue.InspectionStatus.Completed}, {now}, 0), " +
                     $"(964, 961, {(int)DatabaseValue.InspectionStatus.Planned}, {now - 1}, 0), (965, 962, {(int)DatabaseValue.InspectionStatus.Planned}, {now - 1}, 0), (967, 966, {(int)DatabaseValue.InspectionStatus.Planned}, {now - 1}, 0)",
                 "insert into Setting (_id, SystemUserID, CompanyID, Name, Value, Status) values (60, 1, 1, 'ShiftStart', '00:00', 0), (61, 1, 1, 'ShiftEnd', '23:59:59', 0)");

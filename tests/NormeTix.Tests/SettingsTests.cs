@@ -1,4 +1,5 @@
 using System.IO;
+using NormeTix.Extras;
 using Xunit;
 
 namespace NormeTix.Tests
@@ -19,7 +20,7 @@ namespace NormeTix.Tests
             // The last download a day back; a full sync (the Jobs tab's) brings it to today.
             var folder = _app.LoggedIn();
             using (var db = new SQLite.SQLiteConnection(Path.Combine(folder, "files", "NormeTix.db3")))
-                db.Execute("update Sync set LastSync = LastSync - 86400000");
+                db.Execute($"update Sync set LastSync = LastSync - {TimeUtility.MillisecondsPerDay}");
             _app.Run(folder, "set SelectedTabIndex 1");
 
             var run = _app.Run(folder, Menu + "show MenuItems\nrun RegionTappedCommand");
