@@ -45,26 +45,26 @@ namespace Statements.Services
         private string EvaluateBrackets(string statement, List<DateTime> publicHolidays = null)
         {
             string evaluatedStatement = statement;
-            int lastIndex = statement.IndexOf("(");
-            while (lastIndex >= 0)
+            int openIndex = statement.IndexOf("(");
+            while (openIndex >= 0)
             {
                 // The tz(...) arguments have to survive as literal text for date maths.
-                if (lastIndex >= 2 && evaluatedStatement.Substring(lastIndex - 2, 3) == "tz(")
+                if (openIndex >= 2 && evaluatedStatement.Substring(openIndex - 2, 3) == "tz(")
                 {
-                    lastIndex = evaluatedStatement.IndexOf('(', lastIndex + 1);
+                    openIndex = evaluatedStatement.IndexOf('(', openIndex + 1);
                     continue;
                 }
 
-                var nextOpenIndex = evaluatedStatement.IndexOf(")", lastIndex);
-                var nextClosingIndex = evaluatedStatement.IndexOf("(", lastIndex + 1);
-                while (nextClosingIndex >= 0 && nextClosingIndex < nextOpenIndex && nextOpenIndex >= 0)
+                var closeIndex = evaluatedStatement.IndexOf(")", openIndex);
+                var nestedOpenIndex = evaluatedStatement.IndexOf("(", openIndex + 1);
+                while (nestedOpenIndex >= 0 && nestedOpenIndex < closeIndex && closeIndex >= 0)
                 {
-                    nextClosingIndex = evaluatedStatement.IndexOf("(", nextClosingIndex + 1);
-                    nextOpenIndex = evaluatedStatement.IndexOf(")", nextOpenIndex + 1);
+                    nestedOpenIndex = evaluatedStatement.IndexOf("(", nestedOpenIndex + 1);
+                    closeIndex = evaluatedStatement.IndexOf(")", closeIndex + 1);
                 }
 
-                var startIndex = lastIndex + 1;
-                var length = nextOpenIndex - startIndex;
+                var startIndex = openIndex + 1;
+                var length = closeIndex - startIndex;
                 string bracketedStatement = evaluatedStatement.Substring(startIndex, length);
                 string evaluatedBracketStatement = EvaluateStatement(bracketedStatement, publicHolidays);
                 evaluatedStatement = evaluatedStatement.Remove(startIndex - 1, length + 2);
@@ -72,7 +72,7 @@ namespace Statements.Services
 
                 // The search restarts from the beginning of the rewritten string, because the
                 // indexes before the splice are no longer valid.
-                lastIndex = evaluatedStatement.IndexOf("(");
+                openIndex = evaluatedStatement.IndexOf("(");
             }
             return evaluatedStatement;
         }
@@ -450,22 +450,22 @@ namespace Statements.Services
                     propertyIdentifier = objectPropNameComponent.Substring(typeIdentifier.Length + 1).Trim();
                 }
 
-                object obj1 = GetPropertyValue(obj, propertyIdentifier);
-                string propertyValueAsString = obj1 != null ? obj1.ToString() : null;
-                if (obj1 != null)
+                object propertyValue = GetPropertyValue(obj, propertyIdentifier);
+                string propertyValueAsString = propertyValue != null ? propertyValue.ToString() : null;
+                if (propertyValue != null)
                 {
-                    if (obj1 is string)
+                    if (propertyValue is string)
                     {
-                        string str = includePropertyIdentifiers ? "\"" : "";
+                        string delimiter = includePropertyIdentifiers ? "\"" : "";
                         // The token is quoted in place and then replaced by its value below, so
                         // the quotes end up around the value.
-                        statement = statement.Replace(v, str + v + str);
+                        statement = statement.Replace(v, delimiter + v + delimiter);
                     }
-                    else if (obj1 is DateTime)
+                    else if (propertyValue is DateTime)
                     {
-                        DateTime dateTime = (DateTime)obj1;
+                        DateTime dateTime = (DateTime)propertyValue;
                         string dateFormat = DateFormat;
-                        string str = includePropertyIdentifiers ? "#" : "";
+                        string delimiter = includePropertyIdentifiers ? "#" : "";
                         if (variableParts.Count > 1)
                         {
                             var propertyIndex = variableParts.FindIndex(p => p.StartsWith(typeIdentifier));
@@ -476,7 +476,7 @@ namespace Statements.Services
                             string statementAddition = string.Join("", datePropertyComponents);
                             dateTime = ApplyDateMathsToDate(dateTime, statementAddition, publicHolidays);
                         }
-                        statement = statement.Replace(v, str + v + str);
+                        statement = statement.Replace(v, delimiter + v + delimiter);
                         propertyValueAsString = dateTime.ToString(dateFormat);
                     }
                 }
@@ -497,8 +497,8 @@ namespace Statements.Services
             // Dotted paths are followed recursively. A null at any step yields null.
             if (propertyName.Contains("."))
             {
-                var temp = propertyName.Split(new char[] { '.' }, 2);
-                return GetPropertyValue(GetPropertyValue(src, temp[0]), temp[1]);
+                var pathParts = propertyName.Split(new char[] { '.' }, 2);
+                return GetPropertyValue(GetPropertyValue(src, pathParts[0]), pathParts[1]);
             }
             // This lets ".Value" on a string property return the string itself.
             if (src is string && propertyName == "Value")
@@ -576,28 +576,28 @@ namespace Statements.Services
 
                 string baseProperty = statement.Substring(lastIndex + 1, nextIndex - lastIndex - 1);
                 string newVariable = null;
-                string str = includePropertyIdentifiers ? "#" : "";
+                string delimiter = includePropertyIdentifiers ? "#" : "";
                 // The UTC identifiers are checked before their plain prefixes, because "today utc"
                 // also starts with "today".
                 if (baseProperty.StartsWith(TodayUtcIdentifier))
                 {
                     DateTime dateValue = GetDateValueForVariable(DateTime.UtcNow.Date, baseProperty, TodayUtcIdentifier, publicHolidays);
-                    newVariable = str + dateValue.ToString(ExtractAndRemoveDateFormatFromPropertyOrVariable(baseProperty)) + str;
+                    newVariable = delimiter + dateValue.ToString(ExtractAndRemoveDateFormatFromPropertyOrVariable(baseProperty)) + delimiter;
                 }
                 else if (baseProperty.StartsWith(TodayIdentifier))
                 {
                     DateTime dateValue = GetDateValueForVariable(DateTime.Now.Date, baseProperty, TodayIdentifier, publicHolidays);
-                    newVariable = str + dateValue.ToString(ExtractAndRemoveDateFormatFromPropertyOrVariable(baseProperty)) + str;
+                    newVariable = delimiter + dateValue.ToString(ExtractAndRemoveDateFormatFromPropertyOrVariable(baseProperty)) + delimiter;
                 }
                 else if (baseProperty.StartsWith(NowUtcIdentifier))
                 {
                     DateTime dateValue = GetDateValueForVariable(DateTime.UtcNow, baseProperty, NowUtcIdentifier, publicHolidays);
-                    newVariable = str + dateValue.ToString(ExtractAndRemoveDateFormatFromPropertyOrVariable(baseProperty)) + str;
+                    newVariable = delimiter + dateValue.ToString(ExtractAndRemoveDateFormatFromPropertyOrVariable(baseProperty)) + delimiter;
                 }
                 else if (baseProperty.StartsWith(NowIdentifier))
                 {
                     DateTime dateValue = GetDateValueForVariable(DateTime.Now, baseProperty, NowIdentifier, publicHolidays);
-                    newVariable = str + dateValue.ToString(ExtractAndRemoveDateFormatFromPropertyOrVariable(baseProperty)) + str;
+                    newVariable = delimiter + dateValue.ToString(ExtractAndRemoveDateFormatFromPropertyOrVariable(baseProperty)) + delimiter;
                 }
                 if (newVariable != null)
                 {
@@ -787,14 +787,14 @@ namespace Statements.Services
             Regex regex = new Regex(@"""(([^""]*?))""\[((.*?))\]");
             return ReplaceMatchesInString(statement, regex, null, matchString => {
                 var quoteIndex = matchString.LastIndexOf("\"");
-                string str1 = matchString.Substring(0, quoteIndex + 1);
-                string str2 = matchString.Substring(quoteIndex + 1).Trim('[', ']');
-                if (str2.StartsWith("^"))
+                string quotedText = matchString.Substring(0, quoteIndex + 1);
+                string indexText = matchString.Substring(quoteIndex + 1).Trim('[', ']');
+                if (indexText.StartsWith("^"))
                 {
-                    str2 = str2.TrimStart('^');
+                    indexText = indexText.TrimStart('^');
                     int index;
-                    string trimmed = str1.Trim(new char[] { '"' });
-                    if (int.TryParse(str2, out index) && index > 0 && index <= trimmed.Length)
+                    string trimmed = quotedText.Trim(new char[] { '"' });
+                    if (int.TryParse(indexText, out index) && index > 0 && index <= trimmed.Length)
                     {
                         return string.Format("\"{0}\"", trimmed[trimmed.Length - index]);
                     }
@@ -802,11 +802,11 @@ namespace Statements.Services
                 else
                 {
                     int index;
-                    if (int.TryParse(str2, out index))
+                    if (int.TryParse(indexText, out index))
                     {
                         // An index outside the string throws here, because no bounds check is
                         // made.
-                        return string.Format("\"{0}\"", str1.Trim(new char[] { '"' })[index]);
+                        return string.Format("\"{0}\"", quotedText.Trim(new char[] { '"' })[index]);
                     }
                 }
                 return matchString;
