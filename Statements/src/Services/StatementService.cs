@@ -231,7 +231,7 @@ namespace Statements.Services
                 }).Result;
         }
 
-        private bool? BoolOrEvaluate(string statement, List<DateTime> publicHolidays) => bool.TryParse(statement, out var result) ? result : (bool?)EvaluateComparison(statement, publicHolidays);
+        private bool? BoolOrEvaluate(string statement, List<DateTime> publicHolidays) => bool.TryParse(statement, out var result) ? result : EvaluateComparison(statement, publicHolidays);
 
         /// <summary>
         /// Only the first comparison operator is used. Both sides are reduced arithmetically before
