@@ -25,7 +25,7 @@ namespace NormeTix.Droid.Views
         {
             base.OnCreateView(inflater, container, savedInstanceState);
             // Inflated with attachToRoot false, so the fragment manager attaches the view itself.
-            _rootView = (View)this.BindingInflate(Resource.Layout.view_assethierarchy, container, false);
+            _rootView = this.BindingInflate(Resource.Layout.view_assethierarchy, container, false);
 
             return _rootView;
         }

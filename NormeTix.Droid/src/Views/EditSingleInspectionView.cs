@@ -257,7 +257,7 @@ namespace NormeTix.Droid.Views
 
         private void TabLayout_TabSelected(object sender, TabLayout.TabSelectedEventArgs e)
         {
-            ((EditSingleInspectionViewModel)ViewModel).SelectedTabIndex = e.Tab.Position;
+            ViewModel.SelectedTabIndex = e.Tab.Position;
         }
 
         async private void ViewModel_TabChanged(object sender, TabChangedEventArgs e)

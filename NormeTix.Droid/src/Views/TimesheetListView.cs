@@ -34,7 +34,7 @@ namespace NormeTix.Droid.Views
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
             base.OnCreateView(inflater, container, savedInstanceState);
-            _rootView = (View)this.BindingInflate(Resource.Layout.view_timesheetlist, null);
+            _rootView = this.BindingInflate(Resource.Layout.view_timesheetlist, null);
 
             // Walk up from the container through parent view groups until a toolbar is found, so
             // the host's toolbar is used rather than one inside the fragment.
