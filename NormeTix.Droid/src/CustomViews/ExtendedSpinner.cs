@@ -902,7 +902,7 @@ namespace NormeTix.Droid.CustomViews
                 {
                     _typedFiltersWithFilter.Add(typedFilter);
 
-                    _typedFilters.Add(typedFilter as IExtendedSpinnerFilterView<TKey, T>);
+                    _typedFilters.Add(typedFilter);
                 }
                 Filters = _typedFilters;
             }

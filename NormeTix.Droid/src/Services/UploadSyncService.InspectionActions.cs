@@ -47,7 +47,7 @@ namespace NormeTix.Droid.Services
             // after its last sync. For example, Modified 10:05 with LastSync 10:00 is counted, and
             // Modified 10:00 with LastSync 10:05 is not. The count runs after the upload, so it
             // reports what is still pending.
-            var unsynced = await ((IReadableRepositoryAsync<Models.InspectionAction>)repository)
+            var unsynced = await repository
                 .CountAsync(inspectionAction => inspectionAction.LastSync == null || inspectionAction.Modified > inspectionAction.LastSync);
             // A zero count writes no server log, so a fully synced table leaves no entry.
             if (unsynced > 0)
@@ -79,7 +79,7 @@ namespace NormeTix.Droid.Services
             // The repository is fetched again rather than reused from the upload call. The count
             // reads the same kind of table that was just uploaded.
             var referenceItemRepository = GetWritableRepository<Models.InspectionActionReferenceItem>(repositories);
-            unsynced = await ((IReadableRepositoryAsync<Models.InspectionActionReferenceItem>)referenceItemRepository)
+            unsynced = await referenceItemRepository
                 .CountAsync(referenceItem => referenceItem.LastSync == null || referenceItem.Modified > referenceItem.LastSync);
             if (unsynced > 0)
             {
@@ -110,7 +110,7 @@ namespace NormeTix.Droid.Services
 
             AddSyncProgressStepAndPublish(syncProgress, 1);
 
-            unsynced = await ((IReadableRepositoryAsync<Models.CustomModuleLink>)customModuleLinksRepo)
+            unsynced = await customModuleLinksRepo
                 .CountAsync(cml => cml.LastSync == null || cml.Modified > cml.LastSync);
             if (unsynced > 0)
             {

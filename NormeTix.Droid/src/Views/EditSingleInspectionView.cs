@@ -404,7 +404,7 @@ namespace NormeTix.Droid.Views
 
                 NestedScrollView scroll = _view.FindViewById<NestedScrollView>(Resource.Id.NestedScrollView);
 
-                ((ViewGroup)scroll).OffsetDescendantRectToMyCoords(invalidView, r);
+                scroll.OffsetDescendantRectToMyCoords(invalidView, r);
 
                 // The field's rectangle is moved into the scroll view's coordinates, so it counts
                 // as out of view when its bottom lies above the current scroll position. The flag

@@ -31,7 +31,7 @@ namespace NormeTix.Droid.Views
             SetupUI(root);
 
             MvxLinearLayout headers = _view.FindViewById<MvxLinearLayout>(Resource.Id.list_TimesheetSections);
-            (headers as ViewGroup).ChildViewAdded += ListTimesheetSections_ChildViewAdded;
+            headers.ChildViewAdded += ListTimesheetSections_ChildViewAdded;
 
             return _view;
         }
