@@ -71,7 +71,7 @@ namespace NormeTix.Droid.Services
         public async Task<bool> IsSmallDevice()
         {
             // Display metrics are read on the main thread.
-            var isSmall = await MainThread.InvokeOnMainThreadAsync(() =>
+            return await MainThread.InvokeOnMainThreadAsync(() =>
             {
                 var display = DeviceDisplay.MainDisplayInfo;
 
@@ -81,8 +81,6 @@ namespace NormeTix.Droid.Services
 
                 return displayHeight <= 600; // 600 substantially arbitrary to trigger for 7" devices only
             });
-
-            return isSmall;
         }
     }
 }

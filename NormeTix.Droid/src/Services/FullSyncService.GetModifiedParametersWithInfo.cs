@@ -29,7 +29,7 @@ namespace NormeTix.Droid.Services
             var s = await this._syncService.Repository.FindAsync(repo => repo.Name == tableName);
             // Pages hold at most 100 records. Changes made by this device are excluded through its
             // device ID.
-            var param = new ModifiedParametersWithInfo()
+            return new ModifiedParametersWithInfo()
                             {
                                 TableName = tableName,
                                 ContractIDs = contractIds.ToArray(),
@@ -39,7 +39,6 @@ namespace NormeTix.Droid.Services
                                 ModifiedSince = s != null ? s.LastSync.AsUnixTime() : DateTime.UtcNow,
                                 NotModifiedBy = Constants.DeviceInfo.DeviceId
                             };
-            return param;
         }
     }
 }

@@ -78,7 +78,7 @@ namespace NormeTix.Droid.Services
         /// </summary>
         private NormeTix.LocalModels.SynchronisationCredentials GetCredentials()
         {
-            var credentials = new NormeTix.LocalModels.SynchronisationCredentials
+            return new NormeTix.LocalModels.SynchronisationCredentials
             {
                 UserId = App.UserID,
                 User = Plugin.SecureStorage.CrossSecureStorage.Current.GetValue("Username"),
@@ -88,7 +88,6 @@ namespace NormeTix.Droid.Services
                 TokenScheme = Plugin.SecureStorage.CrossSecureStorage.Current.GetValue("TokenScheme"),
                 DeviceId = Constants.DeviceInfo.DeviceId
             };
-            return credentials;
         }
 
         /// <summary>

@@ -17,9 +17,7 @@ namespace NormeTix.Droid.Views
         {
             base.OnCreateView(inflater, container, savedInstanceState);
 
-            var view = this.BindingInflate(Resource.Layout.capital_work_task_view, null);
-
-            return view;
+            return this.BindingInflate(Resource.Layout.capital_work_task_view, null);
         }
     }
 }
