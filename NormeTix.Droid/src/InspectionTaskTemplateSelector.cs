@@ -17,10 +17,10 @@ namespace NormeTix.Droid
 
         public int GetItemViewType(object forItemObject)
         {
-            var pictureTask = forItemObject as InspectionTaskViewModel;
+            var inspectionTask = forItemObject as InspectionTaskViewModel;
             // The view type is the task's FieldType as an int, or 0 for non-task items, but every
             // type gets the same layout.
-            return (int?)pictureTask?.FieldType ?? 0;
+            return (int?)inspectionTask?.FieldType ?? 0;
         }
     }
 }

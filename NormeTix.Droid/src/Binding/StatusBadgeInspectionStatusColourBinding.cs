@@ -26,9 +26,9 @@ namespace NormeTix.Droid.Binding
 
         protected override void SetValueImpl(object target, object value)
         {
-            if (value is InspectionStatus todo)
+            if (value is InspectionStatus status)
             {
-                switch (todo)
+                switch (status)
                 {
                     // NotStarted deliberately uses the same colour as Scheduled, so both states
                     // look identical to the user.

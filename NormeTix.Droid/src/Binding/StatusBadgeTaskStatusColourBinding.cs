@@ -27,9 +27,9 @@ namespace NormeTix.Droid.Binding
 
         protected override void SetValueImpl(object target, object value)
         {
-            if (value is CapitalWorkTaskStatus todo)
+            if (value is CapitalWorkTaskStatus status)
             {
-                switch (todo)
+                switch (status)
                 {
                     case CapitalWorkTaskStatus.NotStarted:
                         {

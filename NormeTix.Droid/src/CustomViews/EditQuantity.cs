@@ -345,22 +345,22 @@ namespace NormeTix.Droid.CustomViews
 				{
 					builder.Replace(dstart, dend, source.SubSequence(start, end).ToString());
 				}
-				var final = builder.ToString();
+				var proposedText = builder.ToString();
 
 				// Allows up to 7 integer digits and 3 decimals, the width of maxValue.
-				if (!final.IsNumericFormat(false, maxValue.ToString().Length, 3)) return new Java.Lang.String(dest.SubSequence(dstart, dend));
-				if (string.IsNullOrWhiteSpace(final)) return null;
+				if (!proposedText.IsNumericFormat(false, maxValue.ToString().Length, 3)) return new Java.Lang.String(dest.SubSequence(dstart, dend));
+				if (string.IsNullOrWhiteSpace(proposedText)) return null;
 
-				var text = decimal.Parse(final);
+				var proposedValue = decimal.Parse(proposedText);
 				// The product uses the proposed value for this field and the current text for the
 				// others, so one edit cannot push the quantity over the cap. Example: width 1000
 				// and depth 100 make a length of 100 give 10000000, which is rejected.
-				var calc = _editQuantity.CalculateQuantity(
-										length: _field == Field.Length ? text : (decimal?)null,
-										width: _field == Field.Width ? text : (decimal?)null,
-										depth: _field == Field.Depth ? text : (decimal?)null);
-				var c_dec = (decimal)maxValue;
-				if (calc > c_dec) return new Java.Lang.String(dest.SubSequence(dstart, dend));
+				var quantity = _editQuantity.CalculateQuantity(
+										length: _field == Field.Length ? proposedValue : (decimal?)null,
+										width: _field == Field.Width ? proposedValue : (decimal?)null,
+										depth: _field == Field.Depth ? proposedValue : (decimal?)null);
+				var maxQuantity = (decimal)maxValue;
+				if (quantity > maxQuantity) return new Java.Lang.String(dest.SubSequence(dstart, dend));
 
 				return null;
 			}

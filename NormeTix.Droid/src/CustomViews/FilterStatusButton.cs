@@ -118,13 +118,13 @@ namespace NormeTix.Droid.CustomViews
                 wrapDrawable.SetTint(colour.ToArgb());
 
 
-                var bit = Bitmap.CreateBitmap(width, height, Bitmap.Config.Argb8888);
-                var can = new Canvas(bit);
+                var bitmap = Bitmap.CreateBitmap(width, height, Bitmap.Config.Argb8888);
+                var canvas = new Canvas(bitmap);
 
-                wrapDrawable.SetBounds(0, 0, can.Width, can.Height);
-                wrapDrawable.Draw(can);
+                wrapDrawable.SetBounds(0, 0, canvas.Width, canvas.Height);
+                wrapDrawable.Draw(canvas);
 
-                return bit;
+                return bitmap;
             }
 
             return null;

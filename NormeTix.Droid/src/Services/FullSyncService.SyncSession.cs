@@ -33,7 +33,7 @@ namespace NormeTix.Droid.Services
 				{
 				internal Synchronisation sync;
 				internal SynchronisationCredentials credentials;
-				internal FullSyncService chq;
+				internal FullSyncService owner;
 				internal ModifiedParametersWithInfo parameters;
 				internal string host;
 				internal TaskCancel thisTask;
@@ -86,9 +86,9 @@ namespace NormeTix.Droid.Services
 					// so the next view fetches the changed image.
 					if (serviceItem.SourceTableName == "SystemUser" && serviceItem.SourceTableID == App.UserID)
 					{
-						var pservice = Mvx.IoCProvider.Resolve<NormeTix.Services.IPhotoService>();
-						var iservice = Mvx.IoCProvider.Resolve<NormeTix.Services.IImageService>();
-						pservice.DownloadPhoto(dataItem, null, null);
+						var photoService = Mvx.IoCProvider.Resolve<NormeTix.Services.IPhotoService>();
+						var imageService = Mvx.IoCProvider.Resolve<NormeTix.Services.IImageService>();
+						photoService.DownloadPhoto(dataItem, null, null);
 						App.Locator.DashboardViewModel.SetProfilePicturePath(dataItem);
 					}
 					else
@@ -97,8 +97,8 @@ namespace NormeTix.Droid.Services
 						// plus the extension. For example, _id 42 with ".jpg" gives "42.jpg" in
 						// both the thumb and picture folders. Both must be removed, or a stale
 						// copy stays visible.
-						File.Delete(chq._fileService.GetImagePath(ImageType.Thumbnails, string.Format("{0}{1}", dataItem._id, dataItem.FileExtension)));
-						File.Delete(chq._fileService.GetImagePath(ImageType.FullSize, string.Format("{0}{1}", dataItem._id, dataItem.FileExtension)));
+						File.Delete(owner._fileService.GetImagePath(ImageType.Thumbnails, string.Format("{0}{1}", dataItem._id, dataItem.FileExtension)));
+						File.Delete(owner._fileService.GetImagePath(ImageType.FullSize, string.Format("{0}{1}", dataItem._id, dataItem.FileExtension)));
 					}
 
 					// Location is written with a separate SQL command rather than through the
@@ -129,7 +129,7 @@ namespace NormeTix.Droid.Services
 				{
 					// The cached road is dropped by both its unique id and numeric id, so later
 					// lookups read the updated row. A null UniqueID is passed on as null.
-					chq._cacheService.ClearForUniqueIdAndId<Road>(server.UniqueID?.ToString(), server.ID);
+					owner._cacheService.ClearForUniqueIdAndId<Road>(server.UniqueID?.ToString(), server.ID);
 				}
 				internal GetModifiedResponseOfRoadClass GetModifiedRoadClasses(ModifiedParameters modParams) { return sync.GetModifiedRoadClasses(credentials.GetWebserviceCredentials(), modParams); }
 				internal GetModifiedResponseOfRoadCarriageway GetModifiedRoadCarriageways(ModifiedParameters modParams) { return sync.GetModifiedRoadCarriageways(credentials.GetWebserviceCredentials(), modParams); }
@@ -153,7 +153,7 @@ namespace NormeTix.Droid.Services
 							break;
 
 						case "Log Keys":
-							chq._logService.SetKeywords(serviceItem.Value);
+							owner._logService.SetKeywords(serviceItem.Value);
 							break;
 
 						case "Crash Reporting Action Depth":
@@ -214,10 +214,10 @@ namespace NormeTix.Droid.Services
 			var autoDownload = settingsService.DownloadDocumentsAutomatically;
 			// When the remote size cannot be read, it counts as ulong.MaxValue. An unknown size
 			// therefore never passes the size cap below.
-			var size = await chq._cloudService.GetRemoteSize(local, chq.LastUsedHost) ?? ulong.MaxValue;
+			var size = await owner._cloudService.GetRemoteSize(local, owner.LastUsedHost) ?? ulong.MaxValue;
 			// The cap comes from the cloud service on each call, so a change on the server applies
 			// to the next document synced.
-			var sizeCap = await chq._cloudService.GetMaximumSizeForAutomaticDownload();
+			var sizeCap = await owner._cloudService.GetMaximumSizeForAutomaticDownload();
 
 
 			// Both conditions must hold: the setting allows automatic downloads, and the file is
@@ -226,18 +226,18 @@ namespace NormeTix.Droid.Services
 			{
 				// The download is started without waiting, so the sync goes on while the file
 				// transfers.
-				chq._cloudService
-					.DownloadFromCloud(NormeTix.Services.DocumentType.Document, remote.ID, chq.LastUsedHost)
+				owner._cloudService
+					.DownloadFromCloud(NormeTix.Services.DocumentType.Document, remote.ID, owner.LastUsedHost)
 					.DoNotAwait();
 			}
 			else
 			{
 				// deleting downloaded documents
-				chq._fileService.DeleteDocument(DocumentFolder.Document, chq._cloudService.GetFileName(local));
+				owner._fileService.DeleteDocument(DocumentFolder.Document, owner._cloudService.GetFileName(local));
 				// All three folders are cleared under the same file name, so no old copy,
 				// thumbnail or part-finished temp file of the changed document is left behind.
-				chq._fileService.DeleteDocument(DocumentFolder.Thumbnail, chq._cloudService.GetFileName(local));
-				chq._fileService.DeleteDocument(DocumentFolder.Upload, chq._cloudService.GetFileName(local));
+				owner._fileService.DeleteDocument(DocumentFolder.Thumbnail, owner._cloudService.GetFileName(local));
+				owner._fileService.DeleteDocument(DocumentFolder.Upload, owner._cloudService.GetFileName(local));
 			}
 		}
 				}

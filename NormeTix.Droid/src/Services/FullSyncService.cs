@@ -607,7 +607,7 @@ namespace NormeTix.Droid.Services
         {
             _session = new SyncSession
             {
-                sync = sync, credentials = credentials, chq = this, parameters = syncTable, host = host, thisTask = thisTask,
+                sync = sync, credentials = credentials, owner = this, parameters = syncTable, host = host, thisTask = thisTask,
                 serverAlwaysWinsConflict = serverAlwaysWinsConflict
             };
 

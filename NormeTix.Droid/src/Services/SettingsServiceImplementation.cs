@@ -199,9 +199,9 @@ namespace NormeTix.Droid.Services
                 {
                     if (settings.Contains(key))
                     {
-                        var editior = settings.Edit();
-                        editior.Remove(key);
-                        editior.Apply();
+                        var editor = settings.Edit();
+                        editor.Remove(key);
+                        editor.Apply();
                     }
                 }
                 catch (Exception ex)
@@ -217,9 +217,9 @@ namespace NormeTix.Droid.Services
             {
                 try
                 {
-                    var editior = settings.Edit();
-                    editior.Clear();
-                    editior.Apply();
+                    var editor = settings.Edit();
+                    editor.Clear();
+                    editor.Apply();
                 }
                 catch (Exception ex)
                 {

@@ -212,9 +212,9 @@ namespace NormeTix.Droid.Views
                 if (ViewModel.NewJob)
                 {
                     if (ViewModel.AllJobTypesUseSameWorkflowId == null)
-                        fet(Resource.Id.cardView_workflow);
+                        MoveJobCardBelow(Resource.Id.cardView_workflow);
                     else
-                        fet(Resource.Id.cardView_progress);
+                        MoveJobCardBelow(Resource.Id.cardView_progress);
                 }
             }, nameof(ViewModel.AllJobTypesUseSameWorkflowId)));
         }
@@ -530,7 +530,7 @@ namespace NormeTix.Droid.Views
         /// Repositions the job card inside _linJob so that it sits immediately after the card with
         /// the given resource id.
         /// </summary>
-        private void fet(int resourceId)
+        private void MoveJobCardBelow(int resourceId)
         {
             var jobCard = _view.FindViewById<AndroidX.CardView.Widget.CardView>(Resource.Id.cardView_job);
 
