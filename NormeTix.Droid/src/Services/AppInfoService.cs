@@ -77,9 +77,9 @@ namespace NormeTix.Droid.Services
 
                 // Width divided by density gives the width in density-independent pixels; for
                 // example 1200 px at density 2 is 600 and counts as small.
-                var displayHeight = display.Width / display.Density;
+                var widthInDp = display.Width / display.Density;
 
-                return displayHeight <= 600; // 600 substantially arbitrary to trigger for 7" devices only
+                return widthInDp <= 600; // 600 substantially arbitrary to trigger for 7" devices only
             });
         }
     }

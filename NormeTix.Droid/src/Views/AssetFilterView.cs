@@ -44,8 +44,8 @@ namespace NormeTix.Droid.Views
             }
             
             // Removals and the add share one transaction, so they commit together.
-            var fragment2 = new AssetHierarchyView { ViewModel = ViewModel.AssetHierarchyViewModel };
-            transaction.Add(Resource.Id.hierarchyViewContainer, fragment2);
+            var hierarchyView = new AssetHierarchyView { ViewModel = ViewModel.AssetHierarchyViewModel };
+            transaction.Add(Resource.Id.hierarchyViewContainer, hierarchyView);
             transaction.Commit();
         }
 

@@ -175,14 +175,14 @@ namespace NormeTix.Droid.Views
                     // bindings read that ViewModel and not the screen's.
                     var view = new MvxAndroidBindingContext(this, this, ViewModel.SortOptionsViewModel).BindingInflate(Resource.Layout.view_insp_dialog_sortoptions, null);
 
-                    var listView1 = view.FindViewById<MvvmCross.Platforms.Android.Binding.Views.MvxListView>(Resource.Id.recyclerInspSortOptions);
+                    var sortOptionsList = view.FindViewById<MvvmCross.Platforms.Android.Binding.Views.MvxListView>(Resource.Id.recyclerInspSortOptions);
                     
 
                     // Full-size focusable popup, so taps outside its list land on the background
                     // and the back key can dismiss it.
                     var popup = new PopupWindow(view, ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent, true);
                     // Choosing an option applies it and closes the popup in one step.
-                    listView1.ItemClick = new MvvmCross.Commands.MvxCommand<NormeTix.ViewModels.OptionItemViewModel>(selected =>
+                    sortOptionsList.ItemClick = new MvvmCross.Commands.MvxCommand<NormeTix.ViewModels.OptionItemViewModel>(selected =>
                     {
                         ViewModel.SortOptionsViewModel.OptionSelectedCommandAction(selected);
                         popup.Dismiss();

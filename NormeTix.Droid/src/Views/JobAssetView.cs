@@ -245,13 +245,13 @@ namespace NormeTix.Droid.Views
                     var customView = new MvxAndroidBindingContext(this, this, ViewModel.SortOptionsViewModel).BindingInflate(Resource.Layout.popup_view, null);
 
                     // Get list inside the layout and fill it
-                    var lstViews = customView.FindViewById<MvxListView>(Resource.Id.SortOptionList);
+                    var sortOptionsList = customView.FindViewById<MvxListView>(Resource.Id.SortOptionList);
 
                     // Set up Popup window which acts as the Menu
                     PopupWindow popup = new PopupWindow(customView, ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent, true);
 
                     // Set the command for the options in the list
-                    lstViews.ItemClick = new MvxCommand<OptionItemViewModel>(selected =>
+                    sortOptionsList.ItemClick = new MvxCommand<OptionItemViewModel>(selected =>
                     {
                         ViewModel.SortOptionsViewModel.OptionSelectedCommandAction(selected);
                         popup.Dismiss();
