@@ -648,22 +648,22 @@ namespace Statements.Services
             // example, "+2d-3h" becomes "+2d" and "-3h".
             foreach (string part in Regex.Split(statement, "(?=[\\+\\-:])").Where(s => s != ""))
             {
-                var operatorRemoved = part.Replace(" ", "");
-                if (operatorRemoved.StartsWith(":"))
+                var partWithoutSpaces = part.Replace(" ", "");
+                if (partWithoutSpaces.StartsWith(":"))
                 {
                     continue;
                 }
-                else if (operatorRemoved.EndsWith("M"))
+                else if (partWithoutSpaces.EndsWith("M"))
                 {
-                    if (decimal.TryParse(operatorRemoved.TrimEnd(new char[] { 'M' }), out decimal value))
+                    if (decimal.TryParse(partWithoutSpaces.TrimEnd(new char[] { 'M' }), out decimal value))
                     {
                         date = date.AddMonths((int)value);
                     }
                 }
-                else if (operatorRemoved.EndsWith("bd"))
+                else if (partWithoutSpaces.EndsWith("bd"))
                 {
                     //bd Business days
-                    if (int.TryParse(operatorRemoved.Replace("bd", ""), out int value))
+                    if (int.TryParse(partWithoutSpaces.Replace("bd", ""), out int value))
                     {
                         // The negater is +1 or -1 and carries the direction of the shift. Zero is
                         // treated as forward, so "0bd" moves a weekend start onto the next working
@@ -710,49 +710,49 @@ namespace Statements.Services
                         date = daysToCheck.FirstOrDefault(day => dateAIsFurtherOrEqual(day, date) && day.DayOfWeek != DayOfWeek.Sunday && day.DayOfWeek != DayOfWeek.Saturday && (publicHolidays == null || !publicHolidays.Contains(day.Date)));
                     }
                 }
-                else if (operatorRemoved.EndsWith("d"))
+                else if (partWithoutSpaces.EndsWith("d"))
                 {
-                    if (decimal.TryParse(operatorRemoved.TrimEnd(new char[] { 'd' }), out decimal value))
+                    if (decimal.TryParse(partWithoutSpaces.TrimEnd(new char[] { 'd' }), out decimal value))
                     {
                         date = date + new TimeSpan((int)value, 0, 0, 0);
                     }
                 }
-                else if (operatorRemoved.EndsWith("h"))
+                else if (partWithoutSpaces.EndsWith("h"))
                 {
-                    if (decimal.TryParse(operatorRemoved.TrimEnd(new char[] { 'h' }), out decimal value))
+                    if (decimal.TryParse(partWithoutSpaces.TrimEnd(new char[] { 'h' }), out decimal value))
                     {
                         date = date + new TimeSpan((int)value, 0, 0);
                     }
                 }
-                else if (operatorRemoved.EndsWith("m"))
+                else if (partWithoutSpaces.EndsWith("m"))
                 {
-                    if (decimal.TryParse(operatorRemoved.TrimEnd(new char[] { 'm' }), out decimal value))
+                    if (decimal.TryParse(partWithoutSpaces.TrimEnd(new char[] { 'm' }), out decimal value))
                     {
                         date = date + new TimeSpan(0, (int)value, 0);
                     }
                 }
-                else if (operatorRemoved.EndsWith("s"))
+                else if (partWithoutSpaces.EndsWith("s"))
                 {
-                    if (decimal.TryParse(operatorRemoved.TrimEnd(new char[] { 's' }), out decimal value))
+                    if (decimal.TryParse(partWithoutSpaces.TrimEnd(new char[] { 's' }), out decimal value))
                     {
                         date = date + new TimeSpan(0, 0, (int)value);
                     }
                 }
-                else if (operatorRemoved.EndsWith("y"))
+                else if (partWithoutSpaces.EndsWith("y"))
                 {
-                    if (decimal.TryParse(operatorRemoved.TrimEnd(new char[] { 'y' }), out decimal value))
+                    if (decimal.TryParse(partWithoutSpaces.TrimEnd(new char[] { 'y' }), out decimal value))
                     {
                         date = date.AddYears((int)value);
                     }
                 }
-                else if (operatorRemoved.Length > 1 && operatorRemoved.Substring(1).StartsWith("tz"))
+                else if (partWithoutSpaces.Length > 1 && partWithoutSpaces.Substring(1).StartsWith("tz"))
                 {
                     int tzOpenerIndex = part.IndexOf("(");
                     int tzCloserIndex = part.LastIndexOf(")");
                     if (tzOpenerIndex >= 0 && tzCloserIndex >= 0)
                     {
                         var tz = TimeZoneInfo.FindSystemTimeZoneById(part.Substring(tzOpenerIndex + 1, tzCloserIndex - tzOpenerIndex - 1));
-                        if (operatorRemoved.StartsWith("+"))
+                        if (partWithoutSpaces.StartsWith("+"))
                         {
                             date = date + tz.GetUtcOffset(date);
                             while (tz.IsInvalidTime(date))
