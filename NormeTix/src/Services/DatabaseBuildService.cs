@@ -301,7 +301,7 @@ namespace NormeTix.Services
                     // The float cast keeps the division from truncating: 37 of 120 gives 30.83,
                     // rounded to 31. A TotalProgress of zero gives infinity or NaN rather than
                     // throwing.
-                    var percentage = Math.Round((float)(int)buildInfo.CurrentProgress / (int)buildInfo.TotalProgress * 100);
+                    var percentage = Math.Round((float)buildInfo.CurrentProgress / buildInfo.TotalProgress * 100);
                     if (buildInfo.BuildStatus == LocalModels.BuildStatus.Failed)
                     {
                         poll = false;

@@ -32,7 +32,7 @@ namespace NormeTix.Services
             {
                 // The cast requires every InspectionLocation passed in to also implement
                 // ILocationWithWkb.
-                geometry = await _assetLocationService.GetSubstringForChainage((ILocationWithWkb)inspectionLocation, inspectionLocation.InspectionChainageFrom.GetValueOrDefault(), inspectionLocation.InspectionChainageTo.GetValueOrDefault(), helperPoints);
+                geometry = await _assetLocationService.GetSubstringForChainage(inspectionLocation, inspectionLocation.InspectionChainageFrom.GetValueOrDefault(), inspectionLocation.InspectionChainageTo.GetValueOrDefault(), helperPoints);
             }
             else if (inspectionLocation.LocationWkb != null)
             {

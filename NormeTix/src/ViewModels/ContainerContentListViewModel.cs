@@ -1049,7 +1049,7 @@ namespace NormeTix.ViewModels
                         case JobListItemViewModel job:
                             // The numeric comparison of ItemType splits Job from CapitalWork.
                             // Anything that is not a job or a task is stored as an inspection.
-                            sourceTableName = (int)job.ItemType == (int)ListItemType.Job ? "Job" : "CapitalWork";
+                            sourceTableName = job.ItemType == ListItemType.Job ? "Job" : "CapitalWork";
                             break;
 
                         case CapitalWorkTaskListItemViewModel _:
@@ -1257,7 +1257,7 @@ namespace NormeTix.ViewModels
             // LogKey; other inspections use their type name.
             var containerItemTypeName = containerItem switch
             {
-                JobListItemViewModel job => (int)job.ItemType == (int)ListItemType.Job ? "Job" : "Capital Work",
+                JobListItemViewModel job => job.ItemType == ListItemType.Job ? "Job" : "Capital Work",
                 CapitalWorkTaskListItemViewModel _ => "Capital Work Task",
                 InspectionListItemViewModel ili => (ili.InspectionTypeCategory == DatabaseValue.InspectionTypeCategory.Asset ? LogKey : ili.InspectionTypeName),
                 _ => (string.Empty)
@@ -1268,7 +1268,7 @@ namespace NormeTix.ViewModels
             // created in AddItemsToContainer and SaveTemporaryItemsToContainer.
             var sourceTableName = containerItem switch
             {
-                JobListItemViewModel job => (int)job.ItemType == (int)ListItemType.Job ? "Job" : "CapitalWork",
+                JobListItemViewModel job => job.ItemType == ListItemType.Job ? "Job" : "CapitalWork",
                 CapitalWorkTaskListItemViewModel _ => "CapitalWorkTask",
                 InspectionListItemViewModel _ => LogKey,
                 _ => string.Empty,

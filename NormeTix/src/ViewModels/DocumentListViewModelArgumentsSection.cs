@@ -37,7 +37,7 @@ namespace NormeTix.ViewModels
 			else
 			{
 				// Only the first matching link is marked; if none matches, nothing is written.
-				var itemDocument = await ((IReadableRepositoryAsync<T>)repository).FindAsync(expression);
+				var itemDocument = await repository.FindAsync(expression);
 				if (itemDocument != null)
 				{
 					itemDocument.Status = (int)DatabaseValue.Status.Deleted;

@@ -196,7 +196,7 @@ namespace NormeTix.ViewModels
                                     // The chainages are truncated to whole numbers for drawing;
                                     // the line is only drawn against the parent when its position
                                     // is Locked.
-                                    if (!await DrawLineBetween(SelectedParentAsset._id, carriageway, (int)ChainageFrom.Value, (int)ChainageTo.Value, false))
+                                    if (!await DrawLineBetween(SelectedParentAsset._id, carriageway, ChainageFrom.Value, ChainageTo.Value, false))
                                     {
 
                                         // When the first draw fails on the given carriageway, one

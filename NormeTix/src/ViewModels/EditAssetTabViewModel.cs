@@ -250,7 +250,7 @@ namespace NormeTix.ViewModels
                 await _generalViewModel.Initialize();
             }
             
-            var regenerate = (TabViewModel) this.Tabs.FirstOrDefault(tab => tab.ViewModel == _generalViewModel);
+            var regenerate = this.Tabs.FirstOrDefault(tab => tab.ViewModel == _generalViewModel);
             var tabsList = new List<TabViewModel>();
             {
                 // The general tab keeps its existing TabViewModel when one is already in Tabs, so

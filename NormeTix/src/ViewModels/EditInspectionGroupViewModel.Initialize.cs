@@ -107,7 +107,7 @@ namespace NormeTix.ViewModels
                     else if (Arguments.InspectionGroupID != null && InspectionGroup == null)
                     {
                         var inspectionGroup =
-                            await _inspectionGroupRepository.FindAsync((object) Arguments.InspectionGroupID);
+                            await _inspectionGroupRepository.FindAsync(Arguments.InspectionGroupID);
                         InspectionGroup = inspectionGroup;
                     }
                 }

@@ -53,8 +53,8 @@ namespace NormeTix.ViewModels
                 // either spelling of its permission name. Co-pilot also needs the device setting,
                 // and auto-pilot needs the database setting. Both stay unchanged for categories
                 // other than Asset, and also when the category is null.
-                _allowCoPilot = ((int)Xamarin.Essentials.DeviceInfo.Version.Major) >= 10 && (await _permissionsService.IsUserAllowedByUsersCompany("Job", "Device - CoPilot", false) || await _permissionsService.IsUserAllowedByUsersCompany("Job", "Device - Co Pilot", false)) && _settingsService.CoPilotEnabledOnDevice;
-                _allowAutoPilot = ((int)Xamarin.Essentials.DeviceInfo.Version.Major) >= 10 && (await _permissionsService.IsUserAllowedByUsersCompany("Inspection", "Device - AutoPilot", false) || await _permissionsService.IsUserAllowedByUsersCompany("Inspection", "Device - Auto Pilot", false)) && await _dbSettingService.GetBooleanValue("Inspections Use Auto Pilot", false);
+                _allowCoPilot = Xamarin.Essentials.DeviceInfo.Version.Major >= 10 && (await _permissionsService.IsUserAllowedByUsersCompany("Job", "Device - CoPilot", false) || await _permissionsService.IsUserAllowedByUsersCompany("Job", "Device - Co Pilot", false)) && _settingsService.CoPilotEnabledOnDevice;
+                _allowAutoPilot = Xamarin.Essentials.DeviceInfo.Version.Major >= 10 && (await _permissionsService.IsUserAllowedByUsersCompany("Inspection", "Device - AutoPilot", false) || await _permissionsService.IsUserAllowedByUsersCompany("Inspection", "Device - Auto Pilot", false)) && await _dbSettingService.GetBooleanValue("Inspections Use Auto Pilot", false);
             }
             await RaisePropertyChanged(() => TrackingButtonEnabled);
 

@@ -49,7 +49,7 @@ namespace NormeTix.ViewModels
                 {
                     // Preferred over SelectedInspectionType.CompanyID. When that is null, the
                     // first header's company ID is used, and 0 if both are null.
-                    var contractId = (int)EditInspectionGroupViewModel.SelectedContract._id;
+                    var contractId = EditInspectionGroupViewModel.SelectedContract._id;
 
                     // Category decides which display bit a timesheet type must carry. Categories
                     // not listed here keep the AssetInspectionPaused bit.

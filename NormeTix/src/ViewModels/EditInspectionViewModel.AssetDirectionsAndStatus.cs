@@ -329,7 +329,7 @@ namespace NormeTix.ViewModels
             int? jobId = e.EditJobTabViewModelResult.JobID.GetValueOrDefault();
             string jobUniqueId = e.EditJobTabViewModelResult.JobUniqueID;
             // A null asset type gives a null list instead of an empty one.
-            List<int> assetTypeIDs = e.EditJobTabViewModelResult.AssetTypeID.HasValue ? new List<int> { (int)e.EditJobTabViewModelResult.AssetTypeID.Value } : null;
+            List<int> assetTypeIDs = e.EditJobTabViewModelResult.AssetTypeID.HasValue ? new List<int> { e.EditJobTabViewModelResult.AssetTypeID.Value } : null;
 
             await PromptSurveillanceAfterJob(jobId, jobUniqueId, assetTypeIDs);
         }

@@ -88,7 +88,7 @@ namespace NormeTix.ViewModels
                 {
                     // Fire and forget: the sync runs only if the inspection can still be found in
                     // the repository, so one removed in the meantime is not synced.
-                    Sync(async () => await ((IReadableRepositoryAsync<Inspection>)_inspectionService.Repository).FindAsync(inspectionId) != null).DoNotAwait();
+                    Sync(async () => await _inspectionService.Repository.FindAsync(inspectionId) != null).DoNotAwait();
                 }
             }
             catch (Exception ex)
@@ -212,7 +212,7 @@ namespace NormeTix.ViewModels
                 }
                 // Sync is not awaited, so the method returns before the upload finishes.
                 var inspectionId = Inspection._id;
-                Sync(async () => await ((IReadableRepositoryAsync<Inspection>)_inspectionService.Repository).FindAsync(inspectionId) != null).DoNotAwait();
+                Sync(async () => await _inspectionService.Repository.FindAsync(inspectionId) != null).DoNotAwait();
             }
             catch (Exception ex)
             {

@@ -189,7 +189,7 @@ namespace NormeTix.ViewModels
             }
 
             if (assetId == SelectedAsset.AssetID) {
-                var assetStage = (AssetStage?) SelectedAsset.Stage;
+                var assetStage = SelectedAsset.Stage;
                 if (Job._id <= 0 && assetStage == AssetStage.Inactive) {
                     alertNotes.Add($"This {AssetType.Name.ToLower()} is Inactive, you may want to choose a different {AssetType.Name.ToLower()}.");
                 } else if (Job._id <= 0 && assetStage == AssetStage.Planned) {

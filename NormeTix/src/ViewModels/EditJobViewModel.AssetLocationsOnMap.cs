@@ -35,7 +35,7 @@ namespace NormeTix.ViewModels
         {
             // Every pending run is cancelled before this one registers its own token; each await
             // below is followed by a check so a stale run returns before touching the map.
-            _cancelPopulateAssetLocations.ForEach((Action<TaskCancel>)(task => { task.Cancel(); }));
+            _cancelPopulateAssetLocations.ForEach(task => { task.Cancel(); });
             _cancelPopulateAssetLocations.Clear();
             TaskCancel cancel = new TaskCancel();
             _cancelPopulateAssetLocations.Add(cancel);
@@ -175,7 +175,7 @@ namespace NormeTix.ViewModels
                 if (!locations.Any())
                 {
                     locations.AddRange(assetLocations.Select(assetLocation =>
-                        (Geometry) new NetTopologySuite.IO.WKBReader().Read(assetLocation.LocationWkb)));
+                        new NetTopologySuite.IO.WKBReader().Read(assetLocation.LocationWkb)));
                 }
 
                 if (cancel.Cancelled)

@@ -158,7 +158,7 @@ namespace NormeTix.ViewModels
                         await LoadAssetCardFromValues(
                             null, 
                             asset.UniqueID,
-                            (int)asset._id);
+                            asset._id);
                         
                         if (_jobLocationNotNearLinearAsset && _locationTrackingService.CurrentLocation == null)
                         {

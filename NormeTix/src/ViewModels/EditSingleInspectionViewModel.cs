@@ -682,7 +682,7 @@ namespace NormeTix.ViewModels
                 _editInspectionViewModel.InspectionType?.CompanyID != null &&
                 (!_newInspection || forceShowTimesheets))
             {
-                int contractId = (int)_editInspectionViewModel.SelectedContract._id;
+                int contractId = _editInspectionViewModel.SelectedContract._id;
                 int contractCompanyId = (int)_editInspectionViewModel.InspectionType!.CompanyID!;
 
                 TimesheetListViewModelArguments listArgs = new TimesheetListViewModelArguments
@@ -1224,7 +1224,7 @@ namespace NormeTix.ViewModels
                     : null;
 
                 var actionIds = actionsFromOldInspection?.Select(ia => ia._id);
-                var actionReferenceItemsForActions = actionIds != null ? await _inspectionActionReferenceItemRepository.WhereAsync(iari => iari.Status == (long)DatabaseValue.Status.Active && actionIds.Contains((int)iari.InspectionActionID)) : null;
+                var actionReferenceItemsForActions = actionIds != null ? await _inspectionActionReferenceItemRepository.WhereAsync(iari => iari.Status == (long)DatabaseValue.Status.Active && actionIds.Contains(iari.InspectionActionID)) : null;
 
                 actionsFromOldInspection ??= new List<InspectionAction>();
                 actionReferenceItemsForActions ??= new List<InspectionActionReferenceItem>();

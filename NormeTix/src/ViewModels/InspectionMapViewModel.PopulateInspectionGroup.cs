@@ -42,20 +42,20 @@ namespace NormeTix.ViewModels
                 InspectionFilter inspectionFilter = new InspectionFilter()
                 {
                     AllAssetTypes = true,
-                    InspectionGroupID = new int?(inspectionGroupId),
+                    InspectionGroupID = inspectionGroupId,
                     IncludeOtherDirectionInspections = true,
                     IncludeQuickInspections = true
                 };
-                using IProgressDialog progressDialog = !disableLocationLoadingOverlay ? this._userDialogService.Loading("Loading locations...", maskType: new MaskType?()) : null;
+                using IProgressDialog progressDialog = !disableLocationLoadingOverlay ? this._userDialogService.Loading("Loading locations...", maskType: null) : null;
                 if (cancellationToken.IsCancellationRequested)
                     return;
                 List<InspectionListItem> inspectionListItems = await this._inspectionForListService.GetSingleInspections(inspectionFilter, false);
-                List<int?> inspectionIDs = inspectionListItems.ConvertAll<int?>((Converter<InspectionListItem, int?>)(i => i.InspectionID));
-                List<Inspection> list = await this._inspectionService.Repository.WhereAsync((Expression<Func<Inspection, bool>>)(i => inspectionIDs.Contains((int?)i._id)));
+                List<int?> inspectionIDs = inspectionListItems.ConvertAll<int?>(i => i.InspectionID);
+                List<Inspection> list = await this._inspectionService.Repository.WhereAsync(i => inspectionIDs.Contains(i._id));
                 // Tracking lines are drawn only for items that have an inspection ID and whose
                 // current status is not 5. A null status counts as "not 5", so those items are
                 // kept.
-                List<int> inspectionIDsForTracking = inspectionListItems.Where<InspectionListItem>((Func<InspectionListItem, bool>)(i =>
+                List<int> inspectionIDsForTracking = inspectionListItems.Where<InspectionListItem>(i =>
                 {
                     int? inspectionId = i.InspectionID;
                     if (!inspectionId.HasValue)
@@ -63,14 +63,14 @@ namespace NormeTix.ViewModels
                     inspectionId = i.CurrentInspectionStatus;
                     int num = 5;
                     return !(inspectionId.GetValueOrDefault() == num & inspectionId.HasValue);
-                })).Select<InspectionListItem, int>((Func<InspectionListItem, int>)(i => i.InspectionID.Value)).ToList<int>();
+                }).Select<InspectionListItem, int>(i => i.InspectionID.Value).ToList<int>();
                 if (cancellationToken.IsCancellationRequested)
                     return;
                 List<InspectionLocation> inspectionLocations = await this._inspectionForListService.GetInspectionLocations(new List<int>()
                 {
                     inspectionGroupId
-                }, (List<int>)null);
-                List<InspectionTracking> inspectionTrackingLines = await this._inspectionTrackingRepository.WhereAsync((Expression<Func<InspectionTracking, bool>>)(it => inspectionIDsForTracking.Contains(it.InspectionID) && it.Status == (short)0));
+                }, null);
+                List<InspectionTracking> inspectionTrackingLines = await this._inspectionTrackingRepository.WhereAsync(it => inspectionIDsForTracking.Contains(it.InspectionID) && it.Status == 0);
                 if (cancellationToken.IsCancellationRequested)
                     return;
                 // The map is keyed by asset, so if two locations share an asset, the later one
@@ -137,7 +137,7 @@ namespace NormeTix.ViewModels
                 // null. Whether a repeated unique ID is allowed depends on AddRange.
                 keyAssetTypes.AddRange<KeyValuePair<string, AssetType>>(inspectionListItems.Select(i => new KeyValuePair<string, AssetType>(i.InspectionUniqueID, assetTypes.FirstOrDefault(at => at._id == i.AssetTypeID))));
                 await this.LoadAssetsAndJobs(keyAssetTypes, false, true, true);
-                await this.RaisePropertyChanged<bool>((Expression<Func<bool>>)(() => this.ShowAddButton));
+                await this.RaisePropertyChanged<bool>(() => this.ShowAddButton);
                 if (cancellationToken.IsCancellationRequested)
                     return;
                 foreach (InspectionListItem inspection in inspectionListItems)
@@ -183,17 +183,17 @@ namespace NormeTix.ViewModels
                         }
                         // The position is taken from the original ChainageFrom even when the
                         // location was found through the reflected value.
-                        NetTopologySuite.Geometries.Point pointForChainage = await this._assetLocationService.GetPointForChainage(locationWithWkb, inspection.ChainageFrom.GetValueOrDefault(), (Point)null);
+                        NetTopologySuite.Geometries.Point pointForChainage = await this._assetLocationService.GetPointForChainage(locationWithWkb, inspection.ChainageFrom.GetValueOrDefault(), null);
                         foundInspection.Locations.Add(new MapLocation()
                         {
                             Geometry = pointForChainage,
                             ChainageFrom = inspection.ChainageFrom,
-                            ChainageTo = new int?(),
+                            ChainageTo = null,
                             UniqueID = Guid.NewGuid().ToString()
                         });
                         // The lambda is marked async but awaits nothing, so InspectionTapped runs
                         // synchronously when the tap handler is called.
-                        foundInspection.TapActionAsync = (Func<Task>)(async () => this.InspectionTapped(foundInspection.MapId.GetValueOrDefault(), foundInspection.MapUniqueId));
+                        foundInspection.TapActionAsync = async () => this.InspectionTapped(foundInspection.MapId.GetValueOrDefault(), foundInspection.MapUniqueId);
                     }
                     else
                     {
@@ -216,7 +216,7 @@ namespace NormeTix.ViewModels
                 await this.MapViewModel.AddItemsForKey(InspectionsMapKey, this.InspectionViewModelList, false, true, null, null, true, false, null);
                 if (cancellationToken.IsCancellationRequested)
                     return;
-                await this.RenderAllTrackingLinesOnMap(inspectionTrackingLines, allPoints, new int?(inspectionGroupId));
+                await this.RenderAllTrackingLinesOnMap(inspectionTrackingLines, allPoints, inspectionGroupId);
                 if (cancellationToken.IsCancellationRequested)
                     return;
                 await this.LoadRoadCarriageways(justRoadIds);
@@ -233,11 +233,11 @@ namespace NormeTix.ViewModels
             {
                 // The user sees a generic message. The exception details go only into the log
                 // below.
-                await this._userDialogService.AlertAsync("We were unable to show your locations on the map, please reopen/restart the inspection or use the list view.", "Something went wrong", cancelToken: new CancellationToken?());
+                await this._userDialogService.AlertAsync("We were unable to show your locations on the map, please reopen/restart the inspection or use the list view.", "Something went wrong", cancelToken: null);
                 IFullSyncService service = Mvx.IoCProvider.Resolve<IFullSyncService>();
                 // The log's source name is EditInspectionTabViewModel, not this class, so search
                 // for that name when tracing these errors.
-                await this._logService.AddServerAndLocalLog(global::NormeTix.Services.LogLevel.Critical, nameof(EditInspectionTabViewModel), string.Format("Failed to populate inspection map for inspection group {0}.", (object)inspectionGroupId), ex, service.LastUsedHost, true, (SynchronisationCredentials)null, (List<string>)null);
+                await this._logService.AddServerAndLocalLog(global::NormeTix.Services.LogLevel.Critical, nameof(EditInspectionTabViewModel), string.Format("Failed to populate inspection map for inspection group {0}.", inspectionGroupId), ex, service.LastUsedHost, true, null, null);
             }
         }
     }

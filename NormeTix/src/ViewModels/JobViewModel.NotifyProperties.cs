@@ -292,7 +292,7 @@ namespace NormeTix.ViewModels
         {
             // The saved JobOrderBy value and the option Tags are compared as ints, so both must
             // share the JobForListSortOrder numbering.
-            var sortOrderSetting = (int)this._settingsService.JobOrderBy;
+            var sortOrderSetting = this._settingsService.JobOrderBy;
 
             this._sortOrder = (JobForListSortOrder)sortOrderSetting;
 

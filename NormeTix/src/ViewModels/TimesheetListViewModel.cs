@@ -540,7 +540,7 @@ namespace NormeTix.ViewModels
             var inspectionStatusRepository = Mvx.IoCProvider.Resolve<IReadableRepositoryAsync<InspectionStatus_>>();
 
             var inspectionUniqueId = timesheetVm.SourceTableUniqueId;
-            var inspection = await inspectionRepository.FindByUniqueIdOrId<Inspection>(inspectionUniqueId, (int)timesheetVm.SourceTableId);
+            var inspection = await inspectionRepository.FindByUniqueIdOrId<Inspection>(inspectionUniqueId, timesheetVm.SourceTableId);
             if (inspection == null)
             {
                 var timesheetName = _terminologyService.GetTerminology(TerminologyKey.Timesheet);

@@ -384,7 +384,7 @@ namespace NormeTix.ViewModels
                 // Math.Floor returns a double. For ordinary whole-number totals it prints as a
                 // plain integer, so the result has no decimal point.
                 var hours = (_hoursInt ?? 0) + OtherHours + Math.Floor(minutes / 60d);
-                minutes = (int)(minutes % 60);
+                minutes = minutes % 60;
 
                 return $"{hours}:{minutes:00}";
             }

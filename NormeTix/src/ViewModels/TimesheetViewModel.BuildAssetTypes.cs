@@ -74,7 +74,7 @@ namespace NormeTix.ViewModels
             List<AssetDefinition> assetDefinitions =
                 resourceAssetTypeIDsInContract.Any()
                     ? await _assetDefinitionRepository.WhereAsync(ad =>
-                        resourceAssetTypeIDsInContract.Contains((int) ad.AssetTypeID)
+                        resourceAssetTypeIDsInContract.Contains(ad.AssetTypeID)
                         && ad.FieldName == "AssetGroupID" && ad.Status == 0)
                     : new List<AssetDefinition>();
 
@@ -160,7 +160,7 @@ namespace NormeTix.ViewModels
                                 // type is not in "Save Resource Asset Types". Each ID that passes
                                 // adds its own row, so one type can produce several rows.
                                 if (assetCoreInContract?.AssetTypeID != assetType._id ||
-                                    !saveResourceAssetTypeIDs.Contains((int) assetCoreInContract.AssetTypeID))
+                                    !saveResourceAssetTypeIDs.Contains(assetCoreInContract.AssetTypeID))
                                     continue;
 
                                 selected = true;

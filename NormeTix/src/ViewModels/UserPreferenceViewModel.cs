@@ -320,7 +320,7 @@ namespace NormeTix.ViewModels
 
                 // Category 2 marks the asset types treated as resource types throughout this
                 // screen.
-                _allResourceTypes = await ((IReadableRepositoryAsync<AssetType>)_assetTypeService.Repository)
+                _allResourceTypes = await _assetTypeService.Repository
                     .WhereAsync(at => at.Category == 2 && at.Status == 0);
 
                 var resourceAssetTypeIDs = _allResourceTypes.ConvertAll(at => at._id);

@@ -40,7 +40,7 @@ namespace NormeTix.Data.DataServices
 
             if(defaultFor != null)
             {
-                WorkflowDefault def = await ((IReadableRepositoryAsync<WorkflowDefault>)_workflowDefaultRepository).FindAsync(wd => wd.Status == (int)DatabaseValue.Status.Active && wd.DefaultFor == (int)defaultFor && wd.WorkflowID == workflowId, default);
+                WorkflowDefault def = await _workflowDefaultRepository.FindAsync(wd => wd.Status == (int)DatabaseValue.Status.Active && wd.DefaultFor == (int)defaultFor && wd.WorkflowID == workflowId, default);
                 if (def != null)
                 {
                     // Loads every active movement of this default once, so each step in the chain

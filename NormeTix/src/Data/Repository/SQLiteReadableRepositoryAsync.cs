@@ -157,7 +157,7 @@ namespace NormeTix.Data.Repository
 		{
 			// The cast assumes the connection handed back by GetConnection is a
 			// SQLiteConnectionWithLock, which ReadAsync relies on when taking the lock.
-			AsyncTableQueryExtended<T> asyncQuery = new AsyncTableQueryExtended<T>( ( (SQLite.SQLiteConnection)Connection.GetConnection() ).Table<T>() );
+			AsyncTableQueryExtended<T> asyncQuery = new AsyncTableQueryExtended<T>( Connection.GetConnection().Table<T>() );
 			return await asyncQuery.ScalarAsync( predicate, scalar );
 		}
 

@@ -380,7 +380,7 @@ namespace NormeTix.Data.DataServices.Classifications
                                     carriageway = DatabaseValue.Carriageway.Forward;
                                     // For example, an opposite chainage of 1200 with the child
                                     // starting at 50 gives a forward chainageFrom of 1250.
-                                    chainageFrom = (int)(chainageValues.Chainage ?? 0) + childAssetChainageFrom;
+                                    chainageFrom = (chainageValues.Chainage ?? 0) + childAssetChainageFrom;
 
                                     if (chainageTo != null)
                                     {
@@ -394,7 +394,7 @@ namespace NormeTix.Data.DataServices.Classifications
                                         if (chainageToValues?.Point != null)
                                         {
                                             carriageway = DatabaseValue.Carriageway.Forward;
-                                            chainageTo = (int)(chainageToValues.Chainage ?? 0) + childAssetChainageFrom;
+                                            chainageTo = (chainageToValues.Chainage ?? 0) + childAssetChainageFrom;
                                         }
                                     }
                                 }
@@ -425,7 +425,7 @@ namespace NormeTix.Data.DataServices.Classifications
                         if (chainageValues?.Point != null)
                         {
                             carriageway = DatabaseValue.Carriageway.Reverse;
-                            chainageFrom = (int)(chainageValues.Chainage ?? 0) + childAssetChainageFrom;
+                            chainageFrom = (chainageValues.Chainage ?? 0) + childAssetChainageFrom;
 
                             if (chainageTo != null)
                             {
@@ -439,7 +439,7 @@ namespace NormeTix.Data.DataServices.Classifications
                                 if (chainageToValues?.Point != null)
                                 {
                                     carriageway = DatabaseValue.Carriageway.Reverse;
-                                    chainageTo = (int)(chainageToValues.Chainage ?? 0) + childAssetChainageFrom;
+                                    chainageTo = (chainageToValues.Chainage ?? 0) + childAssetChainageFrom;
                                 }
                             }
                         }
@@ -452,15 +452,15 @@ namespace NormeTix.Data.DataServices.Classifications
                 assetType,
                 contractId,
                 parentRoad._id,
-                (DatabaseValue.Carriageway)carriageway,
-                (int)chainageFrom,
+                carriageway,
+                chainageFrom,
                 chainageTo);
 
             return new LinearParentClassification
             {
                 Classification = classification,
                 Carriageway = carriageway,
-                ChainageFrom = (int)chainageFrom,
+                ChainageFrom = chainageFrom,
                 ChainageTo = chainageTo
             };
         }

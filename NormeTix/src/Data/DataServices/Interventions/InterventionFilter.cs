@@ -94,7 +94,7 @@ namespace NormeTix.Data.DataServices.Interventions
                 join += string.Format(
                     " left outer join Response on Response.InterventionID=Intervention._id and Response.Status={0} and Response.RoadClass={1}",
                     (int)DatabaseValue.Status.Active,
-                    (int)roadClass);
+                    roadClass);
             }
 
             // ActivityCategoryId and SpecificationId filter on Activity columns, so they need this

@@ -180,7 +180,7 @@ namespace NormeTix.Data.DataServices.Location
 
                         // The cast throws when AssetTypeID is null. The catch below then logs the
                         // error and returns null.
-                        AssetType assetType = await _assetTypeRepository.FindAsync((int)asset.AssetTypeID);
+                        AssetType assetType = await _assetTypeRepository.FindAsync(asset.AssetTypeID);
                         if (assetType?.SpatialType != null)
                         {
                             switch ((DatabaseValue.AssetTypeSpatialType)assetType.SpatialType)
