@@ -19,7 +19,6 @@ using NormeTix.ViewLogic.Enumerations;
 using MvvmCross;
 using MvvmCross.IoC;
 using MvvmCross.ViewModels;
-using NetTopologySolution = NetTopologySuite.Geometries;
 using NetTopologySuite.IO;
 using NetTopologySuite.Operation.Distance;
 
@@ -263,7 +262,7 @@ namespace NormeTix.ViewModels
                 var foundInspection = inspectionViewModelList.Find(i => i.MapId == inspectionLocation.InspectionID);
                 if (foundInspection != null && inspectionLocation.LocationWkb != null)
                 {
-                    NetTopologySolution.Geometry geometry =
+                    NetTopologySuite.Geometries.Geometry geometry =
                         await _inspectionLocationService.GetGeometry(inspectionLocation, allPoints);
 
                     if (geometry == null)
@@ -380,17 +379,17 @@ namespace NormeTix.ViewModels
                 }
 
                 double shortestDistance = double.MaxValue;
-                NetTopologySolution.LineString firstLineToCompare = null;
-                NetTopologySolution.LineString secondLineToCompare = null;
+                NetTopologySuite.Geometries.LineString firstLineToCompare = null;
+                NetTopologySuite.Geometries.LineString secondLineToCompare = null;
                 foreach (var firstLocation in firstLocationsToCompare)
                 {
                     // Only line strings are compared. Points and polygons can't give start and end
                     // chainages, so they are ignored.
-                    if (firstLocation.Geometry is NetTopologySolution.LineString firstLine)
+                    if (firstLocation.Geometry is NetTopologySuite.Geometries.LineString firstLine)
                     {
                         foreach (var secondLocation in secondLocationsToCompare)
                         {
-                            if (secondLocation.Geometry is NetTopologySolution.LineString secondLine)
+                            if (secondLocation.Geometry is NetTopologySuite.Geometries.LineString secondLine)
                             {
                                 //Distance between start of first line and whichever end of second line is closest + distance between end of first line and whichever end of second line is closest
                                 var distance = Math.Min(firstLine[0].Distance(secondLine[0]), firstLine[0].Distance(secondLine[secondLine.NumPoints - 1])) +
@@ -415,8 +414,8 @@ namespace NormeTix.ViewModels
                     // Both ends of the first line are projected onto the second line. If the end
                     // measures fewer metres than the start, the two carriageways were digitised in
                     // opposite directions.
-                    var secondLineChainageForStartOfFirstLine = await _assetLocationService.GetMetresForPointOnLineString(secondLineToCompare, new NetTopologySolution.Point(firstLineToCompare[0]));
-                    var secondLineChainageForEndOfFirstLine = await _assetLocationService.GetMetresForPointOnLineString(secondLineToCompare, new NetTopologySolution.Point(firstLineToCompare[firstLineToCompare.NumPoints - 1]));
+                    var secondLineChainageForStartOfFirstLine = await _assetLocationService.GetMetresForPointOnLineString(secondLineToCompare, new NetTopologySuite.Geometries.Point(firstLineToCompare[0]));
+                    var secondLineChainageForEndOfFirstLine = await _assetLocationService.GetMetresForPointOnLineString(secondLineToCompare, new NetTopologySuite.Geometries.Point(firstLineToCompare[firstLineToCompare.NumPoints - 1]));
 
                     if (secondLineChainageForEndOfFirstLine < secondLineChainageForStartOfFirstLine)
                     {
