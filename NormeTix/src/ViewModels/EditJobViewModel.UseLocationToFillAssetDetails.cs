@@ -179,7 +179,7 @@ namespace NormeTix.ViewModels
 
 								var contractRoads = await _contractRoadRepository.WhereAsync(cr => forceContractRoadIds.Contains(cr._id));
 
-								//DEBT-432 - We've got contractRoads who's not suitable to be used!
+								//We've got contractRoads who's not suitable to be used!
 								//Sometimes CRs being passed are originally for road 21E, but we are now
 								//looking up road 20E->23N to see the settlement name (in Territorial Authority).
 								//Therefore those CRs for 21E are not suitable.
