@@ -1336,9 +1336,9 @@ namespace NormeTix.Services
                 var layerIds = cloudLayers.Select(cml => cml._id).ToList();
                 // When onlyRequiredLayers is set, only layers marked DeviceAlwaysOn on a contract
                 // are kept.
-                var ccmlrs = await _contractCustomMapLayerRepository.WhereAsync(ccml =>
+                var contractCustomMapLayers = await _contractCustomMapLayerRepository.WhereAsync(ccml =>
                     ccml.Status == 0 && layerIds.Contains(ccml.CustomMapLayerID) && ccml.DeviceAlwaysOn == true);
-                cloudLayers = cloudLayers.Where(cml => ccmlrs.Any(ccml => ccml.CustomMapLayerID == cml._id)).ToList();
+                cloudLayers = cloudLayers.Where(cml => contractCustomMapLayers.Any(ccml => ccml.CustomMapLayerID == cml._id)).ToList();
 
                 if (!cloudLayers.Any())
                     return;

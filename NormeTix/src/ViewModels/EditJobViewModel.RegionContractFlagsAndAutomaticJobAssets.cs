@@ -262,7 +262,7 @@ namespace NormeTix.ViewModels
                     // holiday IDs for this contract, then the holidays themselves.
                     var publicHolidayContracts = await _publicHolidayContractRepository.WhereAsync(phc => phc.ContractID == contract._id);
                     var publicHolidayIDs = publicHolidayContracts.ConvertAll(phc => phc.PublicHolidayID);
-                    var publicHolidays = await _publicHolidayRepository.WhereAsync(phc => publicHolidayIDs.Contains(phc._id));
+                    var publicHolidays = await _publicHolidayRepository.WhereAsync(ph => publicHolidayIDs.Contains(ph._id));
                     PublicHolidays = publicHolidays;
                 }
 

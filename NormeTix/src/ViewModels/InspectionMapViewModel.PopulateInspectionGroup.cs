@@ -60,9 +60,9 @@ namespace NormeTix.ViewModels
                     int? inspectionId = i.InspectionID;
                     if (!inspectionId.HasValue)
                         return false;
-                    inspectionId = i.CurrentInspectionStatus;
-                    int num = 5;
-                    return !(inspectionId.GetValueOrDefault() == num & inspectionId.HasValue);
+                    int? currentStatus = i.CurrentInspectionStatus;
+                    int completedStatus = (int)DatabaseValue.InspectionStatus.Completed;
+                    return !(currentStatus.GetValueOrDefault() == completedStatus & currentStatus.HasValue);
                 }).Select<InspectionListItem, int>(i => i.InspectionID.Value).ToList<int>();
                 if (cancellationToken.IsCancellationRequested)
                     return;

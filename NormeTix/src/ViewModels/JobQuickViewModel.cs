@@ -238,9 +238,9 @@ namespace NormeTix.ViewModels
 
             // Runs after LoadJob because it needs the job's contract; a failed load leaves Job
             // null and the rest is skipped.
-            IEnumerable<PublicHolidayContract> publicHolidayContractsForCompany = await _publicHolidayContractRepository.WhereAsync(phc => phc.ContractID == Job.ContractID);
-            List<int> publicHolidayIDs = publicHolidayContractsForCompany.ToList().ConvertAll(phc => phc.PublicHolidayID);
-            List<PublicHoliday> publicHolidays = await _publicHolidayRepository.WhereAsync(phc => publicHolidayIDs.Contains(phc._id));
+            IEnumerable<PublicHolidayContract> publicHolidayContracts = await _publicHolidayContractRepository.WhereAsync(phc => phc.ContractID == Job.ContractID);
+            List<int> publicHolidayIDs = publicHolidayContracts.ToList().ConvertAll(phc => phc.PublicHolidayID);
+            List<PublicHoliday> publicHolidays = await _publicHolidayRepository.WhereAsync(ph => publicHolidayIDs.Contains(ph._id));
 
             PublicHolidays = publicHolidays;
 

@@ -189,11 +189,11 @@ namespace NormeTix.ViewModels
                 // end: maxChainage minus the parent's from. For example, with max 1000 and parent
                 // from 200, the base is 800. With no max chainage the result is null, and
                 // ChainageFrom ends up null.
-                var aglm = useAssetDirectionNotParent && JobAsset.Carriageway == parentJobAsset.Carriageway ? Math.Min(parentJobAsset.ChainageFrom ?? 0, parentJobAsset.ChainageTo ?? int.MaxValue) : parentJobAssetLocationMaxChainage - (parentJobAsset.ChainageFrom ?? 0);
+                var baseChainage = useAssetDirectionNotParent && JobAsset.Carriageway == parentJobAsset.Carriageway ? Math.Min(parentJobAsset.ChainageFrom ?? 0, parentJobAsset.ChainageTo ?? int.MaxValue) : parentJobAssetLocationMaxChainage - (parentJobAsset.ChainageFrom ?? 0);
 
                 if (parentJobAsset.ChainageFrom != null)
                 {
-                    var min = aglm - Asset.ChainageFrom;
+                    var min = baseChainage - Asset.ChainageFrom;
 
                     // Negative starts are clamped to 0.
                     if (min < 0)
