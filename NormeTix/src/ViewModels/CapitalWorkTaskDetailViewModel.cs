@@ -1002,7 +1002,7 @@ namespace NormeTix.ViewModels
             get { return this._carriageway == DatabaseValue.Carriageway.Forward ? _termService.GetTerminology(TerminologyKey.ForwardAbbreviation) : (this._carriageway == DatabaseValue.Carriageway.Reverse ? _termService.GetTerminology(TerminologyKey.ReverseAbbreviation) : string.Empty); }
         }
 
-        public bool CarriagewayDisplayed => this.AssetType?.SpatialType == 1 && this._contractRoadHasBothDirections;
+        public bool CarriagewayDisplayed => this.AssetType?.SpatialType == (int)DatabaseValue.AssetTypeSpatialType.Linear && this._contractRoadHasBothDirections;
 
         public bool CanCreateTimesheets { get; set; }
 

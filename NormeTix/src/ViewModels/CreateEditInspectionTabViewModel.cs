@@ -147,7 +147,7 @@ namespace NormeTix.ViewModels
 				// form never lists its own children.
 				if (inspectionTypeCategory.GetValueOrDefault() != inspectionTypeCategory2 || !inspectionTypeCategory.HasValue)
 				{
-					List<InspectionType> inspectionTypes = await _inspectionTypeRepository.WhereAsync((InspectionType cmp) => cmp.Category == 4 && cmp.Status == (int)DatabaseValue.Status.Active, default(CancellationToken));
+					List<InspectionType> inspectionTypes = await _inspectionTypeRepository.WhereAsync((InspectionType cmp) => cmp.Category == (int)DatabaseValue.InspectionTypeCategory.ParentedModule && cmp.Status == (int)DatabaseValue.Status.Active, default(CancellationToken));
 					List<InspectionViewModel> viewModels = new List<InspectionViewModel>();
 					Nullable<int> inspectionRouteID = EditInspectionGroupViewModel?.SelectedRoute?._id;
 					Nullable<int> inspectionGroupID = _parameter.InspectionGroupID;

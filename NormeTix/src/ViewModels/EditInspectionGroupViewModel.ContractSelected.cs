@@ -98,11 +98,11 @@ namespace NormeTix.ViewModels
                     
                     // An inspection is auto-created only when the group is empty. Categories 2 and
                     // 3 need no asset type; other categories need one.
-                    if (this.Inspections.Count == 0 && this.SelectedInspectionType != null && autoSelectAndCreateInspection && (this.AssetType != null || this.SelectedInspectionType.Category == 2 || this.SelectedInspectionType.Category == 3))
+                    if (this.Inspections.Count == 0 && this.SelectedInspectionType != null && autoSelectAndCreateInspection && (this.AssetType != null || this.SelectedInspectionType.Category == (int)DatabaseValue.InspectionTypeCategory.Form || this.SelectedInspectionType.Category == (int)DatabaseValue.InspectionTypeCategory.Container))
                     {
                         var inspection = await CreateNewInspectionViewModel();
 
-                        if (this.SelectedInspectionType.Category == 2 || this.SelectedInspectionType.Category == 3)
+                        if (this.SelectedInspectionType.Category == (int)DatabaseValue.InspectionTypeCategory.Form || this.SelectedInspectionType.Category == (int)DatabaseValue.InspectionTypeCategory.Container)
                             SetInspectionViewModelAsForm(inspection, (NormeTix.DatabaseValue.InspectionTypeCategory)this.SelectedInspectionType.Category);
 
                         this.Inspections.Add(inspection);
@@ -110,7 +110,7 @@ namespace NormeTix.ViewModels
                         this.UpdateButtons();
                     }
                     
-                    if (this.SelectedInspectionType != null && (this.SelectedInspectionType.Category == 2 || this.SelectedInspectionType.Category == 3))
+                    if (this.SelectedInspectionType != null && (this.SelectedInspectionType.Category == (int)DatabaseValue.InspectionTypeCategory.Form || this.SelectedInspectionType.Category == (int)DatabaseValue.InspectionTypeCategory.Container))
                     {
                         this.Inspections.ToList().ForEach(inspection => {
                             inspection.Visible = true;

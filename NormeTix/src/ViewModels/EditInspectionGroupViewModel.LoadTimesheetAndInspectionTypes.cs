@@ -97,7 +97,7 @@ namespace NormeTix.ViewModels
             // which this load never returns because the filter asks for category 0 only.
             if (SelectedInspectionType != null && !InspectionTypes.Any(inspectionType => inspectionType._id == SelectedInspectionType._id))
             {
-                if (SelectedInspectionType.Category != 2 && SelectedInspectionType.Category != 3)
+                if (SelectedInspectionType.Category != (int)DatabaseValue.InspectionTypeCategory.Form && SelectedInspectionType.Category != (int)DatabaseValue.InspectionTypeCategory.Container)
                     SelectedInspectionType = null;
             }
 

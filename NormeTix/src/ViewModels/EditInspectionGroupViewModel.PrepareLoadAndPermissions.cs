@@ -147,9 +147,9 @@ namespace NormeTix.ViewModels
             int? entityId = null;
             // For categories 1, 2 and 3, rights are checked on the selected inspection type
             // itself; any other category falls back to the ACL item.
-            if (SelectedInspectionType?.Category == 2 ||
-                SelectedInspectionType?.Category == 3 ||
-                SelectedInspectionType?.Category == 1)
+            if (SelectedInspectionType?.Category == (int)DatabaseValue.InspectionTypeCategory.Form ||
+                SelectedInspectionType?.Category == (int)DatabaseValue.InspectionTypeCategory.Container ||
+                SelectedInspectionType?.Category == (int)DatabaseValue.InspectionTypeCategory.Surveillance)
             {
                 entityType = "InspectionType";
                 entityId = SelectedInspectionType._id;

@@ -395,12 +395,12 @@ namespace NormeTix.ViewModels
                     // surveillance item. Any other category, or a missing type, falls back to
                     // "Inspection". A missing type name falls back to "Form" or to the
                     // surveillance terminology.
-                    if(EditInspectionGroupViewModel?.SelectedInspectionType?.Category == 2 || 
-                        EditInspectionGroupViewModel?.SelectedInspectionType?.Category == 3 )
+                    if(EditInspectionGroupViewModel?.SelectedInspectionType?.Category == (int)DatabaseValue.InspectionTypeCategory.Form || 
+                        EditInspectionGroupViewModel?.SelectedInspectionType?.Category == (int)DatabaseValue.InspectionTypeCategory.Container )
                     {
                         return _permissionsService.GetInspectionFormAclItem(EditInspectionGroupViewModel?.SelectedInspectionType?.Name ?? "Form");
                     }
-                    if(EditInspectionGroupViewModel?.SelectedInspectionType?.Category == 1)
+                    if(EditInspectionGroupViewModel?.SelectedInspectionType?.Category == (int)DatabaseValue.InspectionTypeCategory.Surveillance)
                     {
                         return _permissionsService.GetSurveillanceInspectionAclItem(EditInspectionGroupViewModel?.SelectedInspectionType?.Name ?? Mvx.IoCProvider.Resolve<ITerminologyService>().GetTerminology(TerminologyKey.Surveillance));
                     }

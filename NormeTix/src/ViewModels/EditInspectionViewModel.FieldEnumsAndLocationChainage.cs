@@ -137,12 +137,12 @@ namespace NormeTix.ViewModels
                             // Spatial type 1 assets are handled by GPS position instead of
                             // chainage; with jumping allowed the work goes to JumpToAsset and
                             // nothing below runs.
-                            if (allowJumpToAsset && AssetType.SpatialType == 1)
+                            if (allowJumpToAsset && AssetType.SpatialType == (int)DatabaseValue.AssetTypeSpatialType.Linear)
                             {
                                 await JumpToAsset(latitude, longitude, AssetType.Name, markerType);
                                 return;
                             }
-                            else if (AssetType.SpatialType == 1)
+                            else if (AssetType.SpatialType == (int)DatabaseValue.AssetTypeSpatialType.Linear)
                             {
                                 if (markerType == MapMarkerType.CircleStart)
                                 {

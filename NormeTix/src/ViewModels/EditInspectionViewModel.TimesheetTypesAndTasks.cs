@@ -125,7 +125,7 @@ namespace NormeTix.ViewModels
                     this.TaskGroups,
                     this.AssetType?._id ?? 0,
                     assetTypeID,
-                    !newInspection && this._parameter?.InspectionType?.Category != 4,
+                    !newInspection && this._parameter?.InspectionType?.Category != (int)DatabaseValue.InspectionTypeCategory.ParentedModule,
                     newInspection == false,
                     this.JobAssetTypes.ToList()
                 );

@@ -89,7 +89,7 @@ namespace NormeTix.ViewModels
                 (SelectedContract == null && Inspection?.ContractID == null) ||
                 SelectedAsset == null ||
                 (InspectionTypeCategory != DatabaseValue.InspectionTypeCategory.Asset) ||
-                (AssetType?.SpatialType == 1 &&
+                (AssetType?.SpatialType == (int)DatabaseValue.AssetTypeSpatialType.Linear &&
                 !(EntireRoad || (SelectedStartPoint != null && (!ShowEndLocation || SelectedEndPoint != null))))
                 )
 
@@ -103,7 +103,7 @@ namespace NormeTix.ViewModels
                 AllowNullChainage = true,
             };
 
-            if (AssetType?.SpatialType != 1 || EntireRoad)
+            if (AssetType?.SpatialType != (int)DatabaseValue.AssetTypeSpatialType.Linear || EntireRoad)
             {
                 // The copy keeps the Add below from changing the shared contract range list.
                 assetFilter.AssetChainageRanges = ApplicableContractChainageRanges?.ConvertAll(range => range);
@@ -124,7 +124,7 @@ namespace NormeTix.ViewModels
 
             // The other direction is added only for spatial type 1 with a known carriageway, and
             // only when both directions are wanted or the both-directions choice is hidden.
-            if (AssetType?.SpatialType == 1 && !(!BothDirections && BothDirectionsVisible) && Inspection.Carriageway != null)
+            if (AssetType?.SpatialType == (int)DatabaseValue.AssetTypeSpatialType.Linear && !(!BothDirections && BothDirectionsVisible) && Inspection.Carriageway != null)
             {
                 PointsAndChainage pointsAndChainage =
                     await _inspectionService.GetPointsAndTdisForOtherDirection(Inspection, ApplicableCouncilChainageRanges,

@@ -213,7 +213,7 @@ namespace NormeTix.ViewModels
 
             // AssetType is used here without a null check, as in the switch above, so a missing
             // asset type record would throw.
-            bool notLinear = (AssetType.SpatialType != 1);
+            bool notLinear = (AssetType.SpatialType != (int)DatabaseValue.AssetTypeSpatialType.Linear);
             // Runs last, after the asset, its road position and permissions are settled.
             await CreateAutomaticJobAssets(SelectedAsset.AssetID, notLinear);
 

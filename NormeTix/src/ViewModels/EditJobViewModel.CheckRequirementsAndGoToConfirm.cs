@@ -247,7 +247,7 @@ namespace NormeTix.ViewModels
             _mustCreateChildJob = _mustCreateChildJob || (NewJob && (SelectedIntervention.CreateChildJob.GetValueOrDefault() & 1) != 0);
             // A forced linked job is dropped while any existing child job is still incomplete, so
             // a second open child is never forced.
-            _mustCreateChildJob = _mustCreateChildJob && !_childJobs.Any(j => j.Completed == 0);
+            _mustCreateChildJob = _mustCreateChildJob && !_childJobs.Any(j => j.Completed == (int)DatabaseValue.JobCompleteStatus.Open);
             // The user may untick "create linked job" only when nothing forces it. A forced child
             // job or a displayed made-safe state that requires a child both lock it.
             CreateLinkedJobEnabled = !_mustCreateChildJob && (!_madeSafe || !MadeSafeDisplayed || !_madeSafeRequiresChild);

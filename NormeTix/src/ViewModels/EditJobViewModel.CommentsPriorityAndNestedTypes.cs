@@ -270,7 +270,7 @@ public partial class EditJobViewModel : MvxViewModel<EditJobViewArguments?, Edit
     /// <summary>
     /// With a null Job the comparison is false, so No Action stays hidden until a job is loaded.
     /// </summary>
-    public bool NoActionDisplayed => !NewJob && Job?.Completed == 0 && CanCompleteJob;
+    public bool NoActionDisplayed => !NewJob && Job?.Completed == (int)DatabaseValue.JobCompleteStatus.Open && CanCompleteJob;
 
     public bool SaveButtonsLocked
     {
@@ -587,7 +587,7 @@ public partial class EditJobViewModel : MvxViewModel<EditJobViewArguments?, Edit
     /// <summary>
     /// True when Job is null, because a null compared with 0 is not equal.
     /// </summary>
-    public bool Completed => Job?.Completed != 0;
+    public bool Completed => Job?.Completed != (int)DatabaseValue.JobCompleteStatus.Open;
 
     public bool WorkflowVisible
     {

@@ -59,7 +59,7 @@ namespace NormeTix.ViewModels
 
                 // The selected carriageway only follows the marker for assets of spatial type 1
                 // that already have a recorded location on the currently selected carriageway.
-                if (AssetType?.SpatialType == 1 && hasLocationOnSelectedCarriageway)
+                if (AssetType?.SpatialType == (int)DatabaseValue.AssetTypeSpatialType.Linear && hasLocationOnSelectedCarriageway)
                     SelectedCarriageway = location.Carriageway;
 
                 // Chainage ranges and map locations depend on the carriageway, so they are
@@ -155,7 +155,7 @@ namespace NormeTix.ViewModels
 
             // Assets that are not spatial type 1 always get automatic job assets and count as
             // entered, even when no chainage was available.
-            if (AssetType?.SpatialType != 1)
+            if (AssetType?.SpatialType != (int)DatabaseValue.AssetTypeSpatialType.Linear)
             {
                 await CreateAutomaticJobAssets(SelectedAsset?.AssetID ?? 0);
                 locationEntered = true;

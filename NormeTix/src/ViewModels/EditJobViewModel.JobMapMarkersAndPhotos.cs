@@ -30,7 +30,7 @@
          {
              // End-point markers apply only to assets whose SpatialType is 1 and only when job
              // locations are present; in every other case the method does nothing.
-             if (AssetType == null || _jobLocations.Count == 0 || AssetType.SpatialType != 1)
+             if (AssetType == null || _jobLocations.Count == 0 || AssetType.SpatialType != (int)DatabaseValue.AssetTypeSpatialType.Linear)
              {
                  return;
              }

@@ -128,7 +128,7 @@ namespace NormeTix.ViewModels
           Coordinate coordinates = null;
           // Spatial type 1 is resolved through the location service along chainage ranges; other
           // types use the asset's stored locations and need a GPS fix.
-          if (assetType.SpatialType == 1)
+          if (assetType.SpatialType == (int)DatabaseValue.AssetTypeSpatialType.Linear)
           {
             var allowedChainageRanges = new List<ChainageRange>();
 

@@ -45,7 +45,7 @@ namespace NormeTix.ViewModels
 
                 // Completion takes precedence over approval, so an approved job that is also
                 // completed shows "Complete".
-                if (Job.Completed != 0)
+                if (Job.Completed != (int)DatabaseValue.JobCompleteStatus.Open)
                     status = "Complete";
                 else if (Job.ApprovedDate != null)
                     status = "Approved";
@@ -453,7 +453,7 @@ namespace NormeTix.ViewModels
             {
                 completed = log.Completed;
 
-                if (log.Completed != 0)
+                if (log.Completed != (int)DatabaseValue.JobCompleteStatus.Open)
                 {
                     // The completing user is preferred when recorded. Otherwise the entry is
                     // credited to whoever modified the log.

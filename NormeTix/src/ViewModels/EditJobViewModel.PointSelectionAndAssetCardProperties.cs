@@ -428,7 +428,7 @@ namespace NormeTix.ViewModels
         /// The council picker is shown only for spatial type 1 asset types, and for existing jobs
         /// only when a council is already set.
         /// </summary>
-        public bool CouncilDisplayed => (_newJob || SelectedCouncil != null) && UseCouncil && AssetType?.SpatialType == 1;
+        public bool CouncilDisplayed => (_newJob || SelectedCouncil != null) && UseCouncil && AssetType?.SpatialType == (int)DatabaseValue.AssetTypeSpatialType.Linear;
 
         public bool CouncilLocked
         {

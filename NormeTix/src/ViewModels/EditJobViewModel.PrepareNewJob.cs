@@ -169,7 +169,7 @@ namespace NormeTix.ViewModels
 
                         await UseCurrentLocationForAssetDetailsAndClassification(true);
 
-                        if (AssetType.SpatialType == 0)
+                        if (AssetType.SpatialType == (int)DatabaseValue.AssetTypeSpatialType.Point)
                         {
                             await AddJobMarkerToMap(JobGpsLat, JobGpsLong, false);
                         }

@@ -79,11 +79,11 @@ namespace NormeTix.ViewModels
                 _photosBefore.Clear();
                 // ImageType 0, 1 and 2 map to before, during and after; a photo with any other
                 // type is dropped from all three lists.
-                _photosBefore.AddRange(result.Photos.Where(photo => photo.ImageType == 0));
+                _photosBefore.AddRange(result.Photos.Where(photo => photo.ImageType == (int)DatabaseValue.PhotoType.Before));
                 _photosDuring.Clear();
-                _photosDuring.AddRange(result.Photos.Where(photo => photo.ImageType == 1));
+                _photosDuring.AddRange(result.Photos.Where(photo => photo.ImageType == (int)DatabaseValue.PhotoType.During));
                 _photosAfter.Clear();
-                _photosAfter.AddRange(result.Photos.Where(photo => photo.ImageType == 2));
+                _photosAfter.AddRange(result.Photos.Where(photo => photo.ImageType == (int)DatabaseValue.PhotoType.After));
                 // Runs only when the gallery reports a change, so counts are not recalculated
                 // after a cancelled or unchanged visit.
                 UpdatePhotoCounts();
@@ -432,7 +432,7 @@ namespace NormeTix.ViewModels
                 // If already approved, then don't allow if we haven't changed the intervention
                 return !(_originalIntervention?._id == SelectedIntervention?._id &&
                          !string.IsNullOrWhiteSpace(_originalApprovedNumber)) &&
-                       (CanApproveJob && JobType?.ActivityType == (int)ActivityType.Provisional && Job?.Completed == 0);
+                       (CanApproveJob && JobType?.ActivityType == (int)ActivityType.Provisional && Job?.Completed == (int)DatabaseValue.JobCompleteStatus.Open);
             }
         }
         

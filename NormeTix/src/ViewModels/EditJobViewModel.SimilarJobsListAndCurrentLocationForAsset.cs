@@ -159,7 +159,7 @@ namespace NormeTix.ViewModels
 
                 var spatialType = AssetType?.SpatialType;
                 // Type 4 takes its value from _inheritedSpatialType.
-                if (spatialType == 4)
+                if (spatialType == (int)DatabaseValue.AssetTypeSpatialType.Inherited)
                     spatialType = (int?) _inheritedSpatialType;
 
                 // GPS is filled from asset details only for spatial types 0, 2 and 3; any other

@@ -269,7 +269,7 @@ namespace NormeTix.ViewModels
 
             // Only incomplete child jobs are offered; a missing InterventionID becomes 0 and
             // matches no intervention.
-            List<int> childJobInterventionIds = _childJobs.Where(j => j.Completed == 0).Select(j => j.InterventionID.GetValueOrDefault()).ToList();
+            List<int> childJobInterventionIds = _childJobs.Where(j => j.Completed == (int)DatabaseValue.JobCompleteStatus.Open).Select(j => j.InterventionID.GetValueOrDefault()).ToList();
 
             List<InterventionAndActivity> childJobInterventions = await _interventionService.GetInterventionAndActivities(new InterventionFilter
             {
@@ -287,7 +287,7 @@ namespace NormeTix.ViewModels
 
             List<JobToCompleteViewModel> jobsToComplete = new List<JobToCompleteViewModel>();
 
-            foreach (JobListItem childJob in _childJobs.Where(j => j.Completed == 0))
+            foreach (JobListItem childJob in _childJobs.Where(j => j.Completed == (int)DatabaseValue.JobCompleteStatus.Open))
             {
                 WorkflowItemHistoryWithItem childWorkflowItemHistory =
                     childJobWorkflowItemHistories.Where(wih => wih.WorkflowItemHistorySourceTableID == childJob.JobID).FirstOrDefault();

@@ -233,7 +233,7 @@ namespace NormeTix.ViewModels
             // show a status only once completed; every other category always shows one.
             if (model.InspectionTypeCategory == (int)DatabaseValue.InspectionTypeCategory.Form ||
                 model.InspectionTypeCategory == (int)DatabaseValue.InspectionTypeCategory.Container ||
-                model.InspectionTypeCategory == 4)
+                model.InspectionTypeCategory == (int)DatabaseValue.InspectionTypeCategory.ParentedModule)
             {
                 ShowStatus = InspectionStatus == InspectionStatus.Completed;
             }

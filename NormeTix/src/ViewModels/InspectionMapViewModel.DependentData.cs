@@ -44,14 +44,14 @@ namespace NormeTix.ViewModels
             // A SpatialType 1 asset cannot be placed without both chainages, so it stops here. It
             // also stops when neither locations nor non-inspection jobs were asked for. Jobs added
             // above are kept either way.
-            if (assetType?.SpatialType == 1 && (!inspectionChainageFrom.HasValue || !inspectionChainageTo.HasValue) || !addInspectionLocations && !addNonInspectionJobs)
+            if (assetType?.SpatialType == (int)DatabaseValue.AssetTypeSpatialType.Linear && (!inspectionChainageFrom.HasValue || !inspectionChainageTo.HasValue) || !addInspectionLocations && !addNonInspectionJobs)
             {
                 return;
             }
 
             var alf = new AssetLocationFilter {AssetID = inspection.AssetID};
 
-            if (assetType?.SpatialType == 1)
+            if (assetType?.SpatialType == (int)DatabaseValue.AssetTypeSpatialType.Linear)
             {
                 // Asset locations are fetched only when they will be drawn; otherwise
                 // assetLocations stays null and the opposite-side filter below yields null.

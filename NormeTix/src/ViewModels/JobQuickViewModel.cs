@@ -724,7 +724,7 @@ namespace NormeTix.ViewModels
             }
         }
 
-        public bool PointDisplayed => _assetType?.SpatialType == 1;
+        public bool PointDisplayed => _assetType?.SpatialType == (int)DatabaseValue.AssetTypeSpatialType.Linear;
 
         public AssetWithContractRoad Asset
         {
@@ -755,7 +755,7 @@ namespace NormeTix.ViewModels
 
         public string PointName => _point?.Name;
 
-        public bool DistancePastDisplayed => _assetType?.SpatialType == 1;
+        public bool DistancePastDisplayed => _assetType?.SpatialType == (int)DatabaseValue.AssetTypeSpatialType.Linear;
 
         public string AssetName => _asset?.ToString();
 
@@ -1287,7 +1287,7 @@ namespace NormeTix.ViewModels
 
             // Only spatial type 1 assets with a start chainage resolve the contract road by
             // chainage; others are looked up by id alone.
-            if (AssetType.SpatialType == 1 && Job.ChainageFrom != null)
+            if (AssetType.SpatialType == (int)DatabaseValue.AssetTypeSpatialType.Linear && Job.ChainageFrom != null)
             {
                 Asset = await _assetWithContractRoadService.WithAssetIdAndChainage(assetId.GetValueOrDefault(), Job.ContractID,
                     (DatabaseValue.Carriageway)Job.Carriageway.GetValueOrDefault(), Job.ChainageFrom.GetValueOrDefault(), false);

@@ -334,7 +334,7 @@ namespace NormeTix.ViewModels
 
             // Spatial type 1 assets need a placed chainage and carriageway before children can be
             // searched by range. Without them, the search is skipped.
-            if (assetType?.SpatialType == 1 && (linkedAsset.JobAsset.ChainageFrom == null || linkedAsset.JobAsset.Carriageway == null))
+            if (assetType?.SpatialType == (int)DatabaseValue.AssetTypeSpatialType.Linear && (linkedAsset.JobAsset.ChainageFrom == null || linkedAsset.JobAsset.Carriageway == null))
             {
                 return;
             }
@@ -358,7 +358,7 @@ namespace NormeTix.ViewModels
             List<AssetLocationWithWkb> assetLocations = null;
             int? maxChainage = null;
 
-            if (assetType.SpatialType == 1)
+            if (assetType.SpatialType == (int)DatabaseValue.AssetTypeSpatialType.Linear)
             {
                 assetLocations = await _assetLocationService.Repository.WhereAsync(al => al.Status == 0 && al.AssetID == linkedAsset.JobAsset.AssetID);
                 // Throws if the asset has no active locations, because Max runs on an empty list.

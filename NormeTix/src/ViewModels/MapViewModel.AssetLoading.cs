@@ -265,7 +265,7 @@ namespace NormeTix.ViewModels
                 // Point-type assets (spatial type 1) that have no geometry of their own get their
                 // position from the separate location lookup. The merge runs off the UI thread and
                 // only ever appends to the list.
-                var assetsWithoutLocation = itemList?.Where(a => a.LocationWkb == null && a.AssetTypeSpatialType == 1);
+                var assetsWithoutLocation = itemList?.Where(a => a.LocationWkb == null && a.AssetTypeSpatialType == (int)DatabaseValue.AssetTypeSpatialType.Linear);
                 if (outsideTaskCancel?.Cancelled == true || taskCancel?.Cancelled == true)
                     return;
                 if (!assetsWithoutLocation.IsNullOrEmpty())

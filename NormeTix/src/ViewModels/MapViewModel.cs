@@ -425,7 +425,7 @@ namespace NormeTix.ViewModels
                 // types with spatial type 1 are offered for current location info, sorted by name.
                 var contractAssetTypes = await _contractAssetTypeRepository.WhereAsync(cat => cat.Status == 0);
                 var assetTypeIds = contractAssetTypes.Select(cat => cat.AssetTypeID);
-                var assetTypes = await assetTypeRepository.WhereAsync(at => assetTypeIds.Contains(at._id) && at.SpatialType == 1 && at.Status == 0);
+                var assetTypes = await assetTypeRepository.WhereAsync(at => assetTypeIds.Contains(at._id) && at.SpatialType == (int)DatabaseValue.AssetTypeSpatialType.Linear && at.Status == 0);
                 CurrentLocationAssetTypes.AddRange(assetTypes.OrderBy(assetType => assetType.Name).Select(at => new MapAssetTypeViewModel() { AssetType = at }));
                 await SetMaximumAssetCount();
                 _userGroupPermissions = new Dictionary<string, bool>();

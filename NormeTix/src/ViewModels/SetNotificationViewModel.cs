@@ -98,10 +98,10 @@ namespace NormeTix.ViewModels
             var jobTypes = await _jobTypeRepository.WhereAsync(cjt => cjt.Status == (int)DatabaseValue.Status.Active && visibleJobTypeIDs.Contains(cjt._id));
 
             //Hazard
-            var visibleHazardsJobTypes = jobTypes.Where(jt => jt.ActivityType == 7 && !jt.ParentJobTypeID.HasValue).Select(jt => jt.Name).Distinct().ToList();
+            var visibleHazardsJobTypes = jobTypes.Where(jt => jt.ActivityType == (int)DatabaseValue.ActivityType.Hazard && !jt.ParentJobTypeID.HasValue).Select(jt => jt.Name).Distinct().ToList();
 
             //Provisional
-            var visibleFormJobTypes = jobTypes.Where(jt => jt.ActivityType == 1 && !jt.ParentJobTypeID.HasValue).Select(jt => jt.Name).Distinct().ToList();
+            var visibleFormJobTypes = jobTypes.Where(jt => jt.ActivityType == (int)DatabaseValue.ActivityType.Provisional && !jt.ParentJobTypeID.HasValue).Select(jt => jt.Name).Distinct().ToList();
             _provisionalCheckTitle = $"A submitted {string.Join("/", visibleFormJobTypes)} job was approved";
             _showProvisionalSetting = visibleFormJobTypes.Any();
 

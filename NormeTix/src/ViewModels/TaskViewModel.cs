@@ -109,7 +109,7 @@ namespace NormeTix.ViewModels
             // For field type 11 the text answer holds a geometry as WKT, and only its first
             // coordinate is kept as the map point. Text that is not valid WKT makes the reader
             // throw and the constructor fails.
-            if (_task.FieldType == 11 && !string.IsNullOrWhiteSpace(_customText))
+            if (_task.FieldType == (int)DatabaseValue.TaskFieldType.Location && !string.IsNullOrWhiteSpace(_customText))
             {
                 var geometry = new NetTopologySuite.IO.WKTReader().Read(_customText);
                 CustomLocation = geometry.Coordinate;
@@ -125,7 +125,7 @@ namespace NormeTix.ViewModels
             _customDate = TimeUtility.DateFromUnixTime(Action?.CustomDate);
             // Field type 7 is a three-way yes/no stored in CustomNumber. No stored value maps to
             // -1, and the selected option stays null if no option carries that value.
-            if (_task.FieldType == 7)
+            if (_task.FieldType == (int)DatabaseValue.TaskFieldType.BitNullable)
             {
                 _nullableBitValue = (int?)Action?.CustomNumber ?? -1;
                 _selectedNullableBit = NullableBitOptions.FirstOrDefault(o => o.Value == _nullableBitValue);

@@ -321,7 +321,7 @@ namespace NormeTix.ViewModels
                 // Category 2 marks the asset types treated as resource types throughout this
                 // screen.
                 _allResourceTypes = await _assetTypeService.Repository
-                    .WhereAsync(at => at.Category == 2 && at.Status == 0);
+                    .WhereAsync(at => at.Category == (int)DatabaseValue.AssetTypeCategory.Resource && at.Status == 0);
 
                 var resourceAssetTypeIDs = _allResourceTypes.ConvertAll(at => at._id);
                 _allContractResourceTypes = await _contractAssetTypeRepository.WhereAsync(cat => resourceAssetTypeIDs.Contains(cat.AssetTypeID) && cat.Status == 0);
