@@ -12,8 +12,7 @@ namespace NormeTix.Converters
         {
             // Tests the value against a bit mask from the parameter, e.g. 6 and 2 give true; a
             // non-int parameter gives mask 0 and so false.
-            var resp = ((value & (parameter as int?).GetValueOrDefault()) != 0);
-            return resp;
+            return (value & (parameter as int?).GetValueOrDefault()) != 0;
         }
     }
 }

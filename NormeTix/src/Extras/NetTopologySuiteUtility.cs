@@ -21,8 +21,7 @@ namespace NormeTix.Extras
         public static Point TransformPointIntoAnotherCoordinateSystem( this Point inputPoint, MathTransform transformer )
         {
             var (x, y) = transformer.Transform( inputPoint.X, inputPoint.Y );
-            var outputPoint = new Point( x, y );
-            return outputPoint;
+            return new Point( x, y );
         }
 
         /// <summary>

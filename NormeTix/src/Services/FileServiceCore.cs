@@ -207,9 +207,7 @@ namespace NormeTix.Services
             if (!File.Exists(filePath))
                 return null;
 
-            byte[] results = (File.ReadAllBytes(filePath));
-
-            return results;
+            return File.ReadAllBytes(filePath);
         }
 
         public string GetImageBase64(ImageType imageType, string fileName)

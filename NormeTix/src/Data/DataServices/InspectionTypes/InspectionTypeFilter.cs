@@ -21,9 +21,7 @@ namespace NormeTix.Data.DataServices.InspectionTypes
         /// </summary>
         public string Joins()
         {
-            var joins = "";
-
-            return joins;
+            return "";
         }
 
         public string Where()
