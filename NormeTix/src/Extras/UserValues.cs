@@ -20,10 +20,10 @@ namespace NormeTix.Extras
 
         public static async System.Threading.Tasks.Task<IEnumerable<int>> ContractIds(SystemUser user, IReadableRepositoryAsync<CompanyContract> companyContractRepository, IReadableRepositoryAsync<SystemUserContract> userContractRepository)
         {
-            List<CompanyContract> companyContracts = await companyContractRepository.WhereAsync(companyContract => companyContract.CompanyID == App.CompanyID && companyContract.Status == 0);
+            List<CompanyContract> companyContracts = await companyContractRepository.WhereAsync(companyContract => companyContract.CompanyID == App.CompanyID && companyContract.Status == (int)DatabaseValue.Status.Active);
             IEnumerable<int> contractIds = companyContracts.Select(cc => cc.ContractID);
 
-            IEnumerable<int> userContractIds = (await userContractRepository.WhereAsync(systemUserContract => systemUserContract.SystemUserID == App.UserID && systemUserContract.Status == 0)).Select(suc => suc.ContractID);
+            IEnumerable<int> userContractIds = (await userContractRepository.WhereAsync(systemUserContract => systemUserContract.SystemUserID == App.UserID && systemUserContract.Status == (int)DatabaseValue.Status.Active)).Select(suc => suc.ContractID);
 
             contractIds = userContractIds.Intersect(contractIds);
 
@@ -47,7 +47,7 @@ namespace NormeTix.Extras
         {
             if (!(user?.SeeAllCouncils ?? false))
             {
-                IEnumerable<int> userCouncilIds = (await userCouncilRepository.WhereAsync(systemUserCouncil => systemUserCouncil.SystemUserID == App.UserID && systemUserCouncil.Status == 0)).Select(systemUserCouncil => systemUserCouncil.CouncilID);
+                IEnumerable<int> userCouncilIds = (await userCouncilRepository.WhereAsync(systemUserCouncil => systemUserCouncil.SystemUserID == App.UserID && systemUserCouncil.Status == (int)DatabaseValue.Status.Active)).Select(systemUserCouncil => systemUserCouncil.CouncilID);
 
                 return userCouncilIds;
             }

@@ -165,7 +165,7 @@ namespace NormeTix.Services
                     await _documentRepository.WhereAsync(document =>
                         document.LocalFileStatus != null && documentFileStatuses.Contains(document.LocalFileStatus) && 
                         document.LastSync != null && 
-                        document.Status == 0);
+                        document.Status == (int)DatabaseValue.Status.Active);
 
                 if (cancel.Cancelled)
                     return;
@@ -570,7 +570,7 @@ namespace NormeTix.Services
         private async Task<List<DownloadItem>> PopulateQueue()
         {
             return (await _downloadQueueRepository.WhereAsync(dq =>
-                dq.DownloadAttempts <= MaxFailuresBeforeSkip && dq.Status == 0)).ConvertAll(item =>
+                dq.DownloadAttempts <= MaxFailuresBeforeSkip && dq.Status == (int)DatabaseValue.Status.Active)).ConvertAll(item =>
                 new DownloadItem
                 {
                     Id = item.SourceTableID,
@@ -605,7 +605,7 @@ namespace NormeTix.Services
                 var queue = await PopulateQueue();
 
                 //Check if the CustomMapLayer's already in there
-                var layers = await _customMapLayerRepository.WhereAsync(layer => layer.Status == 0 && (layer.ImportFromType == 2 || layer.ImportFromType == 3));
+                var layers = await _customMapLayerRepository.WhereAsync(layer => layer.Status == (int)DatabaseValue.Status.Active && (layer.ImportFromType == 2 || layer.ImportFromType == 3));
                 // Drops layers that already have a queue item, so the same layer is not queued
                 // twice.
                 layers.RemoveAll(layer => queue.Any(q => q.DocumentType == DocumentType.Layer && q.Id == layer._id));
@@ -872,7 +872,7 @@ namespace NormeTix.Services
             var queueItem = await _downloadQueueRepository.FindAsync(dq =>
                 dq.SourceTableName == sourceTable &&
                 dq.SourceTableID == id &&
-                dq.Status == 0);
+                dq.Status == (int)DatabaseValue.Status.Active);
 
             if (nullIfNotFound && queueItem == null)
                 return null;
@@ -1326,7 +1326,7 @@ namespace NormeTix.Services
         {
             // Get the layers to download
             var cloudLayers =
-                await _customMapLayerRepository.WhereAsync(layer => layer.Status == 0 && layer.ImportFromType != 4);
+                await _customMapLayerRepository.WhereAsync(layer => layer.Status == (int)DatabaseValue.Status.Active && layer.ImportFromType != 4);
 
             if (!cloudLayers.Any())
                 return;
@@ -1337,7 +1337,7 @@ namespace NormeTix.Services
                 // When onlyRequiredLayers is set, only layers marked DeviceAlwaysOn on a contract
                 // are kept.
                 var contractCustomMapLayers = await _contractCustomMapLayerRepository.WhereAsync(ccml =>
-                    ccml.Status == 0 && layerIds.Contains(ccml.CustomMapLayerID) && ccml.DeviceAlwaysOn == true);
+                    ccml.Status == (int)DatabaseValue.Status.Active && layerIds.Contains(ccml.CustomMapLayerID) && ccml.DeviceAlwaysOn == true);
                 cloudLayers = cloudLayers.Where(cml => contractCustomMapLayers.Any(ccml => ccml.CustomMapLayerID == cml._id)).ToList();
 
                 if (!cloudLayers.Any())
@@ -1345,7 +1345,7 @@ namespace NormeTix.Services
             }
             
             // Check if it's already queued
-            var queued = await _downloadQueueRepository.WhereAsync(dq => dq.Status == 0);
+            var queued = await _downloadQueueRepository.WhereAsync(dq => dq.Status == (int)DatabaseValue.Status.Active);
             var newCloudLayers =
                 cloudLayers.Where(layer => !queued.Any(q =>
                     q.SourceTableName == "CustomMapLayer" && q.SourceTableID == layer._id)).ToList();
@@ -1404,7 +1404,7 @@ namespace NormeTix.Services
             maxFileSize ??= long.MaxValue;
 
             return await _documentRepository.WhereAsync(doc =>
-                doc.Status == 0 &&
+                doc.Status == (int)DatabaseValue.Status.Active &&
                 doc.FileSize <= maxFileSize
                 );
         }

@@ -195,7 +195,7 @@ namespace NormeTix.Services
 
                 var contractId = await GetContractId(parameters);
                 var contractSetting = await _contractSettingRepository.FindAsync(cs => cs.ContractID == contractId &&
-                        cs.Status == 0 &&
+                        cs.Status == (int)DatabaseValue.Status.Active &&
                         cs.Name == "ShowInterventionsWithPrioritiesOnly", CancellationToken.None);
                 var onlyIncludeInterventionsWithPriorities = contractSetting?.Value?.ToLower() == "true";
 
@@ -495,7 +495,7 @@ namespace NormeTix.Services
             // An unresolved id is looked up as 0; interventions whose Status is not 0 are rejected
             // the same as missing ones.
             var intervention = await _interventionService.Repository.FindAsync(interventionId ?? 0);
-            return intervention?.Status == 0 ? intervention : null;
+            return intervention?.Status == (int)DatabaseValue.Status.Active ? intervention : null;
         }
 
         private async Task<AssetCore> GetAssetFromGps(ICreateJobParameters parameters, int assetTypeId, Job job)
@@ -1002,7 +1002,7 @@ namespace NormeTix.Services
             {
                 var contractJobType = await _contractJobTypeRepository.FindAsync(cs => cs.ContractID == contractId &&
                         cs.JobTypeID == jobType._id &&
-                        cs.Status == 0);
+                        cs.Status == (int)DatabaseValue.Status.Active);
 
                 // No setting or -1 assigns the job to the current user; any other negative company
                 // value means the current user's company.
@@ -1024,7 +1024,7 @@ namespace NormeTix.Services
 
         private async Task<Response> SetResponseAndDueDate(Job job, int roadClass, JobType jobType)
         {
-            var priorityResponses = await _responseRepository.WhereAsync(r => r.Status == 0
+            var priorityResponses = await _responseRepository.WhereAsync(r => r.Status == (int)DatabaseValue.Status.Active
                 && r.InterventionID == job.InterventionID
                 && r.RoadClass == roadClass
                 && (r.Priority == null || r.Priority == job.Priority));
@@ -1098,7 +1098,7 @@ namespace NormeTix.Services
                     // the same asset on another carriageway is set to Status 1 so only one direction
                     // stays active.
                     var jobAssetJobId = linkedJobAsset.JobAsset.JobID;
-                    var otherDirectionAsset = await _jobAssetRepository.FindAsync(ja => ja.JobID == jobAssetJobId && ja.AssetID == job.AssetID && ja.Carriageway != job.Carriageway && ja.Status == 0);
+                    var otherDirectionAsset = await _jobAssetRepository.FindAsync(ja => ja.JobID == jobAssetJobId && ja.AssetID == job.AssetID && ja.Carriageway != job.Carriageway && ja.Status == (int)DatabaseValue.Status.Active);
                     if (otherDirectionAsset != null)
                     {
                         otherDirectionAsset.Status = 1;

@@ -275,7 +275,7 @@ namespace NormeTix.ViewModels
                         {
                             // Get SettingList entries for the inspection type setting
                             var settingLists = await _dbSettingsService.SettingListRepository.WhereAsync(sl =>
-                                sl.SettingID == inspectionTypeSetting._id && sl.Status == 0 && sl.Value != "0"
+                                sl.SettingID == inspectionTypeSetting._id && sl.Status == (int)DatabaseValue.Status.Active && sl.Value != "0"
                             );
 
                             if (settingLists != null)

@@ -732,7 +732,7 @@ namespace NormeTix.ViewModels
                 Photos.Clear();
                 // Only photos with Status 0 and linked to this capital work's table and ID are
                 // listed. The list is cleared first, so reloading does not duplicate them.
-                Photos.AddRange((await _photoService.Repository.WhereAsync(photo => photo.SourceTableName == "CapitalWork" && photo.SourceTableID == _capitalWork._id && photo.Status == 0)).ToList());
+                Photos.AddRange((await _photoService.Repository.WhereAsync(photo => photo.SourceTableName == "CapitalWork" && photo.SourceTableID == _capitalWork._id && photo.Status == (int)DatabaseValue.Status.Active)).ToList());
             }
             catch (Exception ex)
             {
@@ -894,15 +894,15 @@ namespace NormeTix.ViewModels
         public async Task LoadFieldsAndActionsForCapitalWork()
         {
             // Get the field logs that apply to this capital work
-            IEnumerable<ITask> tasks = await _capitalWorkFieldLogRepository.WhereAsync(t => (t.CapitalWorkTypeID == null || t.CapitalWorkTypeID == _capitalWork.CapitalWorkTypeID) && t.ContractID == _capitalWork.ContractID && t.Status == 0);
+            IEnumerable<ITask> tasks = await _capitalWorkFieldLogRepository.WhereAsync(t => (t.CapitalWorkTypeID == null || t.CapitalWorkTypeID == _capitalWork.CapitalWorkTypeID) && t.ContractID == _capitalWork.ContractID && t.Status == (int)DatabaseValue.Status.Active);
 
             // Get all actions but these are not inflated yet
-            var async = await _capitalWorkActionRepository.WhereAsync(a => a.CapitalWorkID == _capitalWork._id && a.Status == 0);
+            var async = await _capitalWorkActionRepository.WhereAsync(a => a.CapitalWorkID == _capitalWork._id && a.Status == (int)DatabaseValue.Status.Active);
             var allActions = async.ToList();
             var allActionIDs = allActions.Select(a => a._id).ToList();
 
             // Get all action references and set actions on them
-            var list = await _capitalWorkActionReferenceItemRepository.WhereAsync(ari => allActionIDs.Contains(ari.CapitalWorkActionID) && ari.Status == 0);
+            var list = await _capitalWorkActionReferenceItemRepository.WhereAsync(ari => allActionIDs.Contains(ari.CapitalWorkActionID) && ari.Status == (int)DatabaseValue.Status.Active);
             var allActionRefs = list.ToList();
             // Each reference takes the TaskID of the action whose _id equals its ActionID. When no
             // loaded action matches, it gets 0.

@@ -185,7 +185,7 @@ namespace NormeTix.ViewModels
 
                 var allInspectionTypes = await _inspectionTypeRepository.WhereAsync(cmp =>
                     cmp.Category == (int)InspectionTypeCategory.ParentedModule &&
-                    cmp.Status == 0);
+                    cmp.Status == (int)DatabaseValue.Status.Active);
 
                 var customModuleLists = new List<InspectionViewModel>();
 
@@ -200,7 +200,7 @@ namespace NormeTix.ViewModels
                             cs.ContractID == _capitalWork.ContractID &&
                             cs.Name == formSettingName &&
                             cs.Value == parentCapitalWorkTypeIDString &&
-                            cs.Status == 0);
+                            cs.Status == (int)DatabaseValue.Status.Active);
 
                         var hasPermission = await _permissionsService.IsCompanyAndUserAllowed(
                             inspectionType.CompanyID ?? default(int),
@@ -365,7 +365,7 @@ namespace NormeTix.ViewModels
                 {
                     Title = _termService.GetTerminology(TerminologyKey.Contract),
                     GetDocumentIds = async () => (await _contractDocumentRepository
-                        .WhereAsync(contractDoc => contractDoc.ContractID == _capitalWork.ContractID && contractDoc.Status == 0))
+                        .WhereAsync(contractDoc => contractDoc.ContractID == _capitalWork.ContractID && contractDoc.Status == (int)DatabaseValue.Status.Active))
                         ?.ConvertAll(contractDoc => new IdAndUniqueId
                         {
                             Id = contractDoc.DocumentID,
@@ -391,7 +391,7 @@ namespace NormeTix.ViewModels
                 {
                     Title = "Capital Work",
                     GetDocumentIds = async () => (await _capitalWorkDocumentRepository
-                        .WhereAsync(capitalWorkDoc => capitalWorkDoc.CapitalWorkID == CapitalWorkID && capitalWorkDoc.Status == 0))
+                        .WhereAsync(capitalWorkDoc => capitalWorkDoc.CapitalWorkID == CapitalWorkID && capitalWorkDoc.Status == (int)DatabaseValue.Status.Active))
                         ?.ConvertAll(capitalWorkDoc => new IdAndUniqueId
                         {
                             Id = capitalWorkDoc.DocumentID,

@@ -340,7 +340,7 @@ namespace NormeTix.ViewModels
 
             // Photos
             Photos.Clear();
-            Photos.AddRange((await _photoService.Repository.WhereAsync(photo => photo.SourceTableName == "CapitalWorkTask" && photo.SourceTableID == _task._id && photo.Status == 0)).ToList());
+            Photos.AddRange((await _photoService.Repository.WhereAsync(photo => photo.SourceTableName == "CapitalWorkTask" && photo.SourceTableID == _task._id && photo.Status == (int)DatabaseValue.Status.Active)).ToList());
 
             string amountString = string.Empty;
 
@@ -394,12 +394,12 @@ namespace NormeTix.ViewModels
         {
             // Tasks
 
-            IEnumerable<ITask> taskFieldLogs = await _capitalWorkTaskFieldLogRepository.WhereAsync(t => (t.CapitalWorkTypeID == null || t.CapitalWorkTypeID == this._capitalWork.CapitalWorkTypeID) && t.ContractID == this._capitalWork.ContractID && t.Status == 0);
+            IEnumerable<ITask> taskFieldLogs = await _capitalWorkTaskFieldLogRepository.WhereAsync(t => (t.CapitalWorkTypeID == null || t.CapitalWorkTypeID == this._capitalWork.CapitalWorkTypeID) && t.ContractID == this._capitalWork.ContractID && t.Status == (int)DatabaseValue.Status.Active);
 
-            IEnumerable<IAction> actions = await _capitalWorkTaskActionRepository.WhereAsync(a => a.CapitalWorkTaskID == _task._id && a.Status == 0);
+            IEnumerable<IAction> actions = await _capitalWorkTaskActionRepository.WhereAsync(a => a.CapitalWorkTaskID == _task._id && a.Status == (int)DatabaseValue.Status.Active);
             List<int> allActionIDs = actions.Select(a => a._id).ToList();
 
-            List<CapitalWorkTaskActionReferenceItem> actionReferenceItems = await _capitalWorkTaskActionReferenceItemRepository.WhereAsync(ari => allActionIDs.Contains(ari.CapitalWorkTaskActionID) && ari.Status == 0);
+            List<CapitalWorkTaskActionReferenceItem> actionReferenceItems = await _capitalWorkTaskActionReferenceItemRepository.WhereAsync(ari => allActionIDs.Contains(ari.CapitalWorkTaskActionID) && ari.Status == (int)DatabaseValue.Status.Active);
             actionReferenceItems.ForEach(ari => { ari.TaskID = actions.FirstOrDefault(a => a._id == ari.ActionID)?.TaskID ?? 0; });
 
             // Asset type
@@ -613,7 +613,7 @@ namespace NormeTix.ViewModels
 
                 if (taskToSave.JobID.HasValue && completing)
                 {
-                    var settingForString = (await _contractSettingRepository.FindAsync(cs => cs.ContractID == _contractId && cs.Name == "CompleteJobFromCapitalWorkTask" && cs.Status == 0))?.Value.ToLower();
+                    var settingForString = (await _contractSettingRepository.FindAsync(cs => cs.ContractID == _contractId && cs.Name == "CompleteJobFromCapitalWorkTask" && cs.Status == (int)DatabaseValue.Status.Active))?.Value.ToLower();
 
                     if (settingForString == true.ToString().ToLower())
                     {
@@ -684,7 +684,7 @@ namespace NormeTix.ViewModels
                 return;
             }
 
-            var previousCompleteHoldPoint = await _capitalWorkTaskRepository.FindAsync(cwt => cwt.CapitalWorkID == _capitalWork._id && cwt.SortOrder < _task.SortOrder && cwt.Status == 0 && cwt.HoldPoint == true && (cwt.HoldPointStatus == null || cwt.HoldPointStatus == 2));
+            var previousCompleteHoldPoint = await _capitalWorkTaskRepository.FindAsync(cwt => cwt.CapitalWorkID == _capitalWork._id && cwt.SortOrder < _task.SortOrder && cwt.Status == (int)DatabaseValue.Status.Active && cwt.HoldPoint == true && (cwt.HoldPointStatus == null || cwt.HoldPointStatus == 2));
 
             if (previousCompleteHoldPoint != null)
             {

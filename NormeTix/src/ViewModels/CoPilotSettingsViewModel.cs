@@ -287,7 +287,7 @@ namespace NormeTix.ViewModels
         {
             // Only contracts with Status 0 are offered, sorted by name.
             var contracts = (await _contractRepository
-                .WhereAsync(c => c.Status == 0))?.OrderBy(c => c.Name);
+                .WhereAsync(c => c.Status == (int)DatabaseValue.Status.Active))?.OrderBy(c => c.Name);
 
             // Defaults are stored as one list keyed by contract id, with the intervention id held
             // as text.

@@ -81,14 +81,14 @@ namespace NormeTix.ViewModels
                 // filtered out) and with status 0 are used. They must be loaded before levels,
                 // items and permissions, because all of those are filtered by these IDs.
                 _allContractAssetHierarchies = await _contractAssetHierarchyRepository.WhereAsync(
-                    cah => visibleContractIds.Contains(cah.ContractID) && cah.Status == 0);
+                    cah => visibleContractIds.Contains(cah.ContractID) && cah.Status == (int)DatabaseValue.Status.Active);
                 List<int> validAssetHierarchyIDs = _allContractAssetHierarchies.ConvertAll(cah => cah.AssetHierarchyID);
                 // A hierarchy is kept if it has no creating company or was created by the current
                 // company.
                 _allAssetHierarchies = await _assetHierarchyRepository.WhereAsync(
-                    ah => validAssetHierarchyIDs.Contains(ah._id) && (ah.CreatedCompanyID == null || ah.CreatedCompanyID == App.CompanyID) && ah.Status == 0);
+                    ah => validAssetHierarchyIDs.Contains(ah._id) && (ah.CreatedCompanyID == null || ah.CreatedCompanyID == App.CompanyID) && ah.Status == (int)DatabaseValue.Status.Active);
                 _allAssetHierarchyLevels = await _assetHierarchyLevelRepository.WhereAsync(
-                    ahl => validAssetHierarchyIDs.Contains(ahl.AssetHierarchyID) && (ahl.Status == 0));
+                    ahl => validAssetHierarchyIDs.Contains(ahl.AssetHierarchyID) && (ahl.Status == (int)DatabaseValue.Status.Active));
 
                 List<int> ahlIDs = _allAssetHierarchyLevels.ConvertAll(ahl => ahl._id);
                 _allAssetHierarchyItems = new List<AssetHierarchyItem>();
@@ -203,17 +203,17 @@ namespace NormeTix.ViewModels
 
                 _parameter.Stages = EnumerationModel.GetObjectsFromEnumeration(typeof(AssetStage));
                 _parameter.Criticalities = await _assetCriticalityRepository.WhereAsync(
-                    ac => ac.Status == 0 && ac.CompanyID == _parameter.CompanyID);
+                    ac => ac.Status == (int)DatabaseValue.Status.Active && ac.CompanyID == _parameter.CompanyID);
                 _parameter.Conditions = await _assetConditionRepository.WhereAsync(
-                    ac => ac.Status == 0 && ac.CompanyID == _parameter.CompanyID);
+                    ac => ac.Status == (int)DatabaseValue.Status.Active && ac.CompanyID == _parameter.CompanyID);
                 _parameter.Risks = await _assetRiskRepository.WhereAsync(
-                    r => r.Status == 0
+                    r => r.Status == (int)DatabaseValue.Status.Active
                     && r.CompanyID == _parameter.CompanyID
                     && r.AssetTypeID == _parameter.AssetTypeID);
 
-                _parameter.AllReferenceItems = await _referenceItemRepository.WhereAsync(ri => ri.Status == 0);
+                _parameter.AllReferenceItems = await _referenceItemRepository.WhereAsync(ri => ri.Status == (int)DatabaseValue.Status.Active);
                 _parameter.Units = await _unitRepository.WhereAsync(
-                    u => u.CompanyID == AssetType.CompanyID && u.Status == 0);
+                    u => u.CompanyID == AssetType.CompanyID && u.Status == (int)DatabaseValue.Status.Active);
 
                 _parameter.SelectedParentAsset = null;
                 // The parent is looked up by unique ID first, because a parent made on the device
@@ -225,7 +225,7 @@ namespace NormeTix.ViewModels
                     _parameter.SelectedParentAsset = await _assetService.FindAssetCore(_parameter.ParentAssetID ?? 0);
 
                 _parameter.Classifications = await _classificationRepository.WhereAsync(
-                    c => c.Status == 0 && c.CompanyID == _parameter.CompanyID);
+                    c => c.Status == (int)DatabaseValue.Status.Active && c.CompanyID == _parameter.CompanyID);
 
                 _parameter.ParentAssetType = await _assetTypeService.Repository.FindAsync(_parameter.ParentAssetTypeID);
 

@@ -529,7 +529,7 @@ namespace NormeTix.ViewModels
                         .WhereAsync(
                             al =>
                                 al.AssetID == AssetID &&
-                                al.Status == 0);
+                                al.Status == (int)DatabaseValue.Status.Active);
 
                     string calculatedWkt = null;
 
@@ -618,7 +618,7 @@ namespace NormeTix.ViewModels
                         .WhereAsync(
                             ari =>
                                 ari.AssetID == this._parameter.AssetID &&
-                                ari.Status == 0);
+                                ari.Status == (int)DatabaseValue.Status.Active);
 
                     existingAssetReferenceItems.ForEach(ari => ari.Status = 1);
 

@@ -245,12 +245,12 @@ namespace NormeTix.ViewModels
                             if (SelectedContract != null)
                             {
                                 contractAssets = await _contractAssetRepository.WhereAsync((ca) => ca.AssetID ==
-                                    asset._id && ca.ContractID == SelectedContract._id && ca.Status == 0);
+                                    asset._id && ca.ContractID == SelectedContract._id && ca.Status == (int)DatabaseValue.Status.Active);
                             }
                             else
                             {
                                 contractAssets = await _contractAssetRepository.WhereAsync((ca) => ca.AssetID ==
-                                    asset._id && ca.Status == 0);
+                                    asset._id && ca.Status == (int)DatabaseValue.Status.Active);
                             }
 
                             if (contractAssets.Count == 1)

@@ -206,7 +206,7 @@ namespace NormeTix.ViewModels
                 // Only inspections with Status 0 are copied. A UniqueID match is tried first, and
                 // the local ID covers groups that have no UniqueID yet.
                 var inspectionsToCopy = await _inspectionService.Repository.WhereAsync(
-                    i => i.Status == 0
+                    i => i.Status == (int)DatabaseValue.Status.Active
                             && ((i.InspectionGroupUniqueID != null && i.InspectionGroupUniqueID == groupUniqueId)
                                 || i.InspectionGroupID == groupId));
 

@@ -145,7 +145,7 @@ namespace NormeTix.ViewModels
                      (iss.InspectionUniqueID == null &&
                       iss.InspectionID == InspectionWithRouteRoad.Inspection._id)) &&
                     iss.InspectionStatus != 7 &&
-                    iss.Status == 0))
+                    iss.Status == (int)DatabaseValue.Status.Active))
                 .OrderByDescending(iss => iss.StatusDate)
                 .ThenByDescending(iss => iss.Modified)
                 .ThenByDescending(iss => iss._id)
@@ -431,7 +431,7 @@ namespace NormeTix.ViewModels
                     // points to this one as its parent.
                     if (await inspectionRepository.CountAsync(i =>
                         i.SurveillanceParentInspectionID == inspectionID &&
-                        i.Status == 0) > 0)
+                        i.Status == (int)DatabaseValue.Status.Active) > 0)
                     {
                         menuItems.Add(viewInspectionSurveillanceOption);
                     }
@@ -558,7 +558,7 @@ namespace NormeTix.ViewModels
         {
             // These arguments are changed in place and handed on to the edit screen, so values set
             // here stay on _parameters after it closes.
-            _parameters.AllReferenceItems = await _referenceItemRepository.WhereAsync(ri => ri.Status == 0);
+            _parameters.AllReferenceItems = await _referenceItemRepository.WhereAsync(ri => ri.Status == (int)DatabaseValue.Status.Active);
             _parameters.Collapsible = false;
             _parameters.CloseOnSave = true;
             _parameters.Inspection = InspectionWithRouteRoad.Inspection;
@@ -617,7 +617,7 @@ namespace NormeTix.ViewModels
                 var inspectionStatus = (await _inspectionStatusRepository.WhereAsync(iss =>
                         iss.InspectionID == InspectionWithRouteRoad.Inspection._id &&
                         iss.InspectionStatus != 7 &&
-                        iss.Status == 0))
+                        iss.Status == (int)DatabaseValue.Status.Active))
                     .OrderByDescending(iss => iss.StatusDate)
                     .ThenByDescending(iss => iss.Modified)
                     .ThenByDescending(iss => iss._id)

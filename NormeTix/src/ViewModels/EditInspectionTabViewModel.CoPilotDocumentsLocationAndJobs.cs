@@ -66,7 +66,7 @@ namespace NormeTix.ViewModels
                 // Only active settings (status 0) are used. The value is parsed as an int and
                 // stored per contract. A later row for the same contract overwrites an earlier
                 // one, and values that do not parse are ignored.
-                var allKeywordDetectionModeSettings = (await _contractSettingRepository.WhereAsync(setting => setting.Name == "Co Pilot Keyword Detection Mode" && setting.Status == 0)).Where(setting => setting.Name == "Co Pilot Keyword Detection Mode");
+                var allKeywordDetectionModeSettings = (await _contractSettingRepository.WhereAsync(setting => setting.Name == "Co Pilot Keyword Detection Mode" && setting.Status == (int)DatabaseValue.Status.Active)).Where(setting => setting.Name == "Co Pilot Keyword Detection Mode");
                 foreach (var keywordDetetionSetting in allKeywordDetectionModeSettings)
                 {
                     if (int.TryParse(keywordDetetionSetting.Value, out var value))

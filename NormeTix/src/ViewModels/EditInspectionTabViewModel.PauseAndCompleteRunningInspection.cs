@@ -42,7 +42,7 @@ namespace NormeTix.ViewModels
                     var re = await _inspectionStatusRepository.FindAsync(iss =>
                         (lastRunningInspectionUniqueID != null && iss.InspectionUniqueID == lastRunningInspectionUniqueID ||
                          iss.InspectionID == lastRunningInspectionID) &&
-                        iss.InspectionStatus == (int) DatabaseValue.InspectionStatus.Completed && iss.Status == 0);
+                        iss.InspectionStatus == (int) DatabaseValue.InspectionStatus.Completed && iss.Status == (int)DatabaseValue.Status.Active);
                     if (re != null)
                     {
                         return;

@@ -47,7 +47,7 @@ namespace NormeTix.ViewModels
 
                 // Only status-0 tracking entries are read, in one query covering every inspection
                 // in the group.
-                var currentInspectionTrackingEntities = await _inspectionTrackingRepository.WhereAsync(it => inspectionIDs.Contains(it.InspectionID) && it.Status == 0);
+                var currentInspectionTrackingEntities = await _inspectionTrackingRepository.WhereAsync(it => inspectionIDs.Contains(it.InspectionID) && it.Status == (int)DatabaseValue.Status.Active);
 
                 await InspectionMapViewModel.RenderAllTrackingLinesOnMap(currentInspectionTrackingEntities, allPoints, inspectionGroupID);
 
@@ -68,7 +68,7 @@ namespace NormeTix.ViewModels
                 // null point list stays null.
                 List<Point> allPoints = allPointsInRoute != null ? allPointsInRoute.Where(p => p.RoadID == roadID).ToList() : null;
 
-                var inspectionTrackingEntities = await _inspectionTrackingRepository.WhereAsync(it => it.InspectionID == inspectionID && it.Status == 0);
+                var inspectionTrackingEntities = await _inspectionTrackingRepository.WhereAsync(it => it.InspectionID == inspectionID && it.Status == (int)DatabaseValue.Status.Active);
 
                 if (InspectionMapViewModel != null)
                     InspectionMapViewModel.UpdateTrackingLinesForInspection(_allInspectionLocations, inspectionTrackingEntities, allPoints, inspectionID);

@@ -36,7 +36,7 @@ public partial class EditInspectionViewModel : MvxViewModel<EditInspectionViewMo
         AllowedCouncilIds = (await UserValues.CouncilIds(_systemUserRepository, _councilService, _userCouncilRepository, _companyContractService.Repository, _userContractRepository, true)).ToList();
         // Only council roads on the asset's road, in an allowed council, with status 0 are
         // counted.
-        foreach (var cr in await _councilRoadRepository.WhereAsync(cr => AllowedCouncilIds.Contains(cr.CouncilID) && SelectedAsset.RoadID == (int?)cr.RoadID && cr.Status == 0))
+        foreach (var cr in await _councilRoadRepository.WhereAsync(cr => AllowedCouncilIds.Contains(cr.CouncilID) && SelectedAsset.RoadID == (int?)cr.RoadID && cr.Status == (int)DatabaseValue.Status.Active))
         {
             var range = ChainageRange.CreateFromChainage(Direction, cr.ChainageFromForward, cr.ChainageToForward, cr.ChainageFromReverse, cr.ChainageToReverse);
             ApplicableCouncilChainageRanges.Add(range);

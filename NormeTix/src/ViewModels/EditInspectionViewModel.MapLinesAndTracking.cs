@@ -493,7 +493,7 @@ namespace NormeTix.ViewModels
 
                 // Both ID matches are grouped, so either one counts only when the child's Status
                 // is 0.
-                var otherDirectionInspection = ChildInspections.Find(i => (i.OtherDirectionInspectionUniqueID == Inspection.UniqueID || i.OtherDirectionInspectionID == Inspection._id) && i.Status == 0);
+                var otherDirectionInspection = ChildInspections.Find(i => (i.OtherDirectionInspectionUniqueID == Inspection.UniqueID || i.OtherDirectionInspectionID == Inspection._id) && i.Status == (int)DatabaseValue.Status.Active);
                 if (otherDirectionInspection != null)
                 {
                     // Just show the section not covered by the current direction
@@ -649,7 +649,7 @@ namespace NormeTix.ViewModels
 
                 // As in UpdateInspectionLinesOnMap, both ID matches are grouped here, so either
                 // one counts only when the child's Status is 0.
-                var otherDirectionInspection = ChildInspections.Find(i => (i.OtherDirectionInspectionUniqueID == Inspection.UniqueID || i.OtherDirectionInspectionID == Inspection._id) && i.Status == 0);
+                var otherDirectionInspection = ChildInspections.Find(i => (i.OtherDirectionInspectionUniqueID == Inspection.UniqueID || i.OtherDirectionInspectionID == Inspection._id) && i.Status == (int)DatabaseValue.Status.Active);
                 if (otherDirectionInspection != null)
                 {
                     // Just show the section not covered by the current direction

@@ -482,7 +482,7 @@ namespace NormeTix.ViewModels
         public async Task LoadJobs()
         {
             // Only jobs with Status 0 that are linked to this inspection are listed.
-            var jobs = await _jobRepository.WhereAsync(job => job.InspectionID == Inspection._id && job.Status == 0);
+            var jobs = await _jobRepository.WhereAsync(job => job.InspectionID == Inspection._id && job.Status == (int)DatabaseValue.Status.Active);
 
             Jobs.Clear();
             Jobs.AddRange(jobs);

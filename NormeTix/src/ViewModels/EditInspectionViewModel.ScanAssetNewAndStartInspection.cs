@@ -74,7 +74,7 @@ namespace NormeTix.ViewModels
                 var actionUniqueIds = actions.Select(a => a.UniqueID);
                 // Reference items are matched by action UniqueID when they carry one, or else by
                 // action id, and only those with Status 0 are taken.
-                var refItems = await _inspectionActionReferenceItemRepository.WhereAsync(iari => iari.Status == 0 &&
+                var refItems = await _inspectionActionReferenceItemRepository.WhereAsync(iari => iari.Status == (int)DatabaseValue.Status.Active &&
                     (iari.InspectionActionUniqueID != null && actionUniqueIds.Contains(iari.InspectionActionUniqueID) || actionIds.Contains(iari.InspectionActionID))).ConfigureAwait(false);
 
                 foreach (var taskGroupViewModel in TaskGroups)

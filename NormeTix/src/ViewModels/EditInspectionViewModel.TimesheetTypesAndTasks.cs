@@ -82,17 +82,17 @@ namespace NormeTix.ViewModels
                 {
                     // For an existing inspection, tasks are read regardless of whether they are
                     // still active; asset inspections also take tasks with no inspection type.
-                    tasks = await this._inspectionTaskLogService.Repository.WhereAsync(t => (t.InspectionTypeID == this.Inspection.InspectionTypeID || (this.InspectionTypeCategory == DatabaseValue.InspectionTypeCategory.Asset && t.InspectionTypeID == null)) && t.ContractID == this.Inspection.ContractID && t.Status == 0);
+                    tasks = await this._inspectionTaskLogService.Repository.WhereAsync(t => (t.InspectionTypeID == this.Inspection.InspectionTypeID || (this.InspectionTypeCategory == DatabaseValue.InspectionTypeCategory.Asset && t.InspectionTypeID == null)) && t.ContractID == this.Inspection.ContractID && t.Status == (int)DatabaseValue.Status.Active);
                 }
 
-                IEnumerable<IAction> actions = await this._inspectionActionRepository.WhereAsync(a => a.InspectionID == this.Inspection._id && a.Status == 0);
+                IEnumerable<IAction> actions = await this._inspectionActionRepository.WhereAsync(a => a.InspectionID == this.Inspection._id && a.Status == (int)DatabaseValue.Status.Active);
 
                 // Recorded before grouping so later logic can tell whether this inspection already
                 // has actions.
                 this._hasActions = !actions.IsNullOrEmpty();
 
                 var allActionIDs = actions.Select(ia => ia._id).ToList();
-                var referenceItems = await this._inspectionActionReferenceItemRepository.WhereAsync(ari => allActionIDs.Contains(ari.InspectionActionID) && ari.Status == 0);
+                var referenceItems = await this._inspectionActionReferenceItemRepository.WhereAsync(ari => allActionIDs.Contains(ari.InspectionActionID) && ari.Status == (int)DatabaseValue.Status.Active);
 
                 // Gives each reference item the task of its action; SingleOrDefault throws if two
                 // actions share an _id, and the task stays 0 when none matches.

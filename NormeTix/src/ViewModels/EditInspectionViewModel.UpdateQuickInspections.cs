@@ -33,7 +33,7 @@ namespace NormeTix.ViewModels
             {
                 List<Inspection> allApplicableQuickInspections =
                     await _inspectionService.Repository.WhereAsync(inspection =>
-                        inspection.Status == 0 &&
+                        inspection.Status == (int)DatabaseValue.Status.Active &&
                         inspection.QuickInspectionParentID == Inspection._id);
 
                 // The list is cleared before the asset query so earlier entries never stay beside

@@ -54,7 +54,7 @@ namespace NormeTix.ViewModels
 
                 // This finds the active dual carriageways for the road. When there are none, the
                 // allowed ranges are mirrored onto the opposite carriageway below.
-                var roadCarriageways = await roadCarriagewayService.WhereAsync(rc => rc.RoadID == SelectedAsset.RoadID && rc.Status == 0 && rc.DualCarriageway == true);
+                var roadCarriageways = await roadCarriagewayService.WhereAsync(rc => rc.RoadID == SelectedAsset.RoadID && rc.Status == (int)DatabaseValue.Status.Active && rc.DualCarriageway == true);
 
 
                 var carriageway = SelectedCarriageway;

@@ -76,7 +76,7 @@ namespace NormeTix.ViewModels
                 }
             }
 
-            ContractSetting requiredPhotoCountMandatorySetting = await _contractSettingRepository.FindAsync(cs => cs.Status == 0 && cs.Name == "RequiredPhotoCountMandatory" && cs.ContractID == SelectedContract._id);
+            ContractSetting requiredPhotoCountMandatorySetting = await _contractSettingRepository.FindAsync(cs => cs.Status == (int)DatabaseValue.Status.Active && cs.Name == "RequiredPhotoCountMandatory" && cs.ContractID == SelectedContract._id);
 
             // A missing setting or value counts as "false". The comparison ignores case, so "True"
             // also enables the override.

@@ -446,7 +446,7 @@ namespace NormeTix.ViewModels
 			var workflowIDForJobTypeSettingName =
 				$"{WorkflowViewModel.WorkflowContractSetting.WorkflowIDForJobType}_{jobTypeId}";
 			var workflowIDForJobType = await _contractSettingRepository.FindAsync(
-				cs => cs.Name == workflowIDForJobTypeSettingName && cs.ContractID == contractId && cs.Status == 0,
+				cs => cs.Name == workflowIDForJobTypeSettingName && cs.ContractID == contractId && cs.Status == (int)DatabaseValue.Status.Active,
 				CancellationToken.None);
 
 			// A missing or non-numeric workflow setting leaves _childJobDefaultWorkflowStatus
@@ -460,7 +460,7 @@ namespace NormeTix.ViewModels
 			var defaultItemSettingName =
 				$"{WorkflowViewModel.WorkflowDefaultItemSetting.ForJobType}_{jobTypeId}";
 			var defaultItem = await _contractSettingRepository.FindAsync(
-				cs => cs.Name == defaultItemSettingName && cs.Status == 0 && cs.ContractID == contractId, CancellationToken.None);
+				cs => cs.Name == defaultItemSettingName && cs.Status == (int)DatabaseValue.Status.Active && cs.ContractID == contractId, CancellationToken.None);
 
 			// Only a setting that parses as an integer replaces the cached default workflow
 			// status, and the result may be null if the item is not found.

@@ -35,10 +35,10 @@ namespace NormeTix.ViewModels
             // Only settings with Status 0 are considered.
             var mergedSettings = contractId is null
                 ? await _contractSettingRepository.WhereAsync(setting => settingNames.Contains(setting.Name)
-                                                                                        && setting.Status == 0)
+                                                                                        && setting.Status == (int)DatabaseValue.Status.Active)
                 : await _contractSettingRepository.WhereAsync(setting => setting.ContractID == contractId
                                                                                         && settingNames.Contains(setting.Name)
-                                                                                        && setting.Status == 0);
+                                                                                        && setting.Status == (int)DatabaseValue.Status.Active);
 
             // Default used when the setting is missing or not an integer.
             _dueDateReassignmentMode = DueDateReassignmentMode.OnFirstAssignment;

@@ -85,7 +85,7 @@ namespace NormeTix.ViewModels
                     if (DeterminedClassification == null)
                     {
                         var classification = (await _classificationService.Repository.WhereAsync(c =>
-                            c.Status == 0 && c.RoadClass == originalJob.RoadCategory &&
+                            c.Status == (int)DatabaseValue.Status.Active && c.RoadClass == originalJob.RoadCategory &&
                             c.CompanyID == AssetType.CompanyID)).FirstOrDefault();
                         
                         DeterminedClassification = classification;
@@ -151,7 +151,7 @@ namespace NormeTix.ViewModels
 
                         var defineNewDueDateSetting =
                             await _contractSettingRepository.FindAsync(cs =>
-                                cs.Status == 0 && cs.Name == addDaysToChildSettingName &&
+                                cs.Status == (int)DatabaseValue.Status.Active && cs.Name == addDaysToChildSettingName &&
                                 cs.ContractID == SelectedContract._id);
 
                         // Only the exact string "true" copies the made-safe due date onto the new

@@ -43,7 +43,7 @@ namespace NormeTix.ViewModels
                     if (councilIds != null)
                     {
                         // get the active council roads on the asset's road for the selected councils
-                        councilRoads = await _councilRoadRepository.WhereAsync(cr => councilIds.Contains(cr.CouncilID) && this.SelectedAsset.RoadID == cr.RoadID && cr.Status == 0);
+                        councilRoads = await _councilRoadRepository.WhereAsync(cr => councilIds.Contains(cr.CouncilID) && this.SelectedAsset.RoadID == cr.RoadID && cr.Status == (int)DatabaseValue.Status.Active);
 
                         // because the council roads are bounded in various ways, we need to collate all of them to get the chainage range
                         // we could have one council road that includes 0-1000 and another that covers 1000-1500

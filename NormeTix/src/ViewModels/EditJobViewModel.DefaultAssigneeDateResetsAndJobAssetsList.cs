@@ -23,7 +23,7 @@ namespace NormeTix.ViewModels
         {
             if (DisplayedJobType == null)
                 return;
-            ContractJobType contractJobType = await _contractJobTypeRepository.FindAsync(cjt => cjt.ContractID == SelectedContract._id && cjt.JobTypeID == DisplayedJobType._id && cjt.Status == 0);
+            ContractJobType contractJobType = await _contractJobTypeRepository.FindAsync(cjt => cjt.ContractID == SelectedContract._id && cjt.JobTypeID == DisplayedJobType._id && cjt.Status == (int)DatabaseValue.Status.Active);
             if (contractJobType != null && contractJobType.DefaultAssignmentCompany != null)
             {
                 // Negative values are special assignment modes; zero or positive values are a

@@ -43,13 +43,13 @@ namespace NormeTix.ViewModels
 						var parentAssetType = await _assetTypeService.Repository.FindAsync(parentAsset?.AssetTypeID);
 						if (parentAssetType != null)
 						{
-							var parentRoadClass = await _classificationService.Repository.WhereAsync(c => c.Status == 0
+							var parentRoadClass = await _classificationService.Repository.WhereAsync(c => c.Status == (int)DatabaseValue.Status.Active
 																									  && c.RoadClass == (int?)parentJob.RoadCategory
 																									  && c.CompanyID == parentAssetType.CompanyID);
 							// With no matching active classification, responses are matched
 							// against road class 0.
 							var parentRoadClassValue = parentRoadClass?.FirstOrDefault()?.RoadClass ?? 0;
-							var parentResponses = await _responseRepository.WhereAsync(r => r.Status == 0
+							var parentResponses = await _responseRepository.WhereAsync(r => r.Status == (int)DatabaseValue.Status.Active
 																						 && r.InterventionID == parentIntervention._id
 																						 && r.RoadClass == parentRoadClassValue
 																						 && (r.Priority == null || r.Priority == (int?)parentJob.Priority));

@@ -64,7 +64,7 @@ namespace NormeTix.ViewModels
                     NewJob = false;
                     // Only child jobs with Status 0 are kept; other statuses are left out.
                     _childSimilarJobs = await _jobRepository.WhereAsync(
-                        job => job.ParentJobID == Job._id && job.Status == 0);
+                        job => job.ParentJobID == Job._id && job.Status == (int)DatabaseValue.Status.Active);
 
                     // Completed values 1 and 2 both count as completed here; every other value,
                     // including 0, leaves the job editable.
@@ -130,12 +130,12 @@ namespace NormeTix.ViewModels
                         ? null
                         : (await _classificationService.Repository.WhereAsync(classification =>
                             classification.RoadClass == _determinedResponse.RoadClass &&
-                            classification.Status == 0 &&
+                            classification.Status == (int)DatabaseValue.Status.Active &&
                             (int?)classification.CompanyID == AssetType.CompanyID))?.FirstOrDefault();
                     DeterminedHazardResponse = DeterminedResponse?.HazardResponseID == null
                         ? null
                         : (await _hazardResponseRepository.WhereAsync(hazardResponse =>
-                            hazardResponse.Status == 0 &&
+                            hazardResponse.Status == (int)DatabaseValue.Status.Active &&
                             hazardResponse._id == DeterminedResponse.HazardResponseID))?.FirstOrDefault();
 
                     await PopulatePriorities();
@@ -189,7 +189,7 @@ namespace NormeTix.ViewModels
                     // ordered by ActualModified, oldest first.
                     var orderedComments = (await _jobCommentRepository.WhereAsync(comment =>
                             (comment.JobID == Job._id || comment.JobID == Job.LinkedJobID) &&
-                            comment.Status == 0))
+                            comment.Status == (int)DatabaseValue.Status.Active))
                         ?.OrderBy(comment => comment.ActualModified).ToList();
 
                     // If WhereAsync returned null, orderedComments is null and the Select throws,

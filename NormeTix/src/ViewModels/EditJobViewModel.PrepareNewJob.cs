@@ -147,9 +147,9 @@ namespace NormeTix.ViewModels
                         ? await _contractAssetRepository.WhereAsync(ca =>
                             ca.AssetID == asset._id &&
                             ca.ContractID == SelectedContract._id &&
-                            ca.Status == 0)
+                            ca.Status == (int)DatabaseValue.Status.Active)
                         : await _contractAssetRepository.WhereAsync(ca =>
-                            ca.AssetID == asset._id && ca.Status == 0);
+                            ca.AssetID == asset._id && ca.Status == (int)DatabaseValue.Status.Active);
 
                     if (contractAssets.Count == 1)
                     {

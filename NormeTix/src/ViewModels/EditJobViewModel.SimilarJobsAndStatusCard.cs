@@ -55,7 +55,7 @@ namespace NormeTix.ViewModels
                 parentJobIds = new List<int> { Job.LinkedJobID.Value };
                 // Sibling jobs under the same linked parent with Status 0 also contribute their
                 // photos as parent sources.
-                var otherParentJobs = await _jobRepository.WhereAsync(job => job.ParentJobID == Job.LinkedJobID && job.Status == 0);
+                var otherParentJobs = await _jobRepository.WhereAsync(job => job.ParentJobID == Job.LinkedJobID && job.Status == (int)DatabaseValue.Status.Active);
                 if (!otherParentJobs.IsNullOrEmpty())
                 {
                     parentJobIds.AddRange(otherParentJobs.ConvertAll(job => job._id));

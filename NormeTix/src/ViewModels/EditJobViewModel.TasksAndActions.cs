@@ -20,13 +20,13 @@ namespace NormeTix.ViewModels
     {
       // A new job takes the job-task service's active tasks; an existing job queries stored tasks
       // with Status 0 for this contract whose InterventionID is null or equals the job's.
-      var activeTasks = newJob ? (await _jobTaskLogService.GetActiveJobTasks(Job.ContractID, Job.InterventionID)) : await _jobTaskLogService.Repository.WhereAsync(t => (t.InterventionID == null || t.InterventionID == Job.InterventionID) && t.ContractID == Job.ContractID && t.Status == 0);
+      var activeTasks = newJob ? (await _jobTaskLogService.GetActiveJobTasks(Job.ContractID, Job.InterventionID)) : await _jobTaskLogService.Repository.WhereAsync(t => (t.InterventionID == null || t.InterventionID == Job.InterventionID) && t.ContractID == Job.ContractID && t.Status == (int)DatabaseValue.Status.Active);
 
-      var activeActions = await _jobActionRepository.WhereAsync(a => a.JobID == Job._id && a.Status == 0);
+      var activeActions = await _jobActionRepository.WhereAsync(a => a.JobID == Job._id && a.Status == (int)DatabaseValue.Status.Active);
 
       var allActionIDs = activeActions.Select(ia => ia._id).ToList();
       var activeActionReferenceItems = await _jobActionReferenceItemRepository.WhereAsync(
-          aih => allActionIDs.Contains(aih.JobActionID) && aih.Status == 0);
+          aih => allActionIDs.Contains(aih.JobActionID) && aih.Status == (int)DatabaseValue.Status.Active);
 
       int? assetTypeId = null;
 

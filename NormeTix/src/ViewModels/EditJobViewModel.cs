@@ -534,7 +534,7 @@ namespace NormeTix.ViewModels
                 // one match, the first returned is used. If there is none,
                 // DeterminedClassification becomes null.
                 var classifications = await _classificationService.Repository.WhereAsync(
-                    c => c.Status == 0 && c.RoadClass == roadCategory && c.CompanyID == AssetType.CompanyID);
+                    c => c.Status == (int)DatabaseValue.Status.Active && c.RoadClass == roadCategory && c.CompanyID == AssetType.CompanyID);
 
                 // A null result from the query is treated the same as no matching classification.
                 DeterminedClassification = classifications != null ? classifications.FirstOrDefault() : null;
@@ -567,7 +567,7 @@ namespace NormeTix.ViewModels
                         r.InterventionID == interventionID &&
                         r.RoadClass == roadClass &&
                         r.Priority != null &&
-                        r.Status == 0);
+                        r.Status == (int)DatabaseValue.Status.Active);
 
                     // Distinct keeps the first occurrence of each value, so the list stays in
                     // ascending order. For example, responses with priorities 3, 1, 3 give [1, 3],

@@ -153,7 +153,7 @@ namespace NormeTix.ViewModels
                 Boolean assetsAllowed = false;
                 // Only asset types with Status 0 are checked. The loop stops at the first type the
                 // user may view, and an empty list leaves the Assets tab hidden.
-                List<AssetType> assetTypes = await _assetTypeService.WhereAsync(assetType => assetType.Status == 0);
+                List<AssetType> assetTypes = await _assetTypeService.WhereAsync(assetType => assetType.Status == (int)DatabaseValue.Status.Active);
                 foreach (AssetType assetType in assetTypes)
                 {
                     if (await _permissionsService.IsCompanyAndUserAllowed(assetType.CompanyID.GetValueOrDefault(), null, null,

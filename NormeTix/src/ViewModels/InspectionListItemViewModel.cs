@@ -666,7 +666,7 @@ namespace NormeTix.ViewModels
                     // View Surveillance appears only if at least one child with status 0 exists
                     // locally.
                     var surveillanceInspections = await inspectionRepository.CountAsync(i =>
-                        i.SurveillanceParentInspectionID == InspectionID && i.Status == 0);
+                        i.SurveillanceParentInspectionID == InspectionID && i.Status == (int)DatabaseValue.Status.Active);
 
                     if (surveillanceInspections > 0)
                     {

@@ -65,7 +65,7 @@ namespace NormeTix.ViewModels
                         inspectionChainageFrom.Value, inspectionChainageTo.Value, false, assetType));
                 }
 
-                var roadCarriageways = await Mvx.IoCProvider.Resolve<IReadableRepositoryAsync<RoadCarriageway>>().WhereAsync(rc => rc.RoadID == inspection.RoadID && rc.Status == 0);
+                var roadCarriageways = await Mvx.IoCProvider.Resolve<IReadableRepositoryAsync<RoadCarriageway>>().WhereAsync(rc => rc.RoadID == inspection.RoadID && rc.Status == (int)DatabaseValue.Status.Active);
 
                 var points = await Mvx.IoCProvider.Resolve<IInspectionService>().GetPointsAndTdisForOtherDirection(inspection, null, null, null, null, inspectionChainageFrom, inspectionChainageTo, preferredPointTypeIds: preferredPointTypeIds);
                 // The points found on the other carriageway may come in either order, so Min and

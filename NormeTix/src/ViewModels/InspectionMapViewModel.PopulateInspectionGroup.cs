@@ -70,7 +70,7 @@ namespace NormeTix.ViewModels
                 {
                     inspectionGroupId
                 }, null);
-                List<InspectionTracking> inspectionTrackingLines = await this._inspectionTrackingRepository.WhereAsync(it => inspectionIDsForTracking.Contains(it.InspectionID) && it.Status == 0);
+                List<InspectionTracking> inspectionTrackingLines = await this._inspectionTrackingRepository.WhereAsync(it => inspectionIDsForTracking.Contains(it.InspectionID) && it.Status == (int)DatabaseValue.Status.Active);
                 if (cancellationToken.IsCancellationRequested)
                     return;
                 // The map is keyed by asset, so if two locations share an asset, the later one

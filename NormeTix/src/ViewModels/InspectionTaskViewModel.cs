@@ -184,7 +184,7 @@ namespace NormeTix.ViewModels
                 .WhereAsync(a =>
                         a.InspectionID == ownerID
                         && a.InspectionTaskID == TaskID
-                        && a.Status == 0
+                        && a.Status == (int)DatabaseValue.Status.Active
                 );
             var allActionIDs = allActions.ConvertAll(a => a._id);
 
@@ -192,7 +192,7 @@ namespace NormeTix.ViewModels
             return await _inspectionActionReferenceItemRepository
                 .WhereAsync(ari =>
                         allActionIDs.Contains(ari.InspectionActionID)
-                        && ari.Status == 0
+                        && ari.Status == (int)DatabaseValue.Status.Active
                 );
         }
 

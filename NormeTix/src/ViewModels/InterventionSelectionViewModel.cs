@@ -53,7 +53,7 @@ namespace NormeTix.ViewModels
         public async Task LoadIntervention(int interventionId)
         {
             var intervention = await _interventionService.Repository.FindAsync(interventionId);
-            SelectedIntervention = intervention?.Status == 0 ? intervention : null;
+            SelectedIntervention = intervention?.Status == (int)DatabaseValue.Status.Active ? intervention : null;
             if (SelectedIntervention != null)
             {
                 // The activity and category lookups run only when the level below was found, so a

@@ -1563,10 +1563,10 @@ namespace NormeTix.ViewModels
 					switch (ItemType)
 					{
 						case ListItemType.Job:
-							surveillanceCount = await inspectionService.Repository.CountAsync(i => i.JobID == ID && i.Status == 0);
+							surveillanceCount = await inspectionService.Repository.CountAsync(i => i.JobID == ID && i.Status == (int)DatabaseValue.Status.Active);
 							break;
 						case ListItemType.CapitalWork:
-							surveillanceCount = await inspectionService.Repository.CountAsync(i => i.CapitalWorkID == ID && i.Status == 0);
+							surveillanceCount = await inspectionService.Repository.CountAsync(i => i.CapitalWorkID == ID && i.Status == (int)DatabaseValue.Status.Active);
 							break;
 					}
 					if (surveillanceCount > 0)

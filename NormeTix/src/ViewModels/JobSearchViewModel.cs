@@ -487,7 +487,7 @@ namespace NormeTix.ViewModels
                 };
 
 
-            List<Contract> contracts = await _contractService.WhereAsync(c => c.Status == 0);
+            List<Contract> contracts = await _contractService.WhereAsync(c => c.Status == (int)DatabaseValue.Status.Active);
             List<int> contractIDs = contracts.ConvertAll(c => c._id);
 
             List<ContractSetting> contractSettings = await _contractSettingRepository.WhereAsync(s => contactSettingNames.Contains(s.Name) && contractIDs.Contains(s.ContractID));

@@ -156,9 +156,9 @@ namespace NormeTix.ViewModels
         {
             // Only actions with status 0 for this job and task are considered, and only their
             // reference items with status 0 are returned.
-            var actions = await _jobActionRepository.WhereAsync(a => a.JobID == ownerID && a.JobTaskID == TaskID && a.Status == 0);
+            var actions = await _jobActionRepository.WhereAsync(a => a.JobID == ownerID && a.JobTaskID == TaskID && a.Status == (int)DatabaseValue.Status.Active);
             var allActionIDs = actions.ConvertAll(a => a._id);
-            return await _jobActionReferenceItemRepository.WhereAsync(ari => (allActionIDs.Contains(ari.JobActionID) && ari.Status == 0));
+            return await _jobActionReferenceItemRepository.WhereAsync(ari => (allActionIDs.Contains(ari.JobActionID) && ari.Status == (int)DatabaseValue.Status.Active));
         }
 
         public override async Task<bool> SaveActionReferenceItems(List<IActionReferenceItem> actionReferenceItems)

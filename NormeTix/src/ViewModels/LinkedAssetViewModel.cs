@@ -305,7 +305,7 @@ namespace NormeTix.ViewModels
                 bool isParent = parentAsset != null && !new[] {1, 3}.Contains(parentAsset.Stage) && await _assetTypeParentRepository
                     .AsQueryable()
                     .Any(link =>
-                        link.ParentAssetTypeID == parentAsset.AssetTypeID && link.ChildAssetTypeID == linkedAsset.Asset.AssetTypeID && link.AutoAddParentToJob == true && link.Status == 0);
+                        link.ParentAssetTypeID == parentAsset.AssetTypeID && link.ChildAssetTypeID == linkedAsset.Asset.AssetTypeID && link.AutoAddParentToJob == true && link.Status == (int)DatabaseValue.Status.Active);
 
                 if (isParent)
                 {
@@ -345,7 +345,7 @@ namespace NormeTix.ViewModels
             }
 
             var assetTypeParents = await _assetTypeParentRepository.WhereAsync(parent =>
-                parent.ParentAssetTypeID == linkedAsset.Asset.AssetTypeID && parent.AutoAddChildToJob == true && parent.Status == 0);
+                parent.ParentAssetTypeID == linkedAsset.Asset.AssetTypeID && parent.AutoAddChildToJob == true && parent.Status == (int)DatabaseValue.Status.Active);
 
             if (assetTypeParents == null || assetTypeParents.Count == 0)
             {
@@ -360,7 +360,7 @@ namespace NormeTix.ViewModels
 
             if (assetType.SpatialType == (int)DatabaseValue.AssetTypeSpatialType.Linear)
             {
-                assetLocations = await _assetLocationService.Repository.WhereAsync(al => al.Status == 0 && al.AssetID == linkedAsset.JobAsset.AssetID);
+                assetLocations = await _assetLocationService.Repository.WhereAsync(al => al.Status == (int)DatabaseValue.Status.Active && al.AssetID == linkedAsset.JobAsset.AssetID);
                 // Throws if the asset has no active locations, because Max runs on an empty list.
                 maxChainage = assetLocations.Max(al => al.ChainageTo);
 

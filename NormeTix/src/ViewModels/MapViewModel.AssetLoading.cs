@@ -255,7 +255,7 @@ namespace NormeTix.ViewModels
                 // excluded contracts. They are ordered by SortOrder, so rule order decides which
                 // style applies.
                 _assetFilter.ConditionalStyling = (await _assetConditionalStylingRepository.WhereAsync(
-                    (cs => assetTypeIDs.Contains(cs.AssetTypeID) && !notContractIdSolid.Contains(cs.ContractID) && cs.Status == 0))).OrderBy(cs => cs.SortOrder).ToList();
+                    (cs => assetTypeIDs.Contains(cs.AssetTypeID) && !notContractIdSolid.Contains(cs.ContractID) && cs.Status == (int)DatabaseValue.Status.Active))).OrderBy(cs => cs.SortOrder).ToList();
 
                 var itemList = await _assetLocationAssetService.GetAssetLocationsFromContractRoads(_assetFilter);
 

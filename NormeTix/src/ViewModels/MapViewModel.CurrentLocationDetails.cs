@@ -66,7 +66,7 @@ namespace NormeTix.ViewModels
                 // range test needs a value. When no row matches, road is null and is handled as a
                 // single carriageway below.
                 var road = chainage == null? null: await _roadCarriagewayRepository.FindAsync(
-                    rc => rc.RoadID == _currentLocationAsset.RoadId && rc.Status == 0 &&
+                    rc => rc.RoadID == _currentLocationAsset.RoadId && rc.Status == (int)DatabaseValue.Status.Active &&
                         rc.Carriageway == _currentLocationAsset.AssetLocationCarriageway &&
                         rc.StartTDI <= chainage && rc.EndTDI >= chainage);
 

@@ -423,9 +423,9 @@ namespace NormeTix.ViewModels
                 CurrentLocationSelectedAssetType = currentLocationAssetType;
                 // Only active contract asset types with Status 0 are used, and only active asset
                 // types with spatial type 1 are offered for current location info, sorted by name.
-                var contractAssetTypes = await _contractAssetTypeRepository.WhereAsync(cat => cat.Status == 0);
+                var contractAssetTypes = await _contractAssetTypeRepository.WhereAsync(cat => cat.Status == (int)DatabaseValue.Status.Active);
                 var assetTypeIds = contractAssetTypes.Select(cat => cat.AssetTypeID);
-                var assetTypes = await assetTypeRepository.WhereAsync(at => assetTypeIds.Contains(at._id) && at.SpatialType == (int)DatabaseValue.AssetTypeSpatialType.Linear && at.Status == 0);
+                var assetTypes = await assetTypeRepository.WhereAsync(at => assetTypeIds.Contains(at._id) && at.SpatialType == (int)DatabaseValue.AssetTypeSpatialType.Linear && at.Status == (int)DatabaseValue.Status.Active);
                 CurrentLocationAssetTypes.AddRange(assetTypes.OrderBy(assetType => assetType.Name).Select(at => new MapAssetTypeViewModel() { AssetType = at }));
                 await SetMaximumAssetCount();
                 _userGroupPermissions = new Dictionary<string, bool>();

@@ -304,7 +304,7 @@ namespace NormeTix.ViewModels
 
                 // This header setting holds an empty value and is created on first save. Its id is
                 // what the per-type SettingList rows point to.
-                var inspectionTypeSetting = await _dbSettingsService.SettingRepository.FindAsync(s => s.Name == "Notification_InspectionTypeAssigned" && s.Status == 0);
+                var inspectionTypeSetting = await _dbSettingsService.SettingRepository.FindAsync(s => s.Name == "Notification_InspectionTypeAssigned" && s.Status == (int)DatabaseValue.Status.Active);
                 if (inspectionTypeSetting == null)
                 {
                     inspectionTypeSetting = new Setting

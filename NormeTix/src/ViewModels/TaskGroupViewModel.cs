@@ -66,7 +66,7 @@ namespace NormeTix.ViewModels
                                      .ToList();
 
             // Get data needed for the remainder of the setup
-            var assetDefinitions = await assetDefinitionRepository.WhereAsync(ad => ad.AssetTypeID == assetTypeID && ad.Status == 0);
+            var assetDefinitions = await assetDefinitionRepository.WhereAsync(ad => ad.AssetTypeID == assetTypeID && ad.Status == (int)DatabaseValue.Status.Active);
             // An assetTypeID of 0 skips the lookup. With no asset type, no condition or
             // criticality items are injected for any task.
             var assetType = assetTypeID == 0 ? null : await assetTypeRepository.FindAsync(at => at._id == assetTypeID);
@@ -77,7 +77,7 @@ namespace NormeTix.ViewModels
             foreach (ITask task in groupTasks)
             {
                 // Get Reference items for task
-                var referenceItemsForTask = await referenceItemRepository.WhereAsync(ri => ri.Status == 0 && ri.ReferenceID == task.ReferenceID);
+                var referenceItemsForTask = await referenceItemRepository.WhereAsync(ri => ri.Status == (int)DatabaseValue.Status.Active && ri.ReferenceID == task.ReferenceID);
 
                 // Get the appropriate action item, if any, for the task
                 IAction action = actions.FirstOrDefault(ja => ja.TaskID == task.TaskID);
@@ -97,7 +97,7 @@ namespace NormeTix.ViewModels
                             // The condition list is loaded once per setup, on first need, and
                             // reused for every later task that injects conditions.
                             if (assetConditions == null)
-                                assetConditions = await assetConditionRepository.WhereAsync(ac => ac.Status == 0 && ac.CompanyID == assetType.CompanyID);
+                                assetConditions = await assetConditionRepository.WhereAsync(ac => ac.Status == (int)DatabaseValue.Status.Active && ac.CompanyID == assetType.CompanyID);
 
                             // Conditions become dropdown items with ReferenceID -1 so they can be
                             // told apart from real reference items. The condition _id serves as
@@ -112,7 +112,7 @@ namespace NormeTix.ViewModels
                             // The criticality list is cached the same way as the conditions,
                             // loaded once and reused for every task that needs it.
                             if (assetCriticalities == null)
-                                assetCriticalities = await assetCriticalityRepository.WhereAsync(ac => ac.Status == 0 && ac.CompanyID == assetType.CompanyID);
+                                assetCriticalities = await assetCriticalityRepository.WhereAsync(ac => ac.Status == (int)DatabaseValue.Status.Active && ac.CompanyID == assetType.CompanyID);
 
                             // Criticalities become items with ReferenceID -2, which keeps them
                             // apart from both real reference items and conditions.
@@ -139,7 +139,7 @@ namespace NormeTix.ViewModels
                     var childTaskReferenceIds = childTasks.Select(childTask => childTask.ReferenceID);
                     // The dropdown for an asset selector also lists the active items of every
                     // child's reference.
-                    referenceItemsForTask.AddRange(await referenceItemRepository.WhereAsync(ri => ri.Status == 0 && childTaskReferenceIds.Contains(ri.ReferenceID)));
+                    referenceItemsForTask.AddRange(await referenceItemRepository.WhereAsync(ri => ri.Status == (int)DatabaseValue.Status.Active && childTaskReferenceIds.Contains(ri.ReferenceID)));
                 }
 
                 // Get selected reference items, somewhat complicated by childActions which can contain multiple task id's
@@ -152,7 +152,7 @@ namespace NormeTix.ViewModels
                     .ToList();
                 // Only active items are kept, so a selection that points at an inactive item is
                 // not loaded.
-                var referenceItemsSelected = await referenceItemRepository.WhereAsync(ri => referencedReferenceItemIds.Contains(ri._id) && ri.Status == 0);
+                var referenceItemsSelected = await referenceItemRepository.WhereAsync(ri => referencedReferenceItemIds.Contains(ri._id) && ri.Status == (int)DatabaseValue.Status.Active);
 
                 // Create view model for the task with all of its child tasks including the task itself
                 var taskViewModel = CreateTaskViewModel(parentViewModel,

@@ -190,7 +190,7 @@ namespace NormeTix.ViewModels
             // Only pending jobs linked to the collected actions are loaded.
             var activeJobs = await jobRepo.WhereAsync(job => allActionJobIds.Contains(job._id) && job.Status == (int)Status.Active);
             // Loads every reference with Status 0, whatever the task.
-            var referencesCollection = await refRepo.WhereAsync(r => r.Status == 0);
+            var referencesCollection = await refRepo.WhereAsync(r => r.Status == (int)Status.Active);
 
             // Action photos and task photos are both keyed by SourceTableID, so SourceTableName tells
             // them apart.

@@ -263,10 +263,10 @@ namespace NormeTix.ViewModels
             }
 
             //Get all possibilities for all tasks for...
-            var allTasks = await jobTaskLogRepository.WhereAsync(t => (t.InterventionID == null || t.InterventionID == parentJob.InterventionID) && (t.ContractID == parentJob.ContractID) && t.Status == 0);   //NOT IN ARCHIVE
+            var allTasks = await jobTaskLogRepository.WhereAsync(t => (t.InterventionID == null || t.InterventionID == parentJob.InterventionID) && (t.ContractID == parentJob.ContractID) && t.Status == (int)DatabaseValue.Status.Active);   //NOT IN ARCHIVE
 
             //Get all actions for myself.
-            var actions = await jobActionRepository.WhereAsync(a => ((parentJobUniqueID != null && a.JobUniqueID == parentJobUniqueID) || a.JobID == parentJobID) && a.Status == 0);  //NOT IN ARCHIVE
+            var actions = await jobActionRepository.WhereAsync(a => ((parentJobUniqueID != null && a.JobUniqueID == parentJobUniqueID) || a.JobID == parentJobID) && a.Status == (int)DatabaseValue.Status.Active);  //NOT IN ARCHIVE
 
             // The ID lists are built once so the reference-item query below can run as a single
             // call.
@@ -274,7 +274,7 @@ namespace NormeTix.ViewModels
             List<string> actionUniqueIDs = actions.ConvertAll(a => a.UniqueID);
 
             //do this in one fell swoop, takes too long using the await in the loop itself
-            var jobActionReferenceItems = await jobActionReferenceItemRepository.WhereAsync(ari => (ari.JobActionUniqueID != null && actionUniqueIDs.Contains(ari.JobActionUniqueID)) || (actionIDs.Contains(ari.JobActionID) && ari.Status == 0));  //NOT IN ARCHIVE
+            var jobActionReferenceItems = await jobActionReferenceItemRepository.WhereAsync(ari => (ari.JobActionUniqueID != null && actionUniqueIDs.Contains(ari.JobActionUniqueID)) || (actionIDs.Contains(ari.JobActionID) && ari.Status == (int)DatabaseValue.Status.Active));  //NOT IN ARCHIVE
 
             //hold on to the list of possible tasks & tasks, as we'll be using these later (the tasks list has the task.names after first query), (the possibleTasks list does not, so we add the task name)
             List<JobTaskLog> tasks = new List<JobTaskLog>();

@@ -46,7 +46,7 @@ namespace NormeTix.ViewModels
                 assetIds.Add(parentAsset._id);
 
             // Reference items are read once for both assets; only rows with Status 0 are kept.
-            var assetReferenceItems = await assetReferenceRepo.WhereAsync(ari => assetIds.Contains(ari.AssetID) && ari.Status == 0);
+            var assetReferenceItems = await assetReferenceRepo.WhereAsync(ari => assetIds.Contains(ari.AssetID) && ari.Status == (int)DatabaseValue.Status.Active);
 
             foreach (var taskGroup in taskGroups)
             {

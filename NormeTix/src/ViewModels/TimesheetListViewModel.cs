@@ -234,21 +234,21 @@ namespace NormeTix.ViewModels
             if (Parameter?.ContractId != null)
             {
                 var contractId = (int)Parameter.ContractId;
-                contracts = await _companyContractRepository.WhereAsync(cc => cc.ContractID == contractId && cc.Status == 0);
+                contracts = await _companyContractRepository.WhereAsync(cc => cc.ContractID == contractId && cc.Status == (int)DatabaseValue.Status.Active);
             }
             else if (Parameter?.ContractIds != null)
             {
                 var contractIds = Parameter.ContractIds;
-                contracts = await _companyContractRepository.WhereAsync(cc => contractIds.Contains(cc.ContractID) && cc.Status == 0);
+                contracts = await _companyContractRepository.WhereAsync(cc => contractIds.Contains(cc.ContractID) && cc.Status == (int)DatabaseValue.Status.Active);
             }
             else
             {
-                contracts = await _companyContractRepository.WhereAsync(cc => cc.Status == 0);
+                contracts = await _companyContractRepository.WhereAsync(cc => cc.Status == (int)DatabaseValue.Status.Active);
             }
 
             var contractCompanyIDs = contracts.ConvertAll(cc => cc.CompanyID);
 
-            var companyRates = await _companyRateRepository.WhereAsync(r => contractCompanyIDs.Contains(r.CompanyID) && r.Status == 0);
+            var companyRates = await _companyRateRepository.WhereAsync(r => contractCompanyIDs.Contains(r.CompanyID) && r.Status == (int)DatabaseValue.Status.Active);
             // Example: rates named A, A and B give 2 distinct names, so rates are shown; A and A
             // give 1, so they are hidden.
             _showCompanyRates = companyRates.Select(cr => cr.Name).Distinct().Count() > 1;

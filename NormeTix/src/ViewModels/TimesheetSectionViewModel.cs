@@ -131,8 +131,8 @@ namespace NormeTix.ViewModels
 		/// </summary>
 		public async Task PopulateCompanyRates()
 {
-    List<int> contractCompanyIDs = (await _companyContractRepository.WhereAsync(cc => cc.ContractID == _contractID && cc.Status == 0)).ConvertAll(cc => cc.CompanyID);
-    List<CompanyRate> companyRates = await _companyRateRepository.WhereAsync(r => contractCompanyIDs.Contains(r.CompanyID) && r.Status == 0);
+    List<int> contractCompanyIDs = (await _companyContractRepository.WhereAsync(cc => cc.ContractID == _contractID && cc.Status == (int)DatabaseValue.Status.Active)).ConvertAll(cc => cc.CompanyID);
+    List<CompanyRate> companyRates = await _companyRateRepository.WhereAsync(r => contractCompanyIDs.Contains(r.CompanyID) && r.Status == (int)DatabaseValue.Status.Active);
 
     // Group the company rates by company ID
     IEnumerable<IGrouping<int, CompanyRate>> groupedRates = companyRates.GroupBy(r => r.CompanyID);
@@ -330,7 +330,7 @@ namespace NormeTix.ViewModels
 				// The contract setting stores the type ID as text in Value, so it is compared as a
 				// string.
 				ContractSetting setting = await _contractSettingRepository.FindAsync(cs =>
-					cs.ContractID == foundType.ContractId && cs.Name == "ExcludeZeroQuantityResource" && cs.Value == timesheetTypeIDString && cs.Status == 0);
+					cs.ContractID == foundType.ContractId && cs.Name == "ExcludeZeroQuantityResource" && cs.Value == timesheetTypeIDString && cs.Status == (int)DatabaseValue.Status.Active);
 				// Excluding zero-quantity assets applies only to Quantity and Number types, even
 				// when the setting exists.
 				bool excludeZeroQuantityResource = setting != null && (foundType.Type == DatabaseValue.TimesheetTypeType.Quantity || foundType.Type == DatabaseValue.TimesheetTypeType.Number);

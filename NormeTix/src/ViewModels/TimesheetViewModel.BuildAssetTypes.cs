@@ -41,7 +41,7 @@ namespace NormeTix.ViewModels
             List<int> assetTypeIDsInContract = (await _contractAssetTypeRepository
                 .WhereAsync(cat =>
                     cat.ContractID == _parameter.ContractID
-                    && cat.Status == 0)).ConvertAll(cat => cat.AssetTypeID).Distinct().ToList();
+                    && cat.Status == (int)DatabaseValue.Status.Active)).ConvertAll(cat => cat.AssetTypeID).Distinct().ToList();
 
             List<int> resourceAssetTypeIDsInContract = timesheetTypes
                 .Where(tst => tst.AssetTypeID != null)
@@ -62,20 +62,20 @@ namespace NormeTix.ViewModels
 
             List<AssetType> resourceAssetTypes = resourceAssetTypeIDsInContract.Any()
                 ? await _assetTypeService.Repository.WhereAsync(at =>
-                    resourceAssetTypeIDsInContract.Contains(at._id) && at.Status == 0)
+                    resourceAssetTypeIDsInContract.Contains(at._id) && at.Status == (int)DatabaseValue.Status.Active)
                 : new List<AssetType>();
 
             List<AssetGroup> assetGroups = resourceAssetTypeIDsInContract.Any()
                 ? await _assetGroupRepository.WhereAsync(ag =>
                     ag.AssetTypeID != null && resourceAssetTypeIDsInContract.Contains((int) ag.AssetTypeID)
-                                           && ag.Status == 0)
+                                           && ag.Status == (int)DatabaseValue.Status.Active)
                 : new List<AssetGroup>();
 
             List<AssetDefinition> assetDefinitions =
                 resourceAssetTypeIDsInContract.Any()
                     ? await _assetDefinitionRepository.WhereAsync(ad =>
                         resourceAssetTypeIDsInContract.Contains(ad.AssetTypeID)
-                        && ad.FieldName == "AssetGroupID" && ad.Status == 0)
+                        && ad.FieldName == "AssetGroupID" && ad.Status == (int)DatabaseValue.Status.Active)
                     : new List<AssetDefinition>();
 
             var umList = new List<TimesheetTypeViewModel>();
@@ -97,7 +97,7 @@ namespace NormeTix.ViewModels
                     string timesheetTypeIDString = timesheetType._id.ToString();
                     ContractSetting excludeZeroQuantityResource = await _contractSettingRepository.FindAsync(
                         cs => cs.ContractID == _parameter.ContractID && cs.Name == "ExcludeZeroQuantityResource" &&
-                              cs.Value == timesheetTypeIDString && cs.Status == 0);
+                              cs.Value == timesheetTypeIDString && cs.Status == (int)DatabaseValue.Status.Active);
                     // The zero-quantity filter applies only when the contract setting names this
                     // timesheet type and the type is Resource or WorkEffortResource.
                     bool excludeZeroQuantity = excludeZeroQuantityResource != null &&
@@ -219,7 +219,7 @@ namespace NormeTix.ViewModels
                 if (timesheetItems == null)
                     timesheetItems = await _timesheetItemService.Repository.WhereAsync(item =>
                         timesheetIds.Contains(item.TimesheetID) &&
-                        item.Status == 0);
+                        item.Status == (int)DatabaseValue.Status.Active);
 
                 foreach (TimesheetTypeWithCompany timesheetType in timesheetTypes)
                 {
@@ -227,7 +227,7 @@ namespace NormeTix.ViewModels
 
                     ContractSetting excludeZeroQuantityResource = await _contractSettingRepository.FindAsync(
                         cs => cs.ContractID == _parameter.ContractID && cs.Name == "ExcludeZeroQuantityResource" &&
-                              cs.Value == timesheetTypeIDString && cs.Status == 0);
+                              cs.Value == timesheetTypeIDString && cs.Status == (int)DatabaseValue.Status.Active);
                     bool excludeZeroQuantity = excludeZeroQuantityResource != null &&
                                                (timesheetType.Type == (int) DatabaseValue.TimesheetTypeType.Quantity ||
                                                 timesheetType.Type ==
@@ -350,7 +350,7 @@ namespace NormeTix.ViewModels
                 // Without a work-effort section, the default rate is the first active rate of the
                 // app's own company. It stays unset when that company has no rates.
                 List<CompanyRate> companyRates = await _companyRateRepository.WhereAsync(cr =>
-                    cr.CompanyID == App.CompanyID && cr.Status == 0);
+                    cr.CompanyID == App.CompanyID && cr.Status == (int)DatabaseValue.Status.Active);
                 if (!companyRates.IsNullOrEmpty())
                     _defaultCompanyRate = new TimesheetCompanyRateViewModel(_companyRateRepository, _companyRepository)
                     {

@@ -116,7 +116,7 @@ namespace NormeTix.ViewModels {
                 // Only items with Status 0 are picked up, so items that are already deleted are
                 // not marked again.
                 var timesheetIds = _timesheets.ConvertAll(ts => ts._id);
-                var timesheetItems = await _timesheetItemService.Repository.WhereAsync(item => timesheetIds.Contains(item.TimesheetID) && item.Status == 0);
+                var timesheetItems = await _timesheetItemService.Repository.WhereAsync(item => timesheetIds.Contains(item.TimesheetID) && item.Status == (int)DatabaseValue.Status.Active);
                 timesheetItems.ForEach(tsi => tsi.Status = 1);
                 result.TimesheetItems.AddRange(timesheetItems);
                 if (commitChanges) {

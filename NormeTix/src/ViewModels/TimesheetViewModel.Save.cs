@@ -89,7 +89,7 @@ namespace NormeTix.ViewModels
                     : new List<int>();
                 // Only active items (Status 0) are loaded; the list also gathers every new or
                 // updated item below, so it ends up as the full set to save.
-                var existingItemIds = timesheet._id != 0 ? await _timesheetItemService.Repository.WhereAsync(item => item.TimesheetID == timesheet._id && item.Status == 0) : new List<TimesheetItem>();
+                var existingItemIds = timesheet._id != 0 ? await _timesheetItemService.Repository.WhereAsync(item => item.TimesheetID == timesheet._id && item.Status == (int)DatabaseValue.Status.Active) : new List<TimesheetItem>();
                 var newItems = new List<TimesheetItem>();
                 foreach (var timesheetSectionViewModel in _timesheetSections)
                 {
@@ -103,7 +103,7 @@ namespace NormeTix.ViewModels
                         if (assetID != null)
                         {
                             var contractAsset = await _contractAssetRepository.FindAsync(ca =>
-                                ca.AssetID == assetID && ca.ContractID == _parameter.ContractID && ca.Status == 0);
+                                ca.AssetID == assetID && ca.ContractID == _parameter.ContractID && ca.Status == (int)DatabaseValue.Status.Active);
                             if (contractAsset != null)
                                 cost = contractAsset.Cost;
                             if (resourceAssetTypes.Contains(timesheetType.ChildLevel.SelectedAsset.AssetTypeID))
@@ -215,7 +215,7 @@ namespace NormeTix.ViewModels
                         .Where(tt => !tt.IsBlank && tt.TimesheetItemID != null).Select(tt => tt.TimesheetItemID.Value)));
                     // Only items already in the working list and still active are flagged; removed
                     // types are marked with Status 1 rather than deleted from the store.
-                    var pendingDeleteItems = existingItemIds.Where(i => !existingIds.Contains(i._id) && !newItems.Contains(i) && i.Status == 0).ToList();
+                    var pendingDeleteItems = existingItemIds.Where(i => !existingIds.Contains(i._id) && !newItems.Contains(i) && i.Status == (int)DatabaseValue.Status.Active).ToList();
 					saveResult.TimesheetItems.AddRange(pendingDeleteItems);
 					foreach (var item in pendingDeleteItems)
                     {

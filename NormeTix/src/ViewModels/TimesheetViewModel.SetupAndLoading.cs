@@ -331,7 +331,7 @@ namespace NormeTix.ViewModels
             // which then yields an empty result.
             while(nodes == null || nodes.Count > 0)
             {
-                nodes = (await _assetTypeParentRepository.WhereAsync(atp => childAssetTypeIDs.Contains(atp.ChildAssetTypeID) && atp.Status == 0)).Distinct().ToList();
+                nodes = (await _assetTypeParentRepository.WhereAsync(atp => childAssetTypeIDs.Contains(atp.ChildAssetTypeID) && atp.Status == (int)DatabaseValue.Status.Active)).Distinct().ToList();
                 childAssetTypeIDs = nodes.ConvertAll(atp =>
                 {
                     return atp.ParentAssetTypeID;
@@ -362,7 +362,7 @@ namespace NormeTix.ViewModels
             {
                 _timesheets =
                     await _timesheetRepository.WhereAsync(
-                        ts => ts.RelatedTimesheetUniqueID == relatedTimesheetUniqueId && ts.Status == 0);
+                        ts => ts.RelatedTimesheetUniqueID == relatedTimesheetUniqueId && ts.Status == (int)DatabaseValue.Status.Active);
             }
 
             if (_timesheets.IsNullOrEmpty() && !uniqueId.IsNullOrEmpty())
@@ -376,7 +376,7 @@ namespace NormeTix.ViewModels
                 {
                     _timesheets =
                         await _timesheetRepository.WhereAsync(ts =>
-                            ts.RelatedTimesheetUniqueID == timesheet.RelatedTimesheetUniqueID && ts.Status == 0);
+                            ts.RelatedTimesheetUniqueID == timesheet.RelatedTimesheetUniqueID && ts.Status == (int)DatabaseValue.Status.Active);
                 }
                 else if (timesheet != null)
                 {
@@ -393,7 +393,7 @@ namespace NormeTix.ViewModels
                 {
                     _timesheets =
                         await _timesheetRepository.WhereAsync(ts =>
-                            ts.RelatedTimesheetUniqueID == timesheet.RelatedTimesheetUniqueID && ts.Status == 0);
+                            ts.RelatedTimesheetUniqueID == timesheet.RelatedTimesheetUniqueID && ts.Status == (int)DatabaseValue.Status.Active);
                 }
                 else if (timesheet != null)
                 {

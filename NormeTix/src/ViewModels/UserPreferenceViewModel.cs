@@ -184,7 +184,7 @@ namespace NormeTix.ViewModels
 
                 // ETS settings are shown if any active "ShowETS" contract setting parses as true.
                 // Parsing ignores case, and null counts as false.
-                var showEtsSettings = await _contractSettingRepository.WhereAsync(cs => cs.Name == "ShowETS" && cs.Status == 0);
+                var showEtsSettings = await _contractSettingRepository.WhereAsync(cs => cs.Name == "ShowETS" && cs.Status == (int)DatabaseValue.Status.Active);
                 EtsVisible = showEtsSettings.Any(row =>
                 {
                     bool.TryParse(row.Value ?? "false", out var show);
@@ -244,15 +244,15 @@ namespace NormeTix.ViewModels
                 AddJobsFromAnyAssetType = await _dbSettingService.GetBooleanValue("Add Jobs From Any Asset Type", false);
                 InspectionShowMap = await _dbSettingService.GetBooleanValue("Show Inspection Map on Start", true);
 
-                _allContracts = await _contractService.WhereAsync(c => c.Status == 0);
+                _allContracts = await _contractService.WhereAsync(c => c.Status == (int)DatabaseValue.Status.Active);
 
                 // The IDs in "Preferred Contracts" are excluded. Contract job types, and later the
                 // contracts in effect, are the ones whose IDs are not in this list.
                 var notContractIds = await _dbSettingService.GetIDList("Preferred Contracts", "0");
-                var contractJobTypes = await _contractJobTypeRepository.WhereAsync(cjt => !notContractIds.Contains(cjt.ContractID) && cjt.Status == 0);
+                var contractJobTypes = await _contractJobTypeRepository.WhereAsync(cjt => !notContractIds.Contains(cjt.ContractID) && cjt.Status == (int)DatabaseValue.Status.Active);
                 var jobTypeIDs = contractJobTypes.ConvertAll(cjt => cjt.JobTypeID).Distinct().ToList();
-                var jobTypes = await _jobTypeRepository.WhereAsync(cjt => cjt.Status == 0 && jobTypeIDs.Contains(cjt._id));
-                var companies = await _companyRepository.WhereAsync(c => c.Status == 0);
+                var jobTypes = await _jobTypeRepository.WhereAsync(cjt => cjt.Status == (int)DatabaseValue.Status.Active && jobTypeIDs.Contains(cjt._id));
+                var companies = await _companyRepository.WhereAsync(c => c.Status == (int)DatabaseValue.Status.Active);
 
                 var jobTypesOnInspectionMap = new List<SettingsCheckBoxCellViewModel>();
 
@@ -321,10 +321,10 @@ namespace NormeTix.ViewModels
                 // Category 2 marks the asset types treated as resource types throughout this
                 // screen.
                 _allResourceTypes = await _assetTypeService.Repository
-                    .WhereAsync(at => at.Category == (int)DatabaseValue.AssetTypeCategory.Resource && at.Status == 0);
+                    .WhereAsync(at => at.Category == (int)DatabaseValue.AssetTypeCategory.Resource && at.Status == (int)DatabaseValue.Status.Active);
 
                 var resourceAssetTypeIDs = _allResourceTypes.ConvertAll(at => at._id);
-                _allContractResourceTypes = await _contractAssetTypeRepository.WhereAsync(cat => resourceAssetTypeIDs.Contains(cat.AssetTypeID) && cat.Status == 0);
+                _allContractResourceTypes = await _contractAssetTypeRepository.WhereAsync(cat => resourceAssetTypeIDs.Contains(cat.AssetTypeID) && cat.Status == (int)DatabaseValue.Status.Active);
 
                 var enabledContracts = _allContracts.Where(c => !notContractIds.Contains(c._id)).ToList();
 
@@ -554,7 +554,7 @@ namespace NormeTix.ViewModels
             var enabledContractIds = enabledContracts.Select(c => c._id).ToList();
 
             var contractSettings = await _contractSettingRepository.WhereAsync(cs =>
-                enabledContractIds.Contains(cs.ContractID) && cs.Status == 0 && cs.Name.StartsWith("TimesheetType"));
+                enabledContractIds.Contains(cs.ContractID) && cs.Status == (int)DatabaseValue.Status.Active && cs.Name.StartsWith("TimesheetType"));
 
             // Only settings whose Value parses to a non-zero integer are kept. Values that do not
             // parse, and zero, hide that timesheet type from the card list.

@@ -141,12 +141,12 @@ namespace NormeTix.Data.DataServices.Classifications
                     ca =>
                         ca.AssetID == asset._id &&
                         ca.ContractID == contractId &&
-                        ca.Status == 0);
+                        ca.Status == (int)DatabaseValue.Status.Active);
                 // An active contract assignment overrides the asset's own classification. The
                 // result must belong to the asset type's company and be active (Status 0).
                 var classificationId = contractAsset?.ClassificationID ?? asset.ClassificationID;
                 var classification = await Repository.FindAsync(
-                    c => c.Status == 0 && c._id == classificationId &&
+                    c => c.Status == (int)DatabaseValue.Status.Active && c._id == classificationId &&
                         c.CompanyID == assetType.CompanyID);
 
                 return classification ?? await GetClassificationFromParents(
@@ -180,7 +180,7 @@ namespace NormeTix.Data.DataServices.Classifications
             {
                 if (chainageTo == null)
                 {
-                    predicate = rc => rc.Status == 0 &&
+                    predicate = rc => rc.Status == (int)DatabaseValue.Status.Active &&
                         rc.RoadID == roadId &&
                         rc.ChainageFromForward <= chainageFrom &&
                         rc.ChainageToForward >= chainageFrom &&
@@ -191,7 +191,7 @@ namespace NormeTix.Data.DataServices.Classifications
                     // A range matches when it overlaps the road class with strict bounds. Ranges
                     // that only touch end to end do not match: 100–200 against a class of 200–300
                     // is rejected. A single point matches when it lies on either end.
-                    predicate = rc => rc.Status == 0 &&
+                    predicate = rc => rc.Status == (int)DatabaseValue.Status.Active &&
                         rc.RoadID == roadId &&
                         rc.ChainageFromForward < chainageTo &&
                         chainageFrom < rc.ChainageToForward &&
@@ -205,7 +205,7 @@ namespace NormeTix.Data.DataServices.Classifications
                     // Reverse chainage runs downward, so a road class covers a point when
                     // ChainageFromReverse is at or above it and ChainageToReverse is at or below
                     // it. For example, a class from 900 down to 400 covers 650.
-                    predicate = rc => rc.Status == 0 &&
+                    predicate = rc => rc.Status == (int)DatabaseValue.Status.Active &&
                         rc.RoadID == roadId &&
                         rc.ChainageFromReverse >= chainageFrom &&
                         rc.ChainageToReverse <= chainageFrom &&
@@ -215,7 +215,7 @@ namespace NormeTix.Data.DataServices.Classifications
                 {
                     // For a range on the reverse carriageway, only the class's from end is
                     // compared with chainageFrom, and only its to end with chainageTo.
-                    predicate = rc => rc.Status == 0 &&
+                    predicate = rc => rc.Status == (int)DatabaseValue.Status.Active &&
                         rc.RoadID == roadId &&
                         rc.ChainageFromReverse > chainageFrom &&
                         rc.ChainageToReverse < chainageTo &&
@@ -233,7 +233,7 @@ namespace NormeTix.Data.DataServices.Classifications
             // to the parents.
             return roadClassList.IsNullOrEmpty() ? null
                 : (await Repository.WhereAsync(c =>
-                    c.Status == 0 &&
+                    c.Status == (int)DatabaseValue.Status.Active &&
                     categories.Contains(c.RoadClass) &&
                     c.CompanyID == assetType.CompanyID)).OrderBy(c => c.SortOrder).FirstOrDefault();
         }
@@ -301,7 +301,7 @@ namespace NormeTix.Data.DataServices.Classifications
                     {
                         var classificationList = await Repository.WhereAsync(
                             c =>
-                                c.Status == 0 &&
+                                c.Status == (int)DatabaseValue.Status.Active &&
                                 c._id == parentAsset.ClassificationID &&
                                 c.CompanyID == assetType.CompanyID);
 

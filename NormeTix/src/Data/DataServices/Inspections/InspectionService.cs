@@ -165,14 +165,14 @@ namespace NormeTix.Data.DataServices.Inspections
 
         public async Task<Inspection> OtherDirectionInspection(int inspectionID)
         {
-            return (await Repository.WhereAsync(inspection => inspection.OtherDirectionInspectionID == inspectionID && inspection.Status == 0)).FirstOrDefault();
+            return (await Repository.WhereAsync(inspection => inspection.OtherDirectionInspectionID == inspectionID && inspection.Status == (int)DatabaseValue.Status.Active)).FirstOrDefault();
         }
 
         public async Task<List<Inspection>> ChildAndOtherDirectionInspections(int inspectionID)
         {
             // Returns live (Status 0) rows that either have this inspection as parent or point at
             // it as its other direction.
-            var childInspections = await Repository.WhereAsync(inspection => (inspection.ParentInspectionID == inspectionID || inspection.OtherDirectionInspectionID == inspectionID) && inspection.Status == 0);
+            var childInspections = await Repository.WhereAsync(inspection => (inspection.ParentInspectionID == inspectionID || inspection.OtherDirectionInspectionID == inspectionID) && inspection.Status == (int)DatabaseValue.Status.Active);
             var allChildInspections = new List<Inspection>();
             foreach (var childInspection in childInspections)
             {
@@ -564,7 +564,7 @@ namespace NormeTix.Data.DataServices.Inspections
             var chainageRanges = new List<ChainageRange>();
             // Filters council roads on the same road whose council is in allowedCouncilIds, and
             // only live rows with Status 0.
-            var councilRoads = await _councilRoadRepository.WhereAsync(cr => allowedCouncilIds.Contains(cr.CouncilID) && assetWithContractRoad.RoadID == cr.RoadID && cr.Status == 0);
+            var councilRoads = await _councilRoadRepository.WhereAsync(cr => allowedCouncilIds.Contains(cr.CouncilID) && assetWithContractRoad.RoadID == cr.RoadID && cr.Status == (int)DatabaseValue.Status.Active);
             foreach (var councilRoad in councilRoads)
             {
                 var chainageRange = ChainageRange.CreateFromChainage(carriageway, councilRoad.ChainageFromForward, councilRoad.ChainageToForward, councilRoad.ChainageFromReverse, councilRoad.ChainageToReverse);

@@ -247,7 +247,7 @@ namespace NormeTix.Data.DataServices.Permissions
             // every active parent link is used, with one only the links of that contract.
             if (contractId == null)
             {
-                var sourceList = await _companyContractRepository.WhereAsync(cc => cc.Status == 0 && cc.ParentCompanyID != null);
+                var sourceList = await _companyContractRepository.WhereAsync(cc => cc.Status == (int)DatabaseValue.Status.Active && cc.ParentCompanyID != null);
                 var resultList = new List<CompanyContract>();
                 // Builds the chain from the given company up through its parents; with no contract
                 // a company can have several parent links, so the walk branches and can visit a
@@ -262,9 +262,9 @@ namespace NormeTix.Data.DataServices.Permissions
 
                 List<ACLItem> items;
                 if (sourceTableName != null && sourceTableId != null)
-                    items = await _aclItemRepository.WhereAsync(item => parentCompanyIds.Contains(item.CompanyID) && item.SourceTableName == sourceTableName && item.SourceTableID == sourceTableId && item.Status == 0);
+                    items = await _aclItemRepository.WhereAsync(item => parentCompanyIds.Contains(item.CompanyID) && item.SourceTableName == sourceTableName && item.SourceTableID == sourceTableId && item.Status == (int)DatabaseValue.Status.Active);
                 else
-                    items = await _aclItemRepository.WhereAsync(item => parentCompanyIds.Contains(item.CompanyID) && item.Name == aclItemName && item.Status == 0);
+                    items = await _aclItemRepository.WhereAsync(item => parentCompanyIds.Contains(item.CompanyID) && item.Name == aclItemName && item.Status == (int)DatabaseValue.Status.Active);
 
                 // The caller's filter gets the ids of every matching item of every parent and
                 // returns the actions to check.
@@ -330,7 +330,7 @@ namespace NormeTix.Data.DataServices.Permissions
             }
             else
             {
-                var sourceList = await _companyContractRepository.WhereAsync(cc => cc.Status == 0 && cc.ParentCompanyID != null && cc.ContractID == contractId);
+                var sourceList = await _companyContractRepository.WhereAsync(cc => cc.Status == (int)DatabaseValue.Status.Active && cc.ParentCompanyID != null && cc.ContractID == contractId);
                 var resultList = new List<CompanyContract>();
                 AddToList(sourceList, sourceList.FirstOrDefault(cc => cc.CompanyID == companyId), ref resultList);
 
@@ -340,9 +340,9 @@ namespace NormeTix.Data.DataServices.Permissions
 
                 List<ACLItem> items;
                 if (sourceTableName != null && sourceTableId != null)
-                    items = await _aclItemRepository.WhereAsync(item => parentCompanyIds.Contains(item.CompanyID) && item.SourceTableName == sourceTableName && item.SourceTableID == sourceTableId && item.Status == 0);
+                    items = await _aclItemRepository.WhereAsync(item => parentCompanyIds.Contains(item.CompanyID) && item.SourceTableName == sourceTableName && item.SourceTableID == sourceTableId && item.Status == (int)DatabaseValue.Status.Active);
                 else
-                    items = await _aclItemRepository.WhereAsync(item => parentCompanyIds.Contains(item.CompanyID) && item.Name == aclItemName && item.Status == 0);
+                    items = await _aclItemRepository.WhereAsync(item => parentCompanyIds.Contains(item.CompanyID) && item.Name == aclItemName && item.Status == (int)DatabaseValue.Status.Active);
 
                 var actions = await _aclItemActionRepository.WhereAsync(actionFilter(items.ConvertAll(i => i._id)));
 
@@ -434,7 +434,7 @@ namespace NormeTix.Data.DataServices.Permissions
         public async Task<List<IInterCompanyPermission>> GetInterCompanyPermissionsForAction(int companyId, int? contractId, string item, string action, bool defaultValue = true,
                                                                                             string sourceTableName = null, int? sourceTableId = null)
         {
-            var companyContracts = await _companyContractRepository.WhereAsync(cc => cc.Status == 0);
+            var companyContracts = await _companyContractRepository.WhereAsync(cc => cc.Status == (int)DatabaseValue.Status.Active);
             // The first active contract with no parent marks the root; without one no chain exists
             // and an empty list comes back.
             var rootCompanyId = companyContracts.FirstOrDefault(cc => cc.ParentCompanyID == null)?.CompanyID;
@@ -482,7 +482,7 @@ namespace NormeTix.Data.DataServices.Permissions
         {
             var permissions = new List<InterCompanyPermission>();
             var companyContracts = allCompanyContracts == null
-                                    ? await _companyContractRepository.WhereAsync(cc => cc.Status == 0 && cc.ParentCompanyID == companyId && cc.ContractID == contractId)
+                                    ? await _companyContractRepository.WhereAsync(cc => cc.Status == (int)DatabaseValue.Status.Active && cc.ParentCompanyID == companyId && cc.ContractID == contractId)
                                     : allCompanyContracts.Where(cc => cc.ParentCompanyID == companyId && cc.ContractID == contractId).ToList();
             foreach (var companyContract in companyContracts)
             {
@@ -512,8 +512,8 @@ namespace NormeTix.Data.DataServices.Permissions
                                                                                      string sourceTableName = null, int? sourceTableId = null)
         {
             var companyContracts = allCompanyContracts == null
-                                    ? contractId == null ? await _companyContractRepository.WhereAsync(cc => cc.Status == 0 && cc.CompanyID == companyId && cc.ParentCompanyID != null)
-                                                         : await _companyContractRepository.WhereAsync(cc => cc.Status == 0 && cc.CompanyID == companyId && cc.ParentCompanyID != null && cc.ContractID == contractId.Value)
+                                    ? contractId == null ? await _companyContractRepository.WhereAsync(cc => cc.Status == (int)DatabaseValue.Status.Active && cc.CompanyID == companyId && cc.ParentCompanyID != null)
+                                                         : await _companyContractRepository.WhereAsync(cc => cc.Status == (int)DatabaseValue.Status.Active && cc.CompanyID == companyId && cc.ParentCompanyID != null && cc.ContractID == contractId.Value)
                                     : contractId == null ? allCompanyContracts.Where(cc => cc.CompanyID == companyId && cc.ParentCompanyID != null).ToList()
                                                          : allCompanyContracts.Where(cc => cc.CompanyID == companyId && cc.ParentCompanyID != null && cc.ContractID == contractId.Value).ToList();
             var permissions = new List<IInterCompanyPermission>();

@@ -164,7 +164,7 @@ namespace NormeTix.Data.DataServices.Settings
         {
             // Only rows with Status 0 count; Status 1 marks a soft-deleted row, so a deleted
             // setting falls back to the default.
-            var setting = await SettingRepository.FindAsync(setting => setting.Name == settingName && setting.Status == 0);
+            var setting = await SettingRepository.FindAsync(setting => setting.Name == settingName && setting.Status == (int)DatabaseValue.Status.Active);
             var s = setting?.Value;
             // Any stored text other than "0" reads as true, including the "-1" written by
             // SetBooleanValue and an empty string. A missing row or a null Value gives the
@@ -193,7 +193,7 @@ namespace NormeTix.Data.DataServices.Settings
         /// <returns></returns>
         public async Task<int?> GetIntValue(string settingName, int? defaultValue = null)
         {
-            var setting = await SettingRepository.FindAsync(setting => setting.Name == settingName && setting.Status == 0);
+            var setting = await SettingRepository.FindAsync(setting => setting.Name == settingName && setting.Status == (int)DatabaseValue.Status.Active);
             // A missing row, a null Value or text that does not parse as an int all give the
             // default. SetIntValue stores an empty string for null, and that also gives the
             // default here.
@@ -208,7 +208,7 @@ namespace NormeTix.Data.DataServices.Settings
         /// <returns></returns>
         public async Task<float?> GetFloatValue(string settingName, float? defaultValue = null)
         {
-            var setting = await SettingRepository.FindAsync(setting => setting.Name == settingName && setting.Status == 0);
+            var setting = await SettingRepository.FindAsync(setting => setting.Name == settingName && setting.Status == (int)DatabaseValue.Status.Active);
             // Parsing uses the current culture, so a value written with a different decimal
             // separator may fail to parse and return the default.
             return float.TryParse(setting?.Value, out var value) ? value : defaultValue;
@@ -222,7 +222,7 @@ namespace NormeTix.Data.DataServices.Settings
         /// <returns></returns>
         public async Task<double?> GetDoubleValue(string settingName, double? defaultValue = null)
         {
-            var setting = await SettingRepository.FindAsync(setting => setting.Name == settingName && setting.Status == 0);
+            var setting = await SettingRepository.FindAsync(setting => setting.Name == settingName && setting.Status == (int)DatabaseValue.Status.Active);
             // The same parsing and default rules as GetFloatValue apply, using double precision.
             return double.TryParse(setting?.Value, out var value) ? value : defaultValue;
         }
@@ -235,7 +235,7 @@ namespace NormeTix.Data.DataServices.Settings
         /// <returns></returns>
         public async Task<TimeSpan?> GetTimeSpan(string settingName, TimeSpan? defaultValue = null)
         {
-            var setting = await SettingRepository.FindAsync(setting => setting.Name == settingName && setting.Status == 0);
+            var setting = await SettingRepository.FindAsync(setting => setting.Name == settingName && setting.Status == (int)DatabaseValue.Status.Active);
             // Unparseable text gives the default rather than throwing.
             return TimeSpan.TryParse(setting?.Value, out var value) ? value : defaultValue;
         }
@@ -259,7 +259,7 @@ namespace NormeTix.Data.DataServices.Settings
         /// </summary>
         private async Task SetValue(string settingName, string value)
         {
-            var rows = await SettingRepository.WhereAsync(setting => setting.Name == settingName && setting.Status == 0);
+            var rows = await SettingRepository.WhereAsync(setting => setting.Name == settingName && setting.Status == (int)DatabaseValue.Status.Active);
 
             if (rows.Count == 0)
             {
@@ -304,14 +304,14 @@ namespace NormeTix.Data.DataServices.Settings
         {
             // If several active rows share the name, the first one returned is used. The result is
             // null when there is no row.
-            var setting = await SettingRepository.WhereAsync(setting => setting.Name == settingName && setting.Status == 0);
+            var setting = await SettingRepository.WhereAsync(setting => setting.Name == settingName && setting.Status == (int)DatabaseValue.Status.Active);
             return setting?.FirstOrDefault()?.Value;
         }
 
         public async Task<List<Setting>> GetAllSettings()
         {
             // This returns every active setting, whatever its company or user.
-            return await SettingRepository.WhereAsync(setting => setting.Status == 0);
+            return await SettingRepository.WhereAsync(setting => setting.Status == (int)DatabaseValue.Status.Active);
         }
 
         /// <summary>
@@ -470,7 +470,7 @@ namespace NormeTix.Data.DataServices.Settings
         public async Task DeleteIdValue(string settingName, int recordId)
         {
             // When there is no active parent setting, nothing happens and nothing is created.
-            List<Setting> rows = await SettingRepository.WhereAsync(s => s.Name == settingName && s.Status == 0);
+            List<Setting> rows = await SettingRepository.WhereAsync(s => s.Name == settingName && s.Status == (int)DatabaseValue.Status.Active);
             Setting setting = rows != null ? rows.FirstOrDefault() : null;
             if (setting == null)
             {
@@ -490,7 +490,7 @@ namespace NormeTix.Data.DataServices.Settings
 
         public async Task<string> GetIdValue(string settingName, int recordId)
         {
-            List<Setting> rows = await SettingRepository.WhereAsync(s => s.Name == settingName && s.Status == 0);
+            List<Setting> rows = await SettingRepository.WhereAsync(s => s.Name == settingName && s.Status == (int)DatabaseValue.Status.Active);
             Setting setting = rows != null ? rows.FirstOrDefault() : null;
             if (setting == null)
             {
@@ -498,7 +498,7 @@ namespace NormeTix.Data.DataServices.Settings
             }
             // Only active items are matched. When several active items share the RecordID,
             // whichever one the repository returns is used.
-            SettingList settingList = await SettingListRepository.FindAsync(sl => sl.SettingID == setting._id && sl.RecordID == recordId && sl.Status == 0);
+            SettingList settingList = await SettingListRepository.FindAsync(sl => sl.SettingID == setting._id && sl.RecordID == recordId && sl.Status == (int)DatabaseValue.Status.Active);
             return settingList?.Value;
         }
 
@@ -565,7 +565,7 @@ namespace NormeTix.Data.DataServices.Settings
         /// <returns></returns>
         private async Task<Setting> GetOrCreateSetting(string settingName)
         {
-            var rows = await SettingRepository.WhereAsync(s => s.Name == settingName && s.Status == 0);
+            var rows = await SettingRepository.WhereAsync(s => s.Name == settingName && s.Status == (int)DatabaseValue.Status.Active);
             var setting = rows != null ? rows.FirstOrDefault() : null;
             if (setting == null)
             {
@@ -671,7 +671,7 @@ namespace NormeTix.Data.DataServices.Settings
             var settingId = await GetSettingID(setting);
             // Only active items are loaded, so a deleted item that matches is not revived. A new
             // item is inserted instead.
-            var settingLists = await SettingListRepository.WhereAsync(settingList => settingList.SettingID == settingId && settingList.Status == 0);
+            var settingLists = await SettingListRepository.WhereAsync(settingList => settingList.SettingID == settingId && settingList.Status == (int)DatabaseValue.Status.Active);
             List<SettingList> remainingSettingLists = new List<SettingList>(settingLists);
             foreach (SettingModel item in list)
             {
@@ -712,7 +712,7 @@ namespace NormeTix.Data.DataServices.Settings
             // Active items whose RecordID is not in allowedIds are soft-deleted. An empty
             // allowedIds list deletes them all.
             var lii = await SettingListRepository.WhereAsync(
-                sl => sl.SettingID == settingId && allowedIds.Contains(sl.RecordID) == false && sl.Status == 0);
+                sl => sl.SettingID == settingId && allowedIds.Contains(sl.RecordID) == false && sl.Status == (int)DatabaseValue.Status.Active);
             foreach (var item in lii)
             {
                 item.Status = 1;
@@ -730,7 +730,7 @@ namespace NormeTix.Data.DataServices.Settings
         {
             // With updateOnRecordIdMatch on, the first active item for the RecordId is
             // overwritten. Otherwise a new row is always inserted.
-            SettingList settingList = updateOnRecordIdMatch ? await SettingListRepository.FindAsync(sl => sl.SettingID == settingId && sl.RecordID == recordId && sl.Status == 0) : null;
+            SettingList settingList = updateOnRecordIdMatch ? await SettingListRepository.FindAsync(sl => sl.SettingID == settingId && sl.RecordID == recordId && sl.Status == (int)DatabaseValue.Status.Active) : null;
             if (settingList == null)
             {
                 settingList = new SettingList()
@@ -774,7 +774,7 @@ namespace NormeTix.Data.DataServices.Settings
         {
             // If the parent setting is missing, it is created without a CompanyID, unlike the
             // setting created by GetOrCreateSetting.
-            var setting = await SettingRepository.FindAsync(setting => setting.Name == settingName && setting.Status == 0);
+            var setting = await SettingRepository.FindAsync(setting => setting.Name == settingName && setting.Status == (int)DatabaseValue.Status.Active);
             if (setting == null)
             {
                 setting = new Setting()
@@ -809,7 +809,7 @@ namespace NormeTix.Data.DataServices.Settings
                 // Writing only when the item is new or has changed avoids needless timestamp updates. With
                 // allowDuplicates on, an item with a null Name is also written so it can be given
                 // a GUID Name.
-                if (settingList._id == 0 || settingList.Value != value || settingList.Status != 0 || (allowDuplicates && settingList.Name == null))
+                if (settingList._id == 0 || settingList.Value != value || settingList.Status != (int)DatabaseValue.Status.Active || (allowDuplicates && settingList.Name == null))
                 {
                     settingList.Value = value;
                     settingList.Status = 0;
@@ -844,7 +844,7 @@ namespace NormeTix.Data.DataServices.Settings
         public async Task DeleteValue(string setting)
         {
             // Every active row with this name is soft-deleted. A missing setting does nothing.
-            List<Setting> rows = await SettingRepository.WhereAsync(s => s.Name == setting && s.Status == 0);
+            List<Setting> rows = await SettingRepository.WhereAsync(s => s.Name == setting && s.Status == (int)DatabaseValue.Status.Active);
             foreach (Setting item in rows)
             {
                 item.Status = 1;
