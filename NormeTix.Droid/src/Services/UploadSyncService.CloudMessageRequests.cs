@@ -32,11 +32,11 @@ namespace NormeTix.Droid.Services
                 // A null or empty table list means no table filter, not no messages.
                 if (tables?.Any() ?? false)
                 {
-                    messages = (await repository.WhereAsync(pm => pm.Status == 0 && pm.Sent == null && tables.Contains(pm.Table))).OrderByDescending(pm => pm._id).ToList();
+                    messages = (await repository.WhereAsync(pm => pm.Status == (int)DatabaseValue.Status.Active && pm.Sent == null && tables.Contains(pm.Table))).OrderByDescending(pm => pm._id).ToList();
                 }
                 else
                 {
-                    messages = (await repository.WhereAsync(pm => pm.Status == 0 && pm.Sent == null)).OrderByDescending(pm => pm._id).ToList();
+                    messages = (await repository.WhereAsync(pm => pm.Status == (int)DatabaseValue.Status.Active && pm.Sent == null)).OrderByDescending(pm => pm._id).ToList();
                 }
                 var list = messages;
                 if (list.Count == 0)

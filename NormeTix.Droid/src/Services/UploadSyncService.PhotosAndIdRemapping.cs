@@ -235,7 +235,7 @@ namespace NormeTix.Droid.Services
             // message.
             var existingMessage = await pendingMessageRepository.FindAsync(predicate: pm => pm.Table == table &&
                                                                                             pm.ItemID == newId &&
-                                                                                            pm.Status == 0 &&
+                                                                                            pm.Status == (int)DatabaseValue.Status.Active &&
                                                                                             pm.Sent == null &&
                                                                                             pm.Modified == modifiedLong);
 
