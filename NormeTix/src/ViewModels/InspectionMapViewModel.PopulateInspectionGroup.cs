@@ -61,8 +61,7 @@ namespace NormeTix.ViewModels
                     if (!inspectionId.HasValue)
                         return false;
                     int? currentStatus = i.CurrentInspectionStatus;
-                    int completedStatus = (int)DatabaseValue.InspectionStatus.Completed;
-                    return !(currentStatus.GetValueOrDefault() == completedStatus & currentStatus.HasValue);
+                    return !(currentStatus.GetValueOrDefault() == (int)DatabaseValue.InspectionStatus.Completed & currentStatus.HasValue);
                 }).Select<InspectionListItem, int>(i => i.InspectionID.Value).ToList<int>();
                 if (cancellationToken.IsCancellationRequested)
                     return;
