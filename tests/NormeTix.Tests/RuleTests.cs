@@ -144,6 +144,18 @@ namespace NormeTix.Tests
             Assert.Equal(count, jobs.GetCount(filter).Result);
         }
 
+        [Fact]
+        public void AJobWhoseAssigneeIsNoLongerActiveIsStillListed()
+        {
+            var folder = _app.LoggedIn();
+            AppHarness.Change(folder, "update SystemUser set Status = 1 where _id = 2", "update Job set AssignedUserID = 2 where _id = 1");
+            _app.Run(folder, "");
+            var jobs = Mvx.IoCProvider.Resolve<IJobForListService>();
+
+            Assert.NotNull(jobs.GetJob(1, null).Result);
+            Assert.Equal(1, jobs.GetCount(SeedJob(new JobAndCapitalWorkFilter { ShowAllJobTypes = true })).Result);
+        }
+
         /// <summary>As the job screen weighs an asset's chainage against what the contract and council allow.</summary>
         [Theory]
         [InlineData(0, 300, true, 100, 300, false)]

@@ -112,7 +112,7 @@ namespace NormeTix.Data.DataServices.JobList
                                    {(filter.ContainerInspectionID != null ? $"left outer join CustomModuleLink on CustomModuleLink.SourceTableName = 'Job' and CustomModuleLink.SourceTableID = Job._id and CustomModuleLink.Status={(int) DatabaseValue.Status.Active}" : string.Empty)}
                                    {filter.BuildJobJoins()}
                                    where Job.Status={(int) DatabaseValue.Status.Active}
-                                   and AssignedUser.Status={(int) DatabaseValue.Status.Active}
+                                   and (AssignedUser._id is null or AssignedUser.Status={(int) DatabaseValue.Status.Active})
                                    and (Point._id is null or Point.Status={(int) DatabaseValue.Status.Active})
                                    and (ContractRoad._id is null or ContractRoad.Status <> {(int) DatabaseValue.Status.Archived})
                                    and {filter.BuildJobWhereClause()}
