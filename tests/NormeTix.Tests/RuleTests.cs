@@ -121,6 +121,7 @@ namespace NormeTix.Tests
             { "assigned to mlee", SeedJob(new JobAndCapitalWorkFilter { ShowAllJobTypes = true, JobAssignedToUserId = 2 }), 0 },
             { "urgent only", SeedJob(new JobAndCapitalWorkFilter { ShowAllJobTypes = true, PriorityUrgent = true }), 0 },
             { "overdue", SeedJob(new JobAndCapitalWorkFilter { ShowAllJobTypes = true, Overdue = true }), 1 },
+            { "by activity and intervention code", SeedJob(new JobAndCapitalWorkFilter { ShowAllJobTypes = true, InterventionCode = "PAV01.PAV01-1" }), 1 },
         };
 
         /// <summary>The filter applied to the seed's job alone, without capital works.</summary>

@@ -438,7 +438,7 @@ namespace NormeTix.Data.DataServices.JobList {
             filterService.AddEqualsClause(@where, "Intervention.ActivityID", ActivityId);
             filterService.AddEqualsClause(@where, "Job.InterventionID", InterventionId);
             filterService.AddEqualsClause(@where, "Asset.AssetTypeID", AssetTypeId);
-            filterService.AddEqualsClause(@where, "Activity.Code + '.' + Intervention.Code", InterventionCode);
+            filterService.AddEqualsClause(@where, "Activity.Code || '.' || Intervention.Code", InterventionCode);
             filterService.AddEqualsClause(@where, "Activity.Code", ActivityCode);
             filterService.AddEqualsClause(@where, "ActivityCategory.Code", ActivityCategoryCode);
 
