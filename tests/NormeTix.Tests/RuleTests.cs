@@ -157,6 +157,19 @@ namespace NormeTix.Tests
             Assert.Equal(1, jobs.GetCount(SeedJob(new JobAndCapitalWorkFilter { ShowAllJobTypes = true })).Result);
         }
 
+        /// <summary>Task 1 sits in two container inspections, each with its own place for it.</summary>
+        [Fact]
+        public void ATaskInAContainerTakesThatContainersSortOrder()
+        {
+            var folder = _app.LoggedIn();
+            AppHarness.Change(folder, "insert into CustomModuleLink (_id, InspectionID, SourceTableName, SourceTableID, SortOrder, Status) values (960, 961, 'CapitalWorkTask', 1, 5, 0), (962, 963, 'CapitalWorkTask', 1, 7, 0)");
+            _app.Run(folder, "");
+            var tasks = Mvx.IoCProvider.Resolve<NormeTix.Data.DataServices.CapitalWorkTasks.ICapitalWorkTaskService>();
+
+            Assert.Equal(7, tasks.GetCapitalWorkTask(1, 963).Result.ContainerSortOrder);
+            Assert.Equal(5, tasks.GetCapitalWorkTask(1, 961).Result.ContainerSortOrder);
+        }
+
         /// <summary>As the job screen weighs an asset's chainage against what the contract and council allow.</summary>
         [Theory]
         [InlineData(0, 300, true, 100, 300, false)]

@@ -72,10 +72,10 @@ namespace NormeTix.Data.DataServices.CapitalWorkTasks
                               "left outer join CapitalWork on CapitalWorkTask.CapitalWorkID=CapitalWork._id\n" +
                               "left outer join Contract on CapitalWork.ContractID=Contract._id\n" +
                               "left outer join CapitalWorkType on CapitalWork.CapitalWorkTypeID=CapitalWorkType._id\n" +
-                              $"{(containerInspectionID.HasValue ? $"left outer join CustomModuleLink on CustomModuleLink.SourceTableName = 'CapitalWorkTask' and CustomModuleLink.SourceTableID = CapitalWorkTask._id and CustomModuleLink.Status={(int) DatabaseValue.Status.Active}" : "")} \n" +
+                              $"{(containerInspectionID.HasValue ? $"left outer join CustomModuleLink on CustomModuleLink.SourceTableName = 'CapitalWorkTask' and CustomModuleLink.SourceTableID = CapitalWorkTask._id and CustomModuleLink.Status={(int) DatabaseValue.Status.Active} and CustomModuleLink.InspectionID = ?" : "")} \n" +
                               $"where CapitalWorkTask._id = {capitalWorkTaskID}");
             // The filter is on the primary key, so at most one row is expected.
-            return (await _capitalWorkTaskListItemRepository.ExecuteQuery(query)).FirstOrDefault();
+            return (await _capitalWorkTaskListItemRepository.ExecuteQuery(query, containerInspectionID.HasValue ? new object[] { containerInspectionID.Value } : new object[0])).FirstOrDefault();
         }
 
         /// <summary>
