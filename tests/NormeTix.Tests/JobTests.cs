@@ -48,8 +48,10 @@ namespace NormeTix.Tests
         public void TheJobsTabListsTheUsersOpenJobs()
         {
             // Job 900 is due and was created after job 1; sorting by created date puts it first.
+            // Its intervention is a copy of job 1's with no code.
             var folder = _app.LoggedIn();
-            CopyJob1(folder, "CreatedDate = CreatedDate + 1, DueDate = DueDate + 1");
+            AppHarness.Change(folder, "create temp table I as select * from Intervention where _id = 1", "update I set _id = 900, Code = null", "insert into Intervention select * from I");
+            CopyJob1(folder, "CreatedDate = CreatedDate + 1, DueDate = DueDate + 1, InterventionID = 900");
             var run = _app.Run(folder, "set SelectedTabIndex 1\nshow JobsList\nrun SortOptionsViewModel.OptionSelectedCommand SortOptionsViewModel.OptionsList[1]\nshow JobsList");
 
             Assert.Contains("== JobView (JobViewModel)", run.Output);

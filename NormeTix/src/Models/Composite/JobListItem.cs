@@ -104,15 +104,14 @@ namespace NormeTix.Models.Composite
         /// <summary>
         /// A hazard code, when present, takes priority over the activity and intervention codes.
         /// Otherwise the activity code is left out if the intervention code already starts with it:
-        /// "R1" with "R1.2" gives "R1.2", and "R1" with "X3" gives "R1 X3". A null InterventionCode
-        /// throws here.
+        /// "R1" with "R1.2" gives "R1.2", and "R1" with "X3" gives "R1 X3".
         /// </summary>
         public string FullInterventionCode
         {
             get
             {
                 var code = $"{ActivityCode} {InterventionCode}";
-                if (InterventionCode.StartsWith(ActivityCode))
+                if (InterventionCode != null && InterventionCode.StartsWith(ActivityCode))
                     code = InterventionCode;
                 if (!string.IsNullOrWhiteSpace(HazardCode))
                     return HazardCode;
