@@ -271,6 +271,17 @@ namespace NormeTix.Tests
             Assert.Contains(_app.Server(db => db.Table<Flag>().Where(f => f.JobID == 1).ToList()), f => f.SystemUserID == 2);
         }
 
+        /// <summary>Job 1, assigned on Thursday 9 January 2025, is due two working days later, on Monday.</summary>
+        [Fact]
+        public void AResponseInWorkingDaysSkipsTheWeekend()
+        {
+            var folder = _app.LoggedIn();
+            AppHarness.Change(folder, "update Job set AssignedDate = AssignedDate + 3 * 86400000 where _id = 1", "update Response set ResponseValue = 2, ResponseUnit = 6 where _id = 1");
+            var run = _app.Run(folder, OpenJob1 + "run PrioritySelectedCommand Priorities[1]");
+
+            Assert.Contains("DueDateDescription = \"Due date 13/01/2025\"", run.After("> run PrioritySelectedCommand Priorities[1]"));
+        }
+
         [Fact]
         public void AJobMovesToTheNextWorkflowStatus()
         {

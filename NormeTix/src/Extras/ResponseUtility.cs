@@ -39,6 +39,8 @@ namespace NormeTix.Extras
 
             while (daysToCompute > 0)
             {
+                currentDateTime = currentDateTime.AddDays(1);
+
                 var publicHoliday = publicHolidays.Any(ph => TimeUtility.DateFromUnixTime(ph.Date).Date == currentDateTime.Date);
                 var weekend = currentDateTime.DayOfWeek == DayOfWeek.Saturday || currentDateTime.DayOfWeek == DayOfWeek.Sunday;
 
@@ -47,8 +49,6 @@ namespace NormeTix.Extras
                 {
                     daysToCompute--;
                 }
-
-                currentDateTime = currentDateTime.AddDays(1);
             }
 
             return TimeUtility.UnixTimeFromDate(currentDateTime) - fromUnixTime;
