@@ -161,6 +161,11 @@ namespace NormeTix.Tests
             Assert.Contains("? This will download all documents", downloaded.Output);
             Assert.Equal(File.ReadAllBytes(note), File.ReadAllBytes(path));
             Assert.True(Mvx.IoCProvider.Resolve<ISettingsService>().DownloadDocumentsAutomatically);
+
+            // A download cancelled before it starts ends quietly, and gives back no slot that it never took.
+            var cancelled = new CancellationTokenSource();
+            cancelled.Cancel();
+            Mvx.IoCProvider.Resolve<ICloudService>().DownloadFromCloud(DocumentType.Document, 1, null, cancellationToken: cancelled).Wait();
         }
 
         static string AddPhoto(string path) => $"\nrun AddPhotoCommand\nanswer Gallery\nanswer During\nanswer {path}\nanswer";

@@ -703,6 +703,8 @@ namespace NormeTix.Services
         private async Task Download(DocumentType documentType, int id, string url, string logHost, bool fromQueue, SynchronisationCredentials credentials = null, Func<Task> successCallback = null, Func<Task> failedCallback = null, bool allowParallelExecution = false, Action<long?> updateProgressForDownload = null, CancellationTokenSource cancellationToken = null)
         {
             DownloadItem item = null;
+            // Queue calls come with the slot that the queue loop took for them.
+            var slotTaken = fromQueue;
             
             try
             {
@@ -711,7 +713,10 @@ namespace NormeTix.Services
                 
                 // Semaphore is used if the queue is going to try and do two documents at once (based on:  https://codereview.stackexchange.com/questions/251628/process-items-sequentially-with-async-await)
                 if (!fromQueue && !allowParallelExecution)
+                {
                     await _downloadSemaphore.WaitAsync();
+                    slotTaken = true;
+                }
 
                 if (cancellationToken?.IsCancellationRequested ?? false)
                     return;
@@ -851,9 +856,9 @@ namespace NormeTix.Services
             }
             finally
             {
-                // Only parallel callers skip the release, because they are the only ones that
-                // never took a slot.
-                if (!allowParallelExecution)
+                // Only calls that hold a slot release one: parallel callers never take one, and
+                // a call cancelled before it waited has none.
+                if (slotTaken)
                     _downloadSemaphore.Release();
                 
                 if (item != null)
