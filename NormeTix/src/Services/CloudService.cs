@@ -639,7 +639,10 @@ namespace NormeTix.Services
                         // Wait until another can start
                         await _downloadSemaphore.WaitAsync();
                         if (_cancelDownloadQueue.Cancelled)
+                        {
+                            _downloadSemaphore.Release();
                             return;
+                        }
 
                         // Downloads are fired and not awaited, so this loop ends once every item
                         // has started, not once they have finished.
