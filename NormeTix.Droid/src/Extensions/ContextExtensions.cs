@@ -7,8 +7,7 @@ namespace NormeTix.Droid.Extensions
 	{
 		/// <summary>
 		/// Unwraps ContextWrapper layers until an Activity is found. Returns null for a null
-		/// context or an unwrapped non-Activity, but throws InvalidCastException if unwrapping ends
-		/// on a non-null context that is not an Activity.
+		/// context or when unwrapping ends on a context that is not an Activity.
 		/// </summary>
 		public static Activity GetActivity(this Context context)
 		{
@@ -17,7 +16,7 @@ namespace NormeTix.Droid.Extensions
 				context = ((ContextWrapper) context).BaseContext;
 			}
 
-			return (Activity) context;
+			return context as Activity;
 		}
 	}
 }
