@@ -29,8 +29,7 @@ namespace NormeTix.Droid.Views
 		}
 
 		/// <summary>
-		/// Same flow as the polyline version, except the anchor is the first vertex and the unique
-		/// ID is not set here.
+		/// Same flow as the polyline version, except the anchor is the first vertex.
 		/// </summary>
 		public async Task CreateOptionsAndShape(GoogleMap map, IMapItemViewModel viewModel, Coordinate[] coordinates, float strokeWidth, string uniqueID, int minZoomForVisibility, NetTopologySuite.Geometries.Polygon screenBounds, bool clustered, float zIndex = 0f, List<TaskCancel> taskCancels = null)
 		{
@@ -66,6 +65,8 @@ namespace NormeTix.Droid.Views
 
 			if (!clustered || (geometryWithinView && map.CameraPosition.Zoom >= minZoomForVisibility))
 				AddToMap(map);
+
+			UniqueID = uniqueID;
 		}
 
 		public void AddMarkerToMap(GoogleMap map, MarkerOptions markerOptions, string uniqueID)
