@@ -357,9 +357,9 @@ namespace NormeTix.ViewModels
             set
             {
                 SetProperty(ref _customDate, value);
-                ValueChanged?.Invoke(this, new EventArgs());
                 // Stored back as Unix time to match how it is read in the constructor.
                 _assetAttribute.DateValue = TimeUtility.UnixTimeFromDate(_customDate);
+                ValueChanged?.Invoke(this, new EventArgs());
                 RaisePropertyChanged(() => CustomDateString);
                 RaisePropertyChanged(() => ShowClearButton);
             }
@@ -377,10 +377,10 @@ namespace NormeTix.ViewModels
             set
             {
                 SetProperty(ref _customReferenceItem, value);
-                ValueChanged?.Invoke(this, new EventArgs());
 
                 // A null item stores a null id, which clears the single choice.
                 _assetAttribute.ReferenceItemID = _customReferenceItem?._id;
+                ValueChanged?.Invoke(this, new EventArgs());
 
                 RaisePropertyChanged(() => CustomReferenceItemName);
             }
