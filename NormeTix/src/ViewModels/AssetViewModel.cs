@@ -1886,10 +1886,10 @@ namespace NormeTix.ViewModels
                 };
 
                 var result = await NavigateTo<AssetFilterViewModel, AssetFilterViewModelArguments, AssetFilterViewModelResult>(arguments, false);
-                // Read before checking result.Changed; result is used without a null check, so a
-                // navigation that returns null throws here.
+                // Read before checking result.Changed; a navigation that returns null (the
+                // screen left without a result) leaves the filter as it was.
                 _assetHierarchyID = _filter.AssetHierarchyID;
-                if (result.Changed)
+                if (result?.Changed == true)
                 {
                     _filter = result.Filter;
 

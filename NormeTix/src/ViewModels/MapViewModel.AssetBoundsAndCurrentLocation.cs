@@ -152,7 +152,7 @@ namespace NormeTix.ViewModels
 			var result = await _navigationService.Navigate<AssetFilterViewModel, AssetFilterViewModelArguments, AssetFilterViewModelResult>(parameters);
 			await ShowingMap();
 
-			if (result.Changed)
+			if (result?.Changed == true)
 			{
 				_assetFilter = result.Filter;
 				// Existing asset layers are removed before re-showing, so the new filter does not
