@@ -152,10 +152,12 @@ namespace NormeTix.Tests
         [InlineData(SignJob + "set TaskGroups[0].Tasks[2].CustomNumberString null\n", "Please complete Sign height (m)")]
         [InlineData(SignJob + "set TaskGroups[0].Tasks[2].CustomNumberString 2.1.3\n", "Please enter a valid number for Sign height (m)")]
         [InlineData(SignJob + "set TaskGroups[0].Tasks[2].CustomNumberString null\nrun ActivityCategorySelectedCommand ActivityCategories[0]\nrun InterventionSelectedCommand Interventions[0]\n", "Please select a priority")]
+        [InlineData(SignJob + "run InterventionSelectedCommand null\n", "Please select an intervention")]
         public void AJobMissingWhatItNeedsIsNotSaved(string script, string message)
         {
             var run = _app.Run(_app.LoggedIn(), script + "run SaveCommand");
 
+            Assert.DoesNotContain("[exception]", run.Output);
             var saving = run.After("> run SaveCommand");
             Assert.Contains("InvalidDisplayed = True", saving);
             Assert.DoesNotContain("ConfirmingSave = True", saving);

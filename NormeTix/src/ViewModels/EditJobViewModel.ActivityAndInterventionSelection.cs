@@ -330,7 +330,7 @@ namespace NormeTix.ViewModels
             {
                 var unitId = SelectedIntervention?.UnitID ?? 0;
                 SelectedUnit = await _unitRepository.FindAsync(unitId);
-                if (SelectedUnit == null)
+                if (SelectedUnit == null && intervention != null)
                 {
                     await _logService.AddLog(LogLevel.Critical, nameof(EditJobViewModel)
                         , $"Failed to find unit with ID: {unitId} for intervention: {intervention._id}");
@@ -338,7 +338,7 @@ namespace NormeTix.ViewModels
                 }
 
                 // hazard intervention selected
-                if (DisplayedJobType.ActivityType == (int)DatabaseValue.ActivityType.Hazard)
+                if (DisplayedJobType?.ActivityType == (int)DatabaseValue.ActivityType.Hazard)
                 {
                     var oldPriority = SelectedPriority;
                     SelectedPriority = Priority.Urgent;
