@@ -153,6 +153,7 @@ namespace NormeTix.Tests
         [InlineData(SignJob + "set TaskGroups[0].Tasks[2].CustomNumberString 2.1.3\n", "Please enter a valid number for Sign height (m)")]
         [InlineData(SignJob + "set TaskGroups[0].Tasks[2].CustomNumberString null\nrun ActivityCategorySelectedCommand ActivityCategories[0]\nrun InterventionSelectedCommand Interventions[0]\n", "Please select a priority")]
         [InlineData(SignJob + "run InterventionSelectedCommand null\n", "Please select an intervention")]
+        [InlineData(SignJob + "run ContractSelectedCommand null\n", "Please select a Contract")]
         public void AJobMissingWhatItNeedsIsNotSaved(string script, string message)
         {
             var run = _app.Run(_app.LoggedIn(), script + "run SaveCommand");

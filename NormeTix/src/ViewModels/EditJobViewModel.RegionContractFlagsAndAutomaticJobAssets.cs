@@ -250,7 +250,7 @@ namespace NormeTix.ViewModels
                 SelectedRegion = Regions?.FirstOrDefault(region => region._id == SelectedContract?.RegionID);
             }
 
-            await DetermineShowInterventionsWithoutPriorities(contract._id);
+            await DetermineShowInterventionsWithoutPriorities(contract?._id ?? 0);
 
             using (_userDialogService.LoadingWithCatch("Updating..."))
             {
