@@ -98,6 +98,29 @@ namespace NormeTix.Tests
             Assert.True(groups.Count == 2 && groups[0] > 0 && groups[1] == groups[0], string.Join(", ", groups));
         }
 
+        /// <summary>
+        /// The Reverse inspection of the River Road route, made a point at chainage 50, on a road whose Reverse location is gone and
+        /// whose Forward one runs in two sections (100 to 1000, 1000 to 2500): reflected, it falls 50 into the second section.
+        /// </summary>
+        [Fact]
+        public void APointInspectionWithoutALocationOnItsCarriagewayIsPlacedOnTheOtherWhereItsChainageFalls()
+        {
+            var folder = _app.LoggedIn();
+            _app.Run(folder, "set SelectedTabIndex 2\nrun AddNewInspectionCommand\nrun AssetTypeSelectedCommand AssetTypes[0]\nrun RegionSelectedCommand Regions[1]\nrun RouteSelectedCommand Routes[1]\n"
+                + "run OpenInspectionCommand\n" + Start + PauseAndClose);
+            AppHarness.Change(folder, "update Inspection set ChainageFrom = 50, ChainageTo = null, EntireRoad = 0 where Carriageway = 1", "delete from AssetLocation where _id = 4",
+                "update AssetLocation set ChainageFrom = 100, ChainageTo = 1000, Location = X'0102000000020000001F85EB51B81E62408A1F63EE5AEA42C01F85EB51B81E624008AC1C5A64EB42C0' where _id = 3",
+                "insert into AssetLocation (_id, AssetID, Carriageway, Status, UniqueID, ChainageFrom, ChainageTo, Location) values (5, 3, 0, 0, 'split', 1000, 2500, X'0102000000020000001F85EB51B81E624008AC1C5A64EB42C01F85EB51B81E624085EB51B81EED42C0')");
+            int reverse;
+            using (var db = new DeviceRun(folder, "").Db())
+                reverse = db.Table<Inspection>().Single(i => i.Carriageway == 1)._id;
+
+            var run = _app.Run(folder, SearchFor(reverse) + "run InspectionEditIndexCommand 0\nshow InspectionViewModelList[1].Locations[0].Geometry.Coordinates");
+
+            var latitude = double.Parse(run.After("> show InspectionViewModelList[1].Locations[0].Geometry.Coordinates").Split(", ")[1].Split(')')[0], System.Globalization.CultureInfo.InvariantCulture);
+            Assert.True(latitude < -37.8391 && latitude > -37.8400, latitude.ToString());
+        }
+
         [Fact]
         public void APausedInspectionIsListedAndResumedWithItsAnswers()
         {

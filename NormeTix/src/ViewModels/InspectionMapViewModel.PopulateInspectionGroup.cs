@@ -158,6 +158,7 @@ namespace NormeTix.ViewModels
                         // A location matches if it is on the same carriageway and its range covers
                         // the point, inclusive at both ends. For example, the range 100–300
                         // contains a ChainageFrom of 100, 200 or 300.
+                        int? chainage = inspection.ChainageFrom;
                         AssetLocationWithWkb locationWithWkb = locations.Find(al =>
                             al.Carriageway == inspection.Carriageway
                             && al.ChainageFrom <= inspection.ChainageFrom
@@ -172,17 +173,18 @@ namespace NormeTix.ViewModels
                             AssetLocationWithWkb lowestChainage = locations.OrderBy(al => al.ChainageFrom).FirstOrDefault(al => al.Carriageway == (int)otherCarriageway);
                             // Reflects the chainage within the first fallback section. For
                             // example, a section running 100–500 with ChainageFrom 150 gives 500 -
-                            // 150 + 100 = 450. The lookup that follows tests From against this
-                            // reflected value but tests To against the original ChainageFrom.
+                            // 150 + 100 = 450. The lookup that follows tests both ends against
+                            // this reflected value.
                             int? invertedChainage = lowestChainage.ChainageTo - inspection.ChainageFrom + lowestChainage.ChainageFrom;
                             locationWithWkb = locations.Find(al =>
                                 al.Carriageway == (int)otherCarriageway
                                 && al.ChainageFrom <= invertedChainage
-                                && al.ChainageTo >= inspection.ChainageFrom);
+                                && al.ChainageTo >= invertedChainage);
+                            chainage = invertedChainage;
                         }
-                        // The position is taken from the original ChainageFrom even when the
-                        // location was found through the reflected value.
-                        NetTopologySuite.Geometries.Point pointForChainage = await this._assetLocationService.GetPointForChainage(locationWithWkb, inspection.ChainageFrom.GetValueOrDefault(), null);
+                        // The position is taken from the reflected value when the location was
+                        // found through it, else from the original ChainageFrom.
+                        NetTopologySuite.Geometries.Point pointForChainage = await this._assetLocationService.GetPointForChainage(locationWithWkb, chainage.GetValueOrDefault(), null);
                         foundInspection.Locations.Add(new MapLocation()
                         {
                             Geometry = pointForChainage,
