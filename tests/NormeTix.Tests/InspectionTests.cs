@@ -174,6 +174,16 @@ namespace NormeTix.Tests
         }
 
         [Fact]
+        public void TheContractOfAnInspectionSearchStaysChosenWhenTheSearchIsReopened()
+        {
+            var run = _app.Run(_app.LoggedIn(), "set SelectedTabIndex 2\nrun OpenInspectionSearchCommand\nrun PopulateContractFunction\nrun ContractSelectedCommand Contracts[1]\nrun SearchCommand\n"
+                + "run OpenInspectionSearchCommand\nrun PopulateContractFunction");
+
+            Assert.Contains("  SelectedContract = North Roads Maintenance", run.After("> run OpenInspectionSearchCommand"));
+            Assert.DoesNotContain("SelectedContract = null", run.After("> run PopulateContractFunction"));
+        }
+
+        [Fact]
         public void PartOfARoadIsInspectedFromWhereTheUserStandsToAChainageTyped()
         {
             var run = _app.Run(_app.LoggedIn(), NewRoadInspection + PartOfTheRoad + "location -37.8100 144.9630\nrun DetermineClosestChainageFromOnSelectedAssetCommand\n"

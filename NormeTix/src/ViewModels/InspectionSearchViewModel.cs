@@ -216,9 +216,9 @@ namespace NormeTix.ViewModels {
 			}
 
 			// A contract that is missing from the newly filtered list is reset, which in turn
-			// reloads asset types and assets. The contract list is loaded by reference, so a
-			// contract passed in that is not the same instance as a list entry gets cleared here.
-			if (Contracts.Contains(SelectedContract) == false) {
+			// reloads asset types and assets. Matching is by id, because a contract passed in is
+			// loaded apart from the list.
+			if (Contracts.Any(contract => contract._id == SelectedContract?._id) == false) {
 				await ContractSelected(null);
 			}
 		}
