@@ -257,10 +257,10 @@ namespace NormeTix.ViewModels {
 
 		public Func<Task> PopulateAssetFunction => async () => await PopulateAsset(false);
 		public async Task PopulateAsset(bool reload) {
-			// Asset choice depends on a real asset type being selected and no load being in
-			// progress, so the list is dropped here rather than filled with assets from every
-			// type; the chosen asset is dropped with it.
-			if (AssetEnabled == false) {
+			// Asset choice depends on a real asset type being selected, so the list is dropped
+			// here rather than filled with assets from every type; the chosen asset is dropped
+			// with it.
+			if (SelectedAssetType == null || SelectedAssetType._id == 0) {
 				Assets = null;
 				SelectedAsset = null;
 				return;

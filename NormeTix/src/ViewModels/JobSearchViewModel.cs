@@ -545,7 +545,7 @@ namespace NormeTix.ViewModels
         {
             // With no concrete asset type the list is cleared to null, and the chosen asset with
             // it. Later reads use Assets?. or IsNullOrEmpty because of this.
-            if (!AssetEnabled)
+            if (SelectedAssetType == null || SelectedAssetType._id == 0)
             {
                 Assets = null;
                 SelectedAsset = null;
