@@ -5,6 +5,7 @@ using System.Linq;
 using MvvmCross;
 using NormeTix.Data.DataServices.InspectionList;
 using NormeTix.Data.DataServices.JobList;
+using NormeTix.Data.DataServices.TimesheetItems;
 using NormeTix.Extensions;
 using NormeTix.Services;
 using SQLite;
@@ -243,6 +244,19 @@ namespace NormeTix.Tests
             Assert.Equal(count, inspections.GetCount(filter, eachRouteInspection).Result);
             if (!eachRouteInspection)
                 Assert.True(count == list.Count, filterName);
+        }
+
+        // ---- Timesheets: items and list pages found by a filter (the seed's one entry: jsmith's Labour item on job 1) ----
+
+        [Fact]
+        public void TimesheetItemsAreFoundWithoutADateUserOrSource()
+        {
+            _app.Run(_app.LoggedIn(), "");
+            var items = Mvx.IoCProvider.Resolve<ITimesheetItemService>();
+
+            Assert.Equal(new[] { 1 }, items.GetList(new TimesheetItemFilter { TimesheetTypeIds = new List<int> { 1 } }).Result.Select(item => item._id));
+            Assert.Equal(1, items.GetMostRecent(new TimesheetItemFilter()).Result?._id);
+            Assert.Equal(0m, items.GetQuantitySum(new TimesheetItemFilter { TimesheetTypeType = DatabaseValue.TimesheetTypeType.Quantity }).Result);
         }
 
         // ---- Photos and documents: where a picked photo was taken, and what opening a document does with its state ----

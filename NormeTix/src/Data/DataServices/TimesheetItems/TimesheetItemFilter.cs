@@ -5,8 +5,8 @@ using NormeTix.Extensions;
 namespace NormeTix.Data.DataServices.TimesheetItems
 {
     /// <summary>
-    /// Builds the join and where fragments for timesheet item queries. The Timesheets and
-    /// TimesheetTypes tables are joined only when some condition needs them.
+    /// Builds the join and where fragments for timesheet item queries. The Timesheets table is
+    /// always joined; TimesheetTypes only when some condition needs it.
     /// </summary>
     public class TimesheetItemFilter : ITimesheetItemFilter
     {
@@ -24,7 +24,7 @@ namespace NormeTix.Data.DataServices.TimesheetItems
         public bool PlannedResource { get; set; }
 
         /// <summary>
-        /// True when any condition that refers to Timesheets is set. GetMostRecent uses it to
+        /// True when any created date, user or source condition is set. GetMostRecent uses it to
         /// choose its sort column.
         /// </summary>
         public bool JoiningToTimesheet =>
@@ -38,9 +38,9 @@ namespace NormeTix.Data.DataServices.TimesheetItems
         {
             var result = "";
 
-            // The inner join also drops items whose timesheet is not active.
-            if (JoiningToTimesheet)
-                result += $" inner join {TableNames.Timesheets} on {TableNames.TimesheetItems}.{ColumnNames.TimesheetID} = {TableNames.Timesheets}.{ColumnNames.SQLiteID} and {TableNames.Timesheets}.{ColumnNames.Status}={(int)DatabaseValue.Status.Active}";
+            // The planned condition in Where() always refers to Timesheets, so it is always
+            // joined. The inner join also drops items whose timesheet is not active.
+            result += $" inner join {TableNames.Timesheets} on {TableNames.TimesheetItems}.{ColumnNames.TimesheetID} = {TableNames.Timesheets}.{ColumnNames.SQLiteID} and {TableNames.Timesheets}.{ColumnNames.Status}={(int)DatabaseValue.Status.Active}";
 
             if (TimesheetTypeType.HasValue || !AssetTypeIds.IsNullOrEmpty())
                 result += $" inner join {TableNames.TimesheetTypes} on {TableNames.TimesheetItems}.{ColumnNames.TimesheetTypeID}={TableNames.TimesheetTypes}.{ColumnNames.SQLiteID} ";
@@ -59,7 +59,7 @@ namespace NormeTix.Data.DataServices.TimesheetItems
             if (TimesheetCreatedUserID.HasValue)
                 result += $" and {TableNames.Timesheets}.{ColumnNames.CreatedUserID}={TimesheetCreatedUserID.Value}";
             // Only applied when both a name and an ID are given. A name or ID on its own still
-            // forces the Timesheets join but filters nothing.
+            // sets JoiningToTimesheet but filters nothing.
             if (SourceTableName != null && SourceTableID.HasValue)
                 result += $" and {TableNames.Timesheets}.{ColumnNames.SourceTableName}='{SourceTableName.Replace("'", "''")}' and {TableNames.Timesheets}.{ColumnNames.SourceTableID}={SourceTableID.Value}";
 
@@ -70,7 +70,7 @@ namespace NormeTix.Data.DataServices.TimesheetItems
             if (!AssetTypeIds.IsNullOrEmpty())
                 result += $" and {TableNames.TimesheetTypes}.{ColumnNames.AssetTypeID} in ({string.Join(",", AssetTypeIds)})";
 
-            // This condition is always added and refers to Timesheets, so the query needs that
+            // This condition is always added and refers to Timesheets, so Joins() adds that
             // table even when JoiningToTimesheet is false. When PlannedResource is false, only
             // unplanned items match (null or 0).
             result += $" and {(PlannedResource ? $"{TableNames.Timesheets}.{ColumnNames.Planned} <> 0" : $"({TableNames.Timesheets}.{ColumnNames.Planned} is null or {TableNames.Timesheets}.{ColumnNames.Planned} = 0)")}";

@@ -31,9 +31,8 @@ namespace NormeTix.Data.DataServices.TimesheetItems
 
         public async Task<TimesheetItem> GetMostRecent(ITimesheetItemFilter filter)
         {
-            // Sorts by the timesheet's creation date only when the filter joins the Timesheets
-            // table. Otherwise that column would not exist in the query, so item modification time
-            // is used instead.
+            // Sorts by the timesheet's creation date only when the filter has a created date,
+            // user or source condition. Otherwise item modification time is used instead.
             var orderByField = filter.JoiningToTimesheet ? $" {TableNames.Timesheets}.{ColumnNames.CreatedDate} desc" : $"{TableNames.TimesheetItems}.{ColumnNames.Modified} desc";
             var query = GetQuery(filter) + $" order by {orderByField} limit 1";
 
