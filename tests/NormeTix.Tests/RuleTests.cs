@@ -6,6 +6,7 @@ using MvvmCross;
 using NormeTix.Data.DataServices.InspectionList;
 using NormeTix.Data.DataServices.JobList;
 using NormeTix.Data.DataServices.TimesheetItems;
+using NormeTix.Data.DataServices.TimesheetList;
 using NormeTix.Extensions;
 using NormeTix.Services;
 using SQLite;
@@ -257,6 +258,17 @@ namespace NormeTix.Tests
             Assert.Equal(new[] { 1 }, items.GetList(new TimesheetItemFilter { TimesheetTypeIds = new List<int> { 1 } }).Result.Select(item => item._id));
             Assert.Equal(1, items.GetMostRecent(new TimesheetItemFilter()).Result?._id);
             Assert.Equal(0m, items.GetQuantitySum(new TimesheetItemFilter { TimesheetTypeType = DatabaseValue.TimesheetTypeType.Quantity }).Result);
+        }
+
+        [Theory]
+        [InlineData(DatabaseValue.TimesheetTypeType.HoursMinutes, null, 1)]
+        [InlineData(null, 4, 0)]
+        public void TheTimesheetListKeepsToItsItemsTypeAndAssetType(DatabaseValue.TimesheetTypeType? type, int? assetTypeId, int count)
+        {
+            _app.Run(_app.LoggedIn(), "");
+            var filter = new TimesheetFilter { ContainsTimesheetType = type, ContainsAssetTypeIds = assetTypeId == null ? null : new List<int> { assetTypeId.Value } };
+
+            Assert.Equal(count, Mvx.IoCProvider.Resolve<ITimesheetListService>().GetTimesheets(filter, 0, 20).Result.Count);
         }
 
         // ---- Photos and documents: where a picked photo was taken, and what opening a document does with its state ----

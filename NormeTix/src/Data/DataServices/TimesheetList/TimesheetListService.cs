@@ -44,7 +44,7 @@ namespace NormeTix.Data.DataServices.TimesheetList
                 $"left outer join {TableNames.Inspections} on {TableNames.Timesheets}.{ColumnNames.SourceTableName} = '{TableNames.Inspections}' " +
                 $"and {TableNames.Timesheets}.{ColumnNames.SourceTableID} = {TableNames.Inspections}.{ColumnNames.SQLiteID} " +
                 $"left outer join {TableNames.Jobs} on {TableNames.Timesheets}.{ColumnNames.SourceTableName} = '{TableNames.Jobs}' " +
-                $"and {TableNames.Timesheets}.{ColumnNames.SourceTableID} = {TableNames.Jobs}.{ColumnNames.SQLiteID} " +
+                $"and {TableNames.Timesheets}.{ColumnNames.SourceTableID} = {TableNames.Jobs}.{ColumnNames.SQLiteID} {filter.Joins()}" +
                 $"where {TableNames.Timesheets}.{ColumnNames.Status} = {(int)DatabaseValue.Status.Active} " +
                 $"and {TableNames.TimesheetItems}.{ColumnNames.Status} = {(int)DatabaseValue.Status.Active} {filter.Where()} " +
                 $"limit {page * pageSize}, {pageSize}");
