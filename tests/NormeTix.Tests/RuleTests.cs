@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using MvvmCross;
+using NormeTix.Data.DataServices.AssetWithContractRoads;
 using NormeTix.Data.DataServices.InspectionList;
 using NormeTix.Data.DataServices.JobList;
 using NormeTix.Data.DataServices.TimesheetItems;
@@ -269,6 +270,20 @@ namespace NormeTix.Tests
             var filter = new TimesheetFilter { ContainsTimesheetType = type, ContainsAssetTypeIds = assetTypeId == null ? null : new List<int> { assetTypeId.Value } };
 
             Assert.Equal(count, Mvx.IoCProvider.Resolve<ITimesheetListService>().GetTimesheets(filter, 0, 20).Result.Count);
+        }
+
+        // ---- Assets: assets with their contract roads (the seed's Main Street on contract 1's road section 1) ----
+
+        [Fact]
+        public void AssetsListedByCouncilKeepContractRoadsThatAreNotCurrentWhenAllowed()
+        {
+            var folder = _app.LoggedIn();
+            AppHarness.Change(folder, "update ContractRoad set Status = 1 where _id = 1");
+            _app.Run(folder, "");
+
+            var list = Mvx.IoCProvider.Resolve<IAssetWithContractRoadService>().GetAssetWithContractRoads(new AssetWithContractRoadFilter { CouncilIds = new[] { 1 } }, true).Result;
+
+            Assert.Equal(1, list.Single(asset => asset.AssetID == 1).ContractRoadID);
         }
 
         // ---- Photos and documents: where a picked photo was taken, and what opening a document does with its state ----

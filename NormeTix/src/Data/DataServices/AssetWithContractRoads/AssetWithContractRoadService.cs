@@ -72,13 +72,12 @@ namespace NormeTix.Data.DataServices.AssetWithContractRoads
                 var int0Where = await filter.WhereClause(true);
 
                 var subQuery = $" where Asset.Status={assetStatus} {int0Where} ";
-                var contractAssetStatus = (int)DatabaseValue.Status.Active;
-                var contractFilter = (int)DatabaseValue.Status.Active;
+                var contractAssetStatus = allowArchivedContractData ? $"<>{((int)DatabaseValue.Status.Archived)}" : $"={((int)DatabaseValue.Status.Active)}";
+                var contractFilter = contractAssetStatus;
                 
-                // In this path both contract joins use Current regardless of
-                // allowArchivedContractData.
-                var int0ContractAsset = $"left outer join ContractAsset on Subquery.AssetID=ContractAsset.AssetID and ContractAsset.Status={contractAssetStatus} ";
-                var int0ContractRoad = $"left outer join ContractRoad on Subquery.RoadID=ContractRoad.RoadID and ContractRoad.Status={contractFilter} ";
+                // As in the base select, both contract joins follow allowArchivedContractData.
+                var int0ContractAsset = $"left outer join ContractAsset on Subquery.AssetID=ContractAsset.AssetID and ContractAsset.Status{contractAssetStatus} ";
+                var int0ContractRoad = $"left outer join ContractRoad on Subquery.RoadID=ContractRoad.RoadID and ContractRoad.Status{contractFilter} ";
                 
                 var int1Joins = await filter.Joins(false);
                 // The outer query only sees the subquery's column aliases, so the filter's
@@ -114,7 +113,7 @@ namespace NormeTix.Data.DataServices.AssetWithContractRoads
                 var int0Where = await filter.WhereClause(true);
 
                 var subQuery = $" where Asset.Status={assetStatus} {int0Where} ";
-                // Unlike the listing path, the count honours allowArchivedContractData in the
+                // As in the listing path, the count honours allowArchivedContractData in the
                 // outer contract joins.
                 var contractAssetStatus = contractFilter;
                 var contractRoadStatus = contractFilter;
