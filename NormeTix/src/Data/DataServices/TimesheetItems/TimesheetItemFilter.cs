@@ -45,6 +45,10 @@ namespace NormeTix.Data.DataServices.TimesheetItems
             if (TimesheetTypeType.HasValue || !AssetTypeIds.IsNullOrEmpty())
                 result += $" inner join {TableNames.TimesheetTypes} on {TableNames.TimesheetItems}.{ColumnNames.TimesheetTypeID}={TableNames.TimesheetTypes}.{ColumnNames.SQLiteID} ";
 
+            // The contract condition in Where() names the timesheet's source tables.
+            if (!ContractIds.IsNullOrEmpty())
+                result += $" left outer join {TableNames.CapitalWorkTasks} on {TableNames.Timesheets}.{ColumnNames.SourceTableName} = '{TableNames.CapitalWorkTasks}' and {TableNames.Timesheets}.{ColumnNames.SourceTableID} = {TableNames.CapitalWorkTasks}.{ColumnNames.SQLiteID} left outer join {TableNames.CapitalWorks} on {TableNames.CapitalWorkTasks}.{ColumnNames.CapitalWorkID} = {TableNames.CapitalWorks}.{ColumnNames.SQLiteID} left outer join {TableNames.Inspections} on {TableNames.Timesheets}.{ColumnNames.SourceTableName} = '{TableNames.Inspections}' and {TableNames.Timesheets}.{ColumnNames.SourceTableID} = {TableNames.Inspections}.{ColumnNames.SQLiteID} left outer join {TableNames.Jobs} on {TableNames.Timesheets}.{ColumnNames.SourceTableName} = '{TableNames.Jobs}' and {TableNames.Timesheets}.{ColumnNames.SourceTableID} = {TableNames.Jobs}.{ColumnNames.SQLiteID} ";
+
             return result;
         }
 
@@ -79,7 +83,7 @@ namespace NormeTix.Data.DataServices.TimesheetItems
             {
                 var contractInQuery = $"{ColumnNames.ContractID} in ({string.Join(",", ContractIds)})";
                 // The bare table names here need the CapitalWorks, Inspections and Jobs tables in
-                // the query. Joins() never adds them, so only GetTimesheetItemSums supplies them.
+                // the query. Joins() adds them; GetTimesheetItemSums joins them itself.
                 result += $" and ({TableNames.CapitalWorks}.{contractInQuery} or {TableNames.Inspections}.{contractInQuery} or {TableNames.Jobs}.{contractInQuery})";
             }
 
