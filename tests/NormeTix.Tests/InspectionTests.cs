@@ -140,6 +140,19 @@ namespace NormeTix.Tests
             }
         }
 
+        /// <summary>A multi-select task matched to the road's surfaces starts with the surfaces the road has stored, and only those, ticked.</summary>
+        [Fact]
+        public void AMultiSelectTaskStartsWithTheAssetsStoredItemsTicked()
+        {
+            var folder = _app.LoggedIn();
+            AppHarness.Change(folder, "insert into AssetDefinition (_id, Status, AssetTypeID, FieldName, DisplayName, FieldType, ReferenceID, Display) values (901, 0, 1, 'Surfaces', 'Surfaces', 5, 2, 1)",
+                "insert into InspectionTaskLog (_id, InspectionTaskID, Status, InspectionTypeID, Name, SortOrder, ContractID, FieldType, Required, ReferenceID, Display, ParentID, Job, Expert, Photo, AssetDefinitionID) values (901, 901, 0, 1, 'Surfaces', 3, 1, 5, 0, 2, 1, 6, 0, 0, 0, 901)",
+                "insert into AssetReferenceItem (_id, Status, AssetID, AssetDefinitionID, ReferenceItemID) values (901, 0, 1, 901, 5)");
+            var run = _app.Run(folder, NewRoadInspection + "show TaskGroups[0].Tasks");
+
+            Assert.Contains("CustomReferenceItemNames=\"Gravel\", TaskID=901", run.Output);
+        }
+
         /// <summary>An inspection is not started without its asset or with a stretch of road outside the asset, nor completed with a required task unanswered; the field at fault is marked.</summary>
         [Theory]
         [InlineData(NewRoadInspectionWithoutAsset + Start, "Asset", new int[0])]

@@ -131,11 +131,11 @@ namespace NormeTix.ViewModels
                                 break;
 
                             case DatabaseValue.DefinitionFieldType.MultiSelectDropDown:
-                                // Every reference item on the task is checked; the asset's stored
-                                // value is not read for this field type.
+                                // A reference item is checked when the asset holds it under this
+                                // definition.
                                 task.ReferenceItems.ToList().ForEach((ref_item) =>
                                 {
-                                    ref_item.Checked = true;
+                                    ref_item.Checked = assetReferenceItems.Any(ari => ari.AssetID == definitionAsset._id && ari.AssetDefinitionID == assetDefinition._id && ari.ReferenceItemID == ref_item.ID);
                                 });
                                 break;
                         }
