@@ -288,6 +288,10 @@ namespace NormeTix.Tests
         [Fact]
         public void AJobMovesToTheNextWorkflowStatus()
         {
+            var untyped = _app.LoggedIn();
+            AppHarness.Change(untyped, "update WorkflowItemMovement set MovementType = null where _id = 1");
+            Assert.Contains("[0] WorkflowItemID=2, Code=\"PROG\", Name=\"In progress\"", _app.Run(untyped, OpenJob1 + "show ToWorkflowItems").Output);
+
             var run = _app.Run(_app.LoggedIn(), OpenJob1 + "show ToWorkflowItems\nrun ToWorkflowItems[0].TapCommand\nrun SaveAndCloseCommand");
 
             Assert.Contains("[0] WorkflowItemID=2, Code=\"PROG\", Name=\"In progress\"", run.Output);

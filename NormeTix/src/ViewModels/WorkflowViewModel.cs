@@ -229,7 +229,7 @@ namespace NormeTix.ViewModels
             // The null-conditional gives null when no movements are loaded, and the empty check
             // below covers that case before userPermissions is built.
             IEnumerable<WorkflowItemMovement> movementsRequiringPermission = _workflowItemMovements?.Where(
-                    wim => (wim.MovementType & (int)DatabaseValue.WorkflowItemMovementType.PermissionControlled) != 0);
+                    wim => ((wim.MovementType ?? 0) & (int)DatabaseValue.WorkflowItemMovementType.PermissionControlled) != 0);
 
             if (movementsRequiringPermission.IsNullOrEmpty())
             {
