@@ -75,9 +75,9 @@ namespace NormeTix.ViewModels
             ContractID = contractID;
             _timesheetType = timesheetType;
 
-            // A single top-level asset is picked up front; at the top level a null asset list
-            // throws here, while child levels skip the check.
-            if (!isChildLevel && AssetList.Count == 1)
+            // A single top-level asset is picked up front; a null asset list picks nothing, and
+            // child levels skip the check.
+            if (!isChildLevel && AssetList?.Count == 1)
             {
                 SelectedAsset = AssetList[0];
                 SelectedGroup = GroupList?.Find(g => g._id == SelectedAsset.AssetGroupID);
@@ -198,8 +198,8 @@ namespace NormeTix.ViewModels
             {
                 SetProperty(ref _groupList, value);
 
-                // AssetList must be non-null before GroupList is set, or this line throws.
-                var noGroupAssetAvailable = AssetList.Any(a => !a.AssetGroupID.HasValue);
+                // A null AssetList has no asset without a group.
+                var noGroupAssetAvailable = AssetList?.Any(a => !a.AssetGroupID.HasValue) == true;
                 if(_groupList.Count > 0 & noGroupAssetAvailable)
                 {
                     if(_groupList.Find(g => g._id == 0) == null)
