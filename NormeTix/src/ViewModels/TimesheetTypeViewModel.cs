@@ -812,9 +812,8 @@ namespace NormeTix.ViewModels
                 Level_AssetSelected,
                 handler => assetHierarchyLevel.AssetSelectedEvent += handler,
                 handler => assetHierarchyLevel.AssetSelectedEvent -= handler));
-            // AddHandler runs again for every handler already in the list, including those from
-            // earlier levels, and not only for the one just added.
-            _handlers.ForEach(handler => handler.AddHandler());
+            // Only the handler just added is attached; those of earlier levels already are.
+            _handlers.Last().AddHandler();
             // The previous top level gets the new level as its parent before the new level is
             // inserted above it.
             if (!AssetHierarchy.IsNullOrEmpty())
