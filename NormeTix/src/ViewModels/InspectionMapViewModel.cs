@@ -258,8 +258,7 @@ namespace NormeTix.ViewModels {
 				// so job edits opened from the map get this inspection's IDs only while the screen
 				// is showing.
 				_handlers.Add( new Handler<Action<EditJobTabViewModelArguments>>( arguments => {
-					// InspectionForJobs has no setter here, so both IDs stay null unless it is
-					// assigned at construction.
+					// InspectionForJobs is worked out from the loaded inspections on each read.
 					arguments.AddToInspectionUniqueID = InspectionForJobs?.UniqueID;
 					arguments.AddToInspectionID = InspectionForJobs?._id;
 				}, handler => MapViewModel.SetEditJobViewArguments = handler, handler => MapViewModel.SetEditJobViewArguments = null) );
