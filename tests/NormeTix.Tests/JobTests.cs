@@ -249,13 +249,16 @@ namespace NormeTix.Tests
             // Job 1's three saved actions, on this device, are tasks of one group.
             AppHarness.Change(folder, "insert into JobAction (_id, JobID, JobTaskID, Name, SortOrder, Status, JobDate, ActualModified, ModifiedUserID, Modified, LastSync) select 900 + JobTaskID, 1, JobTaskID, Name, SortOrder, 0, 0, 0, 1, 0, 0 from JobTaskLog where JobTaskID in (1, 2, 3)",
                 // Without a response the job has no classification; its contract lists only interventions with priorities.
-                "update Job set ResponseID = null where _id = 1", "insert into ContractSetting (_id, ContractID, Name, Value, Status, ModifiedUserID) values (60, 1, 'ShowInterventionsWithPrioritiesOnly', 'true', 0, 1)");
-            var run = _app.Run(folder, OpenJob1 + "run ToggleCommentHistoryCommand\nshow CommentHistory\nshow QuantityHistory\nrun PopulateActivityCategoryFunction\nshow ActivityCategories");
+                "update Job set ResponseID = null where _id = 1", "insert into ContractSetting (_id, ContractID, Name, Value, Status, ModifiedUserID) values (60, 1, 'ShowInterventionsWithPrioritiesOnly', 'true', 0, 1)",
+                // Two older logs of the job: the later one has no priority.
+                "insert into JobLog (_id, JobID, Priority, Status, Modified, ModifiedUserID) values (900, 1, 2, 0, 1, 1), (901, 1, null, 0, 2, 1)");
+            var run = _app.Run(folder, OpenJob1 + "run ToggleCommentHistoryCommand\nshow CommentHistory\nshow QuantityHistory\nshow PriorityHistory\nrun PopulateActivityCategoryFunction\nshow ActivityCategories");
 
             Assert.Contains("TaskGroups = 1 items", run.Output);
             Assert.Contains("CommentHistoryHasItems = True", run.Output);
             Assert.Contains("Bigger than reported", run.After("> show CommentHistory"));
             Assert.Contains(" - 1.5 m2", run.After("> show QuantityHistory"));
+            Assert.Contains(" - Unknown", run.After("> show PriorityHistory"));
             Assert.Contains("[1] SGN Signage", run.After("> show ActivityCategories"));
         }
 

@@ -308,9 +308,8 @@ namespace NormeTix.ViewModels
             // always counts as a change.
             if (log.Priority != (int?)priority)
             {
-                // This cast throws if log.Priority is null while the carried priority is not. The
-                // catch below then reports that the history failed to load.
-                priority = (DatabaseValue.Priority)log.Priority;
+                // A log with no priority carries null on, shown as "Unknown".
+                priority = (DatabaseValue.Priority?)log.Priority;
 
                 string userName = await GetCompanyOrUserName(usersOrCompanies, log.ModifiedUserID);
                 var priorityName = DatabaseValue.PriorityName(priority);
