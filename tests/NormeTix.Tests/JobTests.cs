@@ -239,6 +239,19 @@ namespace NormeTix.Tests
             Assert.Contains("JobGpsLat = -37.840", run.After("> run DetermineClosestChainageToOnSelectedAssetCommand"));
         }
 
+        /// <summary>The sign, with no direction, is outside Main Street's forward chainage, but is listed once no parent is chosen.</summary>
+        [Fact]
+        public void ANewJobsAssetListFollowsItsParent()
+        {
+            var folder = _app.LoggedIn();
+            AppHarness.Change(folder, "update Asset set Direction = null where _id = 2");
+            var run = _app.Run(folder, "set SelectedTabIndex 1\nrun AddNewJobForAssetTypeCommand AssetTypes[1]\nrun RegionSelectedCommand Regions[0]\nrun PopulateParentAssetNoProximityFunction\n" +
+                "run ParentAssetSelectedCommand ParentAssets[0]\nrun PopulateAssetFunction\nrun ParentAssetSelectedCommand null\nrun PopulateAssetFunction\nshow Assets");
+
+            Assert.Contains("SelectedParentAsset = RD-0001 Main Street", run.Output);
+            Assert.Contains("[0] SG-0001 Stop sign", run.After("> show Assets"));
+        }
+
         [Fact]
         public void AJobsCommentIsKeptInItsHistory()
         {

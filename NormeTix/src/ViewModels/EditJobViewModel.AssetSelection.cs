@@ -190,9 +190,12 @@ namespace NormeTix.ViewModels
                                 SelectedParentAsset.ChainageToReverse ?? int.MinValue)
                         });
 
-                    // ChainageRanges is assigned only when the parent has chainage. Otherwise it
-                    // keeps the value from any previous call.
                     AssetProximityFilterViewModel.ChainageRanges = chainageRanges;
+                }
+                else
+                {
+                    // Without a parent with chainage, no earlier parent's ranges filter the list.
+                    AssetProximityFilterViewModel.ChainageRanges = null;
                 }
 
                 // A single asset type is used unless all types are allowed or none is chosen. In
