@@ -75,6 +75,31 @@ namespace NormeTix.Tests
         }
 
         [Fact]
+        public void TheRowsShowTheirPathInTheHierarchyChosenInTheFilter()
+        {
+            // A second hierarchy that jsmith may view puts Main Street in Central ward. A first visit to the filter sets Maintenance zones;
+            // the second resets the filter (so the screen no longer edits the list's own filter) and chooses Wards.
+            var folder = _app.LoggedIn();
+            AppHarness.Change(folder, "insert into AssetHierarchy (_id, Status, Name, CompanyID) values (2, 0, 'Wards', 1)",
+                "insert into AssetHierarchyLevel (_id, Status, Name, AssetHierarchyID) values (3, 0, 'Ward', 2)",
+                "insert into AssetHierarchyItem (_id, Status, AssetHierarchyLevelID, Name) values (4, 0, 3, 'Central ward')",
+                "insert into AssetHierarchyItemAsset (_id, Status, Modified, LastSync, UniqueID, AssetHierarchyItemID, AssetID) values (3, 0, 1, 1, 'ahia-3', 4, 1)",
+                "insert into ContractAssetHierarchy (_id, Status, ContractID, AssetHierarchyID) values (3, 0, 1, 2)",
+                "insert into ACLItem (_id, Status, Name, CompanyID, SourceTableName, SourceTableID) values (24, 0, 'Wards Permissions', 1, 'AssetHierarchy', 2)",
+                "insert into ACLItemAction (_id, Status, Name, AclItemID) values (140, 0, 'Device - View', 24)",
+                "insert into ACLItemActionPermission (_id, Status, ACLItemActionID, ACLGroupID, Allowed) values (140, 0, 140, 1, 1)");
+
+            var run = _app.Run(folder, "set SelectedTabIndex 3\nrun ShowFilterCommand\nrun CloseCommand\nrun ShowFilterCommand\nrun ResetCommand\n"
+                + "run AssetHierarchyViewModel.AssetHierarchySelectedCommand AssetHierarchyViewModel.AssetHierarchies[1]\nrun CloseCommand\n"
+                + "run LoadAdditionalDataCommand 0\nshow AssetsList\nshow AssetsList[0].AssetHierarchyNamePath");
+
+            Assert.Contains("[0] Road - Main Street", run.After("> show AssetsList"));
+            // The path is listed one character a line.
+            var path = run.After("> show AssetsList[0].AssetHierarchyNamePath").Split('\n').Where(line => line.StartsWith("  [")).Select(line => line.Substring(line.IndexOf(']') + 2));
+            Assert.Equal("Central ward", string.Concat(path));
+        }
+
+        [Fact]
         public void ASearchByNameListsTheMatchingAssetsUntilTheFilterButtonClearsIt()
         {
             var run = Assets("run ShowSearchCommand\nanswer Manual Search\nanswer river\nshow AssetsList\nrun ShowFilterCommand\nshow AssetsList");

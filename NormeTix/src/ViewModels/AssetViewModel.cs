@@ -1886,12 +1886,12 @@ namespace NormeTix.ViewModels
                 };
 
                 var result = await NavigateTo<AssetFilterViewModel, AssetFilterViewModelArguments, AssetFilterViewModelResult>(arguments, false);
-                // Read before checking result.Changed; a navigation that returns null (the
-                // screen left without a result) leaves the filter as it was.
-                _assetHierarchyID = _filter.AssetHierarchyID;
+                // A navigation that returns null (the screen left without a result) leaves the
+                // filter as it was.
                 if (result?.Changed == true)
                 {
                     _filter = result.Filter;
+                    _assetHierarchyID = _filter.AssetHierarchyID;
 
                     if (PersistentFilter != null)
                     {
