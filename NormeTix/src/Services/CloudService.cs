@@ -137,12 +137,12 @@ namespace NormeTix.Services
 
         public async Task UploadDocuments(string logHost)
         {
+            var cancel = new TaskCancel();
             try
             {
                 // Clears the rerun request at the start, so only calls that arrive during this run
                 // will trigger another pass.
                 _startUploadOnceDone = false;
-                var cancel = new TaskCancel();
                 // Cancels any upload still running and records this run's token. Only the newest
                 // run keeps going.
                 lock (_cancelUploadingLock)
@@ -317,10 +317,12 @@ namespace NormeTix.Services
             }
             finally
             {
-                // Clears the token so UploadChangedDocument knows that no run is active.
+                // Clears the token so UploadChangedDocument knows that no run is active, unless a
+                // newer run has already put its own token there.
                 lock (_cancelUploadingLock)
                 {
-                    _cancelUploading = null;
+                    if (_cancelUploading == cancel)
+                        _cancelUploading = null;
                 }
 
                 // Timing, sometimes a document's not picked up, so if the method was called again, go again once this is done
