@@ -478,6 +478,8 @@ namespace NormeTix.ViewModels
                     }
                 }
 
+                await _dbSettingService.SetIntValue("Co Pilot Preview Position", (int?)SelectedPosition);
+
                 // Device settings are written only after every contract default has been stored;
                 // if any database call throws, these are not applied and the screen stays open.
                 _settingsService.CoPilotEnabledOnDevice = CoPilotEnabledOnDevice;
