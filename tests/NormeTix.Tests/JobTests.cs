@@ -184,6 +184,21 @@ namespace NormeTix.Tests
         }
 
         [Fact]
+        public void AJobFilledToItsRoadTagsTheSignOnItWithItsChainages()
+        {
+            var folder = _app.LoggedIn();
+            AppHarness.Change(folder, "update AssetTypeParent set AutoAddChildToJob = 1 where _id = 1");
+            var run = _app.Run(folder, OpenJob1 + "run FillJobToExtentsCommand\nrun SaveCommand\nrun ConfirmSaveCommand", AppHarness.NoServer);
+
+            // The stop sign, a point at 450 on Main Street, lies inside the job's 0 to 1200: it is covered from 0 to 0 of its own length.
+            using (var db = run.Db())
+            {
+                var sign = db.Table<JobAsset>().Single(a => a.JobID == 1 && a.AssetID == 2);
+                Assert.Equal((0, 0), (sign.ChainageFrom, sign.ChainageTo));
+            }
+        }
+
+        [Fact]
         public void AJobIsCompletedWithItsTaskValues()
         {
             var folder = _app.LoggedIn();

@@ -184,12 +184,12 @@ namespace NormeTix.ViewModels
 
             if (Asset.ChainageFrom != null)
             {
-                // When the child keeps its own direction on the same carriageway, the base is the
-                // lower end of the parent's range. Otherwise the base is counted back from the far
-                // end: maxChainage minus the parent's from. For example, with max 1000 and parent
-                // from 200, the base is 800. With no max chainage the result is null, and
-                // ChainageFrom ends up null.
-                var baseChainage = useAssetDirectionNotParent && JobAsset.Carriageway == parentJobAsset.Carriageway ? Math.Min(parentJobAsset.ChainageFrom ?? 0, parentJobAsset.ChainageTo ?? int.MaxValue) : parentJobAssetLocationMaxChainage - (parentJobAsset.ChainageFrom ?? 0);
+                // When the child follows the parent, or keeps its own direction on the same
+                // carriageway, the base is the lower end of the parent's range. Otherwise the base
+                // is counted back from the far end: maxChainage minus the parent's from. For
+                // example, with max 1000 and parent from 200, the base is 800. With no max
+                // chainage the result is null, and ChainageFrom ends up null.
+                var baseChainage = !useAssetDirectionNotParent || JobAsset.Carriageway == parentJobAsset.Carriageway ? Math.Min(parentJobAsset.ChainageFrom ?? 0, parentJobAsset.ChainageTo ?? int.MaxValue) : parentJobAssetLocationMaxChainage - (parentJobAsset.ChainageFrom ?? 0);
 
                 if (parentJobAsset.ChainageFrom != null)
                 {
@@ -206,7 +206,7 @@ namespace NormeTix.ViewModels
 
                 if (Asset.ChainageTo != null)
                 {
-                    var childLength = useAssetDirectionNotParent && JobAsset.Carriageway == parentJobAsset.Carriageway ? Math.Max(parentJobAsset.ChainageFrom ?? 0, parentJobAsset.ChainageTo ?? 0) : parentJobAssetLocationMaxChainage - (parentJobAsset.ChainageTo ?? 0);
+                    var childLength = !useAssetDirectionNotParent || JobAsset.Carriageway == parentJobAsset.Carriageway ? Math.Max(parentJobAsset.ChainageFrom ?? 0, parentJobAsset.ChainageTo ?? 0) : parentJobAssetLocationMaxChainage - (parentJobAsset.ChainageTo ?? 0);
 
                     if (parentJobAsset.ChainageTo != null && childLength != null)
                     {
