@@ -287,6 +287,14 @@ namespace NormeTix.Tests
             Assert.Equal(1, list.Single(asset => asset.AssetID == 1).ContractRoadID);
         }
 
+        [Fact]
+        public void TheDetailsOfAnAssetThatIsNotThereAreNotFound()
+        {
+            _app.Run(_app.LoggedIn(), "");
+
+            Assert.Null(Mvx.IoCProvider.Resolve<NormeTix.Data.DataServices.Assets.IAssetService>().GetAssetDetails(999, 1, new List<int> { 1 }).Result);
+        }
+
         // ---- Photos and documents: where a picked photo was taken, and what opening a document does with its state ----
 
         [Theory]

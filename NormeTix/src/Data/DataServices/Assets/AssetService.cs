@@ -109,9 +109,10 @@ namespace NormeTix.Data.DataServices.Assets
                             $"                                  where Asset._id = {assetID}";
 
                 var results = await _assetForDetailRepository.ExecuteQuery(query);
-                // If no row matches assetID, asset is null and the next line throws; the catch
-                // below rethrows that to the caller.
+                // If no row matches assetID, the asset is not found and null is returned.
                 var asset = results?.FirstOrDefault();
+                if (asset == null)
+                    return null;
 
                 // Own locations are limited to the given contracts. Parent locations below are
                 // limited only by the child's Direction, not by contract.
