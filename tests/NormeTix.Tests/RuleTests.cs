@@ -125,6 +125,7 @@ namespace NormeTix.Tests
             { "urgent only", SeedJob(new JobAndCapitalWorkFilter { ShowAllJobTypes = true, PriorityUrgent = true }), 0 },
             { "overdue", SeedJob(new JobAndCapitalWorkFilter { ShowAllJobTypes = true, Overdue = true }), 1 },
             { "by activity and intervention code", SeedJob(new JobAndCapitalWorkFilter { ShowAllJobTypes = true, InterventionCode = "PAV01.PAV01-1" }), 1 },
+            { "near forward chainage 290 to 320, any asset", SeedJob(new JobAndCapitalWorkFilter { ShowAllJobTypes = true, ForwardChainageRange = new ChainageRange { MinChainage = 290, MaxChainage = 320 }, ChainageRadius = 0 }), 1 },
         };
 
         /// <summary>The filter applied to the seed's job alone, without capital works.</summary>

@@ -321,7 +321,8 @@ namespace NormeTix.Data.DataServices.JobList {
             if (!NotCouncilIds.IsNullOrEmpty()) {
                 list.Add($"left outer join CouncilRoad on CouncilRoad.RoadID = Point.RoadID and CouncilRoad.Status={(int)DatabaseValue.Status.Active}");
             }
-            if (AssetId != null) {
+            // The asset and chainage clauses both test JobAsset, so either one needs the join.
+            if (AssetId != null || ((ForwardChainageRange != null || ReverseChainageRange != null) && ChainageRadius != null)) {
                 list.Add($"left outer join JobAsset on JobAsset.JobID=Job._id and JobAsset.Status={(int)DatabaseValue.Status.Active}");
             }
             // When FlaggedToMe is set, the user condition goes in the join itself, so Flag._id is
@@ -448,14 +449,12 @@ namespace NormeTix.Data.DataServices.JobList {
             AddChainageClause(jobAssetClause, "Job.Carriageway", "Job.ChainageFrom", "Job.ChainageTo", jobAssetClause.Length > 0);
             
             // This follows the same shape as the job clause above, but against JobAsset, which is
-            // only joined when AssetId is set.
+            // joined when AssetId or a chainage range is set.
             var activityAssetClause = new StringBuilder();
             filterService.AddEqualsClause(activityAssetClause, new string[] { "JobAsset.AssetID" }, AssetId, activityAssetClause.Length > 0);
             AddChainageClause(activityAssetClause, "JobAsset.Carriageway", "JobAsset.ChainageFrom", "JobAsset.ChainageTo", activityAssetClause.Length > 0);
 
-            // The pair is only added when both sides produced text. With a chainage filter but no
-            // AssetId, the JobAsset side still refers to the JobAsset alias, even though that join
-            // is not added.
+            // The pair is only added when both sides produced text.
             if (!String.IsNullOrWhiteSpace(jobAssetClause.ToString()) && !String.IsNullOrWhiteSpace(activityAssetClause.ToString())) {
                 @where.Append($" and (({jobAssetClause}) or ({activityAssetClause}))");
             }
