@@ -161,6 +161,16 @@ namespace NormeTix.Tests
             Assert.Equal(1, jobs.GetCount(SeedJob(new JobAndCapitalWorkFilter { ShowAllJobTypes = true })).Result);
         }
 
+        [Fact]
+        public void AJobIsScheduledByItsCurrentPlannerEntry()
+        {
+            var folder = _app.LoggedIn();
+            AppHarness.Change(folder, $"insert into Planner (_id, Status, SourceTableName, SourceTableID, FromDatetime, ToDatetime) values (970, 0, 'Job', 1, {new DateTime(2020, 3, 2).ToLong()}, {new DateTime(2020, 3, 3).ToLong()}), (971, 0, 'Job', 1, {new DateTime(2099, 3, 2).ToLong()}, {new DateTime(2099, 3, 3).ToLong()})");
+            _app.Run(folder, "");
+
+            Assert.Equal(1, Mvx.IoCProvider.Resolve<IJobForListService>().GetCount(SeedJob(new JobAndCapitalWorkFilter { ShowAllJobTypes = true, CurrentPlannedStartFrom = new DateTime(2099, 1, 1).ToLong() })).Result);
+        }
+
         /// <summary>Task 1 sits in two container inspections, each with its own place for it.</summary>
         [Fact]
         public void ATaskInAContainerTakesThatContainersSortOrder()

@@ -105,7 +105,7 @@ namespace NormeTix.Data.DataServices.JobList
                                    left outer join HazardResponse on Response.HazardResponseID = HazardResponse._id and HazardResponse.Status={(int) DatabaseValue.Status.Active}
                                    left outer join ContractRoad on ContractRoad._id = Job.ContractRoadID
                                    left outer join Planner LastPlanner on LastPlanner._id = (select _id from Planner where SourceTableName = 'Job' and SourceTableID = Job._id order by Planner.ToDatetime desc limit 1)
-                                   left outer join Planner CurrentPlanner on CurrentPlanner._id = (select _id from Planner where SourceTableName = 'Job' and SourceTableID = Job._id and Planner.ToDatetime < {localTime} order by Planner.FromDatetime asc limit 1)
+                                   left outer join Planner CurrentPlanner on CurrentPlanner._id = (select _id from Planner where SourceTableName = 'Job' and SourceTableID = Job._id and Planner.ToDatetime >= {localTime} order by Planner.FromDatetime asc limit 1)
                                    left outer join JobComment LatestComment on LatestComment._id = (select _id from JobComment where JobComment.JobID = Job._id order by ActualModified desc limit 1)
                                    left outer join SystemUser CommentSystemUser on LatestComment.ModifiedUserID = CommentSystemUser._id
                                    left outer join Company CommentCompany on CommentSystemUser.CompanyID = CommentCompany._id
