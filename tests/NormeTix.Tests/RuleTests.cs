@@ -171,6 +171,21 @@ namespace NormeTix.Tests
             Assert.Equal(1, Mvx.IoCProvider.Resolve<IJobForListService>().GetCount(SeedJob(new JobAndCapitalWorkFilter { ShowAllJobTypes = true, CurrentPlannedStartFrom = new DateTime(2099, 1, 1).ToLong() })).Result);
         }
 
+        [Fact]
+        public void AJobDueOnTheLastDayOfTheMonthIsDueThisMonth()
+        {
+            var folder = _app.LoggedIn();
+            AppHarness.Change(folder, $"update Job set DueDate = {DateTime.Today.AddDays(DateTime.DaysInMonth(DateTime.Today.Year, DateTime.Today.Month) - DateTime.Today.Day).AddHours(12).ToLong()} where _id = 1");
+            _app.Run(folder, "");
+            var settings = Mvx.IoCProvider.Resolve<Settings.ISettingsService>();
+            settings.JobDateField = Settings.JobDateField.Due;
+            settings.JobDateDuration = Settings.DateDuration.ThisMonth;
+            var filter = new JobAndCapitalWorkFilter { ShowAllJobTypes = true };
+            filter.LoadFromSettings(settings, new List<JobTypeSubFilter>());
+
+            Assert.Equal(1, Mvx.IoCProvider.Resolve<IJobForListService>().GetCount(SeedJob(filter)).Result);
+        }
+
         /// <summary>Task 1 sits in two container inspections, each with its own place for it.</summary>
         [Fact]
         public void ATaskInAContainerTakesThatContainersSortOrder()

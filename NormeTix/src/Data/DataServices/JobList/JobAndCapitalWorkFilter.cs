@@ -281,10 +281,10 @@ namespace NormeTix.Data.DataServices.JobList {
                         // Steps back to the 1st of the current month. For example, on the 17th it
                         // subtracts 16 days.
                         var monthFromDate = today.AddDays(-(today.Day - 1));
-                        // This adds DaysInMonth minus 1 days, then removes one millisecond, so the
-                        // end is 23:59:59.999 on the day before the last day. For example, a
-                        // 30-day month starting on the 1st ends at 23:59:59.999 on the 29th.
-                        var monthToDate = monthFromDate.AddDays(DateTime.DaysInMonth(monthFromDate.Year, monthFromDate.Month) - 1).AddMilliseconds(-1);
+                        // This adds DaysInMonth days, then removes one millisecond, so the end is
+                        // 23:59:59.999 on the last day. For example, a 30-day month starting on
+                        // the 1st ends at 23:59:59.999 on the 30th.
+                        var monthToDate = monthFromDate.AddDays(DateTime.DaysInMonth(monthFromDate.Year, monthFromDate.Month)).AddMilliseconds(-1);
                         fromDate(monthFromDate.ToLong());
                         toDate(monthToDate.ToLong());
                         break;
