@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using MvvmCross;
@@ -184,6 +185,25 @@ namespace NormeTix.Tests
             filter.LoadFromSettings(settings, new List<JobTypeSubFilter>());
 
             Assert.Equal(1, Mvx.IoCProvider.Resolve<IJobForListService>().GetCount(SeedJob(filter)).Result);
+        }
+
+        [Fact]
+        public void TheJobListSortsAndFiltersByProximityUnderACommaDecimalCulture()
+        {
+            var folder = _app.LoggedIn();
+            AppHarness.Change(folder, "update Job set GPSLat = -37.81, GPSLong = 144.96 where _id = 1");
+            _app.Run(folder, "");
+            var jobs = Mvx.IoCProvider.Resolve<IJobForListService>();
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Assert.Single(jobs.GetListData(SeedJob(new JobAndCapitalWorkFilter { ShowAllJobTypes = true, CurrentLatitude = -37.805, CurrentLongitude = 144.955 }), JobForListSortOrder.Proximity).Result);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         /// <summary>Task 1 sits in two container inspections, each with its own place for it.</summary>

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 using NormeTix.Data.Repository;
@@ -374,9 +375,9 @@ namespace NormeTix.Data.DataServices.JobList
             double m2_lon_sqd = m2_lon * m2_lon;
 
             string withNoLocationsClause = $"(case when (JobGPSLat is null or JobGPSLong is null) then 1 else 0 end), ";
-            // The coordinates are placed into the SQL as numbers through the current culture's
-            // ToString, so the decimal separator depends on that culture.
-            string proximityClause = m1_lat_sqd + "*(JobGPSLat - " + latitude + ")*(JobGPSLat - " + latitude + ") + " + m2_lon_sqd + "*(JobGPSLong - " + longitude + ")*(JobGPSLong - " + longitude + ") asc";
+            // The coordinates are placed into the SQL as numbers through the invariant culture, so
+            // the decimal separator is always a point.
+            string proximityClause = m1_lat_sqd.ToString(CultureInfo.InvariantCulture) + "*(JobGPSLat - " + latitude.ToString(CultureInfo.InvariantCulture) + ")*(JobGPSLat - " + latitude.ToString(CultureInfo.InvariantCulture) + ") + " + m2_lon_sqd.ToString(CultureInfo.InvariantCulture) + "*(JobGPSLong - " + longitude.ToString(CultureInfo.InvariantCulture) + ")*(JobGPSLong - " + longitude.ToString(CultureInfo.InvariantCulture) + ") asc";
 
             return withNoLocationsClause + proximityClause;
         }
