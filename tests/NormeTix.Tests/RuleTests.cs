@@ -199,6 +199,7 @@ namespace NormeTix.Tests
             try
             {
                 Assert.Single(jobs.GetListData(SeedJob(new JobAndCapitalWorkFilter { ShowAllJobTypes = true, CurrentLatitude = -37.805, CurrentLongitude = 144.955 }), JobForListSortOrder.Proximity).Result);
+                Assert.Equal(1, jobs.GetCount(SeedJob(new JobAndCapitalWorkFilter { ShowAllJobTypes = true, CurrentLatitude = -37.805, CurrentLongitude = 144.955, DistanceFromMe = 1000 })).Result);
             }
             finally
             {

@@ -919,7 +919,7 @@ namespace NormeTix.Data.DataServices.JobList {
                 // becomes 1,000,000. The cast to int overflows for distances above about 46 km.
                 var distanceSquared = (int)Math.Pow((int)DistanceFromMe, 2);
                 // This is a flat-earth estimate, good only at short range.
-                @where.Append($" and {definitionMSquared} * (Job.GPSLat - {CurrentLatitude})*(Job.GPSLat - {CurrentLatitude}) + {definitionPSquared} * (Job.GPSLong - {CurrentLongitude}) * (Job.GPSLong - {CurrentLongitude}) < {distanceSquared}");
+                @where.Append(FormattableString.Invariant($" and {definitionMSquared} * (Job.GPSLat - {CurrentLatitude})*(Job.GPSLat - {CurrentLatitude}) + {definitionPSquared} * (Job.GPSLong - {CurrentLongitude}) * (Job.GPSLong - {CurrentLongitude}) < {distanceSquared}"));
                 return true;
             }
             return false;
@@ -981,7 +981,7 @@ namespace NormeTix.Data.DataServices.JobList {
             if (DistanceFromMe != null && CurrentLatitude != null && CurrentLongitude != null) {
                 // Uses the spatial Distance function on the stored geometry, with the point built
                 // as longitude then latitude in the database SRID.
-                @where.Append($" and Distance(CapitalWork.Location, ST_PointFromText('POINT({CurrentLongitude} {CurrentLatitude})', {DatabaseValue.SRID}), 1) <= {DistanceFromMe}");
+                @where.Append(FormattableString.Invariant($" and Distance(CapitalWork.Location, ST_PointFromText('POINT({CurrentLongitude} {CurrentLatitude})', {DatabaseValue.SRID}), 1) <= {DistanceFromMe}"));
                 return true;
             }
             return false;
