@@ -946,9 +946,9 @@ namespace NormeTix.ViewModels
                         var inspection = await _inspectionRepository.FindAsync(i => i.UniqueID == ContainerInspectionUniqueID);
                         ContainerInspectionID = inspection?._id ?? 0;
 
-                        // This looks up the contract using the inspection ID as the key, and the
-                        // region falls back to 0 when nothing is found.
-                        var contract = await _contractRepository.FindAsync(i => i._id == ContainerInspectionID);
+                        // The region is that of the container's contract, and falls back to 0 when
+                        // the contract is not found.
+                        var contract = await _contractRepository.FindAsync(i => i._id == ContainerContractID);
                         ContainerRegionID = contract?.RegionID ?? 0;
                     }
 
