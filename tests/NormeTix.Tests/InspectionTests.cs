@@ -119,6 +119,11 @@ namespace NormeTix.Tests
 
             var latitude = double.Parse(run.After("> show InspectionViewModelList[1].Locations[0].Geometry.Coordinates").Split(", ")[1].Split(')')[0], System.Globalization.CultureInfo.InvariantCulture);
             Assert.True(latitude < -37.8391 && latitude > -37.8400, latitude.ToString());
+
+            // With no location left on either carriageway, the point is not placed and the rest of the map is still shown.
+            AppHarness.Change(folder, "delete from AssetLocation where AssetID = 3");
+            var unplaced = _app.Run(folder, SearchFor(reverse) + "run InspectionEditIndexCommand 0\n");
+            Assert.DoesNotContain("unable to show your locations", unplaced.Output);
         }
 
         [Fact]

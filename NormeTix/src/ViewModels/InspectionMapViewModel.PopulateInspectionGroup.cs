@@ -169,13 +169,13 @@ namespace NormeTix.ViewModels
                             // Forward.
                             DatabaseValue.Carriageway otherCarriageway = inspection.Carriageway == 0 ? DatabaseValue.Carriageway.Reverse : DatabaseValue.Carriageway.Forward;
                             // If no location exists on the fallback carriageway, lowestChainage is
-                            // null and the next line throws.
+                            // null, so the reflected chainage is null and no location is found.
                             AssetLocationWithWkb lowestChainage = locations.OrderBy(al => al.ChainageFrom).FirstOrDefault(al => al.Carriageway == (int)otherCarriageway);
                             // Reflects the chainage within the first fallback section. For
                             // example, a section running 100–500 with ChainageFrom 150 gives 500 -
                             // 150 + 100 = 450. The lookup that follows tests both ends against
                             // this reflected value.
-                            int? invertedChainage = lowestChainage.ChainageTo - inspection.ChainageFrom + lowestChainage.ChainageFrom;
+                            int? invertedChainage = lowestChainage?.ChainageTo - inspection.ChainageFrom + lowestChainage?.ChainageFrom;
                             locationWithWkb = locations.Find(al =>
                                 al.Carriageway == (int)otherCarriageway
                                 && al.ChainageFrom <= invertedChainage
