@@ -296,6 +296,28 @@ namespace NormeTix.Tests
             Assert.Equal(allowed ? 1 : 0, _app.Server(db => db.Table<InspectionDocument>().Count(d => d.InspectionID == inspection._id)));
         }
 
+        /// <summary>
+        /// A document added to a new route inspection is linked to it once when it is started (saving its group) and then saved
+        /// and closed, which the menu offers once the contract has a workflow for the type that the user may edit.
+        /// </summary>
+        [Fact]
+        public void ADocumentAddedToANewRouteInspectionIsLinkedOnceWhenItIsStartedThenSavedAndClosed()
+        {
+            var folder = _app.LoggedIn();
+            var note = Path.Combine(folder, "note.txt");
+            File.WriteAllText(note, "Cones left at the north end.");
+            AppHarness.Change(folder, "insert into Setting (_id, SystemUserID, Name, Value, Status) values (900, 1, 'Show Inspection Map on Start', '0', 0)",
+                "insert into ContractSetting (_id, ContractID, Name, Value, Status, ModifiedUserID) values (60, 2, 'WorkflowIDforInspectionType_1', '1', 0, 1)",
+                "insert into AclItemAction (_id, Name, AclItemID, Status) values (140, 'Device - Edit Workflow', 2, 0)", "insert into ACLItemActionPermission (_id, ACLItemActionID, ACLGroupID, Allowed, Status) values (140, 140, 1, 1, 0)");
+
+            var run = _app.Run(folder, "set SelectedTabIndex 2\nrun AddNewInspectionCommand\nrun AssetTypeSelectedCommand AssetTypes[0]\nrun RegionSelectedCommand Regions[1]\nrun RouteSelectedCommand Routes[1]\n"
+                + $"run OpenInspectionCommand\nrun AddCommand\nanswer Just users in my organisation\nanswer Browse for file\nanswer {note}\n" + Start + "run SaveAndCloseCommand");
+            Assert.Contains("CanQuickSaveAndClose = True", run.After("> answer OK"));
+
+            using (var db = run.Db())
+                Assert.Equal(1, db.Table<InspectionDocument>().Count());
+        }
+
         [Fact]
         public void AModuleAddedToANewInspectionIsSavedWithItWhenItStarts()
         {

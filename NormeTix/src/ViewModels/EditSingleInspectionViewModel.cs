@@ -666,6 +666,7 @@ namespace NormeTix.ViewModels
                     UniqueID = Guid.NewGuid().ToString()
                 });
             }
+            _unlinkedDocuments.Clear();
         }
 
         private async Task<List<TabViewModel>> SetupTimesheetTabs(bool updateTabsList = true, bool forceShowTimesheets = false)
