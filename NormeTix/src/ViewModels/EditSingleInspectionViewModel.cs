@@ -197,7 +197,7 @@ namespace NormeTix.ViewModels
                 {
                     _contract = _parameter?.Contract;
                     _inspectionGroup = _parameter?.InspectionGroup;
-                    _otherInspectionsInGroup = _parameter?.OtherPrimaryInspectionsInGroup;
+                    _otherInspectionsInGroup = _parameter?.OtherPrimaryInspectionsInGroup ?? new List<InspectionWithRouteRoad>();
                     _nonPrimaryInspectionsInGroup = _parameter?.NonPrimaryInspectionsInGroup ?? new List<Inspection>();
                     _inspectionType = _parameter?.InspectionType;
                     _inspectionRouteRoad = _parameter?.InspectionRouteRoad;
