@@ -962,9 +962,9 @@ namespace NormeTix.ViewModels
                     AssetTypeIDsToDelete = assetTypePermissions.AllowedDeleteAssetTypeIds,
                     AssetTypeIDsToEditStage = assetTypePermissions.AllowedEditStageAssetTypeIds,
                 });
-                // Reached only when navigation does not throw. Any exception, including a null
-                // result, is logged and reported to the user instead.
-                UpdateAssetDetails(result.UpdatedAsset);
+                // Reached only when navigation does not throw; a null result (the screen left
+                // without one) updates nothing. Any exception is logged and reported to the user.
+                UpdateAssetDetails(result?.UpdatedAsset);
             }
             catch (Exception ex)
             {
