@@ -198,9 +198,10 @@ namespace NormeTix.ViewModels
             {
                 SetProperty(ref _groupList, value);
 
-                // A null AssetList has no asset without a group.
+                // A null AssetList has no asset without a group, and a null group list gets no
+                // no-group entry.
                 var noGroupAssetAvailable = AssetList?.Any(a => !a.AssetGroupID.HasValue) == true;
-                if(_groupList.Count > 0 & noGroupAssetAvailable)
+                if(_groupList?.Count > 0 & noGroupAssetAvailable)
                 {
                     if(_groupList.Find(g => g._id == 0) == null)
                     {
