@@ -134,8 +134,14 @@ namespace NormeTix.Tests
             var inspection = OnlyInspection(paused);
 
             Assert.Contains($"Inspection - {inspection._id} - RD-0001 Main Street", paused.After("> show InspectionsList"));
-            var resumed = _app.Run(folder, SearchFor(inspection._id) + "run InspectionEditIndexCommand 0\nrun StartOrResumeWithConfirmCommand\nanswer OK\n" + FillTasks + CompleteAndClose);
+            // A row header under Road, with an answer for it and for its one row, as a route's inspections have.
+            AppHarness.Change(folder, "insert into InspectionTaskLog (_id, InspectionTaskID, Status, InspectionTypeID, Name, SortOrder, ContractID, FieldType, Required, Display, ParentID, Job, Expert, Photo) values (902, 902, 0, 1, 'Kerb', 3, 1, 9, 0, 1, 6, 0, 0, 0)",
+                "insert into InspectionTaskLog (_id, InspectionTaskID, Status, InspectionTypeID, Name, SortOrder, ContractID, FieldType, Required, Display, ParentID, Job, Expert, Photo) values (903, 903, 0, 1, 'Kerb damaged', 1, 1, 1, 0, 1, 902, 0, 0, 0)",
+                $"insert into InspectionAction (_id, Name, InspectionID, InspectionUniqueID, InspectionTaskID, Status, UniqueID, InspectionDate) values (902, 'Kerb', {inspection._id}, '{inspection.UniqueID}', 902, 0, 'kerb-902', 1), (903, 'Kerb damaged', {inspection._id}, '{inspection.UniqueID}', 903, 0, 'kerb-903', 1)");
+            var resumed = _app.Run(folder, SearchFor(inspection._id) + "run InspectionEditIndexCommand 0\nshow TaskGroups[0].Tasks\nrun StartOrResumeWithConfirmCommand\nanswer OK\n" + FillTasks + CompleteAndClose);
 
+            var tasks = resumed.After("> show TaskGroups[0].Tasks").Split("\n> ")[0];
+            Assert.Single(tasks.Split("\n  [").Where(task => task.Contains("FieldType=RowHeader")));
             Assert.Contains("? Resume: Are you sure you want to resume this Road defect inspection?", resumed.Output);
             Assert.DoesNotContain("[exception]", resumed.Output);
             using (var db = resumed.Db())

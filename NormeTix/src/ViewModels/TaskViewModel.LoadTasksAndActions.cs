@@ -168,7 +168,9 @@ namespace NormeTix.ViewModels
                         var parentTask = allTasks.Where(t => t.TaskID == item.ParentID && t.Modified < createdDate).OrderByDescending(t => t.Modified)
                                              .FirstOrDefault()
                                          ?? allTasks.Where(t => t.TaskID == item.ParentID).OrderBy(t => t.Modified).FirstOrDefault();
-                        if (parentTask == null || parentTasksForActions.Contains(parentTask)) return;
+                        // A parent with an action of its own (a row header) is listed already, and
+                        // its own walk adds its parents.
+                        if (parentTask == null || parentTasksForActions.Contains(parentTask) || tasks.Any(t => t.TaskID == parentTask.TaskID)) return;
                         // Stops the walk when a parent names itself as its own parent, so a
                         // self-referencing row cannot loop forever.
                         if (item.ParentID == parentTask.ParentID) return;
