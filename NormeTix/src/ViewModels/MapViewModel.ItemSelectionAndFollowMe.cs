@@ -338,8 +338,8 @@ namespace NormeTix.ViewModels
             var result = await _navigationService.Navigate<EditAssetTabViewModel, EditAssetViewArguments, EditAssetViewResult>(arguments);
             await ShowingMap();
             // Assets are reloaded only when the edit page reports a change, since an edit can move
-            // or remove markers.
-            if (result.Changed)
+            // or remove markers; a page left without a result reloads nothing.
+            if (result?.Changed == true)
             {
                 await ShowAssets();
             }
