@@ -138,6 +138,8 @@ namespace NormeTix.Tests
             AppHarness.Change(folder, "insert into InspectionTaskLog (_id, InspectionTaskID, Status, InspectionTypeID, Name, SortOrder, ContractID, FieldType, Required, Display, ParentID, Job, Expert, Photo) values (902, 902, 0, 1, 'Kerb', 3, 1, 9, 0, 1, 6, 0, 0, 0)",
                 "insert into InspectionTaskLog (_id, InspectionTaskID, Status, InspectionTypeID, Name, SortOrder, ContractID, FieldType, Required, Display, ParentID, Job, Expert, Photo) values (903, 903, 0, 1, 'Kerb damaged', 1, 1, 1, 0, 1, 902, 0, 0, 0)",
                 $"insert into InspectionAction (_id, Name, InspectionID, InspectionUniqueID, InspectionTaskID, Status, UniqueID, InspectionDate) values (902, 'Kerb', {inspection._id}, '{inspection.UniqueID}', 902, 0, 'kerb-902', 1), (903, 'Kerb damaged', {inspection._id}, '{inspection.UniqueID}', 903, 0, 'kerb-903', 1)");
+            // The user who paused it is not on this device.
+            AppHarness.Change(folder, "update InspectionStatus set ModifiedUserID = 999");
             var resumed = _app.Run(folder, SearchFor(inspection._id) + "run InspectionEditIndexCommand 0\nshow TaskGroups[0].Tasks\nrun StartOrResumeWithConfirmCommand\nanswer OK\n" + FillTasks + CompleteAndClose);
 
             var tasks = resumed.After("> show TaskGroups[0].Tasks").Split("\n> ")[0];

@@ -392,8 +392,8 @@ namespace NormeTix.ViewModels
             // the creator when the modified user id is 0 or less.
             var modifiedUserID = latestStatus?.ModifiedUserID ?? (Inspection.ModifiedUserID > 0 ? Inspection.ModifiedUserID : Inspection.CreatedUserID); // most recent user (won't have one for 'not-started' so just use users. sometimes the ModifiedUserID for the Inspection isn't set for some reason
             var modUser = await _systemUserRepository.FindAsync(modifiedUserID);
-            // FindAsync is not null-checked here, so a user id with no matching row throws.
-            ModifiedUserName = modUser.Firstname + " " + modUser.Lastname;
+            // A user id with no matching row on the device leaves the name blank.
+            ModifiedUserName = modUser?.Firstname + " " + modUser?.Lastname;
         }
 
         private async Task LoadJobsAndPhotos()
