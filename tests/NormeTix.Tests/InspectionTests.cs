@@ -161,9 +161,13 @@ namespace NormeTix.Tests
             AppHarness.Change(folder, "insert into AssetDefinition (_id, Status, AssetTypeID, FieldName, DisplayName, FieldType, ReferenceID, Display) values (901, 0, 1, 'Surfaces', 'Surfaces', 5, 2, 1)",
                 "insert into InspectionTaskLog (_id, InspectionTaskID, Status, InspectionTypeID, Name, SortOrder, ContractID, FieldType, Required, ReferenceID, Display, ParentID, Job, Expert, Photo, AssetDefinitionID) values (901, 901, 0, 1, 'Surfaces', 3, 1, 5, 0, 2, 1, 6, 0, 0, 0, 901)",
                 "insert into AssetReferenceItem (_id, Status, AssetID, AssetDefinitionID, ReferenceItemID) values (901, 0, 1, 901, 5)");
-            var run = _app.Run(folder, NewRoadInspection + "show TaskGroups[0].Tasks");
+            var run = _app.Run(folder, NewRoadInspection + "show TaskGroups[0].Tasks\nrun StopInspectionCommand\nanswer OK");
 
             Assert.Contains("CustomReferenceItemNames=\"Gravel\", TaskID=901", run.Output);
+            // Stopped before it starts, the new inspection is removed without an error.
+            Assert.Contains("  Inspections = 0 items", run.After("> answer OK"));
+            using (var db = run.Db())
+                Assert.DoesNotContain(db.Table<Log>().ToList(), l => l.ActionTaken.StartsWith("Unable to stop inspection"));
         }
 
         /// <summary>An inspection is not started without its asset or with a stretch of road outside the asset, nor completed with a required task unanswered; the field at fault is marked.</summary>

@@ -313,10 +313,10 @@ namespace NormeTix.ViewModels
                 switch (CurrentInspectionStatus)
                 {
                     // Stopping an inspection that was never started means removing it from the
-                    // route.
+                    // route; it has no status to update.
                     case null:
                         await DeleteFromRoute();
-                        break;
+                        return StopInspectionResult.Success;
                     case DatabaseValue.InspectionStatus.Started:
                     case DatabaseValue.InspectionStatus.Recommenced:
                         if (forceNoTimesheet)
@@ -340,8 +340,8 @@ namespace NormeTix.ViewModels
                 // reaches all of them.
                 ChildInspections = await _inspectionService.ChildAndOtherDirectionInspections(Inspection._id);
 
-                // Value assumes the status is not null here; a null status (such as after removal
-                // from the route) throws and is logged as Failed.
+                // The status is not null here: a null status returned above after the removal
+                // from the route.
                 var inspectionStatus = await UpdateStatusForAllInspections(CurrentInspectionStatus.Value);
                 LatestStatusDate = TimeUtility.LocalDateFromUTCUnixTime(inspectionStatus?.StatusDate);
                 if (!StartedStatusDate.HasValue)
