@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
@@ -38,13 +39,14 @@ namespace NormeTix.ViewModels
                 {
                     try
                     {
-                        // Each track point becomes one trkpt element holding lat, lon and a time.
+                        // Each track point becomes one trkpt element holding lat, lon and a time,
+                        // written in the invariant culture whatever the device's.
                         // The Replace turns the space in the formatted timestamp into the "T"
                         // separator, so "2020-01-02 10:00:00" becomes "2020-01-02T10:00:00". An
                         // empty location list still produces a valid gpx document with an empty
                         // trkseg.
                         var gpxString = "<?xml version=\"1.0\" encoding=\"UTF-8\"?><gpx version=\"1.1\" creator=\"AssetVision\">" +
-                            "<trk><trkseg>" + string.Join("", _locationsForGpx.Select(location => $"<trkpt lat=\"{location.Coordinates.Latitude}\" lon=\"{location.Coordinates.Longitude}\"><time>{location.Timestamp.ToString(Constants.IsoDateFormat).Replace(" ", "T")}</time></trkpt>\n")) + "</trkseg></trk></gpx>";
+                            "<trk><trkseg>" + string.Join("", _locationsForGpx.Select(location => $"<trkpt lat=\"{location.Coordinates.Latitude.ToString(CultureInfo.InvariantCulture)}\" lon=\"{location.Coordinates.Longitude.ToString(CultureInfo.InvariantCulture)}\"><time>{location.Timestamp.ToString(Constants.IsoDateFormat, CultureInfo.InvariantCulture).Replace(" ", "T")}</time></trkpt>\n")) + "</trkseg></trk></gpx>";
                             
                         await _logService.AddServerLog(LogLevel.Critical, "AutoPilot GPX", gpxString, _fullSyncService.LastUsedHost);
                     }
