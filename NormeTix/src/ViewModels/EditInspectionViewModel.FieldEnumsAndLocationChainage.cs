@@ -51,6 +51,7 @@ namespace NormeTix.ViewModels
         private async Task UseLocationToDetermineChainage(double latitude, double longitude, bool allowJumpToAsset,
             MapMarkerType markerType, AssetWithContractRoad forceAsset, int? assetTypeID = null)
         {
+            TaskCancel cancelAction = null;
             try
             {
                 // Only runs once an asset with a road and a carriageway direction are chosen;
@@ -58,14 +59,14 @@ namespace NormeTix.ViewModels
                 if (SelectedAsset != null && SelectedAsset.RoadID != null && Direction.HasValue)
                 {
                     // Stops chainage edits made below from feeding back into a location update;
-                    // the outer finally always clears it again.
+                    // the outer finally clears it again unless a newer call has cancelled this one.
                     _cancelUpdateLocationFromChainage = true;
                     CalculatingValues?.Invoke(this, new EditInspectionLocationCalculatingEventArgs {Calculating = true});
 
                     // Debounce: each newer call cancels the previous one's token, so only the last
                     // map move within the delay applies its result.
                     _cancelLocationChangeAction?.Cancel();
-                    var cancelAction = new TaskCancel();
+                    cancelAction = new TaskCancel();
                     _cancelLocationChangeAction = cancelAction;
 
                     //wait for 500 milliseconds to see if any location changes will occur (due to the map making smaller changes then returning)
@@ -247,11 +248,15 @@ namespace NormeTix.ViewModels
             }
             finally
             {
-                // Always signals that calculating has ended, even on early return or error, so
-                // listeners are not left waiting.
-                CalculatingValues?.Invoke(this, new EditInspectionLocationCalculatingEventArgs {Calculating = false});
+                // Signals that calculating has ended, even on early return or error, so listeners
+                // are not left waiting; a call cancelled by a newer one leaves that to the newer
+                // call, which may still be running.
+                if (cancelAction?.Cancelled != true)
+                {
+                    CalculatingValues?.Invoke(this, new EditInspectionLocationCalculatingEventArgs {Calculating = false});
 
-                _cancelUpdateLocationFromChainage = false;
+                    _cancelUpdateLocationFromChainage = false;
+                }
             }
         }
     }
