@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 using NormeTix.Data.Repository;
@@ -377,7 +376,7 @@ namespace NormeTix.Data.DataServices.JobList
             string withNoLocationsClause = $"(case when (JobGPSLat is null or JobGPSLong is null) then 1 else 0 end), ";
             // The coordinates are placed into the SQL as numbers through the invariant culture, so
             // the decimal separator is always a point.
-            string proximityClause = m1_lat_sqd.ToString(CultureInfo.InvariantCulture) + "*(JobGPSLat - " + latitude.ToString(CultureInfo.InvariantCulture) + ")*(JobGPSLat - " + latitude.ToString(CultureInfo.InvariantCulture) + ") + " + m2_lon_sqd.ToString(CultureInfo.InvariantCulture) + "*(JobGPSLong - " + longitude.ToString(CultureInfo.InvariantCulture) + ")*(JobGPSLong - " + longitude.ToString(CultureInfo.InvariantCulture) + ") asc";
+            string proximityClause = FormattableString.Invariant($"{m1_lat_sqd}*(JobGPSLat - {latitude})*(JobGPSLat - {latitude}) + {m2_lon_sqd}*(JobGPSLong - {longitude})*(JobGPSLong - {longitude}) asc");
 
             return withNoLocationsClause + proximityClause;
         }
