@@ -79,6 +79,7 @@ namespace NormeTix.Tests
         [InlineData("{null}=={null}", true)]
         [InlineData("{null}!=\"a\"", true)]
         [InlineData("true != false", true)]
+        [InlineData("(1<2) == (2<3)", true)]
         [InlineData("1==2 || 2==2 && 3==4", false)]
         [InlineData("true && false || true", true)]
         [InlineData("(1==1 || 1==2) && 2==3", false)]

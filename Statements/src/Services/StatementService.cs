@@ -356,7 +356,7 @@ namespace Statements.Services
                     _ => false
                 };
             }
-            else if (comparison.Value0 == "true" || comparison.Value0 == "false" || comparison.Value1 == "true" || comparison.Value1 == "false")
+            else if (bool.TryParse(comparison.Value0, out _) || bool.TryParse(comparison.Value1, out _))
             {
                 // If only one side is a bool literal, bool.Parse throws on the other side.
                 var boolValue0 = bool.Parse(comparison.Value0);
