@@ -268,11 +268,14 @@ namespace NormeTix.ViewModels
         public async Task LoadCurrentWorkflowItems()
         {
             // A record with neither a source id nor a unique id is new and has no stored history,
-            // so it starts with an empty saved list.
+            // so it starts with an empty saved list. Its unsaved moves keep the status they set.
             if (!this._parameter.SourceTableId.HasValue && this._parameter.SourceTableUniqueId == null)
             {
                 _savedItemHistories = new List<WorkflowItemHistory>();
-                this.FromWorkflowItem = null;
+                if (_unsavedItemHistories.IsNullOrEmpty())
+                {
+                    this.FromWorkflowItem = null;
+                }
             }
             else
             {
