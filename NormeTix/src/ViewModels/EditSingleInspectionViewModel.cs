@@ -267,7 +267,7 @@ namespace NormeTix.ViewModels
                     }
                     else
                     {
-                        await FuncExtensions.WaitUntilTrue(() => EditInspectionViewModel != null, 2);
+                        await FuncExtensions.WaitUntilTrue(() => DocumentListViewModel != null, 2);
                     }
 
                     Tabs.Add(new TabViewModel { Title = "DOCUMENTS", ViewModel = DocumentListViewModel, UseAlternateContentParent = true });
