@@ -307,6 +307,7 @@ namespace NormeTix.Tests
             Assert.Equal(1, items.GetMostRecent(new TimesheetItemFilter()).Result?._id);
             Assert.Equal(0m, items.GetQuantitySum(new TimesheetItemFilter { TimesheetTypeType = DatabaseValue.TimesheetTypeType.Quantity }).Result);
             Assert.Equal(new[] { 1 }, items.GetList(new TimesheetItemFilter { ContractIds = new List<int> { 1 } }).Result.Select(item => item._id));
+            Assert.Empty(items.GetTimesheetItemSums(new TimesheetItemFilter { PlannedResource = true }).Result);
         }
 
         [Theory]

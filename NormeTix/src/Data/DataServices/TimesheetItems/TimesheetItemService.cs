@@ -76,7 +76,7 @@ namespace NormeTix.Data.DataServices.TimesheetItems
                 $"left outer join {TableNames.CapitalWorks} on {TableNames.CapitalWorkTasks}.{ColumnNames.CapitalWorkID} = {TableNames.CapitalWorks}.{ColumnNames.SQLiteID} " +
                 $"left outer join {TableNames.Inspections} on {TableNames.Timesheets}.{ColumnNames.SourceTableName} = '{TableNames.Inspections}' and {TableNames.Timesheets}.{ColumnNames.SourceTableID} = {TableNames.Inspections}.{ColumnNames.SQLiteID} " +
                 $"left outer join {TableNames.Jobs} on {TableNames.Timesheets}.{ColumnNames.SourceTableName} = '{TableNames.Jobs}' and {TableNames.Timesheets}.{ColumnNames.SourceTableID} = {TableNames.Jobs}.{ColumnNames.SQLiteID} " +
-                $"where {TableNames.TimesheetItems}.{ColumnNames.Status}={(int)DatabaseValue.Status.Active} {filter.Where()}" +
+                $"where {TableNames.TimesheetItems}.{ColumnNames.Status}={(int)DatabaseValue.Status.Active} {filter.Where()} " +
                 $"group by {TableNames.TimesheetTypes}.{ColumnNames.SQLiteID}, {TableNames.TimesheetTypes}.{ColumnNames.Name}, {TableNames.Assets}.{ColumnNames.Code}, {TableNames.Assets}.{ColumnNames.Name} " +
                 $"order by {TableNames.TimesheetTypes}.{ColumnNames.Name}, {TableNames.Assets}.{ColumnNames.Code}, {TableNames.Assets}.{ColumnNames.Name}");
         }
