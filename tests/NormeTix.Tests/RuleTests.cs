@@ -163,6 +163,16 @@ namespace NormeTix.Tests
         }
 
         [Fact]
+        public void AJobAtAPointIsFoundFromAForwardMinimumChainageAlone()
+        {
+            var folder = _app.LoggedIn();
+            AppHarness.Change(folder, "update Job set ChainageTo = null where _id = 1");
+            _app.Run(folder, "");
+
+            Assert.Equal(1, Mvx.IoCProvider.Resolve<IJobForListService>().GetCount(SeedJob(new JobAndCapitalWorkFilter { ShowAllJobTypes = true, ForwardChainageRange = new ChainageRange { MinChainage = 300 }, ChainageRadius = 0 })).Result);
+        }
+
+        [Fact]
         public void AJobIsScheduledByItsCurrentPlannerEntry()
         {
             var folder = _app.LoggedIn();

@@ -808,9 +808,9 @@ namespace NormeTix.Data.DataServices.JobList {
 
                 if (ForwardChainageRange != null) {
                     // For example, forward range 100–200 with radius 10 gives a window of 90–210.
-                    // A missing end counts as 0 here.
+                    // A missing maximum takes the minimum, and a missing minimum counts as 0.
                     minChainage = ForwardChainageRange.MinChainage.GetValueOrDefault() - ChainageRadius.GetValueOrDefault();
-                    maxChainage = ForwardChainageRange.MaxChainage.GetValueOrDefault() + ChainageRadius.GetValueOrDefault();
+                    maxChainage = (ForwardChainageRange.MaxChainage ?? ForwardChainageRange.MinChainage).GetValueOrDefault() + ChainageRadius.GetValueOrDefault();
 
                     if (chainageToField != null) {
                         if (ForwardChainageRange.MinChainage != null && ForwardChainageRange.MaxChainage != null) {
@@ -825,8 +825,7 @@ namespace NormeTix.Data.DataServices.JobList {
                         }
                         else if (ForwardChainageRange.MinChainage != null) {
                             // With only a minimum, the window is the minimum plus or minus the
-                            // radius. The point test above still uses the max computed as 0 plus
-                            // the radius.
+                            // radius, for points and lines alike.
                             clauses.Add(
                                 $"({carriagewayField}={(int)DatabaseValue.Carriageway.Forward} and " +
                                 $"(({chainageToField} is null and {chainageFromField}>={minChainage} and {chainageFromField}<={maxChainage}) or " +
