@@ -1214,7 +1214,7 @@ namespace NormeTix.ViewModels
                                 RoadIds = inspectionLocations.Where(l => l.RoadID.HasValue).Select(l => (int)l.RoadID).ToList()
                             });
 
-                            // Unlike the link-table path, every location task is awaited here
+                            // As in the link-table path, every location task is awaited here
                             // before the list is returned.
                             await Task.WhenAll(inspectionLocations.Select(inspectionLocation => AddInspectionLocationToList(inspectionViewModelList, inspectionLocation, allPoints)));
                         }
@@ -1358,10 +1358,10 @@ namespace NormeTix.ViewModels
                 {
                     RoadIds = inspectionLocations.Where(l => l.RoadID.HasValue).Select(l => (int)l.RoadID).ToList()
                 });
-                // ForAll starts each async call but does not await it. Map locations may therefore
-                // still be added after this method returns and the map has been drawn. The
-                // per-location try/catch keeps any failure inside AddInspectionLocationToList.
-                inspectionLocations.AsParallel().ForAll((inspectionLocation) => AddInspectionLocationToList(inspectionViewModelList, inspectionLocation, allPoints));
+                // Every location task is awaited before the list is returned, so the map is drawn
+                // with its pins. The per-location try/catch keeps any failure inside
+                // AddInspectionLocationToList.
+                await Task.WhenAll(inspectionLocations.Select(inspectionLocation => AddInspectionLocationToList(inspectionViewModelList, inspectionLocation, allPoints)));
             }
 
             contentsResult.AddRange(inspectionViewModelList);
