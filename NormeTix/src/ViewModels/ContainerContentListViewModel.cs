@@ -526,8 +526,8 @@ namespace NormeTix.ViewModels
                 .Navigate<CapitalWorkTaskTabViewModel, CapitalWorkTaskTabViewModelArguments,
                     CapitalWorkTaskTabViewModelResult>(arguments);
 
-            // This throws if navigation returns a null result.
-            if (result.Changed)
+            // A null result, when the editor closes without one, counts as no change.
+            if (result?.Changed == true)
             {
                 var allCompleted = true;
 
