@@ -123,6 +123,27 @@ namespace NormeTix.Tests
         }
 
         [Fact]
+        public void ADocumentWhoseFileIsGoneIsNotUploadedEmpty()
+        {
+            var folder = _app.LoggedIn();
+            var note = Path.Combine(folder, "note.txt");
+            File.WriteAllText(note, "Barrier moved to the kerb.");
+            // Attached offline; its file is then lost before a sync.
+            _app.Run(folder, OpenJob + Attach + note, AppHarness.NoServer);
+            File.Delete(Path.Combine(folder, "files", "Documents", "Upload", "-1.txt"));
+
+            _app.Run(folder, Sync);
+            _app.Run(folder, Sync);
+
+            using (var db = new SQLiteConnection(Path.Combine(folder, "files", "NormeTix.db3")))
+            {
+                var document = db.Table<Document>().Single();
+                Assert.NotEqual((int)DatabaseValue.DocumentFileStatus.UpToDate, document.LocalFileStatus);
+                Assert.Equal(System.Net.HttpStatusCode.NotFound, Http.GetAsync($"{_app.Url}blobs/documents/{document._id}.txt").Result.StatusCode);
+            }
+        }
+
+        [Fact]
         public void AnImageDocumentNotOnTheDeviceIsDownloadedOpenedAndItsChangesUploaded()
         {
             var folder = _app.LoggedIn();

@@ -542,8 +542,10 @@ namespace NormeTix.Services
         {
             try
             {
-                var source = GetFileStream(sourceFolder, fileName, false, logHost);
-                var destination = GetFileStream(destinationFolder, fileName, true, logHost);
+                using var source = GetFileStream(sourceFolder, fileName, false, logHost);
+                if (source == null)
+                    return false;
+                using var destination = GetFileStream(destinationFolder, fileName, true, logHost);
 
                 await source.CopyToAsync(destination);
 
