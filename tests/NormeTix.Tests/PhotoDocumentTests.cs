@@ -106,6 +106,9 @@ namespace NormeTix.Tests
             var folder = _app.LoggedIn();
             var note = Path.Combine(folder, "note.txt");
             File.WriteAllText(note, "Cones left at the north end.");
+            // A longer file of the new document's name, left in the upload folder, is written over whole.
+            var upload = Directory.CreateDirectory(Path.Combine(folder, "files", "Documents", "Upload")).FullName;
+            File.WriteAllText(Path.Combine(upload, "-1.txt"), "A longer note, left from an earlier upload.");
 
             var run = _app.Run(folder, OpenJob + Attach + note + "\nshow DocumentSections");
 

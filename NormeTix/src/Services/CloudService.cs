@@ -527,7 +527,7 @@ namespace NormeTix.Services
             try
             {
                 filePath = _fileService.GetDocumentPath(folder, name);
-                return !allowCreate ? _fileSystem.File.OpenRead(filePath) : _fileSystem.File.Open(filePath, FileMode.OpenOrCreate);
+                return !allowCreate ? _fileSystem.File.OpenRead(filePath) : _fileSystem.File.Open(filePath, FileMode.Create);
             }
             catch (Exception exception)
             {
