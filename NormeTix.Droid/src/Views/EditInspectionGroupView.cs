@@ -504,9 +504,9 @@ namespace NormeTix.Droid.Views
             switch (field)
             {
                 case EditInspectionGroupViewModel.Field.Inspection:
-                    // A null index falls back to zero, so the first inspection view is used; it
-                    // must exist or this throws.
-                    view = _inspectionViews[invalidFieldIndex.GetValueOrDefault()].GetInvalidFieldView();
+                    // With no index (no inspection view is invalid, or there are none) no view is
+                    // found, and the bubble goes to the master container.
+                    view = invalidFieldIndex >= 0 ? _inspectionViews[invalidFieldIndex.Value].GetInvalidFieldView() : null;
                     break;
                 case EditInspectionGroupViewModel.Field.Name:
                     view = _txtName;
@@ -527,9 +527,9 @@ namespace NormeTix.Droid.Views
                 return;
             }
 
-            // No index is passed, so for an invalid inspection the first inspection view is always
+            // For an invalid inspection, the view of the inspection that has an invalid field is
             // asked.
-            View view = GetInvalidFieldView(ViewModel.InvalidField, null);
+            View view = GetInvalidFieldView(ViewModel.InvalidField, _inspectionViews.FindIndex(v => v.ViewModel.InvalidField != null));
             InfoBox editInspectionValidationInfoBubble = _view.FindViewById<InfoBox>(Resource.Id.editInspection_validationInfoBubble);
             if (view == null)
             {
