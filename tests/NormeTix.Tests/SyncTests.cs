@@ -134,6 +134,21 @@ namespace NormeTix.Tests
             }
         }
 
+        /// <summary>A database download cut short cannot be unpacked, and unpacking it fails instead of returning as if the database were in place.</summary>
+        [Fact]
+        public void UnpackingADatabaseDownloadCutShortFails()
+        {
+            var folder = _app.NewFolder();
+            var zip = Path.Combine(folder, "build.zip");
+            using (var archive = System.IO.Compression.ZipFile.Open(zip, System.IO.Compression.ZipArchiveMode.Create))
+                using (var writer = new StreamWriter(archive.CreateEntry("build.db3").Open()))
+                    writer.Write(new string('x', 10000));
+            using (var file = File.OpenWrite(zip))
+                file.SetLength(file.Length / 2);
+
+            Assert.ThrowsAny<IOException>(() => new NormeTix.Droid.Services.FileService(null, null).Extract(zip, folder));
+        }
+
         /// <summary>With "Sync When Data Updated" off (and no sync on opening lists), a saved job waits on the device for a sync.</summary>
         [Fact]
         public void ASavedChangeWaitsForTheSyncWhenUploadsOnSaveAreOff()

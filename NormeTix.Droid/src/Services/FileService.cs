@@ -47,7 +47,8 @@ namespace NormeTix.Droid.Services
         {
             if (destinationFolder == null)
                 destinationFolder = BaseFolder;
-            ExtractFilesFromZip(zipFile, destinationFolder);
+            if (!ExtractFilesFromZip(zipFile, destinationFolder))
+                throw new System.IO.IOException("Could not extract archive: " + zipFile);
         }
 
         public override void Compress(string destinationZipFilePath, string filePath, bool deleteExisting = true)
