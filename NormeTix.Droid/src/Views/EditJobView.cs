@@ -302,11 +302,15 @@ namespace NormeTix.Droid.Views
         private void SetupAssetDropDownFilters(ExtendedSpinner spinner, TextDropDownFilterViewModel<int, AssetWithContractRoad, NormeTix.Data.DataServices.AssetWithContractRoads.AssetWithContractRoadFilter> textFilterViewModel, AssetWithContractRoadProximityDropDownFilterViewModel proximityFilterViewModel, 
             System.Func<System.Threading.Tasks.Task> populateListWithProximityFunction, System.Func<System.Threading.Tasks.Task> populateListWithoutProximityFunction)
         {
-            // Exits early when filters are already attached. This method runs again every time
-            // AssetType is set, and without the guard each run would stack another filter view on
-            // the spinner.
-            if (spinner.FilterManagerWithDataSource?.Filters?.Any() == true)
+            // Exits early when filters are already attached for the same spatial type (with a data
+            // source view unless it is -1). This method runs again every time AssetType is set, and
+            // without the guard each run would stack another filter view on the spinner.
+            var manager = spinner.FilterManagerWithDataSource;
+            if (manager?.Filters?.Any() == true && (manager.DataSourceCustomView != null) == (ViewModel.AssetType?.SpatialType != -1))
                 return;
+
+            // Filters attached for another spatial type are taken out of the popup and built again.
+            manager?.Filters?.Select(f => f.View).Append(manager.DataSourceCustomView?.View).ToList().ForEach(v => (v?.Parent as ViewGroup)?.RemoveView(v));
 
             spinner.FilterManagerWithDataSource = new ExtendedSpinner.ExtendedSpinnerDataSourceManager<int, AssetWithContractRoad, NormeTix.Data.DataServices.AssetWithContractRoads.AssetWithContractRoadFilter>(spinner)
             {
