@@ -80,7 +80,8 @@ namespace NormeTix.Droid.Services
         {
             this.CreateDirectoryOrDeleteFile(destinationZipFilePath, deleteExisting);
 
-            AddFilesToZip(entries, destinationZipFilePath, deleteExisting);
+            if (!AddFilesToZip(entries, destinationZipFilePath, deleteExisting))
+                throw new System.IO.IOException("Could not write archive: " + destinationZipFilePath);
         }
 
         /// <summary>
